@@ -1,0 +1,12 @@
+namespace SharepointRESTAPI.Debugging
+{
+	public static class DebugExtensions
+	{
+		public static SPDebug Filter(this SPDebug inSpd, SPDebug.eMsg inType)
+		{
+			// Returns null when either the debugger itself is null or the indexer yields nothing
+			// for this message type, so callers chain with ?. and skip logging.
+			return inSpd?[inType];
+		}
+	}
+}

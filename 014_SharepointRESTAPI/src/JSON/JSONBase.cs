@@ -1,0 +1,12 @@
+using System.Runtime.Serialization;
+
+namespace SharepointRESTAPI.JSON
+{
+    /// <summary>
+    /// Carries the DataContract attribute as the base of the JSON reply types.
+    /// </summary>
+    [DataContract]
+    public class JSONBase
+    {
+    }
+}

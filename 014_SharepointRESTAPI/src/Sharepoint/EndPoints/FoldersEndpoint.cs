@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+
+namespace SharepointRESTAPI.Sharepoint.EndPoints
+{
+    /// <summary>
+    /// Endpoint rooted at "Folders"; builds the create-folder JSON body and the bare collection
+    /// query.
+    /// </summary>
+    public class FoldersEndpoint : EndPointBase
+    {
+
+        public enum eActions
+        {
+            None,
+            ListItemAllFields
+        }
+
+        public FoldersEndpoint(SharepointBase inSPBase)
+            : base("Folders", inSPBase)
+        {
+
+        }
+
+        protected override List<string> SelectColumns
+        {
+            get
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Doubled braces are literal braces in string.Format. The folder name is inserted
+        /// unescaped, so a single quote in it ends the JSON string early.
+        /// </summary>
+        public static string CreateFolderPayLoad(string inFolderName,bool includeMetaData=false)
+        {
+            if(includeMetaData==false)
+                return string.Format("{{ '__metadata': {{ 'type': 'SP.Folder' }}, 'ServerRelativeUrl': '{0}' }}", inFolderName);
+            else
+                return string.Format("{{'__metadata':{{'type':'SP.Folder'}},'ServerRelativeUrl': '{0}' ,'Description':'test'}}", inFolderName);
+        }
+
+        public string FilteredQuery()
+        {
+            // No path segments or filters are passed, so this yields the plain collection address.
+            return base.FilteredQuery(null, null, false,false,FilterItemBase.eFilterConcatinator.or);
+        }
+
+    }
+}

@@ -1,0 +1,516 @@
+namespace NorreVio.Controller
+{
+    using Microsoft.Win32;
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Windows.Forms;
+    using NorreVio;
+
+    public sealed partial class RegistryController
+    {
+        /// <summary>
+        /// The value is cached after the first read. Later changes on the server or in the registry
+        /// are not picked up until the process restarts or the setter runs. The same pattern
+        /// applies to the three properties that follow.
+        /// </summary>
+        public int TakeMaxRightDigitsFromIncomingNumber
+        {
+            get
+            {
+                if (this.optionalNumber05.HasValue)
+                {
+                    return this.optionalNumber05.Value;
+                }
+                try
+                {
+                    // A non-empty server setting takes precedence. The user's registry value is
+                    // read only when the server returns null or an empty string.
+                    string str2 = ServerSettingsController.Instance.ReadSetting(eRegKeys.TakeMaxRightDigitsFromIncomingNumber.ToString());
+                    // This field is shared by every property in this class that has a server
+                    // fallback. It reflects only the most recent uncached read, not this property
+                    // in particular.
+                    this.valueLoaded = !string.IsNullOrEmpty(str2);
+                    if (!this.valueLoaded)
+                    {
+                        str2 = Instance.ReadRegistryKey(eRegKeys.TakeMaxRightDigitsFromIncomingNumber.ToString());
+                    }
+                    // If there is no value anywhere, the default is 2.
+                    if (string.IsNullOrEmpty(str2))
+                    {
+                        this.optionalNumber05 = new int?(2);
+                    }
+                    else
+                    {
+                        int result = 2;
+                        // Text that is not an integer (for example "abc") falls back to 2 instead
+                        // of the 0 that TryParse leaves in result.
+                        if (int.TryParse(str2, out result))
+                        {
+                            this.optionalNumber05 = new int?(result);
+                        }
+                        else
+                        {
+                            this.optionalNumber05 = new int?(2);
+                        }
+                    }
+                }
+                catch
+                {
+                    this.optionalNumber05 = new int?(2);
+                }
+                return this.optionalNumber05.Value;
+            }
+            set
+            {
+                // The new value goes only to the current-user registry, never to the server. If
+                // the server has its own value, that value wins again on the next fresh load.
+                this.optionalNumber05 = new int?(value);
+                // The nullable here always has a value, so ToString gives plain digits such as
+                // "2".
+                Instance.WriteRegistryCUKey(eRegKeys.TakeMaxRightDigitsFromIncomingNumber.ToString(), this.optionalNumber05.ToString());
+            }
+        }
+
+        public int TakeMaxRightDigitsFromOriginal
+        {
+            get
+            {
+                if (this.optionalNumber06.HasValue)
+                {
+                    return this.optionalNumber06.Value;
+                }
+                try
+                {
+                    // Same lookup order and caching as TakeMaxRightDigitsFromIncomingNumber, with
+                    // a default of 2.
+                    string str2 = ServerSettingsController.Instance.ReadSetting(eRegKeys.TakeMaxRightDigitsFromOriginal.ToString());
+                    this.valueLoaded = !string.IsNullOrEmpty(str2);
+                    if (!this.valueLoaded)
+                    {
+                        str2 = Instance.ReadRegistryKey(eRegKeys.TakeMaxRightDigitsFromOriginal.ToString());
+                    }
+                    if (string.IsNullOrEmpty(str2))
+                    {
+                        this.optionalNumber06 = new int?(2);
+                    }
+                    else
+                    {
+                        int result = 2;
+                        if (int.TryParse(str2, out result))
+                        {
+                            this.optionalNumber06 = new int?(result);
+                        }
+                        else
+                        {
+                            this.optionalNumber06 = new int?(2);
+                        }
+                    }
+                }
+                catch
+                {
+                    this.optionalNumber06 = new int?(2);
+                }
+                return this.optionalNumber06.Value;
+            }
+            set
+            {
+                this.optionalNumber06 = new int?(value);
+                Instance.WriteRegistryCUKey(eRegKeys.TakeMaxRightDigitsFromOriginal.ToString(), this.optionalNumber06.ToString());
+            }
+        }
+
+        public bool RemoveLeadingCharIncoming
+        {
+            get
+            {
+                if (this.optionalFlag23.HasValue)
+                {
+                    return this.optionalFlag23.Value;
+                }
+                try
+                {
+                    // Same lookup order as the numeric settings, but the default is true.
+                    string str2 = ServerSettingsController.Instance.ReadSetting(eRegKeys.RemoveLeadingCharIncoming.ToString());
+                    this.valueLoaded = !string.IsNullOrEmpty(str2);
+                    if (!this.valueLoaded)
+                    {
+                        str2 = Instance.ReadRegistryKey(eRegKeys.RemoveLeadingCharIncoming.ToString());
+                    }
+                    if (string.IsNullOrEmpty(str2))
+                    {
+                        this.optionalFlag23 = new bool?(true);
+                    }
+                    else
+                    {
+                        bool result = true;
+                        // bool.TryParse accepts only "True" or "False" in any letter case, with
+                        // surrounding whitespace allowed. Anything else, such as "1", falls back
+                        // to true.
+                        if (bool.TryParse(str2, out result))
+                        {
+                            this.optionalFlag23 = new bool?(result);
+                        }
+                        else
+                        {
+                            this.optionalFlag23 = new bool?(true);
+                        }
+                    }
+                }
+                catch
+                {
+                    this.optionalFlag23 = new bool?(true);
+                }
+                return this.optionalFlag23.Value;
+            }
+            set
+            {
+                this.optionalFlag23 = new bool?(value);
+                // The nullable bool writes "True" or "False", and the getter parses that back.
+                Instance.WriteRegistryCUKey(eRegKeys.RemoveLeadingCharIncoming.ToString(), this.optionalFlag23.ToString());
+            }
+        }
+
+        public bool RemoveLeadingCharOutgoing
+        {
+            get
+            {
+                if (this.optionalFlag24.HasValue)
+                {
+                    return this.optionalFlag24.Value;
+                }
+                try
+                {
+                    // Same lookup order and default of true as RemoveLeadingCharIncoming.
+                    string str2 = ServerSettingsController.Instance.ReadSetting(eRegKeys.RemoveLeadingCharOutgoing.ToString());
+                    this.valueLoaded = !string.IsNullOrEmpty(str2);
+                    if (!this.valueLoaded)
+                    {
+                        str2 = Instance.ReadRegistryKey(eRegKeys.RemoveLeadingCharOutgoing.ToString());
+                    }
+                    if (string.IsNullOrEmpty(str2))
+                    {
+                        this.optionalFlag24 = new bool?(true);
+                    }
+                    else
+                    {
+                        bool result = true;
+                        if (bool.TryParse(str2, out result))
+                        {
+                            this.optionalFlag24 = new bool?(result);
+                        }
+                        else
+                        {
+                            this.optionalFlag24 = new bool?(true);
+                        }
+                    }
+                }
+                catch
+                {
+                    this.optionalFlag24 = new bool?(true);
+                }
+                return this.optionalFlag24.Value;
+            }
+            set
+            {
+                this.optionalFlag24 = new bool?(value);
+                Instance.WriteRegistryCUKey(eRegKeys.RemoveLeadingCharOutgoing.ToString(), this.optionalFlag24.ToString());
+            }
+        }
+
+        /// <summary>
+        /// The monitor list is built once per instance. Monitors attached or removed afterwards do
+        /// not appear until a new instance builds it again.
+        /// </summary>
+        public List<string> Displays
+        {
+            get
+            {
+                if (this.displays != null)
+                {
+                    return this.displays;
+                }
+                this.displays = new List<string>();
+                foreach (Screen screen in Screen.AllScreens)
+                {
+                    string item = string.Empty;
+                    // Only the primary screen's entry gets the suffix from Resources. Entries for
+                    // other screens are the bare DeviceName.
+                    if (!screen.Primary)
+                    {
+                        item = screen.DeviceName;
+                    }
+                    else
+                    {
+                        // Because of the suffix, the primary screen's entry is not equal to its
+                        // bare DeviceName. Callers matching against Screen.DeviceName need to
+                        // allow for that.
+                        item = screen.DeviceName + Resources.DisplayLangCode_1;
+                    }
+                    this.displays.Add(item);
+                }
+                return this.displays;
+            }
+        }
+
+        public string SelectedDisplay
+        {
+            get
+            {
+                // Unlike the matching options, this setting is read only from the registry, never
+                // from the server.
+                if (this.selectedDisplay == null)
+                {
+                    string str = Instance.ReadRegistryKey(eRegKeys.SelectedDisplay.ToString());
+                    if (!string.IsNullOrEmpty(str))
+                    {
+                        this.selectedDisplay = str;
+                    }
+                    else
+                    {
+                        // If there is no stored choice, this takes the first listed entry that
+                        // contains a letter. Screen.DeviceName normally has the form \\.\DISPLAY1,
+                        // so this is usually the first screen. With no screens the result is null,
+                        // and a null result is looked up again on the next get.
+                        this.selectedDisplay = this.Displays.Find(screenName => screenName.Any(c => char.IsLetter(c)));
+                    }
+                }
+                return this.selectedDisplay;
+            }
+            set
+            {
+                // The registry is written only when the value actually changes, so setting the
+                // same name repeatedly causes no writes.
+                if (value != this.selectedDisplay)
+                {
+                    this.selectedDisplay = value;
+                    Instance.WriteRegistryCUKey(eRegKeys.SelectedDisplay.ToString(), this.selectedDisplay.ToString());
+                }
+            }
+        }
+
+        public string UnifiedInterfaceID
+        {
+            get
+            {
+                // An empty string is a valid cached state. Once a missing registry value has been
+                // read as empty, the registry is not read again.
+                if (this.settingText22 != null)
+                {
+                    return this.settingText22;
+                }
+                string str = Instance.ReadRegistryKey(eRegKeys.UnifiedInterfaceID.ToString());
+                // A missing or empty registry value is stored as an empty string, so the getter
+                // never returns null after this read.
+                if (!string.IsNullOrEmpty(str))
+                {
+                    this.settingText22 = str;
+                }
+                else
+                {
+                    this.settingText22 = string.Empty;
+                }
+                return this.settingText22;
+            }
+            set
+            {
+                // Assigning null writes an empty string to the registry but caches null. The next
+                // get therefore reads the registry again.
+                if (value != this.settingText22)
+                {
+                    this.settingText22 = value;
+                    Instance.WriteRegistryCUKey(eRegKeys.UnifiedInterfaceID.ToString(), (this.settingText22 != null) ? this.settingText22.ToString() : string.Empty);
+                }
+            }
+        }
+
+        public delegate void ErrorOccuredDelegate(Exception ex);
+
+        public enum PositionDirection
+        {
+            left,
+            top,
+            right,
+            bottom,
+            none
+        }
+
+        public enum PositionStyle
+        {
+            fromLeftToRight,
+            fromUpToDown,
+            overlapping
+        }
+
+        /// <summary>
+        /// Members are turned into registry and server setting names through ToString. Renaming a
+        /// member changes the key it reads and writes, and orphans values already stored under the
+        /// old name.
+        /// </summary>
+        internal enum eRegKeys
+        {
+            MSSQL_Server_Name,
+            MSSQL_CRM_DB_Name,
+            CRM_Server_Name,
+            language,
+            IC_open,
+            IC_activity,
+            IC_open_new_acc,
+            IC_gen_act,
+            OC_activity,
+            OC_gen_act,
+            debug,
+            window_param,
+            path,
+            Min_Num_Len,
+            CallThreshold,
+            BalloonX,
+            BalloonY,
+            BalloonDelay,
+            exchgnStatus,
+            exchngID,
+            exchngType,
+            autoCloseBalloon,
+            removeLeadingCharacterOnNumber,
+            reactOnLift,
+            unknownCallerEntity,
+            callOutNumber,
+            dorroNoHandler,
+            includeDeactivatedEntities,
+            applicationStatus,
+            numOfLines,
+            openActivityUnrecongized,
+            forceIDF,
+            preventEventDrops,
+            useWindowsCallingParameters,
+            partialSearch,
+            directDialingIdentifier,
+            useSimpleBalloon,
+            limitAllPopupsToThreshold,
+            popupBlockExceptionList,
+            localSettingsPath,
+            CallOut,
+            ActiveProfile,
+            PluginName,
+            PluginLocation,
+            Active,
+            DefaultPlugin,
+            directDialingIdentifierPrefix,
+            removeLeadingChars,
+            blockMissedCallPopup,
+            line_name,
+            OpenEntityOnOutgoingCalls,
+            returnEntitiesWithoutNumbers,
+            openPhoneActivityOnPersonalNumbersOnIncommingCalls,
+            openPhoneActivityOnPersonalNumbersOnOutgoingCalls,
+            showEntityFirst,
+            X_Offset,
+            Y_Offset,
+            Internal_Domains,
+            CloseInactiveBalloon,
+            AutoCloseBalloon,
+            PreventOfferingPopups,
+            PreventDialingPopups,
+            internCall_showBalloon_IN,
+            internCall_showBalloon_OUT,
+            internCall_NumberLookup_IN,
+            internCall_NumberLookup_OUT,
+            internCall_OpenIExplorer_IN,
+            internCall_OpenIExplorer_OUT,
+            DisplayValueFontSize,
+            DisplayCRMValuesFontSize,
+            isLyncChatEnabled,
+            LyncChatDockDelay,
+            UsePredictiveDialing,
+            sipAccountField,
+            sipContactField,
+            sipLeadField,
+            PdlDescriptWidth,
+            PdlExpanderOpen,
+            PopupPositionStyle,
+            LyncControlWidth,
+            LyncControlsExpanderOpen,
+            InternalSearchExactMatches,
+            /// <summary>
+            /// This member is given an explicit value. The members that follow continue counting
+            /// from line_name2, not from this member.
+            /// </summary>
+            InternalSearchExactMatchesOUT = 141,
+            /// <summary>
+            /// Setting this to 82 restarts the count, so the members below take 83 and upward in
+            /// order.
+            /// </summary>
+            line_name2 = 82,
+            AffectLyncAvailability,
+            UseOutlookOnly,
+            UseDFR,
+            CheckPDLTimeInterval,
+            IsChat2010Activated,
+            IsChat2013Activated,
+            IsLync2010Activated,
+            IsLync2013Activated,
+            UseDefaultBrowserOnly,
+            FromCallActivityToCallActivity,
+            UseSecondaryScreen,
+            GenerateAutoCases,
+            UsePowerDialing,
+            connectionCheckInterval,
+            UseUSD,
+            WindowHeight,
+            WindowWidth,
+            IgnoreOutsideAccessNumber,
+            PhoneActionMode,
+            answerBtnEnabled,
+            endcallBtnEnabled,
+            useFromToRegarding,
+            ALVORIALongDistanceCarrierCode,
+            SuppressBalloonByChat,
+            SearchThroughCallIndexTable,
+            RemoveLocalAreaCodeByDialOut,
+            NewDemandeB,
+            OpenRootPageBackgroundVisible,
+            DisablePersonalPhoneBook,
+            DisableAddPhoneNumberToExistingRecord,
+            PluginNameList,
+            RelatedRecordsFetches,
+            ShowUserNotifications,
+            RemoveLeadingByResolving,
+            ShowRelatedActivities,
+            RemoveLocalCountryCodeByDialOut,
+            ReplaceHiddenCallerWith,
+            SetPhoneCallDateTime,
+            UserState_Alt,
+            UserState_Shift,
+            UserState_Control,
+            UserState_Key,
+            SuppressChat,
+            TrunkCode,
+            ExitCode,
+            BasicPreprocessing,
+            SavingTimeInterval,
+            SearchPotentialMatches,
+            TakeMaxRightDigitsFromIncomingNumber,
+            TakeMaxRightDigitsFromOriginal,
+            RemoveLeadingCharIncoming,
+            RemoveLeadingCharOutgoing,
+            SelectedDisplay,
+            SuppressActivityIncoming,
+            SuppressActivityOutgoing,
+            localTAPIExtension,
+            WYSIWYGPreprocessing,
+            ShowResultsEntityOrder,
+            useNADP,
+            UnifiedInterfaceID,
+            AppId,
+            StoreChatAtEnd,
+            InvokeSavePDL,
+            alwaysDialAreaCode,
+            localDialingNumberLength,
+            alwaysDialAreaCodeWithTrunkCode,
+            multipleAreaCodes,
+            IgnoreNextPossibleDatePDL,
+            MyPhoneCallStatus_Open,
+            MyPhoneCallStatus_Closed
+        }
+    }
+}

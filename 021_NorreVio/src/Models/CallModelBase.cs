@@ -1,0 +1,292 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows.Forms;
+using Microsoft.Xrm.Sdk;
+using NorreVio.Controller;
+
+namespace NorreVio.Models
+{
+	public class CallModelBase : INotifyPropertyChanged
+	{
+		public enum ContactAvailabilityEnum
+		{
+			Unknown,
+			Busy,
+			DoNotDisturb,
+			Away,
+			Offline,
+			Available
+		}
+
+		private string _phoneNumber;
+
+		private ContactAvailabilityEnum _presenceState;
+
+		private string _primaryName;
+
+		private Guid _id;
+
+		private List<CrmAttributeValue> _crmValues;
+
+		private string _crmValue = string.Empty;
+
+		private string _displayValue;
+
+		private List<PhoneNumberBase> _phoneNumbers;
+
+		public PropertyChangedEventHandler PropertyChangedHandler;
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		private EntityReference _entityReference;
+
+		public string PhoneNumber
+		{
+			get
+			{
+				return _phoneNumber;
+			}
+			set
+			{
+				if (_phoneNumber != value)
+				{
+					_phoneNumber = value;
+					RaisePropertyChanged("PhoneNumber");
+				}
+			}
+		}
+
+		public ContactAvailabilityEnum PresenceStateInfo
+		{
+			get
+			{
+				return _presenceState;
+			}
+			set
+			{
+				if (_presenceState != value)
+				{
+					_presenceState = value;
+					RaisePropertyChanged("PresenceStateInfo");
+				}
+			}
+		}
+
+		public string PrimaryName
+		{
+			get
+			{
+				return _primaryName;
+			}
+			set
+			{
+				if (_primaryName != value)
+				{
+					_primaryName = value;
+					RaisePropertyChanged("PrimaryName");
+				}
+			}
+		}
+
+		public Guid ID
+		{
+			get
+			{
+				return _id;
+			}
+			set
+			{
+				_id = value;
+			}
+		}
+
+		/// <summary>
+		/// With no stored text, the value is built fresh from _crmValues on every read and nothing
+		/// is cached. With no list at all, a placeholder string is returned.
+		/// </summary>
+		public string CrmValue
+		{
+			get
+			{
+				if (string.IsNullOrEmpty(_crmValue))
+				{
+					if (_crmValues != null)
+					{
+						string text = string.Empty;
+						foreach (CrmAttributeValue crmValue in _crmValues)
+						{
+							string text2 = text;
+							string text3 = crmValue.KeyDisplayName + ": " + crmValue.Value + Environment.NewLine;
+							text = text2 + text3;
+						}
+						// Only the last newline is trimmed, and only when it does not start the
+						// text. "A: 1\nB: 2\n" becomes "A: 1\nB: 2".
+						int num = text.LastIndexOf(Environment.NewLine);
+						if (num > 0)
+						{
+							text = text.Substring(0, num);
+						}
+						return text;
+					}
+					return "CRM Values Empty";
+				}
+				// This getter also overwrites _crmValue without raising PropertyChanged. Repeated
+				// reads keep cutting at the last newline, so "A: 1\nB: 2" becomes "A: 1" on the
+				// second read.
+				int num2 = _crmValue.LastIndexOf(Environment.NewLine);
+				if (num2 > 0)
+				{
+					_crmValue = _crmValue.Substring(0, num2);
+				}
+				return _crmValue;
+			}
+			set
+			{
+				if (_crmValue != value)
+				{
+					_crmValue = value;
+					RaisePropertyChanged("CrmValue");
+				}
+			}
+		}
+
+		public List<CrmAttributeValue> BaseCrmValues
+		{
+			get
+			{
+				return _crmValues;
+			}
+			// Setting a list pushes its text into CrmValue with a trailing newline that the
+			// CrmValue getter trims. Setting null leaves the previous CrmValue as it was.
+			set
+			{
+				_crmValues = value;
+				if (value != null)
+				{
+					string text = string.Empty;
+					foreach (CrmAttributeValue baseCrmValue in BaseCrmValues)
+					{
+						string text2 = text;
+						string text3 = baseCrmValue.KeyDisplayName + ": " + baseCrmValue.Value + Environment.NewLine;
+						text = text2 + text3;
+					}
+					CrmValue = text;
+				}
+			}
+		}
+
+		public string DisplayCRMValueFontSize
+		{
+			get
+			{
+				try
+				{
+					// Any failure reading the controller setting falls back to "11".
+					int displayCRMValuesFontSize = UIController.Instance.DisplayCRMValuesFontSize;
+					string text = displayCRMValuesFontSize.ToString();
+					return text;
+				}
+				catch
+				{
+					return "11";
+				}
+			}
+		}
+
+		public string DisplayValueFontSize
+		{
+			get
+			{
+				try
+				{
+					int displayValueFontSize = UIController.Instance.DisplayValueFontSize;
+					string text = displayValueFontSize.ToString();
+					return text;
+				}
+				catch
+				{
+					return "11";
+				}
+			}
+		}
+
+		public string DisplayValue
+		{
+			get
+			{
+				return _displayValue;
+			}
+			set
+			{
+				if (_displayValue != value)
+				{
+					_displayValue = value;
+					RaisePropertyChanged("DisplayValue");
+				}
+			}
+		}
+
+		public List<PhoneNumberBase> PhoneNumberList
+		{
+			get
+			{
+				// The list is created on first read, so the getter never returns null.
+				if (_phoneNumbers == null)
+				{
+					_phoneNumbers = new List<PhoneNumberBase>();
+				}
+				// Every read shows one modal message box per number, blocking the calling thread
+				// until each is closed.
+				foreach (PhoneNumberBase phoneNumber in _phoneNumbers)
+				{
+					MessageBox.Show(phoneNumber.PhoneNumber.ToString());
+				}
+				return _phoneNumbers;
+			}
+			set
+			{
+				if (_phoneNumbers != value)
+				{
+					_phoneNumbers = value;
+					RaisePropertyChanged("PhoneNumberList");
+				}
+			}
+		}
+
+		/// <summary>
+		/// The relative URI is resolved against the caller's base location. Subclasses override it
+		/// to supply their own icon.
+		/// </summary>
+		public virtual Uri CrmEntityTypeImgUri => new Uri("../Assests/Icons/Addressbook_16.png", UriKind.Relative);
+
+		public virtual void SetDisplayValue()
+		{
+			DisplayValue = PrimaryName;
+		}
+
+		/// <summary>
+		/// Only the PropertyChanged event is raised. The public PropertyChangedHandler field is
+		/// never invoked here.
+		/// </summary>
+		public void RaisePropertyChanged(string name)
+		{
+			if (this.PropertyChanged != null)
+			{
+				this.PropertyChanged(this, new PropertyChangedEventArgs(name));
+			}
+		}
+
+		public EntityReference CF_PhoneNumberLookup
+		{
+			get
+			{
+				return _entityReference;
+			}
+			set
+			{
+				_entityReference = value;
+			}
+		}
+	}
+}
