@@ -34,7 +34,24 @@ namespace ALVORIA.PluginInterfaces.Interfaces
         /// member.
         /// </summary>
         LINECALLSTATE_DISCONNECTED = 0x00004000,
-        LINECALLSTATE_UNKNOWN = 0x00008000
+        LINECALLSTATE_UNKNOWN = 0x00008000,
+
+        // The names the plug-ins and the host use, each with the value of the TAPI state it means.
+#pragma warning disable CA1069 // Enums values should not be duplicated
+        Idle = LINECALLSTATE_IDLE, OnIdle = LINECALLSTATE_IDLE, lcsIdle = LINECALLSTATE_IDLE, Deallocated = LINECALLSTATE_IDLE,
+        Offering = LINECALLSTATE_OFFERING, Offered = LINECALLSTATE_OFFERING, CallStateOffering = LINECALLSTATE_OFFERING,
+        Ringing = LINECALLSTATE_OFFERING, OnRing = LINECALLSTATE_OFFERING, lcsRinging = LINECALLSTATE_OFFERING,
+        Accepted = LINECALLSTATE_ACCEPTED,
+        Dialtone = LINECALLSTATE_DIALTONE, DialTone = LINECALLSTATE_DIALTONE, DIALTONE = LINECALLSTATE_DIALTONE,
+        CallStateDialtone = LINECALLSTATE_DIALTONE, lcsDialtone = LINECALLSTATE_DIALTONE, DialTerm = LINECALLSTATE_DIALTONE,
+        Dialing = LINECALLSTATE_DIALING, CallStateDialing = LINECALLSTATE_DIALING, lcsDialing = LINECALLSTATE_DIALING, Initiating = LINECALLSTATE_DIALING,
+        Busy = LINECALLSTATE_BUSY,
+        Connected = LINECALLSTATE_CONNECTED, OnConnected = LINECALLSTATE_CONNECTED, CallStateConnected = LINECALLSTATE_CONNECTED, lcsConnected = LINECALLSTATE_CONNECTED,
+        Conferenced = LINECALLSTATE_CONFERENCED,
+        Disconnected = LINECALLSTATE_DISCONNECTED, CallStateDisconnected = LINECALLSTATE_DISCONNECTED,
+        OnRelease = LINECALLSTATE_DISCONNECTED, Releasing = LINECALLSTATE_DISCONNECTED,
+        Unknown = LINECALLSTATE_UNKNOWN
+#pragma warning restore CA1069
 #pragma warning restore CA1712 // Do not prefix enum values with type name
     }
 }

@@ -11,6 +11,11 @@ namespace ALVORIA.PluginInterfaces.Interfaces
         DoNotDisturb = 2,
         Away = 3,
         Offline = 4,
-        Unknown = 5
+        Unknown = 5,
+
+        // The names the plug-ins use, with the value of the state they mean.
+        Online = Available, FreeToTalk = Available,
+        Unavailable = Offline,
+        NotSupported = Unknown, UndeterminedClient = Unknown, information_absent = Unknown, indeterminate = Unknown
     }
 }

@@ -21,7 +21,10 @@ namespace ALVORIA.PluginInterfaces
             /// Loops up to CS_LASTITEM include CS_QUEUED, and a switch cannot list both names as
             /// separate cases.
             /// </summary>
-            CS_LASTITEM = 6
+            CS_LASTITEM = 6,
+            // The names the host uses for the same states.
+            Offering = CS_OFFERING,
+            Connected = CS_CONNECTED
         }
     }
 }

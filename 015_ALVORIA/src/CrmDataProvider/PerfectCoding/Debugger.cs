@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+
+namespace ALVORIA.CrmDataProvider.PerfectCoding
+{
+    /// <summary>
+    /// The debug log of the program and its plug-ins. While DebuggingIsActive is set, each debugger
+    /// appends timestamped lines to its own file in DebugFolderLocation; otherwise nothing is written.
+    /// </summary>
+    public static class Debugger
+    {
+        public const string GoodByeMessage = "<< leaving member";
+        public const string ByeMessageWithException = "<< leaving member with exception";
+
+        public static bool DebuggingIsActive { get; set; }
+        public static bool ThrowOnException { get; set; }
+
+        /// <summary>
+        /// The debug folder; a path that names a file puts the logs beside that file.
+        /// </summary>
+        public static string DebugFolderLocation { get; set; } = Path.Combine(Path.GetTempPath(), "NorreVio", "log");
+
+        public static string StaticDebugFileName { get; set; } = "StaticDebug.txt";
+
+        public static IDebugger UserDebugger { get; } = new MemberDebugger(() => "UserDebug.txt", null, null);
+
+        public static IDebugger StaticDebugger { get; } = new MemberDebugger(() => StaticDebugFileName, null, null);
+
+        public static IDebugger PluginDebugger() => new MemberDebugger(() => "PluginDebug.txt", null, null);
+
+        public static IDebugger PluginDebugger(Guid id) => new MemberDebugger(() => "PluginDebug.txt", id.ToString("N").Substring(0, 8), null);
+
+        internal static string LogFile(string fileName)
+        {
+            var folder = Path.HasExtension(DebugFolderLocation) ? Path.GetDirectoryName(DebugFolderLocation) : DebugFolderLocation;
+            return Path.Combine(folder, fileName);
+        }
+
+        private static readonly object writeLock = new object();
+
+        internal static void Write(string fileName, string line)
+        {
+            if (!DebuggingIsActive)
+                return;
+            try
+            {
+                lock (writeLock)
+                {
+                    var file = LogFile(fileName);
+                    Directory.CreateDirectory(Path.GetDirectoryName(file));
+                    File.AppendAllText(file, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + line + Environment.NewLine);
+                }
+            }
+            catch (Exception)
+            {
+                // A log that cannot be written must not stop the program.
+                if (ThrowOnException)
+                    throw;
+            }
+        }
+    }
+
+    /// <summary>
+    /// One debugger, or one member's scope of it: each line carries the scope's member name.
+    /// </summary>
+    public interface IDebugger
+    {
+        string MemberName { get; }
+        Exception LastException { get; set; }
+        IDebugger StartMemberDebugging();
+        IDebugger StartMemberDebugging(string memberName);
+        IDebugger StartMemberDebugging(string memberName, string information);
+        IDebugger StartMemberDebugging(string memberName, string information, bool lazy);
+        IDebugger StartMemberDebugging(MethodBase member, string information);
+        void Parameters(params object[] values);
+        void Information(string message);
+        void Error(string message);
+        void Error(Exception exception);
+        void Error(string message, Exception exception);
+        void InnerError(Exception exception);
+        void StopMemberDebugging();
+        void StopMemberDebugging(string information);
+    }
+
+    internal class MemberDebugger : IDebugger
+    {
+        private readonly Func<string> fileName;
+        private readonly string scope;
+
+        public MemberDebugger(Func<string> fileName, string scope, string memberName)
+        {
+            this.fileName = fileName;
+            this.scope = scope;
+            MemberName = memberName;
+        }
+
+        public string MemberName { get; }
+        public Exception LastException { get; set; }
+
+        private void Write(string kind, string message)
+        {
+            Debugger.Write(fileName(), (scope == null ? "" : "[" + scope + "] ") + kind + " " + (MemberName ?? "-") + ": " + message);
+        }
+
+        public IDebugger StartMemberDebugging() => StartMemberDebugging(new System.Diagnostics.StackFrame(1).GetMethod(), null);
+        public IDebugger StartMemberDebugging(string memberName) => StartMemberDebugging(memberName, null);
+        public IDebugger StartMemberDebugging(string memberName, string information) => StartMemberDebugging(memberName, information, false);
+        public IDebugger StartMemberDebugging(MethodBase member, string information) =>
+            StartMemberDebugging(member == null ? null : member.DeclaringType?.Name + "." + member.Name, information);
+
+        public IDebugger StartMemberDebugging(string memberName, string information, bool lazy)
+        {
+            var member = new MemberDebugger(fileName, scope, memberName);
+            member.Write(">>", information ?? string.Empty);
+            return member;
+        }
+
+        public void Parameters(params object[] values) =>
+            Write("PARAM", string.Join(", ", (values ?? new object[0]).Select(v => v == null ? "null" : v.ToString())));
+
+        public void Information(string message) => Write("INFO", message);
+        public void Error(string message) => Write("ERROR", message);
+        public void Error(Exception exception) => Error(exception?.Message, exception);
+
+        public void Error(string message, Exception exception)
+        {
+            LastException = exception;
+            Write("ERROR", message + (exception == null ? "" : Environment.NewLine + exception));
+        }
+
+        public void InnerError(Exception exception) => Write("INNER", exception?.ToString());
+        public void StopMemberDebugging() => StopMemberDebugging(null);
+        public void StopMemberDebugging(string information) => Write("<<", information ?? string.Empty);
+    }
+
+    /// <summary>
+    /// Names a member for the debug log.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
+    public class MethodNameAttribute : Attribute
+    {
+        public MethodNameAttribute(string name) { Name = name; }
+        public string Name { get; }
+    }
+}
