@@ -63,17 +63,45 @@ namespace ALVORIA.CrmDataProvider.PerfectCoding
     }
 
     /// <summary>
-    /// One debugger, or one member's scope of it: each line carries the scope's member name.
+    /// One debugger, or one member's scope of it: each line carries the scope's member name. Its
+    /// members are declared under the older name BrimeZa.IDebugger, which callers use too.
     /// </summary>
+    public interface IDebugger : BrimeZa.IDebugger
+    {
+    }
+}
+
+namespace ALVORIA.CrmDataProvider.BrimeZa
+{
+    using System.Reflection;
+
+    /// <summary>
+    /// The debug log under its older name: the same switches and debuggers as PerfectCoding.Debugger.
+    /// </summary>
+    public static class Debugger
+    {
+        public static bool DebuggingIsActive { get => PerfectCoding.Debugger.DebuggingIsActive; set => PerfectCoding.Debugger.DebuggingIsActive = value; }
+        public static bool ThrowOnException { get => PerfectCoding.Debugger.ThrowOnException; set => PerfectCoding.Debugger.ThrowOnException = value; }
+        public static PerfectCoding.IDebugger UserDebugger => PerfectCoding.Debugger.UserDebugger;
+        public static PerfectCoding.IDebugger StaticDebugger => PerfectCoding.Debugger.StaticDebugger;
+        public static PerfectCoding.IDebugger PluginDebugger() => PerfectCoding.Debugger.PluginDebugger();
+        public static PerfectCoding.IDebugger PluginDebugger(System.Guid id) => PerfectCoding.Debugger.PluginDebugger(id);
+    }
+
+    public class MethodNameAttribute : PerfectCoding.MethodNameAttribute
+    {
+        public MethodNameAttribute(string name) : base(name) { }
+    }
+
     public interface IDebugger
     {
         string MemberName { get; }
         Exception LastException { get; set; }
-        IDebugger StartMemberDebugging();
-        IDebugger StartMemberDebugging(string memberName);
-        IDebugger StartMemberDebugging(string memberName, string information);
-        IDebugger StartMemberDebugging(string memberName, string information, bool lazy);
-        IDebugger StartMemberDebugging(MethodBase member, string information);
+        PerfectCoding.IDebugger StartMemberDebugging();
+        PerfectCoding.IDebugger StartMemberDebugging(string memberName);
+        PerfectCoding.IDebugger StartMemberDebugging(string memberName, string information);
+        PerfectCoding.IDebugger StartMemberDebugging(string memberName, string information, bool lazy);
+        PerfectCoding.IDebugger StartMemberDebugging(MethodBase member, string information);
         void Parameters(params object[] values);
         void Information(string message);
         void Error(string message);
@@ -83,7 +111,10 @@ namespace ALVORIA.CrmDataProvider.PerfectCoding
         void StopMemberDebugging();
         void StopMemberDebugging(string information);
     }
+}
 
+namespace ALVORIA.CrmDataProvider.PerfectCoding
+{
     internal class MemberDebugger : IDebugger
     {
         private readonly Func<string> fileName;
@@ -138,7 +169,7 @@ namespace ALVORIA.CrmDataProvider.PerfectCoding
     /// <summary>
     /// Names a member for the debug log.
     /// </summary>
-    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true, Inherited = true)]
     public class MethodNameAttribute : Attribute
     {
         public MethodNameAttribute(string name) { Name = name; }
