@@ -2,7 +2,7 @@ using SIPPortTool2.Design;
 using SIPPortTool2.Model;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace SIPPortTool2.ViewModel
 {
