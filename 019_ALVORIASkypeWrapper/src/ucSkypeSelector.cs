@@ -40,12 +40,12 @@ namespace ALVORIA.SkypeWrapper
         }
 
         /// <summary>
-        /// Format is location;type;disabled;default, with the enable box inverted to match the
-        /// stored Disabled flag, e.g. "a.dll;T;False;True" for enabled and default.
+        /// Format is location|type|disabled|default, with the enable box inverted to match the
+        /// stored Disabled flag, e.g. "a.dll|T|False|True" for enabled and default.
         /// </summary>
         public string GetConfigString()
         {
-            return string.Concat(new string[] { this.dllLocation, ";", this.typeName, ";", (!this.chkSkypeEnabled.Checked).ToString(), ";", this.chkDefault.Checked.ToString() });
+            return string.Concat(new string[] { this.dllLocation, "|", this.typeName, "|", (!this.chkSkypeEnabled.Checked).ToString(), "|", this.chkDefault.Checked.ToString() });
         }
 
         public bool IsEnabled

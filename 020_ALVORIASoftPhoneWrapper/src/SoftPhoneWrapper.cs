@@ -44,6 +44,19 @@ namespace ALVORIA.SoftPhoneWrapper
 
         #endregion Local Objects
 
+        /// <summary>
+        /// The texts and registry value names of the plug-in.
+        /// </summary>
+        internal static readonly System.Resources.ResourceManager ResManager =
+            new System.Resources.ResourceManager("ALVORIA.SoftPhoneWrapper.SoftPhone", Assembly.GetExecutingAssembly());
+
+        /// <summary>
+        /// The dialer server: the phone host and port of the settings; without a host, the address
+        /// the server was installed at.
+        /// </summary>
+        private string ServerUrl => string.IsNullOrEmpty(GetState().GetPhoneHost()) ? "http://192.168.2.237"
+            : "http://" + GetState().GetPhoneHost() + (string.IsNullOrEmpty(GetState().GetPhonePort()) ? "" : ":" + GetState().GetPhonePort());
+
         internal SoftPhoneSettings GetState()
         {
             if (_state == null)
@@ -381,6 +394,7 @@ namespace ALVORIA.SoftPhoneWrapper
             DigitalLine = CallController.GetLocalSettingValue("DigitalLine");
 
             Prompt      = CallController.GetLocalSettingValue("USB Prompt");
+            GetState().Load();
 
             return true;
         }
@@ -875,7 +889,7 @@ namespace ALVORIA.SoftPhoneWrapper
         public string Call_POST(string number)
         {
             //1. Httpclient1
-            String url = @"http://192.168.2.237/restful/api3?CallBackResp=1";
+            String url = ServerUrl + @"/restful/api3?CallBackResp=1";
 
             //Client
             WebClient client = new WebClient();
@@ -913,7 +927,7 @@ namespace ALVORIA.SoftPhoneWrapper
             {
                 //1. Httpclient1
 
-                string url = @"http://192.168.2.237/restful/api3?userName=" + EncodeQueryValue(Username) +
+                string url = ServerUrl + @"/restful/api3?userName=" + EncodeQueryValue(Username) +
                                                                      "&passwd=" + EncodeQueryValue(Password) +
                                                                      "&extension=" + EncodeQueryValue(Extension) +
                                                                      "&callTargetID=" + EncodeQueryValue(number) +
@@ -972,7 +986,7 @@ namespace ALVORIA.SoftPhoneWrapper
         {           
             try
             {
-                string url = @"http://192.168.2.237/restful/GetStatus?chgsessionid=" + sessionID;
+                string url = ServerUrl + @"/restful/GetStatus?chgsessionid=" + sessionID;
                 CallController.DebugMessage("[Push:Dial] În Status_GET() ==> GET" + url);
                
                 HttpWebRequestProperty = (System.Net.HttpWebRequest)System.Net.HttpWebRequest.Create(url);
@@ -1007,7 +1021,7 @@ namespace ALVORIA.SoftPhoneWrapper
         /// </summary>
         public string List_GET()
         {
-            string url = @"http://192.168.2.237/restful/api7?OP=USER_LOGIN&userName=" + EncodeQueryValue(Username) +
+            string url = ServerUrl + @"/restful/api7?OP=USER_LOGIN&userName=" + EncodeQueryValue(Username) +
                                                                            "&extension=" + EncodeQueryValue(Extension) +
                                                                            "&passwd=" + EncodeQueryValue(Password);
 
@@ -1090,7 +1104,7 @@ namespace ALVORIA.SoftPhoneWrapper
             try
             {
                 //http://192.168.2.237/restful/hangup?hupsessionid=139618510214a1c0001
-                string url = @"http://192.168.2.237/restful/hangup?hupsessionid=" + sessionID;
+                string url = ServerUrl + @"/restful/hangup?hupsessionid=" + sessionID;
 
                 CallController.DebugMessage("[Push:EndCall] În EndCall() ==> GET" + url);
 
