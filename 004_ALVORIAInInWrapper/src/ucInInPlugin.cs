@@ -7,7 +7,7 @@ using System.Drawing;
 using ALVORIA.PluginInterfaces.Interfaces;
 using ALVORIA.InInWrapper.SetupControl.Controller;
 
-namespace ALVORIA.InInWrapper
+namespace ALVORIA.InInWrapper.SetupControl
 {
     public class ucInInPlugin : UserControl, IPluginConfiguration
     {
@@ -250,14 +250,14 @@ namespace ALVORIA.InInWrapper
             _LinePlugin.IsDefaultInterface = _DefaultLineCheckbox.Checked;
 
             // Save all the control settings to the Registry
-            RegistryController.Instance.setKeyValue(RegistryController.iSingleSignOn, this._SingleSignOn_CheckBox.Checked.ToString().ToLower());
-            RegistryController.Instance.setKeyValue(RegistryController.iUsername, this._UserTextBox.Text);
-            RegistryController.Instance.setKeyValue(RegistryController.iPassword, this._PasswordTextBox.Text);
+            RegistryController.Instance.WriteCurrentUserValue(RegistryController.RegistrySetting.IntegratedSecurity.ToString(), this._SingleSignOn_CheckBox.Checked.ToString().ToLower());
+            RegistryController.Instance.WriteCurrentUserValue(RegistryController.RegistrySetting.UserName.ToString(), this._UserTextBox.Text);
+            RegistryController.Instance.WriteCurrentUserValue(RegistryController.RegistrySetting.Password.ToString(), this._PasswordTextBox.Text);
             if (_StationTypeComboBox.SelectedItem != null)
-                RegistryController.Instance.setKeyValue(RegistryController.iStation, this._StationTypeComboBox.SelectedItem.ToString());
-            RegistryController.Instance.setKeyValue(RegistryController.iStationName, this._StationTextBox.Text);
-            RegistryController.Instance.setKeyValue(RegistryController.iNumber, this._NumberTextBox.Text);
-            RegistryController.Instance.setKeyValue(RegistryController.iServer, this._CICServerTextBox.Text);
+                RegistryController.Instance.WriteCurrentUserValue(RegistryController.RegistrySetting.StationType.ToString(), this._StationTypeComboBox.SelectedItem.ToString());
+            RegistryController.Instance.WriteCurrentUserValue(RegistryController.RegistrySetting.StationName.ToString(), this._StationTextBox.Text);
+            RegistryController.Instance.WriteCurrentUserValue(RegistryController.RegistrySetting.Number.ToString(), this._NumberTextBox.Text);
+            RegistryController.Instance.WriteCurrentUserValue(RegistryController.RegistrySetting.Server.ToString(), this._CICServerTextBox.Text);
 			
             if (_PluginUpdatedEvent != null)    // tell the plugin to reconnect to the new config
                 _PluginUpdatedEvent(_LinePlugin);

@@ -8,6 +8,7 @@ using System.Linq;
 using Microsoft.Lync.Model;
 using System.Reflection;
 using ALVORIA.PluginInterfaces.Interfaces;
+using eCallDirection = ALVORIA.LyncWrapper2013.LyncConversation.enumCallDirection;
 using ALVORIA.CrmDataProvider.PerfectCoding;
 namespace ALVORIA.LyncWrapper2013
 {

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 using ALVORIA.PluginInterfaces.Interfaces;
+using eCallDirection = ALVORIA.LyncWrapper2013.LyncConversation.enumCallDirection;
 using ALVORIA.CrmDataProvider.BrimeZa;
 using System.Text.RegularExpressions;
 using Microsoft.Lync.Model.Conversation;
@@ -42,6 +43,10 @@ namespace ALVORIA.LyncWrapper2013
         /// MakeCallInternal and blindXferCall refuse to dial a target equal to this marker.
         /// </summary>
         private static string OMIT = "~LyncOmit~";
+        /// <summary>
+        /// Joins the addresses of a conversation's remote participants.
+        /// </summary>
+        public const string ConstParticipantSeperator = ";";
         /// <summary>
         /// Signature of the pending outgoing call that MakeCall stores in smack when the client is
         /// not signed in yet.
@@ -862,7 +867,7 @@ namespace ALVORIA.LyncWrapper2013
                                     {
                                         debugger.Error("Lync cannot be initialized:" + se.Message, se);
                                     }
-                                    if (RaceConditions.IsRaceCondition(se))
+                                    if (ExceptionClassifier.IsExpectedException(se))
                                     {
                                         //ignore race condition
                                     }
@@ -894,7 +899,7 @@ namespace ALVORIA.LyncWrapper2013
                                     {
                                         debugger.Error("Lync cannot be initialized:" + se.Message, se);
                                     }
-                                    if (RaceConditions.IsRaceCondition(se))
+                                    if (ExceptionClassifier.IsExpectedException(se))
                                     {
                                         //ignore race condition
                                     }
@@ -1167,7 +1172,7 @@ namespace ALVORIA.LyncWrapper2013
                 }
                 catch (SystemException se)
                 {
-                    if (RaceConditions.IsRaceCondition(se))
+                    if (ExceptionClassifier.IsExpectedException(se))
                     {
                         if (OnUserNotify != null)
                         {
@@ -1666,7 +1671,7 @@ namespace ALVORIA.LyncWrapper2013
                         {
                             debugger.Error("getContactByUri failed for targetIdentifier " + targetIdentifier, se);
                         }
-                        if (RaceConditions.IsRaceCondition(se))
+                        if (ExceptionClassifier.IsExpectedException(se))
                         {
                             //ignore race condition
                         }
@@ -1712,7 +1717,7 @@ namespace ALVORIA.LyncWrapper2013
                         }
                         catch (SystemException se)
                         {
-                            if (RaceConditions.IsRaceCondition(se))
+                            if (ExceptionClassifier.IsExpectedException(se))
                             {
                                 //ignore race condition
                             }
@@ -1753,7 +1758,7 @@ namespace ALVORIA.LyncWrapper2013
                                     debugger.Information("Conversation .addParticipant");
                                 }
 
-                                AsyncCallback callback = new AsyncCallback(new EndCallForwarder(activeLyncConversation.avModality.EndConnect).callback);
+                                AsyncCallback callback = new AsyncCallback(new AsyncCallbackInvoker(activeLyncConversation.avModality.EndConnect).InvokeCallback);
                                 // If Connect cannot be invoked, the call is abandoned before
                                 // BeginConnect.
                                 if (activeLyncConversation.avModality.CanInvoke(ModalityAction.Connect) == false)
@@ -1854,7 +1859,7 @@ namespace ALVORIA.LyncWrapper2013
                             }
                             catch (SystemException se)
                             {
-                                if(RaceConditions.IsRaceCondition(se))
+                                if(ExceptionClassifier.IsExpectedException(se))
                                 {
                                     //ignore race condition
                                 }
@@ -1951,7 +1956,7 @@ namespace ALVORIA.LyncWrapper2013
             }
             catch(SystemException se)
             {
-                if(RaceConditions.IsRaceCondition(se))
+                if(ExceptionClassifier.IsExpectedException(se))
                 {
                     //ignore race condition
                 }
@@ -1984,7 +1989,7 @@ namespace ALVORIA.LyncWrapper2013
                 }
                 catch (SystemException se)
                 {
-                    if (RaceConditions.IsRaceCondition(se))
+                    if (ExceptionClassifier.IsExpectedException(se))
                     {
                         //ignore race condition
                     }
@@ -2005,7 +2010,7 @@ namespace ALVORIA.LyncWrapper2013
                         Participant part = conv.AddParticipant(contact);
                         activeLyncConversation.IsActiveConversation = true;
                         activeLyncConversation.RegisterConversationEvents(activeLyncConversation.MyConversation);
-                        AsyncCallback callback = new AsyncCallback(new EndCallForwarder(activeLyncConversation.avModality.EndConnect).callback);
+                        AsyncCallback callback = new AsyncCallback(new AsyncCallbackInvoker(activeLyncConversation.avModality.EndConnect).InvokeCallback);
                         if (activeLyncConversation.avModality.CanInvoke(ModalityAction.Connect) == false)
                         {
                             OnUserNotify(this, "Cannot initialize in right state LYNC-Call", true);
@@ -2075,7 +2080,7 @@ namespace ALVORIA.LyncWrapper2013
                     }
                     catch (SystemException se)
                     {
-                        if (RaceConditions.IsRaceCondition(se))
+                        if (ExceptionClassifier.IsExpectedException(se))
                         {
                             //ignore race condition
                         }
@@ -2091,7 +2096,7 @@ namespace ALVORIA.LyncWrapper2013
 
         public IPluginConfiguration GetConfigControl()
         {
-            IPluginConfiguration configControl = new ucLync2013Plugin(this);
+            IPluginConfiguration configControl = new LyncWrapper.ucLyncPlugin(this);
             configControl.OnTranslationRequest += configControl_OnTranslationRequest;
             return configControl;
         }
@@ -2408,7 +2413,7 @@ namespace ALVORIA.LyncWrapper2013
                 {
                     if (activeLyncConversation.MyConversation.Modalities[ModalityTypes.AudioVideo].State != ModalityState.Connected)
                     {
-                        AsyncCallback callbackToConnect = new AsyncCallback(new EndCallForwarder(this.activeLyncConversation.avModality.EndConnect).callback);
+                        AsyncCallback callbackToConnect = new AsyncCallback(new AsyncCallbackInvoker(this.activeLyncConversation.avModality.EndConnect).InvokeCallback);
                         this.activeLyncConversation.avModality.BeginConnect(callbackToConnect, null);
                     }
                     retAnswerCall = true;
@@ -2428,7 +2433,7 @@ namespace ALVORIA.LyncWrapper2013
             }
             catch (SystemException se)
             {
-                if (!RaceConditions.IsRaceCondition(se))
+                if (!ExceptionClassifier.IsExpectedException(se))
                 {
                     throw;
                 }
@@ -2459,7 +2464,7 @@ namespace ALVORIA.LyncWrapper2013
                     if(activeLyncConversation.relatedLMyLyncConv.AvailableModalityActions.Contains(ModalityAction.Reject))
                     {
                         
-                        new EndCallForwarder(this.activeLyncConversation.avModality.EndDisconnect);
+                        new AsyncCallbackInvoker(this.activeLyncConversation.avModality.EndDisconnect);
                         this.activeLyncConversation.avModality.Reject(ModalityDisconnectReason.Decline);
                         if (OnCallStateEvent != null)
                         {
@@ -2476,7 +2481,7 @@ namespace ALVORIA.LyncWrapper2013
                     }
                     else if (activeLyncConversation.relatedLMyLyncConv.AvailableModalityActions.Contains(ModalityAction.Disconnect))
                     {
-                        AsyncCallback callbackToEndCall = new AsyncCallback(new EndCallForwarder(this.activeLyncConversation.avModality.EndDisconnect).callback);
+                        AsyncCallback callbackToEndCall = new AsyncCallback(new AsyncCallbackInvoker(this.activeLyncConversation.avModality.EndDisconnect).InvokeCallback);
                         try
                         {
                             this.activeLyncConversation.avModality.BeginDisconnect(ModalityDisconnectReason.Decline, callbackToEndCall, null);
@@ -2502,7 +2507,7 @@ namespace ALVORIA.LyncWrapper2013
                     {
                         try
                         {
-                            AsyncCallback callbackToBeginEndCall = new AsyncCallback(new EndCallForwarder(this.activeLyncConversation.avModality.EndConnect).callback);
+                            AsyncCallback callbackToBeginEndCall = new AsyncCallback(new AsyncCallbackInvoker(this.activeLyncConversation.avModality.EndConnect).InvokeCallback);
                             this.activeLyncConversation.avModality.BeginConnect(callbackToBeginEndCall, null);
                             // Recursive: after BeginConnect, the second pass should find
                             // Disconnect or Reject available.
@@ -2559,7 +2564,7 @@ namespace ALVORIA.LyncWrapper2013
             }
             catch(SystemException se)
             {
-                if(RaceConditions.IsRaceCondition(se))
+                if(ExceptionClassifier.IsExpectedException(se))
                 {
 
                 }
@@ -2700,7 +2705,7 @@ namespace ALVORIA.LyncWrapper2013
             }
             catch(SystemException se)
             {
-                if(RaceConditions.IsRaceCondition(se))
+                if(ExceptionClassifier.IsExpectedException(se))
                 {
 
                 }
@@ -3219,7 +3224,7 @@ namespace ALVORIA.LyncWrapper2013
                     sender_id = sender_id.Replace("tel:", string.Empty);
                     string chatText = e.Text.Trim();
                     MyLyncConv myLyncConv = _myLyncConvList.Where(mlp => mlp.BoundConversation == conv).FirstOrDefault();
-                    myLyncConv.signalNewMessage(sender_id, chatText);
+                    myLyncConv.addMessageToParticipant(sender_id, chatText);
                     if(PersonSentMessageEvent != null)
                     {
                         PersonSentMessageEvent(conv, sender_id, chatText);

@@ -14,7 +14,6 @@ using System.Net.NetworkInformation;
 using Microsoft.Office.Interop.UccApi;
 
 using ALVORIA.OCSWrapper;
-using DebugUtils;
 
 namespace ALVORIA.OCSWrapper
 {

@@ -4,9 +4,7 @@ using System.Linq;
 using Microsoft.Office.Interop.UccApi;
 using System.Text.RegularExpressions;
 using ALVORIA.CrmDataProvider.PerfectCoding;
-using ALVORIA.PluginInterfaces.Enums;
 using ALVORIA.PluginInterfaces.Interfaces;
-using ALVORIA.PluginInterfaces.Entities;
 using Microsoft.VisualBasic;
 using System.Windows.Forms;
 using System.Timers;
@@ -39,7 +37,7 @@ namespace ALVORIA.OCSWrapper
                 {
                     // The try code section (begin).
 
-                    if (!GetPresence().IsEnabled)
+                    if (!GetPresence().IsEnabled())
                     {
                         // Without a session manager nothing can log in, so the method reports an
                         // error and stops before the timer is touched.
@@ -91,7 +89,7 @@ namespace ALVORIA.OCSWrapper
                             }
                             // The profile name is passed through Decrypt with an empty second
                             // argument before it reaches the login session.
-                            GetSessions().CreateLoginSession(GetPresence().UserName, GetCallController().Decrypt(GetPresence().ProfileName, string.Empty), GetPresence().Department, GetPresence().GroupNames, GetPresence().ServerName, GetPresence().PhoneNumber);
+                            GetSessions().CreateLoginSession(GetPresence().UserName(), GetCallController().Decrypt(GetPresence().ProfileName(), string.Empty), GetPresence().Department(), GetPresence().GroupNames(), GetPresence().ServerName(), GetPresence().PhoneNumber());
                             GetPresence().WriteLog("Logging in.", null);
                             if ((Debugger.DebuggingIsActive) && (debugger != null))
                             {
@@ -165,20 +163,20 @@ namespace ALVORIA.OCSWrapper
                             // MediaDevices setzen
                             GetPresence().WriteLog("OCS: Set input media device", null);
                             if (Debugger.DebuggingIsActive) { if (debugger != null) { debugger.Information("setting input media device"); } }
-                            if (GetPresence().SecondaryDevice != null)
+                            if (GetPresence().SecondaryDevice() != null)
                             {
                                 // The input direction is set from SecondaryDevice. A null device
                                 // leaves the current selection unchanged.
-                                GetSessions().GetMediaDeviceManager().SetSelectedDevice((UCC_AUDIO_VIDEO_DEVICE_CATEGORY)1, (UCC_MEDIA_TYPES)1, (UCC_MEDIA_DIRECTIONS)1, GetPresence().SecondaryDevice);
+                                GetSessions().GetMediaDeviceManager().SetSelectedDevice((UCC_AUDIO_VIDEO_DEVICE_CATEGORY)1, (UCC_MEDIA_TYPES)1, (UCC_MEDIA_DIRECTIONS)1, GetPresence().SecondaryDevice());
                             }
 
                             GetPresence().WriteLog("OCS: Set output media device", null);
                             if (Debugger.DebuggingIsActive) { if (debugger != null) { debugger.Information("setting output media device"); } }
-                            if (GetPresence().PrimaryDevice != null)
+                            if (GetPresence().PrimaryDevice() != null)
                             {
                                 // The output direction is set from PrimaryDevice. A null device
                                 // leaves the current selection unchanged.
-                                GetSessions().GetMediaDeviceManager().SetSelectedDevice((UCC_AUDIO_VIDEO_DEVICE_CATEGORY)1, (UCC_MEDIA_TYPES)1, (UCC_MEDIA_DIRECTIONS)2, GetPresence().PrimaryDevice);
+                                GetSessions().GetMediaDeviceManager().SetSelectedDevice((UCC_AUDIO_VIDEO_DEVICE_CATEGORY)1, (UCC_MEDIA_TYPES)1, (UCC_MEDIA_DIRECTIONS)2, GetPresence().PrimaryDevice());
                             }
 
                             // The refresh timer starts only after a successful login path. It
@@ -352,7 +350,7 @@ namespace ALVORIA.OCSWrapper
 
                     // When presence is disabled, a new refresh timer object replaces the field. It
                     // is configured with the 24-hour interval but not started here.
-                    if (!GetPresence().IsEnabled)
+                    if (!GetPresence().IsEnabled())
                     {
                         this.refreshTimer = new System.Windows.Forms.Timer();
                         this.refreshTimer.Tick += new EventHandler(OnStartupRequested);
@@ -378,11 +376,11 @@ namespace ALVORIA.OCSWrapper
                     if (c.Length <= GetCallController().GetMinimumNumberLength())
                     {
 
-                        if (!GetPresence().AutoLogin)
+                        if (!GetPresence().AutoLogin())
                         {
                             if ((Debugger.DebuggingIsActive) && (debugger != null)) debugger.Information("Telefonanlage wird mitgewaehlt.");
-                            if ((Debugger.DebuggingIsActive) && (debugger != null)) debugger.Information("MakeCall: " + GetPresence().ServerPort);
-                            result = GetSessions().StartCall(GetPresence().ServerPort + c, true);
+                            if ((Debugger.DebuggingIsActive) && (debugger != null)) debugger.Information("MakeCall: " + GetPresence().ServerPort());
+                            result = GetSessions().StartCall(GetPresence().ServerPort() + c, true);
                         }
                         else
                         {
@@ -414,15 +412,15 @@ namespace ALVORIA.OCSWrapper
                             try
                             {
                                 // Kontaktnamen auslesen
-                                st = this.callLayer.GetCallSessions()[result].LocalUserAtHost;
+                                st = this.callLayer.GetCallSessions()[result].LocalUserAtHost();
 
                                 // telefonnummer von den angerufenen kontakt auslesen
-                                zt = ((IUccUri)this.callLayer.GetCallSessions()[result].RemoteParticipant.Uri).UserAtHost;
+                                zt = ((IUccUri)this.callLayer.GetCallSessions()[result].RemoteParticipant().Uri).UserAtHost;
 
                                 // The consultative transfer handler is attached as soon as the
                                 // session exists, so FindOCSCallKey can map the transfer back to
                                 // this call.
-                                this.callLayer.GetCallSessions()[result].AddConsultativeTransferHandler(new OcsCallSession.ConsultativeTransferHandler(FindOCSCallKey));
+                                this.callLayer.GetCallSessions()[result].AddConsultativeTransferHandler(new OcsCallSession.ConsultativeTransferHandler(key => FindOCSCallKey(this.callLayer.GetCallSessions()[key].RemoteParticipant())));
 
                             }
                             catch
@@ -445,16 +443,16 @@ namespace ALVORIA.OCSWrapper
                         }
 
                         // Anrufer und angerufener gleicher Server, dann setzte "externen" Anteil entfernen
-                        if (zt.StartsWith(GetPresence().ServerPort) && st.StartsWith(GetPresence().ServerPort))
+                        if (zt.StartsWith(GetPresence().ServerPort()) && st.StartsWith(GetPresence().ServerPort()))
                         {
                             if (Debugger.DebuggingIsActive)
                             {
                                 if (debugger != null) debugger.Information("Entferne App-Server-Nr (aa-Nr / dac-Nr)");
                             }
 
-                            zt = c.Replace(GetPresence().ServerPort, string.Empty);
-                            st = st.Replace(GetPresence().ServerPort, string.Empty);
-                            GetSessions().GetCallSessions()[result].Domain = CallDomain.Internal;
+                            zt = c.Replace(GetPresence().ServerPort(), string.Empty);
+                            st = st.Replace(GetPresence().ServerPort(), string.Empty);
+                            GetSessions().GetCallSessions()[result].Domain(CallDomain.Internal);
                         }
 
                         if ((Debugger.DebuggingIsActive) && (debugger != null)) debugger.Information("callid: " + this.callId);
@@ -597,7 +595,7 @@ namespace ALVORIA.OCSWrapper
                     // System.Timers.Timer raises Elapsed on a thread-pool thread, not on the UI
                     // thread.
                     this.callTimeoutTimer = new System.Timers.Timer(120000.0);
-                    this.callTimeoutTimer.Elapsed += new ElapsedEventHandler(this.MakeThirdPartyCallOnTimerElapsed);
+                    this.callTimeoutTimer.Elapsed += new ElapsedEventHandler(this.OnCallTimeout);
                     this.callTimeoutTimer.AutoReset = false;
                     this.callTimeoutTimer.Enabled = true;
                 }

@@ -18,7 +18,7 @@ namespace ALVORIA.OCSWrapper
         private const UCC_SESSION_ENTITY_STATE ConnectedSessionState = (UCC_SESSION_ENTITY_STATE) 3;
 
         [MethodName("makeCall")]
-        private bool MakeCall( string number )
+        private bool PlaceCall( string number )
         {
             int sessionId = 0;
             bool result = false;
@@ -55,7 +55,7 @@ namespace ALVORIA.OCSWrapper
                     // When presence is not active, a timer is built that would call
                     // OnStartupRequested once a day (24 h = 86,400,000 ms, which fits in an
                     // Int32). The shown code never starts it.
-                    if( !GetPresence().IsActive() )
+                    if( !GetPresence().IsEnabled() )
                     {
                         this.refreshTimer = new System.Windows.Forms.Timer();
                         this.refreshTimer.Tick += new System.EventHandler( this.OnStartupRequested );
@@ -87,14 +87,14 @@ namespace ALVORIA.OCSWrapper
                     if( number.Length <= GetCallController().GetMinimumNumberLength() )
                     {
                         // C2C: <= MinimumNumberLength digits is internal number on OCS (if country code not empty)
-                        if( !GetPresence().IsCountryCodeEmpty() )
+                        if( !string.IsNullOrEmpty( GetPresence().ServerPort() ) )
                         {
                             if( Debugger.DebuggingIsActive && debugger != null )
                             {
                                 debugger.Information( "Strange, also country info in dial: " );
-                                debugger.Information( "and number: " + GetPresence().GetCountryCode() );
+                                debugger.Information( "and number: " + GetPresence().ServerPort() );
                             }
-                            sessionId = GetSessions().StartCall( GetPresence().GetCountryCode() + number, true );
+                            sessionId = GetSessions().StartCall( GetPresence().ServerPort() + number, true );
                         }
                         else
                         {
@@ -164,14 +164,14 @@ namespace ALVORIA.OCSWrapper
                         // number, not from the URI. Replace removes every occurrence of the code,
                         // not only the prefix. With an empty country code StartsWith is always
                         // true, and the indexer below then requires the session to exist.
-                        if( remoteAddress.StartsWith( GetPresence().GetCountryCode() ) && localAddress.StartsWith( GetPresence().GetCountryCode() ) )
+                        if( remoteAddress.StartsWith( GetPresence().ServerPort() ) && localAddress.StartsWith( GetPresence().ServerPort() ) )
                         {
                             if( Debugger.DebuggingIsActive && debugger != null )
                             {
                                 debugger.Information( "Removing prefix..." );
                             }
-                            remoteAddress = number.Replace( GetPresence().GetCountryCode(), string.Empty );
-                            localAddress = localAddress.Replace( GetPresence().GetCountryCode(), string.Empty );
+                            remoteAddress = number.Replace( GetPresence().ServerPort(), string.Empty );
+                            localAddress = localAddress.Replace( GetPresence().ServerPort(), string.Empty );
                             GetSessions().GetCallSessions()[ sessionId ].Domain( CallDomain.Internal );
                         }
                         if( Debugger.DebuggingIsActive && debugger != null )
@@ -287,7 +287,7 @@ namespace ALVORIA.OCSWrapper
             if( callTimeoutHandler != null && this.notifyHandler != null )
             {
                 notifyHandler( this, "DoStopPipemode", false );
-                callTimeoutHandler -= new CallTimeoutHandler( OnCallTimeout );
+                callTimeoutHandler -= new CallTimeoutHandler( PlaceCall );
                 callTimeoutHandler = null;
                 pendingNumber = null;
             }
@@ -483,14 +483,14 @@ namespace ALVORIA.OCSWrapper
                             }
 
                             //Remove default country code prefix, by adjusting to and from addresses
-                            if( _localAddress.StartsWith( GetPresence().GetCountryCode() ) )
+                            if( _localAddress.StartsWith( GetPresence().ServerPort() ) )
                             {
                                 if( Debugger.DebuggingIsActive && _processDebug != null )
                                 {
                                     _processDebug.Information( "Removing prefix..." );
                                 }
-                                _localAddress = _localAddress.Replace( GetPresence().GetCountryCode(), string.Empty );
-                                remoteUrl = remoteUrl.Replace( GetPresence().GetCountryCode(), string.Empty );
+                                _localAddress = _localAddress.Replace( GetPresence().ServerPort(), string.Empty );
+                                remoteUrl = remoteUrl.Replace( GetPresence().ServerPort(), string.Empty );
                                 __currentCall.Domain( CallDomain.Internal );
                             }
 

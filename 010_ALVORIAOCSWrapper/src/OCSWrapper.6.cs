@@ -10,7 +10,6 @@ using ALVORIA.PluginInterfaces.Interfaces;
 using ALVORIA.CrmDataProvider.DPController;
 
 using ALVORIA.CrmDataProvider.PerfectCoding;
-using ALVORIA.CrmDataProvider.ThirdParty.PhoneSupport;
 
 using Microsoft.Win32;
 
@@ -124,11 +123,11 @@ namespace ALVORIA.OCSWrapper
 
                         // The dictionary key and the session's own CallId are expected to agree. A
                         // mismatch returns false before anything is terminated or removed.
-                        if (callSession.CallId != call_key)
+                        if (callSession.CallId() != call_key)
                         {
                             if (Debugger.DebuggingIsActive == true && ciDebug != null)
                             {
-                                ciDebug.Information("**** Attempting Drop Call on a non existing key: " + callSession.CallId + " ****");
+                                ciDebug.Information("**** Attempting Drop Call on a non existing key: " + callSession.CallId() + " ****");
                             }
 
                             return false;
@@ -145,7 +144,7 @@ namespace ALVORIA.OCSWrapper
                                 ciDebug.Information("Call Has been determined to be on Hold!!!!");
                             }                        
 
-                            callSession.Session.Terminate(DropCallReason, null);
+                            callSession.Session().Terminate(DropCallReason, null);
 
                             if (Debugger.DebuggingIsActive == true && ciDebug != null)
                             {
@@ -161,7 +160,7 @@ namespace ALVORIA.OCSWrapper
                                 ciDebug.Information("for key = " + call_key + ", THIS IS FALSE THIS IS AN ERROR: REMOVING AN INVALID KEY....");
                                 foreach (KeyValuePair<int, OcsCallSession> kvp in GetSessions().GetCallSessions())
                                 {
-                                    ciDebug.Information("[ INSPECTING: " + kvp.Key + "][ " + (kvp.Value != null ? kvp.Value.CallId.ToString() : string.Empty) + "]");
+                                    ciDebug.Information("[ INSPECTING: " + kvp.Key + "][ " + (kvp.Value != null ? kvp.Value.CallId().ToString() : string.Empty) + "]");
                                 }
 
                                 ciDebug.Information("");
@@ -177,7 +176,7 @@ namespace ALVORIA.OCSWrapper
 
                             // With no incoming-invitation event there is nothing to reject, so the
                             // session itself is terminated.
-                            if (callSession.IncomingEvent == null)
+                            if (callSession.IncomingEvent() == null)
                             {
                                 try
                                 {
@@ -185,7 +184,7 @@ namespace ALVORIA.OCSWrapper
                                     {
                                         ciDebug.Information("DropCall() - C9.m209() == null: THIS IS AN ERROR....");
                                     }
-                                    callSession.Session.Terminate(DropCallReason, null);
+                                    callSession.Session().Terminate(DropCallReason, null);
                                 }
                                 catch (Exception e)
                                 {
@@ -211,7 +210,7 @@ namespace ALVORIA.OCSWrapper
                                     // is tried first. If that throws, the code falls back to
                                     // terminating the session, and if that fails too, only the
                                     // ErrorsPresent notification reports it.
-                                    callSession.IncomingEvent.Reject(DropCallReason);
+                                    callSession.IncomingEvent().Reject(DropCallReason);
                                 }
                                 catch (Exception e)
                                 {
@@ -222,7 +221,7 @@ namespace ALVORIA.OCSWrapper
                                             ciDebug.Error("...catching exception: ((IUccSession)C9.m208()).Terminate()...", e);
                                         }
 
-                                        callSession.Session.Terminate(DropCallReason, null);
+                                        callSession.Session().Terminate(DropCallReason, null);
                                     }
                                     catch (Exception ex)
                                     {
@@ -264,7 +263,7 @@ namespace ALVORIA.OCSWrapper
                         // The host sees call handles as call_key plus handleOffset, the same
                         // mapping used in IncomingCall. For example, key 3 with offset 100 reports
                         // handle 103.
-                        callStateHandler(call_key + handleOffset, (LineCallState)LINECALLSTATE.LINECALLSTATE_DISCONNECTED);
+                        callStateHandler(call_key + handleOffset, LineCallState.LINECALLSTATE_DISCONNECTED);
                     
                         callId = 0;
                     
@@ -467,7 +466,7 @@ namespace ALVORIA.OCSWrapper
                         // This builds the trace text on every pass, even when debugging is off. It
                         // dereferences value.Value without a check, so a null session in the
                         // dictionary throws here and the method returns -1.
-                        string arg = "\t(" + value.Key + ") Looking in hashtable\n\titem:" + value.Value + "\n\tsession = " + (value.Value.LocalParticipant != null ? ((IUccUri)value.Value.LocalParticipant.Uri).Value : string.Empty) + "\n\tparticipant = " + (value.Value.RemoteParticipant != null ? ((IUccUri)value.Value.RemoteParticipant.Uri).Value : string.Empty) + "\n\n";
+                        string arg = "\t(" + value.Key + ") Looking in hashtable\n\titem:" + value.Value + "\n\tsession = " + (value.Value.LocalParticipant() != null ? ((IUccUri)value.Value.LocalParticipant().Uri).Value : string.Empty) + "\n\tparticipant = " + (value.Value.RemoteParticipant() != null ? ((IUccUri)value.Value.RemoteParticipant().Uri).Value : string.Empty) + "\n\n";
                         if (Debugger.DebuggingIsActive == true && ciDebug != null)
                         {
                             ciDebug.Information(arg);
@@ -478,7 +477,7 @@ namespace ALVORIA.OCSWrapper
                         // passed participant's URI. Sessions are walked in dictionary order and
                         // the first match wins, so if two sessions share a remote URI only one key
                         // is returned.
-                        if (value.Value.LocalParticipant == pCurrentParticipant || (value.Value.RemoteParticipant != null && ((IUccUri)value.Value.RemoteParticipant.Uri).Value == ((IUccUri)pCurrentParticipant.Uri).Value))
+                        if (value.Value.LocalParticipant() == pCurrentParticipant || (value.Value.RemoteParticipant() != null && ((IUccUri)value.Value.RemoteParticipant().Uri).Value == ((IUccUri)pCurrentParticipant.Uri).Value))
                         {
                             nCallKey = value.Key;
                             return nCallKey;
@@ -576,11 +575,11 @@ namespace ALVORIA.OCSWrapper
             // provider's registry root is used.
             if (string.IsNullOrEmpty(GetCallController().ApplicationRegistryRoot()))
             {
-                OCSWrapper_Setup_ucGUI = new ucOCSConfigGUI(this.PluginLocation, this.PluginName, DPRegistryController.Instance.RegistryRoot);
+                OCSWrapper_Setup_ucGUI = new ucOCSConfigGUI(this.PluginLocation, this.PluginTypeName, DPRegistryController.Instance.RegistryRoot);
             }
             else
             {
-                OCSWrapper_Setup_ucGUI = new ucOCSConfigGUI(this.PluginLocation, this.PluginName, GetCallController().ApplicationRegistryRoot());
+                OCSWrapper_Setup_ucGUI = new ucOCSConfigGUI(this.PluginLocation, this.PluginTypeName, GetCallController().ApplicationRegistryRoot());
             }
             OCSWrapper_Setup_ucGUI.OnTranslationRequest += new LocalizedStringRequest(LocalizeString);
             return OCSWrapper_Setup_ucGUI;
@@ -692,7 +691,7 @@ namespace ALVORIA.OCSWrapper
                         ciDebug.Information("AMG -- last_call_key = line_index + call_key = " + callId + ", " + handleOffset); 
                     }
 
-                    callStateHandler((handleOffset + call_key), (LineCallState)LINECALLSTATE.LINECALLSTATE_OFFERING);
+                    callStateHandler((handleOffset + call_key), LineCallState.LINECALLSTATE_OFFERING);
                 
                     if (Debugger.DebuggingIsActive == true && ciDebug != null)
                     {
@@ -703,12 +702,12 @@ namespace ALVORIA.OCSWrapper
                     {
                         OcsCallSession callSession = GetSessions().GetCallSessions()[call_key];
                     
-                        if (callSession.IncomingEvent != null)
+                        if (callSession.IncomingEvent() != null)
                         {
                             // The session object comes from the incoming event. If there is no
                             // event, StartSession runs on whatever Session the entry already
                             // holds.
-                            callSession.Session = callSession.IncomingEvent.Session;
+                            callSession.Session(callSession.IncomingEvent().Session);
                         }
                         else
                         {
@@ -732,28 +731,28 @@ namespace ALVORIA.OCSWrapper
 
                         // The inbound name starts from the local URI. The outbound name is the
                         // remote user@host, or empty when there is no remote participant. An empty
-                        // outbound name fails the StartsWith test unless em() is itself empty.
-                        string sInboundDisplayName = callSession.LocalUri;
+                        // outbound name fails the StartsWith test unless ServerPort() is itself empty.
+                        string sInboundDisplayName = callSession.LocalUri();
                         string sOutboundDisplayName = string.Empty;
 
-                        if (callSession.RemoteParticipant != null)
+                        if (callSession.RemoteParticipant() != null)
                         {
-                            sOutboundDisplayName = ((IUccUri)callSession.RemoteParticipant.Uri).UserAtHost;
+                            sOutboundDisplayName = ((IUccUri)callSession.RemoteParticipant().Uri).UserAtHost;
                         }
                     
-                        // Only when both sides begin with the em() prefix is the call marked
+                        // Only when both sides begin with the ServerPort() prefix is the call marked
                         // Internal and the prefix stripped. Replace removes every occurrence of
                         // the prefix, not just the leading one.
-                        if (sInboundDisplayName.StartsWith(GetPresence().em()) && sOutboundDisplayName.StartsWith(GetPresence().em()))
+                        if (sInboundDisplayName.StartsWith(GetPresence().ServerPort()) && sOutboundDisplayName.StartsWith(GetPresence().ServerPort()))
                         {
                             if (Debugger.DebuggingIsActive == true && ciDebug != null)
                             {
                                 ciDebug.Information("Internal Call Type Marking");
                             }
 
-                            sInboundDisplayName = sInboundDisplayName.Replace(GetPresence().em(), string.Empty);
-                            sOutboundDisplayName = sOutboundDisplayName.Replace(GetPresence().em(), string.Empty);
-                            callSession.Domain = ALVORIA.CrmDataProvider.ThirdParty.PhoneSupport.CallDomain.Internal;
+                            sInboundDisplayName = sInboundDisplayName.Replace(GetPresence().ServerPort(), string.Empty);
+                            sOutboundDisplayName = sOutboundDisplayName.Replace(GetPresence().ServerPort(), string.Empty);
+                            callSession.Domain(CallDomain.Internal);
                         }
                 
 
@@ -840,7 +839,7 @@ namespace ALVORIA.OCSWrapper
                     // GetSessions().
                     if(GetSessions().GetCallSessions().ContainsKey(call_key))
                     {
-                        if(callLayer.GetCallSessions()[call_key].Session.Participants.Count < 2)
+                        if(callLayer.GetCallSessions()[call_key].Session().Participants.Count < 2)
                         {
                             if (Debugger.DebuggingIsActive == true && ciDebug != null)
                             {

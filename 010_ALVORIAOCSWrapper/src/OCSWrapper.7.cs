@@ -61,16 +61,16 @@ namespace ALVORIA.OCSWrapper
 
 					// When the session is unknown, the caller id and target address stay empty.
 					// The call is still registered and reported.
-					if (GetSessions().GetCalls().ContainsKey(pNewValue))
+					if (GetSessions().GetCallSessions().ContainsKey(pNewValue))
 					{
 						try
 						{
 							#region GetCallDetails
 
-							sTargetAddress = GetSessions().GetCalls()[pNewValue].LocalUserAtHost();
-							if (GetSessions().GetCalls()[pNewValue].RemoteParticipant() != null)
+							sTargetAddress = GetSessions().GetCallSessions()[pNewValue].LocalUserAtHost();
+							if (GetSessions().GetCallSessions()[pNewValue].RemoteParticipant() != null)
 							{
-								sCallerId = ((IUccUri)GetSessions().GetCalls()[pNewValue].RemoteParticipant().Uri).UserAtHost;
+								sCallerId = ((IUccUri)GetSessions().GetCallSessions()[pNewValue].RemoteParticipant().Uri).UserAtHost;
 							}
 
 							#endregion GetCallDetails
@@ -94,7 +94,7 @@ namespace ALVORIA.OCSWrapper
 						if (Debugger.DebuggingIsActive && debugger != null)
 						{
 							debugger.Information("CMECall does not contain the index!");
-							foreach (KeyValuePair<int, OcsCallSession> kPair in GetSessions().GetCalls())
+							foreach (KeyValuePair<int, OcsCallSession> kPair in GetSessions().GetCallSessions())
 							{
 								debugger.Information($"ID.{kPair.Key}, {kPair.Value}");
 							}
@@ -135,7 +135,7 @@ namespace ALVORIA.OCSWrapper
 					// The SIP prefix is stripped only when both addresses carry it, so the two are
 					// reported in the same form. Replace removes every occurrence, not just the
 					// leading one.
-					if (sCallerId.StartsWith(GetPresence().GetSipPrefix()) && sTargetAddress.StartsWith(GetPresence().GetSipPrefix()))
+					if (sCallerId.StartsWith(GetPresence().ServerPort()) && sTargetAddress.StartsWith(GetPresence().ServerPort()))
 					{
 						#region debug
 
@@ -146,8 +146,8 @@ namespace ALVORIA.OCSWrapper
 
 						#endregion debug
 
-						sCallerId = sCallerId.Replace(GetPresence().GetSipPrefix(), string.Empty);
-						sTargetAddress = sTargetAddress.Replace(GetPresence().GetSipPrefix(), string.Empty);
+						sCallerId = sCallerId.Replace(GetPresence().ServerPort(), string.Empty);
+						sTargetAddress = sTargetAddress.Replace(GetPresence().ServerPort(), string.Empty);
 					}
 
 					#endregion parseCallerID
@@ -288,16 +288,16 @@ namespace ALVORIA.OCSWrapper
 
 					#endregion debug
 
-					if (GetSessions().GetCalls().ContainsKey(iLocalID))
+					if (GetSessions().GetCallSessions().ContainsKey(iLocalID))
 					{
 						try
 						{
 							#region GetCallDetails
 
-							GetSessions().GetCalls()[iLocalID].LocalUserAtHost();
-							if (GetSessions().GetCalls()[iLocalID].RemoteParticipant() != null)
+							GetSessions().GetCallSessions()[iLocalID].LocalUserAtHost();
+							if (GetSessions().GetCallSessions()[iLocalID].RemoteParticipant() != null)
 							{
-								sCallerId = ((IUccUri)GetSessions().GetCalls()[iLocalID].RemoteParticipant().Uri).UserAtHost;
+								sCallerId = ((IUccUri)GetSessions().GetCallSessions()[iLocalID].RemoteParticipant().Uri).UserAtHost;
 							}
 
 							#endregion GetCallDetails
@@ -325,7 +325,7 @@ namespace ALVORIA.OCSWrapper
 								debugger.Information("CMECall does not contain the index!");
 							}
 
-							foreach (KeyValuePair<int, OcsCallSession> kPair in GetSessions().GetCalls())
+							foreach (KeyValuePair<int, OcsCallSession> kPair in GetSessions().GetCallSessions())
 							{
 								if (Debugger.DebuggingIsActive && debugger != null)
 								{
@@ -374,18 +374,18 @@ namespace ALVORIA.OCSWrapper
 
 					// Only the caller id is normalised here. No target address is reported on
 					// connect, so only the CONNECTED state goes to the host.
-					if (sCallerId.StartsWith(GetPresence().GetSipPrefix()))
+					if (sCallerId.StartsWith(GetPresence().ServerPort()))
 					{
 						#region debug
 
 						if (Debugger.DebuggingIsActive && debugger != null)
 						{
-							debugger.Information($"{sCallerId} starts with sip {GetPresence().GetSipPrefix()}");
+							debugger.Information($"{sCallerId} starts with sip {GetPresence().ServerPort()}");
 						}
 
 						#endregion debug
 
-						string _result = sCallerId.Replace(GetPresence().GetSipPrefix(), string.Empty);
+						string _result = sCallerId.Replace(GetPresence().ServerPort(), string.Empty);
 
 						sCallerId = _result;
 
@@ -514,14 +514,14 @@ namespace ALVORIA.OCSWrapper
 					if (iLocalID > 0)
 					{
 						string sCallerId = string.Empty, sTargetAddress = string.Empty;
-						if (GetSessions().GetCalls().ContainsKey(iLocalID))
+						if (GetSessions().GetCallSessions().ContainsKey(iLocalID))
 						{
 							try
 							{
-								sCallerId = GetSessions().GetCalls()[iLocalID].LocalUserAtHost();
-								if (GetSessions().GetCalls()[iLocalID].RemoteParticipant() != null)
+								sCallerId = GetSessions().GetCallSessions()[iLocalID].LocalUserAtHost();
+								if (GetSessions().GetCallSessions()[iLocalID].RemoteParticipant() != null)
 								{
-									sTargetAddress = ((IUccUri)GetSessions().GetCalls()[iLocalID].RemoteParticipant().Uri).UserAtHost;
+									sTargetAddress = ((IUccUri)GetSessions().GetCallSessions()[iLocalID].RemoteParticipant().Uri).UserAtHost;
 								}
 
 								#region debug
@@ -555,7 +555,7 @@ namespace ALVORIA.OCSWrapper
 								debugger.Information("CMECall does not contain the index!");
 							}
 
-							foreach (KeyValuePair<int, OcsCallSession> kPair in GetSessions().GetCalls())
+							foreach (KeyValuePair<int, OcsCallSession> kPair in GetSessions().GetCallSessions())
 							{
 								if (Debugger.DebuggingIsActive && debugger != null)
 								{
@@ -706,7 +706,7 @@ namespace ALVORIA.OCSWrapper
 
 					// The transfer always acts on the session layer's active call, not on callId.
 					// A key of zero or below returns false without raising a notification.
-					int iLocalID = GetSessions().GetActiveCallId();
+					int iLocalID = GetSessions().GetFirstActiveCallId();
 
 					if (iLocalID > 0)
 					{
@@ -719,9 +719,9 @@ namespace ALVORIA.OCSWrapper
 
 						#endregion debug
 
-						if (GetSessions().GetCalls().ContainsKey(iLocalID))
+						if (GetSessions().GetCallSessions().ContainsKey(iLocalID))
 						{
-							var cmeCall = GetSessions().GetCalls()[iLocalID];
+							var cmeCall = GetSessions().GetCallSessions()[iLocalID];
 
 							if (cmeCall == null)
 							{
@@ -749,11 +749,11 @@ namespace ALVORIA.OCSWrapper
 							// flagged as illegal, or unless "sip:" already appears in them.
 							if (targetIdentifier.Length <= GetCallController().GetMinimumNumberLength())
 							{
-								if (!GetPresence().GetPrefixIllegal())
+								if (!GetPresence().AutoLogin())
 								{
 									if (!targetIdentifier.Contains("sip:"))
 									{
-										targetIdentifier = GetPresence().GetSipPrefix() + targetIdentifier;
+										targetIdentifier = GetPresence().ServerPort() + targetIdentifier;
 									}
 
 									#region debug
@@ -808,7 +808,7 @@ namespace ALVORIA.OCSWrapper
 
 							// The transferring flag is set before the transfer request, so session
 							// events raised during the transfer can see it.
-							GetSessions().SetTransferring(true);
+							GetSessions().SetTelDeferred(true);
 
 							// CallHandle + 1 is handed to the transfer as the handle for the new
 							// call leg.

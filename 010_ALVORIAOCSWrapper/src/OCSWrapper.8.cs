@@ -27,12 +27,12 @@ namespace ALVORIA.OCSWrapper
 					}
 					// The current call is put on hold before dialling; if hold fails the user is
 					// told but the consult call is still dialled.
-					if (!HoldOnMedia(true, GetSessions().OnMediaEventAutoReset))
+					if (!HoldOnMedia(true, GetSessions().GetMediaDeviceManager()))
 					{
 						RaiseNotify(StringLookup.Get(544044309), false);
 					}
 					// Marks this side as the caller for the new outgoing session.
-					GetSessions().senderIsCaller = true;
+					GetSessions().SetSingleCall(true);
 					// The consult call counts as active only when dialling reports success, and
 					// that flag is also the return value.
 					IsConsultiveTransferCallActive = DialNumber(targetIdentifier);
@@ -114,7 +114,7 @@ namespace ALVORIA.OCSWrapper
 					// A consultative transfer needs exactly two live sessions, the original call
 					// and the consult call; any other count is logged in full and reported as a
 					// failure without touching either call.
-					if (GetSessions().lineCallInfo != null && GetSessions().lineCallInfo.Count == 2)
+					if (GetSessions().GetCallSessions() != null && GetSessions().GetCallSessions().Count == 2)
 					{
 						lineCallInfo = null;
 						OcsCallSession lineCallInfo2 = null;
@@ -126,16 +126,16 @@ namespace ALVORIA.OCSWrapper
 						{
 							iDebugger.Information(StringLookup.Get(544043631) + num);
 						}
-						if (GetSessions().lineCallInfo.ContainsKey(num))
+						if (GetSessions().GetCallSessions().ContainsKey(num))
 						{
-							OcsCallSession lineCallInfo3 = GetSessions().lineCallInfo[num];
+							OcsCallSession lineCallInfo3 = GetSessions().GetCallSessions()[num];
 							lineCallInfo = lineCallInfo3;
 							// Marked before the transfer runs, so the session's own handlers can
 							// tell this call is being transferred rather than hung up.
-							lineCallInfo.ConsultativeTransferStarted = true;
+							lineCallInfo.ConsultativeTransferStarted(true);
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
-								iDebugger.Information(StringLookup.Get(544043598) + lineCallInfo.CallId);
+								iDebugger.Information(StringLookup.Get(544043598) + lineCallInfo.CallId());
 							}
 						}
 						else
@@ -147,13 +147,13 @@ namespace ALVORIA.OCSWrapper
 							}
 							throw new PluginException(1307980, StringLookup.Get(544043968));
 						}
-						if (GetSessions().lineCallInfo.ContainsKey(num - 1))
+						if (GetSessions().GetCallSessions().ContainsKey(num - 1))
 						{
-							OcsCallSession lineCallInfo4 = GetSessions().lineCallInfo[num - 1];
+							OcsCallSession lineCallInfo4 = GetSessions().GetCallSessions()[num - 1];
 							lineCallInfo2 = lineCallInfo4;
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
-								iDebugger.Information(StringLookup.Get(544043949) + lineCallInfo2.CallId);
+								iDebugger.Information(StringLookup.Get(544043949) + lineCallInfo2.CallId());
 							}
 						}
 						else
@@ -172,7 +172,7 @@ namespace ALVORIA.OCSWrapper
 						bool isTransferSuccesful = false;
 						// The original call's session goes first and the consult session second;
 						// swapping them would change which party is handed over.
-						if ((isTransferSuccesful = lineCallInfo.Wrap_ConsultativeTransfer(lineCallInfo2.Session, lineCallInfo.Session)) && Debugger.DebuggingIsActive && iDebugger != null)
+						if ((isTransferSuccesful = lineCallInfo.Wrap_ConsultativeTransfer(lineCallInfo2.Session(), lineCallInfo.Session())) && Debugger.DebuggingIsActive && iDebugger != null)
 						{
 							iDebugger.Information(StringLookup.Get(544043155) + isTransferSuccesful.ToString());
 						}
@@ -194,8 +194,8 @@ namespace ALVORIA.OCSWrapper
 						if (Debugger.DebuggingIsActive && iDebugger != null)
 						{
 							string fallback = StringLookup.Get(544043027);
-							iDebugger.Information(string.Concat(StringLookup.Get(544043037), GetSessions().lineCallInfo.Count, StringLookup.Get(544043474)));
-							foreach (KeyValuePair<int, OcsCallSession> lineCallInfo5 in GetSessions().lineCallInfo)
+							iDebugger.Information(string.Concat(StringLookup.Get(544043037), GetSessions().GetCallSessions().Count, StringLookup.Get(544043474)));
+							foreach (KeyValuePair<int, OcsCallSession> lineCallInfo5 in GetSessions().GetCallSessions())
 							{
 								string entry = string.Concat(new object[]
 								{
@@ -204,9 +204,9 @@ namespace ALVORIA.OCSWrapper
 									StringLookup.Get(544016343),
 									lineCallInfo5.Value,
 									StringLookup.Get(544016472),
-									(lineCallInfo5.Value.LocalParticipant != null) ? ((IUccUri)lineCallInfo5.Value.LocalParticipant.Uri).Value : fallback,
+									(lineCallInfo5.Value.LocalParticipant() != null) ? ((IUccUri)lineCallInfo5.Value.LocalParticipant().Uri).Value : fallback,
 									StringLookup.Get(544016420),
-									(lineCallInfo5.Value.RemoteParticipant != null) ? ((IUccUri)lineCallInfo5.Value.RemoteParticipant.Uri).Value : fallback,
+									(lineCallInfo5.Value.RemoteParticipant() != null) ? ((IUccUri)lineCallInfo5.Value.RemoteParticipant().Uri).Value : fallback,
 									StringLookup.Get(544016438)
 								});
 								iDebugger.Information(entry);
@@ -417,9 +417,9 @@ namespace ALVORIA.OCSWrapper
 							iDebugger.Information(StringLookup.Get(544046625));
 						}
 						contactManager = new ContactManager();
-						contactManager.Platform = GetSessions().platform as UccPlatform;
-						contactManager.Endpoint = GetSessions().Endpoint;
-						contactManager.UriManager = GetSessions().UriStringManager;
+						contactManager.Platform = GetSessions().GetPlatform() as UccPlatform;
+						contactManager.Endpoint = GetSessions().GetActiveEndpoint();
+						contactManager.UriManager = GetSessions().GetUriManager();
 						contactManager.PrepareSubscription();
 						contactManager.ContactPresenceValueEvent += OnContactListUpdated;
 						if (Debugger.DebuggingIsActive && iDebugger != null)

@@ -3,13 +3,10 @@ using System.IO;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.UccApi;
 using ALVORIA.CrmDataProvider;
-using ALVORIA.CrmDataProvider.CrmDataAccess;
-using ALVORIA.CrmDataProvider.CrmObjects;
 using ALVORIA.CrmDataProvider.PerfectCoding;
 using CDebugger = ALVORIA.CrmDataProvider.PerfectCoding.Debugger;
 using ALVORIA.PluginInterfaces;
 using ALVORIA.PluginInterfaces.Interfaces;
-using ALVORIA.PluginInterfaces.Model.Contacts;
 
 namespace ALVORIA.OCSWrapper
 {
@@ -154,6 +151,12 @@ namespace ALVORIA.OCSWrapper
 
         internal PresenceInfoState presenceState = PresenceInfoState.Online;
 
+        /// <summary>
+        /// The host services the host handed to the last plug-in it created; the configuration
+        /// pages use them where they have no plug-in of their own.
+        /// </summary>
+        internal static IKDTeleHandler TeleHandler { get; private set; }
+
         #region CTors
 
         /// <summary>
@@ -167,6 +170,7 @@ namespace ALVORIA.OCSWrapper
             {
                 if (inCallController != null)
                 {
+                    TeleHandler = inCallController;
                     SetCallController(inCallController);
                     presence = new OcsSessionSettings(this);
                 }
@@ -222,7 +226,7 @@ namespace ALVORIA.OCSWrapper
 
         /// <summary>
         /// Clearing the manager detaches the handler first, so a released manager no longer drives
-        /// connection checks.
+        /// the connection state.
         /// </summary>
         internal void SetSessions(OcsManager sessions)
         {
@@ -234,7 +238,7 @@ namespace ALVORIA.OCSWrapper
         }
 
         /// <summary>
-        /// Every session state change triggers a connection check with reconnect requested.
+        /// Every refresh-timer tick triggers a connection check with reconnect requested.
         /// </summary>
         private void OnStartupRequested(object sender, EventArgs e)
         {
@@ -243,14 +247,14 @@ namespace ALVORIA.OCSWrapper
 
         internal void SubscribeSessions(OcsManager sessions)
         {
-            sessions.AddStateChangedHandler(new OcsManager.StateChangedHandler(OnStartupRequested));
+            sessions.AddStateChangedHandler(new OcsManager.StateChangedHandler(SetClientConnectionState));
         }
 
         internal void UnsubscribeSessions(OcsManager sessions)
         {
             // A fresh delegate can remove the earlier one because delegate equality compares
             // target and method.
-            sessions.RemoveStateChangedHandler(new OcsManager.StateChangedHandler(OnStartupRequested));
+            sessions.RemoveStateChangedHandler(new OcsManager.StateChangedHandler(SetClientConnectionState));
         }
 
         /// <summary>
@@ -442,7 +446,7 @@ namespace ALVORIA.OCSWrapper
                 if (callLayer.GetCallSessions().ContainsKey(sessionId))
                 {
                     callLayer.GetCallSessions()[sessionId].Refresh();
-                    contactName = ((IUccUri)callLayer.GetCallSessions()[sessionId].GetParticipant().Uri).User;
+                    contactName = ((IUccUri)callLayer.GetCallSessions()[sessionId].RemoteParticipant().Uri).User;
                 }
                 notifyHandler(this, contactName + " User send file(s), but attachment(s) are not transferred successfully.", false);
             }

@@ -4,7 +4,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.UccApi;
 using ALVORIA.CrmDataProvider.BrimeZa;
-using MiscFunc = System.Windows.Forms.IAMessageBox;
+using MiscFunc = System.Windows.Forms.MessageBox;
 
 namespace ALVORIA.OCSWrapper
 {
@@ -265,6 +265,25 @@ namespace ALVORIA.OCSWrapper
 			this.incomingEvent = value;
 		}
 
+		/// <summary>
+		/// Reads the local and remote participant again from the session, the way StartSession
+		/// assigns them.
+		/// </summary>
+		internal void Refresh()
+		{
+			foreach (IUccSessionParticipant participant in this.Session().Participants)
+			{
+				if (participant.IsLocal == (this.Direction() == CallDirection.Outbound))
+				{
+					this.LocalParticipant(participant);
+				}
+				else
+				{
+					this.RemoteParticipant(participant);
+				}
+			}
+		}
+
 		public bool ConsultativeTransferStarted()
 		{
 			return this.consultativeTransferStarted;
@@ -420,7 +439,7 @@ namespace ALVORIA.OCSWrapper
 						// extensions. With a minimum length of 5, both "1234" and "12345" become
 						// Internal, because the test is <=, while "123456" stays External.
 						this.Domain(CallDomain.External);
-						if (number.Length <= this.manager.GetOcsWrapper().kf().GetMinimumNumberLength())
+						if (number.Length <= this.manager.GetOcsWrapper().GetCallController().GetMinimumNumberLength())
 						{
 							if (Debugger.DebuggingIsActive && debugger != null)
 							{
@@ -444,15 +463,15 @@ namespace ALVORIA.OCSWrapper
 								// unchanged after "tel:". No dtg parameter is added in that case.
 								if (!number.Contains("@telephony.example"))
 								{
-									// The pq() flag chooses which of the two dtg values, ei() or
+									// The nu() flag of the presence settings chooses which of the two dtg values, ei() or
 									// eh(), goes into the URI.
-									if (!this.manager.GetOcsWrapper().pq().nu())
+									if (!this.manager.GetOcsWrapper().GetPresence().nu())
 									{
-										uri = (UccUri)this.manager.GetUriManager().ParseUri("tel:" + number + "@telephony.example;dtg=" + this.manager.GetOcsWrapper().pq().ei() + ";user=phone");
+										uri = (UccUri)this.manager.GetUriManager().ParseUri("tel:" + number + "@telephony.example;dtg=" + this.manager.GetOcsWrapper().GetPresence().ei() + ";user=phone");
 									}
 									else
 									{
-										uri = (UccUri)this.manager.GetUriManager().ParseUri("tel:" + number + "@telephony.example;dtg=" + this.manager.GetOcsWrapper().pq().eh() + ";user=phone");
+										uri = (UccUri)this.manager.GetUriManager().ParseUri("tel:" + number + "@telephony.example;dtg=" + this.manager.GetOcsWrapper().GetPresence().eh() + ";user=phone");
 									}
 								}
 								else
@@ -724,20 +743,20 @@ namespace ALVORIA.OCSWrapper
 								}
 								if (!destination.Contains("@telephony.example"))
 								{
-									// Short destinations get the em() prefix before the URI is
-									// built. With a minimum length of 4, "123" becomes em() +
+									// Short destinations get the ServerPort() prefix before the URI is
+									// built. With a minimum length of 4, "123" becomes ServerPort() +
 									// "123", while "1234" is also prefixed and "12345" is not.
-									if (destination.Length <= this.manager.GetOcsWrapper().kf().GetMinimumNumberLength())
+									if (destination.Length <= this.manager.GetOcsWrapper().GetCallController().GetMinimumNumberLength())
 									{
 										if (Debugger.DebuggingIsActive && debugger != null)
 										{
 											debugger.Information("Domain Detected : Because keypad entry is less than minimum digit sequence configured");
 										}
-										destination = this.manager.GetOcsWrapper().pq().em() + destination;
+										destination = this.manager.GetOcsWrapper().GetPresence().ServerPort() + destination;
 									}
 									// Unlike StartSession, a blind transfer always uses the ei()
 									// dtg value.
-									uri = (UccUri)this.manager.GetUriManager().ParseUri("tel:" + destination + "@telephony.example;dtg=" + this.manager.GetOcsWrapper().pq().ei() + ";user=phone");
+									uri = (UccUri)this.manager.GetUriManager().ParseUri("tel:" + destination + "@telephony.example;dtg=" + this.manager.GetOcsWrapper().GetPresence().ei() + ";user=phone");
 								}
 								else
 								{
@@ -999,7 +1018,7 @@ namespace ALVORIA.OCSWrapper
 
 		/// <summary>
 		/// The call is removed from the manager's dictionary, keyed by CallId, only while the
-		/// wrapper's jy flag is false.
+		/// wrapper's IsCallingOut flag is false.
 		/// </summary>
 		[MethodName("OnTerminate")]
 		public void OnTerminate(IUccSession session, IUccOperationProgressEvent eventData)
@@ -1011,7 +1030,7 @@ namespace ALVORIA.OCSWrapper
 			}
 			try
 			{
-				if (!this.manager.GetOcsWrapper().jy)
+				if (!this.manager.GetOcsWrapper().IsCallingOut)
 				{
 					if (Debugger.DebuggingIsActive && debugger != null)
 					{
@@ -1173,9 +1192,9 @@ namespace ALVORIA.OCSWrapper
 										this.consultativeTransferHandler(this.callId);
 									}
 								}
-								// pw() runs on every outbound event in which both sides are
+								// OnOutgoingCallEstablished() runs on every outbound event in which both sides are
 								// connected, whether or not a transfer is pending.
-								this.manager.GetOcsWrapper().pw();
+								this.manager.GetOcsWrapper().OnOutgoingCallEstablished();
 							}
 							break;
 						case StateDisconnected:
@@ -1360,7 +1379,7 @@ namespace ALVORIA.OCSWrapper
 									}
 									if (null != terminatingRemote)
 									{
-										if (this.manager.GetOcsWrapper().kf().IsDebugActive())
+										if (this.manager.GetOcsWrapper().GetCallController().IsDebugActive())
 										{
 											if (null != terminatingRemote.Uri)
 											{
@@ -1393,7 +1412,7 @@ namespace ALVORIA.OCSWrapper
 										// The swap happens when both remaining legs are connected,
 										// or when both are still connecting, which is the held
 										// case. In either case the other party becomes
-										// LocalParticipant and kh() is called.
+										// LocalParticipant and OnIncomingTransfer() is called.
 										if (this.IsRemoteConnected() && terminatingRemote.State == StateConnected)
 										{
 											if (Debugger.DebuggingIsActive && debugger != null)
@@ -1418,7 +1437,7 @@ namespace ALVORIA.OCSWrapper
 												debugger.Information("Set Call participant to Swap with");
 											}
 											this.LocalParticipant(terminatingRemote);
-											this.manager.GetOcsWrapper().kh();
+											this.manager.GetOcsWrapper().OnIncomingTransfer();
 										}
 									}
 									else if (Debugger.DebuggingIsActive && debugger != null)
@@ -1433,7 +1452,7 @@ namespace ALVORIA.OCSWrapper
 										debugger.Information("Hold network has been initiated!  Swapping with the other party.");
 									}
 									this.Session(this.LocalParticipant().Session);
-									this.manager.GetOcsWrapper().kh();
+									this.manager.GetOcsWrapper().OnIncomingTransfer();
 								}
 								else if (this.LocalParticipant().Session.Participants.Count == 0 && Debugger.DebuggingIsActive && debugger != null)
 								{
@@ -1541,7 +1560,7 @@ namespace ALVORIA.OCSWrapper
 			}
 			try
 			{
-				if (this.manager.GetOcsWrapper().kf().IsCallActive())
+				if (this.manager.GetOcsWrapper().GetCallController().IsCallActive())
 				{
 					string text = "Do OnParticipantAdded";
 					try
@@ -1749,7 +1768,7 @@ namespace ALVORIA.OCSWrapper
 								{
 									debugger.Information("Dropped consult call, participant with uri of [" + uccSessionParticipant.Uri.User + "] was dropped.  Participant count should be 1.  CurrentCount=" + session.Participants.Count);
 								}
-								this.manager.GetOcsWrapper().kf(StringLookup.bu(544022292), false);
+								this.manager.GetOcsWrapper().RaiseNotify(StringLookup.bu(544022292), false);
 								this.manager.GetOcsWrapper().DropCall();
 								break;
 							}
@@ -1829,7 +1848,7 @@ namespace ALVORIA.OCSWrapper
 								{
 									debugger.Information("Drops for outbound consult should be completed!");
 								}
-								this.manager.GetOcsWrapper().kf(StringLookup.bu(544022292), false);
+								this.manager.GetOcsWrapper().RaiseNotify(StringLookup.bu(544022292), false);
 								this.manager.GetOcsWrapper().DropCall();
 								// In the hard-drop case DropCall is called a second time while any
 								// call sessions remain registered.

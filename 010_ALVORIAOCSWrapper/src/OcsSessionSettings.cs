@@ -194,11 +194,11 @@ internal sealed class OcsSessionSettings
     {
         try
         {
-            // When om() is null, no device is resolved and both devices keep their earlier values.
-            if (this.wrapper.GetSessions().om() != null)
+            // When GetMediaDeviceManager() is null, no device is resolved and both devices keep their earlier values.
+            if (this.wrapper.GetSessions().GetMediaDeviceManager() != null)
             {
                 // Init Microphone
-                foreach (IUccMediaDevice device in this.wrapper.GetSessions().om().GetDevices(UCC_MEDIA_TYPES.UCCMT_AUDIO, UCC_MEDIA_DIRECTIONS.UCCMD_CAPTURE))
+                foreach (IUccMediaDevice device in this.wrapper.GetSessions().GetMediaDeviceManager().GetDevices(UCC_MEDIA_TYPES.UCCMT_AUDIO, UCC_MEDIA_DIRECTIONS.UCCMD_CAPTURE))
                 {
                     // Devices are matched only by the exact id saved in the registry. If none
                     // matches, the field keeps its earlier value, which may be null.
@@ -210,7 +210,7 @@ internal sealed class OcsSessionSettings
                 }
 
                 // Init speaker
-                foreach (IUccMediaDevice device in this.wrapper.GetSessions().om().GetDevices(UCC_MEDIA_TYPES.UCCMT_AUDIO, UCC_MEDIA_DIRECTIONS.UCCMD_RENDER))
+                foreach (IUccMediaDevice device in this.wrapper.GetSessions().GetMediaDeviceManager().GetDevices(UCC_MEDIA_TYPES.UCCMT_AUDIO, UCC_MEDIA_DIRECTIONS.UCCMD_RENDER))
                 {
                     if (this.secondaryDeviceId == device.Id)
                     {
@@ -632,10 +632,10 @@ internal sealed class OcsSessionSettings
                         this.WriteLog(StringLookup.bu(544024488), null);
                         DateTime dtStart = DateTime.Now;
 
-                        // The wait ends once os() returns null, or after about 30 seconds, with
+                        // The wait ends once GetPlatform() returns null, or after about 30 seconds, with
                         // one pass per second; Initialize then runs either way, so it may start
                         // while the old session is still up.
-                        while (this.wrapper.GetSessions().os() != null)
+                        while (this.wrapper.GetSessions().GetPlatform() != null)
                         {
                             // DoEvents keeps the UI thread pumping messages so the shutdown
                             // callbacks can arrive while this loop blocks.
@@ -685,6 +685,25 @@ internal sealed class OcsSessionSettings
     public void ConfigPanel(ucOCSConfigGUI Value)
     {
         this.configPanel = Value;
+    }
+
+    /// <summary>
+    /// Trunk group values for tel: URIs on the primary endpoint and the flag that picks one of
+    /// them. No setting holds them, so both are empty and the first is picked.
+    /// </summary>
+    internal bool nu()
+    {
+        return false;
+    }
+
+    internal string ei()
+    {
+        return string.Empty;
+    }
+
+    internal string eh()
+    {
+        return string.Empty;
     }
 
     public bool LoggingEnabled()

@@ -10,6 +10,15 @@ namespace ALVORIA.OCSWrapper
     /// </summary>
     public class Utilities
     {
+        /// <summary>
+        /// Category names a contact subscribes to; the contact manager names the same ones.
+        /// </summary>
+        public const string StateCategoryName = "state";
+        public const string ContactCardCategoryName = "InternalContactCardInfo";
+        public const string AllContactsGroupName = "All Contacts";
+        public const string exquiPhoneURLBase = "exqui";
+        public const string exquiPhoneURLKey = "exqui";
+        public const string DefaultInvalidPhone = "-";
 
         /// <summary>
         /// Adds the a sink to an event source

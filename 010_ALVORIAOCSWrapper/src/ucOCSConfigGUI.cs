@@ -614,12 +614,12 @@ namespace ALVORIA.OCSWrapper
                 {
                     if (this.m_plConfig.TeleHandler() == null)
                     {
-                        this.m_plConfig.TeleHandler(new TeleHandler());
+                        this.m_plConfig.TeleHandler(OCSWrapper.TeleHandler);
                     }
                 }
                 else
                 {
-                    this.m_plConfig.Wrapper(new OCSWrapper(new TeleHandler(), StringLookup.bu(544066576)));
+                    this.m_plConfig.Wrapper(new OCSWrapper(OCSWrapper.TeleHandler, StringLookup.bu(544066576)));
                 }
                 string pEnum = string.Empty;
                 if (this.rbLogon.Checked)
@@ -690,9 +690,9 @@ namespace ALVORIA.OCSWrapper
         /// True, sep, False. IsEnabled is in stored, inverted form, not the checkbox state.
         /// </summary>
         public String GetConfigString() {
-            var config = m_plConfig.ServiceUrl() + StringLookup.bu(544033387) + m_plConfig.Endpoint() + StringLookup.bu(544033387);
+            var config = m_plConfig.ServiceUrl() + "|" + m_plConfig.Endpoint() + "|";
             var isEnabled = m_plConfig.IsEnabled();
-            config += isEnabled.ToString() + StringLookup.bu(544033387);
+            config += isEnabled.ToString() + "|";
             var isRegistered = m_plConfig.IsRegistered();
             config += isRegistered.ToString();
             return config;
@@ -952,12 +952,12 @@ namespace ALVORIA.OCSWrapper
                     }
                     else
                     {
-                        ocsPlugin.SetCallController(new TeleHandler());
+                        ocsPlugin.SetCallController(OCSWrapper.TeleHandler);
                     }
                 }
                 else
                 {
-                    ocsPlugin.SetCallController(new TeleHandler());
+                    ocsPlugin.SetCallController(OCSWrapper.TeleHandler);
                 }
                 ocsPlugin.GetPresence().ConfigPanel(this);
                 // Translation goes through the live wrapper when one exists, otherwise through the
@@ -1128,7 +1128,7 @@ namespace ALVORIA.OCSWrapper
             {
                 if (this.m_plConfig.TeleHandler() == null)
                 {
-                    this.m_plConfig.TeleHandler(new TeleHandler());
+                    this.m_plConfig.TeleHandler(OCSWrapper.TeleHandler);
                 }
                 if (this.rbLogon.Checked)
                 {

@@ -549,7 +549,7 @@ namespace ALVORIA.SimulationWrapper
         {
             _activeCall = true;
 
-            OnCallStateEvent(_callHandle, LineCallState.Disconnected);
+            OnCallStateEvent(_callHandle, LineCallState.Connected);
 
             OnCallStateInfoEvent(_callHandle, null, null, null, null, _dialed, null);
 

@@ -135,7 +135,7 @@ namespace ALVORIA.SimulationWrapper
             this.btnDrop.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             this.btnDrop.TextImageRelation = System.Windows.Forms.TextImageRelation.ImageBeforeText;
             this.btnDrop.UseVisualStyleBackColor = true;
-            this.btnDrop.Click += new System.EventHandler(this.btnCall_Click);
+            this.btnDrop.Click += new System.EventHandler(this.btnDrop_Click);
             // 
             // btnCall
             // 
@@ -147,7 +147,7 @@ namespace ALVORIA.SimulationWrapper
             this.btnCall.Text = "Call";
             this.btnCall.TextImageRelation = System.Windows.Forms.TextImageRelation.ImageBeforeText;
             this.btnCall.UseVisualStyleBackColor = true;
-            this.btnCall.Click += new System.EventHandler(this.btnDrop_Click);
+            this.btnCall.Click += new System.EventHandler(this.btnCall_Click);
             // 
             // cboNumber
             // 

@@ -152,9 +152,9 @@ namespace ALVORIA.SimulationWrapper
         {
             if (!plugin.Disabled)
             {
-                // The simulator opens only for an enabled plugin whose state is "started", in any
+                // The simulator opens only for an enabled plugin whose state is "Enable", in any
                 // letter case. In every other state the click does nothing.
-                if (plugin.CurrentState.ToLower() == "started")
+                if (plugin.CurrentState.ToLower() == "enable")
                 {
                     // The dialog is shown on a separate thread, so this handler returns as soon as
                     // the thread starts.

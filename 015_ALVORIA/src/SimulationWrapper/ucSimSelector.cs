@@ -43,10 +43,10 @@ namespace ALVORIA.SimulationWrapper
 
         public string GetConfigString()
         {
-            // The result has four fields joined by ",,,": directory, type name, the disabled flag
+            // The result has four fields joined by "|": directory, type name, the disabled flag
             // (the inverse of the enabled box) and the default flag. For example, an enabled
-            // default plugin gives "dir,,,type,,,False,,,True".
-            return dllDirectory + ",,," + dllType + ",,," + (!this.chkEnabled.Checked).ToString() + ",,," + this.chkDefault.Checked.ToString();
+            // default plugin gives "dir|type|False|True".
+            return dllDirectory + "|" + dllType + "|" + (!this.chkEnabled.Checked).ToString() + "|" + this.chkDefault.Checked.ToString();
         }
 
         public bool IsEnabled

@@ -3,7 +3,6 @@ using Microsoft.Lync.Model.Conversation;
 using Microsoft.Lync.Model.Conversation.AudioVideo;
 using Microsoft.Lync.Model.Extensibility;
 using ALVORIA.CrmDataProvider.PerfectCoding;
-using ALVORIA.LyncWrapper.Properties;
 using ALVORIA.PluginInterfaces.Interfaces;
 using System;
 using System.Collections.Generic;
@@ -1403,7 +1402,7 @@ namespace ALVORIA.LyncWrapper
          {
             // Capabilities of -1 is taken as the client shutting down. Initialization is skipped
             // for this tick, and the timer stays armed.
-            if (LyncClient != null && LyncClient.Capabilities == (ClientCapabilities)(-1))
+            if (LyncClient != null && LyncClient.Capabilities == (LyncClientCapabilityTypes)(-1))
             {
                if (OnUserNotify != null)
                {

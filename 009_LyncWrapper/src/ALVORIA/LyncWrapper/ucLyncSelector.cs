@@ -82,11 +82,11 @@ namespace ALVORIA.LyncWrapper
 		#region Return user changed choices
 		public string GetConfigString()
 		{
-			// Four fields joined by " :: ": location, type name, the negation of the enabled box,
+			// Four fields joined by "|": location, type name, the negation of the enabled box,
 			// then the default box. With both boxes ticked the third field reads "False" and the
 			// fourth "True"; a reader splitting on the separator must expect the inverted third
 			// field.
-			return assemblyLocation + " :: " + typeName + " :: " + (!this.lyncConnectorEnabled.Checked).ToString() + " :: " + this.lyncConnectorIsDefault.Checked.ToString();
+			return assemblyLocation + "|" + typeName + "|" + (!this.lyncConnectorEnabled.Checked).ToString() + "|" + this.lyncConnectorIsDefault.Checked.ToString();
 		}
 
 		public bool IsEnabled
@@ -199,7 +199,7 @@ namespace ALVORIA.LyncWrapper
 		/// <summary>
 		/// Event triggered when plugin has changed
 		/// </summary>
-		event PluginUpdateEvent ISetupPlugin.PluginUpdated
+		event PluginUpdateEvent IPluginConfiguration.PluginUpdated
 		{
 			add
 			{
@@ -216,7 +216,7 @@ namespace ALVORIA.LyncWrapper
 		/// <summary>
 		/// Event triggered when plugin has changed
 		/// </summary>
-		event PluginDefaultEvent ISetupPlugin.PluginDefault
+		event PluginDefaultEvent IPluginConfiguration.PluginDefault
 		{
 			add
 			{

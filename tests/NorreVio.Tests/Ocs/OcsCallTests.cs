@@ -1,0 +1,88 @@
+using System.Linq;
+using ALVORIA.PluginInterfaces.Interfaces;
+using Microsoft.Office.Interop.UccApi;
+using Xunit;
+
+namespace NorreVio.Tests.Ocs
+{
+    public class OcsCallTests : OcsTestBase
+    {
+        private ILinePlugin CallConnected(ILinePlugin plugin, string number)
+        {
+            Assert.True(plugin.MakeCall(number));
+            Assert.True(UccServer.Answer("sip:" + number.TrimStart('+')));
+            Assert.Equal(LineCallState.Connected, States.Last());
+            return plugin;
+        }
+
+        [Fact]
+        public void IncomingSessionIsAnsweredAndDropped()
+        {
+            ILinePlugin plugin = SignIn();
+
+            Assert.True(UccServer.RaiseIncomingSession("alice", "sip:+4930555@example.org"));
+            Assert.Equal(LineCallState.Offering, States.Single());
+            Assert.True(plugin.AnswerCall());
+            Assert.Equal(LineCallState.Connected, States.Last());
+            Assert.Equal(6500, UccServer.GetAvailability("alice"));
+            Assert.True(plugin.DropCall());
+
+            Assert.Equal(LineCallState.Idle, States.Last());
+            Assert.False(plugin.CallActive);
+            Assert.Empty(UccServer.ActiveCalls);
+            Assert.Equal(3500, UccServer.GetAvailability("alice"));
+        }
+
+        [Fact]
+        public void FarEndHangingUpDisconnectsTheCall()
+        {
+            ILinePlugin plugin = CallConnected(SignIn(), "+4930777");
+
+            Assert.True(UccServer.HangUp("sip:4930777"));
+
+            Assert.Equal(LineCallState.Disconnected, States.Last());
+            Assert.False(plugin.IsCallActive);
+        }
+
+        [Fact]
+        public void BlindTransferHandsTheCallToTheTarget()
+        {
+            ILinePlugin plugin = CallConnected(SignIn(), "+4930777");
+
+            Assert.True(plugin.TransferCallBlind("+4930888"));
+
+            Assert.Equal(new[] { "sip:4930777 -> sip:+4930888" }, UccServer.Transfers);
+            Assert.Empty(UccServer.ActiveCalls);
+            Assert.False(plugin.IsCallActive);
+        }
+
+        [Fact]
+        public void ConsultativeTransferJoinsCallerAndConsultedParty()
+        {
+            ILinePlugin plugin = CallConnected(SignIn(), "+4930777");
+
+            Assert.True(plugin.RequestTransferCallConsultative("+4930999"));
+            Assert.True(UccServer.Answer("sip:4930999"));
+            Assert.True(plugin.IsReadyToExecuteConsultativeTransfer);
+            Assert.True(plugin.ConnectTransferCallConsultative());
+
+            Assert.Equal(new[] { "sip:4930777 -> sip:4930999" }, UccServer.Transfers);
+            Assert.Empty(UccServer.ActiveCalls);
+            Assert.False(plugin.IsCallActive);
+        }
+
+        [Fact]
+        public void DropAllCallsEndsEveryCallAndSignsInAgain()
+        {
+            ILinePlugin plugin = CallConnected(SignIn(), "+4930777");
+            Assert.True(plugin.MakeCall("+4930778"));
+
+            plugin.DropAllCalls();
+
+            Assert.Empty(UccServer.ActiveCalls);
+            Assert.False(plugin.IsCallActive);
+            Assert.True(plugin.PluginReady);
+            Assert.Equal(new[] { "alice" }, UccServer.SignedInUsers);
+        }
+    }
+}
