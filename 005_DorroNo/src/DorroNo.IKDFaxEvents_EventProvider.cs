@@ -316,7 +316,7 @@ namespace DorroNo
 
 		public void Dispose()
 		{
-			this.Finalize();
+			this.Release();
 			// After Dispose, the finalizer no longer runs for this object.
 			System.GC.SuppressFinalize(this);
 		}

@@ -313,7 +313,7 @@ namespace DorroNo
 
 		public void Dispose()
 		{
-			this.Finalize();
+			this.Release();
 			System.GC.SuppressFinalize(this);
 		}
 	}

@@ -105,7 +105,7 @@ namespace DorroNo
 
 		public void Dispose()
 		{
-			this.Finalize();
+			this.Release();
 			System.GC.SuppressFinalize(this);
 		}
 	}

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Configuration;
-using ALVORIA.CrmDataProvider.ContactsService;
 using System.Text;
 using System.Threading;
 using ALVORIA.CrmDataProvider;
@@ -10,17 +9,14 @@ using ALVORIA.CrmDataProvider.Titan.Settings;
 using ALVORIA.DorroNoWrapper;
 using System.IO;
 using System.Diagnostics;
-using ALVORIA.CrmDataProvider.Comparer;
 using System.Reflection;
-using ALVORIA.CrmDataProvider.Titan.Records;
-using ALVORIA.CrmDataProvider.Titan.Enums;
 
 
 /// <summary>
 /// One shared instance, reached through Instance(); the constructor is private so no second copy
 /// can exist.
 /// </summary>
-public sealed class DiagnosticLog {
+public sealed partial class DiagnosticLog {
     private static readonly DiagnosticLog singelton = new DiagnosticLog();
     private TextBox logControl;
     private bool _traceOnOff = false;

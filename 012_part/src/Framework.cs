@@ -223,7 +223,7 @@ public sealed class WizardControl : System.Windows.Forms.UserControl
     /// Page content goes into the inner panel, not into the control itself, so it stays between the
     /// title and the button bar.
     /// </summary>
-    public Control.ControlCollection GetPageControls()
+    public Control.ControlCollection GetContentControls()
     {
         return this.pageDataPanel.Controls;
     }

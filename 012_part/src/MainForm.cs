@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using ALVORIA.PluginInterfaces.Interfaces;
 using ALVORIA.DorroNoWrapper;
-using ALVORIA.TI.TAPI2CallOut;
 
 public sealed class MainForm : Form
 {
@@ -606,7 +605,7 @@ public sealed class MainForm : Form
 
         try
         {
-            if (dorroNoCall.ActivateLine(nSelectedLine) == false)
+            if (dorroNoCall.ActivateLine(SelectedLine) == false)
             {
                 MessageBox.Show("Não foi possível activar a linha.", "Erro", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return false;
@@ -653,7 +652,7 @@ public sealed class MainForm : Form
     {
         cllState1_OnError(null, "Novo estado da linha: " + climsState.ToString());
 
-        if (climsState == LineCallState.DIALTONE)
+        if (climsState == LineCallState.Offering)
         {
             connected = true;
 
@@ -691,8 +690,8 @@ public sealed class MainForm : Form
 
             dorroNoCall = new DorroNoCtrl(null, null);
             
-            dorroNoCall.OnError += new WrapperErrorEventHandler(cllState1_OnError);
-            dorroNoCall.OnLog += new LogEventHandler(cllState1_OnLog);
+            dorroNoCall.OnError += new WrapperErrorEventHandler(cllState1_OnLog);
+            dorroNoCall.OnLog += new LogEventHandler(cllState1_OnError);
 
             if (lvLines.Items.Count == 0)
             {
@@ -714,8 +713,8 @@ public sealed class MainForm : Form
 
                     item.Checked = false;
 
-                    // Tag holds the position in Lines. That position is passed to ActivateLine as
-                    // the line index.
+                    // Tag holds the position in Lines; ActivateLine takes the chosen line by its
+                    // name.
                     item.Tag = nIndice;
 
                     nIndice++;
@@ -830,7 +829,7 @@ public sealed class MainForm : Form
         {
             CallLogger logr = new CallLogger();
 
-            logr.logRoot();
+            logr.Connect();
 
             string fName = "Tele_EN_" + System.DateTime.Today.ToShortDateString() + Guid.NewGuid() + ".log";
 
@@ -850,9 +849,9 @@ public sealed class MainForm : Form
 
             szLogContent += "Chamada Entrada: " + Environment.NewLine + wzState4_tbLog.Text + Environment.NewLine;
 
-            logr.Log(szLogContent, fName, false);
+            logr.UploadText(szLogContent, fName, false);
 
-            logr.logFinished();
+            logr.Disconnect();
 
             MessageBox.Show("Registo guardado com sucesso.");
 

@@ -258,7 +258,7 @@ namespace ALVORIA.DorroNoWrapper
             return ucConfig;
         }
         bool? _pluginReady = null;
-        public bool PluginReady
+        public virtual bool PluginReady
         {
             get
             {

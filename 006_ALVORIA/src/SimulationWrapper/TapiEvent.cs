@@ -2,8 +2,6 @@ namespace ALVORIA.SimulationWrapper
 {
     using DorroNo;
 
-    using ALVORIA.AlaCarte;
-
     /// <summary>
     /// One scripted step of a simulated call: it waits, then hands a telephony event and its six
     /// parameters to the line wrapper.

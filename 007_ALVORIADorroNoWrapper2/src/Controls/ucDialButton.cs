@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using ALVORIA.DorroNoWrapper.Controls;
 using ALVORIA.PluginInterfaces.Interfaces;
-using Debugging;
 
 namespace ALVORIA.DorroNoWrapper2.Controls
 {

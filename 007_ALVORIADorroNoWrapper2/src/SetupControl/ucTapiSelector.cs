@@ -282,9 +282,9 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl
 
         public string GetConfigString()
         {
-            // Format "dll;type;flag;default". The third field is the inverse of IsEnabled: an
+            // Format "dll|type|flag|default". The third field is the inverse of IsEnabled: an
             // enabled plugin writes "False", and a disabled one writes "True".
-            return m_DllLocation + ";" + m_TypeName + ";" + ((IsEnabled == true) ? false : true).ToString() + ";" + IsDefault.ToString();
+            return m_DllLocation + "|" + m_TypeName + "|" + ((IsEnabled == true) ? false : true).ToString() + "|" + IsDefault.ToString();
         }
 
         public UserControl UserCtrl()

@@ -251,13 +251,13 @@ namespace ALVORIA.DorroNoWrapper.SetupControl
             this.txtBxOwnNumber.Text = RegistryController.Instance.RegisteredExtension;
 
             // check the registered line
-            String lineName = RegistryController.Instance.ReadRegistryKey(RegistryController.RegistryKeys.line_name.ToString(), RegistryRoot);
+            String lineName = RegistryController.Instance.ReadRegistryKey(RegistryController.aj.line_name.ToString(), RegistryRoot);
             // The per-user line name takes precedence; the machine-wide value is read only when it
             // is null or empty.
             if (String.IsNullOrEmpty(lineName))
             {
                 // read machine wide line name
-                lineName = RegistryController.Instance.ReadRegistryKeyLM(RegistryController.RegistryKeys.line_name.ToString(), RegistryRoot);
+                lineName = RegistryController.Instance.ReadRegistryKeyLM(RegistryController.aj.line_name.ToString(), RegistryRoot);
             }
 
             CheckListViewItem(lineName);
@@ -338,7 +338,7 @@ namespace ALVORIA.DorroNoWrapper.SetupControl
                             {
                                 lineName = this.lvwRadioLine.Items[index].Text;
 
-                                RegistryController.Instance.WriteSetting(RegistryController.RegistryKeys.line_name.ToString(), this.lvwRadioLine.Items[index].Text);
+                                RegistryController.Instance.SetHKCURegistryStringValue(RegistryController.aj.line_name.ToString(), this.lvwRadioLine.Items[index].Text);
                                 break;
                             }
                         }
@@ -378,28 +378,28 @@ namespace ALVORIA.DorroNoWrapper.SetupControl
             if (m_maintainanceMode)
             {
                 // Store extension number
-                RegistryController.Instance.WriteSetting(RegistryController.RegistryKeys.own_number.ToString(), this.txtBxOwnNumber.Text, regRoot);
+                RegistryController.Instance.SetHKCURegistryStringValue(RegistryController.aj.own_number.ToString(), this.txtBxOwnNumber.Text, regRoot);
                 // Store extension number
-                RegistryController.Instance.WriteSetting(RegistryController.RegistryKeys.own_number.ToString(), this.txtBxOwnNumber.Text);
+                RegistryController.Instance.SetHKCURegistryStringValue(RegistryController.aj.own_number.ToString(), this.txtBxOwnNumber.Text);
 
                 string sLine = GetSelection();
 
                 if (sLine != string.Empty)
                 {
-                    RegistryController.Instance.WriteSetting(RegistryController.RegistryKeys.line_name.ToString(), sLine, regRoot);
-                    RegistryController.Instance.WriteSetting(RegistryController.RegistryKeys.numOfLines.ToString(), "1");
+                    RegistryController.Instance.SetHKCURegistryStringValue(RegistryController.aj.line_name.ToString(), sLine, regRoot);
+                    RegistryController.Instance.SetHKCURegistryStringValue(RegistryController.aj.numOfLines.ToString(), "1");
                 }
             }
             else
             {
                 // Store extension number
-                RegistryController.Instance.StoreSetting(RegistryController.RegistryKeys.own_number.ToString(), this.txtBxOwnNumber.Text, regRoot);
+                RegistryController.Instance.SetHKLMRegistryStringValue(RegistryController.aj.own_number.ToString(), this.txtBxOwnNumber.Text, regRoot);
 
                 string sLine = GetSelection();
                 if (sLine != string.Empty)
                 {
-                    RegistryController.Instance.StoreSetting(RegistryController.RegistryKeys.line_name.ToString(), sLine, regRoot);
-                    RegistryController.Instance.StoreSetting(RegistryController.RegistryKeys.numOfLines.ToString(), "1");
+                    RegistryController.Instance.SetHKLMRegistryStringValue(RegistryController.aj.line_name.ToString(), sLine, regRoot);
+                    RegistryController.Instance.SetHKLMRegistryStringValue(RegistryController.aj.numOfLines.ToString(), "1");
                 }
             }
         }
@@ -407,7 +407,7 @@ namespace ALVORIA.DorroNoWrapper.SetupControl
         // Gets setting string of the control
         public string GetConfigString()
         {
-            return m_dllLocation + ";" + m_typeName + ";" + (!this.chkBxActive.Checked).ToString() + ";" + this.chkBxDefault.Checked.ToString();
+            return m_dllLocation + "|" + m_typeName + "|" + (!this.chkBxActive.Checked).ToString() + "|" + this.chkBxDefault.Checked.ToString();
         }
 
         // Gets the setup user control itselft

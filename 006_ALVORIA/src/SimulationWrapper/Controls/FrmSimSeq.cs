@@ -226,7 +226,7 @@ namespace ALVORIA.SimulationWrapper.Controls
 						lvSequence.InvokeIfRequired( list =>
 						{
 							list.SelectedItems.Clear( );
-							list.SelectedItems.Add( eventItemsDictionary[ sevt ] );
+							eventItemsDictionary[ sevt ].Selected = true;
 							list.SelectedItems[ 0 ].EnsureVisible( );
 							// The handler is called directly so the editor shows the event that is
 							// about to run.

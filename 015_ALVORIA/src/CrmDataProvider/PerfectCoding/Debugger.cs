@@ -96,6 +96,10 @@ namespace ALVORIA.CrmDataProvider.BrimeZa
     public interface IDebugger
     {
         string MemberName { get; }
+        /// <summary>
+        /// The file in the debug folder this debugger writes to.
+        /// </summary>
+        string DebugFileName { get; set; }
         Exception LastException { get; set; }
         PerfectCoding.IDebugger StartMemberDebugging();
         PerfectCoding.IDebugger StartMemberDebugging(string memberName);
@@ -117,7 +121,7 @@ namespace ALVORIA.CrmDataProvider.PerfectCoding
 {
     internal class MemberDebugger : IDebugger
     {
-        private readonly Func<string> fileName;
+        private Func<string> fileName;
         private readonly string scope;
 
         public MemberDebugger(Func<string> fileName, string scope, string memberName)
@@ -129,6 +133,12 @@ namespace ALVORIA.CrmDataProvider.PerfectCoding
 
         public string MemberName { get; }
         public Exception LastException { get; set; }
+
+        public string DebugFileName
+        {
+            get => fileName();
+            set => fileName = () => value;
+        }
 
         private void Write(string kind, string message)
         {
