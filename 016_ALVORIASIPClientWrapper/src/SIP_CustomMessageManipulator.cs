@@ -6,7 +6,6 @@ using Ozeki.Media;
 using Ozeki.Network;
 using Ozeki.VoIP;
 
-using PluginInterfaces.Debugging;
 using System.Runtime.CompilerServices;
 using System.Windows.Threading;
 

@@ -61,6 +61,11 @@ namespace ALVORIA.SIPPhoneWrapper
 		public string SIPPhoneConfirmationKey { get; set; }
 		public string SIPPhoneEndKey { get; set; }
 		public string SIPPhoneAnswerKey { get; set; }
+		/// <summary>
+		/// The address the plug-in listens on for the phone's calls; empty: this computer's first
+		/// IPv4 address.
+		/// </summary>
+		public string SIPPhoneListenIP { get; set; }
 		#endregion Settings 
 
 		#region Load/Save
@@ -94,6 +99,7 @@ namespace ALVORIA.SIPPhoneWrapper
 					SIPPhoneAnswerKey = rk.GetValue("SIPPhoneAnswerKey", "ANSWER").ToString();
 					SIPPhoneConfirmationKey = rk.GetValue("SIPPhoneConfirmationKey", "OK").ToString();
 					SIPPhoneEndKey = rk.GetValue("SIPPhoneEndKey", "X").ToString();
+					SIPPhoneListenIP = rk.GetValue("SIPPhoneListenIP", "").ToString();
 				}
 			}
 			catch
@@ -127,6 +133,7 @@ namespace ALVORIA.SIPPhoneWrapper
 					rk.SetValue("SIPPhoneAnswerKey", SIPPhoneAnswerKey);
 					rk.SetValue("SIPPhoneConfirmationKey", SIPPhoneConfirmationKey);
 					rk.SetValue("SIPPhoneEndKey", SIPPhoneEndKey);
+					rk.SetValue("SIPPhoneListenIP", SIPPhoneListenIP);
 				}
 			}
 			catch (Exception )

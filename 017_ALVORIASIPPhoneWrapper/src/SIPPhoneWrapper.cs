@@ -269,6 +269,8 @@ namespace ALVORIA.SIPPhoneWrapper
                 var requestAnswer = WebRequest.Create(requestUri);
                 var responseAnswer = requestAnswer.GetResponse();
                 var dataStreamAnswer = responseAnswer.GetResponseStream();
+                // Each response is closed, or its connection stays taken and the next actions wait.
+                dataStreamAnswer.Close();
 
                 if (Debugger.DebuggingIsActive && AnswerCall_debug != null) AnswerCall_debug.Information("First web request sent: " + HidePassword(requestUri));
                 if (!String.IsNullOrEmpty(_sipPhoneConfigClassInstance.SIPPhoneConfirmationKey))
@@ -276,6 +278,7 @@ namespace ALVORIA.SIPPhoneWrapper
                     var requestSend = WebRequest.Create(requestUriCheck);
                     var responseSend = requestSend.GetResponse();
                     var dataStreamSend = responseSend.GetResponseStream();
+                    dataStreamSend.Close();
                     if (Debugger.DebuggingIsActive && AnswerCall_debug != null) AnswerCall_debug.Information("Second web request sent: " + HidePassword(requestUriCheck));
                 }
 
@@ -364,6 +367,7 @@ namespace ALVORIA.SIPPhoneWrapper
                     var stream = resp.GetResponseStream();
 
                     if (wreq != null) wreq.GetResponse();
+                    stream.Close();
                     if (Debugger.DebuggingIsActive && DropCall_debug != null) DropCall_debug.Information("web request sent: " + HidePassword(requestUri));
                 }
                 catch (Exception thExc)
@@ -448,6 +452,7 @@ namespace ALVORIA.SIPPhoneWrapper
                         if (Debugger.DebuggingIsActive && Initialize_debug != null) Initialize_debug.Information("registry config loaded");
 
                         if (string.IsNullOrEmpty(_sipPhoneConfigClassInstance.ActionURLPort)) return false;
+                        if (!string.IsNullOrEmpty(_sipPhoneConfigClassInstance.SIPPhoneListenIP)) localHostIP = _sipPhoneConfigClassInstance.SIPPhoneListenIP;
                         var s = "http://" + localHostIP + ":" + _sipPhoneConfigClassInstance.ActionURLPort + "/Api/";
 
                         if (Debugger.DebuggingIsActive && Initialize_debug != null) Initialize_debug.Information("listener path: " +s);
@@ -1161,6 +1166,7 @@ namespace ALVORIA.SIPPhoneWrapper
                     {
                         wexDbg = "before sending1;";
                         var response = request.GetResponse();
+                        response.Close();
                         wexDbg += "after sending1;";
                     }
                     
@@ -1194,6 +1200,7 @@ namespace ALVORIA.SIPPhoneWrapper
                             if (request != null)
                             {
                                 var response2 = request.GetResponse();
+                                response2.Close();
                                 wexDbg += "after sending second request;";
                             }
                         }
@@ -1341,7 +1348,7 @@ namespace ALVORIA.SIPPhoneWrapper
                         var requestUri = "http://" + _sipPhoneConfigClassInstance.SIPPhoneIP + "/servlet?key=" + target + "&@" + _sipPhoneConfigClassInstance.SIPPhoneUsername + ":" + _sipPhoneConfigClassInstance.SIPPhonePassword;
                         var requestConfirm = "http://" + _sipPhoneConfigClassInstance.SIPPhoneIP + "/servlet?key=F_TRANSFER&@" + _sipPhoneConfigClassInstance.SIPPhoneUsername + ":" + _sipPhoneConfigClassInstance.SIPPhonePassword;
                         var requestConfirmServer = WebRequest.Create(requestConfirm);
-                        requestConfirmServer.GetResponse().GetResponseStream();
+                        requestConfirmServer.GetResponse().GetResponseStream().Close();
                         var requestServer = System.Net.WebRequest.Create(requestUri);
                         var webResponseServer = requestServer.GetResponse();
                         var requestStreamServer = webResponseServer.GetResponseStream();

@@ -67,6 +67,11 @@ namespace ALVORIA.UbityWrapper
         public string Password { get; set; }
         public string Server { get; set; }
         public string TimerFrequency { get; set; }
+        /// <summary>
+        /// Where the provider's web API answers; the setting UbityApiUrl points it elsewhere
+        /// (e.g. at a stand-in on this machine).
+        /// </summary>
+        public string ApiUrl { get; set; } = "https://api.ubity.com";
 
         #region Load Save Registry
 
@@ -89,6 +94,7 @@ namespace ALVORIA.UbityWrapper
                     Username = currentUserKey.GetValue("UbityUsername", "").ToString();
                     Password = currentUserKey.GetValue("UbityPassword", "").ToString();
                     TimerFrequency = currentUserKey.GetValue("UbityTimerFrequency", "5").ToString();
+                    ApiUrl = currentUserKey.GetValue("UbityApiUrl", ApiUrl).ToString();
                 }
             }
             catch (Exception)

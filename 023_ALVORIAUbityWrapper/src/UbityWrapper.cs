@@ -489,7 +489,7 @@ namespace ALVORIA.UbityWrapper
 
 				// The dialled number is escaped, but the key and extension are inserted as they
 				// stand.
-				string strUrl = @"https://api.ubity.com/call?key=" + UbityKey + @"&exten=" + UbityExtension + @"&number=" + Uri.EscapeDataString(plusedtarget ?? string.Empty);
+				string strUrl = UbityConfigClassInstance.ApiUrl + @"/call?key=" + UbityKey + @"&exten=" + UbityExtension + @"&number=" + Uri.EscapeDataString(plusedtarget ?? string.Empty);
 
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
@@ -582,7 +582,7 @@ namespace ALVORIA.UbityWrapper
 			{
 				// This answers the call whose provider key the last poll stored. If no call has
 				// been seen yet, the key is empty or null.
-				string strUrl = @"https://api.ubity.com/call_answer?key=" + UbityKey + @"&call=" + _internalCallHandle;
+				string strUrl = UbityConfigClassInstance.ApiUrl + @"/call_answer?key=" + UbityKey + @"&call=" + _internalCallHandle;
 
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
@@ -668,7 +668,7 @@ namespace ALVORIA.UbityWrapper
 				// false and raises no event.
 				if (!string.IsNullOrEmpty(_internalCallHandle))
 				{
-					string strUrl = @"https://api.ubity.com/call_hangup?key=" + UbityKey + @"&call=" + _internalCallHandle;
+					string strUrl = UbityConfigClassInstance.ApiUrl + @"/call_hangup?key=" + UbityKey + @"&call=" + _internalCallHandle;
 
 					if (Debugger.DebuggingIsActive && debugger != null)
 					{
@@ -1147,7 +1147,7 @@ namespace ALVORIA.UbityWrapper
 
 			try
 			{
-				string strUrl = @"https://api.ubity.com/calls?key=" + UbityKey;
+				string strUrl = UbityConfigClassInstance.ApiUrl + @"/calls?key=" + UbityKey;
 
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{

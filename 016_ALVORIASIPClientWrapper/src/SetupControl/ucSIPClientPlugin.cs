@@ -1,4 +1,3 @@
-using Debugging;
 using Ozeki.Media;
 using ALVORIA.PluginInterfaces.Interfaces;
 using System;
@@ -394,7 +393,7 @@ namespace ALVORIA.SIPClientWrapper.SetupControl
             // triggers a "reset".
             if (!iPlugin.Disabled && iPlugin.CurrentState != "sip phone line registerred - StatusCode: 200")
             {
-                iPlugin.Initialize("reset");
+                iPlugin.Initialize(new object[] { "reset" });
             }
         }
 
