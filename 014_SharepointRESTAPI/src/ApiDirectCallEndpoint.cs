@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 
-using SPExtras;
-
 namespace SharepointRESTAPI
 {
     using Sharepoint.EndPoints;
@@ -12,9 +10,9 @@ namespace SharepointRESTAPI
         public class ApiDirectCallEndpoint : EndPointBase
         {
             /// <summary>
-            /// The endpoint template is fixed as "contextinfo" and has no format placeholders.
+            /// The endpoint template takes the action as {0} and the folder (first option) as {1}.
             /// </summary>
-            public ApiDirectCallEndpoint(SharepointBase inSPBase) : base("contextinfo", inSPBase) { }
+            public ApiDirectCallEndpoint(SharepointBase inSPBase) : base("GetFolderByServerRelativeUrl('{1}')/Files{0}", inSPBase) { }
 
             public enum eActions { None, UploadFile }
 
@@ -27,19 +25,19 @@ namespace SharepointRESTAPI
                 }
             }
 
-            public string FilteredQuery(eActions eAction, string[] inOptions = null)
+            public string FilteredQuery(eActions eAction, params string[] inOptions)
             {
                 string _eAction = @"/_api/web" + eAction.ToString();
                 // None sends the bare endpoint parameter as an empty string.
                 if (eAction == eActions.None) _eAction = string.Empty;
                 else if (eAction == eActions.UploadFile)
                 {
-                    _eAction = string.Format(@"/add( overwrite = True, url = '{0}')", inOptions);
+                    _eAction = string.Format(@"/add( overwrite = True, url = '{1}')", inOptions);
                 }
 
                 // Select and filter are turned off, so the result is always the endpoint address
                 // alone.
-                return base.FilteredQuery(new object[] {_eAction }, inFilters: null, supportsSelect: false, supportsFilter: false);
+                return base.FilteredQuery(new object[] {_eAction, inOptions?[0] }, inFilters: null, supportsSelect: false, supportsFilter: false);
 
             }
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 
 using SharepointRESTAPI;
-using SharepointRESTAPI.Sharepoint.Operation;
 
 namespace SharepointRESTAPI
 {

@@ -15,7 +15,7 @@ namespace SharepointRESTAPI
     /// A WebClient that reshapes every request: method override, digest, cookies, credentials and a
     /// fixed timeout, plus error capture on the response.
     /// </summary>
-    public abstract class SPWebClientBase : WebClient
+    public abstract class SPWebClientBase : System.Net.WebClient
     {
         #region Properties
 
@@ -130,18 +130,14 @@ namespace SharepointRESTAPI
                     returnValue.Method = "POST";
                     if (returnValue.Headers.AllKeys.Contains("X-HTTP-Method")) 
                         returnValue.Headers["X-HTTP-Method"] = "GET"; else returnValue.Headers.Add("X-HTTP-Method", "GET");
-                    if (returnValue.Headers.AllKeys.Contains("content-length"))
-                        returnValue.Headers["content-length"] = @"0";
-                    else returnValue.Headers.Add("content-length", @"0");
+                    lHWR.ContentLength = 0;
                 }
                 if (returnValue.Method.Equals("DELETE", StringComparison.OrdinalIgnoreCase))
                 {
                     returnValue.Method = "POST";
                     if (returnValue.Headers.AllKeys.Contains("X-HTTP-Method"))
                         returnValue.Headers["X-HTTP-Method"] = "DELETE"; else returnValue.Headers.Add("X-HTTP-Method", "DELETE");
-                    if (returnValue.Headers.AllKeys.Contains("content-length"))
-                        returnValue.Headers["content-length"] = @"0";
-                    else returnValue.Headers.Add("content-length", @"0");
+                    lHWR.ContentLength = 0;
                 }
 
 

@@ -7,6 +7,7 @@ using SharepointRESTAPI.Helper;
 using SharepointRESTAPI.JSON;
 using SharepointRESTAPI.JSON.Sharepoint;
 using SharepointRESTAPI.Sharepoint.EndPoints;
+using SharepointRESTAPI.Sharepoint.Filter;
 using SharepointRESTAPI.WebClient;
 using System;
 using System.Collections.Generic;
@@ -166,12 +167,14 @@ namespace SharepointRESTAPI
         {
             if (SharepointSiteReferenceUri == null)
             {
-                SharepointSiteReferenceUri = Tools.ConcatinateUri(ContextUri, ContextInfo.sitereferenceurl);
+                SharepointSiteReferenceUri = Tools.ConcatinateUri(ContextUri, GetContextInfo().sitereferenceurl);
             }
             return SharepointSiteReferenceUri;
         }
 
         public string ContextUri { get { return GetContextInfo().WebFullUrl; } }
+
+        internal string _absoluteWebUriPrefix { get { return GetSharepointSiteReferenceUri(); } }
 
         internal JSONContextInfo GetContextInfo()
         {
@@ -1747,7 +1750,7 @@ namespace SharepointRESTAPI
 
         protected Tuple<bool, string> GET(string inUri, System.IO.Stream outContent, SPWebClientBase.eDataFlavour inDataFlavour = SPWebClientBase.eDataFlavour.Application)
         {
-            return this.GeneralServiceCall("SPAuthenticatedWebClient.GETFile", SPAuthenticatedWebClient.GetFile, new object[] { inUri }, x => { return null; }, inDataFlavour);
+            return this.GeneralServiceCall("SPAuthenticatedWebClient.GETFile", SPAuthenticatedWebClient.GetFile, new object[] { inUri, outContent }, x => { return null; }, inDataFlavour);
         }
 
         protected Tuple<bool, string> GET(string inUri, SPWebClientBase.eDataFlavour inDataFlavour = SPWebClientBase.eDataFlavour.JSON)

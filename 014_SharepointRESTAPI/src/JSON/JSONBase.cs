@@ -8,5 +8,6 @@ namespace SharepointRESTAPI.JSON
     [DataContract]
     public class JSONBase
     {
+        protected static T FromJson<T>(string inJson) { return JSONSerializer<T>.FromJson(inJson); }
     }
 }

@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 namespace SharepointRESTAPI.JSON
 {
 	[DataContract]
-	public class JSONCollectionBase<T>
+	public class JSONCollectionBase<T> : JSONBase
 	{
 
 		/// <summary>

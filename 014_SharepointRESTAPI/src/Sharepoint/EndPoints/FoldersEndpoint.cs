@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using SharepointRESTAPI.Sharepoint.Filter;
 
 namespace SharepointRESTAPI.Sharepoint.EndPoints
 {

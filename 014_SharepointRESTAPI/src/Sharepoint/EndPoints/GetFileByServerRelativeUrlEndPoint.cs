@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using SharepointRESTAPI.Sharepoint.Filter;
 
 namespace SharepointRESTAPI.Sharepoint.EndPoints
 {
@@ -23,7 +24,7 @@ namespace SharepointRESTAPI.Sharepoint.EndPoints
         }
 
         public GetFileByServerRelativeUrlEndPoint(SharepointBase inSPBase)
-            : base("GetFileByServerRelativeUrl", inSPBase)
+            : base("GetFileByServerRelativeUrl('{0}'){1}{2}", inSPBase)
         {
 
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using SharepointRESTAPI.Sharepoint.Filter;
 
 namespace SharepointRESTAPI.Sharepoint.EndPoints
 {
@@ -16,7 +17,7 @@ namespace SharepointRESTAPI.Sharepoint.EndPoints
         }
 
         public GetFolderByServerRelativeUrlEndPoint(SharepointBase inSPBase)
-            : base("GetFolderByServerRelativeUrl", inSPBase)
+            : base("GetFolderByServerRelativeUrl('{0}'){1}", inSPBase)
         {
 
         }

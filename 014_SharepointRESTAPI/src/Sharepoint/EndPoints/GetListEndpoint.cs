@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using SharepointRESTAPI.Sharepoint.Filter;
 
 namespace SharepointRESTAPI.Sharepoint.EndPoints
 {
@@ -9,7 +10,7 @@ namespace SharepointRESTAPI.Sharepoint.EndPoints
     public class GetListEndpoint : ListEndpoint
     {
         public GetListEndpoint(SharepointBase inSPBase)
-            : base("GetList", inSPBase)
+            : base("GetList('{0}')", inSPBase)
         {
 
         }

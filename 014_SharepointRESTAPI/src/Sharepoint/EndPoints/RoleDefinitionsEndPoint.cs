@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using SharepointRESTAPI.Sharepoint.Filter;
 
 namespace SharepointRESTAPI.Sharepoint.EndPoints
 {
@@ -12,7 +13,7 @@ namespace SharepointRESTAPI.Sharepoint.EndPoints
             None
         }
         public RoleDefinitionsEndPoint(SharepointBase inSPBase)
-            : base("roledefinitions", inSPBase)
+            : base("roledefinitions{0}", inSPBase)
         {
 
         }

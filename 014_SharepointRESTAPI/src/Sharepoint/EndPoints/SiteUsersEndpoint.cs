@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using SharepointRESTAPI.Sharepoint.Filter;
 
 namespace SharepointRESTAPI.Sharepoint.EndPoints
 {
@@ -27,7 +28,7 @@ namespace SharepointRESTAPI.Sharepoint.EndPoints
         private List<string> kv = new List<string>() { "LoginName", "Email", "Id", "Title", "IsSiteAdmin" };
 
         public SiteUsersEndpoint(SharepointBase inSPBase)
-            : base("SiteUsers", inSPBase)
+            : base("SiteUsers{0}{1}", inSPBase)
         {
             // Each filterable column is registered with its value type; IsSiteAdmin is bool.
             base.ColumnMap.Add(eColumns.LoginName, typeof(string));

@@ -1,3 +1,5 @@
+using SharepointRESTAPI.Sharepoint.Filter;
+
 namespace SharepointRESTAPI.Sharepoint.EndPoints
 {
     /// <summary>

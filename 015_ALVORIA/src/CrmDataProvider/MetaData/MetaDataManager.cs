@@ -68,7 +68,7 @@ namespace ALVORIA.CrmDataProvider.MetaData
                         }
                     }
                 }
-                catch (Exception e) when (e is IOException || e is SerializationException || e is UnauthorizedAccessException)
+                catch (Exception e) when (!(e is OutOfMemoryException))
                 {
                     connection.DebugMsg("Metadata cache not read: " + e.Message);
                 }
@@ -81,7 +81,7 @@ namespace ALVORIA.CrmDataProvider.MetaData
                     using (var stream = File.Create(cacheFile))
                         serializer.WriteObject(stream, new KeyValuePair<Guid, EntityMetadata[]>(organization, read.Entities.ToArray()));
                 }
-                catch (Exception e) when (e is IOException || e is SerializationException || e is UnauthorizedAccessException)
+                catch (Exception e) when (!(e is OutOfMemoryException))
                 {
                     connection.DebugMsg("Metadata cache not written: " + e.Message);
                 }
