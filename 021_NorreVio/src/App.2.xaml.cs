@@ -5,8 +5,6 @@ namespace NorreVio
     using System.Reflection;
     using NorreVio.Classes;
     using NorreVio.Controller;
-    using NorreVio.Dialog;
-    using NorreVio.Statics;
     using GalaSoft.MvvmLight.Threading;
     using System.Xml.Serialization;
     using ALVORIA.CrmDataProvider.DPController;
@@ -38,6 +36,7 @@ namespace NorreVio
             // The key must match the TaskbarIcon in App.xaml; FindResource throws if it is
             // missing.
             var taskbarIcon = (Hardcodet.Wpf.TaskbarNotification.TaskbarIcon)FindResource("Taskbar");
+            taskbarIcon.DataContext = ViewModel.ViewModelLocator.MainStatic;
             ViewModel.ViewModelLocator.MainStatic.TaskbarIconControl = taskbarIcon;
             // The window opens only after TaskbarIconControl is set, so it can use the icon.
             ViewModel.ViewModelLocator.MainStatic.OpenStartupWindow();

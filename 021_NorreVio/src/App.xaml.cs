@@ -120,6 +120,14 @@ internal sealed partial class Startup
         }
      }
 
+    /// <summary>
+    /// Errors of threads other than the UI thread: they are logged; the runtime ends the process.
+    /// </summary>
+    static void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)
+    {
+        UIController.Instance.DebugMsgForce("Unhandled exception: " + e.ExceptionObject);
+    }
+
     static void OnUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
     {
         if (e == null)

@@ -284,7 +284,7 @@ internal sealed class CryptoHelper
 		return Core.Licensing.Ressources.GetInstance().GetResourceString() + StringLookup.Get(-1439177639);
 	}
 
-	private static string EncryptText(string text, byte[] key)
+	internal static string EncryptText(string text, byte[] key)
 	{
 		byte[] bytes = Encoding.UTF8.GetBytes(text);
 		TripleDESCryptoServiceProvider tripleDESCryptoServiceProvider = new TripleDESCryptoServiceProvider();

@@ -8,7 +8,6 @@ using ALVORIA.CrmDataProvider.Helper;
 using ALVORIA.CrmDataProvider.IEHelper;
 using ALVORIA.CrmDataProvider.Licensing;
 using ALVORIA.CrmDataProvider.PerfectCoding;
-using ALVORIA.PluginInterfaces.Enums;
 using ALVORIA.PluginInterfaces.Interfaces;
 using System;
 using System.Collections.Generic;
@@ -131,7 +130,7 @@ internal sealed partial class StartupController
                 var registryKey = Registry.CurrentUser.CreateSubKey(DPRegistryController.ApplicationRegistryRoot);
                 if (registryKey != null && initParameters2.ActiveProfile != null)
                 {
-                    registryKey.SetValue("ReputationActiveProfile", initParameters2.ActiveProfile);
+                    registryKey.SetValue("ActiveProfile", initParameters2.ActiveProfile);
                 }
 
                 ManagedConnection.Instance.InitParameters = initParameters2;
@@ -335,7 +334,7 @@ internal sealed partial class StartupController
     /// </summary>
     private void RegistryWorkerTimer_Tick()
     {
-        UIController.Instance.LicenseInfo.CheckLicense();
+        UIController.Instance.LicenseInfo.StartLicenseCheck();
         if (UIController.Instance.LicenseInfo.IsLicenseValid)
         {
             // Throws when no country code is set. The exception leaves this method, skips plugin
@@ -353,9 +352,9 @@ internal sealed partial class StartupController
             {
                 // The three listeners start in order within one try block. If one throws, the ones
                 // after it are not started.
-                UIController.Instance.PerformDialOut.Init();
-                UIController.Instance.PerformIncomHandler.Init();
-                UIController.Instance.PerformRegAPIIncomHandler.Init();
+                UIController.Instance.PerformDialOut.StartDialRequestWatch();
+                UIController.Instance.PerformIncomHandler.StartIncomingWatch();
+                UIController.Instance.PerformRegAPIIncomHandler.InitializeRegInBoundFileBase();
             }
             catch (Exception ex)
             {

@@ -47,6 +47,15 @@ namespace NorreVio.Balloon
 		}
 
 		/// <summary>
+		/// Detaches the balloon's handlers from a call item (see DeregisterChatItemHandlers).
+		/// </summary>
+		public static void DeregisterCTICallItemHandlers(CTICallItem inCall)
+		{
+			if (inCall != null)
+				inCall.DeregisterAllEventHandlers();
+		}
+
+		/// <summary>
 		/// creates a ChatModelBase from a CTIChatItem with all needed events
 		/// </summary>
 		/// <param name="inChatItem"></param>
@@ -61,7 +70,7 @@ namespace NorreVio.Balloon
 
 			// The title comes from the first active member only; with no active member the title
 			// is empty rather than null.
-			var cp = inChatItem.ChatPersons.Where(x => x.IsActiveMember).FirstOrDefault();
+			var cp = inChatItem.ChatPersons.Where(x => x.PersonIsPresent).FirstOrDefault();
 
 			if (cp != null)
 				callModel.ConversationTitle = cp.ContactName;
@@ -82,7 +91,7 @@ namespace NorreVio.Balloon
 				{
 					if (x.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
 					{
-						callModel.ClearChatPersons();
+						callModel.MyChatPersons.Clear();
 					}
 					else if (x.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add && x.NewItems.Count > 0)
 					{
@@ -92,7 +101,7 @@ namespace NorreVio.Balloon
 						{
 							// The window handle copied here is the one current at the time of the
 							// add, not a value that follows later changes.
-							callModel.AddChatPerson(new PersonModel(chatPerson.ContactName) { UCIID = chatPerson.UCIID, Guid = chatPerson.ContactGuid, EntityName = "contact", IsMe = chatPerson.IsTelOwner, Presence = chatPerson.ContactPresence, ConversationWindowHandle = inChatItem.ConversationWindowHandle });
+							callModel.MyChatPersons.Add(new MyPersonModel(chatPerson));
 						}
 					}
 				}
@@ -102,35 +111,35 @@ namespace NorreVio.Balloon
 
 			CTIChatItem.ChatConversationPresenceEventDelegate delConvPresence = ((_) =>
 			{
-				callModel.UpdateChatPersons();
+				callModel.RefreshConversationTitle();
 			});
 			inChatItem.OnChatConversationPresenceEvent += delConvPresence;
 			inChatItem.MyAnonymousHandlers.Add(delConvPresence);
 
-			CTIChatItem.ChatParticipantEventDelegate delChatParticipantEvent = ((_) =>
+			CTIChatItem.ChatParticipantEventDelegate delChatParticipantEvent = ((_, person, key) =>
 			{
-				callModel.UpdateChatPersons();
+				callModel.RefreshConversationTitle();
 			});
 			inChatItem.OnChatParticipantEvent += delChatParticipantEvent;
 			inChatItem.MyAnonymousHandlers.Add(delChatParticipantEvent);
 
-			CTIChatItem.ChatConversationIDChangedEventDelegate delChatConvIDChanged = ((_, newID) =>
+			CTIChatItem.ChatConversationIDChangedEventDelegate delChatConvIDChanged = (() =>
 			{
-				callModel.ChatItem.ConversationId = newID;
+				callModel.ConversationID = inChatItem.ConversationObject;
 			});
 			inChatItem.OnChatConversationIDChangedEvent += delChatConvIDChanged;
 			inChatItem.MyAnonymousHandlers.Add(delChatConvIDChanged);
 
 			CTIChatItem.ConversationWindowHandleSetEventDelegate delConvWinHandleSetEvent = (_) =>
 			{
-				callModel.ChatItem.ConversationWindowHandle = inChatItem.ConversationWindowHandle;
+				callModel.ConversationHandle = inChatItem.ConversationWindowHandle;
 			};
 			inChatItem.OnConversationWindowHandleSetEvent += delConvWinHandleSetEvent;
 			inChatItem.MyAnonymousHandlers.Add(delConvWinHandleSetEvent);
 
 			CTIChatItem.ConversationWindowHandleListSetEventDelegate delConvWinHandleListSetEvent = (_) =>
 			{
-				callModel.UpdateChatPersons();
+				callModel.RefreshConversationTitle();
 			};
 			inChatItem.OnConversationWindowHandleListSetEvent += delConvWinHandleListSetEvent;
 			inChatItem.MyAnonymousHandlers.Add(delConvWinHandleListSetEvent);
@@ -200,9 +209,9 @@ namespace NorreVio.Balloon
 			callModel.BeginDateTime = (inCall.Start != DateTime.MinValue) ? inCall.Start : inCall.IssuedDate;
 			callModel.Duration = inCall.Duration;
 
-			CTICallItem.DialingEvent callNumChangedDel = ((_, inCalledNumber, outCalledName) =>
+			CTICallItem.DialingEvent callNumChangedDel = (inCalledNumber =>
 			{
-				callModel.CalledID = inCalledNumber;
+				UpdateByCallObject_Properties(inCall, callModel);
 			});
 			// Uses += where the other handlers use =, so the delegate is combined with any handler
 			// already stored in _OnCalledNumberChangedHandler, and the combined delegate is
@@ -210,21 +219,21 @@ namespace NorreVio.Balloon
 			inCall._OnCalledNumberChangedHandler += callNumChangedDel;
 			inCall.OnCalledNumberChanged += inCall._OnCalledNumberChangedHandler;
 
-			inCall._OnCallerNameChangedHandler = ((_,inCallerNumber, outCalledName) =>
+			inCall._OnCallerNameChangedHandler = (outCalledName =>
 			{
-				callModel.CallerName = outCalledName;
+				UpdateByCallObject_Properties(inCall, callModel);
 			});
 			inCall.OnCallerNameChanged += inCall._OnCallerNameChangedHandler;
 
-			inCall._OnCalledNameChangedHandler = ((_, inCalledNumber, outCalledName) =>
+			inCall._OnCalledNameChangedHandler = (outCalledName =>
 			{
-				callModel.CalledName = outCalledName;
+				UpdateByCallObject_Properties(inCall, callModel);
 			});
 			inCall.OnCalledNameChanged += inCall._OnCalledNameChangedHandler;
 
-			inCall._OnCallerNumberChangedHandler = ((_, inCallerNumber, outCalledName) =>
+			inCall._OnCallerNumberChangedHandler = (inCallerNumber =>
 			{
-				callModel.CallerID = inCallerNumber;
+				UpdateByCallObject_Properties(inCall, callModel);
 			});
 			inCall.OnCallerNumberChanged += inCall._OnCallerNumberChangedHandler;
 
@@ -237,7 +246,7 @@ namespace NorreVio.Balloon
 			// "_" is the sender, the call item. Its participant list is indexed by
 			// participantIndex, so a bad index or a missing resource key is caught and only
 			// written to debug output.
-			inCall._OnConferenceParticipantJoinedHandler = ((_, participantIndex) =>
+			inCall._OnConferenceParticipantJoinedHandler = ((_, participantIndex, number, name, url, isResolved) =>
 			{
 				try
 				{
@@ -254,9 +263,9 @@ namespace NorreVio.Balloon
 
 			// This variant only has a phone number, so the participant is added as an unresolved
 			// candidate with no record data.
-			inCall._OnConferenceParticipantJoinedHandler2 = ((_, phoneNumber, participantIndex) =>
+			inCall._OnConferenceParticipantJoinedHandler2 = ((_, participantIndex, participant) =>
 			{
-				UpdateConferenceAttributeValue(inCall, callModel, participantIndex, phoneNumber, Application.Current.Resources["labelCandidate"].ToString(), string.Empty, false, false, null, null);
+				UpdateConferenceAttributeValue(inCall, callModel, participantIndex, participant.ParticipantNumber, Application.Current.Resources["labelCandidate"].ToString(), string.Empty, false, false, null, null);
 			});
 
 			inCall._OnConferenceParticipantRemovedHandler = ((_, participantIndex) =>
@@ -268,7 +277,7 @@ namespace NorreVio.Balloon
 			inCall.ConferenceParticipantJoined2 += inCall._OnConferenceParticipantJoinedHandler2;
 			inCall.ConferenceParticipantRemoved += inCall._OnConferenceParticipantRemovedHandler;
 
-			inCall._OnCallStateChangeHandler = ((sender, oldState, actualState) =>
+			inCall._OnCallStateChangeHandler = (sender =>
 			{
 				// Same start-time fallback as when the model was built, applied again on every
 				// state change.
@@ -294,13 +303,13 @@ namespace NorreVio.Balloon
 			// Calls loaded from history never get the assignment and related-cases handlers.
 			if (!inCall.IsCallFromHistory)
 			{
-				inCall._OnCrmDataAssignedChangedHandler += ((_, x) =>
+				inCall._OnCrmDataAssignedChangedHandler += (_ =>
 				{
-					callModel.IconNeeded();
+					callModel.RaisePropertyChanged("CrmEntityTypeImgUri");
 				});
 				inCall.OnCrmDataAssignedChanged += inCall._OnCrmDataAssignedChangedHandler;
 
-				inCall._OnCrmDataAssignedRelatedCasesChangedHandler += ((_, x) =>
+				inCall._OnCrmDataAssignedRelatedCasesChangedHandler += (_ =>
 				{
 					// The text is appended each time the event fires, so the suffix repeats if the
 					// event is raised more than once.
@@ -309,7 +318,7 @@ namespace NorreVio.Balloon
 				inCall.OnRelatedCasesGuidsChanged += inCall._OnCrmDataAssignedRelatedCasesChangedHandler;
 			}
 
-			inCall._OnCrmDataReadHandler = (_, x) =>
+			inCall._OnCrmDataReadHandler = _ =>
 			{
 				callModel.AssignedData = CrmMetaDataHelper.WrappCrmDataObject(inCall.AssignedDataObject);
 			};

@@ -15,7 +15,6 @@ using System.Reflection;
 using System.Threading;
 using System.Windows;
 using System.Windows.Automation;
-using NorreVio.Commands;
 using NorreVio.Controller;
 using NorreVio.DAL;
 using NorreVio.Helper;
@@ -32,6 +31,15 @@ namespace NorreVio.Classes
     public partial class CTICallItem : IDisposable
     {
         #region Public Methods
+
+        /// <summary>
+        /// Opens the CRM form of the record a call was linked to (e.g. the phone number record
+        /// found for an incoming call).
+        /// </summary>
+        public void PopUpCall(EntityReference record)
+        {
+            ControllerHelper.OpenUrlInInternetExplorer(CrmHelper.GetCrmEntityUrl(record.LogicalName, record.Id));
+        }
 
         /// <summary>
         ///     Opens a new CRM entity for this call
@@ -153,7 +161,7 @@ namespace NorreVio.Classes
                                             // through its Guid and entity name. This ordering lets
                                             // the activity reference an existing party.
                                             var newActivityGuid = ControllerHelper.CreatePhoneCallActivity(null, null, newContactGuid,
-                                                "contact", null, null, IncomingCallerNbr);
+                                                "contact", null, null, IncomingCallerNbr, false);
 
                                             if (newActivityGuid != Guid.Empty)
                                             {
@@ -217,7 +225,7 @@ namespace NorreVio.Classes
 
                                         if (UIController.Instance.OpenActivityUnrecognized)
                                         {
-                                            var newActivityGuid = ControllerHelper.CreatePhoneCallActivity(null, null, newContactGuid, "account", null, null, IncomingCallerNbr);
+                                            var newActivityGuid = ControllerHelper.CreatePhoneCallActivity(null, null, newContactGuid, "account", null, null, IncomingCallerNbr, false);
                                             if (newActivityGuid != Guid.Empty)
                                             {
                                                 var crmOrderUrl = CrmHelper.GetCrmEntityUrl("phonecall", newActivityGuid);
@@ -266,7 +274,7 @@ namespace NorreVio.Classes
                                         {
                                             var newActivityGuid = ControllerHelper.CreatePhoneCallActivity(null,
                                                 null, newContactGuid, "lead", null, null,
-                                                IncomingCallerNbr);
+                                                IncomingCallerNbr, false);
                                             if (newActivityGuid != Guid.Empty)
                                             {
                                                 var crmOrderUrl = CrmHelper.GetCrmEntityUrl("phonecall",
@@ -487,7 +495,7 @@ namespace NorreVio.Classes
             }
             // The URL is opened in a hidden window, so sending the call details to CRM shows no
             // visible page.
-            ControllerHelper.OpenUrlInInternetExplorer(completeUrl, _position, hidden: true);
+            ControllerHelper.OpenUrlInInternetExplorer(completeUrl, _position, visibility: false);
         }
 
         /// <summary>

@@ -1,5 +1,3 @@
-using CrmLinkWinforms.Classes.Settings;
-using Debugging.CrmInformationExchange;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using Hardcodet.Wpf.TaskbarNotification;
@@ -9,9 +7,7 @@ using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Messages;
 using Microsoft.Xrm.Sdk.Metadata;
 using Microsoft.Xrm.Sdk.Query;
-using ALVORIA.CrmDataProvider.Base;
 using ALVORIA.CrmDataProvider.PerfectCoding;
-using ALVORIA.VisualCallLogCustomization.Classes;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -24,7 +20,6 @@ using System.Windows;
 using System.Windows.Automation;
 using System.Xml;
 using System.Xml.Linq;
-using NorreVio.Classes.Native;
 using NorreVio.Controller;
 using NorreVio.DAL;
 using NorreVio.Models;
@@ -526,6 +521,12 @@ namespace NorreVio.Classes
         private sealed partial class CallRecordSaver
         {
             public IDebugger Debugger;
+        }
+
+        private sealed partial class CallDataPair
+        {
+            public CTICallItem CallItem;
+            public BaseMetaDataObject MetaData;
         }
     }
 }

@@ -1,5 +1,4 @@
 using Microsoft.Xrm.Sdk;
-using PluginDataManager;
 using ALVORIA.CrmDataProvider.BrimeZa;
 using System;
 using System.Collections.Generic;
@@ -10,6 +9,7 @@ using NorreVio.DAL;
 
 namespace NorreVio.Classes
 {
+    using Constants = NorreVio.Constants.Constants;
     public partial class CTICallItem : IDisposable
     {
         public enum ArchivedCallStates { MissedCall, AcceptedCall, RejectedCall, Unknown };
@@ -46,7 +46,7 @@ namespace NorreVio.Classes
                     // catch.
                     if (UIController.Instance.IsBelsarioAndAssociateCustomization)
                     {
-                        if (call.CallDirection == CallDirection.Outgoing)
+                        if (call.CallDirection == PluginDataManager.CallDirection.Outgoing)
                         {
                             if (call.CalledNumber.Length < RegistryController.Instance.MinimumNumberLength
                                 && call.CalledNumber != UIController.Instance.BelsarioInternalExceptNumber)
@@ -187,7 +187,7 @@ namespace NorreVio.Classes
                         crmEntity.Attributes.Add(Constants.CallLogLookupEntityTypeCodeKey, -1);
                     }
 
-                    if (call.CallDirection == CallDirection.Outgoing)//mind that "1" means "true"
+                    if (call.CallDirection == PluginDataManager.CallDirection.Outgoing)//mind that "1" means "true"
                     {
                         crmEntity.Attributes.Add(Constants.CallLogIsOutgoingKey, true);
 

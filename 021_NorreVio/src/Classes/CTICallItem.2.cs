@@ -1,13 +1,6 @@
 using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Xrm.Sdk;
 using ALVORIA.CrmDataProvider;
-using ALVORIA.CrmDataProvider.ActionObjects.Collections;
-using ALVORIA.CrmDataProvider.ActionObjects.FilterObjects;
-using ALVORIA.CrmDataProvider.ActionObjects.ResultAction;
-using ALVORIA.CrmDataProvider.ActionObjects.ResultAction.ObjectResults;
-using ALVORIA.CrmDataProvider.ActionObjects.ResultAction.Results;
-using ALVORIA.CrmDataProvider.ActionObjects.RetrieveObjects;
-using ALVORIA.CrmDataProvider.ActionObjects.RetrieveObjects.RetrieveParserObjects;
 using ALVORIA.CrmDataProvider.BrimeZa;
 using System;
 using System.Collections.Generic;
@@ -17,10 +10,8 @@ using System.Windows;
 using System.Windows.Threading;
 using NorreVio.Classes;
 using NorreVio.Controller;
-using NorreVio.DataManager;
 using NorreVio.Helper;
 using NorreVio.ViewModel;
-using TIClient_WPF.Messaging;
 using Debugger = ALVORIA.CrmDataProvider.BrimeZa.Debugger;
 using IDebugger = ALVORIA.CrmDataProvider.BrimeZa.IDebugger;
 
@@ -530,7 +521,7 @@ namespace NorreVio.Classes
                 {
                     // This is the only setter shown that passes the lazy-debugger setting to
                     // StartMemberDebugging.
-                    dbg = Debugger.PluginDebugger().StartMemberDebugging(UIController.Instance.UseLazyDebugger);
+                    dbg = Debugger.PluginDebugger().StartMemberDebugging("RegardedDataObject_set", null, UIController.Instance.UseLazyDebugger);
                 }
                 try
                 {

@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using NorreVio.Controller;
-using NorreVio.Controller.Logging;
 using NorreVio.DAL;
 using NorreVio.ViewModel;
 
@@ -45,6 +44,34 @@ namespace NorreVio.Classes
                     dataReadCallback("Popup from manual search");
                 }
             }
+        }
+
+        /// <summary>
+        /// Looks the number up in the search fields of every entity the search settings mark for
+        /// calls (records whose number ends with it), assigns the hits and completes like the other
+        /// branches of ReadCRMInfo.
+        /// </summary>
+        private void readAndAssigneCrmDataComplete(string number)
+        {
+            CrmInfoReading = true;
+            List<BaseMetaDataObject> hits = new List<BaseMetaDataObject>();
+            foreach (EntitySearchSetting setting in EntitySearch.Instance.EntitySearchSettingsList.Where(es => es.IsValid && es.SearchOnCall && es.SearchFields != null))
+            {
+                var query = new Microsoft.Xrm.Sdk.Query.QueryExpression(setting.CrmEntityType) { ColumnSet = new Microsoft.Xrm.Sdk.Query.ColumnSet(false) };
+                var numberFilter = new Microsoft.Xrm.Sdk.Query.FilterExpression(Microsoft.Xrm.Sdk.Query.LogicalOperator.Or);
+                foreach (string field in setting.SearchFields)
+                    numberFilter.AddCondition(field, Microsoft.Xrm.Sdk.Query.ConditionOperator.Like, "%" + number);
+                query.Criteria.AddFilter(numberFilter);
+                foreach (Microsoft.Xrm.Sdk.Entity entity in UIController.Instance.ManagedConnection.CrmCommunicator.RetrieveMultiple(query).Entities)
+                    hits.Add(new CrmMetaDataObject(entity));
+            }
+            crmData = hits;
+            if (crmDataReadCallback != null)
+                crmDataReadCallback(false);
+            SetDefaultAssignedCrmData();
+            CrmInfoRead = true;
+            CrmInfoReading = false;
+            ReadAndAssigneCrmDataComplete();
         }
 
         /// <summary>
@@ -153,14 +180,14 @@ namespace NorreVio.Classes
                             // Contacts linked through several company roles come back once per
                             // role from the fetch, so the same contactid can appear many times;
                             // this skips repeats so each contact is added at most once.
-                            if (tmpList.Where(a => a.EntityId == guid).Count() > 0)
+                            if (tmpList.Where(a => a.EntityGuid == guid).Count() > 0)
                                 continue;
 
                             // Any failure for a single hit is logged and swallowed so the
                             // remaining hits are still processed.
                             try
                             {
-                                entitySearchSetting = EntitySearch.Instance.EntitySearchSettingsList.Where(es => es.EntityName == item.entityname)
+                                entitySearchSetting = EntitySearch.Instance.EntitySearchSettingsList.Where(es => es.CrmEntityType == item.entityname)
                                         .FirstOrDefault();
 
                                 if (entitySearchSetting != null)
@@ -246,10 +273,10 @@ namespace NorreVio.Classes
                     if (tmpList != null && tmpList.Count > 1)
                     {
                         // The second OrderBy replaces the first rather than refining it, so the
-                        // final order is by EntityId alone; ThenBy would be needed to keep
+                        // final order is by EntityGuid alone; ThenBy would be needed to keep
                         // PrimaryValue as a secondary key. The cap of 50 applies only after
                         // sorting.
-                        tmpList = tmpList.OrderBy(a => a.PrimaryValue).OrderBy(a => a.EntityId).ToList();
+                        tmpList = tmpList.OrderBy(a => a.PrimaryValue).OrderBy(a => a.EntityGuid).ToList();
                         if (tmpList.Count > 50)
                             tmpList = tmpList.Take(50).ToList();
                     }
@@ -670,7 +697,7 @@ namespace NorreVio.Classes
 
                 // The activity is saved on a background task; exceptions raised in it are not
                 // caught by this try block, which covers only starting the task.
-                var asyncCall = new Task((cti) => ((CTICallItem)cti).SaveCallToCrmActivity(this), this);
+                var asyncCall = new Task((cti) => new CallRecordSaver().SaveCall((CTICallItem)cti), this);
                 asyncCall.Start();
 
                 if (assignedObject == null)

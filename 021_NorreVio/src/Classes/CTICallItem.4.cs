@@ -217,11 +217,11 @@ namespace NorreVio.Classes
                             {
                                 // Related activities load on a background task only while the call
                                 // is still offering. This method does not wait for it.
-                                Task.Factory.StartNew(DossierObject_AsynCall_Activities);
+                                Task.Factory.StartNew(new CallDataPair { CallItem = this, MetaData = assignedObject }.LoadRelatedRecords);
                             }
                             else if (assignedObject.EntityObjectTypeName == "new_serviceappel")
                             {
-                                Task.Factory.StartNew(AppObject_AsynCall_Activities);
+                                Task.Factory.StartNew(new CallDataPair { CallItem = this, MetaData = assignedObject }.LoadRelatedRecords);
                             }
                         }
                     }

@@ -733,5 +733,22 @@ namespace NorreVio.Classes
             catch { }
             return retVal;
         }
+
+        /// <summary>The call item and activity key an open request works on.</summary>
+        private sealed class CallActionContext
+        {
+            public CTICallItem OwnerCallItem;
+            public string ActivityKey;
+
+            internal void ExecuteOnce()
+            {
+                OwnerCallItem.OpenCrmDataInIE();
+            }
+
+            internal void ExecuteRepeat()
+            {
+                OwnerCallItem.OpenCrmDataInIE();
+            }
+        }
     }
 }

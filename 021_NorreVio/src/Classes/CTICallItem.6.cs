@@ -658,35 +658,25 @@ namespace NorreVio.Classes
                 // cannot hit every longer number that happens to contain it.
                 if (phoneFilter.Length >= RegistryController.Instance.MinimumNumberLength)
                 {
-                    // string.Contains throws on a null argument, so every phone field read here
-                    // must be non-null whenever this branch runs, or the whole lookup fails.
+                    // string.Contains throws on a null argument, so the stored number must be
+                    // non-null whenever this branch runs, or the whole lookup fails.
                     enumer =
                        from item in UIController.Instance.PersonalNumberList
-                       where phoneFilter.Contains(item.BusinessPhoneNumber1) ||
-                           phoneFilter.Contains(item.BusinessPhoneNumber2) ||
-                           phoneFilter.Contains(item.MobilePhoneNumber) ||
-                           phoneFilter.Contains(item.HomePhoneNumber1) ||
-                           phoneFilter.Contains(item.HomePhoneNumber2)
+                       where phoneFilter.Contains(item.PhoneNumber)
                        select item;
                 }
                 else
                 {
-                    // Exact comparison with ==, so null fields compare as false and are harmless
+                    // Exact comparison with ==, so a null number compares as false and is harmless
                     // here, unlike the branch above.
                     enumer =
                        from item in UIController.Instance.PersonalNumberList
-                       where item.BusinessPhoneNumber1 == phoneFilter ||
-                           item.BusinessPhoneNumber2 == phoneFilter ||
-                           item.MobilePhoneNumber == phoneFilter ||
-                           item.HomePhoneNumber1 == phoneFilter ||
-                           item.HomePhoneNumber2 == phoneFilter
+                       where item.PhoneNumber == phoneFilter
                        select item;
                 }
                 if (enumer != null)
                 {
-                    // The query is deferred and only runs here. The where clause tests each
-                    // contact once, so a contact matching on several of its numbers is still added
-                    // only once.
+                    // The query is deferred and only runs here.
                     foreach (var item in enumer)
                     {
                         // The personal entry reuses the contact's own ID as EntityGuid and a fixed

@@ -11,7 +11,7 @@ using ALVORIA.PluginInterfaces.Interfaces;
 using ALVORIA.CrmDataProvider.PerfectCoding;
 using System.Runtime.CompilerServices;
 
-using ALVORIA.PluginInterfaces.TAPI3LibComponents;
+using static ALVORIA.PluginInterfaces.TAPI3LibComponents;
 using NorreVio.Controller;
 using ALVORIA.CrmDataProvider.Helper;
 #endregion
@@ -228,7 +228,7 @@ namespace NorreVio.Classes
             {
                 crmDebugger = Debugger.PluginDebugger(Guid.NewGuid())
                     .StartMemberDebugging("AddConferenceParticipant",
-                        useLazyDebugger: UIController.Instance.UseLazyDebugger);
+                        null, UIController.Instance.UseLazyDebugger);
             }
 
             try
@@ -337,7 +337,7 @@ namespace NorreVio.Classes
             {
                 crmDebugger = Debugger.PluginDebugger(Guid.NewGuid())
                     .StartMemberDebugging("RemoveConferenceParticipant",
-                        useLazyDebugger: UIController.Instance.UseLazyDebugger);
+                        null, UIController.Instance.UseLazyDebugger);
             }
 
             try

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using PluginDataManager;
 using ALVORIA.CrmDataProvider;
 using ALVORIA.CrmDataProvider.Helper;
 using ALVORIA.CrmDataProvider.PerfectCoding;
@@ -68,7 +67,7 @@ namespace NorreVio.Classes
                 UIController.Instance.ManagedConnection);
             if (assignedObject == null)
             {
-                if (CallDirection == CallDirection.Incoming)
+                if (CallDirection == PluginDataManager.CallDirection.Incoming)
                 {
                     var IncomingCallerNbr1 = IncomingCallerNbr;
                     // Replace rewrites every '+', not only the leading one. For example, with an
@@ -99,9 +98,9 @@ namespace NorreVio.Classes
             // falls through to the fallback URL.
             if (assignedObject is CrmMetaDataObject crmMetaDataObject)
             {
-                if (CallDirection == CallDirection.Incoming)
+                if (CallDirection == PluginDataManager.CallDirection.Incoming)
                     return crmMetaDataObject.GetNewAccountUrlFromMDO(IncomingCallerNbr);
-                if (CallDirection == CallDirection.Outgoing)
+                if (CallDirection == PluginDataManager.CallDirection.Outgoing)
                     return crmMetaDataObject.GetNewAccountUrlFromMDO(CalledNumber);
             }
             return url.ToString();
@@ -169,7 +168,7 @@ namespace NorreVio.Classes
 
                     // Only Incoming and Outgoing add subject and directioncode. Any other
                     // direction produces a URL without them.
-                    if (CallDirection == CallDirection.Incoming)
+                    if (CallDirection == PluginDataManager.CallDirection.Incoming)
                     {
                         if (IncomingCallerNbr.StartsWith("+"))
                             if (string.IsNullOrEmpty(UIController.Instance.ExitCode))
@@ -181,7 +180,7 @@ namespace NorreVio.Classes
                     }
                     else
                     {
-                        if (CallDirection == CallDirection.Outgoing)
+                        if (CallDirection == PluginDataManager.CallDirection.Outgoing)
                         {
                             if (calledNumber.StartsWith("+"))
                                 if (string.IsNullOrEmpty(UIController.Instance.ExitCode))
@@ -527,7 +526,7 @@ namespace NorreVio.Classes
                     UIController.Instance.ManagedConnection);
             if (assignedObject == null)
             {
-                if (CallDirection == CallDirection.Incoming)
+                if (CallDirection == PluginDataManager.CallDirection.Incoming)
                 {
                     var IncomingCallerNbr1 = IncomingCallerNbr;
                     // The same '+' rewriting as for accounts applies. Every '+' is replaced with
@@ -553,9 +552,9 @@ namespace NorreVio.Classes
             }
             if (assignedObject is CrmMetaDataObject crmMetaDataObject)
             {
-                if (CallDirection == CallDirection.Incoming)
+                if (CallDirection == PluginDataManager.CallDirection.Incoming)
                     return crmMetaDataObject.GetNewContactUrlFromMDO(IncomingCallerNbr);
-                if (CallDirection == CallDirection.Outgoing)
+                if (CallDirection == PluginDataManager.CallDirection.Outgoing)
                     return crmMetaDataObject.GetNewContactUrlFromMDO(CalledNumber);
             }
             return url.ToString();

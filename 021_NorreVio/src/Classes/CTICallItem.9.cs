@@ -1,10 +1,9 @@
 using System;
-using ALVORIA.PluginInterfaces.TAPI3LibComponents;
+using static ALVORIA.PluginInterfaces.TAPI3LibComponents;
 using ALVORIA.CrmDataProvider.Helper;
 using Microsoft.Xrm.Sdk.Metadata;
 using System.Diagnostics;
 using NorreVio.Controller;
-using PluginDataManager;
 using System.Globalization;
 using Microsoft.Xrm.Sdk.Query;
 using System.Windows;
@@ -56,13 +55,13 @@ namespace NorreVio.Classes
         /// </returns>
         public String GetNewLeadUrlForCall()
         {
-            Url result = Url.CreateUrlFromRelativeSource(UIController.Instance.MetaData.GetRelativeEntityOpenUrlFromUrlList2011(Helper.Localizations.Synonyms.Lead), UIController.Instance.ManagedConnection, false);
+            Url result = Url.CreateUrlFromRelativeSource(UIController.Instance.MetaData.GetRelativeEntityOpenUrlFromUrlList2011(ALVORIA.CrmDataProvider.Helper.Localizations.Synonyms.Lead), UIController.Instance.ManagedConnection, false);
 
             // With no linked record the lead form is filled in from the raw number. With a linked
             // record the record builds its own lead URL.
             if (assignedObject == null)
             {
-                if (CallDirection == CallDirection.Incoming)
+                if (CallDirection == PluginDataManager.CallDirection.Incoming)
                 {
                     String incNbr = IncomingCallerNbr;
                     if (!String.IsNullOrEmpty(incNbr))
@@ -112,11 +111,11 @@ namespace NorreVio.Classes
             {
                 if (assignedObject is CrmMetaDataObject)
                 {
-                    if (CallDirection == CallDirection.Incoming)
+                    if (CallDirection == PluginDataManager.CallDirection.Incoming)
                     {
                         return (assignedObject as CrmMetaDataObject).GetNewLeadUrlFromMDO(IncomingCallerNbr);
                     }
-                    else if (CallDirection == CallDirection.Outgoing)
+                    else if (CallDirection == PluginDataManager.CallDirection.Outgoing)
                     {
                         return (assignedObject as CrmMetaDataObject).GetNewLeadUrlFromMDO(CalledNumber);
                     }
@@ -531,7 +530,7 @@ namespace NorreVio.Classes
                 // result, so later calls skip the lookup.
                 if (UIController.Instance.OriginCodeOSVValue == null)
                 {
-                    myOriginCodeOSVValue = ControllerHelper.GetOptionSetValue(Prefixes.IncidentValueName, Helper.Localizations.Synonyms.CaseOrigin, Helper.Localizations.Synonyms.Phone);
+                    myOriginCodeOSVValue = ControllerHelper.GetOptionSetValue(Prefixes.IncidentValueName, ALVORIA.CrmDataProvider.Helper.Localizations.Synonyms.CaseOrigin, ALVORIA.CrmDataProvider.Helper.Localizations.Synonyms.Phone);
 
                     UIController.Instance.OriginCodeOSVValue = myOriginCodeOSVValue;
                 }

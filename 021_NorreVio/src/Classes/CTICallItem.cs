@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Collections;
 using ALVORIA.CrmDataProvider;
-using ALVORIA.PluginInterfaces.TAPI3LibComponents;
+using static ALVORIA.PluginInterfaces.TAPI3LibComponents;
 using NorreVio.Controller;
 using BrimeZa = ALVORIA.CrmDataProvider.BrimeZa;
 
@@ -71,10 +71,10 @@ namespace NorreVio.Classes
                         //If the call was answered the call start time is set in case that the informations could not have been provided
                         connectedAt = DateTime.Now;
                     }
-                    // The direction stays Initiated until the first offering or in-progress state
+                    // The direction stays Unknown until the first offering or in-progress state
                     // decides it. Offering makes it incoming and in-progress makes it outgoing.
                     // Once decided, later states never change it back.
-                    if (direction == PluginDataManager.CallDirection.Initiated)
+                    if (direction == PluginDataManager.CallDirection.Unknown)
                     {
                         if (this.ActiveCallState == CALL_STATE.CS_OFFERING)
                         {
@@ -85,11 +85,11 @@ namespace NorreVio.Classes
                             direction = PluginDataManager.CallDirection.Outgoing;
                         }
                     }
-                    // The direction check comes after the block above, so Initiated here means the
+                    // The direction check comes after the block above, so Unknown here means the
                     // call reached connected without ever passing through offering or in-progress.
                     if (this.ActiveCallState == CALL_STATE.CS_CONNECTED)
                     {
-                        if (direction == PluginDataManager.CallDirection.Initiated)
+                        if (direction == PluginDataManager.CallDirection.Unknown)
                         {
                             if (BrimeZa.Debugger.DebuggingIsActive && debugger != null)
                             {
@@ -495,6 +495,7 @@ namespace NorreVio.Classes
         private List<string> relatedCaseTitles = new List<string>();
         private List<string> crmDataKeys = new List<string>();
         private List<ConferenceParticipant> conferenceParticipants = new List<ConferenceParticipant>();
+        public List<ConferenceParticipant> ConferenceParticipants => conferenceParticipants;
         #endregion
         private string deferredCrmValue;
         private bool conferenceActive;

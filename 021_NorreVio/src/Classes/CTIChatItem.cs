@@ -150,6 +150,8 @@ namespace NorreVio.Classes
                 }
             }
         }
+        /// <summary>While true, changes of ChatPersons are mirrored to the chat view model.</summary>
+        public bool IsChatPersonCacheClean { get; set; } = true;
         public ObservableCollection<ChatPerson> ChatPersons
         {
             get { return _persons; }

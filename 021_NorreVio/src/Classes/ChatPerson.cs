@@ -153,25 +153,12 @@ namespace NorreVio.Classes
                     contactKey = contactKey.Replace("tel:", string.Empty);
                     Task<List<BaseMetaDataObject>> searchTask = Task<List<BaseMetaDataObject>>.Factory.StartNew(delegate
                     {
-                        Dictionary<string, object> search = new Dictionary<string, object>
-                        {
-                            { Settings.Instance.SearchAttribute.ToLower(), contactKey }
-                        };
-                        EntitySearch es = new EntitySearch(UIController.Instance.CurrentSystem, EntitySearchScopeEnum.CurrentAko);
-                        // Adds the search term only if the configured attribute name, lowercased,
-                        // exists as an entity key in the current system's metadata.
-                        foreach (KeyValuePair<string, object> create in from entityArray in search
-                                                                        where UIController.Instance.CurrentSystem
-                                                                                .MetaData.Entities.ContainsKey(entityArray.Key)
-                                                                        select entityArray)
-                        {
-                            es.AddEntity(create.Key, create.Value);
-                        }
-                        // The contact entity is always searched by exact match on the configured
+                        // The contact entity is searched by exact match on the configured
                         // attribute.
-                        es.AddEntitySearchSetting(new EntitySearchSetting("contact", Settings.Instance.SearchAttribute, SearchTypes.Exact));
-                        List<BaseMetaDataObject> search2 = es.Search();
-                        return search2;
+                        var query = new QueryExpression("contact") { ColumnSet = new ColumnSet(false) };
+                        query.Criteria.AddCondition(ServerSettingsController.Instance.ReadSetting("ChatSearchAttribute").ToLower(), ConditionOperator.Equal, contactKey);
+                        return UIController.Instance.CurrentSystem.CrmCommunicator.RetrieveMultiple(query).Entities
+                            .Select(entity => (BaseMetaDataObject)new CrmMetaDataObject(entity)).ToList();
                     }, default(CancellationToken), TaskCreationOptions.LongRunning);
                     // Blocks the calling thread until the search finishes; exceptions from the
                     // task surface here wrapped in an AggregateException.

@@ -95,7 +95,7 @@ namespace NorreVio.Classes
             }
             catch { }
 
-            var SearchSetting = EntitySearch.Instance.EntitySearchSettingsList.Where(x => x.EntityLogicalName == entity.LogicalName).FirstOrDefault();
+            var SearchSetting = EntitySearch.Instance.EntitySearchSettingsList.Where(x => x.CrmEntityType == entity.LogicalName).FirstOrDefault();
 
             if (SearchSetting != null)
             {
@@ -345,7 +345,7 @@ namespace NorreVio.Classes
             }
             catch { }
 
-            var SearchSetting = EntitySearch.Instance.EntitySearchSettingsList.Where(x => x.EntityLogicalName == EntityObjectTypeName).FirstOrDefault();
+            var SearchSetting = EntitySearch.Instance.EntitySearchSettingsList.Where(x => x.CrmEntityType == EntityObjectTypeName).FirstOrDefault();
 
             if (SearchSetting != null)
             {

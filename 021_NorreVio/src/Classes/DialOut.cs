@@ -51,6 +51,11 @@ namespace NorreVio.Classes
                 } while (ehGiven != ehSum);
             }
         }
+        private void onDataLoaded()
+        {
+            _onDataLoadedHandlers?.Invoke(this, EventArgs.Empty);
+        }
+
         // Properties
         public CallModelCrmData CallModelCrmData { get; set; }
 
@@ -80,7 +85,7 @@ namespace NorreVio.Classes
                 {
                     // If GetEntity throws here, the exception occurs on the pool thread outside
                     // any try block and never reaches ShowException.
-                    Entity entity = ViewModelLocator.MainStatic.CrmConnection.GetEntity(id, typeName);
+                    Entity entity = NorreVio.DAL.EntityHelper.GetEntity(id, typeName);
 
                     // callModelCommonCrmData is filled here but never used afterwards; the UI step
                     // writes to the CallModelCrmData property instead.
@@ -93,7 +98,7 @@ namespace NorreVio.Classes
                     {
                         try
                         {
-                            string connectionLabel = ViewModelLocator.MainStatic.CrmConnection.Label;
+                            string connectionLabel = UIController.Instance.ManagedConnection.InitParameters.AccessibleCrmServerName;
 
                             // No record found: with a preselected number the call still goes out
                             // without CRM data, otherwise the user gets an error.
@@ -105,7 +110,7 @@ namespace NorreVio.Classes
                                     // state at the time of the call.
                                     onDataLoaded();
 
-                                    UIController.Instance.DialOut(preselectedPhoneNumber, false);
+                                    UIController.Instance.CallNumber(preselectedPhoneNumber);
                                 }
                                 else
                                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace NorreVio.Classes
 {
@@ -197,5 +198,41 @@ namespace NorreVio.Classes
             get { return _subFetchEntityName; }
             set { _subFetchEntityName = value; }
         }
+            /// <summary>The entity whose attributes are loaded into the cache at start-up.</summary>
+        public string Attributes => CrmEntityType;
+
+        /// <summary>Whether calls with records of this entity are logged as conversations.</summary>
+        public bool IsOopConversationLogEnabled { get; set; }
+
+        /// <summary>The entity of the logged calls, whose attributes are then cached too.</summary>
+        public string PhoneCallAttributes => NorreVio.Constants.Constants.NameCallLogEntity;
+
+        /// <summary>Extra conditions of the search for this entity (none unless configured).</summary>
+        public List<AdvancedSearchField> AdvancedSearchFields { get; set; }
+
+        /// <summary>
+        /// The searched attributes of a hit whose value contains one of the search expressions,
+        /// in the order of UsedAttributes.
+        /// </summary>
+        public List<KeyValuePair<string, object>> FetchResultFields(string[] expressions, Microsoft.Xrm.Sdk.Entity entity)
+        {
+            var result = new List<KeyValuePair<string, object>>();
+            foreach (string attribute in UsedAttributes)
+            {
+                if (attribute != null && entity.Attributes.TryGetValue(attribute, out object value) && value != null
+                    && expressions.Any(e => !string.IsNullOrEmpty(e) && value.ToString().IndexOf(e, StringComparison.OrdinalIgnoreCase) >= 0))
+                    result.Add(new KeyValuePair<string, object>(attribute, value));
+            }
+            return result;
+        }
+    }
+
+    /// <summary>One extra condition of an entity search.</summary>
+    public class AdvancedSearchField
+    {
+        public string AdvancedSearchFieldType { get; set; }
+        public string AdvancedSearchValue { get; set; }
+        public string AdvancedSearchCriteriaEcc { get; set; }
+        public string AdvancedConjuncation { get; set; }
     }
 }

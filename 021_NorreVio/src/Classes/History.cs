@@ -173,7 +173,7 @@ namespace NorreVio.Classes
                             {
                                 // Throws for an unknown type code; the generic catch then skips
                                 // the whole item.
-                                entityMetadata = UIController.Instance.MetaData[historyItem.LinkedEntityTypeCode.Value];
+                                entityMetadata = UIController.Instance.MetaData[UIController.Instance.MetaData.GetEntityNameByTypeCode(historyItem.LinkedEntityTypeCode.Value)];
                                 crmEntity = UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(entityMetadata.LogicalName, historyItem.LinkedEntityID.Value, new ColumnSet(new []{entityMetadata.PrimaryNameAttribute}));
                             }
                             catch (MessageSecurityException ex)
@@ -217,7 +217,7 @@ namespace NorreVio.Classes
                                 {
                                     if (historyItem.OriginatedEntityTypeCode != null)
                                     {
-                                        originatedMetadata = UIController.Instance.MetaData[historyItem.OriginatedEntityTypeCode.Value];
+                                        originatedMetadata = UIController.Instance.MetaData[UIController.Instance.MetaData.GetEntityNameByTypeCode(historyItem.OriginatedEntityTypeCode.Value)];
                                         if (originatedMetadata != null)
                                         {
                                             originatedFrom = UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(originatedMetadata.LogicalName, historyItem.OriginatedFromID.Value, new ColumnSet(new[] { originatedMetadata.PrimaryNameAttribute }));

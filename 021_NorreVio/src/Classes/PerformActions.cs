@@ -21,7 +21,7 @@ namespace NorreVio.Classes
         internal void StartDialRequestWatch()
         {
             UIController.Instance.DebugMsgForce("[@D@l] Starting dial monitor");
-            RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.hookDialOut;
+            RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.CallOut;
 
             Monitor = new RegistryMonitor(RegistryController.Instance.SubKeyPath +
                 DPRegistryController.ApplicationRegistryRootAppDataLow +
@@ -61,7 +61,7 @@ namespace NorreVio.Classes
         /// </summary>
         private void OnDialOut()
         {
-            RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.hookDialOut;
+            RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.CallOut;
 
             if (UIController.Instance.DebugMode)
             {
@@ -81,6 +81,14 @@ namespace NorreVio.Classes
                     DPRegistryController.ApplicationRegistryRootAppDataLow + DPRegistryController.AdToolsSubKeyPath);
 
                 PerformDialOut(str1);
+            }
+        }
+
+        private void DialOut_OnDataLoaded(object sender, EventArgs e)
+        {
+            if (UIController.Instance.DebugMode)
+            {
+                UIController.Instance.DebugMsg("Dial-out record loaded.");
             }
         }
 

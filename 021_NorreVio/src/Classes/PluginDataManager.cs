@@ -1,6 +1,7 @@
 using ALVORIA.CrmDataProvider.PerfectCoding;
+using ALVORIA.CrmDataProvider.Helper;
 using ALVORIA.PluginInterfaces.Interfaces;
-using ALVORIA.PluginInterfaces.TAPI3LibComponents;
+using static ALVORIA.PluginInterfaces.TAPI3LibComponents;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -360,7 +361,7 @@ namespace NorreVio.Classes
 		{
 			if (!string.IsNullOrEmpty(clearText))
 			{
-				return CryptoHelper.EncryptText(clearText, password);
+				return CryptoHelper.EncryptText(clearText, System.Text.Encoding.UTF8.GetBytes(password));
 			}
 			return string.Empty;
 		}
@@ -4343,6 +4344,17 @@ namespace NorreVio.Classes
 		private sealed partial class CharFilters
 		{
 			public static readonly CharFilters Instance = new CharFilters();
+
+			// Digits and the keypad characters a dial string may hold.
+			internal bool IsDialStringChar(char c)
+			{
+				return char.IsDigit(c) || c == '*' || c == '#';
+			}
+
+			internal bool IsNumberChar(char c)
+			{
+				return char.IsDigit(c);
+			}
 		}
 
 		private sealed partial class ChatEventContext
@@ -4350,21 +4362,51 @@ namespace NorreVio.Classes
 			public object senderObject;
 
 			public string contactUri;
+
+			internal bool MatchesChat(CTIChatItem chatItem)
+			{
+				return Equals(chatItem.ConversationObject, senderObject);
+			}
+
+			internal bool MatchesPerson(ChatPerson person)
+			{
+				return person.ContactURI == contactUri;
+			}
+
+			internal bool MatchesLeavingPerson(ChatPerson person)
+			{
+				return person.ContactURI == contactUri;
+			}
 		}
 
 		private sealed partial class DomainContext
 		{
 			public string domainName;
+
+			internal bool MatchesDomain(string domain)
+			{
+				return string.Equals(domain, domainName, StringComparison.OrdinalIgnoreCase);
+			}
 		}
 
 		private sealed partial class ConversationWindowContext
 		{
 			public object conversationObject;
+
+			internal bool MatchesChat(CTIChatItem chatItem)
+			{
+				return Equals(chatItem.ConversationObject, conversationObject);
+			}
 		}
 
 		private sealed partial class PresenceContext
 		{
 			public object presenceTarget;
+
+			internal bool MatchesChat(CTIChatItem chatItem)
+			{
+				return Equals(chatItem.ConversationObject, presenceTarget);
+			}
 		}
 
 		private sealed partial class MessageContext
@@ -4372,6 +4414,17 @@ namespace NorreVio.Classes
 			public object messageSender;
 
 			public string messageText;
+
+			internal bool MatchesChat(CTIChatItem chatItem)
+			{
+				return Equals(chatItem.ConversationObject, messageSender);
+			}
+
+			// messageText holds the sender's contact URI.
+			internal bool MatchesPerson(ChatPerson person)
+			{
+				return person.ContactURI == messageText;
+			}
 		}
 	}
 }

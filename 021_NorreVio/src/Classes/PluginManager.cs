@@ -4,8 +4,8 @@ using System.Reflection;
 using System.Collections.Generic;
 using ALVORIA.CrmDataProvider.DPController;
 using ALVORIA.CrmDataProvider.PerfectCoding;
+using ALVORIA.CrmDataProvider.Helper;
 using ALVORIA.CrmDataProvider;
-using ALVORIA.CrmDataProvider.OrgService;
 using NorreVio.Controller;
 using NorreVio.ViewModel;
 using System.Windows;
@@ -329,10 +329,10 @@ namespace NorreVio.Classes
                                 else
                                 {
                                     // The anonymous handler is never detached, so every later
-                                    // transition into pluginStateChat starts chats again.
-                                    plugin.OnPluginStateChanged += delegate(IPlugin pluginInstance, string pluginName, PluginState pluginState)
+                                    // state change of a ready plugin starts chats again.
+                                    plugin.OnPluginStateChanged += delegate()
                                     {
-                                        if (pluginState == PluginState.pluginStateChat)
+                                        if (plugin.PluginReady)
                                         {
                                             // Up to 6 attempts to schedule StartChats; the first
                                             // one that does not throw ends the loop.
@@ -475,11 +475,11 @@ namespace NorreVio.Classes
                                                             new object[] { inCallController, inLocalAreaCode },
                                                             System.Globalization.CultureInfo.CurrentCulture, null);
                     if (chatInstance != null)
-                        chatInstance.NotifyChatPluginEventDelegate += delegate(IPlugin Plugin, string Value, ChatPluginRequest Request)
+                        chatInstance.NotifyChatPluginEventDelegate += delegate(IChatPlugin Plugin, string Value, bool Critical)
                         {
-                            // Critical chat requests map onto the critical flag of the shared
-                            // notify handler.
-                            UserNotifyEventHandler(Plugin, Value, Request == ChatPluginRequest.Critical);
+                            // Chat notices go to the shared notify handler under the line plugin
+                            // the chat plugin works with.
+                            _OnUserNotify?.Invoke(Plugin.IlinePluginReference, Value, Critical);
                         };
                 }
             }
@@ -555,9 +555,9 @@ namespace NorreVio.Classes
                             linePlugin.PluginTypeName = typeName;
 
                             // hook up events
-                            linePlugin.OnUserNotify += delegate(IPlugin Plugin, string Value, bool Critical)
+                            linePlugin.OnUserNotify += delegate(ILinePlugin Plugin, string Value, bool Critical)
                             {
-                                UserNotifyEventHandler(Plugin, Value, Critical);
+                                _OnUserNotify?.Invoke(Plugin, Value, Critical);
                             };
 
                             if (Debugger.DebuggingIsActive && Idebugger != null)
@@ -570,9 +570,9 @@ namespace NorreVio.Classes
                             {
                                 IChatPlugin chat = (IChatPlugin)itInstance;
 
-                                chat.NotifyChatPluginEventDelegate += delegate(IPlugin Plugin, string Value, ChatPluginRequest Request)
+                                chat.NotifyChatPluginEventDelegate += delegate(IChatPlugin Plugin, string Value, bool Critical)
                                 {
-                                    UserNotifyEventHandler(Plugin, Value, Request == ChatPluginRequest.Critical);
+                                    _OnUserNotify?.Invoke(linePlugin, Value, Critical);
                                 };
 
                                 chat.IlinePluginReference = linePlugin;

@@ -4,6 +4,7 @@ using Microsoft.Xrm.Sdk.Metadata;
 using Microsoft.Xrm.Sdk.Query;
 using ALVORIA.CrmDataProvider;
 using ALVORIA.CrmDataProvider.PerfectCoding;
+using ALVORIA.CrmDataProvider.Helper;
 using ALVORIA.CrmDataProvider.MetaData;
 using System;
 using System.Collections.Generic;

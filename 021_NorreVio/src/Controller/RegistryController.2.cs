@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Win32;
 using NorreVio.Model;
-using NorreVio.Utils;
 
 namespace NorreVio.Controller
 {

@@ -478,7 +478,7 @@ namespace NorreVio.Controller
                 {
                     // This setting is read only from the local registry, never from the server
                     // settings. An empty value defaults to true and is cached.
-                    string tmpValue = ReadRegistryKey(eRegKeys.AlwaysDialAreaCode.ToString());
+                    string tmpValue = ReadRegistryKey(eRegKeys.alwaysDialAreaCode.ToString());
 
                     if (string.IsNullOrEmpty(tmpValue))
                     {
@@ -502,7 +502,7 @@ namespace NorreVio.Controller
                 cachedAlwaysDialAreaCode = value;
                 // The cache and the current-user registry value are both updated, so the getter
                 // reflects the change at once.
-                WriteRegistryCUKey(eRegKeys.AlwaysDialAreaCode.ToString(), cachedAlwaysDialAreaCode.Value.ToString());
+                WriteRegistryCUKey(eRegKeys.alwaysDialAreaCode.ToString(), cachedAlwaysDialAreaCode.Value.ToString());
             }
         }
 
@@ -517,7 +517,7 @@ namespace NorreVio.Controller
                 {
                     // This is read from the local registry only. Empty or unparsable values
                     // default to true and are cached.
-                    string tmpValue = ReadRegistryKey(eRegKeys.AlwaysDialAreaCodeWithTrunkCode.ToString());
+                    string tmpValue = ReadRegistryKey(eRegKeys.alwaysDialAreaCodeWithTrunkCode.ToString());
 
                     if (string.IsNullOrEmpty(tmpValue))
                     {
@@ -539,7 +539,7 @@ namespace NorreVio.Controller
             set
             {
                 cachedAlwaysDialAreaCodeWithTrunkCode = value;
-                WriteRegistryCUKey(eRegKeys.AlwaysDialAreaCodeWithTrunkCode.ToString(), cachedAlwaysDialAreaCodeWithTrunkCode.Value.ToString());
+                WriteRegistryCUKey(eRegKeys.alwaysDialAreaCodeWithTrunkCode.ToString(), cachedAlwaysDialAreaCodeWithTrunkCode.Value.ToString());
             }
         }
 

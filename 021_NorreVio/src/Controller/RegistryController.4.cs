@@ -241,7 +241,7 @@ namespace NorreVio.Controller
 
                     if (string.IsNullOrEmpty(value))
                     {
-                        regKey = eRegKeys.usePredictiveDialing;
+                        regKey = eRegKeys.UsePredictiveDialing;
                         value = ServerSettingsController.Instance.ReadSetting(regKey.ToString());
 
                         if (string.IsNullOrEmpty(value))
@@ -621,7 +621,7 @@ namespace NorreVio.Controller
                     // Server value first, then registry; anything unparseable becomes false, and
                     // the result is cached.
                     if (optionalFlag12 != null) return (bool) optionalFlag12;
-                    var regKey = eRegKeys.UseSimpleBalloon;
+                    var regKey = eRegKeys.useSimpleBalloon;
                     var strUseSimpleBalloon = string.Empty;
                     var boolUseSimpleBalloon = false;
                     try
@@ -649,7 +649,7 @@ namespace NorreVio.Controller
             get
             {
                 var boolReturnEntities = false;
-                var regKey = eRegKeys.ReturnEntitiesWithoutNumbers;
+                var regKey = eRegKeys.returnEntitiesWithoutNumbers;
                 string strReturnEntities = null;
                 try
                 {
@@ -667,7 +667,7 @@ namespace NorreVio.Controller
             }
             set
             {
-                var regKey = eRegKeys.ReturnEntitiesWithoutNumbers;
+                var regKey = eRegKeys.returnEntitiesWithoutNumbers;
                 WriteCurrentUserKey(regKey.ToString(), value.ToString());
             }
         }
@@ -733,10 +733,10 @@ namespace NorreVio.Controller
                 try
                 {
                     UIController.Instance.DebugMsg("Try to read (1) LimitAllPpopupsToThreshhold from Registry!");
-                    var regKey = eRegKeys.UseWindowsCallingParameters;
+                    var regKey = eRegKeys.useWindowsCallingParameters;
                     var value = ServerSettingsController.Instance.ReadSetting(regKey.ToString());
                     UIController.Instance.DebugMsg("(1) LimitAllPpopupsToThreshhold value (value): " + value + ".");
-                    regKey = eRegKeys.UseWindowsCallingParameters;
+                    regKey = eRegKeys.useWindowsCallingParameters;
                     value = ReadRegistryKey(regKey.ToString());
                     UIController.Instance.DebugMsg("(2) LimitAllPpopupsToThreshhold value (value): " + value + ".");
                     return true;

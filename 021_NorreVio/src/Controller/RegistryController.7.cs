@@ -245,7 +245,7 @@ namespace NorreVio.Controller
                         // Because of the suffix, the primary screen's entry is not equal to its
                         // bare DeviceName. Callers matching against Screen.DeviceName need to
                         // allow for that.
-                        item = screen.DeviceName + Resources.DisplayLangCode_1;
+                        item = screen.DeviceName + Properties.Resources.DisplayLangCode_1;
                     }
                     this.displays.Add(item);
                 }
@@ -332,14 +332,24 @@ namespace NorreVio.Controller
             top,
             right,
             bottom,
-            none
+            none,
+            // Positions the user interface (003) asks for; the browser helpers treat them as none.
+            UpRight,
+            DownLeft,
+            BottomRight,
+            TopCenter,
+            Center,
+            Max,
+            XY,
+            NewWindow
         }
 
         public enum PositionStyle
         {
             fromLeftToRight,
             fromUpToDown,
-            overlapping
+            overlapping,
+            automatic
         }
 
         /// <summary>
@@ -510,7 +520,55 @@ namespace NorreVio.Controller
             multipleAreaCodes,
             IgnoreNextPossibleDatePDL,
             MyPhoneCallStatus_Open,
-            MyPhoneCallStatus_Closed
+            MyPhoneCallStatus_Closed,
+            Affect_Lync_Availability,
+            CFG_Supress_Message,
+            Cfg_AnswerCall_Button_Enabled,
+            Cfg_EndCall_Button_Enabled,
+            Chat2013,
+            Connection_Check_Intervall,
+            DebugMode,
+            HideSetup,
+            InstallationPath,
+            IvrControlsExpanderOpen,
+            LongDistanceAccess,
+            Preprocessing,
+            TAPILine,
+            TAPIProvider,
+            TCI_CRM_Org_Name,
+            TCI_CRM_Server,
+            TCI_CRM_Server_Backup,
+            TCI_CRM_Server_Port,
+            TCI_CRM_URL,
+            TCI_Lookup_Queue,
+            TCI_Primary_Incoming,
+            TCI_Primary_Incoming2,
+            TransferCommand,
+            UndesiredActivityTypes,
+            UndesiredEntityOutput,
+            WYSIWYG_Preprocessing,
+            cfg_Display_CRM_Values_Fontsize,
+            cfg_Display_Values_Fontsize,
+            cfg_Lync_Control_Width,
+            cfg_Min_Number_Len,
+            cfg_Offset_X,
+            cfg_Offset_Y,
+            cfg_Outlook_saving_time_intervall,
+            cfg_PDL_Descript_Width,
+            cfg_PDL_Expander_Open,
+            cfg_searchPotentialMatch,
+            hookDialOut,
+            incoming,
+            internSearch_Exact_Matches_INCOMING,
+            internSearch_Exact_Matches_OUTGOING,
+            lcplnl,
+            localTAPIext,
+            privatenumberlist,
+            reg_localSettingsPath,
+            reg_position_SecondaryScreen,
+            window_height,
+            window_width,
+            UseNADP
         }
     }
 }

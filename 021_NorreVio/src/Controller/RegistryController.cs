@@ -277,6 +277,19 @@ namespace NorreVio.Controller
         }
 
         /// <summary>
+        /// Hive part of the full key names the registry watchers take.
+        /// </summary>
+        public string SubKeyPath
+        {
+            get { return @"HKEY_CURRENT_USER\"; }
+        }
+
+        /// <summary>
+        /// Value that lists the plug-ins to load, split by '|' (written by the installer).
+        /// </summary>
+        public const string PluginsToLoad = "PluginsToLoad";
+
+        /// <summary>
         /// hold the root of the TCI call info
         /// </summary>
         public string TapiCallOutRoot

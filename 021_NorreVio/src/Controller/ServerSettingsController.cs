@@ -1,5 +1,5 @@
 using System;
-using ALVORIA.CrmDataProvider.PerfectCoding.Debugger;
+using static ALVORIA.CrmDataProvider.PerfectCoding.Debugger;
 using ALVORIA.CrmDataProvider.Titan.Settings;
 using ALVORIA.CrmDataProvider.ADAL.Server2Server;
 
@@ -124,8 +124,32 @@ namespace NorreVio.Controller
             ALVORIAPriorityInt,
             ALVORIAPriorityDateTime,
             StoreChatAtEnd,
-            InterpretPrefixAsInternal
+            InterpretPrefixAsInternal,
+            ActiveNumberAction,
+            BalloonAutoClose,
+            CommandFetches,
+            HideSetup,
+            OutgoingCallGenerateActivity,
+            OutgoingCallOpenEntity,
+            ReplaceHiddenCaller,
+            SD_UseDefaultBrowserOnly,
+            UseParallel,
+            accounttop1,
+            contacttop1,
+            donotclosepdlphonecallcompleted,
+            isBelsarioAndAssociateCustomization,
+            isiuiprocustomization,
+            leadtop1,
+            soldeliagroup
         }
+
+        /// <summary>
+        /// Setting that names the call-history entity; it is read with an empty default, so an
+        /// unset setting gives the default entity.
+        /// </summary>
+        public const string ModuleCallHistory = "CallHistoryEntityName";
+        public const string CallHostoryEntityName = "";
+        public const string CallHistoryDefaultEntityName = "phonecall";
 
         /// <summary>
         /// This is created eagerly by the static initializer. All cached values are shared

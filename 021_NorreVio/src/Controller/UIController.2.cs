@@ -403,7 +403,7 @@ namespace NorreVio.Controller
                     return cachedSoldeliaGroupNote.Value;
                 try
                 {
-                    var settingValue = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.isSoldeLiaGroupNote.ToString());
+                    var settingValue = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.IsSoldeliaGroupNote.ToString());
                     // bool.Parse accepts only "True" or "False", ignoring case and surrounding
                     // whitespace. A missing, empty or other value throws and is cached as false.
                     cachedSoldeliaGroupNote = bool.Parse(settingValue);
@@ -443,19 +443,19 @@ namespace NorreVio.Controller
         {
             get
             {
-                // api is used as the cache for this flag. A non-null value means the setting was
+                // cachedCustomizationOption is used as the cache for this flag. A non-null value means the setting was
                 // already read or defaulted.
-                if (this.api != null)
-                    return api.Value;
+                if (this.cachedCustomizationOption != null)
+                    return cachedCustomizationOption.Value;
                 try
                 {
                     var settingValue = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.IsFENDELINCustomization.ToString());
-                    api = bool.Parse(settingValue);
-                    return api.Value;
+                    cachedCustomizationOption = bool.Parse(settingValue);
+                    return cachedCustomizationOption.Value;
                 }
                 catch
                 {
-                    api = false;
+                    cachedCustomizationOption = false;
                     return false;
                 }
             }
@@ -564,7 +564,7 @@ namespace NorreVio.Controller
                     return cachedBelsarioInternalExceptNumber;
                 try
                 {
-                    var settingValue = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.belsarioInternalExceptNumber.ToString());
+                    var settingValue = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.BelsarioInternalExceptNumber.ToString());
                     short temp;
                     // Only values that parse as a 16-bit signed integer are kept, with the
                     // original text stored: "120" is kept, while "40000", "abc" and null become an
@@ -591,22 +591,22 @@ namespace NorreVio.Controller
         {
             get
             {
-                if (cachedKoreUrl != null)
-                    return cachedKoreUrl;
+                if (cachedTeldefenUrl != null)
+                    return cachedTeldefenUrl;
                 try
                 {
                     var settingValue = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.KOREurl.ToString());
 
                     // A null setting is cached as an empty string, so the setting is read only
                     // once per session.
-                    cachedKoreUrl = settingValue == null ? string.Empty : settingValue;
+                    cachedTeldefenUrl = settingValue == null ? string.Empty : settingValue;
 
-                    return cachedKoreUrl;
+                    return cachedTeldefenUrl;
                 }
                 catch
                 {
-                    cachedKoreUrl = string.Empty;
-                    return cachedKoreUrl;
+                    cachedTeldefenUrl = string.Empty;
+                    return cachedTeldefenUrl;
                 }
             }
         }
@@ -614,8 +614,8 @@ namespace NorreVio.Controller
         {
             get
             {
-                if (cachedKoreOrgName != null)
-                    return cachedKoreOrgName;
+                if (cachedTeldefenOrgName != null)
+                    return cachedTeldefenOrgName;
                 try
                 {
                     var settingValue = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.KOREorgname.ToString());
@@ -623,14 +623,14 @@ namespace NorreVio.Controller
                     // When no server value exists, the connection's organisation friendly name is
                     // used instead. The catch does the same, so it can itself throw if the
                     // connection is unavailable.
-                    cachedKoreOrgName = settingValue == null ? UIController.Instance.ManagedConnection.InitParameters.OrganisationFriendlyName : settingValue;
+                    cachedTeldefenOrgName = settingValue == null ? UIController.Instance.ManagedConnection.InitParameters.OrganisationFriendlyName : settingValue;
 
-                    return cachedKoreOrgName;
+                    return cachedTeldefenOrgName;
                 }
                 catch
                 {
-                    cachedKoreOrgName = UIController.Instance.ManagedConnection.InitParameters.OrganisationFriendlyName;
-                    return cachedKoreOrgName;
+                    cachedTeldefenOrgName = UIController.Instance.ManagedConnection.InitParameters.OrganisationFriendlyName;
+                    return cachedTeldefenOrgName;
                 }
             }
         }
@@ -639,21 +639,21 @@ namespace NorreVio.Controller
         {
             get
             {
-                if (app != null)
-                    return app.Value;
+                if (cachedViewOption != null)
+                    return cachedViewOption.Value;
                 try
                 {
-                    var settingValue = RegistryController.Instance.ReadRegistryKey(RegistryController.eRegKeys.suppressBalloonByChat.ToString());
+                    var settingValue = RegistryController.Instance.ReadRegistryKey(RegistryController.eRegKeys.SuppressBalloonByChat.ToString());
                     // A missing registry value means false. A value that Boolean.Parse rejects
                     // throws, and the result is cached as false too.
-                    app = (settingValue == null) ? false : Boolean.Parse(settingValue);
+                    cachedViewOption = (settingValue == null) ? false : Boolean.Parse(settingValue);
 
-                    return app.Value;
+                    return cachedViewOption.Value;
                 }
                 catch
                 {
-                    app = false;
-                    return app.Value;
+                    cachedViewOption = false;
+                    return cachedViewOption.Value;
                 }
             }
         }

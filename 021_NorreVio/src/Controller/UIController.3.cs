@@ -136,13 +136,13 @@ namespace NorreVio.Controller
                     }
                 try
                     {
-                    ServerSettingsController.eServerConfigStrings setting = ServerSettingsController.eServerConfigStrings.useusd;
+                    ServerSettingsController.eServerConfigStrings setting = ServerSettingsController.eServerConfigStrings.UseUSD;
                     string value = ServerSettingsController.Instance.ReadSetting(setting.ToString());
                     // Only a null server value falls back to the registry. An empty server string
                     // reaches bool.Parse and ends in the catch, which gives false.
                     if (value == null)
                         {
-                        RegistryController.eRegKeys key = RegistryController.eRegKeys.useusd;
+                        RegistryController.eRegKeys key = RegistryController.eRegKeys.UseUSD;
                         value = RegistryController.Instance.ReadRegistryKey(key.ToString());
                         // A missing registry value makes bool.Parse throw, and the catch caches
                         // false.
@@ -417,7 +417,7 @@ namespace NorreVio.Controller
                     }
                 try
                     {
-                    ServerSettingsController.eServerConfigStrings setting = ServerSettingsController.eServerConfigStrings.generateautocases;
+                    ServerSettingsController.eServerConfigStrings setting = ServerSettingsController.eServerConfigStrings.GenerateAutoCases;
                     string value = ServerSettingsController.Instance.ReadSetting(setting.ToString());
                     // A server value takes precedence. An empty one falls through to the registry,
                     // and if both are missing the result is false.
@@ -513,7 +513,7 @@ namespace NorreVio.Controller
                 try
                     {
                     ServerSettingsController.eServerConfigStrings setting =
-                                                       ServerSettingsController.eServerConfigStrings.setphonecalldatetime;
+                                                       ServerSettingsController.eServerConfigStrings.SetPhoneCallDateTime;
                     string value = ServerSettingsController.Instance.ReadSetting( setting.ToString() );
                     // When the server value is present, it is parsed here and parsed again by the
                     // block below, which gives the same result.
@@ -523,7 +523,7 @@ namespace NorreVio.Controller
                         }
                     else
                         {
-                        RegistryController.eRegKeys key = RegistryController.eRegKeys.setphonecalldatetime;
+                        RegistryController.eRegKeys key = RegistryController.eRegKeys.SetPhoneCallDateTime;
                         value = RegistryController.Instance.ReadRegistryKey( key.ToString() );
                         }
                     if ( string.IsNullOrEmpty( value ) == false )
@@ -580,7 +580,7 @@ namespace NorreVio.Controller
                     }
                 try
                     {
-                    ServerSettingsController.eServerConfigStrings setting = ServerSettingsController.eServerConfigStrings.maskphonenumbers;
+                    ServerSettingsController.eServerConfigStrings setting = ServerSettingsController.eServerConfigStrings.MaskPhoneNumbers;
                     string value = ServerSettingsController.Instance.ReadSetting(setting.ToString());
                     // This flag is read only from the server settings. A missing value makes
                     // bool.Parse throw, which leaves masking off.
@@ -665,7 +665,7 @@ namespace NorreVio.Controller
                     }
                 try
                     {
-                    ServerSettingsController.eServerConfigStrings setting = ServerSettingsController.eServerConfigStrings.searchthroughcallindextable;
+                    ServerSettingsController.eServerConfigStrings setting = ServerSettingsController.eServerConfigStrings.SearchThroughCallIndexTable;
                     string value = ServerSettingsController.Instance.ReadSetting(setting.ToString());
                     // Server first, then registry. The lookup through the call index table is on
                     // (true) unless a source explicitly turns it off or holds an invalid value.
@@ -704,7 +704,7 @@ namespace NorreVio.Controller
                     }
                 try
                     {
-                    ServerSettingsController.eServerConfigStrings setting = ServerSettingsController.eServerConfigStrings.removelocalareacodebydialout;
+                    ServerSettingsController.eServerConfigStrings setting = ServerSettingsController.eServerConfigStrings.RemoveLocalAreaCodeByDialOut;
                     string value = ServerSettingsController.Instance.ReadSetting(setting.ToString());
                     // Server first, then registry. Removal is on (true) when the value is unset or
                     // malformed.
@@ -745,7 +745,7 @@ namespace NorreVio.Controller
                     {
                     // This reads the same server setting as RemoveLocalAreaCodeByDialOut; only the
                     // registry fallback below uses the country-code key.
-                    ServerSettingsController.eServerConfigStrings setting = ServerSettingsController.eServerConfigStrings.removelocalareacodebydialout;
+                    ServerSettingsController.eServerConfigStrings setting = ServerSettingsController.eServerConfigStrings.RemoveLocalAreaCodeByDialOut;
                     string value = ServerSettingsController.Instance.ReadSetting(setting.ToString());
                     if (string.IsNullOrEmpty (value) == false)
                         {

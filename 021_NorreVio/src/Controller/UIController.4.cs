@@ -168,9 +168,9 @@ namespace NorreVio.Controller
         {
             get
             {
-                if (arg == null)
-                    arg = new License();
-                return arg;
+                if (licenseData == null)
+                    licenseData = new License();
+                return licenseData;
             }
         }
 
@@ -211,11 +211,11 @@ namespace NorreVio.Controller
         {
             get
             {
-                return imageCache;
+                return IconCache.imageCache;
             }
             set
             {
-                imageCache = value;
+                IconCache.imageCache = value;
             }
         }
 
@@ -413,7 +413,7 @@ namespace NorreVio.Controller
                     return textValue01;
                 try
                 {
-                    String entitySetting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.UnknownCallerEntity.ToString());
+                    String entitySetting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.unknownCallerEntity.ToString());
                     String newAccountSetting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.IC_open_new_acc.ToString());
                     // The new-account setting takes priority over the entity setting when both are
                     // present. For example, entity "lead" plus new-account "account" gives
@@ -454,7 +454,7 @@ namespace NorreVio.Controller
                     return cachedOpenActivityUnrecognized.Value;
                 try
                 {
-                    String setting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.OpenActivityUnrecognized.ToString());
+                    String setting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.openActivityUnrecognized.ToString());
                     boolFlag05 = !String.IsNullOrEmpty(setting);
                     if (boolFlag05)
                         cachedOpenActivityUnrecognized = new Nullable<Boolean>(Boolean.Parse(setting));
@@ -478,27 +478,27 @@ namespace NorreVio.Controller
         {
             get
             {
-                if (any.HasValue)
-                    return any.Value;
+                if (cachedIncomingOption.HasValue)
+                    return cachedIncomingOption.Value;
                 try
                 {
                     String setting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.SuppressActivityIncoming.ToString());
                     boolFlag05 = !String.IsNullOrEmpty(setting);
                     if (boolFlag05)
-                        any = new Nullable<Boolean>(Boolean.Parse(setting));
+                        cachedIncomingOption = new Nullable<Boolean>(Boolean.Parse(setting));
                     else
-                        any = new Nullable<Boolean>(RegistryController.Instance.SuppressActivityIncoming);
-                    return any.Value;
+                        cachedIncomingOption = new Nullable<Boolean>(RegistryController.Instance.SuppressActivityIncoming);
+                    return cachedIncomingOption.Value;
                 }
                 catch
                 {
-                    any = new Nullable<Boolean>(false);
-                    return any.Value;
+                    cachedIncomingOption = new Nullable<Boolean>(false);
+                    return cachedIncomingOption.Value;
                 }
             }
             set
             {
-                any = new Nullable<Boolean>(value);
+                cachedIncomingOption = new Nullable<Boolean>(value);
             }
         }
 
@@ -510,7 +510,7 @@ namespace NorreVio.Controller
                     return cachedOpenPhoneActivityIncoming.Value;
                 try
                 {
-                    String setting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.OpenPhoneActivityOnPersonalNumbersOnIncommingCalls.ToString());
+                    String setting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.openPhoneActivityOnPersonalNumbersOnIncommingCalls.ToString());
                     boolFlag05 = !String.IsNullOrEmpty(setting);
                     if (boolFlag05)
                         cachedOpenPhoneActivityIncoming = new Nullable<Boolean>(Boolean.Parse(setting));
@@ -538,7 +538,7 @@ namespace NorreVio.Controller
                     return cachedOpenPhoneActivityOutgoing.Value;
                 try
                 {
-                    String setting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.OpenPhoneActivityOnPersonalNumbersOnOutgoingCalls.ToString());
+                    String setting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.openPhoneActivityOnPersonalNumbersOnOutgoingCalls.ToString());
                     boolFlag05 = !String.IsNullOrEmpty(setting);
                     if (boolFlag05)
                         cachedOpenPhoneActivityOutgoing = new Nullable<Boolean>(Boolean.Parse(setting));
@@ -597,9 +597,9 @@ namespace NorreVio.Controller
                     // A single enum variable is reused for each key. Only the setting names it
                     // produces matter.
                     ServerSettingsController.eServerConfigStrings index;
-                    index = ServerSettingsController.eServerConfigStrings.OpenActivityUnrecognized;
+                    index = ServerSettingsController.eServerConfigStrings.openActivityUnrecognized;
                     String unrecognizedSetting = ServerSettingsController.Instance.ReadSetting(index.ToString());
-                    index = ServerSettingsController.eServerConfigStrings.OpenPhoneActivityOnPersonalNumbersOnIncommingCalls;
+                    index = ServerSettingsController.eServerConfigStrings.openPhoneActivityOnPersonalNumbersOnIncommingCalls;
                     String personalNumbersSetting = ServerSettingsController.Instance.ReadSetting(index.ToString());
                     index = ServerSettingsController.eServerConfigStrings.IC_gen_act;
                     String generateActivitySetting = ServerSettingsController.Instance.ReadSetting(index.ToString());
@@ -670,7 +670,7 @@ namespace NorreVio.Controller
                 try
                 {
                     ServerSettingsController.eServerConfigStrings index;
-                    index = ServerSettingsController.eServerConfigStrings.OpenPhoneActivityOnPersonalNumbersOnOutgoingCalls;
+                    index = ServerSettingsController.eServerConfigStrings.openPhoneActivityOnPersonalNumbersOnOutgoingCalls;
                     String personalNumbersSetting = ServerSettingsController.Instance.ReadSetting(index.ToString());
                     index = ServerSettingsController.eServerConfigStrings.OutgoingCallGenerateActivity;
                     String generateActivitySetting = ServerSettingsController.Instance.ReadSetting(index.ToString());

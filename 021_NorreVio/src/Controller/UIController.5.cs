@@ -233,20 +233,20 @@ namespace NorreVio.Controller
         #region DisableAddPhoneNumberToExistingRecord
 
         /// <summary>
-        /// arr serves as the cache for this option; setting it only changes the cache and writes
+        /// cachedServiceOption serves as the cache for this option; setting it only changes the cache and writes
         /// nothing to the registry.
         /// </summary>
         public bool DisableAddPhoneNumberToExistingRecord
         {
             set
             {
-                arr = value;
+                cachedServiceOption = value;
             }
 
             get
             {
-                if (arr.HasValue)
-                    return arr.Value;
+                if (cachedServiceOption.HasValue)
+                    return cachedServiceOption.Value;
 
                 try
                 {
@@ -258,21 +258,21 @@ namespace NorreVio.Controller
                     if (!string.IsNullOrEmpty(value))
                     {
                         if (bool.TryParse(value, out var converted))
-                            arr = converted;
+                            cachedServiceOption = converted;
                         else
-                            arr = false;
+                            cachedServiceOption = false;
                     }
                     else
                     {
-                        arr = false;
+                        cachedServiceOption = false;
                     }
                 }
                 catch
                 {
-                    arr = false;
+                    cachedServiceOption = false;
                 }
 
-                return arr.Value;
+                return cachedServiceOption.Value;
             }
         }
 

@@ -15,15 +15,9 @@ using NorreVio.DAL;
 using NorreVio.Classes;
 using NorreVio.Interfaces;
 using NorreVio.ViewModel;
-using NorreVio.Views;
-using ALVORIA.MessageBroker;
-using ALVORIA.Localization;
 using ALVORIA.PluginInterfaces.Interfaces;
 using ALVORIA.CrmDataProvider;
 using ALVORIA.CrmDataProvider.MetaData;
-using ALVORIA.ContactCenterApps;
-using NorreVio.Messages;
-using ALVORIA.ContactCenterPlugins;
 using NorreVio.Models;
 
 namespace NorreVio.Controller
@@ -44,7 +38,7 @@ namespace NorreVio.Controller
                     try
                     {
                         string RetValue;
-                        ServerSettingsController.eServerConfigStrings key = ServerSettingsController.eServerConfigStrings.UseNADP;
+                        ServerSettingsController.eServerConfigStrings key = ServerSettingsController.eServerConfigStrings.useNADP;
                         RetValue = ServerSettingsController.Instance.ReadSetting(key.ToString());
                         boolFlag05 = !string.IsNullOrEmpty(RetValue);
 
@@ -84,7 +78,7 @@ namespace NorreVio.Controller
                     try
                     {
                         string RetValue;
-                        ServerSettingsController.eServerConfigStrings key = ServerSettingsController.eServerConfigStrings.CallThreshold;
+                        ServerSettingsController.eServerConfigStrings key = ServerSettingsController.eServerConfigStrings.CallTreshold;
                         RetValue = ServerSettingsController.Instance.ReadSetting(key.ToString());
                         boolFlag05 = !string.IsNullOrEmpty(RetValue);
 
@@ -275,7 +269,7 @@ namespace NorreVio.Controller
                     try
                     {
                         string RetValue;
-                        ServerSettingsController.eServerConfigStrings key = ServerSettingsController.eServerConfigStrings.ReturnEntitiesWithoutNumbers;
+                        ServerSettingsController.eServerConfigStrings key = ServerSettingsController.eServerConfigStrings.returnEntitiesWithoutNumbers;
                         RetValue = ServerSettingsController.Instance.ReadSetting(key.ToString());
                         boolFlag05 = !string.IsNullOrEmpty(RetValue);
 
@@ -515,7 +509,7 @@ namespace NorreVio.Controller
             // The registry threshold is used here, not the CallTreshold property, so a server
             // value does not affect the history length.
             int threshold = RegistryController.Instance.CallThreshold;
-            return History.GetRecentCalls(threshold);
+            return DAL.History.GetRecentCalls(threshold);
         }
 
         public void ReadClientFirstMetadatas()
@@ -541,7 +535,7 @@ namespace NorreVio.Controller
                             // If the user entity is missing, FirstOrDefault gives null and the
                             // call on it throws. The catch leaves the status dictionary empty, and
                             // the outcome dictionary is still read.
-                            AttributeMetadata[] amd = mdCollection.Entities.Where(n => n.LogicalName == Constants.LOCALUSER_ENTITY).FirstOrDefault()
+                            AttributeMetadata[] amd = mdCollection.Entities.Where(n => n.LogicalName == SystemUser.EntityLogicalNameOld).FirstOrDefault()
                                 .AttributesOnDemand(mdCollection, EntityFilters.All);
                             if (amd != null)
                             {

@@ -173,7 +173,7 @@ namespace NorreVio.Controller
                             {
                                 plugin.DropAllCalls();
 
-                                plugin.CallNumber(number);
+                                plugin.MakeCall(number);
                             };
 
                             v.RunWorkerAsync();
@@ -231,8 +231,8 @@ namespace NorreVio.Controller
             string optSt = ServerSettingsController.Instance.OptionalDialOutStrings;
             // Each ';'-separated entry in OptionalDialOutStrings is removed wherever it occurs in
             // the number, not only as a prefix, and entries apply in list order. Example: with
-            // "0;+49" the number "+4930100" becomes "+4931" because every "0" is removed before
-            // "+49" is tried. An empty or blank setting leaves the number unchanged.
+            // "0;+49" the number "+4930100" becomes "31": every "0" is removed first ("+4931"),
+            // then "+49". An empty or blank setting leaves the number unchanged.
             if (!string.IsNullOrWhiteSpace(optSt)) foreach (string s in optSt.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     number = number.Replace(s, String.Empty);
@@ -300,9 +300,9 @@ namespace NorreVio.Controller
         /// </summary>
         public void ResetLicenseInfo()
         {
-            // Clearing arg makes license information be determined again, which is why this must
+            // Clearing licenseData makes license information be determined again, which is why this must
             // be called after the packet status changes.
-            arg = null;
+            licenseData = null;
         }
 
         /// <summary>
@@ -328,10 +328,10 @@ namespace NorreVio.Controller
                 if (plugin != null)
                 {
 
-                    // Only plugins whose transfer modes include Semi can connect a consultative
+                    // Only plugins whose transfer modes include consultative transfer can connect a consultative
                     // transfer. Otherwise, or when no consultation call is active, this method
                     // does nothing.
-                    if ((int)(plugin.SupportedTransferModes & ALVORIA.PluginInterfaces.Enums.eTransferModes.Semi) == (int)(ALVORIA.PluginInterfaces.Enums.eTransferModes.Semi))
+                    if ((int)(plugin.SupportedTransferModes & SupportedTransferModes.eConsultativeTransfer) == (int)(SupportedTransferModes.eConsultativeTransfer))
 
                     {
                         if (plugin.IsConsultiveTransferCallActive)
@@ -367,7 +367,7 @@ namespace NorreVio.Controller
                     // Blind transfer needs the Blind flag in the plugin's transfer-mode bit set.
                     // When a consultative call is already set up, the existing consultation is
                     // connected instead and the number is ignored.
-                    if ((int)(plugin.SupportedTransferModes & ALVORIA.PluginInterfaces.Enums.eTransferModes.Blind) == (int)(ALVORIA.PluginInterfaces.Enums.eTransferModes.Blind))
+                    if ((int)(plugin.SupportedTransferModes & SupportedTransferModes.eBlindTransfer) == (int)(SupportedTransferModes.eBlindTransfer))
                     {
                         if (plugin.IsConsultiveTransferCallActive == false)
                         {
@@ -417,7 +417,7 @@ namespace NorreVio.Controller
                 if (plugin != null)
                 {
                     Instance.DebugMsg("NUMBER: " + number);
-                    if ((int)(plugin.SupportedTransferModes & ALVORIA.PluginInterfaces.Enums.eTransferModes.Semi) == (int)(ALVORIA.PluginInterfaces.Enums.eTransferModes.Semi))
+                    if ((int)(plugin.SupportedTransferModes & SupportedTransferModes.eConsultativeTransfer) == (int)(SupportedTransferModes.eConsultativeTransfer))
                     {
                         //if we are here, we can check if the number is not empty.
                         //actually, this is plugin job, but we want to cancel before the
@@ -502,7 +502,7 @@ namespace NorreVio.Controller
         {
             // Attribute metadata is fetched on demand from the cached collection. The option
             // labels are matched against their text in the user's language.
-            Microsoft.Xrm.Sdk.Metadata.AttributeMetadata pdlAppointment = MyMetaDataCollection[CrmDataProvider.ALVORIA_PDLAPPOINTMENT].AttributeOnDemand(MyMetaDataCollection, CrmDataProvider.PICKLISTENTRYTYPE_PDL, Microsoft.Xrm.Sdk.Metadata.EntityFilters.All);
+            Microsoft.Xrm.Sdk.Metadata.AttributeMetadata pdlAppointment = MyMetaDataCollection[ALVORIA_PDLAPPOINTMENT].AttributeOnDemand(MyMetaDataCollection, PICKLISTENTRYTYPE_PDL, Microsoft.Xrm.Sdk.Metadata.EntityFilters.All);
 
             if (pdlAppointment != null)
             {

@@ -365,10 +365,10 @@ namespace NorreVio.Controller
 
          // The debug log folder is read from the per-user key first, and the machine-wide key is
          // used only when the user key gives no value.
-         var debugger = RegistryController.Instance.ReadRegistryKey(key: "DebugLogFile",
+         var debugger = RegistryController.Instance.ReadRegistryKey(keyName: "DebugLogFile",
                                                                     DPRegistryController.ApplicationRegistryRoot);
          if (string.IsNullOrEmpty(value: debugger))
-            debugger = RegistryController.Instance.ReadRegistryLMKey(key: "DebugLogFile",
+            debugger = RegistryController.Instance.ReadRegistryLMKey(keyName: "DebugLogFile",
                                                                        DPRegistryController.ApplicationRegistryRoot);
          // With no folder configured at all, DebugFolderLocation is left as it was.
          if (!string.IsNullOrEmpty(value: debugger))
@@ -404,7 +404,14 @@ namespace NorreVio.Controller
       private Dictionary<Guid, PDList> knownPdlLists = new Dictionary<Guid, PDList>();
       private CrmHelper crmHelper = new CrmHelper();
       private PluginManager pluginManager = new PluginManager();
-      private Dictionary<string, BitmapImage> imageCache = new Dictionary<string, BitmapImage>();
+      /// <summary>
+      /// Kept out of the controller's own fields, so the WPF image type loads only with the icons
+      /// and the controller also loads where WPF is missing.
+      /// </summary>
+      private static class IconCache
+      {
+         internal static Dictionary<string, BitmapImage> imageCache = new Dictionary<string, BitmapImage>();
+      }
       private bool boolFlag06 = true;
       private string ctiVersionString = string.Empty;
 
@@ -705,6 +712,27 @@ namespace NorreVio.Controller
       }
 
 
+      private static readonly object forceLogLock = new object();
+
+      /// <summary>
+      /// Writes to the user debug log even while debugging is off; exceptions are swallowed.
+      /// </summary>
+      public void DebugMsgForce(string as_text)
+      {
+         try
+         {
+            var folder = Path.HasExtension(Debugger.DebugFolderLocation) ? Path.GetDirectoryName(Debugger.DebugFolderLocation) : Debugger.DebugFolderLocation;
+            lock (forceLogLock)
+            {
+               Directory.CreateDirectory(folder);
+               File.AppendAllText(Path.Combine(folder, "UserDebug.txt"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + as_text + Environment.NewLine);
+            }
+         }
+         catch
+         {
+         }
+      }
+
       /// <summary>
       /// Writes only while debugging is active; exceptions from the logger are swallowed.
       /// </summary>
@@ -714,7 +742,7 @@ namespace NorreVio.Controller
          {
             if (Debugger.DebuggingIsActive)
             {
-               ManagedConnection.Instance.DebugMsg(text: as_text);
+               ManagedConnection.Instance.DebugMsg(message: as_text);
             }
          }
          catch
@@ -818,7 +846,7 @@ namespace NorreVio.Controller
 
                   if (string.IsNullOrEmpty(value: lst))
                   {
-                     lst = RegistryController.Instance.ReadRegistryKey(key: RegistryController.eRegKeys.UndesiredEntityOutput
+                     lst = RegistryController.Instance.ReadRegistryKey(keyName: RegistryController.eRegKeys.UndesiredEntityOutput
                                                                                                .ToString());
                   }
 
@@ -857,7 +885,7 @@ namespace NorreVio.Controller
                   if (string.IsNullOrEmpty(value: lst))
                   {
                      lst = RegistryController.Instance
-                                             .ReadRegistryKey(key: RegistryController.eRegKeys.UndesiredActivityTypes.ToString());
+                                             .ReadRegistryKey(keyName: RegistryController.eRegKeys.UndesiredActivityTypes.ToString());
                   }
 
                   if (!string.IsNullOrEmpty(value: lst))
@@ -888,21 +916,21 @@ namespace NorreVio.Controller
                try
                {
                   var lst = ServerSettingsController.Instance
-                                                    .ReadSetting(name: ServerSettingsController.eServerConfigStrings.CommandFetches
+                                                    .ReadSetting(settingsName: ServerSettingsController.eServerConfigStrings.CommandFetches
                                                                                                .ToString());
 
                   if (!string.IsNullOrEmpty(value: lst))
                   {
-                     commandFetchesDict = ControllerHelper.ConvertIntoDictionary(xml: lst);
+                     commandFetchesDict = ControllerHelper.ConvertIntoDictionary(relatedFetches: lst);
                   }
                   else
                   {
                      lst = RegistryController.Instance
-                                             .ReadRegistryKey(key: RegistryController.eRegKeys.RelatedRecordsFetches.ToString());
+                                             .ReadRegistryKey(keyName: RegistryController.eRegKeys.RelatedRecordsFetches.ToString());
 
                      if (!string.IsNullOrEmpty(value: lst))
                      {
-                        commandFetchesDict = ControllerHelper.ConvertIntoDictionary(xml: lst);
+                        commandFetchesDict = ControllerHelper.ConvertIntoDictionary(relatedFetches: lst);
                      }
                      else
                      {

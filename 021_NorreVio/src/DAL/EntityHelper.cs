@@ -19,7 +19,6 @@ using System.Windows.Media.Imaging;
 using NorreVio.Classes;
 using NorreVio.Controller;
 using NorreVio.Helper;
-using NorreVio.MessagingAPI;
 using NorreVio.Models;
 using EntityReference = Microsoft.Xrm.Sdk.EntityReference;
 
@@ -1064,7 +1063,7 @@ namespace NorreVio.DAL
                         // the registry enables DFR. Related models are marked related in
                         // SetEntityToRelatedCallModelCrmData, so the search never recurses past
                         // one level.
-                        if (result.DFR_Depth == CallModelCrmData.DFR_Level.primary && RegistryController.Instance.UseDFR)
+                        if (result.DFR_Depth == CallModelCrmData.DFR_Level.original && RegistryController.Instance.UseDFR)
                         {
                             // The search runs after this method has returned. Found records and
                             // EndSearchDirectLookups arrive later on the UI thread.
@@ -1619,6 +1618,28 @@ namespace NorreVio.DAL
 
             return null;
 
+        }
+
+        // Lookup attributes: a set value under a name ending in "id".
+        private static bool AttributeKeyFilter(KeyValuePair<string, object> attribute)
+        {
+            return attribute.Key.EndsWith("id");
+        }
+
+        private static bool AttributeValueFilter(KeyValuePair<string, object> attribute)
+        {
+            return attribute.Value != null;
+        }
+
+        // Only valid search settings take part in following references.
+        private static bool SettingNameMatch(EntitySearchSetting setting)
+        {
+            return setting.IsValid;
+        }
+
+        private static bool SettingMatch(EntitySearchSetting setting)
+        {
+            return setting.IsValid;
         }
     }
 }

@@ -6,7 +6,6 @@ using Microsoft.Xrm.Sdk.Query;
 using System;
 using System.Collections.Generic;
 using NorreVio.Classes;
-using NorreVio.Classes.Enums;
 using NorreVio.Controller;
 using NorreVio.Models;
 using NorreVio.ViewModel;
@@ -625,15 +624,15 @@ namespace NorreVio.DAL
                                 .Where(psn => psn.PhoneNumber != null && expressions.Any(expression => expression != null && psn.PhoneNumber.Contains(expression)))
                                 .Select(personalNumberItem =>
                                 {
-                                    var personalCallModelItem = new CallModelCrmData(personalNumberItem.PersonID, "systemuser", null);
+                                    var personalCallModelItem = new CallModelCrmData(personalNumberItem.ID, "systemuser", null);
 
                                     var nl = new NameListEntry();
-                                    nl.EntityIdentifier = personalNumberItem.PersonID;
+                                    nl.EntityIdentifier = personalNumberItem.ID;
                                     nl.EntityType = "systemuser";
                                     nl.SortBy = true;
                                     nl.Attribute = "Name";
                                     nl.NameListEntryOrigin = NameListEntrySuppliers.SearchValue;
-                                    nl.Value = personalNumberItem.UserFirstName + " " + personalNumberItem.UserLastName;
+                                    nl.Value = personalNumberItem.FirstName + " " + personalNumberItem.LastName;
                                     personalCallModelItem.NameListEntries.Add(nl);
 
                                     return personalCallModelItem;

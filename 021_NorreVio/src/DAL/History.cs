@@ -109,7 +109,7 @@ namespace NorreVio.DAL
                         {
                             // int.Parse throws if tidata_id is missing or not numeric, which drops
                             // this record through the catch below.
-                            CTICallItem newCallItem = new CTICallItem(int.Parse(ent.Attributes["tidata_id"].ToString()), UIController.Instance.LinkedPluginDataManager);
+                            CTICallItem newCallItem = new CTICallItem(int.Parse(ent.Attributes["tidata_id"].ToString()), UIController.Instance.LinkedPluginDataManager, PluginDataManager.CallDirection.Unknown);
                             newCallItem.IsCallFromHistory = true;
                             if (ent.Attributes.ContainsKey("createdon"))
                                 newCallItem.SetCallStartTime((DateTime)ent.Attributes["createdon"]);
@@ -214,13 +214,13 @@ namespace NorreVio.DAL
                                                     // If the metadata indexer throws for an unknown type
                                                     // code, the catch below logs it and the item stays
                                                     // unassigned.
-                                                    EntityMetadata EntityMetaData = UIController.Instance.MetaData[assignedEntityType];
+                                                    EntityMetadata EntityMetaData = UIController.Instance.MetaData[UIController.Instance.MetaData.GetEntityNameByTypeCode(assignedEntityType)];
                                                     if (null != EntityMetaData)
                                                     {
                                                         // An entity is loaded only when an entity search
                                                         // setting exists for its type. Its ResultFields
                                                         // decide which columns are fetched for display.
-                                                        var assignedEntityResultSettingFields = EntitySearch.Instance.EntitySearchSettingsList.Where(tmpent => tmpent.SelectedSearchEntity == assignedEntityType).FirstOrDefault();
+                                                        var assignedEntityResultSettingFields = EntitySearch.Instance.EntitySearchSettingsList.Where(tmpent => tmpent.CrmEntityId == assignedEntityType).FirstOrDefault();
                                                         if (assignedEntityResultSettingFields != null)
                                                         {
                                                             // This makes one extra CRM round trip per assigned
@@ -268,10 +268,10 @@ namespace NorreVio.DAL
                                             default:
                                                 try
                                                 {
-                                                    EntityMetadata EntityMetaData = UIController.Instance.MetaData[assignedEntityType];
+                                                    EntityMetadata EntityMetaData = UIController.Instance.MetaData[UIController.Instance.MetaData.GetEntityNameByTypeCode(assignedEntityType)];
                                                     if (null != EntityMetaData)
                                                     {
-                                                        var regardingToEntityResultSettingFields = EntitySearch.Instance.EntitySearchSettingsList.Where(tmpent => tmpent.SelectedSearchEntity == assignedEntityType).FirstOrDefault();
+                                                        var regardingToEntityResultSettingFields = EntitySearch.Instance.EntitySearchSettingsList.Where(tmpent => tmpent.CrmEntityId == assignedEntityType).FirstOrDefault();
                                                         if (regardingToEntityResultSettingFields != null)
                                                         {
                                                             newCallItem.RegardedDataObject = new CrmMetaDataObject(EntityHelper.GetEntity(parsedAssignedEntityID, EntityMetaData.LogicalName, regardingToEntityResultSettingFields.ResultFields));

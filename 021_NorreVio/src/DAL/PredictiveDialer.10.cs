@@ -9,14 +9,11 @@ using Microsoft.Xrm.Sdk.Query;
 
 using Microsoft.Crm.Sdk.Messages;
 
-using NorreVio.Classes.Base;
 using NorreVio.Classes.ModelPDL;
+using CrmMetaDataObject = NorreVio.Classes.ModelPDL.CrmMetaDataObject;
 using NorreVio.Classes;
 using NorreVio.DAL;
-using NorreVio.Object;
 using NorreVio.Controller;
-using NorreVio.Model;
-using NorreVio.Resources;
 
 using ALVORIA.CrmDataProvider;
 using ALVORIA.CrmDataProvider.PerfectCoding;

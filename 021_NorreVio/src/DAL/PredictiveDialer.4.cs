@@ -12,7 +12,6 @@ using System.ServiceModel;
 using System.Windows.Media.Animation;
 using NorreVio.Controller;
 using NorreVio.Classes.ModelPDL;
-using NorreVio.Classes.Model;
 
 namespace NorreVio.DAL
 {

@@ -9,7 +9,6 @@ using Microsoft.Xrm.Sdk.Query;
 using Microsoft.Crm.Sdk.Messages;
 using NorreVio.Controller;
 using GalaSoft.MvvmLight.Threading;
-using NorreVio.Controller.CallFlow;
 
 namespace NorreVio.DAL
 {
@@ -376,7 +375,7 @@ namespace NorreVio.DAL
                         {
                             list.PlannedPhoneCallsList = list
                                 .PlannedPhoneCallsList
-                                .OrderByDescending(x => x.StateValue == agentID)// From user selected to not selected
+                                .OrderByDescending(x => x.Owner == agentID)// From user selected to not selected
                                 .ThenByDescending(x => x.ALVORIAPriorityString)
                                 .ThenByDescending(x => x.Priority)
                                 .ThenBy(x => x.PhoneNumber)
@@ -386,7 +385,7 @@ namespace NorreVio.DAL
                         {
                             list.PlannedPhoneCallsList = list
                               .PlannedPhoneCallsList
-                              .OrderByDescending(x => x.StateValue == agentID)// From user selected to not selected
+                              .OrderByDescending(x => x.Owner == agentID)// From user selected to not selected
                               .ThenByDescending(x => x.ALVORIAPriorityString)
                               .ThenByDescending(x => x.Priority)
                               .ThenBy(x => x.ALVORIAPriorityInt)
@@ -397,7 +396,7 @@ namespace NorreVio.DAL
                         {
                             list.PlannedPhoneCallsList = list
                              .PlannedPhoneCallsList
-                             .OrderByDescending(x => x.StateValue == agentID)// From user selected to not selected
+                             .OrderByDescending(x => x.Owner == agentID)// From user selected to not selected
                              .ThenByDescending(x => x.ALVORIAPriorityString)
                              .ThenByDescending(x => x.Priority)
                              .ThenBy(x => x.ALVORIAPriorityDateTime)
@@ -407,7 +406,7 @@ namespace NorreVio.DAL
                         {
                             var templist = list
                            .PlannedPhoneCallsList
-                           .OrderByDescending(x => x.StateValue == agentID)// From user selected to not selected
+                           .OrderByDescending(x => x.Owner == agentID)// From user selected to not selected
                            .ThenByDescending(x => x.ALVORIAPriorityString)
                            .ThenByDescending(x => x.Priority)
                            .ThenBy(x => x.PhoneNumber)

@@ -3,7 +3,6 @@ using Microsoft.Xrm.Sdk.Messages;
 using Microsoft.Xrm.Sdk.Metadata;
 using Microsoft.Xrm.Sdk.Query;
 using ALVORIA.CrmDataProvider;
-using ALVORIA.CrmDataProvider.ExecutionSteps;
 using ALVORIA.CrmDataProvider.MetaData;
 using ALVORIA.CrmDataProvider.PerfectCoding;
 using System;

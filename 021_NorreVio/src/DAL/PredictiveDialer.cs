@@ -6,9 +6,11 @@ using System.Collections.Generic;
 using System.Linq;
 using NorreVio.Classes;
 using NorreVio.Controller;
+using ModelPDL = NorreVio.Classes.ModelPDL;
 
 namespace NorreVio.DAL
 {
+    using Constants = NorreVio.Constants.Constants;
     public partial class PredictiveDialer
     {
 

@@ -14,11 +14,6 @@ using Microsoft.Xrm.Sdk.Messages;
 using Microsoft.Xrm.Sdk.Metadata;
 using Microsoft.Xrm.Sdk.Query;
 using ALVORIA.CrmDataProvider;
-using ALVORIA.CrmDataProvider.Crm;
-using ALVORIA.CrmDataProvider.AppFramework;
-using ALVORIA.CrmDataProvider.CommonModel;
-using ALVORIA.CrmDataProvider.EntityClasses.Collections;
-using ALVORIA.CrmDataProvider.Exceptions;
 using ALVORIA.CrmDataProvider.Helper;
 using ALVORIA.CrmDataProvider.MetaData;
 using ALVORIA.CrmDataProvider.PerfectCoding;
@@ -1195,6 +1190,11 @@ namespace NorreVio.Helper
             t.Start();
         }
 
+        private static string ParamsToUrlEncoded(KeyValuePair<string, string>[] crmParams)
+        {
+            return string.Join("&", crmParams.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value ?? string.Empty)));
+        }
+
         [MethodName("OpenURLinBrowser")]
         private static bool OpenURLinBrowser(ref string url, RegistryController.PositionDirection positionDirection, bool? openUrlInNewWindow, bool visibility)
         {
@@ -1522,7 +1522,7 @@ namespace NorreVio.Helper
                         else if (UIController.Instance.UseDefaultBrowserOnly)
                             System.Diagnostics.Process.Start(url);
                         else
-                            System.Diagnostics.Process.Start("iexplore" + url);
+                            System.Diagnostics.Process.Start("iexplore", url);
 
                         if (Debugger.DebuggingIsActive && Debug != null)
                             Debug.Information("Classic method of favorites launch is invoked. Favs window is opening now." + url);

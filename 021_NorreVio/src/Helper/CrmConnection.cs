@@ -24,6 +24,25 @@ namespace NorreVio.Helper {
 			}
 		}
 
+		/// <summary>
+		/// The record with all its fields, or null when the CRM has no such record.
+		/// </summary>
+		public Microsoft.Xrm.Sdk.Entity GetEntity(System.Guid id, string entityName) {
+			try {
+				return NorreVio.Controller.UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(entityName, id, new Microsoft.Xrm.Sdk.Query.ColumnSet(true));
+			}
+			catch (System.ServiceModel.FaultException<Microsoft.Xrm.Sdk.OrganizationServiceFault>) {
+				return null;
+			}
+		}
+
+		/// <summary>
+		/// Name of the connection profile in use.
+		/// </summary>
+		public string Label {
+			get { return NorreVio.Controller.UIController.Instance.ManagedConnection.InitParameters.ActiveProfile; }
+		}
+
 		public bool CanConnect() {
 			bool connected = false;
 			System.Guid? crmUserId = null;

@@ -39,6 +39,9 @@ namespace NorreVio.Models
 
 		public event PropertyChangedEventHandler PropertyChanged;
 
+		/// <summary>Values of the record shown in the search result list; the sortBy entry orders the list.</summary>
+		public List<NameListEntry> NameListEntries { get; } = new List<NameListEntry>();
+
 		private EntityReference _entityReference;
 
 		public string PhoneNumber

@@ -698,6 +698,29 @@ namespace NorreVio.Models
             this.DialCommand = new RelayCommand<object>(this.DialCommand_Click);
         }
 
+        /// <summary>A search hit: the record's id and entity name.</summary>
+        public CallModelCrmData(Guid id, string entityName, string[] expressions) : this()
+        {
+            this.ID = id;
+            this.EntityName = entityName;
+        }
+
+        public string EntityName { get; set; }
+
+        /// <summary>Where the search hit came from (shown in the debug log).</summary>
+        public string Source { get; set; }
+
+        // The record a dial-out request loaded, with the setting and search definition it is shown with.
+        public Microsoft.Xrm.Sdk.Entity CallDataOut { get; set; }
+        public SettingsDataModel CurrSetting { get; set; }
+        public NorreVio.Classes.EntitySearchSetting SearchDef { get; set; }
+        public bool DialOut { get; set; }
+
+        public void CrmMetaDataObjectRelatedCasesChanged(object sender, EventArgs e)
+        {
+            base.RaisePropertyChanged("RelatedCasesGuids");
+        }
+
         /// <summary>
         /// Small icon for the record type. The custom type and any undefined enum value share the
         /// same image.

@@ -24,7 +24,7 @@ namespace NorreVio.Models
     /// <summary>
     /// The view model for all tapi call models.
     /// </summary>
-    public class CallModelPluginData : CallModelBase
+    public partial class CallModelPluginData : CallModelBase
     {
         #region States
         public enum ActualCallStateEnum

@@ -12,7 +12,7 @@ namespace NorreVio.Models
     /// View model for one chat or call conversation. Only the id constructor sets the start time
     /// and creates DeleteCommand; the parameterless one leaves both unset.
     /// </summary>
-    public class ChatModelBase : INotifyPropertyChanged
+    public partial class ChatModelBase : INotifyPropertyChanged
     {
         public EventHandler _OnDeleteOrderHandler = null;
         private NorreVio.Classes.CTIChatItem orgItem = null;

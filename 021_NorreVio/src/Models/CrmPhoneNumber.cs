@@ -17,7 +17,7 @@ namespace NorreVio.Models
         private bool iamTheChoosenOne = false;
         private bool TryToSelectFlag = false;
 
-        public CrmPhoneNumber()
+        public CrmPhoneNumber() : base(null)
         {
         }
 
@@ -25,7 +25,7 @@ namespace NorreVio.Models
         /// The number goes into the base class's PhoneNumber; name is the CRM attribute name and
         /// key the settings attribute key.
         /// </summary>
-        public CrmPhoneNumber(string number, string name, string key, bool ready = true)
+        public CrmPhoneNumber(string number, string name, string key, bool ready = true) : base(number)
         {
             base.PhoneNumber = number;
             this.CrmAttributeName = name;

@@ -1,4 +1,5 @@
 using System;
+using System.Xml.Linq;
 
 namespace NorreVio.Models
 {
@@ -16,6 +17,20 @@ namespace NorreVio.Models
         /// Null parts format as empty, so a missing first name yields a leading space, e.g. "
         /// Smith".
         /// </summary>
+        /// <summary>
+        /// Reads one PersonalNumber element as UIController.SavePersonalNumberListItems writes it.
+        /// </summary>
+        public static PersonalNumberListItem Create(XElement n)
+        {
+            return new PersonalNumberListItem
+            {
+                ID = Guid.Parse((string)n.Element("ID")),
+                PhoneNumber = (string)n.Element("Number"),
+                FirstName = (string)n.Element("FirstName"),
+                LastName = (string)n.Element("LastName")
+            };
+        }
+
         public string FormatedFullName {
             get
             {

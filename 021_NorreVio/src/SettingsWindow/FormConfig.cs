@@ -495,7 +495,7 @@ namespace NorreVio.SettingsWindow
 						{
 							pluginConfiguration2.DefaultPlugin = false;
 							pluginConfiguration2.PluginEnabled = false;
-							UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.DefaultPlugin, null, nonActive: true);
+							UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.DefaultPlugin, null, isError: true);
 						}
 						if (pluginConfiguration2 != null && pluginConfiguration2.Changed)
 						{

@@ -193,7 +193,7 @@ namespace NorreVio.SettingsWindow
 			catch
 			{
 			}
-			RegistryController.Instance.WriteCurrentUserKey(RegistryController.eRegKeys.RemoveLeadingCharacterOnNumber.ToString(),
+			RegistryController.Instance.WriteCurrentUserKey(RegistryController.eRegKeys.removeLeadingCharacterOnNumber.ToString(),
 				checkBox5.Checked.ToString());
 			Debugger.DebuggingIsActive = checkBox2.Checked;
 			UIController.Instance.ShowUserNotifications = checkBox3.Checked;

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using NorreVio.Controller;
-using Debugger = ALVORIA.CrmDataProvider.BrimeZa.Debugger;
+using Debugger = ALVORIA.CrmDataProvider.PerfectCoding.Debugger;
 
 namespace NorreVio.SettingsWindow
 {

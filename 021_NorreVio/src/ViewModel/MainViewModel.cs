@@ -1537,8 +1537,8 @@ namespace NorreVio.ViewModel
             UIController.Instance.DebugMsgForce("Anwendung wird neu gestartet");
             UIController.Instance.DebugMsgForce("Neustart: " + Application.ResourceAssembly.Location);
             // The new instance is started before this one shuts down. Both processes exist for a
-            // moment, and the new one gets "/restart" as its argument.
-            Process.Start(Application.ResourceAssembly.Location, "/restart");
+            // moment, and the new one gets "-r" as its argument.
+            Process.Start(Application.ResourceAssembly.Location, "-r");
             Application.Current.Shutdown();
         }
 

@@ -33,8 +33,7 @@ namespace ALVORIA.CrmDataProvider.Helper
     {
         private static readonly Dictionary<string, Func<string>> values = new Dictionary<string, Func<string>>(StringComparer.OrdinalIgnoreCase)
         {
-            { "registryroot", () => DPRegistryController.ApplicationRegistryRoot },
-            { "registryrootappdatalow", () => DPRegistryController.ApplicationRegistryRootAppDataLow }
+            { "registryroot", () => DPRegistryController.ApplicationRegistryRoot }
         };
 
         /// <summary>

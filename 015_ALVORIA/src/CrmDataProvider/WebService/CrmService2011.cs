@@ -52,8 +52,6 @@ namespace ALVORIA.CrmDataProvider.WebService
 
         public void Update(Entity entity) => Call(s => { s.Update(entity); return true; });
 
-        public void Delete(string entityName, Guid id) => Call(s => { s.Delete(entityName, id); return true; });
-
         /// <summary>
         /// Runs a FetchXml query and gives the records as &lt;resultset&gt;&lt;result&gt;&lt;attribute&gt;value
         /// ... with one result element per record. With throwOnError false a failure gives null.
@@ -94,7 +92,7 @@ namespace ALVORIA.CrmDataProvider.WebService
         private static XElement FetchValue(string name, object value, string formatted)
         {
             if (value is AliasedValue aliased) value = aliased.Value;
-            var element = new XElement(name.Replace('.', '_'));
+            var element = new XElement(name);
             switch (value)
             {
                 case EntityReference reference:

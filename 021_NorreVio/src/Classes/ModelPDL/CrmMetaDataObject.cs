@@ -50,7 +50,7 @@ namespace NorreVio.Classes.ModelPDL
 
             IDebugger myDebugger = null;
             if (Debugger.DebuggingIsActive)
-                myDebugger = Debugger.UserDebugger.StartMemberDebugging(MethodBase.GetCurrentMethod());
+                myDebugger = Debugger.UserDebugger.StartMemberDebugging(MethodBase.GetCurrentMethod(), null);
             try
             {
                 EntityGuid = entity.Id;
@@ -277,7 +277,7 @@ namespace NorreVio.Classes.ModelPDL
         {
             IDebugger myDebugger = null;
             if (Debugger.DebuggingIsActive)
-                myDebugger = Debugger.PluginDebugger(Guid.NewGuid()).StartMemberDebugging(MethodBase.GetCurrentMethod());
+                myDebugger = Debugger.PluginDebugger(Guid.NewGuid()).StartMemberDebugging(MethodBase.GetCurrentMethod(), null);
             try
             {
                 // Only the first search setting whose CrmEntityType matches the logical name is
@@ -411,7 +411,7 @@ namespace NorreVio.Classes.ModelPDL
         {
             IDebugger myDebugger = null;
             if (Debugger.DebuggingIsActive)
-                myDebugger = Debugger.PluginDebugger(Guid.NewGuid()).StartMemberDebugging(MethodBase.GetCurrentMethod());
+                myDebugger = Debugger.PluginDebugger(Guid.NewGuid()).StartMemberDebugging(MethodBase.GetCurrentMethod(), null);
             try
             {
                 EntitySearchSetting crmMetaStyleSearch = EntitySearch.Instance.EntitySearchSettingsList.Where(a => a.CrmEntityType == EntityObjectTypeName).FirstOrDefault();

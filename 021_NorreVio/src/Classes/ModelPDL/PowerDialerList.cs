@@ -6,11 +6,8 @@ using System.ComponentModel;
 using System.Linq;
 using System.Timers;
 using System.Windows;
-using NorreVio.Classes.UIModel;
 using NorreVio.Controller;
 using NorreVio.Helper;
-using NorreVio.Views.Utility;
-using NorreVio.ViewModel.Controls;
 
 namespace NorreVio.Classes.ModelPDL
 {
@@ -470,7 +467,7 @@ namespace NorreVio.Classes.ModelPDL
     /// One planned call in a dialing list: the party to call, the candidate numbers, priority data,
     /// due time and processing state.
     /// </summary>
-    public class PlannedPhoneCall : INotifyPropertyChanged
+    public partial class PlannedPhoneCall : INotifyPropertyChanged
     {
         #region Private Members
 
@@ -684,7 +681,7 @@ namespace NorreVio.Classes.ModelPDL
         {
             get
             {
-                if (RichPhoneNumbersList.Where(ph => ph.IsSelected).Count() != 0)
+                if (RichPhoneNumbersList.Where(ph => ph.IamTheChoosenOne).Count() != 0)
                 {
                     return true;
                 }

@@ -1,0 +1,7 @@
+namespace NorreVio.Models
+{
+    /// <summary>The settings set a dial-out record is shown with.</summary>
+    public class SettingsDataModel
+    {
+    }
+}

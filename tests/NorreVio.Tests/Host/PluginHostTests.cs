@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using ALVORIA.CrmDataProvider.DPController;
+using ALVORIA.CrmDataProvider.Helper;
+using ALVORIA.CrmDataProvider.WebService;
+using ALVORIA.PluginInterfaces.Interfaces;
+using CrmServer;
+using Microsoft.Win32;
+using Microsoft.Xrm.Sdk;
+using Microsoft.Xrm.Sdk.Query;
+using NorreVio.Classes;
+using NorreVio.Controller;
+using NorreVio.Interfaces;
+using NorreVio.ViewModel;
+using Xunit;
+
+namespace NorreVio.Tests.Host
+{
+    /// <summary>
+    /// The main program's plug-in host: the simulation plug-in registered in the registry is
+    /// loaded by PluginManager, its calls become CTICallItems of PluginDataManager, which look the
+    /// caller up in the stand-in CRM and save the call there.
+    /// </summary>
+    [Collection("NorreVio host")]
+    public class PluginHostTests : IDisposable
+    {
+        const string OrgName = "hosttest";
+        const string PluginValue = "HostTestSimulation";
+        const string PluginType = "ALVORIA.SimulationWrapper.SimulationWrapper";
+        // the server setting of the search fields, by its hidden name (placeholder "S" + number)
+        const string FieldsSetting = "S-1439212239";
+        static readonly string Root = DPRegistryController.ApplicationRegistryRoot;
+
+        static readonly Organization crm = Seed(Organization.Get(OrgName));
+        readonly PluginDataManager host = new PluginDataManager(new NoBalloon());
+        readonly ILinePlugin plugin;
+
+        public PluginHostTests()
+        {
+            UIController.Instance.ManagedConnection.InitParameters = new InitParameters { CrmServerName = OrganizationServiceFactory.LocalScheme + OrgName };
+            UIController.Instance.ManagedConnection.ResetConnection();
+            ServerSettingsController.Instance.Reset();
+
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Root))
+            {
+                key.SetValue(RegistryController.PluginsToLoad, PluginValue);
+                string settings = Path.Combine(PluginLoading.BinFolder, "SimulationWrapper.dll") + "|" + PluginType + "|False|True";
+                key.SetValue(PluginValue, settings);
+                key.SetValue(PluginType, settings); // its own settings: enabled, the default line
+            }
+            UIController.Instance.LinkedPluginDataManager = host;
+            UIController.Instance.PluginManager.RegisterAllPlugins(host, "30");
+            plugin = UIController.Instance.PluginManager.GetPlugin("Simulation");
+            host.RegisterPluginEvents();
+        }
+
+        // The stand-in CRM: the search settings (server setting) and one contact.
+        static Organization Seed(Organization organization)
+        {
+            organization.Add(new Entity("alvoria_setting") { ["alvoria_name"] = FieldsSetting, ["alvoria_value"] =
+                "<Fields><contact><PrimaryId>contactid</PrimaryId><MainField>fullname</MainField><SearchOnCall>true</SearchOnCall><ResultFields>fullname</ResultFields><SearchFields>telephone1</SearchFields></contact></Fields>" });
+            organization.Add(new Entity("contact") { ["fullname"] = "Ada Lovelace", ["telephone1"] = "+49301234567" });
+            organization.AddEntity("phonecall");
+            return organization;
+        }
+
+        public void Dispose()
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Root))
+            {
+                key.DeleteValue(RegistryController.PluginsToLoad, false);
+                key.DeleteValue(PluginValue, false);
+                key.DeleteValue(PluginType, false);
+                key.DeleteValue("Preprocessing", false);
+                key.DeleteValue("lcplnl", false);
+            }
+            UIController.Instance.PluginManager.RegisteredPlugins.Clear();
+            UIController.Instance.PluginManager.AllPlugins.Clear();
+        }
+
+        // The simulation plug-in announces an incoming call (offering) and then its caller.
+        CTICallItem Ring(int number)
+        {
+            plugin.GetType().GetMethod("RaiseOnCallStateEvent").Invoke(plugin, new object[] { plugin.CallHandle, LineCallState.Offering });
+            plugin.GetType().GetMethod("RaiseOnCallStateInfoEvent").Invoke(plugin, new object[] { plugin.CallHandle, number, 0, 0, 0, null, null });
+            Assert.True(SpinWait.SpinUntil(() => host.ActiveCall != null && host.ActiveCall.CrmInfoRead, 10000), "the call was not looked up");
+            return host.ActiveCall;
+        }
+
+        [Fact]
+        public void IncomingCallGetsTheContactOfItsNumber()
+        {
+            Assert.NotNull(plugin);
+            CTICallItem call = Ring(301234567);
+            Assert.Equal("Ada Lovelace", call.AssignedDataObject.PrimaryValue);
+        }
+
+        [Fact]
+        public void UnknownNumberGivesNoMatch()
+        {
+            CTICallItem call = Ring(309999999);
+            Assert.Empty(call.crmData);
+            Assert.Null(call.AssignedDataObject);
+        }
+
+        [Fact]
+        public void SavedCallIsAPhoneCallInTheCrm()
+        {
+            var query = new QueryExpression("phonecall");
+            query.Criteria.AddCondition("phonenumber", ConditionOperator.Equal, "301234567");
+            Func<int> saved = () => UIController.Instance.ManagedConnection.CrmCommunicator.RetrieveMultiple(query).Entities.Count;
+            int before = saved();
+            Ring(301234567).SaveCallToCrm();
+            Assert.True(SpinWait.SpinUntil(() => saved() == before + 1, 10000));
+        }
+
+        // The number of a click-to-dial request without a CRM record is dialed as DialOut does it
+        // (the hop from the registry watcher to the UI dispatcher needs WPF's Dispatcher, which
+        // Mono lacks).
+        [Fact]
+        public void DialOutReachesMakeCallWithTheDialingRules()
+        {
+            // dialing rules: numbers of up to 7 digits are local and get the outside line "9"
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Root))
+            {
+                key.SetValue("Preprocessing", "true");
+                key.SetValue("lcplnl", "7");
+            }
+            RegistryController.Instance.OutsideAccess = "9";
+            ViewModelLocator.MainStatic.UserInterfaceCommunication = new NoUserInterface();
+
+            UIController.Instance.CallNumber("1234567");
+
+            Assert.True(SpinWait.SpinUntil(() => host.ActiveCall != null && host.ActiveCall.CalledNumber == "91234567", 15000), "dialed: " + host.ActiveCall?.CalledNumber);
+        }
+
+        /// <summary>The user interface DLL, absent here.</summary>
+        class NoUserInterface : IUserInterfaceCommunication
+        {
+            public IBalloonInterface BalloonInterface { get; } = new NoBalloon();
+            public void ShowHistory() { }
+            public void ShowChat() { }
+            public void ShowPredictiveDialer() { }
+            public void ShowPredictiveDialer(List<NorreVio.Classes.ModelPDL.PDList> param) { }
+            public void ShowPersonalNumberList(string number) { }
+            public void SetUserState(bool IsVisible) { }
+            public void ShowExceptionWindow(Exception exception) { }
+            public void ShowExpectedExceptionWindow(int errorCode, string message, string details, string linkText, string linkUri, string button1, string button2, string button3) { }
+        }
+
+        /// <summary>The balloon of the user interface DLL, absent here.</summary>
+        class NoBalloon : IBalloonInterface
+        {
+            public bool Visible => true;
+            public void Show(string type) { }
+            public void Close() { }
+            public void SetSize() { }
+            public void SetFocusToInput() { }
+            public void ResetControlFields() { }
+            public void AddPhoneCall(CTICallItem c) { }
+            public void AddChatitem(CTIChatItem c) { }
+            public void DeleteCall(CTICallItem c) { }
+        }
+    }
+}

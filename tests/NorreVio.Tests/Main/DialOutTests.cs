@@ -1,0 +1,74 @@
+using System.Reflection;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using ALVORIA.CrmDataProvider.DPController;
+using NorreVio.Controller;
+using NorreVio.SettingsWindow;
+using Xunit;
+
+namespace NorreVio.Tests.Main
+{
+    [Collection("NorreVio host")]
+    public class DialOutTests
+    {
+        private static T Field<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+
+        [Fact]
+        public void TelephonePageTurnsANumberIntoTheDialStringByItsRules()
+        {
+            using (new MainTestHost())
+            using (var form = new Form())
+            {
+                var page = new ucPhoneSetup();
+                form.Controls.Add(page);
+                form.Show();
+                Field<TextBox>(page, "outSideAccessTextBox").Text = "0";
+                Field<TextBox>(page, "tbExitCode").Text = "00";
+                Field<TextBox>(page, "tbTrunkCode").Text = "0";
+                Field<TextBox>(page, "tbAreaCode").Text = "30";
+                Field<TextBox>(page, "tbLocalDialingNumberLength").Text = "7";
+                Field<CheckBox>(page, "cbUsePreferences").Checked = false;
+                Field<TextBox>(page, "tbPhoneNumberPreview").Text = "030 123-4567";
+
+                Field<CheckBox>(page, "cbAlwaysDialAreaCode").Checked = false;
+                Field<Button>(page, "btnPreview").PerformClick();
+                Assert.Equal("01234567", Field<TextBox>(page, "tbPhoneNumberHex").Text);
+
+                Field<CheckBox>(page, "cbAlwaysDialAreaCode").Checked = true;
+                Field<CheckBox>(page, "cbAlwaysDialAreaCodeWithTrunkCode").Checked = true;
+                Field<Button>(page, "btnPreview").PerformClick();
+                Assert.Equal("00301234567", Field<TextBox>(page, "tbPhoneNumberHex").Text);
+                // The flags are stored as soon as they change.
+                Assert.True(RegistryController.Instance.AlwaysDialAreaCodeWithTrunkCode);
+            }
+        }
+
+        [Fact]
+        public void OptionalDialOutStringsAreRemovedWhereverTheyStand()
+        {
+            using (new MainTestHost("optionalDialOutStrings", "0;+49"))
+            {
+                var strip = typeof(UIController).GetMethod("StripDialOutStrings", BindingFlags.Instance | BindingFlags.NonPublic);
+                Assert.Equal("31", strip.Invoke(UIController.Instance, new object[] { "+4930100" }));
+            }
+        }
+
+        [Fact]
+        public void InternalNumbersAreShortOnesAndThoseWithAnInternalPrefix()
+        {
+            using (new MainTestHost("InterpretPrefixAsInternal", "NONE8;9"))
+            {
+                // The prefixes are read once per session; the test's settings are read anew.
+                typeof(ServerSettingsController).GetField("interpretPrexifAsInternal", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ServerSettingsController.Instance, null);
+                using (var root = Registry.CurrentUser.CreateSubKey(DPRegistryController.ApplicationRegistryRoot))
+                    root.SetValue("Min_Num_Len", "5");
+
+                Assert.True(UIController.Instance.IsInternalNumber("12-34"));
+                Assert.False(UIController.Instance.IsInternalNumber("(030) 1234"));
+                Assert.True(UIController.Instance.IsInternalNumber("8123456"));
+                Assert.True(UIController.Instance.IsInternalNumber("9 555 1234"));
+            }
+        }
+    }
+}
