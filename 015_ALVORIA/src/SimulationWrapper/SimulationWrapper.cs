@@ -708,10 +708,10 @@ namespace ALVORIA.SimulationWrapper
             {
                 _dialed = num;
                 _activeCall = true;
-                // The call is announced with state Unknown before AppNewCall, and the in-progress
-                // info event follows after a short 200 ms pause during which pending window
-                // messages are processed.
-                OnCallStateEvent(_callHandle, LineCallState.Unknown);
+                // The call is announced as offered before AppNewCall, so the host takes it as
+                // incoming, and the in-progress info event follows after a short 200 ms pause
+                // during which pending window messages are processed.
+                OnCallStateEvent(_callHandle, LineCallState.Offering);
 
                 AppNewCall(_callHandle);
 

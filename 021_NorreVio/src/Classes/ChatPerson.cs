@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Linq;
 using Microsoft.Xrm.Sdk.Metadata;
-using ALVORIA.CrmDataProvider.Models;
 
 namespace NorreVio.Classes
 {

@@ -1,4 +1,3 @@
-using ALVORIA.CrmDataProvider.Models;
 using System;
 using System.Collections.Generic;
 

@@ -87,12 +87,13 @@ namespace NorreVio.Classes
                     // any try block and never reaches ShowException.
                     Entity entity = NorreVio.DAL.EntityHelper.GetEntity(id, typeName);
 
-                    // callModelCommonCrmData is filled here but never used afterwards; the UI step
-                    // writes to the CallModelCrmData property instead.
+                    // The record's data becomes the CallModelCrmData property, which the UI step
+                    // completes.
                     CallModelCrmData callModelCommonCrmData = new CallModelCrmData();
                     callModelCommonCrmData.CallDataOut = entity;
                     callModelCommonCrmData.EntityName = typeName;
                     callModelCommonCrmData.DialOut = true;
+                    CallModelCrmData = callModelCommonCrmData;
 
                     DispatcherHelper.CheckBeginInvokeOnUI(delegate
                     {
@@ -126,8 +127,6 @@ namespace NorreVio.Classes
 
                                 EntitySearchSetting searchDef = ViewModelLocator.MainStatic.CallViewModel.GetEntitySetting(currentSetting, typeName);
 
-                                // CallModelCrmData must already be assigned by the caller, or this
-                                // throws a NullReferenceException that the catch below reports.
                                 CallModelCrmData.CallDataOut = entity;
                                 CallModelCrmData.CurrSetting = currentSetting;
                                 CallModelCrmData.SearchDef = searchDef;

@@ -864,11 +864,11 @@ namespace NorreVio.SettingsWindow
 			}
 			initParameters2.WriteToRegistry(initParameters2.ActiveProfile);
 			RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(DPRegistryController.ApplicationRegistryRoot);
-			// LastDCE is written only when a profile is active, because the registry cannot store
-			// a null value.
+			// ActiveProfile is written only when a profile is active, because the registry cannot
+			// store a null value.
 			if (registryKey != null && initParameters2.ActiveProfile != null)
 			{
-				registryKey.SetValue("LastDCE", initParameters2.ActiveProfile);
+				registryKey.SetValue("ActiveProfile", initParameters2.ActiveProfile);
 			}
 			ManagedConnection.Instance.InitParameters = initParameters2;
 			// The connection and server settings caches are reset so the next request uses the new

@@ -58,7 +58,7 @@ namespace NorreVio.Tests.Plugins
 
             Assert.Equal(new[]
             {
-                LineCallState.Unknown.ToString(), "new", "info 0301234 2",
+                LineCallState.Offering.ToString(), "new", "info 0301234 2",
                 LineCallState.Connected.ToString(), "info  ",
                 LineCallState.Idle.ToString(),
                 "new", "info 2 0401234", LineCallState.Disconnected.ToString(), "info 2 ",
