@@ -16,7 +16,7 @@ namespace CrossBrowserLauncher
         {
             get
             {
-                return "belmetix.cti://";
+                return "mscrm-addons.cti://";
             }
         }
 

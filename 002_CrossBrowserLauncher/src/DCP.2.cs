@@ -30,7 +30,7 @@ namespace CrossBrowserLauncher
         {
             get
             {
-                return "belmetix.dcp://";
+                return "mscrm-addons.dcp://";
             }
         }
 

@@ -674,8 +674,8 @@ namespace CrossBrowserLauncher
                 && args.Length > 0)
             {
                 // With two arguments args[1] names the product. With one, the product is the
-                // link's scheme after removing "belmetix.", for example "belmetix.dcp:xyz" gives
-                // "dcp".
+                // link's scheme after removing "mscrm-addons." (the prefix Install registers), for
+                // example "mscrm-addons.dcp:xyz" gives "dcp".
                 string mode;
                 if (args.Length > 1)
                 {
@@ -683,7 +683,7 @@ namespace CrossBrowserLauncher
                 }
                 else
                 {
-                    mode = args[0].Replace("belmetix.", "");
+                    mode = args[0].Replace("mscrm-addons.", "");
                     // A link without ':' makes IndexOf return -1, and Substring throws
                     // ArgumentOutOfRangeException.
                     mode = mode.Substring(0, mode.IndexOf(":"));

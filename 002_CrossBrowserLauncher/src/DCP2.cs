@@ -21,7 +21,7 @@ namespace CrossBrowserLauncher
         {
             get
             {
-                return "belmetix.dcp://";
+                return "mscrm-addons.dcp://";
             }
         }
 

@@ -29,4 +29,18 @@ namespace CrossBrowserLauncher
        int MessagePending(IntPtr hTaskCallee, int dwTickCount, int dwPendingType);
    }
 
+   /// <summary>
+   /// The answers of the COM message filter (SERVERCALL_* and PENDINGMSG_* of the system headers).
+   /// </summary>
+   internal enum SERVERCALL
+   {
+       ISHANDLED = 0,
+       RETRYLATER = 2
+   }
+
+   internal enum PENDINGMSG
+   {
+       WAITDEFPROCESS = 2
+   }
+
 }

@@ -70,7 +70,7 @@ namespace CommonMethods
                         // the rest still appear.
                         regControl.AddPlugin("DorroNoWrapper", Path.Combine(strAssemblyPath, "DorroNoWrapper.dll"),
                             "DorroNo",
-                            new ALVORIA.DorroNoWrapper.SetupControl.ucTapiSelector(Path.Combine(strAssemblyPath, "DorroNoWrapper.dll"), "DorroNo", DPRegistryController.ApplicationRegistryRoot));
+                            new ALVORIA.DorroNoWrapper.SetupControl.ucTapiSelector(Path.Combine(strAssemblyPath, "DorroNoWrapper.dll"), "ALVORIA.DorroNoWrapper.DorroNoCtrl", DPRegistryController.ApplicationRegistryRoot));
                     }
                     catch (Exception ex)
                     {
@@ -87,7 +87,7 @@ namespace CommonMethods
                         regControl.AddPlugin("ATAPIWrapper",
                         Path.Combine(strAssemblyPath, "ATAPIWrapper.dll"),
                         "ATAPI",
-                        new ALVORIA.ATAPIWrapper.SetupControl.ucATapiSelector(Path.Combine(strAssemblyPath, "ATAPIWrapper.dll"), "ATAPI", DPRegistryController.ApplicationRegistryRoot));
+                        new ALVORIA.ATAPIWrapper.SetupControl.ucATapiSelector(Path.Combine(strAssemblyPath, "ATAPIWrapper.dll"), "ALVORIA.ATAPIWrapper.ATAPIWrapper", DPRegistryController.ApplicationRegistryRoot));
                     }
                     catch (Exception ex)
                     {
@@ -104,7 +104,7 @@ namespace CommonMethods
                         regControl.AddPlugin("SIPClientWrapper",
                         Path.Combine(strAssemblyPath, "SIPClientWrapper.dll"),
                         "SIPClient",
-                        new ALVORIA.SIPClientWrapper.ucSIPClientSelector(Path.Combine(strAssemblyPath, "SIPClientWrapper.dll"), "SIPClient", DPRegistryController.ApplicationRegistryRoot));
+                        new ALVORIA.SIPClientWrapper.ucSIPClientSelector(Path.Combine(strAssemblyPath, "SIPClientWrapper.dll"), "ALVORIA.SIPClientWrapper.SIPClientWrapper", DPRegistryController.ApplicationRegistryRoot));
                     }
                     catch (Exception ex)
                     {
@@ -123,7 +123,7 @@ namespace CommonMethods
                         regControl.AddPlugin("Lync2013",
                             Path.Combine(strAssemblyPath, "LyncWrapper.dll"),
                             "Lync2013",
-                            new ALVORIA.LyncWrapper.ucLyncSelector(Path.Combine(strAssemblyPath, "LyncWrapper.dll"), "Lync2013"));
+                            new ALVORIA.LyncWrapper.ucLyncSelector(Path.Combine(strAssemblyPath, "LyncWrapper.dll"), "ALVORIA.LyncWrapper.LyncWrapper"));
                     }
                     catch (Exception ex)
                     {
@@ -157,7 +157,7 @@ namespace CommonMethods
                         regControl.AddPlugin("SKYPE",
                            Path.Combine(strAssemblyPath, "SKYPEWrapper.dll"),
                            "SKYPE",
-                           new ALVORIA.SkypeWrapper.ucSkypeSelector(Path.Combine(strAssemblyPath, "SKYPEWrapper.dll"), "SKYPE"));
+                           new ALVORIA.SkypeWrapper.ucSkypeSelector(Path.Combine(strAssemblyPath, "SKYPEWrapper.dll"), "ALVORIA.SkypeWrapper.SkypeWrapper"));
                     }
                     catch (Exception ex)
                     {
@@ -175,7 +175,7 @@ namespace CommonMethods
                         Path.Combine(strAssemblyPath, "OCSClient.dll"),
                         "OCS",
                         new ALVORIA.OCSWrapper.ucOCSConfigGUI(Path.Combine(strAssemblyPath, "OCSClient.dll"),
-                        "OCS", DPRegistryController.ApplicationRegistryRoot));
+                        "ALVORIA.OCSWrapper.OCSWrapper", DPRegistryController.ApplicationRegistryRoot));
                     }
                     catch (Exception ex)
                     {
@@ -210,7 +210,7 @@ namespace CommonMethods
                         regControl.AddPlugin("Lync",
                         Path.Combine(strAssemblyPath, "LyncWrapperSDK.dll"),
                         "Lync",
-                        new ALVORIA.LyncWrapper.ucLyncSelector(Path.Combine(strAssemblyPath, "LyncWrapperSDK.dll"), "Lync"));
+                        new ALVORIA.LyncWrapper.ucLyncSelector(Path.Combine(strAssemblyPath, "LyncWrapperSDK.dll"), "ALVORIA.LyncWrapper2013.Lync2013Wrapper"));
                     }
                     catch (Exception ex)
                     {
@@ -261,7 +261,7 @@ namespace CommonMethods
                         regControl.AddPlugin("UBITY",
                         Path.Combine(strAssemblyPath, "UbityWrapper.dll"),
                         "UBITY",
-                        new ALVORIA.UbityWrapper.ucUbitySelector(Path.Combine(strAssemblyPath, "UbityWrapper.dll"), "UBITY", DPRegistryController.ApplicationRegistryRoot));
+                        new ALVORIA.UbityWrapper.ucUbitySelector(Path.Combine(strAssemblyPath, "UbityWrapper.dll"), "ALVORIA.UbityWrapper.UbityWrapper", DPRegistryController.ApplicationRegistryRoot));
                     }
                     catch (Exception ex)
                     {
@@ -282,7 +282,7 @@ namespace CommonMethods
                         "DorroNo2",
                         new ALVORIA.DorroNoWrapper2.SetupControl.ucTapiSelector(
                             Path.Combine(strAssemblyPath, "DorroNo2Wrapper.dll"),
-                            "DorroNo2",
+                            "ALVORIA.DorroNoWrapper2.DorroNoCtrl2",
                             DPRegistryController.ApplicationRegistryRoot));
                     }
                     catch (Exception ex)
@@ -392,6 +392,18 @@ namespace CommonMethods
                     pluginlist.Add("ATAPI", @"ATAPIWrapper.dll");
                     pluginlist.Add("UBITY", @"UbityWrapper.dll");
                     pluginlist.Add("SIPClient", @"SIPClientWrapper.dll");
+                    // After the dll: the plug-in class PluginManager creates (connectors whose dll is
+                    // not part of this build keep "<key>.dll" there), then the disabled and default
+                    // flags every plug-in reads from its value: enabled, not the default.
+                    Dictionary<string, string> plugintypes = new Dictionary<string, string>
+                    {
+                        { "DorroNo", "ALVORIA.DorroNoWrapper.DorroNoCtrl" }, { "DorroNo2", "ALVORIA.DorroNoWrapper2.DorroNoCtrl2" },
+                        { "SKYPE", "ALVORIA.SkypeWrapper.SkypeWrapper" }, { "OCS", "ALVORIA.OCSWrapper.OCSWrapper" },
+                        { "Lync2013", "ALVORIA.LyncWrapper.LyncWrapper" }, { "Lync", "ALVORIA.LyncWrapper2013.Lync2013Wrapper" },
+                        { "ATAPI", "ALVORIA.ATAPIWrapper.ATAPIWrapper" }, { "UBITY", "ALVORIA.UbityWrapper.UbityWrapper" },
+                        { "SIPClient", "ALVORIA.SIPClientWrapper.SIPClientWrapper" }
+                    };
+                    Func<string, string> defaultvalue = k => (plugintypes.TryGetValue(k, out string t) ? t : k + ".dll") + "|False|False";
 
                     if (result != null)
                     {
@@ -402,16 +414,16 @@ namespace CommonMethods
                             try
                             {
                                 // Connectors not in the previous selection get a default value of
-                                // "<path>|<key>.dll". For example, with path C:\P and key OCS the
-                                // value is "C:\P\OCSClient.dll|OCS.dll". In the noninteractive
-                                // case result is empty, so every connector is reset this way.
+                                // "<path>|<class>|False|False". For example, with path C:\P and key OCS
+                                // the value is "C:\P\OCSClient.dll|ALVORIA.OCSWrapper.OCSWrapper|False|False".
+                                // In the noninteractive case result is empty, so every connector is
+                                // reset this way.
                                 if (!result.Contains(key))
                                 {
                                     ManagedConnection.Instance.DebugMsg("if (!result.Contains(" + key + "))");
                                     if (hklm2 != null)
                                     {
-                                        string tmp = Path.Combine(strAssemblyPath, pluginlist[key]) + "|" + key +
-                                                     ".dll";
+                                        string tmp = Path.Combine(strAssemblyPath, pluginlist[key]) + "|" + defaultvalue(key);
                                         hklm2.SetValue(key, tmp);
                                         ManagedConnection.Instance.DebugMsg("if (!result.Contains(" + key +
                                                                             ")) hklm2.SetValue() { OK }");
@@ -446,7 +458,7 @@ namespace CommonMethods
                                                     // unreachable.
                                                     tmp1 = tmp2 + (tmp1.Substring(tmp1.IndexOf("|")));
                                                     if (tmp1.IndexOf("|") < 0)
-                                                    { tmp1 = tmp2 + "|" + key + ".dll"; }
+                                                    { tmp1 = tmp2 + "|" + defaultvalue(key); }
                                                     hklm2.SetValue(key, tmp1);
                                                     ManagedConnection.Instance.DebugMsg("   hklm2.SetValue(" + key + "," + tmp1);
                                                     try
@@ -472,11 +484,11 @@ namespace CommonMethods
                                                     ManagedConnection.Instance.DebugMsg("   NOT (!File.Exists())");
                                                     string tmp2 = pluginpath;
                                                     // The file exists, but the value has no "|" part, so
-                                                    // the default "|<key>.dll" suffix is appended.
+                                                    // the default "|<class>|False|False" suffix is appended.
                                                     if (tmp1.IndexOf("|") < 0)
                                                     {
                                                         ManagedConnection.Instance.DebugMsg("   (tmp1.IndexOf(\"|\") < 0)");
-                                                        tmp1 = tmp2 + "|" + key + ".dll";
+                                                        tmp1 = tmp2 + "|" + defaultvalue(key);
                                                         hklm2.SetValue(key, tmp1);
                                                     }
                                                 }
@@ -484,7 +496,7 @@ namespace CommonMethods
                                             catch
                                             {
                                                 string tmp2 = Path.Combine(strAssemblyPath, pluginlist[key]);
-                                                tmp1 = tmp2 + "|" + key + ".dll";
+                                                tmp1 = tmp2 + "|" + defaultvalue(key);
                                                 hklm2.SetValue(key, tmp1);
                                                 ManagedConnection.Instance.DebugMsg("   catch: hklm2.SetValue(" + key + ")");
                                             }
@@ -497,7 +509,7 @@ namespace CommonMethods
                                             // "OCS.dll".
                                             string tmp2 = Path.Combine(strAssemblyPath,
                                                 key.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries).Last() + ".dll");
-                                            tmp2 = tmp2 + "|" + key + ".dll";
+                                            tmp2 = tmp2 + "|" + defaultvalue(key);
                                             hklm2.SetValue(key, tmp2);
                                             ManagedConnection.Instance.DebugMsg("   hklm2.SetValue(" + key + ")");
                                         }

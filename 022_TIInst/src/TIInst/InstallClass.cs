@@ -145,9 +145,9 @@ namespace TIInst
             {
                 ManagedConnection.Instance.DebugMsg("Writing to HKLM.");
                 rkehlm = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(regpath);
-                // InstallPath is written only for a non-empty path, so an empty argument leaves
+                // InstallationPath is written only for a non-empty path, so an empty argument leaves
                 // any earlier value in place.
-                if ((rkehlm != null) && (strAssemblyPath.Length > 0)) rkehlm.SetValue("InstallPath", strAssemblyPath);
+                if ((rkehlm != null) && (strAssemblyPath.Length > 0)) rkehlm.SetValue("InstallationPath", strAssemblyPath);
                 ManagedConnection.Instance.DebugMsg("Writing to HKCU.");
                 try
                 {
@@ -198,12 +198,12 @@ namespace TIInst
                     if (rkeuser != null)
                     {
                         // The chosen profile is written to both HKCU and HKLM under the same
-                        // ProfilePath name, so both hives name the same active profile.
-                        rkeuser.SetValue("ProfilePath", ip.ActiveProfile);
-                        if (strAssemblyPath.Length > 0) rkeuser.SetValue("InstallPath", strAssemblyPath);
+                        // ActiveProfile name, so both hives name the same active profile.
+                        rkeuser.SetValue("ActiveProfile", ip.ActiveProfile);
+                        if (strAssemblyPath.Length > 0) rkeuser.SetValue("InstallationPath", strAssemblyPath);
                     }
                     rkehlm = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(regpath);
-                    if (rkehlm != null) rkehlm.SetValue("ProfilePath",  ip.ActiveProfile);
+                    if (rkehlm != null) rkehlm.SetValue("ActiveProfile",  ip.ActiveProfile);
                 }
                 ManagedConnection.Instance.DebugMsg("Determine path to installed plug-in.");
                 exefile = @"TAPICallManager";
@@ -416,7 +416,7 @@ namespace TIInst
             {
                 ManagedConnection.Instance.DebugMsg("Writing to HKLM.");
                 rkehlm = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(regpath);
-                if ((rkehlm != null) && (strAssemblyPath.Length > 0)) rkehlm.SetValue("InstallPath", strAssemblyPath);
+                if ((rkehlm != null) && (strAssemblyPath.Length > 0)) rkehlm.SetValue("InstallationPath", strAssemblyPath);
                 ManagedConnection.Instance.DebugMsg("Writing to HKCU.");
                 try
                 {
@@ -431,7 +431,7 @@ namespace TIInst
                     ManagedConnection.Instance.DebugMsg("Failed to set HKCU ProfilePath to ''.");
                 }
                 ManagedConnection.Instance.DebugMsg("copy PREEA HLM data to HKCU.");
-                // Unlike the interactive path, this path never writes ProfilePath to HKCU or HKLM.
+                // Unlike the interactive path, this path never writes ActiveProfile to HKCU or HKLM.
                 // It only loads the active profile into the connection.
                 titanConn.InitParameters = new InitParameters(DPRegistryController.ActiveProfile);
                 titanConn.ResetConnection();

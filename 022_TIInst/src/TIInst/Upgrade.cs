@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using ALVORIA.CrmDataProvider.CrmConnector.Action;
 using ALVORIA.CrmDataProvider.DPController;
 using ALVORIA.CrmDataProvider.Helper;
 using ALVORIA.CrmDataProvider.InstallFramework;
