@@ -5,7 +5,6 @@ using System.Linq;
 using NorreVio.Balloon;
 using NorreVio.Controller;
 using NorreVio.Interfaces;
-using TI.Client.Interface;
 using NorreVio.ViewModel;
 using NorreVio.Models;
 using GalaSoft.MvvmLight.Threading;
@@ -121,10 +120,10 @@ internal sealed class BalloonPresenter : IBalloonInterface
             }
         }
         // The handler runs once: it clears itself and unsubscribes, and only acts while
-        // PluginCallID is not null.
+        // its conversation id is not null.
         cm._OnDeleteOrderHandler = (x, e) =>
         {
-            if (cm != null && cm.PluginCallID != null)
+            if (cm != null && cm.ConversationID != null)
             {
                 HelperMethods.DeregisterChatItemHandlers(cm.OriginalCTIChatItem);
                 cm.OriginalCTIChatItem = null;

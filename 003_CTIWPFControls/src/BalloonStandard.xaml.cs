@@ -545,8 +545,8 @@ namespace CTIWPFControls
         private void CollectionViewSource_Filter(object sender, FilterEventArgs e)
         {
             var item = e.Item as CallModelPluginData;
-            // Only calls in the newest archive state are listed by this view.
-            if (item != null && item.ArchivedCallState == CallModelPluginData.ArchivedCallStatesEnum.Newest)
+            // Only calls not yet archived are listed by this view.
+            if (item != null && item.ArchivedCallState == CallModelPluginData.ArchivedCallStatesEnum.Unknown)
             {
                 e.Accepted = true;
             }
@@ -863,7 +863,7 @@ namespace CTIWPFControls
 
                 // Answering automatically after assignment only happens for calls that are already
                 // connected.
-                if (this.ViewModel.OfferingCallItem.CallState == CallModelPluginData.CallStateEnum.CallConnected)
+                if (this.ViewModel.OfferingCallItem.CallState == CallModelPluginData.CallStateEnum.Connected)
                 {
                     DeclineCallButton_Click_1(sender, null);
                 }
@@ -888,7 +888,7 @@ namespace CTIWPFControls
             {
                 ViewModel.OfferingCallItem.AssignedData = ((ListBox)sender).SelectedItem as CallModelBase;
 
-                if (this.ViewModel.OfferingCallItem.CallState == CallModelPluginData.CallStateEnum.CallConnected)
+                if (this.ViewModel.OfferingCallItem.CallState == CallModelPluginData.CallStateEnum.Connected)
                 {
                     DeclineCallButton_Click_1(sender, null);
                 }
@@ -909,7 +909,7 @@ namespace CTIWPFControls
                 {
                     ViewModel.OfferingCallItem.AssignedData = callPartner;
 
-                    if (this.ViewModel.OfferingCallItem.CallState == CallModelPluginData.CallStateEnum.CallConnected)
+                    if (this.ViewModel.OfferingCallItem.CallState == CallModelPluginData.CallStateEnum.Connected)
                     {
                         DeclineCallButton_Click_1(sender, null);
                     }
@@ -1933,12 +1933,12 @@ namespace CTIWPFControls
 
                         // The option set value is read from CRM once and then kept on
                         // UIController. Later cases reuse the cached value without another query.
-                        if (!UIController.Instance.OriginCodeRENNEVIAValue.HasValue)
+                        if (!UIController.Instance.OriginCodeOSVValue.HasValue)
                         {
-                            UIController.Instance.OriginCodeRENNEVIAValue = ControllerHelper.GetOptionSetValue(StringResolver.Resolve(-1265905460), StringResolver.Resolve(-1265905443), StringResolver.Resolve(-1265905496));
+                            UIController.Instance.OriginCodeOSVValue = ControllerHelper.GetOptionSetValue(StringResolver.Resolve(-1265905460), StringResolver.Resolve(-1265905443), StringResolver.Resolve(-1265905496));
                         }
 
-                        var n3 = new KeyValuePair<string, string>(StringResolver.Resolve(-1265905443), UIController.Instance.OriginCodeRENNEVIAValue.Value.ToString());
+                        var n3 = new KeyValuePair<string, string>(StringResolver.Resolve(-1265905443), UIController.Instance.OriginCodeOSVValue.Value.ToString());
                         ViewModel.OpenInBrowser(CrmHelper.GetCrmEntityUrl(StringResolver.Resolve(-1265905460)), RegistryController.PositionDirection.Center, n1, n2, n3);
                     }
                     else
@@ -2132,7 +2132,7 @@ namespace CTIWPFControls
                             if (!IsContactLeadOrAccount(saveState.EntityName) || String.IsNullOrEmpty(saveState.EntityName))
                                 return;
 
-                            var entitySearchSetting = EntitySearch.Instance.EntitySearchSettingsList.Where(s => s.EntityLogicalName == saveState.EntityName).FirstOrDefault();
+                            var entitySearchSetting = EntitySearch.Instance.EntitySearchSettingsList.Where(s => s.CrmEntityType == saveState.EntityName).FirstOrDefault();
                             if (entitySearchSetting != null)
                             {
                                 List<string> fields = entitySearchSetting.SearchFields.ToList();
@@ -2177,7 +2177,7 @@ namespace CTIWPFControls
                                                     {
                                                         CrmRetrieveState retrieveState = new CrmRetrieveState();
                                                         retrieveState.SaveState = saveState;
-                                                        retrieveState.UnassignedCalls = History.GetUnassignedCalls(q);
+                                                        retrieveState.UnassignedCalls = NorreVio.DAL.History.GetUnassignedCalls(q);
                                                         // If the history query returns nothing, the method
                                                         // returns at this point. The remaining search fields
                                                         // are skipped, and no message appears because didset

@@ -506,7 +506,9 @@ internal static class StringResolver
 			{
 				return text;
 			}
-			return Resolve(token, true);
+			// The build carries no string payload, so nothing is decoded: the token gives a
+			// placeholder, the same one for the same token.
+			return "S" + token;
 		}
 	}
 

@@ -180,7 +180,7 @@ namespace CTIWPFControls
 
             // The page path is appended straight onto the returned server name, so that value has
             // to end with a slash.
-            var uri = InitParameterExtensions.AccessibleCrmServerNameWithOrganisationOverrideWithCrossCheck(
+            var uri = ALVORIA.CrmDataProvider.Helper.InitParameterExtensions.AccessibleCrmServerNameWithOrganisationOverrideWithCrossCheck(
                     UIController.Instance.ManagedConnection.InitParameters,
                     isIfd) + @"main.aspx?etc=9742&pagemode=iframe&area=sub_ifpe";
 

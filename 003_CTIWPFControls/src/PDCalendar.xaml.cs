@@ -101,10 +101,10 @@ namespace CTIWPFControls
         private void okButton_Click(object sender, RoutedEventArgs e)
         {
 
-            String tmpTime = (this.FindName("HourCombo") as ComboBox).Text;
+            String tmpTime = (this.FindName("TimeComboBox") as ComboBox).Text;
             if (!checkTimeValues(tmpTime))
             {
-                (this.FindName("ErrorMessage") as TextBlock).Text = ErrorMessage;
+                (this.FindName("ErrorTextBlock") as TextBlock).Text = ErrorMessage;
                 return;
             }
 

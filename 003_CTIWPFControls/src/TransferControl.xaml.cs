@@ -2,16 +2,13 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using NorreVio.Classes.CTI;
 using NorreVio.Controller;
 using NorreVio.Models;
 using Microsoft.Win32;
 using CTIWPFControls.Classes;
 using ALVORIA.PluginInterfaces.Interfaces;
 using NorreVio;
-using CTIWPFControls.Classes.Input;
 using GalaSoft.MvvmLight.CommandWpf;
-using NorreVio.Models.Classes.Call;
 
 namespace CTIWPFControls
 {
@@ -254,11 +251,11 @@ namespace CTIWPFControls
                     return false;
                 }
             }
-            if((ActivePlugin != null) && ((ActivePlugin.SupportedTransferModes & LinePluginTransferModes.Consultative) == LinePluginTransferModes.Consultative))
+            if((ActivePlugin != null) && ((ActivePlugin.SupportedTransferModes & SupportedTransferModes.eConsultativeTransfer) == SupportedTransferModes.eConsultativeTransfer))
             {
                 // if user has selected callitem from the list then dial it
                 if ((SelectedCallItem != null) && (ActiveCallItem != null) 
-                        && (ActiveCallItem.ActualCallState != CallModelPluginData.ActualCallStateEnum.Idle) && (SelectedCallItem.PhoneNumber != ActiveCallItem.PhoneNumber))
+                        && (ActiveCallItem.CallState != CallModelPluginData.CallStateEnum.Idle) && (SelectedCallItem.PhoneNumber != ActiveCallItem.PhoneNumber))
                 {
                     return true;
                 }
@@ -277,7 +274,7 @@ namespace CTIWPFControls
         /// </summary>
         private bool bCanTransfer()
         {
-            if ((ActivePlugin != null) && ((ActivePlugin.SupportedTransferModes & LinePluginTransferModes.Blind) == LinePluginTransferModes.Blind))
+            if ((ActivePlugin != null) && ((ActivePlugin.SupportedTransferModes & SupportedTransferModes.Blind) == SupportedTransferModes.Blind))
             {
                 // if user has selected callitem from the list then dial it
                 if ((SelectedCallItem != null) && (ActiveCallItem != null) && (SelectedCallItem.PhoneNumber != ActiveCallItem.PhoneNumber))
@@ -299,7 +296,7 @@ namespace CTIWPFControls
         /// </summary>
         private bool canConnectTransfer()
         {
-            if ((ActivePlugin != null) && ((ActivePlugin.SupportedTransferModes & LinePluginTransferModes.Consultative) == LinePluginTransferModes.Consultative) && (ActivePlugin.IsReadyToExecuteConsultativeTransfer == true) && (ActiveCallItem != null))
+            if ((ActivePlugin != null) && ((ActivePlugin.SupportedTransferModes & SupportedTransferModes.eConsultativeTransfer) == SupportedTransferModes.eConsultativeTransfer) && (ActivePlugin.IsReadyToExecuteConsultativeTransfer == true) && (ActiveCallItem != null))
             {
                 return true;
             }
@@ -316,7 +313,7 @@ namespace CTIWPFControls
         {
             if ((ActivePlugin != null) && (ActivePlugin.PluginName.Equals("Avaya.1CX")))
             {
-                if (((ActivePlugin.SupportedTransferModes & LinePluginTransferModes.Blind) == LinePluginTransferModes.Blind) && (ActivePlugin.IsConsultiveTransferCallActive == false))
+                if (((ActivePlugin.SupportedTransferModes & SupportedTransferModes.Blind) == SupportedTransferModes.Blind) && (ActivePlugin.IsConsultiveTransferCallActive == false))
                 {
                     if ((ActiveCallItem != null) && (ActiveCallItem.PhoneNumber != null) && (ActiveCallItem.PhoneNumber.Contains("!ID AMBIGUOUS!")))
                     {
@@ -331,7 +328,7 @@ namespace CTIWPFControls
                 {
                     TransferBlindVisibility = Visibility.Collapsed;
                 }
-                if (((ActivePlugin.SupportedTransferModes & LinePluginTransferModes.Consultative) == LinePluginTransferModes.Consultative) && (ActivePlugin.IsConsultiveTransferCallActive == false))
+                if (((ActivePlugin.SupportedTransferModes & SupportedTransferModes.eConsultativeTransfer) == SupportedTransferModes.eConsultativeTransfer) && (ActivePlugin.IsConsultiveTransferCallActive == false))
                 {
                     TransferCallConsultativeVisibility = Visibility.Visible;
                 }
@@ -343,7 +340,7 @@ namespace CTIWPFControls
             // Contact Center Gateway visibilities
             else if ((ActivePlugin != null) && (ActivePlugin.PluginName.Equals("Avaya.CCG")))
             {
-                if ((ActivePlugin.SupportedTransferModes & LinePluginTransferModes.Blind) == LinePluginTransferModes.Blind)
+                if ((ActivePlugin.SupportedTransferModes & SupportedTransferModes.Blind) == SupportedTransferModes.Blind)
                 {
                     if ((ActiveCallItem != null) && (ActiveCallItem.PhoneNumber != null))
                     {
@@ -359,7 +356,7 @@ namespace CTIWPFControls
                     TransferBlindVisibility = Visibility.Collapsed;
                 }
                 // If CCG lacks Consultative, the consultative visibility keeps its previous value.
-                if ((ActivePlugin.SupportedTransferModes & LinePluginTransferModes.Consultative) == LinePluginTransferModes.Consultative)
+                if ((ActivePlugin.SupportedTransferModes & SupportedTransferModes.eConsultativeTransfer) == SupportedTransferModes.eConsultativeTransfer)
                 {
                     if ((ActiveCallItem != null) && (ActiveCallItem.PhoneNumber != null))
                     {

@@ -8,11 +8,10 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Forms;
 using NorreVio.Controller;
-using NorreVio.Classes.CallHandling;
-using CTIWPFControls.Classes.Input;
 using NorreVio.Classes.Hotkeys;
 using NorreVio.ViewModel;
-using NorreVio.Classes.UserState;
+using NorreVio.Classes;
+using static NorreVio.Classes.UserState;
 using GalaSoft.MvvmLight.CommandWpf;
 
 namespace CTIWPFControls
@@ -171,7 +170,7 @@ namespace CTIWPFControls
 
                 stateComboBox.SelectedIndex = 0;
 
-                userState.GetCurrentUserState(out userStatus2, out userStatusChangedAt2);
+                userState.GetCurrentUserState(ref userStatus2, ref userStatusChangedAt2);
 
                 // Elapsed time is shown only when both the current state and its change time are
                 // known. userStatusChangedAt2 must be parseable by DateTime.Parse, or loading

@@ -124,7 +124,7 @@ namespace Microsoft.Lync.Model.Conversation
         }
     }
 
-    public class Conversation
+    public class Conversation : Microsoft.Lync.Model.Internal.UCWBase
     {
         private readonly ConversationManager manager;
 

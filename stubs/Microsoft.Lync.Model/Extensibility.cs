@@ -50,6 +50,11 @@ namespace Microsoft.Lync.Model.Extensibility
 
         public void UndockConversationWindow() => IsDocked = false;
 
+        /// <summary>
+        /// Closing the conversation window ends its conversation.
+        /// </summary>
+        public void Close() => Conversation.End();
+
         public void Resize(int width, int height)
         {
             Width = width;

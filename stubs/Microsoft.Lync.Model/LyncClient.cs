@@ -35,6 +35,14 @@ namespace Microsoft.Lync.Model
         public ClientNotFoundException(string message) : base(message) { }
     }
 
+    /// <summary>
+    /// The client runs but was not started by the signed-in user.
+    /// </summary>
+    public class NotStartedByUserException : LyncClientException
+    {
+        public NotStartedByUserException(string message) : base(message) { }
+    }
+
     public class ClientStateChangedEventArgs : EventArgs
     {
         internal ClientStateChangedEventArgs(ClientState oldState, ClientState newState) { OldState = oldState; NewState = newState; }

@@ -42,19 +42,19 @@ namespace CTIWPFControls.Controller
             catch (ClientNotFoundException ce)
             {
                 UIController.Instance.DebugMsgForce("Die Lync-Integration wurde deaktiviert \r\nFehlgeschlagener Versuch einer GetLyncClient(). Ursache: " + ce.Message, ce.StackTrace);
-                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(P => P.DLLType == ALVORIA.PluginInterfaces.Interfaces.PluginTypeMode.Lync), "Lync-Integration wurde deaktiviert", true);
+                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(P => P.IsChat2013Enabled), "Lync-Integration wurde deaktiviert", true);
                 return;
             }
             catch (NotStartedByUserException se)
             {
                 UIController.Instance.DebugMsgForce("Die Lync-Integration wurde deaktiviert \r\nFehlgeschlagener Versuch einer GetLyncClient(). Ursache: " + se.Message, se.StackTrace);
-                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(P => P.DLLType == ALVORIA.PluginInterfaces.Interfaces.PluginTypeMode.Lync), "Lync-Integration wurde deaktiviert", true);
+                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(P => P.IsChat2013Enabled), "Lync-Integration wurde deaktiviert", true);
                 return;
             }
             catch (LyncClientException le)
             {
                UIController.Instance.DebugMsgForce("Die Lync-Integration wurde deaktiviert \r\nFehlgeschlagener Versuch einer GetLyncClient(). Ursache: " + le.Message, le.StackTrace);
-               UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(P => P.DLLType == ALVORIA.PluginInterfaces.Interfaces.PluginTypeMode.Lync), "Lync-Integration wurde deaktiviert", true);
+               UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(P => P.IsChat2013Enabled), "Lync-Integration wurde deaktiviert", true);
                // Only this branch shows a message box. The two clauses above disable the
                // integration with a log entry and a plugin notification only.
                MessageBox.Show(le.Message, "Lync-Integration wurde deaktiviert");
@@ -88,7 +88,7 @@ namespace CTIWPFControls.Controller
             // by this instance.
             if (m_LyncClient.State != ClientState.SignedIn)
             {
-                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(P => P.DLLType == ALVORIA.PluginInterfaces.Interfaces.PluginTypeMode.Lync), "Die Lync-Integration wurde deaktiviert.", true);
+                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(P => P.IsChat2013Enabled), "Die Lync-Integration wurde deaktiviert.", true);
                 Console.WriteLine("Lync Client ist offline. Wird überwacht, bis er online geht.");
                 return;
             }
@@ -243,7 +243,7 @@ namespace CTIWPFControls.Controller
                 catch (Exception ex)
                 {
                     UIController.Instance.DebugMsgForce("Lync-Problem beim Entfernen einer Conversation: " + ex.Message + Environment.NewLine + ex.StackTrace, ex.StackTrace);
-                    UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(P => P.DLLType == ALVORIA.PluginInterfaces.Interfaces.PluginTypeMode.Lync), "Lync...", true);
+                    UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(P => P.IsChat2013Enabled), "Lync...", true);
                 }
 
                 if (Debugger.DebuggingIsActive)
@@ -373,7 +373,7 @@ namespace CTIWPFControls.Controller
                 catch (Exception ex)
                 {
                     UIController.Instance.DebugMsgForce("Lync-Problem beim Hinzufügen einer Conversation: " + ex.Message + Environment.NewLine + ex.StackTrace, ex.StackTrace);
-                    UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(P => P.DLLType == ALVORIA.PluginInterfaces.Interfaces.PluginTypeMode.Lync), "Lync...", true);
+                    UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(P => P.IsChat2013Enabled), "Lync...", true);
                 }
 
                 if (Debugger.DebuggingIsActive)

@@ -65,7 +65,7 @@ namespace CTIWPFControls.Converter
                 case "StopInMeetingVisibility":
                     // Visible only for an idle call with nothing assigned and an empty, non-null
                     // result list.
-                    if (data != null && data.ActualCallState == CallModelPluginData.ActualCallStateEnum.None && data.AssignedData == null && data.CallModelDataList != null && data.CallModelDataList.Count == 0)
+                    if (data != null && data.ActualCallState == CallModelPluginData.ActualCallStateEnum.Unknown && data.AssignedData == null && data.CallModelDataList != null && data.CallModelDataList.Count == 0)
                     {
                         return true;
                     }

@@ -7,19 +7,13 @@ using System.Windows.Threading;
 
 using WPFDynamicLocalization.Engine;
 using NorreVio.Models;
-using NorreVio.Models.CrmModel;
 using NorreVio.Classes;
-using NorreVio.CrmEntities;
-using NorreVio.Windows.Util;
 using NorreVio.Controller;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using NorreVio.Classes.ButtonPlugin;
-using NorreVio.Plugin.Interfaces.Button;
-using CTIWPFControls.Controls.BtnCallAction;
 using NorreVio.Windows;
 
 namespace Converters
@@ -184,17 +178,17 @@ namespace Converters
                 CallModelPluginData.ArchivedCallStatesEnum acs = (CallModelPluginData.ArchivedCallStatesEnum)c[1];
                 switch (cd)
                 {
-                    // An invalid direction shows no icon; so does any direction value not listed
+                    // An unknown direction shows no icon; so does any direction value not listed
                     // below.
-                    case CallModelPluginData.CallDirectionEnum.INVALID:
+                    case CallModelPluginData.CallDirectionEnum.Unknown:
                         return null;
-                    case CallModelPluginData.CallDirectionEnum.IN:
-                        if (acs == CallModelPluginData.ArchivedCallStatesEnum.NOT_ANSWERED)
+                    case CallModelPluginData.CallDirectionEnum.Incoming:
+                        if (acs == CallModelPluginData.ArchivedCallStatesEnum.MissedCall)
                             imageSource = StringResolver.Resolve(-1265909052);
                         else
                             imageSource = StringResolver.Resolve(-1265909032);
                         break;
-                    case CallModelPluginData.CallDirectionEnum.OUT:
+                    case CallModelPluginData.CallDirectionEnum.Outgoing:
                         imageSource = StringResolver.Resolve(-1265909115);
                         break;
                 }
@@ -222,27 +216,27 @@ namespace Converters
                 CallModelPluginData.ArchivedCallStatesEnum acs = (CallModelPluginData.ArchivedCallStatesEnum)c[1];
                 CallModelPluginData.ActualCallStateEnum state = (CallModelPluginData.ActualCallStateEnum)c[2];
                 // A live connected or ringing state outranks direction and archived state.
-                if (state == CallModelPluginData.ActualCallStateEnum.CONNECTED)
+                if (state == CallModelPluginData.ActualCallStateEnum.IsActive)
                     text = Localize(StringResolver.Resolve(-1265909162), StringResolver.Resolve(-1265909211));
-                else if (state == CallModelPluginData.ActualCallStateEnum.RINGING)
+                else if (state == CallModelPluginData.ActualCallStateEnum.IsConnecting)
                     text = Localize(StringResolver.Resolve(-1265909197), StringResolver.Resolve(-1265909243));
                 else
                 {
                     switch (cd)
                     {
-                        case CallModelPluginData.CallDirectionEnum.INVALID:
+                        case CallModelPluginData.CallDirectionEnum.Unknown:
                             text = Localize(StringResolver.Resolve(-1265909228), StringResolver.Resolve(-1265909278));
                             break;
-                        case CallModelPluginData.CallDirectionEnum.IN:
-                            if (acs == CallModelPluginData.ArchivedCallStatesEnum.NOT_ANSWERED)
+                        case CallModelPluginData.CallDirectionEnum.Incoming:
+                            if (acs == CallModelPluginData.ArchivedCallStatesEnum.MissedCall)
                                 text = Localize(StringResolver.Resolve(-1265909249), StringResolver.Resolve(-1265909298));
-                            else if (acs == CallModelPluginData.ArchivedCallStatesEnum.INVALID)
+                            else if (acs == CallModelPluginData.ArchivedCallStatesEnum.Unknown)
                                 text = StringResolver.Resolve(-1265909284);
                             else
                                 text = Localize(StringResolver.Resolve(-1265909335), StringResolver.Resolve(-1265909370));
                             break;
-                        case CallModelPluginData.CallDirectionEnum.OUT:
-                            if (acs == CallModelPluginData.ArchivedCallStatesEnum.NOT_ANSWERED)
+                        case CallModelPluginData.CallDirectionEnum.Outgoing:
+                            if (acs == CallModelPluginData.ArchivedCallStatesEnum.MissedCall)
                                 text = Localize(StringResolver.Resolve(-1265909358), StringResolver.Resolve(-1265909396));
                             else
                                 text = Localize(StringResolver.Resolve(-1265909436), StringResolver.Resolve(-1265909421));

@@ -1,5 +1,6 @@
 using NorreVio.Interfaces;
 using CTIWPFControls.ViewModel;
+using ViewModelLocator = ALVORIA.UIAutomation.CTIUserInterface;
 
 namespace CTIWPFControls.IMembers
 {

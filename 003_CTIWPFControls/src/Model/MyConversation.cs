@@ -7,7 +7,6 @@ using System.Linq;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Microsoft.Lync.Model.Extensibility;
-using Microsoft.Lync.Controls;
 using NorreVio.Controller;
 using System.Runtime.InteropServices;
 using CTIWPFControls;

@@ -1,14 +1,13 @@
 using CTIWPFControls.Controls;
-using CTIWPFControls.Controls.BusyIndicator;
-using CTIWPFControls.ViewStates.BalloonStandardViewStates;
+using static CTIWPFControls.Controls.BusyIndicator;
+using static CTIWPFControls.ViewStates.BalloonStandardViewStates;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Threading;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Query;
-using ALVORIA.PluginInterfaces.Base;
 using ALVORIA.PluginInterfaces.Interfaces;
-using ALVORIA.PluginInterfaces.TAPI3LibComponents;
+using static ALVORIA.PluginInterfaces.TAPI3LibComponents;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -1230,7 +1229,7 @@ namespace CTIWPFControls.ViewModel
 
             // The button is enabled by ActualCallState, while the record action itself checks
             // CallState.
-            if (ActiveCallItem.ActualCallState == CallModelPluginData.ActualCallStateEnum.Connected)
+            if (ActiveCallItem.ActualCallState == CallModelPluginData.ActualCallStateEnum.IsActive)
             {
                 return true;
             }
@@ -1342,7 +1341,7 @@ namespace CTIWPFControls.ViewModel
                 DispatcherHelper.UIDispatcher.BeginInvoke(new ThreadStart(() =>
                  {
 
-                     UIController.Instance.CallNumber(normalizedNumber, pluginName, countryCode);
+                     UIController.Instance.CallNumber(normalizedNumber, pluginName);
 
                      isCalling = false;
 
@@ -1363,7 +1362,7 @@ namespace CTIWPFControls.ViewModel
 
             // Hang-up precedence: an unanswered offering call first, which also closes the popup,
             // then a dialling call, then the active call.
-            if (OfferingCallItem != null && OfferingCallItem.ActualCallState != CallModelPluginData.ActualCallStateEnum.Connected)
+            if (OfferingCallItem != null && OfferingCallItem.ActualCallState != CallModelPluginData.ActualCallStateEnum.IsActive)
             {
                 CloseBalloon(this, EventArgs.Empty);
                 pluginName = OfferingCallItem.CallPluginName;
@@ -1443,7 +1442,7 @@ namespace CTIWPFControls.ViewModel
             {
                 var callModel = e.Item as CallModelPluginData;
                 if (callModel.CallDirection == CallModelPluginData.CallDirectionEnum.Incoming
-                    && callModel.ArchivedCallState == CallModelPluginData.ArchivedCallStatesEnum.Missed
+                    && callModel.ArchivedCallState == CallModelPluginData.ArchivedCallStatesEnum.MissedCall
                                         )
                 {
                     e.Accepted = true;
@@ -1465,7 +1464,7 @@ namespace CTIWPFControls.ViewModel
             {
                 var callModel = e.Item as CallModelPluginData;
                 if (callModel.CallDirection == CallModelPluginData.CallDirectionEnum.Incoming
-                    && callModel.ArchivedCallState == CallModelPluginData.ArchivedCallStatesEnum.Answered
+                    && callModel.ArchivedCallState == CallModelPluginData.ArchivedCallStatesEnum.AcceptedCall
                                         )
                 {
                     e.Accepted = true;
@@ -1700,7 +1699,7 @@ namespace CTIWPFControls.ViewModel
 
                                             try
                                             {
-                                                EntityCollection unassignedCalls = History.GetUnassignedCalls(phoneNumber);
+                                                EntityCollection unassignedCalls = NorreVio.DAL.History.GetUnassignedCalls(phoneNumber);
                                                 if (unassignedCalls == null || unassignedCalls.Entities == null)
                                                 {
                                                     // Returning here skips the message below, because
@@ -1755,7 +1754,7 @@ namespace CTIWPFControls.ViewModel
                     {
                         string caseGuid = crmData.RelatedCasesGuids[0];
                         bool forceIfd = ServerSettingsController.Instance.ForceIFD;
-                        string url = InitParameterExtensions.AccessibleCrmServerNameWithOrganisationOverrideWithCrossCheck(UIController.Instance.ManagedConnection.InitParameters, forceIfd) + UIController.Instance.MetaData.GetRelativeEntityOpenUrlFromUrlList2011(StringResolver.Resolve(-1265905460), new Guid(caseGuid));
+                        string url = ALVORIA.CrmDataProvider.Helper.InitParameterExtensions.AccessibleCrmServerNameWithOrganisationOverrideWithCrossCheck(UIController.Instance.ManagedConnection.InitParameters, forceIfd) + UIController.Instance.MetaData.GetRelativeEntityOpenUrlFromUrlList2011(StringResolver.Resolve(-1265905460), new Guid(caseGuid));
                         OpenInBrowser(url, (List<KeyValuePair<String, String>>)null, RegistryController.PositionDirection.DownLeft);
                         return;
                     }
@@ -2077,7 +2076,7 @@ namespace CTIWPFControls.ViewModel
 
                 // Only a connected cached call may become the active call. Other states leave the
                 // active call untouched.
-                if (item.ActualCallState == CallModelPluginData.ActualCallStateEnum.Connected)
+                if (item.ActualCallState == CallModelPluginData.ActualCallStateEnum.IsActive)
                 {
                     UpdateVisualState(item);
                 }
@@ -2086,7 +2085,7 @@ namespace CTIWPFControls.ViewModel
 
                 // Connected, dialling or offering calls become selected. Because of the reverse
                 // walk, the earliest such item in the list wins.
-                if (item.ActualCallState == CallModelPluginData.ActualCallStateEnum.Connected || item.ActualCallState == CallModelPluginData.ActualCallStateEnum.Dialing || item.CallState == CallModelPluginData.CallStateEnum.Offering)
+                if (item.ActualCallState == CallModelPluginData.ActualCallStateEnum.IsActive || item.ActualCallState == CallModelPluginData.ActualCallStateEnum.IsConnecting || item.CallState == CallModelPluginData.CallStateEnum.Offering)
                 {
                     SelectedCallItem = item;
                 }
@@ -2359,11 +2358,11 @@ namespace CTIWPFControls.ViewModel
         {
             // Only the view whose filter the item now matches is refreshed. Outgoing calls refresh
             // neither view.
-            if(c.ArchivedCallState == CallModelPluginData.ArchivedCallStatesEnum.Answered && c.CallDirection == CallModelPluginData.CallDirectionEnum.Incoming)
+            if(c.ArchivedCallState == CallModelPluginData.ArchivedCallStatesEnum.AcceptedCall && c.CallDirection == CallModelPluginData.CallDirectionEnum.Incoming)
             {
                 CallItemsAnswered.View.Refresh();
             }
-            else if(c.ArchivedCallState == CallModelPluginData.ArchivedCallStatesEnum.Missed && c.CallDirection == CallModelPluginData.CallDirectionEnum.Incoming)
+            else if(c.ArchivedCallState == CallModelPluginData.ArchivedCallStatesEnum.MissedCall && c.CallDirection == CallModelPluginData.CallDirectionEnum.Incoming)
             {
                 CallItemsMissed.View.Refresh();
             }
@@ -2416,7 +2415,7 @@ namespace CTIWPFControls.ViewModel
                 IsCallOffering = false;
             }
 
-            if (c.CallState == CallModelPluginData.CallStateEnum.Dialing)
+            if (c.CallState == CallModelPluginData.CallStateEnum.InProgress)
             {
                 DiallingCallItem = c;
                 IsCallConnected = false;
@@ -2449,7 +2448,7 @@ namespace CTIWPFControls.ViewModel
             // An announced call never counts as offering.
             IsCallOffering = false;
 
-            if (c.CallState == CallModelPluginData.CallStateEnum.Dialing)
+            if (c.CallState == CallModelPluginData.CallStateEnum.InProgress)
             {
                 DiallingCallItem = c;
                 IsCallConnected = false;
@@ -2580,7 +2579,7 @@ namespace CTIWPFControls.ViewModel
         {
             // A connected call becomes the active call. Any other state clears it. Offering also
             // clears the offering slot and the announced mark.
-            if (callModel.ActualCallState == CallModelPluginData.ActualCallStateEnum.Connected)
+            if (callModel.ActualCallState == CallModelPluginData.ActualCallStateEnum.IsActive)
             {
                 ActiveCallItem = callModel;
 
@@ -2592,7 +2591,7 @@ namespace CTIWPFControls.ViewModel
             }
             else
             {
-                if (callModel.ActualCallState == CallModelPluginData.ActualCallStateEnum.Offering)
+                if (callModel.CallState == CallModelPluginData.CallStateEnum.Offering)
                 {
                     OfferingCallItem = null;
                     HasActiveCall = false;
@@ -2605,7 +2604,7 @@ namespace CTIWPFControls.ViewModel
 
                 ActiveCallItem = null;
 
-                if (ServerSettingsController.Instance.OCErestrictions == true && callModel.ActualCallState == CallModelPluginData.ActualCallStateEnum.Offering)
+                if (ServerSettingsController.Instance.OCErestrictions == true && callModel.CallState == CallModelPluginData.CallStateEnum.Offering)
                 {
                     CanSendDTMF_OCE = false;
                 }
@@ -2637,18 +2636,18 @@ namespace CTIWPFControls.ViewModel
                     UpdateVisualState(callModel);
                     break;
                 case "InitialCallState":
-                    if (callModel.ActualCallState == CallModelPluginData.ActualCallStateEnum.Offering)
+                    if (callModel.CallState == CallModelPluginData.CallStateEnum.Offering)
                     {
                         UpdateFilterOnAddedCallitem(callModel);
 
                         // A missed incoming call does not restart the auto-close timer.
-                        if (!(callModel.ArchivedCallState == CallModelPluginData.ArchivedCallStatesEnum.Missed && callModel.CallDirection == CallModelPluginData.CallDirectionEnum.Incoming))
+                        if (!(callModel.ArchivedCallState == CallModelPluginData.ArchivedCallStatesEnum.MissedCall && callModel.CallDirection == CallModelPluginData.CallDirectionEnum.Incoming))
                         {
                             TriggerResetAutoCloseTimer();
                         }
                     }
 
-                    if (callModel.ArchivedCallState == CallModelPluginData.ArchivedCallStatesEnum.Missed && callModel.CallDirection == CallModelPluginData.CallDirectionEnum.Incoming)
+                    if (callModel.ArchivedCallState == CallModelPluginData.ArchivedCallStatesEnum.MissedCall && callModel.CallDirection == CallModelPluginData.CallDirectionEnum.Incoming)
                     {
                         callModel.IsActiveMissedCall = true;
 

@@ -32,7 +32,7 @@ namespace CTIWPFControls.ViewModel
             var dummyCall = new CallModelPluginData {
                 PhoneNumber = "98765",
                 PrimaryName = "Gast 1",
-                CallDirection = CallModelPluginData.CallDirectionEnum.Incomming,
+                CallDirection = CallModelPluginData.CallDirectionEnum.Incoming,
                 CallState = CallModelPluginData.CallStateEnum.Connected,
                 BeginDateTime = DateTime.Now.AddHours(-1),
                 DisplayValue = "22 GNF, Tel. Test 2",

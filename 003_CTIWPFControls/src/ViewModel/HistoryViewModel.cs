@@ -153,7 +153,7 @@ namespace CTIWPFControls.ViewModel
                     // 31st starts at midnight on the 1st of the same 31-day month.
                     myEarlierstDate = DateTime.Now.Date.Subtract(SelectedHistoryFilterItem.FilterTimeSpan.Value);
                 }
-                myNewList = History.GetHistoryItems(myEarlierstDate);
+                myNewList = NorreVio.Classes.History.GetHistoryItems(myEarlierstDate);
             } catch(Exception ex) {
                 // The error is reported and execution continues, so the dispatcher callback still
                 // runs and clears the busy flag.

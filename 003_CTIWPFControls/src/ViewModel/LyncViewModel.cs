@@ -107,7 +107,7 @@ namespace CTIWPFControls.ViewModel
             catch (Exception ex)
             {
                 UIController.Instance.DebugMsgForce(StringResolver.Resolve(-1265901402) + ex.Message, ex.StackTrace);
-                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(X => X.PluginType == PluginTypes.LinePlugin), StringResolver.Resolve(-1265901437), true);
+                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(), StringResolver.Resolve(-1265901437), true);
                 // A failure while building the view model is logged, reported to the line plugin,
                 // and then rethrown. The caller never receives a half-initialised instance.
                 throw new Exception(StringResolver.Resolve(-1265901454), ex);
@@ -355,15 +355,15 @@ namespace CTIWPFControls.ViewModel
                     // is added.
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
-                        MyConversationViewModel newChatViewModel = new MyConversationViewModel(c, this);
+                        MyConversationViewModel newChatViewModel = new MyConversationViewModel { MyConversationObject = c, ParentViewModel = this };
 
                         // Duplicates are detected by reference equality between the existing
-                        // chat's ConversationModel and the incoming MyConversationObject. Two
+                        // chat's ConversationModel and the incoming conversation. Two
                         // wrappers around the same conversation therefore never produce two tabs.
                         bool alreadyExists = false;
                         foreach (MyConversationViewModel conVm in LyncConversations)
                         {
-                            if (conVm.ConversationModel == c.MyConversationObject)
+                            if (conVm.ConversationModel == c.GetConversation())
                             {
                                 alreadyExists = true;
                                 break;
@@ -502,7 +502,7 @@ namespace CTIWPFControls.ViewModel
                 catch (Exception innerEx)
                 {
                     UIController.Instance.DebugMsgForce(StringResolver.Resolve(-1265918076) + innerEx.Message, innerEx.StackTrace);
-                    UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(X => X.PluginType == PluginTypes.LinePlugin), StringResolver.Resolve(-1265918090), true);
+                    UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(), StringResolver.Resolve(-1265918090), true);
                     throw new Exception(StringResolver.Resolve(-1265918134), innerEx);
                 }
 
@@ -698,7 +698,7 @@ namespace CTIWPFControls.ViewModel
             catch (Exception ex)
             {
                 UIController.Instance.DebugMsgForce("Error in CreateNew in LyncViewModel: " + ex.Message, ex.StackTrace);
-                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(X => X.PluginType == PluginTypes.LinePlugin), "CreateNew", true);
+                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(), "CreateNew", true);
                 throw new Exception("Exception thrown in LyncViewModel.CreateNew. ", ex);
             }
         }
@@ -949,7 +949,7 @@ namespace CTIWPFControls.ViewModel
             catch (Exception ex)
             {
                 UIController.Instance.DebugMsgForce("Exception in OpenInBrowser mit URL=" + url + ", Message=" + ex.Message + ", StackTrace=" + ex.StackTrace);
-                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(X => X.PluginType == PluginTypes.LinePlugin), "OpenInBrowser", true);
+                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(), "OpenInBrowser", true);
 
                 // Start original on error
                 Process.Start("IExplore.exe", originalUrlString);
@@ -1025,7 +1025,7 @@ namespace CTIWPFControls.ViewModel
             catch (Exception ex)
             {
                 UIController.Instance.DebugMsgForce("Exception in Conversation_Disconnected: " + ex.Message, ex.StackTrace);
-                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(X => X.PluginType == PluginTypes.LinePlugin), "Conversation_Disconnected", true);
+                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(), "Conversation_Disconnected", true);
                 throw new Exception("Exception in LyncViewModel.Conversation_Disconnected", ex);
             }
         }
@@ -1054,7 +1054,7 @@ namespace CTIWPFControls.ViewModel
             catch (Exception ex)
             {
                 UIController.Instance.DebugMsgForce("Exception in CheckConversationExists: " + ex.Message, ex.StackTrace);
-                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(X => X.PluginType == PluginTypes.LinePlugin), "CheckConversationExists", true);
+                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(), "CheckConversationExists", true);
                 return null;
             }
 
@@ -1083,7 +1083,7 @@ namespace CTIWPFControls.ViewModel
             catch (Exception ex)
             {
                 UIController.Instance.DebugMsgForce("Exception in FindConversationViewModel: " + ex.Message, ex.StackTrace);
-                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(X => X.PluginType == PluginTypes.LinePlugin), "FindConversationViewModel", true);
+                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(), "FindConversationViewModel", true);
                 return null;
             }
 
@@ -1126,7 +1126,7 @@ namespace CTIWPFControls.ViewModel
             catch (Exception ex)
             {
                 UIController.Instance.DebugMsgForce("Exception in executing changed event in LyncController: " + ex.Message, ex.StackTrace);
-                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(X => X.PluginType == PluginTypes.LinePlugin), "DataProvider", true);
+                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(), "DataProvider", true);
                 throw new Exception("Exception in LyncViewModel.MyConversationVMChanged", ex);
             }
         }
@@ -1153,7 +1153,7 @@ namespace CTIWPFControls.ViewModel
             catch (Exception ex)
             {
                 UIController.Instance.DebugMsgForce("Exception in ClearTaskbarOverlay: " + ex.Message, ex.StackTrace);
-                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(X => X.PluginType == PluginTypes.LinePlugin), "ClearTaskbarOverlay", true);
+                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(), "ClearTaskbarOverlay", true);
                 throw new Exception("Exception in ClearTaskbarOverlay", ex);
             }
         }
@@ -1177,7 +1177,7 @@ namespace CTIWPFControls.ViewModel
             catch (Exception ex)
             {
                 UIController.Instance.DebugMsgForce("Exception in SetTaskbarOverlay: " + ex.Message, ex.StackTrace);
-                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(X => X.PluginType == PluginTypes.LinePlugin), "SetTaskbarOverlay", true);
+                UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(), "SetTaskbarOverlay", true);
                 throw new Exception("Exception in SetTaskbarOverlay", ex);
             }
         }

@@ -3,6 +3,7 @@ using CTIWPFControls.Factories;
 using CTIWPFControls.IMembers;
 using CTIWPFControls.Properties;
 using CTIWPFControls.Views;
+using CTIWPFControls.Views.Lync;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Threading;
 using Microsoft.Lync.Model;
@@ -52,7 +53,7 @@ namespace CTIWPFControls.ViewModel
                 if (History == null || !History.IsVisible)
                 {
                     History = new History();
-                    History._CallClickHandler = ((sender, args) => MakeCallThroughTapiAsync(args.Phone));
+                    History._CallClickHandler = ((sender, args) => MakeCallThroughTapiAsync(args.TargedIdenitfier));
                     History.CallClick += History._CallClickHandler;
                     History.Show();
                 }
@@ -223,7 +224,7 @@ namespace CTIWPFControls.ViewModel
                             // swallowed so the reference is still cleared below.
                             Parallel.ForEach(e.PDlListCollection, pdlItem =>
                             {
-                                UIController.Instance.InformServerPreviewClosed(pdlItem.PDList, false);
+                                UIController.Instance.InformServerPreviewClosed(pdlItem.MyPDList, false);
                             });
                             this.PDPreviewWindow.Close();
                         }
@@ -265,7 +266,7 @@ namespace CTIWPFControls.ViewModel
                             PDPreviewItem source = ((FrameworkElement)args.OriginalSource).DataContext as PDPreviewItem;
                             if (source != null)
                             {
-                                UIController.Instance.MakeCallFromPredictiveDialer(source.PDList);
+                                UIController.Instance.MakeCallFromPredictiveDialer(source.MyPDList);
                             }
                         };
                         this.PDPreviewWindow.SendPersonalNotificationButtonClicked += (sender, args) =>
@@ -273,7 +274,7 @@ namespace CTIWPFControls.ViewModel
                             PDPreviewItem source = ((FrameworkElement)args.OriginalSource).DataContext as PDPreviewItem;
                             if(source != null)
                             {
-                                UIController.Instance.SendPersonalNotification(source.PDList);
+                                UIController.Instance.SendPersonalNotification(source.MyPDList);
                             }
                         };
                     });

@@ -366,6 +366,11 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
+		/// <summary>
+		/// True when the chat had the focus as it arrived, so its window need not blink.
+		/// </summary>
+		public bool InitialFocus { get; set; }
+
 		public bool IsClosing
 		{
 			set
@@ -456,7 +461,7 @@ namespace CTIWPFControls.ViewModel
 			catch (Exception ex)
 			{
 				NorreVio.Controller.UIController.Instance.DebugMsgForce("Error MyConversationViewModel_PropertyChanged: " + ex.Message, ex.StackTrace);
-				NorreVio.Controller.UIController.Instance.OnPluginNotify(NorreVio.Controller.UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(x => x.PluginName == NorreVio.Controller.UIController.sextralineprediction.sextralinepawnachat), "Error in MyConversationViewModel.cs > MyConversationViewModel_PropertyChanged", errorFlag: true);
+				NorreVio.Controller.UIController.Instance.OnPluginNotify(NorreVio.Controller.UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(x => x.IsChat2013Enabled), "Error in MyConversationViewModel.cs > MyConversationViewModel_PropertyChanged", isError: true);
 			}
 		}
 
@@ -562,7 +567,7 @@ namespace CTIWPFControls.ViewModel
 			catch (Exception ex)
 			{
 				NorreVio.Controller.UIController.Instance.DebugMsgForce("Error CreateNewContactCommand: " + ex.Message, ex.StackTrace);
-				NorreVio.Controller.UIController.Instance.OnPluginNotify(NorreVio.Controller.UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(x => x.PluginName == NorreVio.Controller.UIController.sextralineprediction.sextralalinea), "Error in MyConversation.cs > CreateNewContactCommand", errorFlag: true);
+				NorreVio.Controller.UIController.Instance.OnPluginNotify(NorreVio.Controller.UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(x => x.IsChat2013Enabled), "Error in MyConversation.cs > CreateNewContactCommand", isError: true);
 				throw new Exception("Error in MyConversation.cs > CreateNewContactCommand", ex);
 			}
 		}
@@ -613,7 +618,7 @@ namespace CTIWPFControls.ViewModel
 			catch (Exception ex)
 			{
 				NorreVio.Controller.UIController.Instance.DebugMsgForce("Error CreateNewLeadCommand: " + ex.Message, ex.StackTrace);
-				NorreVio.Controller.UIController.Instance.OnPluginNotify(NorreVio.Controller.UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(x => x.PluginName == NorreVio.Controller.UIController.sextralineprediction.sexaasublinea), "Error in MyConversation.cs > CreateNewLeadCommand", errorFlag: true);
+				NorreVio.Controller.UIController.Instance.OnPluginNotify(NorreVio.Controller.UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(x => x.IsChat2013Enabled), "Error in MyConversation.cs > CreateNewLeadCommand", isError: true);
 				throw new Exception("Error in MyConversation.cs > CreateNewLeadCommand", ex);
 			}
 		}
@@ -641,7 +646,7 @@ namespace CTIWPFControls.ViewModel
 			catch (Exception ex)
 			{
 				NorreVio.Controller.UIController.Instance.DebugMsgForce("Error CreateNewContactCommand: " + ex.Message, ex.StackTrace);
-				NorreVio.Controller.UIController.Instance.OnPluginNotify(NorreVio.Controller.UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(x => x.PluginName == NorreVio.Controller.UIController.sextralineprediction.sexaallinea), "Error in MyConversation.cs > CreateNewContactCommand", errorFlag: true);
+				NorreVio.Controller.UIController.Instance.OnPluginNotify(NorreVio.Controller.UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(x => x.IsChat2013Enabled), "Error in MyConversation.cs > CreateNewContactCommand", isError: true);
 				throw new Exception("Error in MyConversation.cs > CreateNewContactCommand", ex);
 			}
 		}
@@ -794,7 +799,7 @@ namespace CTIWPFControls.ViewModel
 			catch (Exception ex)
 			{
 				NorreVio.Controller.UIController.Instance.DebugMsgForce("Error CreateNewLetterCommand: " + ex.Message, ex.StackTrace);
-				NorreVio.Controller.UIController.Instance.OnPluginNotify(NorreVio.Controller.UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(x => x.PluginName == NorreVio.Controller.UIController.sextralineprediction.sexaacsublinea), "Error in MyConversationViewModel.cs > CreateNewLetterCommand", errorFlag: true);
+				NorreVio.Controller.UIController.Instance.OnPluginNotify(NorreVio.Controller.UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(x => x.IsChat2013Enabled), "Error in MyConversationViewModel.cs > CreateNewLetterCommand", isError: true);
 				throw new Exception("Error in MyConversation.cs > CreateNewLetterCommand", ex);
 			}
 		}
@@ -879,7 +884,7 @@ namespace CTIWPFControls.ViewModel
 			catch (Exception ex)
 			{
 				NorreVio.Controller.UIController.Instance.DebugMsgForce("Error CreateNewCaseCommand: " + ex.Message, ex.StackTrace);
-				NorreVio.Controller.UIController.Instance.OnPluginNotify(NorreVio.Controller.UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(x => x.PluginName == NorreVio.Controller.UIController.sextralineprediction.sexaaclinea), "Error in MyConversationViewModel.cs > CreateNewCaseCommandcs > CreateNewCaseCommand", errorFlag: true);
+				NorreVio.Controller.UIController.Instance.OnPluginNotify(NorreVio.Controller.UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(x => x.IsChat2013Enabled), "Error in MyConversationViewModel.cs > CreateNewCaseCommandcs > CreateNewCaseCommand", isError: true);
 				throw new Exception("Error in MyConversation.cs > CreateNewCaseCommand", ex);
 			}
 		}
@@ -967,7 +972,7 @@ namespace CTIWPFControls.ViewModel
 			catch (Exception ex)
 			{
 				NorreVio.Controller.UIController.Instance.DebugMsgForce("Error DockCommand: " + ex.Message, ex.StackTrace);
-				NorreVio.Controller.UIController.Instance.OnPluginNotify(NorreVio.Controller.UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(x => x.PluginName == NorreVio.Controller.UIController.sextralineprediction.sexaadsublinea), "Error in MyConversationViewModel.cs > DockCommand", errorFlag: true);
+				NorreVio.Controller.UIController.Instance.OnPluginNotify(NorreVio.Controller.UIController.Instance.PluginManager.AllPlugins.FirstOrDefault(x => x.IsChat2013Enabled), "Error in MyConversationViewModel.cs > DockCommand", isError: true);
 				throw new Exception("Error in MyConversation.cs > DockCommand: " + ex.Message, ex);
 			}
 		}

@@ -52,7 +52,7 @@ namespace CTIWPFControls.ViewModel
             try
             {
                 // PDlist add
-                if (c == UIController.eOperation.add)
+                if (c == UIController.eOperation.added)
                 {
                     // Collection changes are posted to the UI thread because ObservableCollection
                     // bound to WPF may only be changed there; the event itself may arrive on any
@@ -70,7 +70,7 @@ namespace CTIWPFControls.ViewModel
                     });
                 }
                 // PDLlist delete
-                else if (c == UIController.eOperation.delete)
+                else if (c == UIController.eOperation.removed)
                 {
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
@@ -88,7 +88,7 @@ namespace CTIWPFControls.ViewModel
                             
                             // Matching is by PdListID, so every entry with that id is removed,
                             // duplicates included; null entries in e are skipped.
-                            itemsToRemove.AddRange(PDlListCollection.Where(t => t.MyPDList != null && t.MyPDList.PdListID == item.PdListID));
+                            itemsToRemove.AddRange(PDlListCollection.Where(t => t.MyPDList != null && t.MyPDList.ID == item.ID));
                         }
 
                         //delete items
@@ -104,7 +104,7 @@ namespace CTIWPFControls.ViewModel
                     });
                 }
                 // PDList zugewiesen
-                else if (c == UIController.eOperation.assign)
+                else if (c == UIController.eOperation.modified)
                 {
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
@@ -118,7 +118,7 @@ namespace CTIWPFControls.ViewModel
 
                             // Only lists already shown are updated; an assigned list not yet in
                             // the collection is ignored here.
-                            PDPreviewItem pItem = PDlListCollection.FirstOrDefault(t => t.MyPDList != null && t.MyPDList.PdListID == item.PdListID);
+                            PDPreviewItem pItem = PDlListCollection.FirstOrDefault(t => t.MyPDList != null && t.MyPDList.ID == item.ID);
                             if (pItem != null)
                             {
                                 pItem.MyPDList = item;

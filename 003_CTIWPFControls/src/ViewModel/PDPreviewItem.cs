@@ -18,7 +18,7 @@ using NorreVio.ViewModel;
 
 namespace CTIWPFControls.ViewModel
 {
-    public class PDPreviewItem : ViewModels.BaseViewModel
+    public partial class PDPreviewItem : ViewModels.BaseViewModel
     {
         private bool allowCrmInteraction;
         private double chosenWidth;
@@ -1652,10 +1652,10 @@ namespace CTIWPFControls.ViewModel
                                     // ClaimedPhoneCall is read when the tick fires, not when the
                                     // state was set. A call switched within that second opens the
                                     // newer record.
-                                    var dataObj = UIController.Instance.FindMetaDataObjectByUniqueProperties(ApplicationConstants.CRMEntities.Phonecall, "activityid", ClaimedPhoneCall.PhoneCallID);
+                                    var dataObj = UIController.Instance.FindMetaDataObjectByUniqueProperties("phonecall", "activityid", ClaimedPhoneCall.PhoneCallID);
                                     if (dataObj != null)
                                     {
-                                        UIController.Instance.OpenBrowserWindow(((NorreVio.Classes.CrmMetaDataObject)dataObj).EntityUrl,
+                                        UIController.Instance.OpenBrowserWindow(((NorreVio.Classes.CrmMetaDataObject)dataObj).GetOpenUrlFromMetaDataObject(),
                                             false, RegistryController.PositionDirection.TopCenter, false);
                                     }
 
@@ -2497,7 +2497,7 @@ namespace CTIWPFControls.ViewModel
                                         if (string.IsNullOrEmpty(toCall.PhoneCallURL))
                                         {
                                             bool force = NorreVio.Controller.ServerSettingsController.Instance.ForceIFD;
-                                            toCall.PhoneCallURL = InitParameterExtensions.AccessibleCrmServerNameWithOrganisationOverrideWithCrossCheck(UIController.Instance.ManagedConnection.InitParameters, force) + UIController.Instance.MetaData.GetRelativeEntityOpenUrlFromUrlList2011("phonecall", toCall.PhoneCallID);
+                                            toCall.PhoneCallURL = ALVORIA.CrmDataProvider.Helper.InitParameterExtensions.AccessibleCrmServerNameWithOrganisationOverrideWithCrossCheck(UIController.Instance.ManagedConnection.InitParameters, force) + UIController.Instance.MetaData.GetRelativeEntityOpenUrlFromUrlList2011("phonecall", toCall.PhoneCallID);
                                         }
 
                                         if (Debugger.DebuggingIsActive && db != null)
@@ -2716,7 +2716,7 @@ namespace CTIWPFControls.ViewModel
                 #region Update or Delete
                 // Logik:
                 // Bei Update oder Delete wird die PDLListChanged Warnung im View angezeigt
-                if (operation == UIController.eOperation.Update)
+                if (operation == UIController.eOperation.modified)
                 {
                     foreach (var p in lists)
                     {
@@ -2732,7 +2732,7 @@ namespace CTIWPFControls.ViewModel
                         }
                     }
                 }
-                else if (operation == UIController.eOperation.Delete)
+                else if (operation == UIController.eOperation.removed)
                 {
                     foreach (var p in lists)
                     {

@@ -415,6 +415,7 @@ namespace CTIWPFControls.Views
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            _webView = sender as Microsoft.Web.WebView2.Wpf.WebView2;
             Messenger.Default.Register<WebControlMsq>(this, "BrowserLoaded", false, (x) =>
             {
                 if (x == null)

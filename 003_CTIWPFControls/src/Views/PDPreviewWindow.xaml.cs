@@ -4,11 +4,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Messaging;
 using CTIWPFControls.ViewModel;
-using CTIWPFControls.Resources;
 
 using System.Windows.Threading;
 using System.ComponentModel;
-using Telerik.Windows.Data;
 using System.Windows.Controls.Primitives;
 
 namespace CTIWPFControls.Views
@@ -291,8 +289,7 @@ namespace CTIWPFControls.Views
                 TransientPDL = new PDMainWindow();
                 TransientPDL.Title += " - " + item.PdListName;
                 TransientPDL.DataContext = item;
-                // Wires the close veto. This class must define MainPDLWindowClosed to return
-                // whether the dialer may close.
+                // Wires the close veto: MainPDLWindowClosed answers whether the dialer may close.
                 TransientPDL.PDWinClosing += MainPDLWindowClosed;
                 TransientPDL.Show();
                 TransientPDL.Activate();

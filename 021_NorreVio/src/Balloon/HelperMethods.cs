@@ -163,7 +163,7 @@ namespace NorreVio.Balloon
 			var callModel = new CallModelPluginData();
 			callModel.ID = Guid.NewGuid();
 			callModel.PluginCallID = inCall.UniqueCallIdentifier;
-
+			callModel.OriginalCTICallItem = inCall;
 
 
 			#region EventRegistration
