@@ -93,6 +93,7 @@ namespace NorreVio.Classes
                     callModelCommonCrmData.CallDataOut = entity;
                     callModelCommonCrmData.EntityName = typeName;
                     callModelCommonCrmData.DialOut = true;
+                    callModelCommonCrmData.PhoneNumber = preselectedPhoneNumber;
                     CallModelCrmData = callModelCommonCrmData;
 
                     DispatcherHelper.CheckBeginInvokeOnUI(delegate

@@ -8,6 +8,8 @@ using System.Threading;
 using System.Web;
 using System.Windows;
 using NorreVio.Controller;
+using NorreVio.DAL;
+using NorreVio.Models;
 
 namespace NorreVio.Classes
 {
@@ -84,12 +86,31 @@ namespace NorreVio.Classes
             }
         }
 
+        /// <summary>
+        /// A loaded record goes to the call balloon, which dials the request's autocall number at
+        /// once or lets the user pick one of the record's numbers. Without a record, DialOut dials
+        /// the autocall number itself right after this event.
+        /// </summary>
         private void DialOut_OnDataLoaded(object sender, EventArgs e)
         {
+            CallModelCrmData loaded = ((DialOut)sender).CallModelCrmData;
             if (UIController.Instance.DebugMode)
             {
-                UIController.Instance.DebugMsg("Dial-out record loaded.");
+                UIController.Instance.DebugMsg("Dial-out record loaded: " + (loaded.CallDataOut != null));
             }
+            if (loaded.CallDataOut == null)
+            {
+                return;
+            }
+
+            CallModelCrmData record = EntityHelper.SetEntityToCallModelCrmData(loaded.CallDataOut, loaded.SearchDef);
+            if (!string.IsNullOrEmpty(loaded.PhoneNumber))
+            {
+                record.PhoneNumber = loaded.PhoneNumber;
+                record.HasPreselectedPhoneNumber = true;
+            }
+            UIController.Instance.BalloonCommunicator.Show(null);
+            UIController.Instance.BalloonCommunicator.StartCrmEntityCall(record);
         }
 
         [MethodName("PerformDialOut")]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using NorreVio.Classes;
 using NorreVio.Classes.ModelPDL;
+using NorreVio.Models;
 
 namespace NorreVio.Interfaces
 {
@@ -36,5 +37,6 @@ namespace NorreVio.Interfaces
         void AddPhoneCall(CTICallItem c);
         void AddChatitem(CTIChatItem c);
         void DeleteCall(CTICallItem c);
+        void StartCrmEntityCall(CallModelCrmData c);
     }
 }

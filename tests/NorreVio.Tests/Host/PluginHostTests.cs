@@ -137,10 +137,34 @@ namespace NorreVio.Tests.Host
             Assert.True(SpinWait.SpinUntil(() => host.ActiveCall != null && host.ActiveCall.CalledNumber == "91234567", 15000), "dialed: " + host.ActiveCall?.CalledNumber);
         }
 
+        // A click-to-dial request whose record is found: the record goes to the balloon with the
+        // request's autocall number preselected. Without a record DialOut dials by itself.
+        [Fact]
+        public void DialOutRecordGoesToTheBalloonWithItsNumber()
+        {
+            var balloon = new NoBalloon();
+            ViewModelLocator.MainStatic.UserInterfaceCommunication = new NoUserInterface { BalloonInterface = balloon };
+            Entity contact = UIController.Instance.ManagedConnection.CrmCommunicator.RetrieveMultiple(new QueryExpression("contact") { ColumnSet = new ColumnSet(true) }).Entities[0];
+            var dialOut = new DialOut();
+            dialOut.OnDataLoaded += (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), UIController.Instance.PerformDialOut, "DialOut_OnDataLoaded");
+            MethodInfo loaded = typeof(DialOut).GetMethod("onDataLoaded", BindingFlags.Instance | BindingFlags.NonPublic);
+
+            dialOut.CallModelCrmData = new NorreVio.Models.CallModelCrmData { PhoneNumber = "1234567" };
+            loaded.Invoke(dialOut, null);
+            Assert.Null(balloon.Started);
+
+            dialOut.CallModelCrmData = new NorreVio.Models.CallModelCrmData { CallDataOut = contact, PhoneNumber = "1234567",
+                SearchDef = ViewModelLocator.MainStatic.CallViewModel.GetEntitySetting(null, "contact") };
+            loaded.Invoke(dialOut, null);
+            Assert.Equal(contact.Id, balloon.Started.ID);
+            Assert.True(balloon.Started.HasPreselectedPhoneNumber);
+            Assert.Equal("1234567", balloon.Started.PhoneNumber);
+        }
+
         /// <summary>The user interface DLL, absent here.</summary>
         class NoUserInterface : IUserInterfaceCommunication
         {
-            public IBalloonInterface BalloonInterface { get; } = new NoBalloon();
+            public IBalloonInterface BalloonInterface { get; set; } = new NoBalloon();
             public void ShowHistory() { }
             public void ShowChat() { }
             public void ShowPredictiveDialer() { }
@@ -163,6 +187,8 @@ namespace NorreVio.Tests.Host
             public void AddPhoneCall(CTICallItem c) { }
             public void AddChatitem(CTIChatItem c) { }
             public void DeleteCall(CTICallItem c) { }
+            public NorreVio.Models.CallModelCrmData Started;
+            public void StartCrmEntityCall(NorreVio.Models.CallModelCrmData c) { Started = c; }
         }
     }
 }
