@@ -38,6 +38,7 @@ namespace NorreVio
             var taskbarIcon = (Hardcodet.Wpf.TaskbarNotification.TaskbarIcon)FindResource("Taskbar");
             taskbarIcon.DataContext = ViewModel.ViewModelLocator.MainStatic;
             ViewModel.ViewModelLocator.MainStatic.TaskbarIconControl = taskbarIcon;
+            ViewModel.ViewModelLocator.MainStatic.SetTaskbarIcon();
             // The window opens only after TaskbarIconControl is set, so it can use the icon.
             ViewModel.ViewModelLocator.MainStatic.OpenStartupWindow();
         }
