@@ -22,6 +22,26 @@ namespace CTIWPFControls
     public partial class BalloonStandard
     {
         /// <summary>
+        /// The call split button runs its chosen entry: "Hold and answer" holds the active call and
+        /// answers the offering one, "Hang up" hangs up.
+        /// </summary>
+        private void ConferenceSplitButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (ConferenceSplitButton.SelectedSplitBoxItem?.Key == "alvoriaCallDeclineButtonHoldAndAnser")
+            {
+                if (ViewModel.HoldCommand.CanExecute(null))
+                {
+                    ViewModel.HoldCommand.Execute(null);
+                }
+                DeclineCallButton_Click_1(sender, e);
+            }
+            else
+            {
+                DeclineCallButton_Click(sender, e);
+            }
+        }
+
+        /// <summary>
         /// Brings the CRM pages in line with the call: its partner's record is opened again.
         /// </summary>
         private void UpdateOCEWebResources(CallModelBase callModel)

@@ -80,8 +80,6 @@ namespace CTIWPFControls
         public TransferControl()
         {
             InitializeComponent();
-            // Bind datacontext for WPF dependency properties
-            this.DataContext = this;
             //TransferTime commads
             TransferBlindCommand = new RelayCommand(TransferCallAction, bCanTransfer);
             // DropTransferCallCommand is never created here, so anything bound to it gets a null
@@ -89,6 +87,9 @@ namespace CTIWPFControls
             ConnectTransferCallConsultativeCommand = new RelayCommand(ConnectTransfer, canConnectTransfer);
             RequestTransferCallCommand = new RelayCommand(RequestTransferCallAction, bCanRequestTransferCall);
             ConsultativeTransferFlag = false;
+            // Bind datacontext for WPF dependency properties, once the commands the buttons bind
+            // to exist.
+            this.DataContext = this;
 
 
         }

@@ -1,7 +1,7 @@
 namespace CTIWPFControls.Classes
 {
     /// <summary>
-    /// Command parameters of the balloon's context menu items, as Keymap_ContextMenuClick tells them apart.
+    /// Command parameters of the balloon's context menu items, as Keymap_ContextMenuClick and the chat menus' handlers tell them apart.
     /// </summary>
     public static class ContextMenuAction
     {
@@ -18,5 +18,14 @@ namespace CTIWPFControls.Classes
         public const string ResolveCallUnHold = "ResolveCallUnHold";
         public const string ResolveCallTransfer = "ResolveCallTransfer";
         public const string ResolveCallRecord = "ResolveCallRecord";
+
+        // The chat menus' handlers tell these apart by the code's hidden strings: the same lookups.
+        public static readonly string ChatDelete = StringResolver.Resolve(-1265906427);
+        public static readonly string ChatCreateActivity = StringResolver.Resolve(-1265906412);
+        public static readonly string ChatPersonResolve = StringResolver.Resolve(-1265906304);
+        public static readonly string ChatPersonCopyAddress = StringResolver.Resolve(-1265906274);
+        public static readonly string ChatPersonNewContact = StringResolver.Resolve(-1265904622);
+        public static readonly string ChatPersonNewAccount = StringResolver.Resolve(-1265904671);
+        public static readonly string ChatPersonNewLead = StringResolver.Resolve(-1265904656);
     }
 }

@@ -467,7 +467,7 @@ namespace CTIWPFControls.ViewModel
             obj.IsListAttached = true;
 
             // Send an event for opening the recordview for the selected record.
-            Messenger.Default.Send<PDPreviewItem>(obj, "AttachToList");
+            Messenger.Default.Send<PDPreviewItem>(obj, "AttachPreviewDialerMsqC");
         }
         #endregion
 

@@ -28,6 +28,15 @@ namespace CTIWPFControls.Views
         }
 
         /// <summary>
+        /// Back from the attached dialer to the lists, as the close message does: the list grid
+        /// takes input again and the dialer window closes.
+        /// </summary>
+        private void ReturnButton_Click(object sender, RoutedEventArgs e)
+        {
+            CreatePDWindowHandler(Constants.CLOSE_PREVIEW_WINDOW);
+        }
+
+        /// <summary>
         /// The attached dialer window may close: the list grid takes input again.
         /// </summary>
         private bool MainPDLWindowClosed()

@@ -100,11 +100,25 @@ namespace NorreVio.Controller
         }
 
         /// <summary>
-        /// The first read, while no list is known yet.
+        /// The first read, while no list is known yet; the dialer then opens with the lists read.
         /// </summary>
         public void LoadInitialPDLListAsync(bool runAsync)
         {
-            LoadPDLList(runAsync);
+            if (runAsync)
+            {
+                Task.Factory.StartNew(() => LoadInitialPDLListAsync(false));
+                return;
+            }
+            LoadPDLList(false);
+            List<PDList> lists;
+            lock (syncLock)
+            {
+                lists = KnownPDLList.Values.ToList();
+            }
+            if (NorreVio.ViewModel.ViewModelLocator.MainStatic.ShowPredictiveDialerCommand.CanExecute(lists))
+            {
+                NorreVio.ViewModel.ViewModelLocator.MainStatic.ShowPredictiveDialerCommand.Execute(lists);
+            }
         }
 
         /// <summary>

@@ -82,5 +82,34 @@ namespace NorreVio.Tests.Ui
                 uiDispatcher.SetValue(null, dispatcherBefore);
             }
         }
+
+        /// <summary>
+        /// The tray menu's chat entry and clipboard entry follow their values: the main view model
+        /// tells the menu when chats are enabled and when the clipboard text changes.
+        /// </summary>
+        [Fact]
+        public void TrayMenuHearsOfEnabledChatsAndNewClipboardText()
+        {
+            MainViewModel main = ViewModelLocator.MainStatic;
+            bool chatsBefore = main.AreChatsEnabled;
+            string clipboardBefore = main.ClipbordText;
+            var changed = new List<string>();
+            System.ComponentModel.PropertyChangedEventHandler record = (sender, e) => changed.Add(e.PropertyName);
+            main.PropertyChanged += record;
+            try
+            {
+                main.AreChatsEnabled = true;
+                main.ClipbordText = "0301234567";
+
+                Assert.Contains("AreChatsEnabled", changed);
+                Assert.Contains("ClipbordTextFormated", changed);
+            }
+            finally
+            {
+                main.PropertyChanged -= record;
+                main.AreChatsEnabled = chatsBefore;
+                main.ClipbordText = clipboardBefore ?? string.Empty;
+            }
+        }
     }
 }
