@@ -37,8 +37,8 @@ namespace CTIWPFControls.Controls
 		}
 
 		/// <summary>
-		/// These dependency properties have no default or change callback, so setting them has no
-		/// side effect inside this control.
+		/// These dependency properties have no default or change callback; ContentHost shows the
+		/// host MyWinFormHost is given (the chat tab's panel the conversation window docks into).
 		/// </summary>
 		public static readonly DependencyProperty MyPanelHandleProperty =
 				DependencyProperty.Register("MyPanelHandle", typeof(int), typeof(LyncConvHostControl));
