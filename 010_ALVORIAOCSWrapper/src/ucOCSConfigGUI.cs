@@ -690,9 +690,9 @@ namespace ALVORIA.OCSWrapper
         /// True, sep, False. IsEnabled is in stored, inverted form, not the checkbox state.
         /// </summary>
         public String GetConfigString() {
-            var config = m_plConfig.ServiceUrl() + "|" + m_plConfig.Endpoint() + "|";
+            var config = m_plConfig.ServiceUrl() + StringLookup.bu(544033387) + m_plConfig.Endpoint() + StringLookup.bu(544033387);
             var isEnabled = m_plConfig.IsEnabled();
-            config += isEnabled.ToString() + "|";
+            config += isEnabled.ToString() + StringLookup.bu(544033387);
             var isRegistered = m_plConfig.IsRegistered();
             config += isRegistered.ToString();
             return config;

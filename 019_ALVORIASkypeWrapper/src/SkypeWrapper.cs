@@ -162,8 +162,9 @@ namespace ALVORIA.SkypeWrapper
         }
 
         /// <summary>
-        /// Follows the client's calls: a new one is announced to the host, a call that rings
-        /// while do-not-disturb is set is refused.
+        /// Follows the client's calls: a new one is announced to the host (a ringing one as offered
+        /// first, so the host takes it as incoming), a call that rings while do-not-disturb is set
+        /// is refused.
         /// </summary>
         private void Client_CallStatusChanged(Call call, SkypeApi.CallStatus status)
         {
@@ -179,9 +180,9 @@ namespace ALVORIA.SkypeWrapper
                     }
                     currentCall = call;
                     currentStatus = CallStatus.OnOffering;
+                    RaiseCallEvent(LineCallState.Offering);
                     AppNewCall?.Invoke(CallHandle);
                     RaiseCallInfoEvent(call.PartnerHandle, call.PartnerDisplayName, null, null);
-                    RaiseCallEvent(LineCallState.Offering);
                     break;
                 case SkypeApi.CallStatus.Routing:
                     currentCall = call;

@@ -1437,10 +1437,12 @@ namespace ALVORIA.UbityWrapper
 							_internalCallHandle = outgoingReVerifiedCallsList[0].Key;
 						}
 
+						// A call ringing at our extension is offered, so the host takes it as
+						// incoming.
 						if (!_callActive)
 						{
 							_callActive = true;
-							OnCallStateEvent(_activeCallHandle, LineCallState.Dialtone);
+							OnCallStateEvent(_activeCallHandle, LineCallState.Offering);
 						}
 
 						bool? isAnswered = outgoingReVerifiedCallsList[0].Value.answered;

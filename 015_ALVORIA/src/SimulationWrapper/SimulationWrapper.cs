@@ -531,12 +531,13 @@ namespace ALVORIA.SimulationWrapper
             // rather than one every second.
             _dropCallTimer.Enabled = false;
 
-            // This path raises Disconnected but does not clear _activeCall or advance the handle.
-            // Only DropCall() does those things.
+            // The far end hangs up: Disconnected, then the call ends as a hang-up does (DropCall()
+            // clears _activeCall and advances the handle).
             OnCallStateEvent(_callHandle, LineCallState.Disconnected);
 
             OnCallStateInfoEvent(_callHandle, "2", null, null, null, _dialed, null);
 
+            DropCall();
 
         }
 

@@ -20,8 +20,8 @@ using Xunit;
 namespace NorreVio.Tests.Host
 {
     /// <summary>
-    /// The main program's plug-in host: the simulation plug-in registered in the registry is
-    /// loaded by PluginManager, its calls become CTICallItems of PluginDataManager, which look the
+    /// The main program's plug-in host: a line plug-in registered in the registry (the simulation
+    /// plug-in; Skype and Ubity on their stand-ins) is loaded by PluginManager, its calls become CTICallItems of PluginDataManager, which look the
     /// caller up in the stand-in CRM and save the call there.
     /// </summary>
     [Collection("NorreVio host")]
@@ -37,6 +37,7 @@ namespace NorreVio.Tests.Host
         static readonly Organization crm = Seed(Organization.Get(OrgName));
         readonly PluginDataManager host = new PluginDataManager(new NoBalloon());
         readonly ILinePlugin plugin;
+        readonly List<string> types = new List<string>();
 
         public PluginHostTests()
         {
@@ -44,17 +45,25 @@ namespace NorreVio.Tests.Host
             UIController.Instance.ManagedConnection.ResetConnection();
             ServerSettingsController.Instance.Reset();
 
+            plugin = Register("SimulationWrapper.dll", PluginType, "Simulation");
+        }
+
+        // The one plug-in in PluginsToLoad, enabled and the default line, loaded by PluginManager.
+        ILinePlugin Register(string dll, string type, string name)
+        {
+            UIController.Instance.PluginManager.RegisteredPlugins.Clear();
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Root))
             {
                 key.SetValue(RegistryController.PluginsToLoad, PluginValue);
-                string settings = Path.Combine(PluginLoading.BinFolder, "SimulationWrapper.dll") + "|" + PluginType + "|False|True";
+                string settings = Path.Combine(PluginLoading.BinFolder, dll) + "|" + type + "|False|True";
                 key.SetValue(PluginValue, settings);
-                key.SetValue(PluginType, settings); // its own settings: enabled, the default line
+                key.SetValue(type, settings); // its own settings: enabled, the default line
             }
+            types.Add(type);
             UIController.Instance.LinkedPluginDataManager = host;
             UIController.Instance.PluginManager.RegisterAllPlugins(host, "30");
-            plugin = UIController.Instance.PluginManager.GetPlugin("Simulation");
             host.RegisterPluginEvents();
+            return UIController.Instance.PluginManager.GetPlugin(name);
         }
 
         // The stand-in CRM: the search settings (server setting) and one contact.
@@ -69,11 +78,13 @@ namespace NorreVio.Tests.Host
 
         public void Dispose()
         {
+            RegistryController.Instance.BaicPreprocessing = false; // the setting is kept in memory too
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Root))
             {
                 key.DeleteValue(RegistryController.PluginsToLoad, false);
                 key.DeleteValue(PluginValue, false);
-                key.DeleteValue(PluginType, false);
+                foreach (string type in types)
+                    key.DeleteValue(type, false);
                 key.DeleteValue("Preprocessing", false);
                 key.DeleteValue("lcplnl", false);
             }
@@ -124,11 +135,8 @@ namespace NorreVio.Tests.Host
         public void DialOutReachesMakeCallWithTheDialingRules()
         {
             // dialing rules: numbers of up to 7 digits are local and get the outside line "9"
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Root))
-            {
-                key.SetValue("Preprocessing", "true");
-                key.SetValue("lcplnl", "7");
-            }
+            RegistryController.Instance.BaicPreprocessing = true;
+            RegistryController.Instance.LocalDialingNumberLength = "7";
             RegistryController.Instance.OutsideAccess = "9";
             ViewModelLocator.MainStatic.UserInterfaceCommunication = new NoUserInterface();
 
@@ -159,6 +167,76 @@ namespace NorreVio.Tests.Host
             Assert.Equal(contact.Id, balloon.Started.ID);
             Assert.True(balloon.Started.HasPreselectedPhoneNumber);
             Assert.Equal("1234567", balloon.Started.PhoneNumber);
+        }
+
+        // The simulator's far end hangs up a second after each dial; the line is free again for the next.
+        [Fact]
+        public void DialsInARowEachGoOutAfterTheFarEndHungUp()
+        {
+            ViewModelLocator.MainStatic.UserInterfaceCommunication = new NoUserInterface();
+            foreach (string number in new[] { "1234567", "7654321" })
+            {
+                UIController.Instance.CallNumber(number);
+                Assert.True(SpinWait.SpinUntil(() => host.ActiveCall?.CalledNumber == number, 15000), "dialed: " + host.ActiveCall?.CalledNumber);
+                Assert.True(SpinWait.SpinUntil(() => host.ActiveCall == null && !plugin.CallActive, 10000), "the line is still busy");
+            }
+        }
+
+        // A call rung at Skype reaches the host as incoming with its contact; a dial goes out on Skype.
+        [Fact]
+        public void SkypeCallsComeInWithTheirContactAndGoOut()
+        {
+            ILinePlugin skype = Register("SKYPEWrapper.dll", "ALVORIA.SkypeWrapper.SkypeWrapper", "SkypePlugin");
+            try
+            {
+                SkypeApi.SkypeClient.Instance.IncomingCall("301234567", "Ada");
+                AssertIncomingWithContact("301234567", SpinWait.SpinUntil);
+                Assert.True(skype.DropCall());
+                AssertDialGoesOut(skype, SpinWait.SpinUntil);
+            }
+            finally { skype.DropCall(); skype.ShutDown(); }
+        }
+
+        // A call rung at the Ubity line (its SIP line and the provider's call list) reaches the host
+        // as incoming with its contact; a dial goes out through the provider's API.
+        [Fact]
+        public void UbityCallsComeInWithTheirContactAndGoOut()
+        {
+            var api = new UbityApi.UbityApiServer("test-key");
+            api.Start(Sip.SipTest.FreePort());
+            using (var registry = new Sip.SipRegistry("Ubity"))
+            {
+                registry.Set("UbityKey", api.Key).Set("UbityExtension", "100").Set("UbityServer", "127.0.0.1")
+                    .Set("UbityUsername", "2001").Set("UbityPassword", "secret").Set("UbityTimerFrequency", "1").Set("UbityApiUrl", api.Url);
+                ILinePlugin ubity = Register("UbityWrapper.dll", "ALVORIA.UbityWrapper.UbityWrapper", "Ubity");
+                try
+                {
+                    api.Ring("301234567", "Ada", "100");
+                    Ozeki.VoIP.Pbx.Call("301234567", "2001");
+                    AssertIncomingWithContact("301234567", Sip.SipTest.WaitFor);
+                    Assert.True(ubity.DropCall());
+                    AssertDialGoesOut(ubity, Sip.SipTest.WaitFor);
+                }
+                finally { ubity.ShutDown(); api.Stop(); }
+            }
+        }
+
+        void AssertIncomingWithContact(string number, Func<Func<bool>, int, bool> waitFor)
+        {
+            Assert.True(waitFor(() => host.ActiveCall != null && host.ActiveCall.CrmInfoRead, 10000), "the call was not looked up");
+            Assert.Equal(PluginDataManager.CallDirection.Incoming, host.ActiveCall.CallDirection);
+            Assert.Equal(number, host.ActiveCall.CallerNumber);
+            Assert.Equal("Ada Lovelace", host.ActiveCall.AssignedDataObject.PrimaryValue);
+        }
+
+        void AssertDialGoesOut(ILinePlugin line, Func<Func<bool>, int, bool> waitFor)
+        {
+            Assert.True(waitFor(() => host.ActiveCall == null, 10000), "the call did not end");
+            ViewModelLocator.MainStatic.UserInterfaceCommunication = new NoUserInterface();
+            UIController.Instance.CallNumber("1234567");
+            Assert.True(waitFor(() => host.ActiveCall?.CalledNumber == "1234567", 10000), "dialed: " + host.ActiveCall?.CalledNumber);
+            Assert.Equal(PluginDataManager.CallDirection.Outgoing, host.ActiveCall.CallDirection);
+            Assert.Same(line, UIController.Instance.PluginManager.GetPluginForCallID(host.ActiveCall.UniqueCallIdentifier));
         }
 
         /// <summary>The user interface DLL, absent here.</summary>

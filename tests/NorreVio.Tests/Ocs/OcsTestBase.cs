@@ -67,14 +67,15 @@ namespace NorreVio.Tests.Ocs
         }
 
         /// <summary>
-        /// Installs with the installer page, writes its config string as the plug-in's registry
-        /// entry, and loads the plug-in from that entry the way PluginManager does.
+        /// Installs with the installer page, writes the plug-in's registry entry as the installer
+        /// does, and loads the plug-in from that entry the way PluginManager does.
         /// </summary>
         protected ILinePlugin Install(string password = "secret", bool enabled = true)
         {
-            ISetupPlugin page = FillInstallerPage(password, enabled);
+            FillInstallerPage(password, enabled);
+            // The installer writes OCS's value itself: <dll>|<class>|<disabled>|<default>.
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Host.ApplicationRegistryRoot()))
-                key.SetValue("OCS", page.GetConfigString());
+                key.SetValue("OCS", System.IO.Path.Combine(PluginLoading.BinFolder, "OCSClient.dll") + "|" + TypeName + "|" + !enabled + "|False");
             string entry;
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Host.ApplicationRegistryRoot()))
                 entry = (string)key.GetValue("OCS");

@@ -51,10 +51,10 @@ namespace NorreVio.Tests.Plugins
             Assert.False(plugin.Disabled);
 
             Assert.True(plugin.MakeCall("040-1234"));
-            // the simulated far end hangs up after a second
-            for (int i = 0; i < 100 && !events.Contains(LineCallState.Disconnected.ToString()); i++)
+            // the simulated far end hangs up after a second, which ends the call as a hang-up does
+            for (int i = 0; i < 100 && plugin.CallActive; i++)
                 Thread.Sleep(50);
-            Assert.True(plugin.DropCall());
+            Assert.False(plugin.CallActive);
 
             Assert.Equal(new[]
             {

@@ -34,8 +34,10 @@ namespace NorreVio.Tests.Plugins
             SkypeClient.Instance.IncomingCall("+4930123", "Ada");
             Assert.True(plugin.AnswerCall());
             Assert.True(plugin.DropCall());
-            Assert.StartsWith("new ", events[0]);
-            Assert.Equal(new[] { "info +4930123 " }.Concat(States(LineCallState.Offering, LineCallState.Connected, LineCallState.Disconnected)), events.Skip(1));
+            // offered before the new call, so the host takes it as incoming
+            Assert.Equal(LineCallState.Offering.ToString(), events[0]);
+            Assert.StartsWith("new ", events[1]);
+            Assert.Equal(new[] { "info +4930123 " }.Concat(States(LineCallState.Connected, LineCallState.Disconnected)), events.Skip(2));
             Assert.False(plugin.CallActive);
             plugin.ShutDown();
         }

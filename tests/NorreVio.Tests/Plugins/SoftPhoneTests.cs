@@ -7,16 +7,20 @@ using System.Windows.Forms;
 using ALVORIA.CrmDataProvider.DPController;
 using ALVORIA.PluginInterfaces.Interfaces;
 using Microsoft.Win32;
+using NorreVio.Classes;
 using SoftPhoneServer;
 using Xunit;
 
 namespace NorreVio.Tests.Plugins
 {
+    [Collection("NorreVio host")]
     public class SoftPhoneTests : IDisposable
     {
         private readonly DialerServer server;
         private readonly ILinePlugin plugin;
-        private readonly TestTeleHandler host = new TestTeleHandler();
+        // NorreVio's host: it answers the plug-in's settings from the registry
+        private readonly PluginDataManager host = new PluginDataManager(null);
+        private readonly System.Collections.Generic.List<string> messages = new System.Collections.Generic.List<string>();
         private readonly System.Collections.Generic.List<string> events;
 
         public SoftPhoneTests()
@@ -28,14 +32,15 @@ namespace NorreVio.Tests.Plugins
             server = new DialerServer(port);
 
             Registry.CurrentUser.CreateSubKey(DPRegistryController.ApplicationRegistryRoot).Dispose();
-            host.Settings["Username"] = "agent7";
-            host.Settings["Extension"] = "201";
             plugin = PluginLoading.Load("SoftPhoneWrapper.dll", "ALVORIA.SoftPhoneWrapper.SoftPhoneWrapper", host);
-            plugin.OnUserNotify += (p, msg, error) => host.Messages.Add(msg);
+            plugin.OnUserNotify += (p, msg, error) => messages.Add(msg);
             events = PluginLoading.Record(plugin);
 
-            // The config page saves the dialer server's host and port where the plug-in reads them.
+            // The config page saves the agent, the extension and the dialer server's host and port
+            // where the plug-in reads them.
             var page = (UserControl)plugin.GetConfigControl();
+            page.Controls.Find("tbAgentID", true)[0].Text = "agent7";
+            page.Controls.Find("tbExtension", true)[0].Text = "201";
             page.Controls.Find("tbHost", true)[0].Text = "127.0.0.1";
             page.Controls.Find("tbPort", true)[0].Text = port.ToString();
             ((IPluginConfiguration)page).Save();
@@ -46,7 +51,7 @@ namespace NorreVio.Tests.Plugins
         {
             server.Dispose();
             using (var key = Registry.CurrentUser.OpenSubKey(DPRegistryController.ApplicationRegistryRoot, true))
-                foreach (var name in key.GetValueNames().Where(n => n.StartsWith("SoftPhone")))
+                foreach (var name in key.GetValueNames().Where(n => n.StartsWith("SoftPhone") || n == "Username" || n == "Extension"))
                     key.DeleteValue(name);
         }
 
@@ -63,6 +68,7 @@ namespace NorreVio.Tests.Plugins
             var call = server.Calls.Values.Single();
             Assert.Equal("0301234", call.Target);
             Assert.Equal("agent7", call.User);
+            Assert.Equal("201", call.Extension);
             server.Answer(call.SessionId);
             WaitFor(() => call.StatusPolls > 0);
             Thread.Sleep(1500);
@@ -79,7 +85,7 @@ namespace NorreVio.Tests.Plugins
         {
             Assert.True(plugin.MakeCall("0301234"));
             var call = server.Calls.Values.Single();
-            WaitFor(() => host.Messages.Contains("Retry to make Call!!"));
+            WaitFor(() => messages.Contains("Retry to make Call!!"));
             Assert.Equal("HANGUP", call.Status);
             Assert.Equal(5, call.StatusPolls);
         }

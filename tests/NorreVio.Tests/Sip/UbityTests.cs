@@ -38,7 +38,7 @@ namespace NorreVio.Tests.Sip
                     var events = PluginLoading.Record(plugin);
                     api.Ring("5550100", "Caller", "100");
                     Pbx.Call("5550100", "2001");
-                    Assert.Contains(LineCallState.Dialtone.ToString(), events);
+                    Assert.Contains(LineCallState.Offering.ToString(), events);
                     Assert.Contains("info 5550100 100", events);
 
                     Assert.True(plugin.AnswerCall());
