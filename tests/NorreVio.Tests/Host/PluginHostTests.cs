@@ -21,8 +21,9 @@ namespace NorreVio.Tests.Host
 {
     /// <summary>
     /// The main program's plug-in host: a line plug-in registered in the registry (the simulation
-    /// plug-in; Skype and Ubity on their stand-ins) is loaded by PluginManager, its calls become CTICallItems of PluginDataManager, which look the
-    /// caller up in the stand-in CRM and save the call there.
+    /// plug-in; Skype and Ubity on their stand-ins) is loaded by PluginManager, its calls become
+    /// CTICallItems of PluginDataManager, which look the caller up in the stand-in CRM and save
+    /// the call there.
     /// </summary>
     [Collection("NorreVio host")]
     public class PluginHostTests : IDisposable
