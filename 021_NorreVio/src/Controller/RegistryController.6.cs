@@ -328,7 +328,7 @@ namespace NorreVio.Controller
 			}
 			set
 			{
-				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.cfg_Offset_X;
+				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.X_Offset;
 				Instance.WriteCurrentUserKey(eRegKey.ToString(), value.ToString());
 			}
 		}
@@ -368,7 +368,7 @@ namespace NorreVio.Controller
 			}
 			set
 			{
-				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.cfg_Offset_Y;
+				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.Y_Offset;
 				Instance.WriteCurrentUserKey(eRegKey.ToString(), value.ToString());
 			}
 		}

@@ -15,7 +15,7 @@ namespace NorreVio.SettingsWindow
 	public class ucGeneralGroup : ucBase
 	{
 		/// <summary>
-		/// Source for cboUnknownCallerEntity. Each item's Name ("Account", "Contact" or "Lead") is
+		/// Source for cboUnknownCallerEntity. Each item's DataValue ("Account", "Contact" or "Lead") is
 		/// the value that gets saved. The translated text is only what the user sees.
 		/// </summary>
 		private ArrayList unknownCallerEntityItems = new ArrayList();
@@ -130,14 +130,14 @@ namespace NorreVio.SettingsWindow
 		{
 			InitializeComponent();
 			// Items are added before DataSource is bound, so the combo starts with all three
-			// entries. ValueMember "Name" makes SelectedValue return the entity name, not the
+			// entries. ValueMember "DataValue" makes SelectedValue return the entity name, not the
 			// display text.
 			unknownCallerEntityItems.Add(new cboItem(UIController.Instance.Translator.TranslateString("CLIENT_REPORT_002", "(Unknown)"), "Account"));
 			unknownCallerEntityItems.Add(new cboItem(UIController.Instance.Translator.TranslateString("CLIENT_REPORT_003", "(Unknown)"), "Contact"));
 			unknownCallerEntityItems.Add(new cboItem(UIController.Instance.Translator.TranslateString("CLIENT_REPORT_004", "(Unknown)"), "Lead"));
 			cboUnknownCallerEntity.DataSource = unknownCallerEntityItems;
-			cboUnknownCallerEntity.DisplayMember = "Description";
-			cboUnknownCallerEntity.ValueMember = "Name";
+			cboUnknownCallerEntity.DisplayMember = "DisplayValue";
+			cboUnknownCallerEntity.ValueMember = "DataValue";
 		}
 
 		/// <summary>

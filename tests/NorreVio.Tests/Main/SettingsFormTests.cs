@@ -52,5 +52,45 @@ namespace NorreVio.Tests.Main
                 }
             }
         }
+
+        // The balloon's offset and the General page (its entity list and the boxes loaded after it)
+        // show what the form saved when it opens again.
+        [Fact]
+        public void BalloonOffsetAndGeneralPageReadBackWhatWasSaved()
+        {
+            using (new MainTestHost())
+            {
+                bool openActivity;
+                using (var form = new TiSettingsForm(new System.Collections.Generic.List<ALVORIA.PluginInterfaces.Interfaces.ILinePlugin>()))
+                {
+                    form.Show();
+                    Application.DoEvents();
+                    var balloon = Field<ucBalloon>(form, "balloonWindowsUserControl1");
+                    Field<NumericUpDown>(balloon, "nudXOffset").Value = 120;
+                    Field<NumericUpDown>(balloon, "nudYOffset").Value = 80;
+                    var general = Field<ucGeneralGroup>(form, "ucGeneralGroup1");
+                    Field<ComboBox>(general, "cboUnknownCallerEntity").SelectedValue = "Lead";
+                    var box = Field<CheckBox>(general, "chkIncomingOpenActivity");
+                    openActivity = box.Checked = !box.Checked;
+                    Field<Button>(form, "buttonSave").PerformClick();
+                }
+                using (var form = new TiSettingsForm(new System.Collections.Generic.List<ALVORIA.PluginInterfaces.Interfaces.ILinePlugin>()))
+                {
+                    form.Show();
+                    Application.DoEvents();
+                    var balloon = Field<ucBalloon>(form, "balloonWindowsUserControl1");
+                    Assert.Equal(120, Field<NumericUpDown>(balloon, "nudXOffset").Value);
+                    Assert.Equal(80, Field<NumericUpDown>(balloon, "nudYOffset").Value);
+                    var general = Field<ucGeneralGroup>(form, "ucGeneralGroup1");
+                    Assert.Equal("Lead", Field<ComboBox>(general, "cboUnknownCallerEntity").SelectedValue);
+                    Assert.Equal(openActivity, Field<CheckBox>(general, "chkIncomingOpenActivity").Checked);
+                }
+                Assert.Equal("Lead", RegistryController.Instance.ReadRegistryKey("unknownCallerEntity"));
+                // the controllers keep the saved values for the process: back as they were
+                UIController.Instance.IncomingCallOpenActivity = !openActivity;
+                typeof(UIController).GetField("textValue01", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(UIController.Instance, null);
+                typeof(RegistryController).GetField("callIndexText", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(RegistryController.Instance, null);
+            }
+        }
     }
 }
