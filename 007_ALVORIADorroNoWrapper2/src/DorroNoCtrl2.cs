@@ -8,7 +8,8 @@ namespace ALVORIA.DorroNoWrapper2
     /// <summary>
     /// The second DorroNo line plug-in: the same control and call handling as DorroNoCtrl, on the
     /// line the host keeps as its second TAPI line (line_name2), with this assembly's setup and
-    /// config pages.
+    /// config pages. Its calls reach the host with handles of its own range, above DorroNoCtrl's,
+    /// so the host gives them to this plug-in.
     /// </summary>
     public class DorroNoCtrl2 : DorroNoCtrl, ILinePlugin
     {
@@ -19,6 +20,37 @@ namespace ALVORIA.DorroNoWrapper2
             : base(inCallController, inLocalAreaCode)
         {
             teleHandler = inCallController;
+            MinimumCallHandleValue = MaximumCallHandleValue + 1;
+            MaximumCallHandleValue = 2 * MinimumCallHandleValue - 1;
+            base.AppNewCall += id => AppNewCall?.Invoke(OwnHandle(id));
+            base.OnCallStateEvent += (id, state) => OnCallStateEvent?.Invoke(OwnHandle(id), state);
+            base.OnCallStateInfoEvent += (id, caller, callerName, called, calledName, connected, redirected) =>
+                OnCallStateInfoEvent?.Invoke(OwnHandle(id), caller, callerName, called, calledName, connected, redirected);
+        }
+
+        public new event NewCallEventHandler AppNewCall;
+        public new event CallStateEventHandler OnCallStateEvent;
+        public new event CallStateInfoEventHandler OnCallStateInfoEvent;
+
+        public new int CallHandle => OwnHandle(base.CallHandle);
+
+        /// <summary>
+        /// The control's handle moved into this plug-in's range (a negative one, a parallel call,
+        /// stays negative); 0 stays "no call".
+        /// </summary>
+        private int OwnHandle(int handle)
+        {
+            if (handle < 0)
+                return -OwnHandle(-handle);
+            return handle == 0 ? 0 : MinimumCallHandleValue + handle % MinimumCallHandleValue;
+        }
+
+        /// <summary>
+        /// On "re-initialize" the plug-in reconnects to the host's second line.
+        /// </summary>
+        protected override string RetrieveTapiLine()
+        {
+            return teleHandler.RetrieveTapiLine2();
         }
 
         public new string PluginName => "KD Tele 2";

@@ -30,6 +30,14 @@ namespace ALVORIA.DorroNoWrapper
         }
 
         /// <summary>
+        /// The host's line this plug-in reconnects to on "re-initialize".
+        /// </summary>
+        protected virtual string RetrieveTapiLine()
+        {
+            return ICT.RetrieveTapiLine();
+        }
+
+        /// <summary>
         /// Releases the line and the control; Initialize creates the control again.
         /// </summary>
         public void ShutDown()

@@ -541,8 +541,6 @@ namespace NorreVio.Controller
             TCI_CRM_Server_Port,
             TCI_CRM_URL,
             TCI_Lookup_Queue,
-            TCI_Primary_Incoming,
-            TCI_Primary_Incoming2,
             TransferCommand,
             UndesiredActivityTypes,
             UndesiredEntityOutput,

@@ -931,12 +931,12 @@ namespace NorreVio.Controller
             get
             {
                 // This is not cached and is read from the hives on every get.
-                eRegKeys rk = eRegKeys.TCI_Primary_Incoming;
+                eRegKeys rk = eRegKeys.line_name;
                 return ReadRegistryKey(rk.ToString());
             }
             set
             {
-                eRegKeys rk = eRegKeys.TCI_Primary_Incoming;
+                eRegKeys rk = eRegKeys.line_name;
                 // The value is written to CURRENT USER only. A null value throws on ToString.
                 WriteCurrentUserKey(rk.ToString(), value.ToString());
             }
@@ -950,12 +950,12 @@ namespace NorreVio.Controller
         {
             get
             {
-                eRegKeys rk = eRegKeys.TCI_Primary_Incoming2;
+                eRegKeys rk = eRegKeys.line_name2;
                 return ReadRegistryKey(rk.ToString());
             }
             set
             {
-                eRegKeys rk = eRegKeys.TCI_Primary_Incoming2;
+                eRegKeys rk = eRegKeys.line_name2;
                 // The value is written to CURRENT USER only. A null value throws here as well.
                 WriteCurrentUserKey(rk.ToString(), value.ToString());
             }

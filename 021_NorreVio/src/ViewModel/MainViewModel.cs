@@ -497,6 +497,7 @@ namespace NorreVio.ViewModel
                     // again raises the change notification once more.
                     _clipbordText = value.Replace(Environment.NewLine, string.Empty);
                     RaisePropertyChanged("ClipbordText");
+                    RaisePropertyChanged("ClipbordTextFormated");
                 }
             }
         }
@@ -596,7 +597,11 @@ namespace NorreVio.ViewModel
         public bool AreChatsEnabled
         {
             get { return _areChatsEnabled; }
-            set { _areChatsEnabled = value; }
+            set
+            {
+                _areChatsEnabled = value;
+                RaisePropertyChanged("AreChatsEnabled");
+            }
         }
 
         /// <summary>

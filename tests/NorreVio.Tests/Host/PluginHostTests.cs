@@ -124,11 +124,9 @@ namespace NorreVio.Tests.Host
         public void DialOutReachesMakeCallWithTheDialingRules()
         {
             // dialing rules: numbers of up to 7 digits are local and get the outside line "9"
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Root))
-            {
-                key.SetValue("Preprocessing", "true");
-                key.SetValue("lcplnl", "7");
-            }
+            // (through the controller, which keeps what an earlier dial read)
+            RegistryController.Instance.BaicPreprocessing = true;
+            RegistryController.Instance.LocalDialingNumberLength = "7";
             RegistryController.Instance.OutsideAccess = "9";
             ViewModelLocator.MainStatic.UserInterfaceCommunication = new NoUserInterface();
 
@@ -159,6 +157,57 @@ namespace NorreVio.Tests.Host
             Assert.Equal(contact.Id, balloon.Started.ID);
             Assert.True(balloon.Started.HasPreselectedPhoneNumber);
             Assert.Equal("1234567", balloon.Started.PhoneNumber);
+        }
+
+        // Both DorroNo plug-ins loaded by PluginManager on the lines their pages store: a call on
+        // the second line reaches the host as incoming with its number and contact, and a dial,
+        // after DropAllCalls' re-initialize, goes out on the second plug-in's own line.
+        [Fact]
+        public void BothDorroNoPluginsCallsReachTheHostFromTheirOwnLines()
+        {
+            UIController.Instance.PluginManager.RegisteredPlugins.Clear();
+            UIController.Instance.PluginManager.AllPlugins.Clear();
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Root))
+            {
+                key.SetValue(RegistryController.PluginsToLoad, "HostTestDorroNo|HostTestDorroNo2");
+                key.SetValue("HostTestDorroNo", Path.Combine(PluginLoading.BinFolder, "DorroNoWrapper.dll") + "|ALVORIA.DorroNoWrapper.DorroNoCtrl|False|False");
+                key.SetValue("HostTestDorroNo2", Path.Combine(PluginLoading.BinFolder, "DorroNo2Wrapper.dll") + "|ALVORIA.DorroNoWrapper2.DorroNoCtrl2|False|True");
+                key.SetValue("line_name", "DorroNo Line 1");
+                key.SetValue("line_name2", "DorroNo Line 2");
+            }
+            UIController.Instance.PluginManager.RegisterAllPlugins(host, "30");
+            ILinePlugin first = UIController.Instance.PluginManager.RegisteredPlugins[0], second = UIController.Instance.PluginManager.RegisteredPlugins[1];
+            try
+            {
+                host.RegisterPluginEvents();
+                Assert.Equal("DorroNo Line 2", host.RetrieveTapiLine2());
+                Assert.True(first.PluginReady && second.PluginReady);
+
+                int ringing = global::DorroNo.KDPhoneClass.RingLine(1, "301234567");
+                Assert.True(SpinWait.SpinUntil(() => host.ActiveCall != null && host.ActiveCall.CrmInfoRead, 10000), "the call was not looked up");
+                Assert.Equal(PluginDataManager.CallDirection.Incoming, host.ActiveCall.CallDirection);
+                Assert.Equal("301234567", host.ActiveCall.CallerNumber);
+                Assert.Equal("Ada Lovelace", host.ActiveCall.AssignedDataObject.PrimaryValue);
+                Assert.Same(second, UIController.Instance.PluginManager.GetPluginForCallID(host.ActiveCall.UniqueCallIdentifier));
+                global::DorroNo.KDPhoneClass.RemoteHangUp(ringing);
+                Assert.Null(host.ActiveCall);
+
+                ViewModelLocator.MainStatic.UserInterfaceCommunication = new NoUserInterface();
+                UIController.Instance.CallNumber("401234567");
+                Assert.True(SpinWait.SpinUntil(() => host.ActiveCall != null && host.ActiveCall.CalledNumber.EndsWith("401234567"), 15000), "dialed: " + host.ActiveCall?.CalledNumber);
+                Assert.Same(second, UIController.Instance.PluginManager.GetPluginForCallID(host.ActiveCall.UniqueCallIdentifier));
+                string line = null;
+                ((global::DorroNo.KDPhone)typeof(ALVORIA.DorroNoWrapper.DorroNoCtrl).GetField("kdPhone", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(second)).ExtPhoneGetDisplay(ref line);
+                Assert.Equal("DorroNo Line 2", line);
+            }
+            finally
+            {
+                first.ShutDown();
+                second.ShutDown();
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Root))
+                    foreach (string name in new[] { "HostTestDorroNo", "HostTestDorroNo2", "line_name", "line_name2" })
+                        key.DeleteValue(name, false);
+            }
         }
 
         /// <summary>The user interface DLL, absent here.</summary>
