@@ -137,6 +137,7 @@ public sealed class MainForm : Form
         wzState2.AddBackValidating(new WizardControl.CanNavigateHandler(sWzState2NextLineAccess));
         wzState2.AddBackNavigated(new WizardControl.NavigatedHandler(sWzFormState2AdvanceState));
         wzState3.AddBackValidating(new WizardControl.CanNavigateHandler(sWzState3PreviousValidation));
+        wzState3.AddBackNavigated(new WizardControl.NavigatedHandler(sWzFormState3AdvanceState));
         wzState4.AddBackValidating(new WizardControl.CanNavigateHandler(sWzState4PreviousValidation));
         wzState4.AddBackNavigated(new WizardControl.NavigatedHandler(sWzFormState4AdvanceState));
 
@@ -567,6 +568,14 @@ public sealed class MainForm : Form
     private void sWzFormState2AdvanceState(WizardControl wzNewState, WizardControl wzOldState)
     {
         tbLog = wzState3_tbLog;
+    }
+
+    /// <summary>
+    /// On to the outgoing-call page, by either forward button: its states go to that page's log.
+    /// </summary>
+    private void sWzFormState3AdvanceState(WizardControl wzNewState, WizardControl wzOldState)
+    {
+        tbLog = wzState4_tbLog;
     }
      #endregion
 

@@ -24,14 +24,20 @@ namespace NorreVio.Tests.DorroNo
                 Next(form, "wzState1");
                 var lines = LinePluginSetup.Find<CheckedListBox>(form, "lvLines");
                 Assert.Equal(new[] { "DorroNo Line 1", "DorroNo Line 2" }, lines.Items.Cast<ListViewItem>().Select(i => i.Text));
+                Assert.All(new[] { "wzState1_tbIntro", "wzState2_tbInfo", "wzState3_tbInfo", "wzState4_tbInfo" }, box => Assert.NotEmpty(LinePluginSetup.Find<TextBox>(form, box).Text));
                 lines.SelectedIndex = 1;
                 Next(form, "wzState2");
 
                 int call = KDPhoneClass.RingLine(1, "0301234");
-                Next(form, "wzState3");
+                // on with the page's "next" (select) button
+                LinePluginSetup.Find<Button>(LinePluginSetup.Find<Control>(form, "wzState3"), "setpButton").PerformClick();
+                Application.DoEvents();
                 KDPhoneClass.RemoteHangUp(call);
                 LinePluginSetup.Find<TextBox>(form, "tbOutCallNumber").Text = "0401234";
                 LinePluginSetup.Find<Button>(form, "bRstOutCallGo").PerformClick();
+                // the outgoing call's states are logged on its own page
+                Assert.Contains("0401234", LinePluginSetup.Find<TextBox>(form, "wzState4_tbLog").Text);
+                Assert.DoesNotContain("0401234", LinePluginSetup.Find<TextBox>(form, "wzState3_tbLog").Text);
                 Next(form, "wzState4");
 
                 var summary = LinePluginSetup.Find<Panel>(form, "connWzSummary").Controls.Cast<Control>().Reverse().ToList();
