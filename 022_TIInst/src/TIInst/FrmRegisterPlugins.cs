@@ -55,8 +55,10 @@ namespace TIInst
             pnlSetup.Controls.Clear();
             if (lstPlugins.SelectedItem is CheckedListBoxItem item)
             {
+                // The page keeps its size, so the panel scrolls to a page larger than itself.
                 var page = ((ISetupPlugin)item.Tag).UserCtrl();
-                page.Dock = DockStyle.Fill;
+                page.Dock = DockStyle.None;
+                page.Location = Point.Empty;
                 pnlSetup.Controls.Add(page);
             }
         }

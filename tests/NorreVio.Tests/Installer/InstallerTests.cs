@@ -112,5 +112,26 @@ namespace NorreVio.Tests.Installer
                     if (before == null) key.DeleteValue(RegistryController.PluginsToLoad, false); else key.SetValue(RegistryController.PluginsToLoad, before);
             }
         }
+
+        // A setup page wider than the dialog's panel (DorroNo's) keeps its size, and the panel
+        // scrolls to its boxes.
+        [Fact]
+        public void PluginDialog_ScrollsToTheWholeSetupPage()
+        {
+            using (var dialog = new TIInst.FrmRegisterPlugins())
+            {
+                string dll = LinePluginSetup.DllPath("DorroNoWrapper.dll");
+                var selector = LinePluginSetup.Create<ISetupPlugin>("DorroNoWrapper.dll", "ALVORIA.DorroNoWrapper.SetupControl.ucTapiSelector", dll, "ALVORIA.DorroNoWrapper.DorroNoCtrl", Root);
+                dialog.AddPlugin("DorroNo", dll, "DorroNo", selector);
+                dialog.Show();
+                dialog.SelectLine(0);
+                Application.DoEvents();
+                Panel panel = dialog.Controls.OfType<Panel>().Single();
+                Control page = selector.UserCtrl(), areaCode = LinePluginSetup.Find<TextBox>(page, "txtBxAreaCode");
+                Assert.True(page.Width > panel.ClientSize.Width);
+                panel.AutoScrollPosition = new System.Drawing.Point(page.Width, 0); // the user scrolls right
+                Assert.True(panel.ClientRectangle.Contains(panel.RectangleToClient(areaCode.RectangleToScreen(areaCode.ClientRectangle))));
+            }
+        }
     }
 }
