@@ -621,7 +621,7 @@ namespace ALVORIA.DorroNoWrapper
                                 // Reading the display first makes a dead connection throw here,
                                 // which skips the rebuild below.
                                 kdPhone.ExtPhoneGetDisplay(ref lineX);
-                                string localTAPIext = ICT.RetrieveTapiLine();
+                                string localTAPIext = RetrieveTapiLine();
                                 #region Re-initilization when error in default interface
                                 // The connection is shut down before the phone is re-created and
                                 // the stored line is activated again.

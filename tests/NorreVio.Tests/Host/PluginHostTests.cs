@@ -197,7 +197,7 @@ namespace NorreVio.Tests.Host
                 Assert.True(SpinWait.SpinUntil(() => host.ActiveCall != null && host.ActiveCall.CalledNumber.EndsWith("401234567"), 15000), "dialed: " + host.ActiveCall?.CalledNumber);
                 Assert.Same(second, UIController.Instance.PluginManager.GetPluginForCallID(host.ActiveCall.UniqueCallIdentifier));
                 string line = null;
-                ((global::DorroNo.KDPhone)typeof(ALVORIA.DorroNoWrapper.DorroNoCtrl).GetField("kdPhone", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(second)).ExtPhoneGetDisplay(ref line);
+                ((global::DorroNo.KDPhone)second.GetType().BaseType.GetField("kdPhone", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(second)).ExtPhoneGetDisplay(ref line);
                 Assert.Equal("DorroNo Line 2", line);
             }
             finally
