@@ -497,7 +497,6 @@ namespace NorreVio.ViewModel
                     // again raises the change notification once more.
                     _clipbordText = value.Replace(Environment.NewLine, string.Empty);
                     RaisePropertyChanged("ClipbordText");
-                    RaisePropertyChanged("ClipbordTextFormated");
                 }
             }
         }
@@ -597,11 +596,7 @@ namespace NorreVio.ViewModel
         public bool AreChatsEnabled
         {
             get { return _areChatsEnabled; }
-            set
-            {
-                _areChatsEnabled = value;
-                RaisePropertyChanged("AreChatsEnabled");
-            }
+            set { _areChatsEnabled = value; }
         }
 
         /// <summary>
