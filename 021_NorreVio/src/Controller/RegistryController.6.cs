@@ -224,7 +224,7 @@ namespace NorreVio.Controller
 			{
 				string value = string.Empty;
 				// The server value wins. An empty server value falls back to the local key
-				// DisplayCRMValuesFontSize. The setter writes only the cfg_ key.
+				// DisplayCRMValuesFontSize, which the setter writes.
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.cfg_Display_CRM_Values_Fontsize;
 				try
 				{
@@ -253,7 +253,7 @@ namespace NorreVio.Controller
 			}
 			set
 			{
-				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.cfg_Display_CRM_Values_Fontsize;
+				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.DisplayCRMValuesFontSize;
 				Instance.WriteCurrentUserKey(eRegKey.ToString(), value.ToString());
 			}
 		}
@@ -290,7 +290,7 @@ namespace NorreVio.Controller
 			}
 			set
 			{
-				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.cfg_Display_Values_Fontsize;
+				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.DisplayValueFontSize;
 				Instance.WriteCurrentUserKey(eRegKey.ToString(), value.ToString());
 			}
 		}
