@@ -742,12 +742,12 @@ namespace NorreVio.Classes
 
             internal void ExecuteOnce()
             {
-                OwnerCallItem.OpenCrmDataInIE();
+                OwnerCallItem.HandleCallOpening(ActivityKey);
             }
 
             internal void ExecuteRepeat()
             {
-                OwnerCallItem.OpenCrmDataInIE();
+                OwnerCallItem.HandleCallOpening(ActivityKey);
             }
         }
     }

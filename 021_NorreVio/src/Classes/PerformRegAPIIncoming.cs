@@ -103,7 +103,7 @@ namespace NorreVio.Classes
             IDebugger __Debugger = null;
             if (Debugger.DebuggingIsActive) __Debugger = Debugger.UserDebugger.StartMemberDebugging("PerformRegAPIInboundCall", null);
             try {
-                var keyNameInboud = "TIRegAPIFile";
+                var keyNameInboud = DPRegistryController.ApplicationRegistryRootAppDataLow + @"\TIRegAPIFile";
                 var regInboundValue = RegistryController.Instance.ReadRegistryKey("valueInbound", keyNameInboud);
                 if (Debugger.DebuggingIsActive && __Debugger != null) __Debugger.Information("RegInboundAPI = " + regInboundValue);
                 if (!string.IsNullOrEmpty(regInboundValue)) {
@@ -130,7 +130,7 @@ namespace NorreVio.Classes
                         if (infoArray.Length > 1) {
                             var phone = infoArray[1];
                             if (phone.StartsWith(@"cli:\\")) {
-                                phone = phone.Remove(0, 5);
+                                phone = phone.Remove(0, 6);
                             }
                             cli = phone;
                         }
@@ -149,7 +149,7 @@ namespace NorreVio.Classes
                         // Element 0 always exists, because Split never returns an empty array.
                         remoteID = infoArray[0];
                         if (remoteID.StartsWith(@"acti_id\\")) {
-                            remoteID = remoteID.Remove(0, 7);
+                            remoteID = remoteID.Remove(0, 9);
                         }
                   
                         if (Debugger.DebuggingIsActive && __Debugger != null) __Debugger.Information("Call State = " + remoteID + " CLI Name = " + cli);

@@ -7,25 +7,26 @@ namespace NorreVio.Constants
         public const string Url_NamingPatternHint = "";
         public const string Url_PhoneParserHelp = "";
 
-        // The call log: by default each call is saved as a phone call activity.
-        public const string CallLogEntityNameKey = "CallLogEntityName";
+        // The call log: each call is saved in the entity the history query setting names (by
+        // default a phone call activity), under the names the History window reads.
+        public const string CallLogEntityNameKey = "ClientConfig-GetHistoryQuery";
         public const string NameCallLogEntity = "phonecall";
-        public const string CallLogActivityIdKey = "new_callid";
-        public const string CallLogDurationKey = "new_duration";
+        public const string CallLogActivityIdKey = "new_calluniqueid";
+        public const string CallLogDurationKey = "new_durationsec";
         public const string CallLogDurationInMinutesKey = "actualdurationminutes";
-        public const string CallLogAssociatedLinkKey = "new_associatedactivityid";
-        public const string CallLogLookupEntityIdKey = "new_lookupentityid";
-        public const string CallLogLookupEntityTypeCodeKey = "new_lookupentitytypecode";
-        public const string CallLogLookupGenericTypeCodeKey = "new_lookupgenerictypecode";
+        public const string CallLogAssociatedLinkKey = "new_linkedactivityid";
+        public const string CallLogLookupEntityIdKey = "new_linkedentityid";
+        public const string CallLogLookupEntityTypeCodeKey = "new_linkedentitytypecode";
+        public const string CallLogLookupGenericTypeCodeKey = "new_originatedentitytypecode";
         public const string CallLogLookupAccountKey = "new_accountid";
         public const string CallLogLookupContactKey = "new_contactid";
         public const string CallLogLookupLeadKey = "new_leadid";
-        public const string CallLogOwnerIdKey = "new_ownerguid";
-        public const string CallLogIsOutgoingKey = "directioncode";
-        public const string CallLogCalledCallerNumberKey = "phonenumber";
-        public const string CallLogHadConnectionKey = "new_hadconnection";
-        public const string CallLogDateKey = "actualstart";
-        public const string UserIdKey = "new_userid";
+        public const string CallLogOwnerIdKey = "new_originatedfromid";
+        public const string CallLogIsOutgoingKey = "new_isoutboundcall";
+        public const string CallLogCalledCallerNumberKey = "new_phonenumber";
+        public const string CallLogHadConnectionKey = "new_wasconnected";
+        public const string CallLogDateKey = "new_wannaken";
+        public const string UserIdKey = "new_welle";
         public const string NameCallBackEntityName = "new_callback";
         public const string CallBackEntityDurationKey = "new_duration";
         public const string CallBackEntityDurationKeyInMinutes = "new_durationinminutes";

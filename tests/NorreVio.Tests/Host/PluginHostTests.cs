@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using ALVORIA.CrmDataProvider.DPController;
 using ALVORIA.CrmDataProvider.Helper;
+using ALVORIA.CrmDataProvider.Licensing;
 using ALVORIA.CrmDataProvider.WebService;
 using ALVORIA.PluginInterfaces.Interfaces;
 using CrmServer;
@@ -14,6 +16,7 @@ using Microsoft.Xrm.Sdk.Query;
 using NorreVio.Classes;
 using NorreVio.Controller;
 using NorreVio.Interfaces;
+using NorreVio.Models;
 using NorreVio.ViewModel;
 using Xunit;
 
@@ -57,11 +60,13 @@ namespace NorreVio.Tests.Host
             host.RegisterPluginEvents();
         }
 
-        // The stand-in CRM: the search settings (server setting) and one contact.
+        // The stand-in CRM: the search settings and the call log's entity (server settings) and
+        // one contact.
         static Organization Seed(Organization organization)
         {
             organization.Add(new Entity("alvoria_setting") { ["alvoria_name"] = FieldsSetting, ["alvoria_value"] =
                 "<Fields><contact><PrimaryId>contactid</PrimaryId><MainField>fullname</MainField><SearchOnCall>true</SearchOnCall><ResultFields>fullname</ResultFields><SearchFields>telephone1</SearchFields></contact></Fields>" });
+            organization.Add(new Entity("alvoria_setting") { ["alvoria_name"] = "ClientConfig-GetHistoryQuery", ["alvoria_value"] = "phonecall" });
             organization.Add(new Entity("contact") { ["fullname"] = "Ada Lovelace", ["telephone1"] = "+49301234567" });
             organization.AddEntity("phonecall");
             return organization;
@@ -107,14 +112,99 @@ namespace NorreVio.Tests.Host
         }
 
         [Fact]
-        public void SavedCallIsAPhoneCallInTheCrm()
+        public void SavedCallIsListedInTheHistory()
+        {
+            CTICallItem call = Ring(301234567);
+            call.SaveCallToCrm();
+            HistoryItem item = null;
+            Assert.True(SpinWait.SpinUntil(() => call.ID != Guid.Empty && (item = History.GetHistoryItems().FirstOrDefault(h => h.ID == call.ID)) != null, 10000));
+            Assert.Equal("301234567", item.PhoneNumber);
+            Assert.Equal("Ada Lovelace", item.CallerName);
+        }
+
+        // An unknown caller with the settings to open an activity for unrecognized callers and to
+        // generate it: answering the call opens it, which creates its phone call activity.
+        [Fact]
+        public void UnknownCallerGetsTheGeneratedActivity()
         {
             var query = new QueryExpression("phonecall");
-            query.Criteria.AddCondition("phonenumber", ConditionOperator.Equal, "301234567");
-            Func<int> saved = () => UIController.Instance.ManagedConnection.CrmCommunicator.RetrieveMultiple(query).Entities.Count;
-            int before = saved();
-            Ring(301234567).SaveCallToCrm();
-            Assert.True(SpinWait.SpinUntil(() => saved() == before + 1, 10000));
+            query.Criteria.AddCondition("phonenumber", ConditionOperator.Equal, "308888888");
+            UIController.Instance.OpenActivityUnrecognized = true;
+            UIController.Instance.IC_gen_act = true;
+            try
+            {
+                Ring(308888888);
+                plugin.GetType().GetMethod("RaiseOnCallStateEvent").Invoke(plugin, new object[] { plugin.CallHandle, LineCallState.Connected });
+                Assert.True(SpinWait.SpinUntil(() => UIController.Instance.ManagedConnection.CrmCommunicator.RetrieveMultiple(query).Entities.Count == 1, 10000));
+            }
+            finally
+            {
+                UIController.Instance.OpenActivityUnrecognized = false;
+                UIController.Instance.IC_gen_act = false;
+            }
+        }
+
+        // The seed the README names: the licence check reaches its refusal, and a call finds its
+        // contact.
+        [Fact]
+        public void DemoSeedRefusesTheLicenceAndACallFindsItsContact()
+        {
+            string seed = Path.GetFullPath(Path.Combine(PluginLoading.BinFolder, "..", "stubs", "CrmServer", "demo-seed.xml"));
+            UIController.Instance.ManagedConnection.InitParameters = new InitParameters { CrmServerName = OrganizationServiceFactory.LocalScheme + seed, UserDomain = "DEMO", UserName = "agent" };
+            try
+            {
+                ForgetOrganizationCaches();
+                Assert.Equal(LicenseResult.eLicenseStates.NoLicenseFound, new License().LicenseInformation.LicenseState);
+                Assert.Equal("Anna Berg", Ring(405551001).AssignedDataObject.PrimaryValue);
+            }
+            finally
+            {
+                UIController.Instance.ManagedConnection.InitParameters = new InitParameters { CrmServerName = OrganizationServiceFactory.LocalScheme + OrgName };
+                ForgetOrganizationCaches();
+                Organization.Remove(seed);
+            }
+        }
+
+        // What the controller keeps for the process is read anew from the connected organisation.
+        static void ForgetOrganizationCaches()
+        {
+            UIController.Instance.ManagedConnection.ResetConnection();
+            ServerSettingsController.Instance.Reset();
+            const BindingFlags field = BindingFlags.Instance | BindingFlags.NonPublic;
+            typeof(UIController).GetField("metaDataCollection", field).SetValue(UIController.Instance, null);
+            typeof(UIController).GetField("fieldsXmlDocument", field).SetValue(UIController.Instance, null);
+            typeof(NorreVio.DAL.EntitySearch).GetField("_entitySearchSettingsList", field).SetValue(NorreVio.DAL.EntitySearch.Instance, null);
+        }
+
+        // A request written where the inbound watch looks reaches the plug-in named "IP Plugin Sip"
+        // (no plug-in of this tree has that name: a Skype plug-in under it stands in here) and is
+        // consumed. The watcher's hop to the UI dispatcher needs WPF, so the handed-over method runs.
+        [Fact]
+        public void InboundRequestReachesThePluginAndIsConsumed()
+        {
+            string watched = DPRegistryController.ApplicationRegistryRootAppDataLow + @"\TIRegAPIFile";
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(watched))
+                key.SetValue("valueInbound", @"acti_id\\RegAPI_Start_Accepting;cli:\\0301234567;Ada; Ltd");
+            var sip = new IpPluginSip();
+            LineCallState state = LineCallState.Unknown;
+            string number = null, name = null;
+            sip.OnCallStateEvent += (id, s) => state = s;
+            sip.OnCallStateInfoEvent += (id, n, nn, c, cn, x, r) => { number = n; name = nn; };
+            UIController.Instance.PluginManager.RegisteredPlugins.Add(sip);
+
+            typeof(PerformRegAPIIncoming).GetMethod("PerformRegAPIInboundCall", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new PerformRegAPIIncoming(), null);
+
+            Assert.Equal(LineCallState.Accepted, state);
+            Assert.Equal("0301234567", number);
+            Assert.Equal("Ada; Ltd", name);
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(watched))
+                Assert.Equal("", key.GetValue("valueInbound"));
+        }
+
+        class IpPluginSip : ALVORIA.SkypeWrapper.SkypeWrapper, ILinePlugin
+        {
+            public IpPluginSip() : base(null, "") { }
+            public new string PluginName => "IP Plugin Sip";
         }
 
         // The number of a click-to-dial request without a CRM record is dialed as DialOut does it

@@ -18,9 +18,10 @@ namespace ALVORIA.CrmDataProvider.PerfectCoding
         public static bool ThrowOnException { get; set; }
 
         /// <summary>
-        /// The debug folder; a path that names a file puts the logs beside that file.
+        /// The debug folder, ending with a separator (file names are appended to it); a path that
+        /// names a file puts the logs beside that file. The default folder is created.
         /// </summary>
-        public static string DebugFolderLocation { get; set; } = Path.Combine(Path.GetTempPath(), "NorreVio", "log");
+        public static string DebugFolderLocation { get; set; } = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "NorreVio", "log")).FullName + Path.DirectorySeparatorChar;
 
         public static string StaticDebugFileName { get; set; } = "StaticDebug.txt";
 
