@@ -117,7 +117,7 @@ namespace NorreVio.Tests.Host
             CTICallItem call = Ring(301234567);
             call.SaveCallToCrm();
             HistoryItem item = null;
-            Assert.True(SpinWait.SpinUntil(() => call.ID != Guid.Empty && (item = History.GetHistoryItems().FirstOrDefault(h => h.ID == call.ID)) != null, 10000));
+            Assert.True(SpinWait.SpinUntil(() => call.CallSavedInHistory && (item = History.GetHistoryItems().FirstOrDefault(h => h.ID == call.ID)) != null, 10000));
             Assert.Equal("301234567", item.PhoneNumber);
             Assert.Equal("Ada Lovelace", item.CallerName);
         }
@@ -136,6 +136,9 @@ namespace NorreVio.Tests.Host
                 Ring(308888888);
                 plugin.GetType().GetMethod("RaiseOnCallStateEvent").Invoke(plugin, new object[] { plugin.CallHandle, LineCallState.Connected });
                 Assert.True(SpinWait.SpinUntil(() => UIController.Instance.ManagedConnection.CrmCommunicator.RetrieveMultiple(query).Entities.Count == 1, 10000));
+                // The opening thread goes on to open the activity (failing here, without a browser);
+                // it ends before the host is taken down, whose registry writes it would race.
+                Thread.Sleep(500);
             }
             finally
             {
