@@ -238,6 +238,8 @@ namespace NorreVio.Tests.Host
             UIController.Instance.CallNumber("1234567");
 
             Assert.True(SpinWait.SpinUntil(() => host.ActiveCall != null && host.ActiveCall.CalledNumber == "91234567", 15000), "dialed: " + host.ActiveCall?.CalledNumber);
+            // the far end's hang-up ends the call before the next test rings
+            Assert.True(SpinWait.SpinUntil(() => host.ActiveCall == null && !plugin.CallActive, 10000), "the line is still busy");
         }
 
         // A click-to-dial request whose record is found: the record goes to the balloon with the
