@@ -311,6 +311,7 @@ namespace ALVORIA.ATAPIWrapper
                         .GetManifestResourceStream("ALVORIA.ATAPIWrapper.Resources.phonecall.png");
                 }
 
+                imageStream.Position = 0;
                 return new Bitmap(Image.FromStream(imageStream), new Size(16, 16));
             }
         }
@@ -495,12 +496,9 @@ namespace ALVORIA.ATAPIWrapper
                 // updated here.
                 List<string> atapiLines = new List<string>();
 
-                // The manager is reused if it exists, and is shut down after listing. The list is
-                // only a one-time enumeration, and Initialize later creates its own manager.
-                if (_myTAPIManager == null)
-                {
-                    _myTAPIManager = new TapiManager("TelephoneIntegration");
-                }
+                // A separate manager is created for listing and shut down afterwards. This local
+                // hides the _myTAPIManager field, so the manager created by Initialize stays active.
+                TapiManager _myTAPIManager = new TapiManager("TelephoneIntegration");
 
 
                 if (_myTAPIManager != null)
@@ -943,9 +941,9 @@ namespace ALVORIA.ATAPIWrapper
                 }
                 else
                 {
-                    // A hold is requested asynchronously, ended only if it completed at once, and
-                    // then Hold is also called synchronously. The method returns false whether or
-                    // not the hold took effect.
+                    // A hold is requested asynchronously and ended only if it completed at once.
+                    // Hold is called synchronously only when no request could be started. The
+                    // method returns false whether or not the hold took effect.
                     var ar = _myCurrentCall.BeginHold(null, null);
 
                     if (ar != null)
@@ -956,7 +954,10 @@ namespace ALVORIA.ATAPIWrapper
                         }
                     }
 
-                    _myCurrentCall.Hold();
+                    if (ar == null)
+                    {
+                        _myCurrentCall.Hold();
+                    }
                 }
             }
 
@@ -1529,6 +1530,7 @@ namespace ALVORIA.ATAPIWrapper
                     OnCallStateInfoEvent(_activeCallHandle, callerId, callerName, calledNumber,
                         calledName, calledNumber, null);
                     OnCallStateEvent(_activeCallHandle, LineCallState.Dialing);
+                    _myCurrentCall = e.Call;
                 }
                 else
                 {
@@ -1921,8 +1923,11 @@ namespace ALVORIA.ATAPIWrapper
         /// </summary>
         public void ShutDown()
         {
-            // Only the manager is shut down. The call state and handle are left as they are.
+            // The manager is shut down and the call state and handle are cleared.
             if (_myTAPIManager != null) _myTAPIManager.Shutdown();
+            _activeCallHandle = 0;
+            _callActive = false;
+            _myCurrentCall = null;
         }
 
         /// <summary>

@@ -64,6 +64,10 @@ namespace NorreVio.Tests.Plugins
                 LineCallState.Connected.ToString(), "info 0301234 202", LineCallState.Connected.ToString(),
                 LineCallState.Disconnected.ToString(), "new", "info 202 0401234", LineCallState.Dialing.ToString(), LineCallState.Disconnected.ToString()
             }, LinePluginSetup.WithoutHandles(events));
+            // dialled on the desk phone itself: the plug-in hangs that call up too
+            TapiCall desk = TapiManager.DeviceLines[1].MakeCall("0407777");
+            Assert.True(plugin.DropCall());
+            Assert.Equal(CallState.Idle, desk.CallState);
 
             // settings page: another line, saved for the next start
             var page = plugin.GetConfigControl();
