@@ -31,7 +31,8 @@ namespace ALVORIA.ATAPIWrapper
     /// </summary>
     public void Save()
     {
-      _atapiConfigClass.SaveConfigToRegistry();
+      if (_atapiConfigClass != null)
+        _atapiConfigClass.SaveConfigToRegistry();
       iPlugin.Disabled = !cbEnabled.Checked;
       iPlugin.IsDefaultInterface = cbDefault.Checked;
 
@@ -162,6 +163,8 @@ namespace ALVORIA.ATAPIWrapper
 
       try
       {
+        InitializeComponent();
+
         iPlugin = ilPlugin;
         // Direct cast: an ILinePlugin that is not an ATAPIWrapper throws InvalidCastException,
         // which is handled by the catch below.
@@ -203,9 +206,7 @@ namespace ALVORIA.ATAPIWrapper
           if (Debugger.DebuggingIsActive && dbg != null)
             dbg.Information("before InitializeComponent");
 
-          // Child controls are created only on this path. When the wrapper or its config object is
-          // missing, the control has no child controls at all.
-          InitializeComponent();
+          // Child controls are created at the start of the constructor, on every path.
 
           if (Debugger.DebuggingIsActive && dbg != null)
             dbg.Information("after InitializeComponent");
