@@ -766,6 +766,13 @@ internal sealed class BalloonPresenter : IBalloonInterface
     [MethodName("AutoCloseTimerTick")]
     public void AutoCloseTimerTick(object sender, EventArgs e)
     {
+        // the balloon is a WPF element, so the tick is handled on the UI thread
+        if (!DispatcherHelper.UIDispatcher.CheckAccess())
+        {
+            DispatcherHelper.CheckBeginInvokeOnUI(() => AutoCloseTimerTick(sender, e));
+            return;
+        }
+
         // start debugging
         IDebugger debugger = null;
         if (Debugger.DebuggingIsActive) debugger = Debugger.UserDebugger.StartMemberDebugging(StringResolver.Resolve(-1265896222), null);
