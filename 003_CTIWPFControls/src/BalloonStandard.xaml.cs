@@ -1691,7 +1691,7 @@ namespace CTIWPFControls
                     // A leading "00" international prefix is swapped for the configured exit code
                     // before the number is used.
                     if (callmodel.PhoneNumber.StartsWith("00"))
-                        PhoneNumber = callmodel.PhoneNumber.Replace("00", UIController.Instance.ExitCode);
+                        PhoneNumber = UIController.Instance.ExitCode + callmodel.PhoneNumber.Substring(2);
                     else
                         PhoneNumber = callmodel.PhoneNumber;
                 }
@@ -2348,7 +2348,7 @@ namespace CTIWPFControls
                     }
                     else if (entry.StartsWith("Watcher:"))
                     {
-                        entry = entry.Substring(7);
+                        entry = entry.Substring(8);
 
                         CTIContextMenu ctiContextMenuEntry = parentOwner.MyEntitiesMenuItems.Where(c => c.EntityName == entry).FirstOrDefault();
                         if (ctiContextMenuEntry != null)
@@ -2751,15 +2751,18 @@ namespace CTIWPFControls
                     // The resolving entry is the one flagged by ConferenceResolve_Click. Only the
                     // first flagged value is updated.
                     ConferenceAttributeValue conferenceValue = call.ConferenceValues.Where(new Func<ConferenceAttributeValue, bool>(DelegateCache.Instance.IsResolvingValue)).FirstOrDefault();
-                    conferenceValue.Identiy = ((ListBox)sender).SelectedItem as CrmMetaDataObject;
-                    conferenceValue.HasDuplicates = false;
-                    conferenceValue.IsResolving = false;
-                    conferenceValue.IsResolved = true;
-                    // Url and display value are copied from the chosen CRM object. This is done
-                    // after the flags are cleared, so the raise below reports a resolved value.
-                    conferenceValue.CrmUrl = conferenceValue.Identiy.CrmUrl;
-                    conferenceValue.Value = conferenceValue.Identiy.PrimaryValue;
-                    call.RaiseUpdateConfValues(conferenceValue);
+                    if (conferenceValue != null)
+                    {
+                        conferenceValue.Identiy = ((ListBox)sender).SelectedItem as CrmMetaDataObject;
+                        conferenceValue.HasDuplicates = false;
+                        conferenceValue.IsResolving = false;
+                        conferenceValue.IsResolved = true;
+                        // Url and display value are copied from the chosen CRM object. This is done
+                        // after the flags are cleared, so the raise below reports a resolved value.
+                        conferenceValue.CrmUrl = conferenceValue.Identiy.CrmUrl;
+                        conferenceValue.Value = conferenceValue.Identiy.PrimaryValue;
+                        call.RaiseUpdateConfValues(conferenceValue);
+                    }
                 }
                 ViewModel.VisualStateBalloonContent = BalloonStandardViewStates.VisualStateGroupBalloonContentEnum.DefaultState;
             }
