@@ -239,12 +239,16 @@ namespace CTIWPFControls.Controls
 		{
 			Rectangle r = (Rectangle)sender;
 
-			// Only the grip holding capture resizes; the origin is recomputed first so
-			// SetDimensions uses the current pointer.
+			// Only the grip holding capture resizes; middle-top and middle-bottom recompute the
+			// origin first so SetDimensions uses the current pointer, the others use the previous one.
 			if (r.IsMouseCaptured)
 			{
-				this._origin = GetOrigin(e.GetPosition(this), r);
+				if (r == this._middleTop || r == this._middleBottom)
+				{
+					this._origin = GetOrigin(e.GetPosition(this), r);
+				}
 				SetDimensions(e.GetPosition(this), r);
+				this._origin = GetOrigin(e.GetPosition(this), r);
 			}
 		}
 	}
