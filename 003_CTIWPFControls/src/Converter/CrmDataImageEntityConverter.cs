@@ -86,12 +86,16 @@ namespace CTIWPFControls.Converter
                     webRequest.Credentials = CredentialCache.DefaultCredentials;
                     // Downloads with the current Windows credentials; a network or decode error
                     // ends in the empty catch and the fallback icon.
-                    Image image = Image.FromStream(webRequest.GetResponse().GetResponseStream());
-                    //test if directory exists
-                    FileIO.CreateDirectoryTree(usersImagePath);
-                    // Saving only happens after a successful download, so a failed fetch leaves no
-                    // cache file and is retried next time.
-                    image.Save(localEntityImagePath);
+                    using (WebResponse webResponse = webRequest.GetResponse())
+                    using (Stream responseStream = webResponse.GetResponseStream())
+                    using (Image image = Image.FromStream(responseStream))
+                    {
+                        //test if directory exists
+                        FileIO.CreateDirectoryTree(usersImagePath);
+                        // Saving only happens after a successful download, so a failed fetch leaves no
+                        // cache file and is retried next time.
+                        image.Save(localEntityImagePath);
+                    }
                 }                
                 uri = new Uri(localEntityImagePath,UriKind.Absolute);                
                 return new BitmapImage(uri);
