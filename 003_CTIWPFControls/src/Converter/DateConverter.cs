@@ -55,8 +55,8 @@ namespace CTIWPFControls.Converter
                         }
                         else
                         {
-                            // With no date format this path shows only the time, not the date.
-                            dateTimeString = dateTime.Value.ToShortTimeString();
+                            // With no date format this path shows only the date, not the time.
+                            dateTimeString = dateTime.Value.ToShortDateString();
                         }
                         
                         if (!string.IsNullOrEmpty(dateSeparatorString))
