@@ -25,10 +25,10 @@ namespace CTIWPFControls.Converter
                     string firstPart = number.Substring(0, actualLength - 3);
                     string lastPart = number.Substring(actualLength - 3, 3);
 
-                    // Only digits at a word start become X, keeping the last three characters
-                    // visible; "0301234567" becomes "X301234567" from the prefix "0301234" plus
+                    // Every digit becomes X, keeping the last three characters
+                    // visible; "0301234567" becomes "XXXXXXX567" from the prefix "0301234" plus
                     // "567".
-                    number = Regex.Replace(firstPart, @"\b\d", "X");
+                    number = Regex.Replace(firstPart, @"\d", "X");
                     number = number + lastPart;
                 }
                 return number;

@@ -22,8 +22,8 @@ namespace NorreVio.Tests.Ui
             {
                 mask.SetValue(UIController.Instance, (bool?)true);
                 var converter = new MaskNumberConverter();
-                Assert.Equal("X301234567", converter.Convert("0301234567", typeof(string), null, CultureInfo.InvariantCulture));
-                Assert.Equal("+X9 X9 123", converter.Convert("+49 89 123", typeof(string), null, CultureInfo.InvariantCulture));
+                Assert.Equal("XXXXXXX567", converter.Convert("0301234567", typeof(string), null, CultureInfo.InvariantCulture));
+                Assert.Equal("+XX XX 123", converter.Convert("+49 89 123", typeof(string), null, CultureInfo.InvariantCulture));
                 Assert.Equal("123", converter.Convert("123", typeof(string), null, CultureInfo.InvariantCulture));
             }
             finally
