@@ -62,10 +62,14 @@ namespace CTIWPFControls.Converter
                     // icon.
                     WebRequest webRequest = WebRequest.Create(imageLink);
                     webRequest.Credentials = CredentialCache.DefaultCredentials;
-                    Image image = Image.FromStream(webRequest.GetResponse().GetResponseStream());
-                    //test if directory exists
-                    FileIO.CreateDirectoryTree(usersImagePath);
-                    image.Save(localEntityImagePath);
+                    using (WebResponse webResponse = webRequest.GetResponse())
+                    using (Stream responseStream = webResponse.GetResponseStream())
+                    using (Image image = Image.FromStream(responseStream))
+                    {
+                        //test if directory exists
+                        FileIO.CreateDirectoryTree(usersImagePath);
+                        image.Save(localEntityImagePath);
+                    }
                 }
                 uri = new Uri(localEntityImagePath, UriKind.Absolute);
                 return new BitmapImage(uri);
