@@ -36,9 +36,9 @@ namespace CTIWPFControls.Converter
                     string firstPart = secondRow.Substring(0, actualLength - 3);
                     string lastPart = secondRow.Substring(actualLength - 3, 3);
 
-                    // Digits that start a word are replaced, which may include digits after the
+                    // All digits are replaced, which may include digits after the
                     // newline.
-                    secondRow = Regex.Replace(firstPart, @"\b\d", "X"); 
+                    secondRow = Regex.Replace(firstPart, @"\d", "X"); 
                     secondRow = secondRow + lastPart;
                 }
 
