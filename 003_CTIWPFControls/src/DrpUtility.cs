@@ -1144,7 +1144,7 @@ internal static class VisualTreeExtensions
 		{
 			return child.Parent as childItem;
 		}
-		return FindAncestor<childItem>(child.Parent as global::System.Windows.FrameworkElement);
+		return (child.Parent as global::System.Windows.FrameworkElement)?.FindAncestor<childItem>();
 	}
 
 	public static childItem FindVisualAncestor<childItem>(this global::System.Windows.FrameworkElement child) where childItem : global::System.Windows.FrameworkElement
