@@ -92,17 +92,26 @@ namespace CTIWPFControls.Helper
 
             if (oldICommand != null)
                         {
-                // This passes the event's current delegate, captured at the time of the call.
-                // Handlers added to CanExecuteChanged later are never forwarded, and with no
-                // subscribers null is passed.
-                oldICommand.CanExecuteChanged -= commandReference.CanExecuteChanged;
+                // This uses a handler method that raises CanExecuteChanged at notification time,
+                // so handlers added to CanExecuteChanged later are also reached.
+                oldICommand.CanExecuteChanged -= commandReference.OnWrappedCanExecuteChanged;
                             }
 
             if (newICommand != null)
                         {
-                newICommand.CanExecuteChanged += commandReference.CanExecuteChanged;
+                newICommand.CanExecuteChanged += commandReference.OnWrappedCanExecuteChanged;
         }
     }
+
+        /// <summary>
+        /// Raises CanExecuteChanged when the wrapped command reports a change.
+        /// </summary>
+        private void OnWrappedCanExecuteChanged(object sender, EventArgs e)
+        {
+            var handler = CanExecuteChanged;
+            if (handler != null)
+                handler(this, e);
+        }
         #endregion
         #region Internal - Due to implement Freezable
 
