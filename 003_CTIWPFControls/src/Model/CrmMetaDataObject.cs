@@ -305,7 +305,7 @@ namespace CTIWPFControls.Model
                                 this._crmValue.Add(new CrmAttributeValue()
                                 {
                                     Key = attribute,
-                                    Value = ((EntityReference)attributeValue).Name.ToString(),
+                                    Value = ((EntityReference)attributeValue).Name ?? string.Empty,
                                     KeyDisplayName = attributeDisplayName
                                 });
                             }
