@@ -171,10 +171,10 @@ namespace CTIWPFControls
                 if (e.AddedItems != null && e.AddedItems.Count > 0 && e.AddedItems[0] is DateTime)
                 {
                     DateTime time = (DateTime)e.AddedItems[0];
-                    DateTime localTime = time.ToLocalTime();
-                    // Days earlier than the current moment are ignored, keeping the previous
+                    DateTime localTime = time.Date;
+                    // Days earlier than today are ignored, keeping the previous
                     // selectedDay.
-                    if (localTime.CompareTo(DateTime.Now.ToLocalTime()) < 0)
+                    if (localTime.CompareTo(DateTime.Today) < 0)
                     {
                         return;
                     }
@@ -205,7 +205,8 @@ namespace CTIWPFControls
                 ComboBox tmpCbx = sender as ComboBox;
                 if (tmpCbx != null)
                 {
-                    String tmpTime = (tmpCbx.SelectedItem as ComboBoxItem).Content.ToString();
+                    ComboBoxItem tmpItem = tmpCbx.SelectedItem as ComboBoxItem;
+                    String tmpTime = (tmpItem != null && tmpItem.Content != null) ? tmpItem.Content.ToString() : null;
                     if (!String.IsNullOrEmpty(tmpTime))
                     {
                         tmpTime = tmpTime.Trim();
