@@ -8,6 +8,7 @@ using System.Windows.Input;
 
 using NorreVio.Controller;
 using NorreVio.Models;
+using NorreVio.ViewModel;
 
 using GalaSoft.MvvmLight.CommandWpf;
 
@@ -121,7 +122,7 @@ namespace CTIWPFControls
             {
                 System.Windows.MessageBox.Show("Um einen neuen Kontakt anzulegen müssen die Felder 'Telefonnummer' sowie entweder die Felder 'Vorname' und/oder 'Nachname' gefüllt sein.\n(Bitte ggfs. noch Werte in die oben gewünschten Felder eintragen.)");
             }
-            else
+            else if (this.NumberList != null)
             {
                 // Each new entry gets a fresh Guid so entries with identical numbers or names stay
                 // distinct.
@@ -148,8 +149,8 @@ namespace CTIWPFControls
         /// </summary>
         private void LoadNumberList()
         {
-            // The grid shows busy until a result arrives; on cancel or error it stays busy because
-            // only the success branch clears it.
+            // The grid shows busy until a result arrives; on cancel it stays busy because
+            // only the success and error branches clear it.
             this.IsGridBusy = true;
 
             BackgroundWorker worker = new BackgroundWorker();
@@ -167,6 +168,8 @@ namespace CTIWPFControls
                 }
                 else if (e.Error != null)
                 {
+                    this.IsGridBusy = false;
+                    ViewModelLocator.MainStatic.ShowException(e.Error);
                 }
                 else
                 {
