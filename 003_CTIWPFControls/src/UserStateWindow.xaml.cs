@@ -101,16 +101,24 @@ namespace CTIWPFControls
                     HotKeyHost hotKeyHost = new HotKeyHost(System.Windows.PresentationSource.FromVisual(rootWindow) as System.Windows.Interop.HwndSource);
 
                     RegistryKey hotKey = Registry.CurrentUser.OpenSubKey(RegistryController.Instance.CallInfoRoot);
+                    if (hotKey == null)
+                    {
+                        return;
+                    }
 
-                    // Reads the key name from the registry. Enum.Parse throws if the stored value
-                    // is not a Key member name, and the default "ctrl+Alt+U" is not one. Modifier
+                    // Reads the key name from the registry. No hotkey is registered if the stored
+                    // value is not a Key member name, and the default "ctrl+Alt+U" is not one. Modifier
                     // flags are stored separately as "True"/"False" strings.
                     string hk_userStateKeyValue = hotKey.GetValue("userStateKeyValue", "ctrl+Alt+U").ToString();
                     string hk_shiftPressed = hotKey.GetValue("hk_ShiftPressed", false).ToString();
                     string hk_altPressed = hotKey.GetValue("hk_AltPressed", false).ToString();
                     string hk_controlPressed = hotKey.GetValue("hk_ControlPressed", false).ToString();
 
-                    Key key = (Key)Enum.Parse(typeof(Key), hk_userStateKeyValue);
+                    Key key;
+                    if (!Enum.TryParse(hk_userStateKeyValue, out key))
+                    {
+                        return;
+                    }
                     ModifierKeys modifier = ModifierKeys.None;
                     if (bool.Parse(hk_altPressed))
                     {
