@@ -554,15 +554,15 @@ namespace CTIWPFControls.ViewModel
                     OnPropertyChanged("ActiveCallItem");
                     UpdateHasActiveCall();
 
-                    // This runs after UpdateHasActiveCall, so when ActiveCallItem changes,
-                    // HasActiveCall ends up reflecting ActiveCallItem alone.
+                    // This runs after UpdateHasActiveCall. A set ActiveCallItem forces HasActiveCall
+                    // to true, otherwise the offering and dialling slots still count.
                     if (ActiveCallItem != null)
                     {
                         HasActiveCall = true;
                     }
                     else
                     {
-                        HasActiveCall = false;
+                        UpdateHasActiveCall();
                     }
                 }
             }
@@ -1683,7 +1683,10 @@ namespace CTIWPFControls.ViewModel
                                             resultData.callModelPluginData.AssignedData = CrmMetaDataHelper.WrappCrmDataObject(metaDataObject);
 
                                             int index = ViewModelLocator.MainStatic.CachedCallList.IndexOf(resultData.callModelPluginData);
-                                            ViewModelLocator.MainStatic.CachedCallList[index].AssignedData = CrmMetaDataHelper.WrappCrmDataObject(metaDataObject);
+                                            if (index >= 0)
+                                            {
+                                                ViewModelLocator.MainStatic.CachedCallList[index].AssignedData = CrmMetaDataHelper.WrappCrmDataObject(metaDataObject);
+                                            }
 
                                             foreach (CallModelPluginData cachedCall in ViewModelLocator.MainStatic.CachedCallList)
                                             {
@@ -1720,8 +1723,10 @@ namespace CTIWPFControls.ViewModel
                                             break;
                                         }
                                     }
-                                    catch
+                                    catch (Exception ex)
                                     {
+                                        ViewModelLocator.MainStatic.ShowException(ex);
+                                        return;
                                     }
                                 }
 
@@ -1735,8 +1740,9 @@ namespace CTIWPFControls.ViewModel
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    ViewModelLocator.MainStatic.ShowException(ex);
                 }
             }
         }
