@@ -22,6 +22,7 @@ namespace CTIWPFControls.ViewModel
         private HistoryFilterModel __selectedHistoryFilterItem;
 
         private bool __isHistoryGridBusy = false;
+        private int __historyLoadVersion = 0;
 
         public HistoryViewModel()
         {
@@ -62,7 +63,7 @@ namespace CTIWPFControls.ViewModel
                     __selectedHistoryFilterItem = value;
                     OnPropertyChanged(nameof(SelectedHistoryFilterItem));
                     // Every change of filter starts a new background load; a load started earlier
-                    // is not cancelled and may finish after it.
+                    // is not cancelled, but its result is dropped when it finishes after it.
                     GetHistoryList();
                 }
             }
@@ -88,7 +89,8 @@ namespace CTIWPFControls.ViewModel
         public void GetHistoryList()
         {
             IsHistoryGridBusy = true;
-            ThreadPool.QueueUserWorkItem(GetHistoryListAwait);
+            int myVersion = Interlocked.Increment(ref __historyLoadVersion);
+            ThreadPool.QueueUserWorkItem(GetHistoryListAwait, myVersion);
         }
 
         private List<HistoryFilterModel> CreateDummyHistoryFilterList()
@@ -164,7 +166,10 @@ namespace CTIWPFControls.ViewModel
             {
                 // Builds a new collection each time and assigns it as a whole, so the view is
                 // notified through the HistoryList property.
-                HistoryList = new ObservableCollection<HistoryItem>(myNewList);
+                if ((int)state != Thread.VolatileRead(ref __historyLoadVersion)) {
+                    return;
+                }
+                HistoryList = new ObservableCollection<HistoryItem>(myNewList ?? new List<HistoryItem>());
                 IsHistoryGridBusy = false;
             });
         }
