@@ -392,7 +392,7 @@ namespace CTIWPFControls.ViewModel
 
                             // There are three outcomes here. A chat that already had initial focus
                             // needs no window blink. A chat that arrives while the window is
-                            // minimized or unfocused leads to CloseAllConversations. Otherwise the
+                            // minimized or unfocused is flagged to blink the window. Otherwise the
                             // window is focused and visible, so the blink flag is cleared.
                             if (newChatViewModel.InitialFocus)
                             {
@@ -400,7 +400,7 @@ namespace CTIWPFControls.ViewModel
                             }
                             else if (IsWindowMinimized || !IsWindowFocused)
                             {
-                                CloseAllConversations();
+                                newChatViewModel.MustBlinkWindow = true;
                             }
                             else if (IsWindowFocused)
                             {
