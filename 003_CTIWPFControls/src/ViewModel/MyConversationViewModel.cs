@@ -451,10 +451,12 @@ namespace CTIWPFControls.ViewModel
 					{
 						OnPropertyChanged((Expression<Func<string>>)(() => ContactURI));
 					}
-					// A chat text change is surfaced as ConversationID, not as ConversationChat.
+					// A chat text change is surfaced as ConversationChat.
 					if (e.PropertyName == "ConversationChat")
 					{
-						OnPropertyChanged((Expression<Func<string>>)(() => ConversationID));
+						OnPropertyChanged((Expression<Func<string>>)(() => ConversationChat));
+						System.Windows.Input.CommandManager.InvalidateRequerySuggested();
+						_createnewlettercommand?.RaiseCanExecuteChanged();
 					}
 				}
 			}
@@ -782,9 +784,8 @@ namespace CTIWPFControls.ViewModel
 							}
 						}
 						// The regarding id and type code passed here come from ContactCrmData, not
-						// from the selected items, so ContactCrmData must be non-null on this
-						// path.
-						ParentViewModel.CreateLetterActivity(ConversationTitle, ConversationChat, list3, ContactCrmData.EntityGuid.ToString(), ContactCrmData.EntityObjectTypeCode.ToString(), IsOutgoing);
+						// from the selected items, and are null when ContactCrmData is not set.
+						ParentViewModel.CreateLetterActivity(ConversationTitle, ConversationChat, list3, ContactCrmData?.EntityGuid.ToString(), ContactCrmData?.EntityObjectTypeCode.ToString(), IsOutgoing);
 					}
 					else if (list2.Count == 0)
 					{
