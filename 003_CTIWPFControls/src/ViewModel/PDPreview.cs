@@ -276,14 +276,18 @@ namespace CTIWPFControls.ViewModel
             var debugger = ALVORIA.CrmDataProvider.PerfectCoding.Debugger.DebuggingIsActive
                 ? ALVORIA.CrmDataProvider.PerfectCoding.Debugger.UserDebugger.StartMemberDebugging(MethodBase.GetCurrentMethod().Name)
                 : null;
+            bool ownsPolling = false;
 
             try
             {
                 if (RegistryController.Instance.CheckPDLTimeInterval > 0)
                 {
+                    // Only one polling loop runs per instance; a further call leaves the refresh to
+                    // the running loop.
+                    ownsPolling = Interlocked.CompareExchange(ref pollingActive, 1, 0) == 0;
                     // The interval is re-read on every pass, so setting it to zero or below ends
                     // this loop after the current refresh.
-                    while (RegistryController.Instance.CheckPDLTimeInterval > 0)
+                    while (ownsPolling && RegistryController.Instance.CheckPDLTimeInterval > 0)
                     {
                         // The wait is counted in one-second steps, so CheckPDLTimeInterval is read
                         // as seconds; setting RefreshPDLRequested ends the wait early and triggers
@@ -299,16 +303,23 @@ namespace CTIWPFControls.ViewModel
                         lock (padlock)
                         {
                             if (ALVORIA.CrmDataProvider.PerfectCoding.Debugger.DebuggingIsActive && debugger != null) debugger.Information(@"PDLList Statistic");
-                            // The collection is enumerated on a worker thread while the UI thread
-                            // may clear or remove items; a change during this loop makes the
-                            // enumerator throw, which is caught and logged below.
-                            foreach (PDPreviewItem pDPreview in PDlListCollection)
+                            // The collection is copied on a worker thread while the UI thread
+                            // may clear or remove items; an error during this pass is logged and
+                            // polling continues with the next interval.
+                            try
                             {
-                                if (pDPreview != null)
+                                foreach (PDPreviewItem pDPreview in PDlListCollection.ToList())
                                 {
-                                    if (ALVORIA.CrmDataProvider.PerfectCoding.Debugger.DebuggingIsActive && debugger != null) debugger.Information(@"PDLList: " + pDPreview.PdListName);
-                                    pDPreview.GetPDListStatisticsAsync();
+                                    if (pDPreview != null)
+                                    {
+                                        if (ALVORIA.CrmDataProvider.PerfectCoding.Debugger.DebuggingIsActive && debugger != null) debugger.Information(@"PDLList: " + pDPreview.PdListName);
+                                        pDPreview.GetPDListStatisticsAsync();
+                                    }
                                 }
+                            }
+                            catch (Exception passEx)
+                            {
+                                if (ALVORIA.CrmDataProvider.PerfectCoding.Debugger.DebuggingIsActive && debugger != null) debugger.Error(passEx);
                             }
                             if (ALVORIA.CrmDataProvider.PerfectCoding.Debugger.DebuggingIsActive && debugger != null) debugger.Information(@"From PDList Statistic");
                         }
@@ -348,6 +359,7 @@ namespace CTIWPFControls.ViewModel
             }
             finally
             {
+                if (ownsPolling) Interlocked.Exchange(ref pollingActive, 0);
                 if (ALVORIA.CrmDataProvider.PerfectCoding.Debugger.DebuggingIsActive && debugger != null) debugger.StopMemberDebugging();
             }
         }
@@ -533,6 +545,11 @@ namespace CTIWPFControls.ViewModel
         /// Shared by all instances because it is static; guards the statistics passes.
         /// </summary>
         private static object padlock = new object();
+
+        /// <summary>
+        /// 1 while a polling loop of this instance is running, otherwise 0.
+        /// </summary>
+        private int pollingActive;
 
         private ObservableCollection<PDPreviewItem> pDlListCollection = new ObservableCollection<PDPreviewItem>();
         public ObservableCollection<PDPreviewItem> PDlListCollection
