@@ -1460,6 +1460,13 @@ namespace CTIWPFControls.ViewModel
                                 
                                 timerAutocalling_ = (s, e) =>
                                 {
+                                    if (this.dialerState != DialerStateEnum.Autocalling)
+                                    {
+                                        timerAutocalling.Tick -= timerAutocalling_;
+                                        timerAutocalling.Stop();
+                                        return;
+                                    }
+
                                     this.TimeLeftToCall--;
 
                                     // At zero, an unpaused dialer moves on to Precalling. A paused
@@ -1759,19 +1766,19 @@ namespace CTIWPFControls.ViewModel
                         case DialerStateEnum.SkippingCall:
                             {
                                 var dispatcherTimerSkippedCall = new DispatcherTimer();
-                                // After 1.2 seconds the next call is fetched. It only fires if the
-                                // next-call command is not locked by NextCallCommandClicked.
+                                // After 1.2 seconds the next call is fetched, unless the dialer
+                                // has already left SkippingCall in the meantime.
                                 dispatcherTimerSkippedCall.Interval = TimeSpan.FromMilliseconds(1200);
                                 EventHandler dispatcherTimerSkippedCall_ = null;
                                 dispatcherTimerSkippedCall_ = (s, e) =>
                                 {
                                     dispatcherTimerSkippedCall.Tick -= dispatcherTimerSkippedCall_;
                                     dispatcherTimerSkippedCall.Stop();
-                                    // The command property builds a new instance, so CanExecute
-                                    // and Execute run on two different but equivalent commands.
-                                    if (this.nextCallCommand.CanExecute(null))
+                                    // The execution block is called directly, because the skip
+                                    // command locks the next-call command through its flag.
+                                    if (this.dialerState == DialerStateEnum.SkippingCall)
                                     {
-                                        this.nextCallCommand.Execute(null);
+                                        this.NextCallCommandExecutionBlock();
                                     }
                                 };
                                 dispatcherTimerSkippedCall.Tick += dispatcherTimerSkippedCall_;
@@ -3557,6 +3564,13 @@ namespace CTIWPFControls.ViewModel
 
             dispatcherTimerPostProcessing_ = (s, e) =>
             {
+                if (this.dialerState != DialerStateEnum.Postprocessing)
+                {
+                    dispatcherTimerPostProcessing.Tick -= dispatcherTimerPostProcessing_;
+                    dispatcherTimerPostProcessing.Stop();
+                    return;
+                }
+
                 this.TimeLeftToProcess--;
                 // The timer stops exactly at zero. Because TimeLeftToProcess can be set from
                 // elsewhere, a value already at or below zero would make it count on into negative
@@ -3586,12 +3600,20 @@ namespace CTIWPFControls.ViewModel
 
             dispatcherTimerPostProcessing_ = (s, e) =>
             {
+                if (this.dialerState != DialerStateEnum.Postprocessing)
+                {
+                    dispatcherTimerPostProcessing.Tick -= dispatcherTimerPostProcessing_;
+                    dispatcherTimerPostProcessing.Stop();
+                    return;
+                }
+
                 this.TimeAfterCall++;
 
-                // The timer is never stopped here. It keeps counting past the limit, but only the
-                // exact equality triggers SkippingCall, so this happens once.
+                // The timer stops at the limit, and the exact equality triggers SkippingCall once.
                 if (this.TimeAfterCall == this.PostProcessingTime)
                 {
+                    dispatcherTimerPostProcessing.Tick -= dispatcherTimerPostProcessing_;
+                    dispatcherTimerPostProcessing.Stop();
                     this.DialerState = DialerStateEnum.SkippingCall;
                 }
             };
@@ -4404,9 +4426,8 @@ namespace CTIWPFControls.ViewModel
                 PredictiveDialer.FreeClaimedCall(this.ClaimedPhoneCall.PhoneCallID);
             }
 
-            // SkippingCall waits 1.2 seconds and then runs the next-call command. That command is
-            // locked by the flag set above, so it only runs if something reset the flag in
-            // between.
+            // SkippingCall waits 1.2 seconds and then proceeds to the next call, even though the
+            // flag set above locks the next-call command.
             this.DialerState = DialerStateEnum.SkippingCall;
         }
 
@@ -4473,7 +4494,7 @@ namespace CTIWPFControls.ViewModel
 
             // Fresh phone fields are pulled from CRM and merged without duplicates. The view is
             // notified only after the merge.
-            if (this.ClaimedPhoneCall.CallingParty != null)
+            if (this.ClaimedPhoneCall != null && this.ClaimedPhoneCall.CallingParty != null)
             {
                 try
                 {
@@ -4569,8 +4590,9 @@ namespace CTIWPFControls.ViewModel
             });
 
             this.CheckDialingPossibility();
-            // The Dialing branch dials SelectedPhoneNumber. The clicked number is not assigned to
+            // The Dialing branch dials SelectedPhoneNumber, so the clicked number is assigned to
             // it here.
+            ClaimedPhoneCall.SelectedPhoneNumber = number;
             this.DialerState = DialerStateEnum.Dialing;
         }
 
