@@ -435,10 +435,9 @@ namespace CTIWPFControls.Views
                     a:not([allow]):not([id='hangupLinkEnd'])
               `
                     ));";
-                        // This assignment replaces the selector script above, so only the helper
-                        // definitions are sent. elementList is therefore defined only if an
-                        // earlier script set it.
-                        script = @"var l = elementList.length;
+                        // The helper definitions are appended to the selector script above, so
+                        // elementList is defined before they run.
+                        script += @"var l = elementList.length;
                     console.log('list length = ' + l);
 
                     function highlight(n){
