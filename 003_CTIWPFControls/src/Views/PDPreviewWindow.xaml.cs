@@ -23,8 +23,8 @@ namespace CTIWPFControls.Views
         {
             this.InitializeComponent();
 
-            // Every instance registers, and CreatePDWindowHandler unregisters on its first
-            // message, so this handler runs only once.
+            // Every instance registers, and the registration is removed when the window
+            // closes, so this handler runs for every message until then.
             Messenger.Default.Register<string>(this, Constants.SWITCH_TO_ADAPTIVE_CONTEXT, CreatePDWindowHandler);
             Messenger.Default.Unregister<PDPreviewItem>(this, "AttachPreviewDialerMsqC");
             Messenger.Default.Register<PDPreviewItem>(this, "AttachPreviewDialerMsqC", AttachPDListToWindowMessageHandler);
@@ -69,7 +69,7 @@ namespace CTIWPFControls.Views
                 var sel = sender as DataGridCell;
                 if (sel != null)
                 {
-                    string URLVal = sel.Tag.ToString();
+                    string URLVal = sel.Tag == null ? null : sel.Tag.ToString();
                     if (string.IsNullOrEmpty(URLVal) == false)
                     {
                         System.Diagnostics.Process.Start("iexplore.exe", URLVal);
@@ -82,7 +82,7 @@ namespace CTIWPFControls.Views
 
         /// <summary>
         /// A preview window with any list still attached is only minimised, because closing it
-        /// would orphan the dialer window. Otherwise it tears down all messaging and clears the
+        /// would orphan the dialer window. Otherwise it tears down this window's messaging and clears the
         /// client's attached flag.
         /// </summary>
         private void PD_Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -113,9 +113,9 @@ namespace CTIWPFControls.Views
                         try
                         {
                             Messenger.Default.Unregister<PDPreviewItem>(this, "AttachPreviewDialerMsqC");
-                            // Messenger.Reset replaces the default messenger, which drops every
-                            // registration in the application, not just this window's.
-                            Messenger.Reset();
+                            // Removes only this window's registrations, leaving those of the
+                            // rest of the application in place.
+                            Messenger.Default.Unregister(this);
                         }
                         catch { }
                         if (NorreVio.Controller.UIController.Instance.IsAttachedToPDL == true)
@@ -243,8 +243,6 @@ namespace CTIWPFControls.Views
         /// </summary>
         private void CreatePDWindowHandler(string propertyName)
         {
-            Messenger.Default.Unregister<string>(this, Constants.SWITCH_TO_ADAPTIVE_CONTEXT);
-
             if (string.IsNullOrEmpty(propertyName))
             {
                 return;
