@@ -140,6 +140,7 @@ namespace ALVORIA.InInWrapper
                 {
                     this.imageStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("INinWrapper.InInInterface.Resources.INinRecTrans.gif");
                 }
+                this.imageStream.Position = 0;
                 // The embedded image is scaled to 16x16 for each call. The caller owns the
                 // returned bitmap.
                 return new System.Drawing.Bitmap(System.Drawing.Image.FromStream(this.imageStream), new System.Drawing.Size(16, 16));
@@ -848,13 +849,10 @@ namespace ALVORIA.InInWrapper
                                                         // its earlier value.
                                                         if (this.AppNewCall != null)
                                                         {
-                                                            // On Alerting the handle is computed differently
-                                                            // from the Added and Changed paths: it is
-                                                            // MinimumCallHandleValue plus the raw id, with no
-                                                            // modulo. An id of 5 gives 1310725. The cast also
-                                                            // truncates large ids, so the result can fall
-                                                            // outside the valid handle range.
-                                                            this.IntCallHandle = this.MinimumCallHandleValue + (int)e.Interaction.InteractionId.Id;
+                                                            // On Alerting the handle is derived the same way
+                                                            // as on the Added and Changed paths, by modulo
+                                                            // over the configured handle range.
+                                                            this.IntCallHandle = this.MinimumCallHandleValue + Convert.ToInt32(e.Interaction.InteractionId.Id) % (this.MaximumCallHandleValue - this.MinimumCallHandleValue);
                                                             if (BrimeZa.Debugger.DebuggingIsActive && debugger != null) { debugger.Information("'if (e.Interaction.InteractionId == this.currentCall.Interaction.InteractionId)' - AppNewCall invoke - IntCallHandle '" + this.IntCallHandle + "'"); }
                                                             this.AppNewCall(this.IntCallHandle);
                                                         }
