@@ -291,13 +291,14 @@ namespace ALVORIA.InInWrapper.SetupControl.Controller
         /// <returns>string</returns>
         public string ReadRegistryKey(string keyName, string path)
         {
+            string val;
             try
             {
                 // Any exception from the current-user read, including one thrown by an OnError
                 // handler, falls through to the local-machine read. A current-user key that is
                 // missing does not throw: ReadRegistryKeyCU raises OnError and returns null, and
-                // that null is returned without trying local machine.
-                return ReadRegistryKeyCU(keyName, path);
+                // local machine is then tried.
+                val = ReadRegistryKeyCU(keyName, path);
             }
             catch
             {
@@ -305,6 +306,7 @@ namespace ALVORIA.InInWrapper.SetupControl.Controller
                 // A missing key still comes back as null after OnError is raised.
                 return ReadRegistryKeyLM(keyName, path);
             }
+            return val ?? ReadRegistryKeyLM(keyName, path);
         }
 
         /// <summary>
