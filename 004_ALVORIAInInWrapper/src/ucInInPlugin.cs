@@ -170,8 +170,6 @@ namespace ALVORIA.InInWrapper.SetupControl
                 _StationTypeComboBox.Items.Add(station);
             }
 
-            _StationTypeComboBox_EnableControls();
-
             _SingleSignOn_CheckBox.Checked = RegistryController.Instance.IntegratedSecurity;
             _UserTextBox.Text = RegistryController.Instance.UserName;
             _PasswordTextBox.Text = RegistryController.Instance.Password;
@@ -179,6 +177,9 @@ namespace ALVORIA.InInWrapper.SetupControl
             _StationTextBox.Text = RegistryController.Instance.StationName;
             _NumberTextBox.Text = RegistryController.Instance.Number;
             _CICServerTextBox.Text = RegistryController.Instance.Server;
+
+            _StationTypeComboBox_EnableControls();
+            _IsDirty = false;
 
             // set text changed events to force dirty flag
             _UserTextBox.TextChanged -= _UserTextBox_TextChanged;
@@ -385,6 +386,7 @@ namespace ALVORIA.InInWrapper.SetupControl
         /// <param name="e"></param>
         private void _SingleSignOn_CheckBox_CheckedChanged(object sender, System.EventArgs e)
         {
+            _IsDirty = true;
             _SingleSignOn_CheckBox_CheckChanged();
         }
 

@@ -49,6 +49,14 @@ namespace NorreVio.Tests.Plugins
                 Assert.True(page.Changed);
                 page.Save();
             }
+            // unchecking single sign-on alone is a change to save
+            page = first.GetConfigControl();
+            using (LinePluginSetup.Show((Control)page))
+            {
+                Assert.False(page.Changed);
+                LinePluginSetup.Find<CheckBox>((Control)page, "_SingleSignOn_CheckBox").Checked = false;
+                Assert.True(page.Changed);
+            }
 
             // next start: the plug-in logs on and watches the user's queue
             ILinePlugin plugin = LinePluginSetup.Register(value, new TestTeleHandler());
