@@ -156,7 +156,7 @@ namespace ALVORIA.DorroNoWrapper.Controls
                         this.lbl_button.Visible = false;
                         this.panel3.Width = 26;
                         this.panel2.Width = 26;
-                        this.ddl_Dial.Visible = true;
+                        this.ddl_Dial.Visible = AvailablePlugins.Count > 1;
 
                         // The drop-down is only worth showing when there is more than one plugin.
                         // With one or none the control stays a single 26-pixel icon.
