@@ -466,6 +466,7 @@ namespace ALVORIA.DorroNoWrapper
                     icon = Assembly.GetExecutingAssembly().GetManifestResourceStream("DorroNoWrapper.Images.avayaIP.png");
                 // The resource stream is opened once and reused. Every call returns a new 16x16
                 // bitmap that the caller owns.
+                icon.Position = 0;
                 return new Bitmap(Image.FromStream(icon), new Size(16, 16));
             }
         }
@@ -652,8 +653,7 @@ namespace ALVORIA.DorroNoWrapper
                     }
                     #endregion
 
-                    // A phone created on this path uses monitor privilege and reactivates the last
-                    // line index, unlike the constructor, which uses control privilege.
+                    // A phone created on this path reactivates the last line index.
                     if (kdPhone == null)
                     {
                         if (Debugger.DebuggingIsActive && sym != null) sym.Information("Init kd phone");
@@ -662,7 +662,7 @@ namespace ALVORIA.DorroNoWrapper
                         kdPhone.LicenseName = "LICENSE_NAME_PLACEHOLDER";
                         kdPhone.LicenseKey = "LICENSE_KEY_PLACEHOLDER";
                         kdPhone.AutoDisconnect = false;
-                        kdPhone.LinePrivilege = TxLinePrivilege.LP_MONITOR;
+                        kdPhone.LinePrivilege = TxLinePrivilege.LP_CONTROL_ALLOW;
                         kdPhone.MediaMode = 0;
 
                         bool has = ActivateLine(activeLine);
@@ -1671,7 +1671,7 @@ namespace ALVORIA.DorroNoWrapper
                         {
                             // An offering parallel call moves from OtherCalls into waitingCalls,
                             // and a new-call notification is raised under its negated handle.
-                            if (msgID == (int)TxCallState.CS_OFFERING && !waitingCalls.ContainsKey(handle) && waitingState.OtherCalls.ContainsKey(handle))
+                            if (msgID == (int)TxCallState.CS_OFFERING && !waitingCalls.ContainsKey(handle) && waitingState != null && waitingState.OtherCalls.ContainsKey(handle))
                             {
                                 waitingCalls.Add(handle, waitingState.OtherCalls[handle]);
                                 waitingState.OtherCalls.Remove(handle);
@@ -2417,6 +2417,9 @@ namespace ALVORIA.DorroNoWrapper
                                 waitingState = null;
                                 ActiveCallHandle = 0;
                                 initialCalledData_ = string.Empty;
+                                initialCallData_ = string.Empty;
+                                acxconnectedCalledID_ = string.Empty;
+                                ActiveCallId = string.Empty;
                                 return;
                             }
                         case TxCallState.CS_DIALTONE:
