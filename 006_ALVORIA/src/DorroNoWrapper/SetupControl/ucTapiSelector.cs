@@ -80,9 +80,8 @@ namespace ALVORIA.DorroNoWrapper.SetupControl
             // gets a list with all available lines
             Log("Get list of lines");
 
-            // GetLines returns at its first await, so DisplaySettings below may run before the
-            // list is filled and then find no item to select; m_refreshList selects the registered
-            // line itself once loading ends.
+            // GetLines fills the list on this thread before DisplaySettings below selects the
+            // stored line in it.
             GetLines();
 
             // display already selected line and params
@@ -110,13 +109,13 @@ namespace ALVORIA.DorroNoWrapper.SetupControl
         // gets a list of all available lines
         private async void GetLines()
         {
-            // The list is filled on a thread pool task, not the UI thread, and any exception from
-            // m_refreshList comes back through the await in this async void method.
+            // The list is filled by a task run synchronously on the UI thread, and any exception
+            // from m_refreshList comes back through the await in this async void method.
             Task task = new Task(delegate
             {
                 m_refreshList();
             });
-            task.Start();
+            task.RunSynchronously();
             await task;
         }
 
@@ -272,7 +271,7 @@ namespace ALVORIA.DorroNoWrapper.SetupControl
 
             for (int index = 0; index < this.lvwRadioLine.Items.Count; index++)
             {
-                if (this.lvwRadioLine.Items[index].Text.IndexOf(name) == 0)
+                if (this.lvwRadioLine.Items[index].Text == name)
                 {
                     this.lvwRadioLine.Items[index].Selected = true;
                 }
@@ -365,8 +364,9 @@ namespace ALVORIA.DorroNoWrapper.SetupControl
         // Tests the chosen line and reactivates it when the workstation wakes up
         private void BtnTestLine_Click(object sender, System.EventArgs e)
         {
-            // Each click adds another PowerModeChanged subscription, and none is ever removed, so
-            // later wake-ups reactivate the line once per click.
+            // Any earlier PowerModeChanged subscription is removed first, so later wake-ups
+            // reactivate the line once; the subscription is released on dispose.
+            Microsoft.Win32.SystemEvents.PowerModeChanged -= new Microsoft.Win32.PowerModeChangedEventHandler(this.PowerModeChanged);
             Microsoft.Win32.SystemEvents.PowerModeChanged += new Microsoft.Win32.PowerModeChangedEventHandler(this.PowerModeChanged);
             ActivateChosenLine(true);
         }
@@ -520,6 +520,10 @@ namespace ALVORIA.DorroNoWrapper.SetupControl
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                Microsoft.Win32.SystemEvents.PowerModeChanged -= new Microsoft.Win32.PowerModeChangedEventHandler(this.PowerModeChanged);
+            }
             if (disposing && (this.components != null))
             {
                 this.components.Dispose();
