@@ -172,8 +172,9 @@ namespace ALVORIA.SimulationWrapper.Controls
 					{
 						LoadedSequence.Save( theFile );
 					}
-					catch ( Exception )
+					catch ( Exception ex )
 					{
+						MessageBox.Show( this, ex.Message, "Save failed", MessageBoxButtons.OK, MessageBoxIcon.Error );
 					}
 				}
 			}
