@@ -87,7 +87,7 @@ namespace ALVORIA.SimulationWrapper
 			{
 				// Each entry starts at "DEBUG:". Its fields are separated by '|', with the
 				// timestamp in field 0 and the message in field 3.
-				string[ ] tmpSplit = ( string[ ] )( File.OpenText( inLogFile ).ReadToEnd( ).Split( new String[ ] { "DEBUG:" }, StringSplitOptions.RemoveEmptyEntries ) );
+				string[ ] tmpSplit = ( string[ ] )( File.ReadAllText( inLogFile ).Split( new String[ ] { "DEBUG:" }, StringSplitOptions.RemoveEmptyEntries ) );
 				if ( tmpSplit != null )
 				{
 					DateTime? prevDate = null;
