@@ -114,7 +114,11 @@ namespace ALVORIA.DorroNoWrapper2.Controls
                 Image tImg = null;
                 // Only the width is checked. A 16-wide image of any height is used as is, and
                 // anything else is scaled to 16x16 for the icon slot.
-                if (this._DefaultPlugin.LyncImage.Width != 16 )
+                if (this._DefaultPlugin == null)
+                {
+                    tImg = null;
+                }
+                else if (this._DefaultPlugin.LyncImage.Width != 16 )
                 {
                     tImg = this._DefaultPlugin.LyncImage.GetThumbnailImage(16, 16, new System.Drawing.Image.GetThumbnailImageAbort(DummyThumbnailCallback), IntPtr.Zero);
                 }
