@@ -911,19 +911,37 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl.Controller
             free
         }
 
+        private static readonly System.Threading.Mutex exchangeMutex =
+            new System.Threading.Mutex(false, "ALVORIA.DorroNoWrapper.exchgnStatus");
+
         internal bool TryLockExchange()
         {
             // Any state other than "locked" counts as free, including a missing value or a missing
-            // key that reads as null. The read and the write are separate calls.
-            if (ReadRegistryKey(RegistryValueName.exchgnStatus.ToString(), const_tapiRegKey) !=
-                LockState.locked.ToString())
+            // key that reads as null. The read and the write are separate calls, done while holding
+            // a named mutex shared by all threads and processes.
+            try
             {
-                WriteCurrentUserValueAt(RegistryValueName.exchgnStatus.ToString(), LockState.locked.ToString(), const_tapiRegKey);
-                return true;
+                exchangeMutex.WaitOne();
             }
-            else
+            catch (System.Threading.AbandonedMutexException)
             {
-                return false;
+            }
+            try
+            {
+                if (ReadRegistryKey(RegistryValueName.exchgnStatus.ToString(), const_tapiRegKey) !=
+                    LockState.locked.ToString())
+                {
+                    WriteCurrentUserValueAt(RegistryValueName.exchgnStatus.ToString(), LockState.locked.ToString(), const_tapiRegKey);
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            finally
+            {
+                exchangeMutex.ReleaseMutex();
             }
         }
 
