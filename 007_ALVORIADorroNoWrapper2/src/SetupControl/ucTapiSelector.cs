@@ -161,19 +161,21 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl
         }
         
         /// <summary>
-        /// Matches by prefix: a stored name of "Line" selects "Line 1" as well as "Line". Null or
-        /// empty input leaves the current selection untouched.
+        /// Matches by prefix and selects the first match only, so a stored "Line 1" listed before
+        /// "Line 10" selects "Line 1". Null or empty input leaves the current selection untouched.
         /// </summary>
         private void SelectFromString(string inSelectedLineName)
         {
             if (string.IsNullOrEmpty(inSelectedLineName))
                 return;
+            bool found = false;
             for (int i = 0; i < lv_Lines.Items.Count; i++)
             {
                 // IndexOf without a comparison argument is culture-sensitive and case-sensitive.
-                if (lv_Lines.Items[i].Text.IndexOf(inSelectedLineName) == 0)
+                if (!found && lv_Lines.Items[i].Text.IndexOf(inSelectedLineName) == 0)
                 {
                     lv_Lines.Items[i].Selected = true;
+                    found = true;
                 }
                 else
                 {
