@@ -499,7 +499,7 @@ namespace ALVORIA.LyncWrapper2013
                                 // Only the part before the first semicolon is kept, so
                                 // "+15551234;ext=9" is reported as "+15551234". A null id skips
                                 // both checks and is passed on as null.
-                                remoteId = "104";
+                                remoteId = string.Join(",", remoteId.Split(new char[] {','}).Select(p => p.Split(new char[] {';'})[0]));
                             }
                             if(remoteId.Contains(";") == true)
                             {
@@ -518,11 +518,10 @@ namespace ALVORIA.LyncWrapper2013
                     break;
                 case ModalityState.Disconnected:
                     {
-                        // Only a drop straight from Connecting, such as an unanswered or rejected
-                        // call, is reported here as Deallocated. A call that had connected is
-                        // reported through the conversation's Terminated state instead, so it is
-                        // not reported twice.
-                        if (actionArgs.OldState == ModalityState.Connecting)
+                        // A drop straight from Connecting, such as an unanswered or rejected
+                        // call, and the end of a call that had connected are reported here as
+                        // Deallocated.
+                        if (actionArgs.OldState == ModalityState.Connecting || this.IsActiveConversation == true)
                         {
                             if (this.callStateEventHandler != null)
                                 this.callStateEventHandler(CallID, LineCallState.Deallocated);
