@@ -327,7 +327,11 @@ namespace ALVORIA.LyncWrapper2013
                 {
                     ico = Assembly.GetExecutingAssembly().GetManifestResourceStream("ALVORIA.LyncWrapper2013.Resources.2013lync.png");
                 }
-                return new Bitmap(Image.FromStream(ico), new Size(16, 16)); // projct size is resized to fit also from latest image 
+                ico.Position = 0;
+                using (Image sourceImage = Image.FromStream(ico))
+                {
+                    return new Bitmap(sourceImage, new Size(16, 16)); // projct size is resized to fit also from latest image 
+                }
             }
         }
 
@@ -1769,6 +1773,8 @@ namespace ALVORIA.LyncWrapper2013
                                     }
                                     activeLyncConversation.IsActiveConversation = false;
                                     activeLyncConversation.UnregisterConversationEvents(activeLyncConversation.MyConversation);
+                                    activeLyncConversationUnRegister(activeLyncConversation);
+                                    activeLyncConversation = null;
                                     return false;
                                 }
 
@@ -1811,6 +1817,8 @@ namespace ALVORIA.LyncWrapper2013
                                             }
                                             activeLyncConversation.IsActiveConversation = false;
                                             activeLyncConversation.UnregisterConversationEvents(activeLyncConversation.MyConversation);
+                                            activeLyncConversationUnRegister(activeLyncConversation);
+                                            activeLyncConversation = null;
                                             return false;
                                         }
                                         if (targetIdentifier.Contains("tel:") == false & effectiveAudioState)
@@ -1833,6 +1841,8 @@ namespace ALVORIA.LyncWrapper2013
                                             }
                                             activeLyncConversation.IsActiveConversation = false;
                                             activeLyncConversation.UnregisterConversationEvents(activeLyncConversation.MyConversation);
+                                            activeLyncConversationUnRegister(activeLyncConversation);
+                                            activeLyncConversation = null;
                                             return false;
                                         }
                                     }
@@ -1942,6 +1952,7 @@ namespace ALVORIA.LyncWrapper2013
             {
                 targetIdentifier = BeforeDial(this, targetIdentifier);
             }
+            bool retXferCall = false;
             Contact contact = null;
             try
             {
@@ -1970,7 +1981,6 @@ namespace ALVORIA.LyncWrapper2013
                 Conversation conv = null;
                 try
                 {
-                    activeLyncConversation = new LyncConversation();
                     conv = LyncClient.ConversationManager.AddConversation();
                 }
                 catch (LyncClientException)
@@ -2019,6 +2029,7 @@ namespace ALVORIA.LyncWrapper2013
                             return false;
                         }
                         activeLyncConversation.avModality.BeginConnect(callback, null);
+                        retXferCall = true;
                         if (activeLyncConversation.avModality != null && activeLyncConversation.avModality.AudioChannel != null && activeLyncConversation.avModality.AudioChannel.Modality != null)
                         {
                             object ObjectState = null;
@@ -2091,7 +2102,7 @@ namespace ALVORIA.LyncWrapper2013
                     }
                 }
             }
-            return false;
+            return retXferCall;
         }
 
         public IPluginConfiguration GetConfigControl()
@@ -2459,9 +2470,10 @@ namespace ALVORIA.LyncWrapper2013
                 
                 if (activeLyncConversation != null)
                 {
-                    // relatedLMyLyncConv is set from the chat record. The checks below assume it
-                    // is not null.
-                    if(activeLyncConversation.relatedLMyLyncConv.AvailableModalityActions.Contains(ModalityAction.Reject))
+                    // relatedLMyLyncConv is set from the chat record. When it is missing, the
+                    // actions are read from the audio/video modality instead.
+                    MyLyncConv relatedConv = activeLyncConversation.relatedLMyLyncConv;
+                    if(relatedConv != null ? relatedConv.AvailableModalityActions.Contains(ModalityAction.Reject) : activeLyncConversation.avModality.CanInvoke(ModalityAction.Reject))
                     {
                         
                         new AsyncCallbackInvoker(this.activeLyncConversation.avModality.EndDisconnect);
@@ -2479,7 +2491,7 @@ namespace ALVORIA.LyncWrapper2013
                         activeLyncConversation = null;
                         return true;
                     }
-                    else if (activeLyncConversation.relatedLMyLyncConv.AvailableModalityActions.Contains(ModalityAction.Disconnect))
+                    else if (relatedConv != null ? relatedConv.AvailableModalityActions.Contains(ModalityAction.Disconnect) : activeLyncConversation.avModality.CanInvoke(ModalityAction.Disconnect))
                     {
                         AsyncCallback callbackToEndCall = new AsyncCallback(new AsyncCallbackInvoker(this.activeLyncConversation.avModality.EndDisconnect).InvokeCallback);
                         try
@@ -2503,7 +2515,7 @@ namespace ALVORIA.LyncWrapper2013
                         activeLyncConversation = null;
                         return true;
                     }
-                    else if(activeLyncConversation.relatedLMyLyncConv.BoundConversation.Modalities[ModalityTypes.AudioVideo].State == ModalityState.Notified)
+                    else if(activeLyncConversation.MyConversation.Modalities[ModalityTypes.AudioVideo].State == ModalityState.Notified)
                     {
                         try
                         {

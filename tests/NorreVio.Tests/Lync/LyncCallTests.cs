@@ -96,5 +96,19 @@ namespace NorreVio.Tests.Lync
             Assert.Equal(ModalityState.Connecting, LyncTestHost.Audio(consultation).State);
             Assert.Contains(t.Events, e => e.StartsWith("new "));
         }
+
+        [Fact]
+        public void DropCallEndsTheConsultationCall()
+        {
+            var t = new LyncTestHost(LyncTestHost.Lync2013);
+            t.AnsweredCall();
+            t.Plugin.RequestTransferCallConsultative("tel:+4930999");
+            t.Client.WaitForEvents();
+
+            Assert.True(t.Plugin.DropCall());
+            t.Client.WaitForEvents();
+
+            Assert.Equal(ModalityState.Disconnected, LyncTestHost.Audio(t.LastConversation).State);
+        }
     }
 }
