@@ -25,10 +25,10 @@ namespace NorreVio.Tests.Lync
             Assert.Equal(new List<LineCallState> { LineCallState.Offering }, t.States);
         }
 
-        [Fact]
-        public void CallMadeWhileSigningInIsPlacedOnceSignedIn()
+        [Theory, InlineData(LyncTestHost.Lync), InlineData(LyncTestHost.Lync2013)]
+        public void CallMadeWhileSigningInIsPlacedOnceSignedIn(string plugin)
         {
-            var t = new LyncTestHost(LyncTestHost.Lync2013, ClientState.SignedOut);
+            var t = new LyncTestHost(plugin, ClientState.SignedOut);
             Assert.False(t.Plugin.MakeCall("0301234"));
             Assert.Empty(t.Client.ConversationManager.Conversations);
 

@@ -328,6 +328,7 @@ namespace ALVORIA.LyncWrapper
                eLyncImageStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("ALVORIA.LyncWrapper.Images.lync2013_32.ico");
             }
             // The icon is scaled to 16x16 on every read.
+            eLyncImageStream.Position = 0;
             return new Bitmap(Image.FromStream(eLyncImageStream), new Size(16, 16));
          }
       }
@@ -508,7 +509,7 @@ namespace ALVORIA.LyncWrapper
       /// This function initializes the plugin on the client side.
       /// </summary>
       /// <param name="param">Any parameters that need to be sent to the plugin for initialization.</param>
-      /// <returns>This function returns <c>false</c>.</returns>
+      /// <returns><c>true</c> when the client is signed in and linked, otherwise <c>false</c>.</returns>
       /// <exception cref="System.Exception">When an exception occurs, this function sends an exception to the caller.</exception>
       /// <remarks>
       /// This function manages the initialization of the Lync client.  LyncClient is a singleton, so this function only initializes
@@ -638,8 +639,9 @@ namespace ALVORIA.LyncWrapper
 
                         // Stop the timer and fire off the new event handlers.
                         initTimer.Enabled = false;
-                        // StateChanged is added each time this branch runs and is never removed.
+                        // StateChanged is removed before being added, so it stays attached only once.
                         // This branch runs only while no client is cached.
+                        LyncClient.StateChanged -= lyncClient_StateChanged;
                         LyncClient.StateChanged += lyncClient_StateChanged;
                      }
                      else
@@ -719,6 +721,7 @@ namespace ALVORIA.LyncWrapper
 
                      LyncClient.ConversationManager.ConversationAdded += ConversationManager_ConversationAdded;
                      LyncClient.ConversationManager.ConversationRemoved += ConversationManager_ConversationRemoved;
+                     retVal = true;
                   }
                }
                catch (Exception ex)
@@ -740,8 +743,7 @@ namespace ALVORIA.LyncWrapper
                }
             }
 
-            // The return value is set to false here for every path that reaches this point.
-            retVal = false;
+            // The return value is true only when the client is signed in and linked.
             if (Debugger.DebuggingIsActive && debug != null)
             {
                end = "Return Value:" + retVal;
@@ -2651,9 +2653,8 @@ namespace ALVORIA.LyncWrapper
                         }
 
                         AsyncCallback connectCallback = new AsyncCallbackInvoker(new Action<IAsyncResult>(ActiveConversation.avModality.EndConnect)).InvokeCallback;
-                        // If the audio modality cannot connect, the call is abandoned.
-                        // ActiveConversation still points at the unregistered wrapper when this
-                        // returns.
+                        // If the audio modality cannot connect, the call is abandoned and the
+                        // active conversation is cleared before this returns.
                         if (!ActiveConversation.avModality.CanInvoke(ModalityAction.Connect))
                         {
                            if (Debugger.DebuggingIsActive && debug != null)
@@ -2664,6 +2665,7 @@ namespace ALVORIA.LyncWrapper
                            OnUserNotify(this, ResourceTextLookup.LookupText(-444484260), true);
                            ActiveConversation.IsActiveConversation = false;
                            ActiveConversation.UnregisterConversationEvents(ActiveConversation.MyConversation);
+                           ActiveConversation = null;
                            return false;
                         }
 
@@ -2715,6 +2717,7 @@ namespace ALVORIA.LyncWrapper
                                  OnUserNotify(this, ResourceTextLookup.LookupText(-444484400), true);
                                  ActiveConversation.IsActiveConversation = false;
                                  ActiveConversation.UnregisterConversationEvents(ActiveConversation.MyConversation);
+                                 ActiveConversation = null;
                                  return false;
                               }
 
@@ -2732,6 +2735,7 @@ namespace ALVORIA.LyncWrapper
                                  OnUserNotify(this, ResourceTextLookup.LookupText(-444484367), true);
                                  ActiveConversation.IsActiveConversation = false;
                                  ActiveConversation.UnregisterConversationEvents(ActiveConversation.MyConversation);
+                                 ActiveConversation = null;
                                  return false;
                               }
                            }
@@ -3036,6 +3040,7 @@ namespace ALVORIA.LyncWrapper
                      // Initialize the request to create a new Lync conversation.  The call state isn't started during
                      // this process.
                      ActiveConversation.avModality.BeginConnect(connectCallback, null);
+                     success = true;
 
                      if (Debugger.DebuggingIsActive && debug != null)
                      {
@@ -3145,9 +3150,7 @@ namespace ALVORIA.LyncWrapper
                }
             }
 
-            // The result is reset to false on every normal exit, so
-            // RequestTransferCallConsultative sees false here.
-            success = false;
+            // RequestTransferCallConsultative uses this result to mark the transfer in progress.
             if (Debugger.DebuggingIsActive && debug != null)
             {
                end = "Return Value:" + success;
