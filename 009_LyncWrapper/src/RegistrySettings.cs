@@ -137,6 +137,10 @@ internal sealed class RegistrySettings
 			bool isVisible = default(bool);
 			bool.TryParse(text2, out isVisible);
 			SetIsVisible(isVisible);
+			string text3 = registryKey.GetValue(ResourceTextLookup.LookupText(-444486687), ResourceTextLookup.LookupText(-444486897)).ToString();
+			bool startWithWindows = default(bool);
+			bool.TryParse(text3, out startWithWindows);
+			_StartWithWindows = startWithWindows;
 		}
 		catch
 		{
