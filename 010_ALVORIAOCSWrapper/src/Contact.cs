@@ -158,12 +158,15 @@ namespace ALVORIA.OCSWrapper
         {
             try
             {
-                // This is a case-insensitive match under the current culture. Only state-category
-                // changes update the cached values, even though contact-card contexts are also
-                // subscribed above.
+                // This is a case-insensitive match under the current culture. State-category and
+                // contact-card changes update the cached values.
                 if (StringComparer.Create(System.Globalization.CultureInfo.CurrentCulture, true).Compare(c.CategoryContext.Name, Utilities.StateCategoryName) == 0)
                 {
                     updateContactProperties(c);
+                }
+                else if (StringComparer.Create(System.Globalization.CultureInfo.CurrentCulture, true).Compare(c.CategoryContext.Name, Utilities.ContactCardCategoryName) == 0)
+                {
+                    updateContactCardProperties(c);
                 }
             }
             catch (System.Runtime.InteropServices.COMException e)
@@ -224,7 +227,7 @@ namespace ALVORIA.OCSWrapper
                         // the case of the URL.
                         if (phone.Url.ToLower().Contains(Utilities.exquiPhoneURLBase))
                         {
-                            _phoneList.Add(Utilities.exquiPhoneURLKey, phone.Url);
+                            _phoneList[Utilities.exquiPhoneURLKey] = phone.Url;
                         }
                     }
                     _Phones = sb.ToString();
