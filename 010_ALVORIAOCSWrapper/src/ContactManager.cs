@@ -107,6 +107,7 @@ namespace ALVORIA.OCSWrapper
                 if (eventInfo.IsComplete)
                 {
                     this._platform = null;
+                    this._platformInitialized = false;
                 }
             }
             catch (COMException ex)
@@ -568,8 +569,8 @@ namespace ALVORIA.OCSWrapper
                     int hr;
                     Utilities.Advise<_IUccPlatformEvents>(this._platform, this, out hr);
 
-                    // Initialize runs once per ContactManager, but a new platform object is
-                    // created on every sign-in.
+                    // Initialize runs once per platform; the flag is cleared when the platform
+                    // completes its shutdown.
                     if (!this._platformInitialized)
                     {
                         this._platform.Initialize("ALVORIA_UCMA", null);
