@@ -689,8 +689,8 @@ internal sealed class OcsManager : _IUccPlatformEvents, _IUccSessionManagerEvent
                             // If Initialize throws, platformInitialized stays false. An exception
                             // whose message contains the compared text is logged and processing
                             // continues. Any other exception returns from the method early,
-                            // leaving the platform field assigned and skipping the tracing and
-                            // media-device setup.
+                            // clearing the platform field so the next GetPlatform call retries,
+                            // and skipping the tracing and media-device setup.
                             this.platform.Initialize(StringLookup.bu(544023397), this.GetContext());
                             this.platformInitialized = true;
                         }
@@ -704,6 +704,7 @@ internal sealed class OcsManager : _IUccPlatformEvents, _IUccSessionManagerEvent
                                 {
                                     debugger.Error(StringLookup.bu(544023303), exception);
                                 }
+                                this.platform = null;
                                 return;
                             }
                             if (Debugger.DebuggingIsActive && debugger != null)
@@ -2249,10 +2250,9 @@ internal sealed class OcsManager : _IUccPlatformEvents, _IUccSessionManagerEvent
                         {
                             debugger.Information(StringLookup.bu(544030201) + this.callCounter);
                         }
-                        // A new id is taken only when the current counter value is not already a
-                        // key. With the counter usually pointing at an existing call, this path
-                        // depends on how the map is maintained elsewhere.
-                        if (!this.GetCallSessions().ContainsKey(this.callCounter))
+                        // A new id is taken only when the next counter value is not already a
+                        // key. Because the counter only grows, the next value is normally free.
+                        if (!this.GetCallSessions().ContainsKey(this.callCounter + 1))
                         {
                             if (Debugger.DebuggingIsActive && debugger != null)
                             {

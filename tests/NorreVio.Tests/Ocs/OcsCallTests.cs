@@ -34,6 +34,16 @@ namespace NorreVio.Tests.Ocs
         }
 
         [Fact]
+        public void IncomingSessionDuringAPlacedCallIsOffered()
+        {
+            CallConnected(SignIn(), "+4930777");
+
+            Assert.True(UccServer.RaiseIncomingSession("alice", "sip:+4930555@example.org"));
+
+            Assert.Equal(LineCallState.Offering, States.Last());
+        }
+
+        [Fact]
         public void FarEndHangingUpDisconnectsTheCall()
         {
             ILinePlugin plugin = CallConnected(SignIn(), "+4930777");
