@@ -28,6 +28,7 @@ namespace ALVORIA.OCSWrapper
             }
 
             IUccSession TempRestartUCCSession = null;
+            bool RestartStarted = false;
 
             DateTime StartTime = DateTime.Now;
             TimeSpan TotalWaitTime;
@@ -50,6 +51,7 @@ namespace ALVORIA.OCSWrapper
                 // Every path out of the restart must bring this back down by one. Otherwise every
                 // later call is rejected as "already in process".
                 reconnectAttempts++;
+                RestartStarted = true;
 
                 if (DisableOnFailure == false)
                 {
@@ -88,7 +90,7 @@ namespace ALVORIA.OCSWrapper
                         // below.
                         if (ShouldInform == false)
                         {
-                            notifyHandler(this, "I have been unable to terminate an existing connection with your Skype client. If this continues to happen, please logout of skype and login again.", false);
+                            RaiseNotify("I have been unable to terminate an existing connection with your Skype client. If this continues to happen, please logout of skype and login again.", false);
                         }
 
                         if ((Debugger.DebuggingIsActive) && (ALVORIADebugger != null))
@@ -128,7 +130,7 @@ namespace ALVORIA.OCSWrapper
                         if (Initialize(null) == true)
                         {
                             if (ShouldInform == false)
-                                notifyHandler(this, "The Sykpe Client Connection for the Synchronisation Plugin has been restarted successfully.", false);
+                                RaiseNotify("The Sykpe Client Connection for the Synchronisation Plugin has been restarted successfully.", false);
                             if ((Debugger.DebuggingIsActive) && (ALVORIADebugger != null))
                                 ALVORIADebugger.Information("Skype Restart: Platform Restart successful.");
                             reconnectAttempts--;
@@ -138,7 +140,7 @@ namespace ALVORIA.OCSWrapper
                             // This is the failure branch, even though the text reports success.
                             // The true flag passes a different ShouldInform value to the handler
                             // than the success branch does.
-                            notifyHandler(this, "The Sykpe Client Connection for the PerfectContact Synchronisation Plugin restarted successfully.", true);
+                            RaiseNotify("The Sykpe Client Connection for the PerfectContact Synchronisation Plugin restarted successfully.", true);
                             if ((Debugger.DebuggingIsActive) && (ALVORIADebugger != null))
                                 ALVORIADebugger.Information("Skype Restart: Platform Restart failed.");
 
@@ -208,6 +210,11 @@ namespace ALVORIA.OCSWrapper
             }
             catch (Exception Err)
             {
+                if (RestartStarted && reconnectAttempts > 0)
+                {
+                    reconnectAttempts--;
+                }
+
                 if ((Debugger.DebuggingIsActive) && (ALVORIADebugger != null))
                 {
                     ALVORIADebugger.Error(Err);
@@ -450,9 +457,30 @@ namespace ALVORIA.OCSWrapper
         public Icon Icon
         {
             // GetHicon creates an unmanaged icon handle, and Icon.FromHandle does not take
-            // ownership of it. Each read allocates a new handle and a new Bitmap.
-            get { return System.Drawing.Icon.FromHandle(new Bitmap(LyncImage).GetHicon()); }
+            // ownership of it. The handle is copied into an owned icon and then destroyed.
+            get
+            {
+                using (Image SourceImage = LyncImage)
+                using (Bitmap IconBitmap = new Bitmap(SourceImage))
+                {
+                    IntPtr IconHandle = IconBitmap.GetHicon();
+                    try
+                    {
+                        using (System.Drawing.Icon TempIcon = System.Drawing.Icon.FromHandle(IconHandle))
+                        {
+                            return (System.Drawing.Icon)TempIcon.Clone();
+                        }
+                    }
+                    finally
+                    {
+                        DestroyLyncIconHandle(IconHandle);
+                    }
+                }
+            }
         }
+
+        [DllImport("user32.dll", EntryPoint = "DestroyIcon")]
+        private static extern bool DestroyLyncIconHandle(IntPtr hIcon);
 
         public Image LyncImage
         {
@@ -465,7 +493,11 @@ namespace ALVORIA.OCSWrapper
                     lyncImageStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("ALVORIA.OCSWrapper.Skype.ico");
                 }
 
-                return new Bitmap(Image.FromStream(lyncImageStream),new Size(16,16));
+                lyncImageStream.Position = 0;
+                using (Image SourceImage = Image.FromStream(lyncImageStream))
+                {
+                    return new Bitmap(SourceImage, new Size(16, 16));
+                }
             }
         }
 
