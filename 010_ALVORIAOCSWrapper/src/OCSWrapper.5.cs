@@ -310,7 +310,7 @@ namespace ALVORIA.OCSWrapper
             bool localDropAll()
             {
                 int CallCount = default(int);
-                bool Flag = default(bool);
+                bool Flag = true;
                 try
                 {
                     if (Debugger.DebuggingIsActive && debugger != null)
@@ -345,8 +345,8 @@ namespace ALVORIA.OCSWrapper
                             {
                                 if (Debugger.DebuggingIsActive && debugger != null)
                                     debugger.Error("Error Dropping calls:" + ex.Message, ex);
-                                // Flag starts false and is never set true, so this method returns
-                                // false on every path.
+                                // Flag starts true, and a round that throws makes this method
+                                // return false.
                                 Flag = false;
                             }
                         }
