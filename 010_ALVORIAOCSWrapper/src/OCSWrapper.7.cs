@@ -739,7 +739,7 @@ namespace ALVORIA.OCSWrapper
 							#region remove protocol
 
 							var regex = new
-								Regex("/[^0-9&+]/g",
+								Regex("[^0-9&+]",
 								RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
 							targetIdentifier = regex.Replace(targetIdentifier, String.Empty);
