@@ -1036,7 +1036,7 @@ namespace ALVORIA.OCSWrapper
 					{
 						debugger.Information("Removing outbound call " + this.callId.ToString());
 					}
-					if (null != this.manager.GetCallSessions() && this.manager.GetCallSessions().ContainsKey(this.CallId()))
+					if (null != this.manager.GetCallSessions() && !this.manager.GetCallSessions().ContainsKey(this.CallId()))
 					{
 						if (Debugger.DebuggingIsActive && debugger != null)
 						{
