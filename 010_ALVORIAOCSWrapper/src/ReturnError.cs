@@ -347,17 +347,15 @@ namespace ALVORIA.OCSWrapper
                 // The search starts at last + 1. This skips the separator just consumed, and it
                 // also skips index 0, so a separator at the very first character is never found as
                 // a split point.
-                curr = stringToParse.IndexOf(StringLookup.bu(544026435), last + 1);
+                curr = stringToParse.IndexOf(StringLookup.bu(544026435), System.Math.Min(last + 1, stringToParse.Length));
                 try
                 {
                     if (curr >= 0)
                     {
-                        // Computed before last is advanced. For a middle segment the length
-                        // therefore includes one extra char past the segment: from ",ab,cd" the
-                        // second cut starts after the comma and takes len characters up to and
-                        // including the next separator. Trim does not remove that separator unless
-                        // it is whitespace.
-                        len = curr - last;
+                        // Computed before last is advanced. For a middle segment the start moves
+                        // one past the previous separator, so one is subtracted and the cut stops
+                        // just before the next separator.
+                        len = curr - last - (last > 0 ? 1 : 0);
                         // last is 0 only before the first split. The first segment starts at index
                         // 0, while later ones start one past the previous separator.
                         if (last > 0)
