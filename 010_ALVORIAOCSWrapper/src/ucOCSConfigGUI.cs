@@ -519,9 +519,14 @@ namespace ALVORIA.OCSWrapper
                     {
                         this.rbNoLogon.Checked = true;
                     }
+                    this.chkDefault.CheckedChanged -= new EventHandler(this.chkDefault_CheckedChanged);
+                    this.chkPlugin.CheckedChanged -= new EventHandler(this.chkPlugin_CheckedChanged);
                     this.chkDefault.Checked = this.m_plConfig.IsRegistered();
                     // Inverted on load to match the negation in Save and StoreSelection.
                     this.chkPlugin.Checked = !this.m_plConfig.IsEnabled();
+                    this.chkPlugin.Enabled = !this.chkDefault.Checked;
+                    this.chkDefault.CheckedChanged += new EventHandler(this.chkDefault_CheckedChanged);
+                    this.chkPlugin.CheckedChanged += new EventHandler(this.chkPlugin_CheckedChanged);
                     this.chkAutoLogOff.Checked = this.m_plConfig.AutoLogin();
                     // Device lists are filled only when the session manager and its device manager
                     // both exist. Otherwise the combo boxes stay empty and enabled.
