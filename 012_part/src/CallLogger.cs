@@ -99,7 +99,7 @@ public sealed class CallLogger {
         do {
             iBytes = cSocket.Receive(rspArray, rspArray.Length, SocketFlags.None);
             response_string += enc.GetString(rspArray, 0, iBytes);
-        } while (iBytes >= rspArray.Length);
+        } while (iBytes > 0);
 
         char[] seperator = { '\n' };
         // The split is on '\n' only, so each entry keeps its trailing '\r'. A listing that ends in
@@ -208,7 +208,7 @@ public sealed class CallLogger {
         FileStream output;
         if (!File.Exists(strLocFilename))
             File.Create(strLocFilename).Close();
-        output = new FileStream(strLocFilename, FileMode.Open);
+        output = new FileStream(strLocFilename, blnResume ? FileMode.Open : FileMode.Create);
 
         Socket cSocket = createDataSocket();
 
@@ -271,7 +271,7 @@ public sealed class CallLogger {
                 SetBinaryMode(true);
                 // The resume offset is the remote size from SIZE. Any failure there restarts the
                 // upload from 0.
-                lngRestartSize = GetFileSize(strFileName);
+                lngRestartSize = GetFileSize(Path.GetFileName(strFileName));
             } catch (Exception) {
                 lngRestartSize = 0;
             }
@@ -322,7 +322,7 @@ public sealed class CallLogger {
         if (blnResume) {
             try {
                 SetBinaryMode(true);
-                lngRestartSize = strFileContents.Length;
+                lngRestartSize = GetFileSize(strFileName);
             } catch (Exception) {
                 lngRestartSize = 0;
             }
@@ -493,6 +493,7 @@ public sealed class CallLogger {
         }
 
         if (!response_string.Substring(3, 1).Equals(" ")) {
+            response_string = string.Empty;
             return readLine();
         }
 
