@@ -149,7 +149,7 @@ public sealed partial class DiagnosticLog {
                 }
 
                 msg = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss") + "|" + msg;
-                Byte[] by = new System.Text.UTF8Encoding(true).GetBytes(@"{\rtf1\ansi\ansicpg1252 " + msg);
+                Byte[] by = new System.Text.UTF8Encoding(true).GetBytes(@"{\rtf1\ansi\ansicpg1252 " + msg + @"\par" + Environment.NewLine);
                 if (fsout != null) {
                     fsout.Write(by, 0, by.Length);
                     fsout.Close();
