@@ -228,13 +228,13 @@ public sealed class WizardControl : System.Windows.Forms.UserControl
         return this.pageDataPanel.Controls;
     }
     /// <summary>
-    /// A newly added child is brought to the front, so it docks last and takes the space left by
+    /// A child added after construction is brought to the front, so it docks last and takes the space left by
     /// the top and bottom panels.
     /// </summary>
     protected override void OnControlAdded(ControlEventArgs e)
     {
         base.OnControlAdded(e);
-        e.Control.BringToFront();
+        if (!this.initializing) e.Control.BringToFront();
     }
 
     public string GetTitle()
