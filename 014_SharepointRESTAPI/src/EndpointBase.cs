@@ -92,9 +92,10 @@ namespace SharepointRESTAPI
                 if (!string.IsNullOrWhiteSpace(filter) || !string.IsNullOrWhiteSpace(select))
                 {
                     string endPointURI = _Endpoint(inEndpointParameters);
-                    // Filter and select are joined with no "&" between them.
-                    if (endPointURI.Contains("?")) return endPointURI + filter + select;
-                    return endPointURI + "?" + filter + select;
+                    // Filter and select are joined with "&" when both are present.
+                    string amp = !string.IsNullOrEmpty(filter) && !string.IsNullOrEmpty(select) ? "&" : string.Empty;
+                    if (endPointURI.Contains("?")) return endPointURI + filter + amp + select;
+                    return endPointURI + "?" + filter + amp + select;
                 }
                 else return _Endpoint(inEndpointParameters);
             }
