@@ -31,11 +31,13 @@ namespace SharepointRESTAPI.Sharepoint.EndPoints
         }
 
         /// <summary>
-        /// Doubled braces are literal braces in string.Format. The folder name is inserted
-        /// unescaped, so a single quote in it ends the JSON string early.
+        /// Doubled braces are literal braces in string.Format. Single quotes in the folder name
+        /// are escaped before it is inserted into the JSON string.
         /// </summary>
         public static string CreateFolderPayLoad(string inFolderName,bool includeMetaData=false)
         {
+            if (inFolderName != null)
+                inFolderName = inFolderName.Replace("'", "\\'");
             if(includeMetaData==false)
                 return string.Format("{{ '__metadata': {{ 'type': 'SP.Folder' }}, 'ServerRelativeUrl': '{0}' }}", inFolderName);
             else
