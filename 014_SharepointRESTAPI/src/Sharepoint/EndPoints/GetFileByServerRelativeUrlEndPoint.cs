@@ -54,10 +54,10 @@ namespace SharepointRESTAPI.Sharepoint.EndPoints
             else if (eAction == eActions.CheckIn)
             {
                 actionstring = string.Format("/CheckIn?checkintype={0}", ((int)inCheckinType).ToString());
-                // Passed as a separate segment after the action; it begins with "?", while the
-                // action already holds "?checkintype=", so the address carries two "?" marks. The
+                // Passed as a separate segment after the action; it begins with "&", since the
+                // action already holds "?checkintype=", so the address carries one "?" mark. The
                 // comment is not escaped.
-                additionalParameterCheckin = string.Format("?comment='{0}'", inCheckinComment);
+                additionalParameterCheckin = string.Format("&comment='{0}'", inCheckinComment);
             }
 
             return base.FilteredQuery(new object[] { inPath, actionstring, additionalParameterCheckin }, null, false, false, FilterItemBase.eFilterConcatinator.or);
