@@ -56,7 +56,7 @@ namespace SharepointRESTAPI.Sharepoint.EndPoints
             else if (eAction == eActions.getbyemail)
                 actionstring = "/" + string.Format("getbyemail('{0}')", inUserEmail);
             else if (eAction == eActions.getbylogin)
-                actionstring = string.Format("getbylogin('{0}')", Uri.EscapeDataString(_sharepointBase.FormatLoginName(inUserEmail)));
+                actionstring = "/" + string.Format("getbylogin('{0}')", Uri.EscapeDataString(_sharepointBase.FormatLoginName(inUserEmail)));
 
             // odatastring stays empty, so the second segment contributes nothing.
             return base.FilteredQuery(new object[] { actionstring, odatastring }, null, false, false, FilterItemBase.eFilterConcatinator.or);
