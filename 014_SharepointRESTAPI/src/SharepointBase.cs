@@ -133,6 +133,8 @@ namespace SharepointRESTAPI
         {
             InitialSharepointUri = inServiceUri;
             _contextInfo = null;
+            SharepointSiteReferenceUri = null;
+            _ContextServerRoot = null;
         }
 
         public string BearerToken { get { return (_authenticator as SPRADALAuthenticator)?.BearerToken; } }
@@ -456,7 +458,7 @@ namespace SharepointRESTAPI
             try
             {
                 tMethDebug.Filter()?.Notify("Uri: " + inServerRelativeFolder + " will be cleaned");
-                var tIsContextUrl = (new Uri(inServerRelativeFolder).Equals(new Uri(this.Server)));
+                var tIsContextUrl = (new Uri(new Uri(this.Server), inServerRelativeFolder).Equals(new Uri(this.Server)));
 
                 inServerRelativeFolder = EnsureUriIsServerRelative(Tools.DecodeUriFull(inServerRelativeFolder));
                 tMethDebug.Filter()?.Notify("Uri cleaned to: " + inServerRelativeFolder + ".");
@@ -894,7 +896,7 @@ namespace SharepointRESTAPI
                     SharepointException.Throw("File could not be checked out", tJError, tMethodDebug);
                 }
 
-                return false;
+                return tCoResponse.Item1;
             }
             finally
             {
@@ -1130,6 +1132,7 @@ namespace SharepointRESTAPI
                     {
                         SharepointException.Throw("Failed to change", null, tMethodDebug);
                     }
+                    return true;
                 }
                 else
                 {
