@@ -1,6 +1,7 @@
 using SharepointRESTAPI.Authentication;
 using System;
 using System.Security.Authentication;
+using System.Linq;
 
 namespace SharepointRESTAPI
 {
@@ -54,7 +55,7 @@ namespace SharepointRESTAPI
     public class Sp2013OnPremise : SharepointOnPremise
     {
         public Sp2013OnPremise(Uri inSharepointSite, string inUserName, string inPassword, bool FormsAuth = false, string ADFSUrl = null, string inHomeRealmDiscoveryServer = null)
-            : base(inSharepointSite, inUserName?.Split('\\')?[1], inPassword, FormsAuth, ADFSUrl, inHomeRealmDiscoveryServer)
+            : base(inSharepointSite, inUserName?.Split('\\').ElementAtOrDefault(1) ?? inUserName, inPassword, FormsAuth, ADFSUrl, inHomeRealmDiscoveryServer)
         {
         }
     }
