@@ -125,14 +125,25 @@ namespace ALVORIA.CrmDataProvider.UserControls
                 if (String.IsNullOrEmpty(linkLabel.Text)) linkLabel.Text = LinkTarget;
                 visible = true;
             }
-            linkLabel.Visible = visible;
+            linkLabel.Visible = visible && linkVisible;
         }
 
         private void linkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             // Starts whatever LinkTarget holds through the shell. The link is shown only when
             // LinkTarget is non-empty.
-            Process.Start(LinkTarget);
+            try
+            {
+                Process.Start(LinkTarget);
+            }
+            catch (Win32Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            catch (System.IO.FileNotFoundException ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
 
         /// <summary>
