@@ -100,6 +100,7 @@ namespace ALVORIA.SimulationWrapper
 
         void chkEnabled_CheckedChanged(object sender, EventArgs e)
         {
+            m_PluginEnabledChanged = true;
             // Together with chkDefault_CheckedChanged, this keeps the rule that default implies
             // enabled.
             if (!chkEnabled.Checked)
