@@ -493,6 +493,8 @@ namespace ALVORIA.SIPClientWrapper
                 if (e.Item.RegState == RegState.RegistrationRequested)
                 {
                     _registrationResponseTimer.Stop();
+                    _registrationResponseTimer.Tick -= _registrationResponseTimer_Tick;
+                    _registrationResponseTimer.Tick += _registrationResponseTimer_Tick;
                     _registrationResponseTimer.Start();                    
                 } else
                 {
@@ -1607,6 +1609,11 @@ namespace ALVORIA.SIPClientWrapper
                 _mySoftphoneEngineModel.IncomingCall += _mySoftphoneEngineModel_IncomingCall;
                 _mySoftphoneEngineModel.PhoneLineStateChanged += _mySoftphoneEngineModel_PhoneLineStateChanged;
                 _mySoftphoneEngineModel.PhoneCallStateChanged += _mySoftphoneEngineModel_PhoneCallStateChanged;
+                if (_ringingTimer.Interval.Ticks > 0)
+                {
+                    _ringingTimer.Tick -= _ringingTimer_Tick;
+                    _ringingTimer.Tick += _ringingTimer_Tick;
+                }
                 
                 // Registration is attempted only when both domain and username are set. Without
                 // them Initialize still returns true, but the line stays unregistered.
@@ -1842,7 +1849,7 @@ namespace ALVORIA.SIPClientWrapper
                         _callActive = true;
                     }
                 }
-                else
+                else if (lineCallState != LineCallState.Offering && lineCallState != LineCallState.Disconnected)
                 {
                     OnCallStateEvent(CallHandle, lineCallState);
                 }

@@ -35,7 +35,7 @@ namespace NorreVio.Tests.Sip
                 {
                     var events = PluginLoading.Record(plugin);
                     var call = Pbx.Call("5550100", "1001", "Caller");
-                    Assert.Contains(LineCallState.Offering.ToString(), events);
+                    Assert.Single(events, e => e == LineCallState.Offering.ToString());
                     Assert.Contains("info 5550100 1001", events);
 
                     Assert.True(plugin.AnswerCall());
@@ -47,6 +47,7 @@ namespace NorreVio.Tests.Sip
 
                     Assert.True(plugin.DropCall());
                     Assert.Equal(CallState.Completed, call.CallState);
+                    Assert.Single(events, e => e == LineCallState.Disconnected.ToString());
                     Assert.Equal(LineCallState.Disconnected.ToString(), events.Last());
                     Assert.False(plugin.CallActive);
                 }
