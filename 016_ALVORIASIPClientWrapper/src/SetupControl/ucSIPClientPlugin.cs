@@ -599,11 +599,12 @@ namespace ALVORIA.SIPClientWrapper.SetupControl
 
         /// <summary>
         /// Only one radio button is checked at a time, so the first checked branch wins. ICE turns
-        /// AutoDetectNAT on and disables the server fields. STUN is the only mode that enables the
+        /// AutoDetectNAT on and disables the server fields. STUN and TURN enable the
         /// server, user and password fields in this handler.
         /// </summary>
         private void radioButtonsNATChanged(object sender, EventArgs e)
         {
+			CtrlChanged = true;
 			if (radioButtonNAT1.Checked)
             {
                 SIPClientConfigClassProperty.NatTraversalTypeValue = NATTraversalType.ICE;
@@ -619,7 +620,7 @@ namespace ALVORIA.SIPClientWrapper.SetupControl
             else if (radioButtonNAT3.Checked)
             {
                 SIPClientConfigClassProperty.NatTraversalTypeValue = NATTraversalType.TURN;
-                tbNAT1.Enabled = tbNAT2.Enabled = tbNAT3.Enabled = false;
+                tbNAT1.Enabled = tbNAT2.Enabled = tbNAT3.Enabled = true;
                 SIPClientConfigClassProperty.AutoDetectNAT = false;
             }
             else if (radioButtonNAT4.Checked)
