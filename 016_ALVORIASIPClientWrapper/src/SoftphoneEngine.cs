@@ -455,7 +455,7 @@ namespace ALVORIA.SIPClientWrapper
                 //Create the phone line configuration
                 PhoneLineConfiguration config = new PhoneLineConfiguration(account);
                 config.KeepAliveMode = KeepAliveMode.Options;
-                config.SRTPMode = SRTPMode.None;
+                config.SRTPMode = _sipclientSRTPModeValue;
                 config.TransportType = transferType;
                 config.NatConfig = natConfig;
 
@@ -1111,7 +1111,11 @@ namespace ALVORIA.SIPClientWrapper
                 if (CallStateEx.IsRemoteMediaCommunication(callState))
                 {
                     //Only the selected call gets the audio attached.
-                    if (SelectedCall.Equals(call))
+                    if (SelectedCall == null)
+                    {
+                        SelectedCall = call;
+                    }
+                    else if (SelectedCall.Equals(call))
                     {
                         MediaHandlers.AttachAudio(call);
                     }
