@@ -137,7 +137,7 @@ namespace SIPPortTool2.Model
 
                         // The URL reservation is bound to this host's IPv4 address, port and /API/
                         // path; the delete below must build the same URL to match.
-                        p2.StartInfo.Arguments = "http add urlacl url=\"http://" + ipAddress + ":" + port + "/API/\" user=" + everyoneAccount.Value + " listen=YES";
+                        p2.StartInfo.Arguments = "http add urlacl url=\"http://" + ipAddress + ":" + port + "/API/\" user=\"" + everyoneAccount.Value + "\" listen=YES";
                         ExecutedCommandString2 = "netsh.exe " + p2.StartInfo.Arguments;
 
                         p2.StartInfo.FileName = @"netsh.exe";
