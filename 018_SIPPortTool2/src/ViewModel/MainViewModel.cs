@@ -49,6 +49,7 @@ namespace SIPPortTool2.ViewModel
         /// value rather than text order.
         /// </summary>
         List<int> CurrentOpenPortsDigits = new List<int>();
+        bool _portsLoadFailed;
         public RelayCommand CommandOpenPort { get; private set; }
         public RelayCommand CommandClosePort { get; private set; }
         public RelayCommand CommandShowRules { get; private set; }
@@ -83,6 +84,8 @@ namespace SIPPortTool2.ViewModel
                     if (error != null)
                     {
                         // Report error here
+                        Status = "Something went wrong! " + error.Message;
+                        _portsLoadFailed = true;
                         return;
                     }
 
@@ -321,6 +324,11 @@ namespace SIPPortTool2.ViewModel
         /// </summary>
         private bool CanOpenPort()
         {
+            if (_portsLoadFailed)
+            {
+                return false;
+            }
+
             // get the value of the openPort string
             if (string.IsNullOrEmpty(_currentPort))
             {
