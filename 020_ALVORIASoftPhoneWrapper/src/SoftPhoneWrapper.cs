@@ -525,6 +525,7 @@ namespace ALVORIA.SoftPhoneWrapper
                 {
                     imgStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("ALVORIA.SoftPhoneWrapper.Resources.softphone.jpg"); //load from resource file
                 }
+                imgStream.Position = 0;
                 return new System.Drawing.Bitmap(Image.FromStream(imgStream), new Size(16, 16));
             }
         }
