@@ -26,7 +26,13 @@ internal sealed partial class Startup
         if (args != null && args.Length > 0 && args[0] == "-r") {
             restart = true;
             Thread.Sleep(2000);
-            _mutex.ReleaseMutex();
+            try
+            {
+                _mutex.ReleaseMutex();
+            }
+            catch (ApplicationException)
+            {
+            }
         }
 
         if (restart)
@@ -135,7 +141,8 @@ internal sealed partial class Startup
         try
         {
             UIController.Instance.DebugMsgForce("Unhandled exception: " + e.Exception.Message + " StackTrace: " + e.Exception.StackTrace);
-            Exception parentEx = new Exception(Properties.Resources.UnknonwnError + UIController.Instance.CTIVersionMajorMinor + Environment.NewLine + e.Exception.InnerException.Message + Environment.NewLine + e.Exception.InnerException.TargetSite + Environment.NewLine + Properties.Resources.StackTrace, e.Exception.InnerException);
+            Exception inner = e.Exception.InnerException ?? e.Exception;
+            Exception parentEx = new Exception(Properties.Resources.UnknonwnError + UIController.Instance.CTIVersionMajorMinor + Environment.NewLine + inner.Message + Environment.NewLine + inner.TargetSite + Environment.NewLine + Properties.Resources.StackTrace, inner);
             if (e.Exception.InnerException != null)
             {
                 UIController.Instance.DebugMsgForce("Inner exception: " + e.Exception.InnerException.Message + " StackTrace: " + e.Exception.InnerException.StackTrace);
