@@ -75,10 +75,13 @@ namespace NorreVio.Classes
 						// The download uses the current Windows credentials and runs in the getter
 						// itself. A network or decode error is thrown to the code reading the
 						// property, and the path is not cached.
-						System.Drawing.Image imageNew = System.Drawing.Image.FromStream(wrGETURL.GetResponse().GetResponseStream());
-						FileIO.CreateDirectoryTree(iconPath);
-						imageNew.Save(iconFullPath);
-						imageNew.Dispose();
+						using (WebResponse response = wrGETURL.GetResponse())
+						using (Stream responseStream = response.GetResponseStream())
+						using (System.Drawing.Image imageNew = System.Drawing.Image.FromStream(responseStream))
+						{
+							FileIO.CreateDirectoryTree(iconPath);
+							imageNew.Save(iconFullPath);
+						}
 					}
 					iconImagePath = iconFullPath;
 					return iconImagePath;
