@@ -40,8 +40,7 @@ namespace NorreVio.Classes
             internal void LoadRelatedRecords()
             {
                 // Base fetch built from the assigned object's entity type name and this call's
-                // metadata id; it is used both for placeholder queries and for the related-cases
-                // query at the end.
+                // metadata id; it is used for the related-cases query at the end.
                 string fetch = StringLookup.ii(-1439173901) +
         CallItem.assignedObject.EntityObjectTypeName +
         StringLookup.ii(-1439171201) +
@@ -64,13 +63,11 @@ namespace NorreVio.Classes
                                 List<List<CrmAttributeValue>> response = new List<List<CrmAttributeValue>>();
 
                                 String parsedFetch = string.Empty;
-                                // A configured query that contains a parameter placeholder is not
-                                // used as written; the built-in related-cases fetch for this
-                                // entity runs in its place, so the configured text only matters
-                                // when it has no placeholder.
+                                // A configured query is used as written, with or without a
+                                // parameter placeholder.
                                 if (entry.Value.Contains("{ParameterValue="))
                                 {
-                                    parsedFetch = fetch;
+                                    parsedFetch = entry.Value;
                                 }
                                 else
                                 {
@@ -258,7 +255,7 @@ namespace NorreVio.Classes
 
             /// <summary>
             /// Loads cases linked to this phone call: the case the call is regarding, or cases
-            /// whose customer is this record, limited to rows matching the call's activity id.
+            /// whose customer is this record.
             /// </summary>
             internal void LoadRelatedCases()
             {
@@ -283,16 +280,14 @@ namespace NorreVio.Classes
                     }
                 }
 
-                // Both filters sit directly under the entity, so FetchXML combines them with AND;
-                // only the second filter is an OR between regarding case and customer.
+                // The filter is an OR between regarding case (when known) and customer.
                 string fetch = "<fetch distinct='false' no-lock='true' mapping='logical' page='1'><entity name='incident'>" +
  "<attribute name='title' />" +
  "<attribute name='statuscode' />" +
  "<attribute name='ticketnumber' />" +
  "<attribute name='incidentid' />" +
  "<attribute name='description' />" +
- "<filter><condition attribute='phonecall.activityid'  operator='eq' value='" + MetaData.EntityGuid.ToString() + "' />" + "</filter>" +
- "<filter type='or'><condition attribute='incidentid'  operator='eq' value='" + regardingobjectIdString + "' />" +
+ "<filter type='or'>" + (String.IsNullOrEmpty(regardingobjectIdString) ? string.Empty : "<condition attribute='incidentid'  operator='eq' value='" + regardingobjectIdString + "' />") +
  "<condition attribute='customerid'  operator='eq' value='" + MetaData.EntityGuid.ToString() + "' />" + "</filter>" +
  "</entity></fetch>";
 
