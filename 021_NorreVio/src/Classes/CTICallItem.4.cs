@@ -207,12 +207,10 @@ namespace NorreVio.Classes
 
                     if (NorreVio.Controller.UIController.Instance.ShowRelatedActivities)
                     {
-                        if (activeState == ALVORIA.PluginInterfaces.TAPI3LibComponents.CALL_STATE.Offering)
+                        if (assignedObject != null && activeState == ALVORIA.PluginInterfaces.TAPI3LibComponents.CALL_STATE.Offering)
                         {
-                            // A null item gets past the inequality check when one is already
-                            // assigned, and then throws here or at the IsDirectNumber line. The
-                            // outer catch logs it and, unless ThrowOnException is set, returns
-                            // with assignedObject already null.
+                            // A null item clears the assignment and loads no related
+                            // activities.
                             if (assignedObject.EntityObjectTypeName == "new_dossier")
                             {
                                 // Related activities load on a background task only while the call
@@ -226,7 +224,8 @@ namespace NorreVio.Classes
                         }
                     }
 
-                    assignedObject.IsDirectNumber_bmdo = item.IsDirectNumber_bmdo;
+                    if (item != null)
+                        assignedObject.IsDirectNumber_bmdo = item.IsDirectNumber_bmdo;
 
                     if (ActiveCallState == ALVORIA.PluginInterfaces.TAPI3LibComponents.CALL_STATE.Connected)
                         SetHadConnection(true);
