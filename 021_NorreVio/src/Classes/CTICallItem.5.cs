@@ -481,10 +481,10 @@ namespace NorreVio.Classes
             // always returns, even when the case could not be created.
             if (UIController.Instance.GenerateAutoCases)
             {
-                if (this.assignedObject != null)
+                if (this.assignedObject is CrmMetaDataObject)
                 {
-                    // A cast through "as" gives null for a record that is not CrmMetaDataObject,
-                    // and the member access then throws; this method has no catch of its own.
+                    // The type name of the assigned record decides the action; this method has no
+                    // catch of its own.
                     string typeName = (this.assignedObject as CrmMetaDataObject).EntityObjectTypeName.ToString();
                     if (typeName == StringLookup.ii(-1439178674))
                     {
@@ -514,7 +514,7 @@ namespace NorreVio.Classes
             // note goes to that record's parent customer and not to the record itself.
             if (UIController.Instance.IsLorviBex && UIController.Instance.IsLorviBexNote)
             {
-                if ((this.RegardingRecord != null) && ((this.RegardingRecord as CrmMetaDataObject).EntityObjectTypeName == StringLookup.ii(-1439178658)))
+                if ((this.RegardingRecord is CrmMetaDataObject) && ((this.RegardingRecord as CrmMetaDataObject).EntityObjectTypeName == StringLookup.ii(-1439178658)))
                 {
                     Entity regardingEntity = UIController.Instance.ManagedConnection.CrmCommunicator
                     .Retrieve(StringLookup.ii(-1439178658),
@@ -547,7 +547,7 @@ namespace NorreVio.Classes
                         }
                     }
                 }
-                else if (this.assignedObject != null)
+                else if (this.assignedObject is CrmMetaDataObject)
                 {
                     Guid noteActivityGuid = ControllerHelper.CreateNoteActivity((this.assignedObject as CrmMetaDataObject).EntityGuid, (this.assignedObject as CrmMetaDataObject).EntityObjectTypeName.ToString());
 
@@ -564,7 +564,7 @@ namespace NorreVio.Classes
             if (ServerSettingsController.Instance.ClientNotesCustomization)
             {
                 //Open url for custom note / action entity e.g. client_note
-                if (this.assignedObject != null)
+                if (this.assignedObject is CrmMetaDataObject)
                 {
                     Guid noteId = ControllerHelper.CreateCustomClientNoteActivity((this.assignedObject as CrmMetaDataObject).EntityGuid, (this.assignedObject as CrmMetaDataObject).EntityObjectTypeName.ToString());
 
