@@ -656,7 +656,7 @@ namespace NorreVio.Classes
 
                 sGuid = sAppKey.Substring(sAppKey.IndexOf("=") + 1);
 
-                sUrlKeys += sGuid + "<assetcontent guid=" + sGuidKey + "&";
+                sUrlKeys += sGuid + "=" + sGuidKey + "&";
             }
 
             var mergeInformation = ServerSettingsController.Instance.AddToCrmNumber.Replace("+", "00") + IncomingCallerNbr.Replace("+", "00");
