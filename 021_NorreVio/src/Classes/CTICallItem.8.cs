@@ -14,7 +14,7 @@ namespace NorreVio.Classes
         /// <summary>
         /// Chooses the record URL for the call in priority order: the ACX URL when the account
         /// setting is non-empty, then the parent record, then a new contact prefilled with the
-        /// caller's number, then the assigned object. Returns null when none of these apply.
+        /// call's number, then the assigned object. Returns null when none of these apply.
         /// </summary>
         public string GetCrmUrlForCall()
         {
@@ -36,8 +36,9 @@ namespace NorreVio.Classes
                         UIController.Instance.MetaData.GetRelativeEntityOpenUrlFromUrlList2011(XrmEntityType.Contact),
                         UIController.Instance.ManagedConnection);
                 // The field name comes from the FullName setting. The value is AddToCrmNumber
-                // followed by the raw caller number, with no '+' rewriting.
-                url.Parameters.Add(UIController.Instance.FullName, ServerSettingsController.Instance.AddToCrmNumber + IncomingCallerNbr);
+                // followed by the raw called number for outgoing calls, otherwise the raw caller
+                // number, with no '+' rewriting.
+                url.Parameters.Add(UIController.Instance.FullName, ServerSettingsController.Instance.AddToCrmNumber + (CallDirection == PluginDataManager.CallDirection.Outgoing ? CalledNumber : IncomingCallerNbr));
                 var appID = UIController.Instance.AppID;
                 var result = url.ToString();
                 if (!string.IsNullOrEmpty(appID) && appID != Guid.Empty.ToString())
@@ -170,7 +171,7 @@ namespace NorreVio.Classes
                     // direction produces a URL without them.
                     if (CallDirection == PluginDataManager.CallDirection.Incoming)
                     {
-                        if (IncomingCallerNbr.StartsWith("+"))
+                        if (!string.IsNullOrEmpty(IncomingCallerNbr) && IncomingCallerNbr.StartsWith("+"))
                             if (string.IsNullOrEmpty(UIController.Instance.ExitCode))
                                 IncomingCallerNumber = IncomingCallerNbr.Replace("+", "00");
                             else
