@@ -155,9 +155,8 @@ namespace NorreVio.Classes
         public ObservableCollection<ChatPerson> ChatPersons
         {
             get { return _persons; }
-            // Any assignment resets the backing field to null rather than storing the value, after
-            // which ChatPersons returns null and Messages would fail.
-            set { _persons = default(ObservableCollection<ChatPerson>); }
+            // Any assignment replaces the participant collection with the given value.
+            set { _persons = value; }
         }
         #endregion
 
