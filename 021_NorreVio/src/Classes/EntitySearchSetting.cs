@@ -119,14 +119,14 @@ namespace NorreVio.Classes
         }
 
         /// <summary>
-        /// Reading UsedAttributes here fills the cache, and it throws if ResultFields is null but
-        /// SearchFields is set.
+        /// Reading UsedAttributes here fills the cache; a setting with null ResultFields is
+        /// reported as invalid.
         /// </summary>
         public bool IsValid
         {
             get
             {
-                return this.SearchFields != null && this.UsedAttributes != null && this.SearchFields.Length > 0 && this.UsedAttributes.Length > 0;
+                return this.SearchFields != null && this.ResultFields != null && this.UsedAttributes != null && this.SearchFields.Length > 0 && this.UsedAttributes.Length > 0;
             }
         }
 
