@@ -171,8 +171,8 @@ namespace NorreVio.Classes
                             EntityMetadata entityMetadata = null;
                             try
                             {
-                                // Throws for an unknown type code; the generic catch then skips
-                                // the whole item.
+                                // Throws for an unknown type code; the generic catch then leaves
+                                // the item without name and link.
                                 entityMetadata = UIController.Instance.MetaData[UIController.Instance.MetaData.GetEntityNameByTypeCode(historyItem.LinkedEntityTypeCode.Value)];
                                 crmEntity = UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(entityMetadata.LogicalName, historyItem.LinkedEntityID.Value, new ColumnSet(new []{entityMetadata.PrimaryNameAttribute}));
                             }
@@ -193,9 +193,9 @@ namespace NorreVio.Classes
                                 {
                                     debugger.Error("Error while getting linked Item: " + ex.Message, ex);
                                 }
-                                // Skips the item entirely, so a single unreadable linked record
-                                // removes that call from the history.
-                                continue;
+                                // An unreadable linked record leaves the call without name and
+                                // link, but keeps it in the history.
+                                crmEntity = null;
                             }
                             
                             if (crmEntity != null && entityMetadata != null)
@@ -232,8 +232,9 @@ namespace NorreVio.Classes
                                 {
                                     debugger.Error("Error while getting originates Item: " + ex.Message, ex);
                                 }
-                                // Any failure on the originating record also drops the whole item.
-                                continue;
+                                // Any failure on the originating record leaves the item without
+                                // originating name and link.
+                                originatedFrom = null;
                             }
 
                             if (originatedFrom != null && originatedMetadata != null)

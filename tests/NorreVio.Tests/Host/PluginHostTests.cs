@@ -134,6 +134,20 @@ namespace NorreVio.Tests.Host
             Assert.Equal("Ada Lovelace", item.CallerName);
         }
 
+        // A call whose contact was deleted since stays in the history, without the contact's name.
+        [Fact]
+        public void SavedCallStaysInTheHistoryWhenItsContactIsGone()
+        {
+            Guid contact = crm.Add(new Entity("contact") { ["fullname"] = "Grace Hopper", ["telephone1"] = "+49307654321" });
+            CTICallItem call = Ring(307654321);
+            call.SaveCallToCrm();
+            Assert.True(SpinWait.SpinUntil(() => call.CallSavedInHistory && History.GetHistoryItems().Any(h => h.ID == call.ID), 10000));
+            UIController.Instance.ManagedConnection.CrmCommunicator.CrmServiceClient.Delete("contact", contact);
+            HistoryItem item = History.GetHistoryItems().FirstOrDefault(h => h.ID == call.ID);
+            Assert.NotNull(item);
+            Assert.Null(item.CallerName);
+        }
+
         // An unknown caller with the settings to open an activity for unrecognized callers and to
         // generate it: answering the call opens it, which creates its phone call activity.
         [Fact]
