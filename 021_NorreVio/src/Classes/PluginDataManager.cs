@@ -504,9 +504,9 @@ namespace NorreVio.Classes
 				{
 					if (registeredPlugin != plugin)
 					{
-						plugin.AnswerCall();
+						registeredPlugin.AnswerCall();
+						return true;
 					}
-					return true;
 				}
 			}
 			return false;
@@ -2538,9 +2538,9 @@ namespace NorreVio.Classes
 								return number;
 							}
 						}
-						// The number of characters removed equals the length of "+" +
-						// _CountryCode, whether the number began with '+' or with the exit code.
-						string countryPrefix = "+" + _CountryCode;
+						// The number of characters removed equals the length of the leading exit
+						// code or '+', followed by the pure country code.
+						string countryPrefix = ((number.IndexOf(exitCode) == 0) ? exitCode : "+") + nadpCountryCode;
 						number = number.Substring(countryPrefix.Length);
 						number = _AccessCodeLD + _TrunkCode + number;
 						number = ClearTelephoneNumber(number);
@@ -2578,9 +2578,9 @@ namespace NorreVio.Classes
 							else
 							{
 								// A 10-digit number in the own area, when the area code is not
-								// always dialled, uses the long distance access with only the
+								// always dialled, uses the local access with only the
 								// 7-digit subscriber part.
-								result = _AccessCodeLD + subscriberNumber;
+								result = _AccessCode + subscriberNumber;
 							}
 						}
 						else

@@ -41,6 +41,17 @@ namespace NorreVio.Tests.Main
                 Assert.Equal("00301234567", Field<TextBox>(page, "tbPhoneNumberHex").Text);
                 // The flags are stored as soon as they change.
                 Assert.True(RegistryController.Instance.AlwaysDialAreaCodeWithTrunkCode);
+
+                // With the regional (NADP) rules, a ten-digit number of the own area, its area
+                // code not always dialed, is local: the outside access and the subscriber part.
+                Field<TextBox>(page, "outSideAccessTextBoxLd").Text = "8";
+                Field<TextBox>(page, "tbAreaCode").Text = "212";
+                Field<TextBox>(page, "tbPhoneNumberPreview").Text = "212 555-1234";
+                Field<CheckBox>(page, "cbAlwaysDialAreaCode").Checked = false;
+                Field<CheckBox>(page, "cbUsePreferences").Checked = true;
+                Field<Button>(page, "btnPreview").PerformClick();
+                Field<CheckBox>(page, "cbUsePreferences").Checked = false;
+                Assert.Equal("05551234", Field<TextBox>(page, "tbPhoneNumberHex").Text);
             }
         }
 
