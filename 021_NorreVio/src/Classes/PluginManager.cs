@@ -784,12 +784,11 @@ namespace NorreVio.Classes
         // Chat 2013 Plugin handling
         public IChatPlugin GetChatPlugin(string pluginName)
         {
-            // Case-insensitive match by lower-casing both names. Reads the field, not the
-            // property, so it needs at least one earlier chat-plugin registration to have created
-            // the list.
+            // Case-insensitive match by lower-casing both names. Reads the property, so it works
+            // before any chat-plugin registration has created the list.
             if (!String.IsNullOrEmpty(pluginName))
             {
-                foreach (IChatPlugin plugin in _RegisteredChatPlugins)
+                foreach (IChatPlugin plugin in RegisteredChatPlugins)
                 {
                     if (plugin.ChatPluginName.ToLower() == pluginName.ToLower())
                         return plugin;
