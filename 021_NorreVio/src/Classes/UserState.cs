@@ -145,7 +145,7 @@ namespace NorreVio.Classes
  string xml = string.Empty;
  // The type condition uses the same value that SetUserStateToCrm writes to alvoria_type, so only
  // state records are returned. The newest record comes first.
- xml = "<fetch mapping='logical' version='1.0'><entity name='alvoria_phoneactivityhistroty'><attribute name='alvoria_state' /><attribute name='createdon' /><attribute name='alvoria_phoneactivityhistrotyid' /><order attribute='createdon' descending='true' /><filter type='and'><condition attribute='alvoria_type' operator='eq' value='128100000' /><condition attribute='alvoria_user' operator='eq' value='{7D6BCE11-34DC-E811-8117-5065F382B831}' /><condition attribute='createdon' operator='last-x-hours' value='3' /></filter></entity></fetch>";
+ xml = "<fetch mapping='logical' version='1.0'><entity name='alvoria_phoneactivityhistroty'><attribute name='alvoria_state' /><attribute name='createdon' /><attribute name='alvoria_phoneactivityhistrotyid' /><order attribute='createdon' descending='true' /><filter type='and'><condition attribute='alvoria_type' operator='eq' value='128100000' /><condition attribute='alvoria_user' operator='eq' value='" + this.ID.ToString("B") + "' /><condition attribute='createdon' operator='last-x-hours' value='3' /></filter></entity></fetch>";
  string result = UIController.Instance.ManagedConnection.CrmCommunicator.Fetch(xml, false, default(Guid?));
  // An empty fetch result or a parse failure leaves both ref arguments unchanged.
  if (!string.IsNullOrEmpty(result))
@@ -173,7 +173,7 @@ namespace NorreVio.Classes
  {
  createdon = attribute_value;
  }
- if (attribute_name == "alvoria_userstate")
+ if (attribute_name == "alvoria_state")
  {
  alvoria_state = attribute_value;
  }
@@ -198,9 +198,11 @@ namespace NorreVio.Classes
  try
  {
 
- // The save runs on a pool thread, so this method returns before the record exists, and exceptions
- // thrown inside the work item are not caught by the surrounding try block.
+ // The save runs on a pool thread, so this method returns before the record exists; the work item
+ // catches its own exceptions, which the surrounding try block would not see.
  ThreadPool.QueueUserWorkItem(callthread =>
+ {
+ try
  {
  // When SaveUserState is off, the previous state and description are kept as the "last" values
  // before they are overwritten below.
@@ -301,6 +303,10 @@ namespace NorreVio.Classes
  UIController.Instance.ManagedConnection.CrmCommunicator.CreateEntity(entity);
  }
 
+ }
+ }
+ catch (Exception)
+ {
  }
  });
  if (ALVORIA.CrmDataProvider.PerfectCoding.Debugger.DebuggingIsActive && performancemember != null)
