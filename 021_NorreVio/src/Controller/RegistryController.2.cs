@@ -250,14 +250,14 @@ namespace NorreVio.Controller
                 try
                 {
                     ServerSettingsController ssController = ServerSettingsController.Instance;
-                    eRegKey = eRegKeys.PluginName;
+                    eRegKey = eRegKeys.Active;
                     value = ssController.ReadSetting(eRegKey.ToString());
 
                     this.valueLoaded = (value != string.Empty);
 
                     if(!this.valueLoaded)
                     {
-                        eRegKey = eRegKeys.PluginName;
+                        eRegKey = eRegKeys.Active;
                         value = ReadRegistryKey(eRegKey.ToString());
                     }
 
