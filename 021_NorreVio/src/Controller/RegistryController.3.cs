@@ -169,9 +169,9 @@ namespace NorreVio.Controller
         public bool OpenPhoneActivityOnPersonalNumbersOnIncommingCalls
         {
             get{
-                // Once a value is cached, later calls never consult the server or the registry
-                // again. The setter below writes the registry but does not update the cache, so a
-                // new value is only seen by a fresh instance.
+                // Once a value is cached, later calls do not consult the server or the registry
+                // again until the setter clears it. The setter below writes the registry and
+                // clears the cache, so the next read loads the value again.
                 if (cachedOpenPhoneOnIncomingPersonal.HasValue)
                     return cachedOpenPhoneOnIncomingPersonal.Value;
 
@@ -202,12 +202,13 @@ namespace NorreVio.Controller
             }
             set{
                 RegistryController.Instance.WriteCurrentUserKey(eRegKeys.openPhoneActivityOnPersonalNumbersOnIncommingCalls.ToString(), value.ToString());
+                cachedOpenPhoneOnIncomingPersonal = null;
             }
         }
 
         public bool OpenPhoneActivityOnPersonalNumbersOnOutgoingCalls{
             get{
-                // Same caching rule as the incoming variant: the setter does not refresh the
+                // Same caching rule as the incoming variant: the setter clears the
                 // cache, and a malformed value caches false while an empty one caches true.
                 if (cachedOpenPhoneOnOutgoingPersonal.HasValue)
                     return cachedOpenPhoneOnOutgoingPersonal.Value;
@@ -237,6 +238,7 @@ namespace NorreVio.Controller
             }
             set{
                 RegistryController.Instance.WriteCurrentUserKey(eRegKeys.openPhoneActivityOnPersonalNumbersOnOutgoingCalls.ToString(), value.ToString());
+                cachedOpenPhoneOnOutgoingPersonal = null;
             }
         }
 
