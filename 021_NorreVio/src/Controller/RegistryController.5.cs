@@ -355,10 +355,10 @@ namespace NorreVio.Controller
                             regkey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\QuadaZo\\Melnono\\NorreVio\\S\\" + settingkey);
                             if (regkey != null)
                             {
-                                // Replace removes every zero, not only leading ones, so a stored
-                                // "0011" becomes "11" and "101" becomes "11". The result is cached
-                                // for the life of the instance.
-                                cachedInternationalCarrierCode = regkey.GetValue("InternationalCarrierCode", string.Empty).ToString().Replace("0", string.Empty);
+                                // Only leading zeros are trimmed, so a stored "0011" becomes "11"
+                                // and "101" stays "101". The result is cached for the life of the
+                                // instance.
+                                cachedInternationalCarrierCode = regkey.GetValue("InternationalCarrierCode", string.Empty).ToString().TrimStart(new Char[] {'0'});
                             }
                         }
                         catch
@@ -605,8 +605,8 @@ namespace NorreVio.Controller
                             regkey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\QuadaZo\\Melnono\\NorreVio\\S\\" + settingkey);
                             if (regkey != null)
                             {
-                                // Every zero is removed, so "1010" becomes "11".
-                                cachedLongDistanceCarrierCode = regkey.GetValue("LongDistanceCarrierCode", string.Empty).ToString().Replace("0", string.Empty);
+                                // Only leading zeros are trimmed, so "1010" stays "1010".
+                                cachedLongDistanceCarrierCode = regkey.GetValue("LongDistanceCarrierCode", string.Empty).ToString().TrimStart(new Char[] {'0'});
                             }
                         }
                         catch
@@ -914,7 +914,7 @@ namespace NorreVio.Controller
                             if (regkey != null)
                             {
                                 // This reads the InternationalCarrierCode value, the same one
-                                // InternationalCarrierCode reads, with the same zero stripping,
+                                // InternationalCarrierCode reads, with every zero stripped,
                                 // but it is kept in its own cache field, so setting one cache does
                                 // not change the other.
                                 cachedOutsideAccessInt = regkey.GetValue("InternationalCarrierCode", string.Empty).ToString().Replace("0", string.Empty);
