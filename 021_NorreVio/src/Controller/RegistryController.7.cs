@@ -445,7 +445,7 @@ namespace NorreVio.Controller
             /// This member is given an explicit value. The members that follow continue counting
             /// from line_name2, not from this member.
             /// </summary>
-            InternalSearchExactMatchesOUT = 141,
+            InternalSearchExactMatchesOUT = 199,
             /// <summary>
             /// Setting this to 82 restarts the count, so the members below take 83 and upward in
             /// order.
