@@ -335,9 +335,12 @@ namespace NorreVio.Controller
                 try
                 {
                     Guid privilegeId = PrivilegeManagement.GetPrivilegeId("opportunity", PrivilegeType.Create, UIController.Instance.ManagedConnection);
-                    // Only the privilege is checked here. The excluded-entity check for
-                    // "opportunity" is done in CanCreateDemandeEIS.
+                    // The privilege is checked first. An excluded-entity entry for "opportunity"
+                    // can then only narrow it.
                     this.cachedCanCreateOpportunity = PrivilegeManagement.UserHasPrivilege(false, privilegeId, UIController.Instance.ManagedConnection.CrmCommunicator.GetCurrentCrmUser().UserId, UIController.Instance.ManagedConnection);
+                    if (cachedCanCreateOpportunity.Value)
+                        if (this.UndesiredEntities.Contains("opportunity"))
+                            cachedCanCreateOpportunity = false;
                     bool flag = this.cachedCanCreateOpportunity.Value;
                     return flag;
                 }
@@ -368,10 +371,9 @@ namespace NorreVio.Controller
                     {
                         cachedCanCreateDemandeEis = false;
                     }
-                    // This also applies the excluded-entity rule to the opportunity cache, which
-                    // CanCreateOpportunity itself never does. The result therefore depends on
-                    // order: it only takes effect if CanCreateOpportunity was read first, and it
-                    // changes the value later reads of that property return.
+                    // This also applies the excluded-entity rule to the opportunity cache.
+                    // CanCreateOpportunity applies that rule itself, so this only changes a value
+                    // it cached as true after its privilege lookup failed.
                     if (cachedCanCreateOpportunity.GetValueOrDefault() && UndesiredEntities.Contains("opportunity"))
                         cachedCanCreateOpportunity = false;
                     return cachedCanCreateDemandeEis.Value;
