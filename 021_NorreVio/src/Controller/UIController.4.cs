@@ -543,7 +543,7 @@ namespace NorreVio.Controller
                     if (boolFlag05)
                         cachedOpenPhoneActivityOutgoing = new Nullable<Boolean>(Boolean.Parse(setting));
                     else
-                        cachedOpenPhoneActivityOutgoing = new Nullable<Boolean>(RegistryController.Instance.OpenPhoneActivityOnPersonalNumbersOnIncommingCalls);
+                        cachedOpenPhoneActivityOutgoing = new Nullable<Boolean>(RegistryController.Instance.OpenPhoneActivityOnPersonalNumbersOnOutgoingCalls);
                     return cachedOpenPhoneActivityOutgoing.Value;
                 }
                 catch
