@@ -469,7 +469,7 @@ namespace NorreVio.DAL
 
                                 dataquery.LinkEntities.Add(connectionLink);
 
-                                LinkEntity connectionRoleLink = new LinkEntity("connection", "connectionrole", "record2id", "connectionrole1id", JoinOperator.Inner);
+                                LinkEntity connectionRoleLink = new LinkEntity("connection", "connectionrole", "record2roleid", "connectionroleid", JoinOperator.Inner);
 
                                 dataquery.LinkEntities.Add(connectionRoleLink);
 
