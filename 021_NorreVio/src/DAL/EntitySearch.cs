@@ -667,7 +667,7 @@ namespace NorreVio.DAL
                     {
                         // The list is ordered by the value of each item's first sortBy entry, cut
                         // to the first 50 items, and ordered again by the same key.
-                        list = list.OrderBy(s => s.NameListEntries.FirstOrDefault(r => r.SortBy).Value).Take(50).OrderBy(s => s.NameListEntries.FirstOrDefault(r => r.SortBy).Value).ToList();
+                        list = list.OrderBy(s => s.NameListEntries.Where(r => r.SortBy).Select(r => r.Value).FirstOrDefault()).Take(50).OrderBy(s => s.NameListEntries.Where(r => r.SortBy).Select(r => r.Value).FirstOrDefault()).ToList();
 
                         if (UIController.Instance.IsPMSCustomization)
                         {

@@ -123,6 +123,16 @@ namespace NorreVio.Tests.Host
             Assert.Null(call.AssignedDataObject);
         }
 
+        // A typed search whose number is also in the call index lists the contact and the index
+        // entry, whose name entry is not the one results are sorted by.
+        [Fact]
+        public void SearchListsTheContactBesideItsCallIndexEntry()
+        {
+            crm.Add(new Entity("new_callindex") { ["new_number"] = "301234567", ["new_username"] = "Ada" });
+            var found = NorreVio.DAL.EntitySearch.Instance.Search(new[] { "301234567" });
+            Assert.Equal(new[] { "contact", "new_callindex" }, found.Select(m => m.NameListEntries[0].EntityType).OrderBy(t => t));
+        }
+
         [Fact]
         public void SavedCallIsListedInTheHistory()
         {
