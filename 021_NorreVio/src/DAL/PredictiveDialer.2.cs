@@ -329,16 +329,16 @@ namespace NorreVio.DAL
                                                         if (DateTime.TryParseExact(claimTimeAttributeUTC.Value, UserSettings.CurrentUserSettings.TimeFormatString, CultureInfo.InvariantCulture,
                                                             DateTimeStyles.AssumeLocal, out parsedTime))
                                                         {
-                                                            timeUTC = parsedTime.TimeOfDay;
+                                                            timeUTC = DateTime.SpecifyKind(parsedClaimDateTime.Date.Add(parsedTime.TimeOfDay), DateTimeKind.Utc).ToLocalTime().TimeOfDay;
                                                         }
 
                                                         // The date part comes from formattedvalue and the
                                                         // time of day from utcdate. For example, a
                                                         // formattedvalue that parses to midnight of a day
-                                                        // plus a utcdate that parses as 14:30 gives 14:30 of
-                                                        // that day. If utcdate does not match the time
-                                                        // format, timeUTC stays zero and the date alone is
-                                                        // used.
+                                                        // plus a utcdate that parses as 14:30 gives that day at
+                                                        // the local time of 14:30 UTC, 16:30 at UTC+2. If
+                                                        // utcdate does not match the time format, timeUTC stays
+                                                        // zero and the date alone is used.
                                                         parsedClaimDateTimeUTC = parsedClaimDateTime.Add(timeUTC);
                                                     }
                                                     catch (Exception eTime)
