@@ -29,14 +29,14 @@ namespace NorreVio.DAL
             // decide whether the call may be taken.
             QueryExpression query = new QueryExpression("phonecall");
             query.ColumnSet = new ColumnSet(new string[] { "pinpredictivedialerstate", "pinlastclaimedby", "pinnextcalltime" });
-            ConditionExpression condition1 = new ConditionExpression("activityid", ConditionOperator.Equal, new OptionSetValue(RegistryController.Instance.MyPhoneCallStatus_Open).Value);
+            ConditionExpression condition1 = new ConditionExpression("statuscode", ConditionOperator.Equal, new OptionSetValue(RegistryController.Instance.MyPhoneCallStatus_Open).Value);
             query.Criteria.AddCondition(condition1);
             // A single page of one row is requested, so if several phone calls point at the same
             // PDL entity only the first returned one is examined.
             query.PageInfo.Count = 1;
             query.PageInfo.PageNumber = 1;
 
-            // The PDL entity id is the real filter; the activityid condition above compares
+            // The PDL entity id is the real filter; the statuscode condition above compares
             // against the configured open status value, not against this id.
             query.Criteria.Conditions.Add(new ConditionExpression("pinpdlentity", ConditionOperator.Equal, id));
 
