@@ -192,7 +192,7 @@ namespace NorreVio.DAL
 					 (debugger).Information("GUID: " + guid + ", Value: " + paramValue);
 
                 // statuscode is loaded to decide whether the call must be reopened before writing.
-                // It is also sent back with the update.
+                // It is removed again before the update.
                 Entity phoneCall = NorreVio.Controller.UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve("phonecall", guid, new ColumnSet("statuscode"));
                 if (phoneCall != null)
                 {
@@ -218,6 +218,7 @@ namespace NorreVio.DAL
                                 setStateReq);
                        
                     }
+                    ((Entity)phoneCall).Attributes.Remove("statuscode");
                     // A FaultException here, e.g. when the call was deleted meanwhile, is dropped
                     // silently. Every other exception reaches the outer handler.
                     try
