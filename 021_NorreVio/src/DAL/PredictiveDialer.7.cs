@@ -75,7 +75,8 @@ namespace NorreVio.DAL
                             <attribute name='new_allowinteractions'/>
                             <attribute name='description'/>
                             <attribute name='ownerid'/>
-                            <attribute name='new_autoschedule'/>";
+                            <attribute name='new_autoschedule'/>
+                        </link-entity>";
                 if (preprocessingexists)
                     query += "<attribute name='" + preprocessingattribute + @"'/>";
                 if (postprocessingexists)
@@ -84,7 +85,7 @@ namespace NorreVio.DAL
                     query += "<attribute name='" + allowinteractionsattribute + @"'/>";
                 // The inner link and the not-null filter limit the result to calls that belong to
                 // a list.
-                query += @"</link-entity>
+                query += @"
                         <filter type='and'>
                             <condition attribute='tiptm_pdlistid' operator='not-null'/>
                         </filter>
@@ -120,43 +121,43 @@ namespace NorreVio.DAL
                         // Rows are grouped by runs of the same list id in fetch order: whenever
                         // this id differs from the previous row's, the current list is closed and
                         // a new one begins.
-                        var pdlid = plan.GetAttributeValue<Guid>("tiptm_pdlistid");
+                        var pdlid = plan.GetAttributeValue<EntityReference>("tiptm_pdlistid").Id;
                         // An empty ID marks the first row of the result, so the list header is
                         // filled from this row instead of closing a previous list.
                         if (list.ID == Guid.Empty)
                         {
-                            list.ID = plan.GetAttributeValue<Guid>("tiptm_pdlistid");
+                            list.ID = pdlid;
                             list.Origin = SourceDomain.NonCompaignActivity;
-                            var name = plan.GetAttributeValue<string>("tiptm_name");
+                            var name = GetListValue<string>(plan, "tiptm_name");
                             list.PdListName = name;
-                            list.Description = plan.GetAttributeValue<string>("description");
-                            var owner = plan.GetAttributeValue<EntityReference>("ownerid");
+                            list.Description = GetListValue<string>(plan, "description");
+                            var owner = GetListValue<EntityReference>(plan, "ownerid");
                             if (owner != null)
                             {
                                 list.Owner = owner.Name;
                             }
                             var autoschedule = plan.GetAttributeValue<object>("new_autoschedule");
-                            // GetAttributeValue<bool> returns false when the attribute is absent,
+                            // The flag reads as false when the attribute is absent,
                             // so this nullable always has a value and a missing flag becomes
                             // false.
-                            var allowinteraction = new bool?(plan.GetAttributeValue<bool>("new_allowinteractions"));
+                            var allowinteraction = new bool?(GetListValue<bool>(plan, "new_allowinteractions"));
                             if (allowinteraction.HasValue)
                             {
                                 list.AllowCrmInteractions = allowinteraction.Value;
                             }
-                            var autoscheduleb = new bool?(plan.GetAttributeValue<bool>("new_autoschedule"));
+                            var autoscheduleb = new bool?(GetListValue<bool>(plan, "new_autoschedule"));
                             if (autoscheduleb.HasValue)
                             {
                                 list.IsAutoSchedule = autoscheduleb.Value;
                             }
                             // A missing or zero value reads as 0 here, and only nonzero values are
                             // copied, so the PDList's own default stays for the first list.
-                            var preprocessing = new int?(plan.GetAttributeValue<int>("new_preprocessingtime"));
+                            var preprocessing = new int?(GetListValue<int>(plan, "new_preprocessingtime"));
                             if (preprocessing.HasValue && preprocessing.Value != 0)
                             {
                                 list.PreprocessingSeconds = preprocessing.Value;
                             }
-                            var postprocessing = new int?(plan.GetAttributeValue<int>("new_postprocessingtime"));
+                            var postprocessing = new int?(GetListValue<int>(plan, "new_postprocessingtime"));
                             if (postprocessing.HasValue && postprocessing.Value != 0)
                             {
                                 list.PostprocessingSeconds = postprocessing.Value;
@@ -168,40 +169,41 @@ namespace NorreVio.DAL
                             // Save old List
                             if (list.PlannedPhoneCallsList.Count > 0)
                             {
+                                list.PlannedPhoneCallsList = SortPlannedCalls(list.PlannedPhoneCallsList, UIController.Instance.CrmUserObject.ID.ToString(), preprocessingexists, postprocessingexists, allowinteractionsexists);
                                 list.AllPlannedCalls = list.PlannedPhoneCallsList.Count;
                                 pdlist.Add(list);
                             }
 
                             // generate a new list 
                             list = new PDList();
-                            list.ID = plan.GetAttributeValue<Guid>("tiptm_pdlistid");
+                            list.ID = pdlid;
                             list.Origin = SourceDomain.NonCompaignActivity;
-                            var name = plan.GetAttributeValue<string>("tiptm_name");
+                            var name = GetListValue<string>(plan, "tiptm_name");
                             list.PdListName = name;
-                            list.Description = plan.GetAttributeValue<string>("description");
-                            var owner = plan.GetAttributeValue<EntityReference>("ownerid");
+                            list.Description = GetListValue<string>(plan, "description");
+                            var owner = GetListValue<EntityReference>(plan, "ownerid");
                             if (owner != null)
                             {
                                 list.Owner = owner.Name;
                             }
-                            var allowinteraction = new bool?(plan.GetAttributeValue<bool>("new_allowinteractions"));
+                            var allowinteraction = new bool?(GetListValue<bool>(plan, "new_allowinteractions"));
                             if (allowinteraction.HasValue)
                             {
                                 list.AllowCrmInteractions = allowinteraction.Value;
                             }
-                            var autoschedule = new bool?(plan.GetAttributeValue<bool>("new_autoschedule"));
+                            var autoschedule = new bool?(GetListValue<bool>(plan, "new_autoschedule"));
                             if (autoschedule.HasValue)
                             {
                                 list.IsAutoSchedule = autoschedule.Value;
                             }
                             // Unlike the first list, this branch also copies 0 when the value is
                             // missing, so later lists get 0 seconds instead of the PDList default.
-                            var preprocessing = new int?(plan.GetAttributeValue<int>("new_preprocessingtime"));
+                            var preprocessing = new int?(GetListValue<int>(plan, "new_preprocessingtime"));
                             if (preprocessing.HasValue)
                             {
                                 list.PreprocessingSeconds = preprocessing.Value;
                             }
-                            var postprocessing = new int?(plan.GetAttributeValue<int>("new_postprocessingtime"));
+                            var postprocessing = new int?(GetListValue<int>(plan, "new_postprocessingtime"));
                             if (postprocessing.HasValue)
                             {
                                 list.PostprocessingSeconds = postprocessing.Value;
@@ -210,14 +212,14 @@ namespace NorreVio.DAL
                         // add planned Phone Call to list 
                         var pc = new PlannedPhoneCall();
                         pc.Origin = SourceDomain.NonCompaignActivity;
-                        // Values are read as AliasedValue; when the attribute holds another type,
-                        // GetAttributeValue is expected to return null and the field stays unset.
-                        var subject = plan.GetAttributeValue<AliasedValue>("subject");
+                        // Values are read as AliasedValue; plain values of the call are wrapped by
+                        // GetCallValue, and a missing attribute leaves the field unset.
+                        var subject = GetCallValue(plan, "subject");
                         if (subject != null)
                         {
                             pc.Subject = subject.Value as string;
                         }
-                        var phonenumber = plan.GetAttributeValue<AliasedValue>("phonenumber");
+                        var phonenumber = GetCallValue(plan, "phonenumber");
                         if (phonenumber != null)
                         {
                             pc.PhoneNumber = phonenumber.Value as string;
@@ -225,7 +227,7 @@ namespace NorreVio.DAL
                         // The attribute named by AlvoriaPriorityString may hold text or an int. Text
                         // is taken as it is, and an int is turned into its decimal string, for
                         // example 7 becomes "7".
-                        var priorityString = plan.GetAttributeValue<AliasedValue>(preprocessingattribute);
+                        var priorityString = GetCallValue(plan, preprocessingattribute);
                         if (priorityString != null && priorityString.Value != null)
                         {
                             try
@@ -255,7 +257,7 @@ namespace NorreVio.DAL
 
                         // A missing int priority is stored as -1, so these calls come first in the
                         // ascending ALVORIAPriorityInt sort.
-                        var priorityInt = plan.GetAttributeValue<AliasedValue>(postprocessingattribute);
+                        var priorityInt = GetCallValue(plan, postprocessingattribute);
                         if (priorityInt != null && priorityInt.Value != null)
                         {
                             pc.ALVORIAPriorityInt = (int)priorityInt.Value;
@@ -264,7 +266,7 @@ namespace NorreVio.DAL
                         {
                             pc.ALVORIAPriorityInt = -1;
                         }
-                        var allowinteractions = plan.GetAttributeValue<AliasedValue>(allowinteractionsattribute);
+                        var allowinteractions = GetCallValue(plan, allowinteractionsattribute);
                         if (allowinteractions != null && allowinteractions.Value != null)
                         {
                             // This assumes the configured DateTime attribute really holds a
@@ -283,12 +285,12 @@ namespace NorreVio.DAL
                         {
                             pc.Description = description.Value as string;
                         }
-                        var plannnedcallID = plan.GetAttributeValue<AliasedValue>("tiptm_plannedphonecallid");
+                        var plannnedcallID = GetCallValue(plan, "tiptm_plannedphonecallid");
                         if (plannnedcallID != null)
                         {
                             pc.PhoneCallID = (Guid)plannnedcallID.Value;
                         }
-                        var state = plan.GetAttributeValue<AliasedValue>("statecode");
+                        var state = GetCallValue(plan, "statecode");
                         if (state != null)
                         {
                             var statevalue = state.Value as OptionSetValue;
@@ -330,7 +332,7 @@ namespace NorreVio.DAL
                                 }
                             }
                         }
-                        var startTime = plan.GetAttributeValue<AliasedValue>("scheduledstart");
+                        var startTime = GetCallValue(plan, "scheduledstart");
                         if (startTime != null)
                         {
                             if (startTime.Value != null)
@@ -463,5 +465,32 @@ namespace NorreVio.DAL
             }
         }
         #endregion
+
+        private static T GetListValue<T>(Entity plan, string attribute)
+        {
+            var aliased = plan.GetAttributeValue<AliasedValue>("PDL." + attribute);
+            return aliased != null && aliased.Value is T ? (T)aliased.Value : default(T);
+        }
+
+        private static AliasedValue GetCallValue(Entity plan, string attribute)
+        {
+            var value = plan.GetAttributeValue<object>(attribute);
+            if (value == null)
+                return null;
+            return value as AliasedValue ?? new AliasedValue(plan.LogicalName, attribute, value);
+        }
+
+        private static List<PlannedPhoneCall> SortPlannedCalls(IEnumerable<PlannedPhoneCall> calls, string agentID, bool byString, bool byInt, bool byDateTime)
+        {
+            var ordered = calls
+                .OrderByDescending(x => x.Owner == agentID)// From user selected to not selected
+                .ThenByDescending(x => x.ALVORIAPriorityString)
+                .ThenByDescending(x => x.Priority);
+            if (!byString && byInt)
+                return ordered.ThenBy(x => x.ALVORIAPriorityInt).ToList();
+            if (!byString && byDateTime)
+                return ordered.ThenBy(x => x.ALVORIAPriorityDateTime).ToList();
+            return ordered.ThenBy(x => x.PhoneNumber).ToList();
+        }
     }
 }
