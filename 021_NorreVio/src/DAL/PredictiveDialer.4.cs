@@ -430,6 +430,9 @@ namespace NorreVio.DAL
 				{
 					object objOut = null;
 					from.Attributes.TryGetValue(name, out objOut);
+					// A value of a linked entity comes wrapped in an AliasedValue.
+					if (objOut is AliasedValue)
+						objOut = ((AliasedValue)objOut).Value;
 
 					// A value of another type yields the fallback, not an exception. Any exception
 					// while reading also yields the fallback.

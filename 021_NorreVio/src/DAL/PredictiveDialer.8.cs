@@ -107,9 +107,9 @@ namespace NorreVio.DAL
                     try
                     {
                         refObj = GetAttributeOrFallback<EntityReference>(a, "regardingobjectid", null);
-                        refObj2 = GetAttributeOrFallback<EntityReference>(a, "crmspam_campaignid", null);
+                        refObj2 = GetAttributeOrFallback<EntityReference>(a, "aa.crmspam_campaignid", null);
                         campName = GetAttributeOrFallback(a, "subject", string.Empty);
-                        aliasName = GetAttributeOrFallback(a, "crmspam_powercampaignactivityid.crmspam_campaignTelefondaten", string.Empty);
+                        aliasName = GetAttributeOrFallback(a, "aa.crmspam_campaignTelefondaten", string.Empty);
                         aliasId = GetAttributeOrFallback(a, "activityid", Guid.Empty);
 
                         // A non-empty telephone-data name from the linked campaign activity
@@ -138,13 +138,13 @@ namespace NorreVio.DAL
                         // These values come from the outer-joined campaign activity under its
                         // aliased names. When the link yields nothing, the fallbacks apply: false,
                         // 0 seconds and DateTime.MinValue.
-                        pdlist.IsAutoSchedule = GetAttributeOrFallback(a, "crmspam_powercampaignactivityid.crmspam_autoschedule", false);
-                        pdlist.AllowCrmInteractions = GetAttributeOrFallback(a, "crmspam_powercampaignactivityid.crmspam_iscrminteractionallowed", false);
-                        pdlist.IsPreventingIncoming = GetAttributeOrFallback(a, "crmspam_powercampaignactivityid.crmspam_preventincomingcall", false);
-                        pdlist.IsPreventingOutgoing = GetAttributeOrFallback(a, "crmspam_powercampaignactivityid.crmspam_preventoutgoingcall", false);
-                        pdlist.PreprocessingSeconds = GetAttributeOrFallback(a, "crmspam_powercampaignactivityid.crmspam_previewtime", 0);
-                        pdlist.PostprocessingSeconds = GetAttributeOrFallback(a, "crmspam_powercampaignactivityid.crmspam_postprocessingtime", 0);
-                        pdlist.LastModifiedDate = GetAttributeOrFallback(a, "crmspam_powercampaignactivityid.modifiedon", DateTime.MinValue);
+                        pdlist.IsAutoSchedule = GetAttributeOrFallback(a, "aa.crmspam_autoschedule", false);
+                        pdlist.AllowCrmInteractions = GetAttributeOrFallback(a, "aa.crmspam_iscrminteractionallowed", false);
+                        pdlist.IsPreventingIncoming = GetAttributeOrFallback(a, "aa.crmspam_preventincomingcall", false);
+                        pdlist.IsPreventingOutgoing = GetAttributeOrFallback(a, "aa.crmspam_preventoutgoingcall", false);
+                        pdlist.PreprocessingSeconds = GetAttributeOrFallback(a, "aa.crmspam_previewtime", 0);
+                        pdlist.PostprocessingSeconds = GetAttributeOrFallback(a, "aa.crmspam_postprocessingtime", 0);
+                        pdlist.LastModifiedDate = GetAttributeOrFallback(a, "aa.modifiedon", DateTime.MinValue);
                         pdlist.Description = GetAttributeOrFallback(a, "description", string.Empty);
 
                         debugger?.Information("entity with id=" + pdlist.PdListName + " read");
@@ -177,7 +177,7 @@ namespace NorreVio.DAL
 
                         // This query runs once for each campaign activity. It returns only open
                         // phone calls (statecode 0) that are not hidden and that are inner-joined
-                        // to this exact campaign activity through a.Id. The optional priority
+                        // to this exact campaign activity through its id. The optional priority
                         // attributes are inserted only when the metadata check found them, so the
                         // query never names a column the phonecall entity lacks.
                         var fetchPlannedCalls = new FetchExpression(
@@ -205,7 +205,7 @@ namespace NorreVio.DAL
                         " <link-entity name=\"connection\" alias=\"ab\" link-type=\"outer\" from=\"record2id\" to=\"crmspam_activityid\"> <attribute name=\"record2id\" /> <attribute name=\"record1id\" /> </link-entity> " +
                         "  <link-entity name=\"crmspam_powercampaignactivity\" from=\"powercampaignactivityid\" to=\"ellerel_powercampaignactivityid\" visible=\"false\" link-type=\"inner\" alias=\"aa\">" +
                         "   <filter type=\"and\">" +
-                        "    <condition attribute=\"powercampaignactivityid\" operator=\"eq\" value=\"" + a.Id + "\" />" +
+                        "    <condition attribute=\"powercampaignactivityid\" operator=\"eq\" value=\"" + GetAttributeOrFallback(a, "aa.crmspam_powercampaignactivityid", Guid.Empty) + "\" />" +
                         "   </filter>" +
                         "  </link-entity>" +
                         "</entity> </fetch>");
@@ -247,25 +247,25 @@ namespace NorreVio.DAL
 
                                 if(adAlvoriaPriorityIntExists)
                                 { 
-                                    // The int and date priorities are read as AliasedValue. The
-                                    // casts require Value to be boxed exactly as int and DateTime;
-                                    // any other type throws into the per-activity catch.
-                                    var priorityInt = phonecallEntity.GetAttributeValue<AliasedValue>(PNameNew2);
-                                    if (priorityInt != null && priorityInt.Value != null)
-                                        p.ALVORIAPriorityInt = (int)priorityInt.Value;
+                                    // The int and date priorities are read as nullable int and
+                                    // DateTime values of the phone call itself; a missing value
+                                    // leaves the property unset.
+                                    var priorityInt = phonecallEntity.GetAttributeValue<int?>(PNameNew2);
+                                    if (priorityInt != null)
+                                        p.ALVORIAPriorityInt = priorityInt.Value;
                                 }
 
                                 if (adAlvoriaPriorityDateTimeExists)
                                 {
-                                    var priorityDate = phonecallEntity.GetAttributeValue<AliasedValue>(PdateTime);
-                                    if (priorityDate != null && priorityDate.Value != null)
-                                        p.ALVORIAPriorityDateTime = (DateTime)priorityDate.Value;
+                                    var priorityDate = phonecallEntity.GetAttributeValue<DateTime?>(PdateTime);
+                                    if (priorityDate != null)
+                                        p.ALVORIAPriorityDateTime = priorityDate.Value;
                                 }
 
                                 // If prioritycode is absent, .Value throws. The per-activity catch
                                 // then drops this whole campaign, not just this one call.
                                 p.Priority = GetAttributeValue<OptionSetValue>(phonecallEntity, "prioritycode").Value;
-                                p.Owner = GetAttributeValue<Guid>(phonecallEntity, "regardingobjectid").ToString();
+                                p.Owner = GetAttributeValue<EntityReference>(phonecallEntity, "ownerid")?.Id.ToString();
 
                                 var pdCallStateField = GetAttributeValue<OptionSetValue>(phonecallEntity, "ellerel_phonecallstate");
                                 // The state ids are strings, so the option value is compared

@@ -133,6 +133,23 @@ namespace NorreVio.Tests.Host
             Assert.Equal(new[] { "contact", "new_callindex" }, found.Select(m => m.NameListEntries[0].EntityType).OrderBy(t => t));
         }
 
+        // Today's open call of a power campaign activity puts the activity in the dialer's lists,
+        // with its campaign and its settings from the linked activity.
+        [Fact]
+        public void TodaysCampaignCallListsItsCampaignActivity()
+        {
+            var campaign = new EntityReference("campaign", Guid.NewGuid()) { Name = "Spring" };
+            Guid activity = Guid.NewGuid();
+            crm.Add(new Entity("crmspam_powercampaignactivity", activity) { ["powercampaignactivityid"] = activity, ["crmspam_campaignid"] = campaign, ["crmspam_previewtime"] = 30 });
+            crm.Add(new Entity("phonecall") { ["subject"] = "Spring calls", ["scheduledend"] = DateTime.UtcNow.Date, ["regardingobjectid"] = campaign,
+                ["ellerel_powercampaignactivityid"] = activity, ["prioritycode"] = new OptionSetValue(1), ["ellerel_hiddenactivity"] = false });
+
+            var list = NorreVio.DAL.PredictiveDialer.ReadPredictiveDialerList().Single();
+            Assert.Equal(1, list.AllPlannedCalls);
+            Assert.Equal("Spring", list.RegardingCampaignName);
+            Assert.Equal(30, list.PreprocessingSeconds);
+        }
+
         [Fact]
         public void SavedCallIsListedInTheHistory()
         {
