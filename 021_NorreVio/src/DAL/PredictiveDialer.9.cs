@@ -33,7 +33,7 @@ namespace NorreVio.DAL
                 query.ColumnSet = new ColumnSet(true);
                 query.Distinct = true;
                 query.Criteria.FilterOperator = LogicalOperator.And;
-                query.Criteria.Conditions.Add(new ConditionExpression("ticallstate", ConditionOperator.EqualUserId));
+                query.Criteria.Conditions.Add(new ConditionExpression("ownerid", ConditionOperator.EqualUserId));
                 FilterExpression excludePissedOffStatuses = new FilterExpression(LogicalOperator.Or);
                 PDCallState s = PDCallState.PissedOff;
                 string retVal = GetIdForState(s.ToString());
@@ -244,7 +244,7 @@ namespace NorreVio.DAL
                 query.ColumnSet = new ColumnSet(true);
                 query.Distinct = true;
                 query.Criteria.FilterOperator = LogicalOperator.And;
-                query.Criteria.Conditions.Add(new ConditionExpression("ticallstate", ConditionOperator.EqualUserId));
+                query.Criteria.Conditions.Add(new ConditionExpression("ownerid", ConditionOperator.EqualUserId));
                 FilterExpression excludeDNCFilter = new FilterExpression(LogicalOperator.Or);
                 excludeDNCFilter.AddCondition(new ConditionExpression("ownedby", ConditionOperator.Equal, activityGuid));
                 // The value read here is the one set by ReadPDLMetadatas. Until the metadata has
