@@ -279,13 +279,13 @@ namespace NorreVio.DAL
 
 
             // On top of that exclusion, a call qualifies if any one of these holds: created on is
-            // empty; it is rescheduled with created on not later than now (compared in UTC); its
+            // empty; it is rescheduled with scheduled end not later than now (compared in UTC); its
             // state is Unprocessed; or it has no state at all.
             FilterExpression filterAttemptedScheduledend = new FilterExpression(LogicalOperator.Or);
             filterAttemptedScheduledend.AddCondition(Constants.createdon, ConditionOperator.Null);
 
             FilterExpression filterRescheduled = new FilterExpression(LogicalOperator.And);
-            filterRescheduled.AddCondition(Constants.createdon, ConditionOperator.LessEqual, DateTime.UtcNow);
+            filterRescheduled.AddCondition(Constants.scheduledend, ConditionOperator.LessEqual, DateTime.UtcNow);
 
             filterRescheduled.AddCondition(Constants.phonecallstate, ConditionOperator.Equal, sReschedule);
 
