@@ -103,9 +103,9 @@ namespace NorreVio.Helper {
 					string user = NorreVio.Controller.UIController.Instance.ManagedConnection.InitParameters.UserName;
 					if (NorreVio.Controller.UIController.Instance.ManagedConnection.InitParameters.CrmConnectionType == Definitions.eCrmConnectionType.ADFS) {
 						// For ADFS the login must carry a backslash; one without it gets the
-						// configured domain appended after it, e.g. "jdoe" becomes "jdoe\DOMAIN".
+						// configured domain put before it, e.g. "jdoe" becomes "DOMAIN\jdoe".
 						if (!user.Contains(@"\")) {
-							user = user + @"\" + NorreVio.Controller.UIController.Instance.ManagedConnection.InitParameters.UserDomain;
+							user = NorreVio.Controller.UIController.Instance.ManagedConnection.InitParameters.UserDomain + @"\" + user;
 						}
 					}
 					// AuthADFS and HomeRealmADFS are read here, so the CRM discovery data must
