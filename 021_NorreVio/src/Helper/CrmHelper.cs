@@ -35,13 +35,17 @@ namespace NorreVio.Helper {
 				fetchXML = fetchXML + "<attribute name='firstname' />";
 				fetchXML = fetchXML + "<attribute name='lastname' />";
 				fetchXML = fetchXML + "<filter type='and'>";
-				// The filter is a prefix "like" on domainname, so "jdoe" also matches
-				// "jdoe2@corp"; only the first result row is read, and which row comes first is
-				// not fixed.
-				fetchXML = fetchXML + "<condition attribute='domainname' operator='like' value='";
+				// The filter matches domainname exactly or as the name followed by "@", so "jdoe"
+				// matches "jdoe@corp" but not "jdoe2@corp"; only the first result row is read.
+				fetchXML = fetchXML + "<filter type='or'>";
+				fetchXML = fetchXML + "<condition attribute='domainname' operator='eq' value='";
 				// Escaping keeps quotes or angle brackets in the name from breaking the FetchXML.
 				fetchXML = fetchXML + System.Security.SecurityElement.Escape(userName);
-				fetchXML = fetchXML + "%' />";
+				fetchXML = fetchXML + "' />";
+				fetchXML = fetchXML + "<condition attribute='domainname' operator='like' value='";
+				fetchXML = fetchXML + System.Security.SecurityElement.Escape(userName);
+				fetchXML = fetchXML + "@%' />";
+				fetchXML = fetchXML + "</filter>";
 				// Disabled users are never returned.
 				fetchXML = fetchXML + "<condition attribute='isdisabled' operator='eq' value='0' />";
 				fetchXML = fetchXML + "</filter>";
@@ -121,9 +125,8 @@ namespace NorreVio.Helper {
 					fullNameRes = null;
 					firstNameRes = null;
 					lastNameRes = null;
-					// The ID comes from the argument, not the response, so any non-empty fetch
-					// result marks the user as found even if no row matched.
-					UserDaten.ID = guidID;
+					// The ID comes from the argument, not the response; it is set only after a
+					// result row has been read.
 					fullNameRes = xmlDoc.Root.Element("result").Element("fullname");
 					if (fullNameRes != null) {
 						UserDaten.FullName = fullNameRes.Value;
@@ -136,6 +139,7 @@ namespace NorreVio.Helper {
 					if (lastNameRes != null) {
 						UserDaten.LastName = lastNameRes.Value;
 					}
+					UserDaten.ID = guidID;
 					return UserDaten;
 				}
 			}
