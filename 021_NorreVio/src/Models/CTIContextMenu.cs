@@ -143,9 +143,11 @@ namespace NorreVio.Models
 				if (!string.IsNullOrEmpty(DateTimeField))
 				{
 					DateTime? beginDateTime = ParentOwner.BeginDateTime;
-					// Reads BeginDateTime.Value, so a null start time throws here whenever
-					// DateTimeField is set. ToString uses the current culture.
-					list.Add(new KeyValuePair<string, string>(DateTimeField, beginDateTime.Value.ToString()));
+					// The pair is left out while no start time is set. ToString uses the current culture.
+					if (beginDateTime.HasValue)
+					{
+						list.Add(new KeyValuePair<string, string>(DateTimeField, beginDateTime.Value.ToString()));
+					}
 				}
 				if (!string.IsNullOrEmpty(DirectionField))
 				{
