@@ -134,15 +134,15 @@ namespace NorreVio.Models
 					}
 					return "CRM Values Empty";
 				}
-				// This getter also overwrites _crmValue without raising PropertyChanged. Repeated
-				// reads keep cutting at the last newline, so "A: 1\nB: 2" becomes "A: 1" on the
-				// second read.
-				int num2 = _crmValue.LastIndexOf(Environment.NewLine);
+				// The returned text is cut at the last newline; _crmValue itself is left as stored,
+				// so repeated reads return the same text.
+				string result = _crmValue;
+				int num2 = result.LastIndexOf(Environment.NewLine);
 				if (num2 > 0)
 				{
-					_crmValue = _crmValue.Substring(0, num2);
+					result = result.Substring(0, num2);
 				}
-				return _crmValue;
+				return result;
 			}
 			set
 			{
@@ -238,12 +238,6 @@ namespace NorreVio.Models
 				if (_phoneNumbers == null)
 				{
 					_phoneNumbers = new List<PhoneNumberBase>();
-				}
-				// Every read shows one modal message box per number, blocking the calling thread
-				// until each is closed.
-				foreach (PhoneNumberBase phoneNumber in _phoneNumbers)
-				{
-					MessageBox.Show(phoneNumber.PhoneNumber.ToString());
 				}
 				return _phoneNumbers;
 			}
