@@ -267,7 +267,7 @@ namespace NorreVio.Models
         {
             get
             {
-                return true;
+                return this._hasAssignedData;
             }
             private set
             {
@@ -633,6 +633,7 @@ namespace NorreVio.Models
                 {
                     this._duration = value;
                     RaisePropertyChanged("Duration");
+                    RaisePropertyChanged("DurationString");
 
                 }
             }
