@@ -78,7 +78,18 @@ namespace NorreVio.Models
         /// </summary>
         internal void RefreshConversationTitle()
         {
-            AutomationElement element = AutomationElement.FromHandle(this.ConversationHandle);
+            AutomationElement element = null;
+            if (this.ConversationHandle != IntPtr.Zero)
+            {
+                try
+                {
+                    element = AutomationElement.FromHandle(this.ConversationHandle);
+                }
+                catch (ElementNotAvailableException)
+                {
+                    element = null;
+                }
+            }
             if (element != null)
             {
                 this.ConversationTitle = element.Current.Name;
