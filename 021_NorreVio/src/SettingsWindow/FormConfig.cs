@@ -206,9 +206,9 @@ namespace NorreVio.SettingsWindow
 				TabPage tabPage = new TabPage(linePlugin.PluginName);
 				tabPage.Name = linePlugin.PluginName;
 				pluginConfiguration = linePlugin.GetConfigControl();
-				((UserControl)pluginConfiguration).Dock = DockStyle.Fill;
 				if (pluginConfiguration != null)
 				{
+					((UserControl)pluginConfiguration).Dock = DockStyle.Fill;
 					pluginConfiguration.PluginUpdated += OnPluginUpdated;
 					pluginConfiguration.PluginDefault += OnPluginDefault;
 				}
@@ -921,6 +921,18 @@ namespace NorreVio.SettingsWindow
 			// The default button is No, so pressing Enter discards the changes.
 			if (HasChanges() && MessageBox.Show(UIController.Instance.Translator.TranslateString("saveChanges", "Save the changes?"), "TAPI-Integration", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
 			{
+				foreach (TabPage tabPage2 in tabControl.TabPages)
+				{
+					foreach (Control control2 in tabPage2.Controls)
+					{
+						IPluginConfiguration pluginConfiguration2 = control2 as IPluginConfiguration;
+						if (pluginConfiguration2 != null && !pluginConfiguration2.Validate())
+						{
+							e.Cancel = true;
+							return;
+						}
+					}
+				}
 				if (flag)
 				{
 					flag = false;
