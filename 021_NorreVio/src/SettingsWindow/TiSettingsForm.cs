@@ -94,6 +94,10 @@ namespace NorreVio.SettingsWindow
                         ((UserControl) curConfig).Dock = DockStyle.Fill;
                         curConfig.PluginUpdated += ucTelephoneSystem_PluginUpdated;
                     }
+                    else
+                    {
+                        continue;
+                    }
 
                     // Both plugin-side checkboxes are made read-only. Enabling a plugin and
                     // choosing the default happen only through ucPhoneSetup1.
