@@ -140,9 +140,9 @@ namespace NorreVio.SettingsWindow
 			try
 			{
 				// A value of any non-empty length under this key counts as starting with Windows
-				// being on; if the key is missing, the exception is swallowed and the box stays
-				// unchecked.
-				if (Registry.CurrentUser.OpenSubKey(StringLookup.ii(-1439216403)).GetValue(StringLookup.ii(-1439216455), string.Empty).ToString().Length > 0)
+				// being on; if the key is missing, the box stays unchecked.
+				var runKey = Registry.CurrentUser.OpenSubKey(StringLookup.ii(-1439216403));
+				if (runKey != null && runKey.GetValue(StringLookup.ii(-1439216455), string.Empty).ToString().Length > 0)
 				{
 					checkBox1.Checked = true;
 				}
