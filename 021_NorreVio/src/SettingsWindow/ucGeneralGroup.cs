@@ -924,7 +924,7 @@ namespace NorreVio.SettingsWindow
 			chkOutgoingExactMatches.TabIndex = 17;
 			chkOutgoingExactMatches.Text = "Only exact matches";
 			chkOutgoingExactMatches.UseVisualStyleBackColor = true;
-			chkOutgoingExactMatches.CheckedChanged -= chkOutgoingExactMatches_CheckedChanged;
+			chkOutgoingExactMatches.CheckedChanged += chkOutgoingExactMatches_CheckedChanged;
 			lblOutgoingNumberLookup.AutoSize = true;
 			lblOutgoingNumberLookup.Location = new System.Drawing.Point(37, 37);
 			lblOutgoingNumberLookup.Name = "Label8";
@@ -962,7 +962,7 @@ namespace NorreVio.SettingsWindow
 			chkOutgoingShowBalloon.Size = new System.Drawing.Size(15, 14);
 			chkOutgoingShowBalloon.TabIndex = 2;
 			chkOutgoingShowBalloon.UseVisualStyleBackColor = true;
-			chkOutgoingShowBalloon.CheckedChanged -= chkOutgoingShowBalloon_CheckedChanged;
+			chkOutgoingShowBalloon.CheckedChanged += chkOutgoingShowBalloon_CheckedChanged;
 			chkOutgoingOpenPhoneActivity.AutoSize = true;
 			chkOutgoingOpenPhoneActivity.Enabled = false;
 			chkOutgoingOpenPhoneActivity.Location = new System.Drawing.Point(37, 387);
@@ -1016,7 +1016,7 @@ namespace NorreVio.SettingsWindow
 			chkIncomingExactMatches.TabIndex = 18;
 			chkIncomingExactMatches.Text = "Only exact matches";
 			chkIncomingExactMatches.UseVisualStyleBackColor = true;
-			chkIncomingExactMatches.CheckedChanged -= chkIncomingExactMatches_CheckedChanged;
+			chkIncomingExactMatches.CheckedChanged += chkIncomingExactMatches_CheckedChanged;
 			lblIncomingNumberLookup.AutoSize = true;
 			lblIncomingNumberLookup.Location = new System.Drawing.Point(37, 37);
 			lblIncomingNumberLookup.Name = "Label6";
@@ -1029,7 +1029,7 @@ namespace NorreVio.SettingsWindow
 			chkIncomingShowBalloon.Size = new System.Drawing.Size(15, 14);
 			chkIncomingShowBalloon.TabIndex = 1;
 			chkIncomingShowBalloon.UseVisualStyleBackColor = true;
-			chkIncomingShowBalloon.CheckedChanged -= chkIncomingShowBalloon_CheckedChanged;
+			chkIncomingShowBalloon.CheckedChanged += chkIncomingShowBalloon_CheckedChanged;
 			lblIncomingOpenBrowser.AutoSize = true;
 			lblIncomingOpenBrowser.Location = new System.Drawing.Point(37, 56);
 			lblIncomingOpenBrowser.Name = "Label7";

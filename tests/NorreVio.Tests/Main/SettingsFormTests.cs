@@ -60,7 +60,7 @@ namespace NorreVio.Tests.Main
         {
             using (new MainTestHost())
             {
-                bool openActivity;
+                bool openActivity, exactMatches;
                 using (var form = new TiSettingsForm(new System.Collections.Generic.List<ALVORIA.PluginInterfaces.Interfaces.ILinePlugin>()))
                 {
                     form.Show();
@@ -72,6 +72,9 @@ namespace NorreVio.Tests.Main
                     Field<ComboBox>(general, "cboUnknownCallerEntity").SelectedValue = "Lead";
                     var box = Field<CheckBox>(general, "chkIncomingOpenActivity");
                     openActivity = box.Checked = !box.Checked;
+                    // the outgoing and incoming exact-match boxes are one setting
+                    var exact = Field<CheckBox>(general, "chkOutgoingExactMatches");
+                    exactMatches = exact.Checked = !exact.Checked;
                     Field<Button>(form, "buttonSave").PerformClick();
                 }
                 using (var form = new TiSettingsForm(new System.Collections.Generic.List<ALVORIA.PluginInterfaces.Interfaces.ILinePlugin>()))
@@ -84,6 +87,7 @@ namespace NorreVio.Tests.Main
                     var general = Field<ucGeneralGroup>(form, "ucGeneralGroup1");
                     Assert.Equal("Lead", Field<ComboBox>(general, "cboUnknownCallerEntity").SelectedValue);
                     Assert.Equal(openActivity, Field<CheckBox>(general, "chkIncomingOpenActivity").Checked);
+                    Assert.Equal(exactMatches, Field<CheckBox>(general, "chkIncomingExactMatches").Checked);
                 }
                 Assert.Equal("Lead", RegistryController.Instance.ReadRegistryKey("unknownCallerEntity"));
                 // the controllers keep the saved values for the process: back as they were
