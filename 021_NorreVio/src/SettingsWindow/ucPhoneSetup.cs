@@ -63,10 +63,11 @@ namespace NorreVio.SettingsWindow
         /// <summary>
         /// Rebuilds the default-provider list from the checked boxes only, in the order they sit in
         /// the group box. Every child of groupBoxWrapers must be a CheckBox with a non-null Tag, or
-        /// the cast or ToString throws. Clearing the items also drops the current selection.
+        /// the cast or ToString throws. The current selection is kept when its provider is still listed.
         /// </summary>
         private void FillDefaultProviders()
         {
+            string selected = this.comboBoxDefault.Text;
             this.comboBoxDefault.Items.Clear();
             for (int i = 0; i < this.groupBoxWrapers.Controls.Count; i++)
             {
@@ -81,6 +82,11 @@ namespace NorreVio.SettingsWindow
                     };
                     this.comboBoxDefault.Items.Add(item);
                 }
+            }
+            int index = this.comboBoxDefault.FindStringExact(selected);
+            if (index >= 0)
+            {
+                this.comboBoxDefault.SelectedIndex = index;
             }
         }
 
@@ -237,6 +243,7 @@ namespace NorreVio.SettingsWindow
             RegistryController.Instance.ExitCode = this.tbExitCode.Text;
             RegistryController.Instance.TrunkCode = this.tbTrunkCode.Text;
             RegistryController.Instance.AreaCode = this.tbAreaCode.Text;
+            RegistryController.Instance.LocalDialingNumberLength = this.tbLocalDialingNumberLength.Text;
             RegistryController.Instance.OutsideAccess = this.outSideAccessTextBox.Text;
             RegistryController.Instance.OutsideAccessLD = this.outSideAccessTextBoxLd.Text;
             RegistryController.Instance.BaicPreprocessing = this.cbRemoveTrunkCodes.Checked;
