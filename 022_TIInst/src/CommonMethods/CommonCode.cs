@@ -526,10 +526,10 @@ namespace CommonMethods
                     }
 
                     ManagedConnection.Instance.DebugMsg("Noninteractive install of plugins");
-                    // string.Join with a single element returns that element, so this always
-                    // stores an empty string. The next run therefore still counts as having a
+                    // Stores the previous selection again, or an empty string when noninteractive.
+                    // The next run therefore still counts as having a
                     // "Plugins" value and skips the dialog.
-                    hklm.SetValue("Plugins", string.Join("|", ""));
+                    hklm.SetValue("Plugins", string.Join("|", result));
                     ManagedConnection.Instance.DebugMsg("Noninteractive install erverything done!");
                 }
             }

@@ -87,6 +87,20 @@ namespace NorreVio.Tests.Installer
         }
 
         [Fact]
+        public void Upgrade_KeepsThePluginsChosenBefore()
+        {
+            using (var registry = new MonoRegistry())
+            {
+                Directory.CreateDirectory(registry.Key("CurrentUser", Root));
+                Directory.CreateDirectory(registry.Key("LocalMachine", Root));
+                File.WriteAllText(Path.Combine(registry.Key("LocalMachine", Root), "values.xml"),
+                    "<values><value name=\"Plugins\" type=\"string\">UBITY</value></values>");
+                Assert.Equal(0, registry.Run("ti_inst.exe", "upgrade", Bin));
+                Assert.Equal("UBITY", registry.Value("LocalMachine", Root, "Plugins"));
+            }
+        }
+
+        [Fact]
         public void PluginDialog_StoresCheckedPluginsAsPluginManagerReadsThem()
         {
             string before = (string)Registry.LocalMachine.OpenSubKey(Root)?.GetValue(RegistryController.PluginsToLoad);
