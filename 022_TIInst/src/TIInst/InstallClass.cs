@@ -626,11 +626,11 @@ namespace TIInst
                 
                 // When the first location is not already a 64-bit folder, the same two passes are
                 // repeated against a second location. That location is built by lowercasing the
-                // path and replacing the version segment. From here on, a failure in either repeat
-                // pass also returns false.
+                // path and replacing the framework folder with framework64. From here on, a failure
+                // in either repeat pass also returns false.
                 if (!registerLocation.ToLower().Contains("framework64"))
                 {
-                    registerLocation = registerLocation.ToLower().Replace(@"v4.0.30319", @"framework64");
+                    registerLocation = registerLocation.ToLower().Replace(@"\framework\", @"\framework64\");
                     // for 64 bit OS        
                     registerProcess.StartInfo.FileName = registerLocation + @"InstallUtil.exe";
                     Debugger.StaticDebugger.Information("RegPCommandPath_32Bit_Exe: " + registerProcess.StartInfo.FileName);
