@@ -110,13 +110,11 @@ namespace TIInst
                 string _assemblyPath = assemblyPath;
 
                 string _registerPath = RuntimeEnvironment.GetRuntimeDirectory()
-                    .Replace(@"v4.0.30319", "v2.0.50727")
-                    .Replace(@"Framework", "v2.0.50727")
-                    .Replace(@"Framework64", "v2.0.50727");
+                    .Replace(@"v4.0.30319", "v2.0.50727");
                 _registerPath = _registerPath.Replace("v2.0.50727", "v4.0.30319");
                 // IDPU.exe is appended without a separator, so the resulting directory has to end
                 // in a backslash.
-                _registerPath = _registerPath.Replace("v4.0.30319", @"\");
+                _registerPath = _registerPath.TrimEnd('\\') + @"\";
 
                 Debugger.StaticDebugger.Information(@"Found .NET 4 at " + _registerPath);
 
