@@ -496,8 +496,8 @@ namespace ALVORIA.UbityWrapper
 					debugger.Information(HideKey(strUrl));
 				}
 
-				// The flag is left set if the request throws, because the outer catch skips the
-				// reset that follows. Incoming-call alerts then stay suppressed.
+				// The flag is also cleared in the finally block, so incoming-call alerts resume
+				// even if the request throws.
 				DialoutAttempt = true;
 
 				HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(strUrl);
@@ -558,6 +558,7 @@ namespace ALVORIA.UbityWrapper
 				{
 					debugger.StopMemberDebugging();
 				}
+				DialoutAttempt = false;
 			}
 
 			return returnValue;

@@ -55,6 +55,27 @@ namespace NorreVio.Tests.Sip
         }
 
         [Fact]
+        public void IncomingCallIsSeenAfterADialTheApiRefuses()
+        {
+            var api = new UbityApiServer("test-key");
+            using (var registry = new SipRegistry("Ubity"))
+            {
+                var plugin = Start(registry, api);
+                try
+                {
+                    var events = PluginLoading.Record(plugin);
+                    // The stand-in API answers a dial without a number with 404.
+                    Assert.False(plugin.MakeCall(""));
+                    api.Ring("5550100", "Caller", "100");
+                    Pbx.Call("5550100", "2001");
+                    Assert.Contains(LineCallState.Offering.ToString(), events);
+                    Assert.True(plugin.DropCall());
+                }
+                finally { plugin.ShutDown(); api.Stop(); }
+            }
+        }
+
+        [Fact]
         public void PlacedCallConnectsAndEndsWhenTheFarEndHangsUp()
         {
             var api = new UbityApiServer("test-key");
