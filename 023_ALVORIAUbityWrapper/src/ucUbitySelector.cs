@@ -142,6 +142,7 @@ namespace ALVORIA.UbityWrapper
         //
         private void cbEnable_CheckedChanged(object sender, EventArgs e)
         {
+            this.pluginEnabledChanged = true;
             // Keeps the rule that a default plugin is always enabled: clearing enable also clears
             // default.
             if (!this.cbEnable.Checked)
