@@ -74,8 +74,12 @@ namespace ALVORIA.DorroNoWrapper.Controls
                 Image defaultImage = null;
                 // Thumbnails are taken whenever the width is not 16 pixels, so a 32x16 image is
                 // squashed to 16x16 while any 16-pixel-wide image is used as is, whatever its
-                // height. A null default plugin or a null image throws here.
-                if (m_defaultPlugin.LyncImage.Width != 16)
+                // height. A null default plugin clears the icon; a null image throws here.
+                if (m_defaultPlugin == null)
+                {
+                    defaultImage = null;
+                }
+                else if (m_defaultPlugin.LyncImage.Width != 16)
                 {
                     defaultImage = m_defaultPlugin.LyncImage.GetThumbnailImage(16, 16, ThumbnailCallback, IntPtr.Zero);
                 }
