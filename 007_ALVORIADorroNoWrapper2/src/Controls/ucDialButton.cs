@@ -211,7 +211,7 @@ namespace ALVORIA.DorroNoWrapper2.Controls
                         //Make the default interface panel 26 wide.
                         pnlCrmInterface.Width = 26;
                         pnlDefaultInterface.Width = 26;
-                        pnlCrmAdditionalInterfaces.Visible = true;
+                        pnlCrmAdditionalInterfaces.Visible = this.AvailablePlugins.Count > 1;
 
                         //#refresh the icon button - that is to say, make it the width of 16
                         RefreshIconButton(this.AvailablePlugins.Count > 1);
