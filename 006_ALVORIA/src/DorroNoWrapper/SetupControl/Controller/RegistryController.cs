@@ -865,20 +865,38 @@ namespace ALVORIA.DorroNoWrapper.SetupControl.Controller
             }
         }
 
+        private static readonly System.Threading.Mutex exchangeMutex =
+            new System.Threading.Mutex(false, "ALVORIA.DorroNoWrapper.exchgnStatus");
+
         /// <summary>
         /// Returns true when this call wrote "locked". Any other stored value, including a missing
-        /// one, counts as free. The read and the write are two separate registry calls.
+        /// one, counts as free. The read and the write are two separate registry calls, done while
+        /// holding a named mutex shared by all threads and processes.
         /// </summary>
         internal bool LockCallSession()
         {
-            if (this.ReadRegistryKey(aj.exchgnStatus.ToString(), const_tapiRegKey) != ak.locked.ToString())
+            try
             {
-                this.SetHKCURegistryStringValue(aj.exchgnStatus.ToString(), ak.locked.ToString(), const_tapiRegKey);
-                return true;
+                exchangeMutex.WaitOne();
             }
-            else
+            catch (System.Threading.AbandonedMutexException)
             {
-                return false;
+            }
+            try
+            {
+                if (this.ReadRegistryKey(aj.exchgnStatus.ToString(), const_tapiRegKey) != ak.locked.ToString())
+                {
+                    this.SetHKCURegistryStringValue(aj.exchgnStatus.ToString(), ak.locked.ToString(), const_tapiRegKey);
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            finally
+            {
+                exchangeMutex.ReleaseMutex();
             }
         }
         /// <summary>
