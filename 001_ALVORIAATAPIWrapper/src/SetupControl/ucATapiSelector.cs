@@ -120,9 +120,9 @@ namespace ALVORIA.ATAPIWrapper.SetupControl
 
       for (int i = 0; i < lvLines.Items.Count; ++i)
       {
-        // Prefix match: an item whose text starts with the stored name is selected, and all other
-        // items are deselected.
-        if (lvLines.Items[i].Text.IndexOf(lineName) == 0)
+        // Exact match: the item whose text is the stored name is selected, and all other items
+        // are deselected.
+        if (lvLines.Items[i].Text == lineName)
         {
           lvLines.Items[i].Selected = true;
         }
