@@ -331,13 +331,16 @@ namespace Converters
                         imageRequest.Credentials = System.Net.CredentialCache.DefaultCredentials;
 
                         // Get Imagestream from server
-                        System.Drawing.Image image = System.Drawing.Image.FromStream(imageRequest.GetResponse().GetResponseStream());
-
-                        // The directory tree is created only after the image has been read from
-                        // the server, so a failed download leaves no empty folder and no partial
-                        // file behind.
-                        ALVORIA.CrmDataProvider.Helper.FileIO.CreateDirectoryTree(logoDir);
-                        image.Save(file);
+                        using (System.Net.WebResponse imageResponse = imageRequest.GetResponse())
+                        using (System.IO.Stream imageStream = imageResponse.GetResponseStream())
+                        using (System.Drawing.Image image = System.Drawing.Image.FromStream(imageStream))
+                        {
+                            // The directory tree is created only after the image has been read from
+                            // the server, so a failed download leaves no empty folder and no partial
+                            // file behind.
+                            ALVORIA.CrmDataProvider.Helper.FileIO.CreateDirectoryTree(logoDir);
+                            image.Save(file);
+                        }
                     }
 
                     uri = new Uri(file, UriKind.Absolute);
@@ -407,9 +410,13 @@ namespace Converters
 
                                     System.Net.WebRequest imageRequest = System.Net.WebRequest.Create(imageUrl);
                                     imageRequest.Credentials = System.Net.CredentialCache.DefaultCredentials;
-                                    System.Drawing.Image image = System.Drawing.Image.FromStream(imageRequest.GetResponse().GetResponseStream());
-                                    ALVORIA.CrmDataProvider.Helper.FileIO.CreateDirectoryTree(logoDir);
-                                    image.Save(file);
+                                    using (System.Net.WebResponse imageResponse = imageRequest.GetResponse())
+                                    using (System.IO.Stream imageStream = imageResponse.GetResponseStream())
+                                    using (System.Drawing.Image image = System.Drawing.Image.FromStream(imageStream))
+                                    {
+                                        ALVORIA.CrmDataProvider.Helper.FileIO.CreateDirectoryTree(logoDir);
+                                        image.Save(file);
+                                    }
                                 }
 
                                 return new BitmapImage(new Uri(file, UriKind.Absolute));
@@ -456,9 +463,13 @@ namespace Converters
 
                         System.Net.WebRequest imageRequest = System.Net.WebRequest.Create(imageUrl);
                         imageRequest.Credentials = System.Net.CredentialCache.DefaultCredentials;
-                        System.Drawing.Image image = System.Drawing.Image.FromStream(imageRequest.GetResponse().GetResponseStream());
-                        ALVORIA.CrmDataProvider.Helper.FileIO.CreateDirectoryTree(logoDir);
-                        image.Save(file);
+                        using (System.Net.WebResponse imageResponse = imageRequest.GetResponse())
+                        using (System.IO.Stream imageStream = imageResponse.GetResponseStream())
+                        using (System.Drawing.Image image = System.Drawing.Image.FromStream(imageStream))
+                        {
+                            ALVORIA.CrmDataProvider.Helper.FileIO.CreateDirectoryTree(logoDir);
+                            image.Save(file);
+                        }
                     }
 
                     return new BitmapImage(new Uri(file, UriKind.Absolute));
