@@ -51,8 +51,8 @@ namespace CTIWPFControls.Converter
                         }
                         else
                         {
-                            // With no date format this shows the time of day, not the date.
-                            dateTimeString = date.ToShortTimeString();
+                            // With no date format this shows the date, not the time of day.
+                            dateTimeString = date.ToShortDateString();
                         }
 
                         return dateTimeString;
