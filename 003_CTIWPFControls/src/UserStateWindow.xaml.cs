@@ -211,8 +211,8 @@ namespace CTIWPFControls
 
                 RegistryKey key3 = Registry.CurrentUser.OpenSubKey(RegistryController.Instance.CallInfoRoot);
 
-                string xLocation = key3.GetValue("xLocation", string.Empty).ToString();
-                string yLocation = key3.GetValue("yLocation", string.Empty).ToString();
+                string xLocation = key3 == null ? string.Empty : key3.GetValue("xLocation", string.Empty).ToString();
+                string yLocation = key3 == null ? string.Empty : key3.GetValue("yLocation", string.Empty).ToString();
 
                 if (xLocation == string.Empty)
                 {
