@@ -1504,6 +1504,13 @@ namespace CTIWPFControls.ViewModel
 
                                 timerPrecalling_ = (s, e) =>
                                 {
+                                    if (this.dialerState != DialerStateEnum.Precalling)
+                                    {
+                                        timerPrecalling.Tick -= timerPrecalling_;
+                                        timerPrecalling.Stop();
+                                        return;
+                                    }
+
                                     // While paused, the tick is consumed without counting, so the
                                     // pre-call phase resumes where it stopped.
                                     if (this.IsPaused) return;
