@@ -4270,9 +4270,10 @@ namespace CTIWPFControls.ViewModel
 
             crmPhoneNumber.ReadyForCall = false;
 
-            // This overwrites the primary number of the claimed call. The Dialing branch, however,
-            // dials SelectedPhoneNumber.
+            // This overwrites the primary number of the claimed call. The Dialing branch dials
+            // SelectedPhoneNumber, so the clicked number is assigned to it as well.
             this.ClaimedPhoneCall.PhoneNumber = crmPhoneNumber.PhoneNumber;
+            this.ClaimedPhoneCall.SelectedPhoneNumber = crmPhoneNumber.PhoneNumber;
             this.DialerState = DialerStateEnum.Dialing;
         }
         #endregion
@@ -4305,6 +4306,7 @@ namespace CTIWPFControls.ViewModel
             crmPhoneNumber.ReadyForCall = false;
 
             this.ClaimedPhoneCall.PhoneNumber = crmPhoneNumber.PhoneNumber;
+            this.ClaimedPhoneCall.SelectedPhoneNumber = crmPhoneNumber.PhoneNumber;
             this.DialerState = DialerStateEnum.Dialing;
         }
 
