@@ -915,8 +915,10 @@ namespace ALVORIA.LyncWrapper2013
                             }
                             errMsgIsSend = false;
                             LyncTimer.Enabled = false;
-                            // Subscribed on every pass through here. Sign-in, sign-out and invalid
-                            // states drive re-initialization from lyncClient_StateChanged.
+                            // Removed before being added, so it stays attached only once. Sign-in,
+                            // sign-out and invalid states drive re-initialization from
+                            // lyncClient_StateChanged.
+                            LyncClient.StateChanged -= lyncClient_StateChanged;
                             LyncClient.StateChanged += lyncClient_StateChanged;
                         }
                         else //no client, signal error
