@@ -2942,7 +2942,6 @@ namespace ALVORIA.LyncWrapper
                {
                   // The new conversation is added to the conversation manager.  But isn't active yet until
                   // the other side has responded.
-                  ActiveConversation = new LyncConversation();
                   aConversation = LyncClient.ConversationManager.AddConversation();
                }
                catch (LyncClientException ex)
