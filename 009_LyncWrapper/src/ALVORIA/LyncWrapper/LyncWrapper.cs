@@ -329,7 +329,10 @@ namespace ALVORIA.LyncWrapper
             }
             // The icon is scaled to 16x16 on every read.
             eLyncImageStream.Position = 0;
-            return new Bitmap(Image.FromStream(eLyncImageStream), new Size(16, 16));
+            using (Image sourceImage = Image.FromStream(eLyncImageStream))
+            {
+               return new Bitmap(sourceImage, new Size(16, 16));
+            }
          }
       }
 
