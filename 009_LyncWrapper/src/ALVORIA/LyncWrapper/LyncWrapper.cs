@@ -309,10 +309,21 @@ namespace ALVORIA.LyncWrapper
       {
          get
          {
-				// Each read builds a new bitmap and icon handle from the cached stream.
-				return Icon.FromHandle(new Bitmap(LyncImage).GetHicon());
+				// Each read builds a new bitmap and icon handle from the cached stream. The handle is
+				// copied into an owned icon and then destroyed.
+				using (Image sourceImage = LyncImage)
+				using (Bitmap iconBitmap = new Bitmap(sourceImage))
+				{
+					IntPtr iconHandle = iconBitmap.GetHicon();
+					Icon ownedIcon = (Icon)Icon.FromHandle(iconHandle).Clone();
+					DestroyIcon(iconHandle);
+					return ownedIcon;
+				}
          }
       }
+
+      [System.Runtime.InteropServices.DllImport("user32.dll")]
+      private static extern bool DestroyIcon(IntPtr hIcon);
 
 		/// <summary>
 		/// This property returns an Image object containing the image for the plugin.
