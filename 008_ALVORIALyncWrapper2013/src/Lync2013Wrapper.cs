@@ -311,12 +311,26 @@ namespace ALVORIA.LyncWrapper2013
         }
 
         /// <summary>
-        /// A new bitmap and icon handle are created on every read.
+        /// A new bitmap and icon handle are created on every read. The handle is copied into an
+        /// owned icon and then destroyed.
         /// </summary>
         public Icon Icon
         {
-            get { return Icon.FromHandle(new Bitmap(LyncImage).GetHicon());}
+            get
+            {
+                using (Image sourceImage = LyncImage)
+                using (Bitmap iconBitmap = new Bitmap(sourceImage))
+                {
+                    IntPtr iconHandle = iconBitmap.GetHicon();
+                    Icon ownedIcon = (Icon)Icon.FromHandle(iconHandle).Clone();
+                    DestroyIcon(iconHandle);
+                    return ownedIcon;
+                }
+            }
         }
+
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
         public Image LyncImage
         {
             get
