@@ -24,7 +24,7 @@ namespace ALVORIA.SIPClientWrapper
             Controls.Add(cbDefault);
             // A default plugin is always enabled: clearing enable clears default, checking
             // default checks enable.
-            cbEnable.CheckedChanged += (s, e) => { if (!cbEnable.Checked) cbDefault.Checked = false; };
+            cbEnable.CheckedChanged += (s, e) => { PluginEnabledChanged = true; if (!cbEnable.Checked) cbDefault.Checked = false; };
             cbDefault.CheckedChanged += (s, e) => { if (cbDefault.Checked) cbEnable.Checked = true; };
         }
 
