@@ -311,6 +311,7 @@ namespace ALVORIA.SimulationWrapper
                 {
                     _imageStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("ALVORIA.SimulationWrapper.Icon.OFF.ico");
                 }
+                _imageStream.Position = 0;
                 return new Bitmap(System.Drawing.Image.FromStream(_imageStream), new Size(16,16));
             }
         }
