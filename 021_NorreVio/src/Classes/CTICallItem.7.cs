@@ -659,7 +659,7 @@ namespace NorreVio.Classes
                 sUrlKeys += sGuid + "=" + sGuidKey + "&";
             }
 
-            var mergeInformation = ServerSettingsController.Instance.AddToCrmNumber.Replace("+", "00") + IncomingCallerNbr.Replace("+", "00");
+            var mergeInformation = ServerSettingsController.Instance.AddToCrmNumber.Replace("+", "00") + (IncomingCallerNbr ?? string.Empty).Replace("+", "00");
             // The three parts are used as task, company and customer name below, so at least three
             // are required.
             string[] parts = ResolvePrefixedNumber(mergeInformation);
