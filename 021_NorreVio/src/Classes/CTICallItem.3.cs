@@ -538,7 +538,13 @@ namespace NorreVio.Classes
                                         UIController.Instance.DebugMsg("Start readAndAssigneCrmDataComplete");
                                     }
 
-                                    readAndAssigneCrmDataComplete(resolvedNumber);
+                                    try
+                                    {
+                                        readAndAssigneCrmDataComplete(resolvedNumber);
+                                    }
+                                    catch (Exception)
+                                    {
+                                    }
 
                                     if (Debugger.DebuggingIsActive && debugger != null)
                                         debugger.Information("End ReadAndAssigneCrmDataComplete");
