@@ -914,10 +914,10 @@ namespace NorreVio.Controller
                             if (regkey != null)
                             {
                                 // This reads the InternationalCarrierCode value, the same one
-                                // InternationalCarrierCode reads, with every zero stripped,
+                                // InternationalCarrierCode reads, with the same leading zeros trimmed,
                                 // but it is kept in its own cache field, so setting one cache does
                                 // not change the other.
-                                cachedOutsideAccessInt = regkey.GetValue("InternationalCarrierCode", string.Empty).ToString().Replace("0", string.Empty);
+                                cachedOutsideAccessInt = regkey.GetValue("InternationalCarrierCode", string.Empty).ToString().TrimStart(new Char[] {'0'});
                             }
                         }
                         catch
