@@ -734,7 +734,8 @@ namespace NorreVio.SettingsWindow
 			}
 			try
 			{
-				if (Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run").GetValue("TAPI-Integration", string.Empty).ToString().Length > 0)
+				RegistryKey runKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
+				if (runKey != null && runKey.GetValue("TAPI-Integration", string.Empty).ToString().Length > 0)
 				{
 					cbAutorunEnabled.Checked = true;
 				}
