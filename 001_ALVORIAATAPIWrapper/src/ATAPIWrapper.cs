@@ -202,8 +202,9 @@ namespace ALVORIA.ATAPIWrapper
         public Icon Icon
         {
             [SecurityPermission(SecurityAction.Demand)]
-            get => Icon.FromHandle(new Bitmap(LyncImage).GetHicon());
+            get => _cachedIcon ?? (_cachedIcon = Icon.FromHandle(new Bitmap(LyncImage).GetHicon()));
         }
+        private Icon _cachedIcon;
 
         /// <summary>
         /// Not used for this plugin.
