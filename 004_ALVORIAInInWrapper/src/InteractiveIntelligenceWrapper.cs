@@ -127,10 +127,11 @@ namespace ALVORIA.InInWrapper
         public string LogFileLocation { get { return this.logFileLocation; } set { this.logFileLocation = value; } }
         public System.Drawing.Icon Icon
         {
-            // A new bitmap and icon handle are created on every read. GetHicon hands ownership of
-            // the native handle to the caller, and Icon.FromHandle does not take it over.
-            get { return System.Drawing.Icon.FromHandle(new System.Drawing.Bitmap(this.LyncImage).GetHicon()); }
+            // The icon is built once and cached. GetHicon hands ownership of the native handle to
+            // the caller, and Icon.FromHandle does not take it over.
+            get { return this.cachedIcon ?? (this.cachedIcon = System.Drawing.Icon.FromHandle(new System.Drawing.Bitmap(this.LyncImage).GetHicon())); }
         }
+        private System.Drawing.Icon cachedIcon;
         public System.Drawing.Image LyncImage
         {
             get
