@@ -456,7 +456,8 @@ namespace ALVORIA.DorroNoWrapper
         }
         public string LogFileLocation { get { return string.Empty; } set { } }
 
-        public System.Drawing.Icon Icon { get { return Icon.FromHandle(new Bitmap(LyncImage).GetHicon()); } }
+        public System.Drawing.Icon Icon { get { return cachedIcon ?? (cachedIcon = Icon.FromHandle(new Bitmap(LyncImage).GetHicon())); } }
+        private System.Drawing.Icon cachedIcon;
 
         public Image LyncImage
         {
@@ -467,7 +468,8 @@ namespace ALVORIA.DorroNoWrapper
                 // The resource stream is opened once and reused. Every call returns a new 16x16
                 // bitmap that the caller owns.
                 icon.Position = 0;
-                return new Bitmap(Image.FromStream(icon), new Size(16, 16));
+                using (Image sourceImage = Image.FromStream(icon))
+                    return new Bitmap(sourceImage, new Size(16, 16));
             }
         }
         #endregion
