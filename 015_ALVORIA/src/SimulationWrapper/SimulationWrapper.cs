@@ -293,10 +293,11 @@ namespace ALVORIA.SimulationWrapper
         {
             get
             {
-                // Each call builds a new bitmap and a new icon handle from LyncImage.
-                return System.Drawing.Icon.FromHandle(new Bitmap(this.LyncImage).GetHicon());
+                // The icon is built once from LyncImage and cached.
+                return this.cachedIcon ?? (this.cachedIcon = System.Drawing.Icon.FromHandle(new Bitmap(this.LyncImage).GetHicon()));
             }
         }
+        private System.Drawing.Icon cachedIcon;
 
         /// <summary>
         /// Gets the image for the simulation plugin
