@@ -145,9 +145,10 @@ namespace ALVORIA.SIPPhoneWrapper
             [System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityAction.Demand)]
             get
             {
-                return System.Drawing.Icon.FromHandle(new Bitmap(LyncImage).GetHicon());
+                return _cachedIcon ?? (_cachedIcon = System.Drawing.Icon.FromHandle(new Bitmap(LyncImage).GetHicon()));
             }
         }
+        private Icon _cachedIcon;
 
         public int ImageListOffset { get { return _imageListOffset; } set { _imageListOffset = value; } }
         public bool IsCallActive { get { return _callActive; } set { _callActive = value; } }
@@ -176,7 +177,9 @@ namespace ALVORIA.SIPPhoneWrapper
                 if (imageStream == null)
                     imageStream =
                         Assembly.GetExecutingAssembly().GetManifestResourceStream("ALVORIA.SIPPhoneWrapper.Resources.SIP.png");
-                return new Bitmap(Image.FromStream(imageStream), new Size(16, 16));
+                imageStream.Position = 0;
+                using (Image sourceImage = Image.FromStream(imageStream))
+                    return new Bitmap(sourceImage, new Size(16, 16));
             }
         }
         public int MaximumCallHandleValue
