@@ -363,9 +363,10 @@ namespace ALVORIA.SoftPhoneWrapper
         {
             get
             {
-                return Icon.FromHandle(new Bitmap(LyncImage).GetHicon());
+                return _cachedIcon ?? (_cachedIcon = Icon.FromHandle(new Bitmap(LyncImage).GetHicon()));
             }
         }
+        private Icon _cachedIcon;
 
         /// <summary>
         /// Specify the start point in the ACD images (image list) for 
