@@ -349,7 +349,7 @@ namespace NorreVio.Classes.ModelPDL
                                         new CrmAttributeValue()
                                         {
                                             Key = crmAttributeName,
-                                            Value = ((EntityReference)attributeValue).Name.ToString(),
+                                            Value = ((EntityReference)attributeValue).Name ?? string.Empty,
                                             KeyDisplayName = someValueText
                                         }
                                     );
