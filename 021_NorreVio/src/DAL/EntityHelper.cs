@@ -945,7 +945,7 @@ namespace NorreVio.DAL
                                     }
 
                                     result.BaseCrmValues.Add(new CrmAttributeValue()
-                                    { Key = field, Value = er.Name.ToString(), KeyDisplayName = subName });
+                                    { Key = field, Value = er.Name ?? string.Empty, KeyDisplayName = subName });
                                     value = null;
                                 }
                             }
@@ -1382,7 +1382,7 @@ namespace NorreVio.DAL
                                     }
 
                                     result.BaseCrmValues.Add(new CrmAttributeValue()
-                                    { Key = field, Value = er.Name.ToString(), KeyDisplayName = subName });
+                                    { Key = field, Value = er.Name ?? string.Empty, KeyDisplayName = subName });
                                     value = null;
                                 }
                             }
@@ -1597,17 +1597,19 @@ namespace NorreVio.DAL
                     // The request uses the Windows credentials of the current user.
                     req.Credentials = CredentialCache.DefaultCredentials;
 
-                    var stream = req.GetResponse().GetResponseStream();
-
-                    if (stream == null)
+                    using (var response = req.GetResponse())
+                    using (var stream = response.GetResponseStream())
                     {
-                        return null;
-                    }
-                    else
-                    {
-                        // The image is decoded and saved to the cache file. The response and
-                        // stream are never disposed here.
-                        System.Drawing.Image.FromStream(stream, false, false).Save(localimagefile);
+                        if (stream == null)
+                        {
+                            return null;
+                        }
+                        else
+                        {
+                            // The image is decoded and saved to the cache file.
+                            using (var image = System.Drawing.Image.FromStream(stream, false, false))
+                                image.Save(localimagefile);
+                        }
                     }
                 }
 
