@@ -311,12 +311,26 @@ namespace ALVORIA.LyncWrapper2013
         }
 
         /// <summary>
-        /// A new bitmap and icon handle are created on every read.
+        /// A new bitmap and icon handle are created on every read. The handle is copied into an
+        /// owned icon and then destroyed.
         /// </summary>
         public Icon Icon
         {
-            get { return Icon.FromHandle(new Bitmap(LyncImage).GetHicon());}
+            get
+            {
+                using (Image sourceImage = LyncImage)
+                using (Bitmap iconBitmap = new Bitmap(sourceImage))
+                {
+                    IntPtr iconHandle = iconBitmap.GetHicon();
+                    Icon ownedIcon = (Icon)Icon.FromHandle(iconHandle).Clone();
+                    DestroyIcon(iconHandle);
+                    return ownedIcon;
+                }
+            }
         }
+
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
         public Image LyncImage
         {
             get
@@ -327,7 +341,11 @@ namespace ALVORIA.LyncWrapper2013
                 {
                     ico = Assembly.GetExecutingAssembly().GetManifestResourceStream("ALVORIA.LyncWrapper2013.Resources.2013lync.png");
                 }
-                return new Bitmap(Image.FromStream(ico), new Size(16, 16)); // projct size is resized to fit also from latest image 
+                ico.Position = 0;
+                using (Image sourceImage = Image.FromStream(ico))
+                {
+                    return new Bitmap(sourceImage, new Size(16, 16)); // projct size is resized to fit also from latest image 
+                }
             }
         }
 
@@ -911,8 +929,10 @@ namespace ALVORIA.LyncWrapper2013
                             }
                             errMsgIsSend = false;
                             LyncTimer.Enabled = false;
-                            // Subscribed on every pass through here. Sign-in, sign-out and invalid
-                            // states drive re-initialization from lyncClient_StateChanged.
+                            // Removed before being added, so it stays attached only once. Sign-in,
+                            // sign-out and invalid states drive re-initialization from
+                            // lyncClient_StateChanged.
+                            LyncClient.StateChanged -= lyncClient_StateChanged;
                             LyncClient.StateChanged += lyncClient_StateChanged;
                         }
                         else //no client, signal error
@@ -1769,6 +1789,8 @@ namespace ALVORIA.LyncWrapper2013
                                     }
                                     activeLyncConversation.IsActiveConversation = false;
                                     activeLyncConversation.UnregisterConversationEvents(activeLyncConversation.MyConversation);
+                                    activeLyncConversationUnRegister(activeLyncConversation);
+                                    activeLyncConversation = null;
                                     return false;
                                 }
 
@@ -1811,6 +1833,8 @@ namespace ALVORIA.LyncWrapper2013
                                             }
                                             activeLyncConversation.IsActiveConversation = false;
                                             activeLyncConversation.UnregisterConversationEvents(activeLyncConversation.MyConversation);
+                                            activeLyncConversationUnRegister(activeLyncConversation);
+                                            activeLyncConversation = null;
                                             return false;
                                         }
                                         if (targetIdentifier.Contains("tel:") == false & effectiveAudioState)
@@ -1833,6 +1857,8 @@ namespace ALVORIA.LyncWrapper2013
                                             }
                                             activeLyncConversation.IsActiveConversation = false;
                                             activeLyncConversation.UnregisterConversationEvents(activeLyncConversation.MyConversation);
+                                            activeLyncConversationUnRegister(activeLyncConversation);
+                                            activeLyncConversation = null;
                                             return false;
                                         }
                                     }
@@ -1942,6 +1968,7 @@ namespace ALVORIA.LyncWrapper2013
             {
                 targetIdentifier = BeforeDial(this, targetIdentifier);
             }
+            bool retXferCall = false;
             Contact contact = null;
             try
             {
@@ -1970,7 +1997,6 @@ namespace ALVORIA.LyncWrapper2013
                 Conversation conv = null;
                 try
                 {
-                    activeLyncConversation = new LyncConversation();
                     conv = LyncClient.ConversationManager.AddConversation();
                 }
                 catch (LyncClientException)
@@ -2019,6 +2045,7 @@ namespace ALVORIA.LyncWrapper2013
                             return false;
                         }
                         activeLyncConversation.avModality.BeginConnect(callback, null);
+                        retXferCall = true;
                         if (activeLyncConversation.avModality != null && activeLyncConversation.avModality.AudioChannel != null && activeLyncConversation.avModality.AudioChannel.Modality != null)
                         {
                             object ObjectState = null;
@@ -2091,7 +2118,7 @@ namespace ALVORIA.LyncWrapper2013
                     }
                 }
             }
-            return false;
+            return retXferCall;
         }
 
         public IPluginConfiguration GetConfigControl()
@@ -2459,9 +2486,10 @@ namespace ALVORIA.LyncWrapper2013
                 
                 if (activeLyncConversation != null)
                 {
-                    // relatedLMyLyncConv is set from the chat record. The checks below assume it
-                    // is not null.
-                    if(activeLyncConversation.relatedLMyLyncConv.AvailableModalityActions.Contains(ModalityAction.Reject))
+                    // relatedLMyLyncConv is set from the chat record. When it is missing, the
+                    // actions are read from the audio/video modality instead.
+                    MyLyncConv relatedConv = activeLyncConversation.relatedLMyLyncConv;
+                    if(relatedConv != null ? relatedConv.AvailableModalityActions.Contains(ModalityAction.Reject) : activeLyncConversation.avModality.CanInvoke(ModalityAction.Reject))
                     {
                         
                         new AsyncCallbackInvoker(this.activeLyncConversation.avModality.EndDisconnect);
@@ -2479,7 +2507,7 @@ namespace ALVORIA.LyncWrapper2013
                         activeLyncConversation = null;
                         return true;
                     }
-                    else if (activeLyncConversation.relatedLMyLyncConv.AvailableModalityActions.Contains(ModalityAction.Disconnect))
+                    else if (relatedConv != null ? relatedConv.AvailableModalityActions.Contains(ModalityAction.Disconnect) : activeLyncConversation.avModality.CanInvoke(ModalityAction.Disconnect))
                     {
                         AsyncCallback callbackToEndCall = new AsyncCallback(new AsyncCallbackInvoker(this.activeLyncConversation.avModality.EndDisconnect).InvokeCallback);
                         try
@@ -2503,7 +2531,7 @@ namespace ALVORIA.LyncWrapper2013
                         activeLyncConversation = null;
                         return true;
                     }
-                    else if(activeLyncConversation.relatedLMyLyncConv.BoundConversation.Modalities[ModalityTypes.AudioVideo].State == ModalityState.Notified)
+                    else if(activeLyncConversation.MyConversation.Modalities[ModalityTypes.AudioVideo].State == ModalityState.Notified)
                     {
                         try
                         {

@@ -363,9 +363,10 @@ namespace ALVORIA.SoftPhoneWrapper
         {
             get
             {
-                return Icon.FromHandle(new Bitmap(LyncImage).GetHicon());
+                return _cachedIcon ?? (_cachedIcon = Icon.FromHandle(new Bitmap(LyncImage).GetHicon()));
             }
         }
+        private Icon _cachedIcon;
 
         /// <summary>
         /// Specify the start point in the ACD images (image list) for 
@@ -525,6 +526,7 @@ namespace ALVORIA.SoftPhoneWrapper
                 {
                     imgStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("ALVORIA.SoftPhoneWrapper.Resources.softphone.jpg"); //load from resource file
                 }
+                imgStream.Position = 0;
                 return new System.Drawing.Bitmap(Image.FromStream(imgStream), new Size(16, 16));
             }
         }

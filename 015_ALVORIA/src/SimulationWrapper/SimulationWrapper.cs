@@ -293,10 +293,11 @@ namespace ALVORIA.SimulationWrapper
         {
             get
             {
-                // Each call builds a new bitmap and a new icon handle from LyncImage.
-                return System.Drawing.Icon.FromHandle(new Bitmap(this.LyncImage).GetHicon());
+                // The icon is built once from LyncImage and cached.
+                return this.cachedIcon ?? (this.cachedIcon = System.Drawing.Icon.FromHandle(new Bitmap(this.LyncImage).GetHicon()));
             }
         }
+        private System.Drawing.Icon cachedIcon;
 
         /// <summary>
         /// Gets the image for the simulation plugin
@@ -311,6 +312,7 @@ namespace ALVORIA.SimulationWrapper
                 {
                     _imageStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("ALVORIA.SimulationWrapper.Icon.OFF.ico");
                 }
+                _imageStream.Position = 0;
                 return new Bitmap(System.Drawing.Image.FromStream(_imageStream), new Size(16,16));
             }
         }

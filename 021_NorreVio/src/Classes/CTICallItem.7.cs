@@ -656,10 +656,10 @@ namespace NorreVio.Classes
 
                 sGuid = sAppKey.Substring(sAppKey.IndexOf("=") + 1);
 
-                sUrlKeys += sGuid + "<assetcontent guid=" + sGuidKey + "&";
+                sUrlKeys += sGuid + "=" + sGuidKey + "&";
             }
 
-            var mergeInformation = ServerSettingsController.Instance.AddToCrmNumber.Replace("+", "00") + IncomingCallerNbr.Replace("+", "00");
+            var mergeInformation = ServerSettingsController.Instance.AddToCrmNumber.Replace("+", "00") + (IncomingCallerNbr ?? string.Empty).Replace("+", "00");
             // The three parts are used as task, company and customer name below, so at least three
             // are required.
             string[] parts = ResolvePrefixedNumber(mergeInformation);

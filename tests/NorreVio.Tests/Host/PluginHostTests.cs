@@ -123,6 +123,33 @@ namespace NorreVio.Tests.Host
             Assert.Null(call.AssignedDataObject);
         }
 
+        // A typed search whose number is also in the call index lists the contact and the index
+        // entry, whose name entry is not the one results are sorted by.
+        [Fact]
+        public void SearchListsTheContactBesideItsCallIndexEntry()
+        {
+            crm.Add(new Entity("new_callindex") { ["new_number"] = "301234567", ["new_username"] = "Ada" });
+            var found = NorreVio.DAL.EntitySearch.Instance.Search(new[] { "301234567" });
+            Assert.Equal(new[] { "contact", "new_callindex" }, found.Select(m => m.NameListEntries[0].EntityType).OrderBy(t => t));
+        }
+
+        // Today's open call of a power campaign activity puts the activity in the dialer's lists,
+        // with its campaign and its settings from the linked activity.
+        [Fact]
+        public void TodaysCampaignCallListsItsCampaignActivity()
+        {
+            var campaign = new EntityReference("campaign", Guid.NewGuid()) { Name = "Spring" };
+            Guid activity = Guid.NewGuid();
+            crm.Add(new Entity("crmspam_powercampaignactivity", activity) { ["powercampaignactivityid"] = activity, ["crmspam_campaignid"] = campaign, ["crmspam_previewtime"] = 30 });
+            crm.Add(new Entity("phonecall") { ["subject"] = "Spring calls", ["scheduledend"] = DateTime.UtcNow.Date, ["regardingobjectid"] = campaign,
+                ["ellerel_powercampaignactivityid"] = activity, ["prioritycode"] = new OptionSetValue(1), ["ellerel_hiddenactivity"] = false });
+
+            var list = NorreVio.DAL.PredictiveDialer.ReadPredictiveDialerList().Single();
+            Assert.Equal(1, list.AllPlannedCalls);
+            Assert.Equal("Spring", list.RegardingCampaignName);
+            Assert.Equal(30, list.PreprocessingSeconds);
+        }
+
         [Fact]
         public void SavedCallIsListedInTheHistory()
         {
@@ -132,6 +159,20 @@ namespace NorreVio.Tests.Host
             Assert.True(SpinWait.SpinUntil(() => call.CallSavedInHistory && (item = History.GetHistoryItems().FirstOrDefault(h => h.ID == call.ID)) != null, 10000));
             Assert.Equal("301234567", item.PhoneNumber);
             Assert.Equal("Ada Lovelace", item.CallerName);
+        }
+
+        // A call whose contact was deleted since stays in the history, without the contact's name.
+        [Fact]
+        public void SavedCallStaysInTheHistoryWhenItsContactIsGone()
+        {
+            Guid contact = crm.Add(new Entity("contact") { ["fullname"] = "Grace Hopper", ["telephone1"] = "+49307654321" });
+            CTICallItem call = Ring(307654321);
+            call.SaveCallToCrm();
+            Assert.True(SpinWait.SpinUntil(() => call.CallSavedInHistory && History.GetHistoryItems().Any(h => h.ID == call.ID), 10000));
+            UIController.Instance.ManagedConnection.CrmCommunicator.CrmServiceClient.Delete("contact", contact);
+            HistoryItem item = History.GetHistoryItems().FirstOrDefault(h => h.ID == call.ID);
+            Assert.NotNull(item);
+            Assert.Null(item.CallerName);
         }
 
         // An unknown caller with the settings to open an activity for unrecognized callers and to
