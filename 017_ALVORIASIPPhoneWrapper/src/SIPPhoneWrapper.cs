@@ -574,40 +574,40 @@ namespace ALVORIA.SIPPhoneWrapper
                         {
                             lock (Locker)
                             {
-                                var str2 = str.Substring(14);
-                                HandleIncomingCall(str2);
+                                var eventData = str.Substring(14);
+                                HandleIncomingCall(eventData);
                             }
                         }
                         else if (str.StartsWith("/Api/outgoing="))
                         {
                             lock (Locker)
                             {
-                                var str2 = str.Substring(14);
-                                HandleOutgoingCall(str2);
+                                var eventData = str.Substring(14);
+                                HandleOutgoingCall(eventData);
                             }
                         }
                         else if (str.StartsWith("/Api/connected="))
                         {
                             lock (Locker)
                             {
-                                var str2 = str.Substring(15);
-                                HandleConnectedEvent(str2);
+                                var eventData = str.Substring(15);
+                                HandleConnectedEvent(eventData);
                             }
                         }
                         else if (str.StartsWith("/Api/disconnected="))
                         {
                             lock (Locker)
                             {
-                                var str2 = str.Substring(18);
-                                HandleDisconnectedEvent(str2);
+                                var eventData = str.Substring(18);
+                                HandleDisconnectedEvent(eventData);
                             }
                         }
                         else if (str.StartsWith("/Api/missedCall="))
                         {
                             lock (Locker)
                             {
-                                var str2 = str.Substring(16);
-                                HandleDisconnectedEvent(str2);
+                                var eventData = str.Substring(16);
+                                HandleDisconnectedEvent(eventData);
                             }
                         }
                     }
@@ -668,34 +668,34 @@ namespace ALVORIA.SIPPhoneWrapper
 
                     if (data != null && data.Length >= 1)
                     {
-                        var num2 = data[0];
-                        num2 = ParseThrough(num2);
+                        var callNumber = data[0];
+                        callNumber = ParseThrough(callNumber);
 
-                        var num1 = data[1].Substring(7);
-                        if (string.IsNullOrEmpty(num1))
+                        var callIdText = data[1].Substring(7);
+                        if (string.IsNullOrEmpty(callIdText))
                         {
-                            num1 = num2;
-                            num1 = Regex.Replace(num1, "[^0-9]", "");
-                            int num1i;
-                            Int64 num1L;
-                            if (int.TryParse(num1, out num1i))
+                            callIdText = callNumber;
+                            callIdText = Regex.Replace(callIdText, "[^0-9]", "");
+                            int callIdNumber;
+                            Int64 callIdLong;
+                            if (int.TryParse(callIdText, out callIdNumber))
                             {
-                                num1 = num1i.ToString();
+                                callIdText = callIdNumber.ToString();
                             }
-                            else if (Int64.TryParse(num1, out num1L))
+                            else if (Int64.TryParse(callIdText, out callIdLong))
                             {
-                                num1 = ((int)num1L).ToString();
+                                callIdText = ((int)callIdLong).ToString();
                             }
-                            else if (num1.Length > 10)
+                            else if (callIdText.Length > 10)
                             {
-                                num1 = num1.Substring(0, 5);
+                                callIdText = callIdText.Substring(0, 5);
                             }
                         }
 
                         if (_activeCallHandle != 0)
                         {
                             var _callid = 0;
-                            if (!int.TryParse(System.Text.RegularExpressions.Regex.Replace(num1, "[^0-9]", ""), out _callid))
+                            if (!int.TryParse(System.Text.RegularExpressions.Regex.Replace(callIdText, "[^0-9]", ""), out _callid))
                                 _callid = 1;
                             if (_callid > _maximumCallHandle)
                             {
@@ -778,31 +778,31 @@ namespace ALVORIA.SIPPhoneWrapper
                     var callerNumber = HttpUtility.UrlDecode(ParseThrough(dataArray[2]));
                     var calleeNumber = ParseThrough(dataArray[3]);
 
-                    var num1 = dataArray[1].Substring(7);
-                    if (string.IsNullOrEmpty(num1))
+                    var callIdText = dataArray[1].Substring(7);
+                    if (string.IsNullOrEmpty(callIdText))
                     {
-                        num1 = callNumber;
-                        num1 = Regex.Replace(num1, "[^0-9]", "");
-                        int num1i;
-                        Int64 num1L;
-                        if (int.TryParse(num1, out num1i))
+                        callIdText = callNumber;
+                        callIdText = Regex.Replace(callIdText, "[^0-9]", "");
+                        int callIdNumber;
+                        Int64 callIdLong;
+                        if (int.TryParse(callIdText, out callIdNumber))
                         {
-                            num1 = num1i.ToString();
+                            callIdText = callIdNumber.ToString();
                         }
-                        else if (Int64.TryParse(num1, out num1L))
+                        else if (Int64.TryParse(callIdText, out callIdLong))
                         {
-                            num1 = ((int)num1L).ToString();
+                            callIdText = ((int)callIdLong).ToString();
                         }
-                        else if (num1.Length > 10)
+                        else if (callIdText.Length > 10)
                         {
-                            num1 = num1.Substring(0, 5);
+                            callIdText = callIdText.Substring(0, 5);
                         }
                     }
 
                     if (_activeCallHandle != 0)
                     {
                         var _callid = 0;
-                        if (!int.TryParse(System.Text.RegularExpressions.Regex.Replace(num1, "[^0-9]", ""), out _callid))
+                        if (!int.TryParse(System.Text.RegularExpressions.Regex.Replace(callIdText, "[^0-9]", ""), out _callid))
                             _callid = 1;
                         if (_callid > _maximumCallHandle)
                         {
@@ -873,39 +873,39 @@ namespace ALVORIA.SIPPhoneWrapper
 
                 if (dataArray != null && dataArray.Length == 4)
                 {
-                    var num2 = dataArray[0];
-                    num2 = ParseThrough(num2);
+                    var callNumber = dataArray[0];
+                    callNumber = ParseThrough(callNumber);
                     var callerNumber = dataArray[2];
                     callerNumber = ParseThrough(callerNumber);
                     callerNumber = HttpUtility.UrlDecode(callerNumber);
                     var calleeNumber = dataArray[3];
                     calleeNumber = ParseThrough(calleeNumber);
 
-                    var num1 = dataArray[1].Substring(7);
-                    if (string.IsNullOrEmpty(num1))
+                    var callIdText = dataArray[1].Substring(7);
+                    if (string.IsNullOrEmpty(callIdText))
                     {
-                        num1 = num2;
-                        num1 = Regex.Replace(num1, "[^0-9]", "");
-                        int num1i;
-                        Int64 num1L;
-                        if (int.TryParse(num1, out num1i))
+                        callIdText = callNumber;
+                        callIdText = Regex.Replace(callIdText, "[^0-9]", "");
+                        int callIdNumber;
+                        Int64 callIdLong;
+                        if (int.TryParse(callIdText, out callIdNumber))
                         {
-                            num1 = num1i.ToString();
+                            callIdText = callIdNumber.ToString();
                         }
-                        else if (Int64.TryParse(num1, out num1L))
+                        else if (Int64.TryParse(callIdText, out callIdLong))
                         {
-                            num1 = ((int)num1L).ToString();
+                            callIdText = ((int)callIdLong).ToString();
                         }
-                        else if (num1.Length > 10)
+                        else if (callIdText.Length > 10)
                         {
-                            num1 = num1.Substring(0, 5);
+                            callIdText = callIdText.Substring(0, 5);
                         }
                     }
 
                     if (_activeCallHandle == 0)
                     {
                         var _callid = 0;
-                        if (!int.TryParse(System.Text.RegularExpressions.Regex.Replace(num1, "[^0-9]", ""), out _callid))
+                        if (!int.TryParse(System.Text.RegularExpressions.Regex.Replace(callIdText, "[^0-9]", ""), out _callid))
                             _callid = 1;
                         if (_callid > _maximumCallHandle || _callid < _minimumCallHandle)
                         {
@@ -915,8 +915,8 @@ namespace ALVORIA.SIPPhoneWrapper
                         AppNewCall(CallHandle = _activeCallHandle = _callid + _minimumCallHandle);
                         _callActive = true;
 
-                        OnCallStateInfoEvent(_activeCallHandle, calleeNumber, calleeNumber, num2, callerNumber,
-                            num2, null);
+                        OnCallStateInfoEvent(_activeCallHandle, calleeNumber, calleeNumber, callNumber, callerNumber,
+                            callNumber, null);
                         OnCallStateEvent(_activeCallHandle, LineCallState.lcsDialing);
                     }
                     else
@@ -970,8 +970,8 @@ namespace ALVORIA.SIPPhoneWrapper
 
                 if (dataArray != null && dataArray.Length > 3)
                 {
-                    var num2 = dataArray[0];
-                    num2 = ParseThrough(num2);
+                    var callNumber = dataArray[0];
+                    callNumber = ParseThrough(callNumber);
 
                     var callerNumber = dataArray[2];
                     callerNumber = ParseThrough(callerNumber);
@@ -980,32 +980,32 @@ namespace ALVORIA.SIPPhoneWrapper
                     var calleeNumber = dataArray[3];
                     calleeNumber = ParseThrough(calleeNumber);
 
-                    var num1 = dataArray[1].Substring(7);
+                    var callIdText = dataArray[1].Substring(7);
 
-                    if (string.IsNullOrEmpty(num1))
+                    if (string.IsNullOrEmpty(callIdText))
                     {
-                        num1 = num2;
-                        num1 = Regex.Replace(num1, "[^0-9]", "");
-                        int num1i;
-                        Int64 num1L;
-                        if (int.TryParse(num1, out num1i))
+                        callIdText = callNumber;
+                        callIdText = Regex.Replace(callIdText, "[^0-9]", "");
+                        int callIdNumber;
+                        Int64 callIdLong;
+                        if (int.TryParse(callIdText, out callIdNumber))
                         {
-                            num1 = num1i.ToString();
+                            callIdText = callIdNumber.ToString();
                         }
-                        else if (Int64.TryParse(num1, out num1L))
+                        else if (Int64.TryParse(callIdText, out callIdLong))
                         {
-                            num1 = ((int)num1L).ToString();
+                            callIdText = ((int)callIdLong).ToString();
                         }
-                        else if (num1.Length > 10)
+                        else if (callIdText.Length > 10)
                         {
-                            num1 = num1.Substring(0, 5);
+                            callIdText = callIdText.Substring(0, 5);
                         }
                     }
 
                     if (_activeCallHandle == 0)
                     {
                         var _callid = 0;
-                        if (!int.TryParse(System.Text.RegularExpressions.Regex.Replace(num1, "[^0-9]", ""), out _callid))
+                        if (!int.TryParse(System.Text.RegularExpressions.Regex.Replace(callIdText, "[^0-9]", ""), out _callid))
                             _callid = 1;
                         if (_callid > _maximumCallHandle || _callid < _minimumCallHandle)
                         {
@@ -1017,7 +1017,7 @@ namespace ALVORIA.SIPPhoneWrapper
                         _callActive = true;
 
                         OnCallStateEvent(_activeCallHandle, LineCallState.lcsRinging);
-                        OnCallStateInfoEvent(_activeCallHandle, num2, callerNumber, calleeNumber, calleeNumber, num2, null);
+                        OnCallStateInfoEvent(_activeCallHandle, callNumber, callerNumber, calleeNumber, calleeNumber, callNumber, null);
                     }
                     else
                     {
