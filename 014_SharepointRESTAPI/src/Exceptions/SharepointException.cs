@@ -15,29 +15,29 @@ namespace SharepointRESTAPI.Exceptions
 		public const string FILE_NOT_CHECKED_OUT = "-2147024738, Microsoft.SharePoint.SPFileCheckOutException";
 		public const string OBJECT_NOT_FOUND = "-2146232832, Microsoft.SharePoint.SPException";
 		public const string LIST_ALREADY_EXISTS = "-2130575342, Microsoft.SharePoint.SPException";
-		private string fieldSpMsg;
-		private string fieldSpCode;
+		private string fieldSharepointMessage;
+		private string fieldSharepointCode;
 
 		public SharepointException(string inMessage, JSONError inErr = null, Exception innerException = null) : base(inMessage, innerException)
 		{
 			// With inErr null both values stay null. A non-null inErr whose odata_error or message
 			// is null throws here, since only inErr is null-checked.
-			Smsg(inErr?.odata_error.message.value);
-			Scode(inErr?.odata_error.code);
+			SetSharepointMessage(inErr?.odata_error.message.value);
+			SetSharepointCode(inErr?.odata_error.code);
 		}
 
-		public string SharepointMessage => this.fieldSpMsg;
+		public string SharepointMessage => this.fieldSharepointMessage;
 
-		private void Smsg(string i)
+		private void SetSharepointMessage(string message)
 		{
-			this.fieldSpMsg = i;
+			this.fieldSharepointMessage = message;
 		}
 
-		public string SharepointCode => this.fieldSpCode;
+		public string SharepointCode => this.fieldSharepointCode;
 
-		private void Scode(string i)
+		private void SetSharepointCode(string code)
 		{
-			this.fieldSpCode = i;
+			this.fieldSharepointCode = code;
 		}
 
 		public override string ToString()
