@@ -273,11 +273,11 @@ namespace TIInst
                 if (File.Exists(_old_path + @"Readme.html") &&
                     File.Exists(_old_path + @"Titan.exe"))
                 {
-                    var _d1 = File.GetCreationTime(_old_path + @"Titan.exe");
-                    var _d2 = new DateTime(2017, 4, 1, 0, 0, 0, 0);
+                    var _titanCreated = File.GetCreationTime(_old_path + @"Titan.exe");
+                    var _cutoffDate = new DateTime(2017, 4, 1, 0, 0, 0, 0);
                     // The old files are replaced only when Titan.exe was created before the fixed
-                    // cutoff in _d2.
-                    if (_d1.CompareTo(_d2) < 0)
+                    // cutoff in _cutoffDate.
+                    if (_titanCreated.CompareTo(_cutoffDate) < 0)
                     {
                         // File.Delete fails on read-only files, so the flag is cleared first.
                         FileIO.RemoveReadOnlyFlag(_old_path + @"Titan.exe");
