@@ -436,31 +436,31 @@ namespace CommonMethods
                                     if (hklm2 != null)
                                     {
                                         //(value) data is a "|" with path + location 
-                                        string tmp1 = hklm2.GetValue(key, string.Empty).ToString();
+                                        string storedvalue = hklm2.GetValue(key, string.Empty).ToString();
                                         #region  check file
-                                        if (!string.IsNullOrEmpty(tmp1))
+                                        if (!string.IsNullOrEmpty(storedvalue))
                                         {
                                             // A value made only of "|" characters leaves nothing
                                             // after splitting, so indexing [0] throws. The catch
                                             // below then writes the default value.
-                                            string pluginpath = tmp1.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries)[0];
+                                            string pluginpath = storedvalue.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries)[0];
                                             ManagedConnection.Instance.DebugMsg("data is a '|' with path + location = " + pluginpath);
                                             try
                                             {
                                                 if (!File.Exists(pluginpath))
                                                 {
                                                     ManagedConnection.Instance.DebugMsg("   if (!File.Exists(" + pluginpath + "))");
-                                                    string tmp2 = Path.Combine(strAssemblyPath, pluginlist[key]);
+                                                    string dllpath = Path.Combine(strAssemblyPath, pluginlist[key]);
                                                     // Keeps the old "|<name>" suffix and replaces only
                                                     // the path. If the value has no "|", IndexOf returns
                                                     // -1 and Substring throws, so the catch below writes
                                                     // the default. That makes the check on the next line
                                                     // unreachable.
-                                                    tmp1 = tmp2 + (tmp1.Substring(tmp1.IndexOf("|")));
-                                                    if (tmp1.IndexOf("|") < 0)
-                                                    { tmp1 = tmp2 + "|" + defaultvalue(key); }
-                                                    hklm2.SetValue(key, tmp1);
-                                                    ManagedConnection.Instance.DebugMsg("   hklm2.SetValue(" + key + "," + tmp1);
+                                                    storedvalue = dllpath + (storedvalue.Substring(storedvalue.IndexOf("|")));
+                                                    if (storedvalue.IndexOf("|") < 0)
+                                                    { storedvalue = dllpath + "|" + defaultvalue(key); }
+                                                    hklm2.SetValue(key, storedvalue);
+                                                    ManagedConnection.Instance.DebugMsg("   hklm2.SetValue(" + key + "," + storedvalue);
                                                     try
                                                     {
                                                         // The user hive copy is updated only when it already
@@ -470,7 +470,7 @@ namespace CommonMethods
                                                         if (hkcu != null)
                                                         {
                                                             if (!string.IsNullOrEmpty(hkcu.GetValue(key, string.Empty).ToString()))
-                                                            { hkcu.SetValue(key, tmp1); }
+                                                            { hkcu.SetValue(key, storedvalue); }
                                                         }
                                                     }
                                                     catch (Exception exce)
@@ -482,22 +482,22 @@ namespace CommonMethods
                                                 else
                                                 {
                                                     ManagedConnection.Instance.DebugMsg("   NOT (!File.Exists())");
-                                                    string tmp2 = pluginpath;
+                                                    string dllpath = pluginpath;
                                                     // The file exists, but the value has no "|" part, so
                                                     // the default "|<class>|False|False" suffix is appended.
-                                                    if (tmp1.IndexOf("|") < 0)
+                                                    if (storedvalue.IndexOf("|") < 0)
                                                     {
                                                         ManagedConnection.Instance.DebugMsg("   (tmp1.IndexOf(\"|\") < 0)");
-                                                        tmp1 = tmp2 + "|" + defaultvalue(key);
-                                                        hklm2.SetValue(key, tmp1);
+                                                        storedvalue = dllpath + "|" + defaultvalue(key);
+                                                        hklm2.SetValue(key, storedvalue);
                                                     }
                                                 }
                                             }
                                             catch
                                             {
-                                                string tmp2 = Path.Combine(strAssemblyPath, pluginlist[key]);
-                                                tmp1 = tmp2 + "|" + defaultvalue(key);
-                                                hklm2.SetValue(key, tmp1);
+                                                string dllpath = Path.Combine(strAssemblyPath, pluginlist[key]);
+                                                storedvalue = dllpath + "|" + defaultvalue(key);
+                                                hklm2.SetValue(key, storedvalue);
                                                 ManagedConnection.Instance.DebugMsg("   catch: hklm2.SetValue(" + key + ")");
                                             }
                                         }
@@ -507,10 +507,10 @@ namespace CommonMethods
                                             // comes from the text after the last "." in the key,
                                             // not from the library map. For example, key OCS gives
                                             // "OCS.dll".
-                                            string tmp2 = Path.Combine(strAssemblyPath,
+                                            string dllpath = Path.Combine(strAssemblyPath,
                                                 key.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries).Last() + ".dll");
-                                            tmp2 = tmp2 + "|" + defaultvalue(key);
-                                            hklm2.SetValue(key, tmp2);
+                                            dllpath = dllpath + "|" + defaultvalue(key);
+                                            hklm2.SetValue(key, dllpath);
                                             ManagedConnection.Instance.DebugMsg("   hklm2.SetValue(" + key + ")");
                                         }
 
