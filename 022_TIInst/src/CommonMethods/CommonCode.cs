@@ -423,8 +423,7 @@ namespace CommonMethods
                                     ManagedConnection.Instance.DebugMsg("if (!result.Contains(" + key + "))");
                                     if (hklm2 != null)
                                     {
-                                        string tmp = Path.Combine(strAssemblyPath, pluginlist[key]) + "|" + defaultvalue(key);
-                                        hklm2.SetValue(key, tmp);
+                                        hklm2.SetValue(key, Path.Combine(strAssemblyPath, pluginlist[key]) + "|" + defaultvalue(key));
                                         ManagedConnection.Instance.DebugMsg("if (!result.Contains(" + key +
                                                                             ")) hklm2.SetValue() { OK }");
                                     }
@@ -482,13 +481,12 @@ namespace CommonMethods
                                                 else
                                                 {
                                                     ManagedConnection.Instance.DebugMsg("   NOT (!File.Exists())");
-                                                    string dllpath = pluginpath;
                                                     // The file exists, but the value has no "|" part, so
                                                     // the default "|<class>|False|False" suffix is appended.
                                                     if (storedvalue.IndexOf("|") < 0)
                                                     {
                                                         ManagedConnection.Instance.DebugMsg("   (tmp1.IndexOf(\"|\") < 0)");
-                                                        storedvalue = dllpath + "|" + defaultvalue(key);
+                                                        storedvalue = pluginpath + "|" + defaultvalue(key);
                                                         hklm2.SetValue(key, storedvalue);
                                                     }
                                                 }
