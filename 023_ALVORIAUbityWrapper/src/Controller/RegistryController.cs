@@ -138,13 +138,13 @@ namespace ALVORIA.UbityWrapper.Controller
         private string ReadRegistryKey(string keyName)
         {
             // Try to open a subkey which starts current telefone active call regkey path
-            RegistryKey current_subkey1 = Registry.CurrentUser.OpenSubKey(const_callInfoRegKey);
+            RegistryKey current_subkey = Registry.CurrentUser.OpenSubKey(const_callInfoRegKey);
 
             // Have our subkey
-            if (current_subkey1 != null)
+            if (current_subkey != null)
             {
                 // That key is always a string data type
-                if (current_subkey1.GetValue(keyName) != null) return current_subkey1.GetValue(keyName).ToString();
+                if (current_subkey.GetValue(keyName) != null) return current_subkey.GetValue(keyName).ToString();
 
                 // No data value
                 return string.Empty;
@@ -166,13 +166,13 @@ namespace ALVORIA.UbityWrapper.Controller
         private string ReadRegistryKeyLM(string keyName)
         {
             // Try to open a subkey which starts current telefone active call regkey path
-            RegistryKey current_subkey1 = Registry.LocalMachine.OpenSubKey(const_callInfoRegKey);
+            RegistryKey current_subkey = Registry.LocalMachine.OpenSubKey(const_callInfoRegKey);
 
             // Have our subkey
-            if (current_subkey1 != null)
+            if (current_subkey != null)
             {
                 // That key is always a string data type
-                if (current_subkey1.GetValue(keyName) != null) return current_subkey1.GetValue(keyName).ToString();
+                if (current_subkey.GetValue(keyName) != null) return current_subkey.GetValue(keyName).ToString();
 
                 // No data value
                 return string.Empty;
@@ -194,14 +194,14 @@ namespace ALVORIA.UbityWrapper.Controller
         internal void WriteRegistryKey(string keyName, string inValue)
         {
             // Try to open a subkey which starts current telefone active call regkey path
-            RegistryKey current_subkey2 = Registry.CurrentUser.CreateSubKey(const_callInfoRegKey);
+            RegistryKey current_subkey = Registry.CurrentUser.CreateSubKey(const_callInfoRegKey);
 
             // Have our subkey
-            if (current_subkey2 != null)
+            if (current_subkey != null)
             {
                 // Values are always stored as strings; CreateSubKey creates the path if it is
                 // absent, so the error branch is reached only when the call returns null.
-                current_subkey2.SetValue(keyName, inValue);
+                current_subkey.SetValue(keyName, inValue);
 
                 return;
             }
@@ -241,14 +241,14 @@ namespace ALVORIA.UbityWrapper.Controller
         internal void WriteRegistryKeyLM(string keyName, string inValue)
         {
             // Try to open a subkey which starts current telefone active call regkey path
-            RegistryKey current_subkey2 = Registry.LocalMachine.CreateSubKey(const_callInfoRegKey);
+            RegistryKey current_subkey = Registry.LocalMachine.CreateSubKey(const_callInfoRegKey);
 
             // Have our subkey
-            if (current_subkey2 != null)
+            if (current_subkey != null)
             {
                 // Writing under HKLM normally needs administrative rights; without them
                 // CreateSubKey throws rather than returning null, so OnError is not raised.
-                current_subkey2.SetValue(keyName, inValue);
+                current_subkey.SetValue(keyName, inValue);
 
                 return;
             }
@@ -294,13 +294,13 @@ namespace ALVORIA.UbityWrapper.Controller
         public string ReadRegistryKey(string keyName, string path)
         {
             // Try to open a subkey which starts current telefone active call regkey path
-            RegistryKey current_subkey1 = Registry.CurrentUser.OpenSubKey(path);
+            RegistryKey current_subkey = Registry.CurrentUser.OpenSubKey(path);
 
             // Have our subkey
-            if (current_subkey1 != null)
+            if (current_subkey != null)
             {
                 // That key is always a string data type
-                if (current_subkey1.GetValue(keyName) != null) return current_subkey1.GetValue(keyName).ToString();
+                if (current_subkey.GetValue(keyName) != null) return current_subkey.GetValue(keyName).ToString();
 
                 // No data value
                 return string.Empty;
@@ -321,13 +321,13 @@ namespace ALVORIA.UbityWrapper.Controller
         public string ReadRegistryKeyLM(string keyName, string path)
         {
             // Try to open a subkey which starts current telefone active call regkey path
-            RegistryKey current_subkey1 = Registry.LocalMachine.OpenSubKey(path);
+            RegistryKey current_subkey = Registry.LocalMachine.OpenSubKey(path);
 
             // Have our subkey
-            if (current_subkey1 != null)
+            if (current_subkey != null)
             {
                 // That key is always a string data type
-                if (current_subkey1.GetValue(keyName) != null) return current_subkey1.GetValue(keyName).ToString();
+                if (current_subkey.GetValue(keyName) != null) return current_subkey.GetValue(keyName).ToString();
 
                 // No data value
                 return string.Empty;
