@@ -1427,7 +1427,7 @@ namespace SharepointRESTAPI
                     if (inContent.CanSeek)
                         inContent.Seek(0, SeekOrigin.Begin);
                 }
-                var tPos1 = inContent.Position;
+                var tCopyStartPos = inContent.Position;
 
                 inContent.CopyTo(tNewContent);
                 tNewContent.Seek(0, SeekOrigin.Begin);
@@ -1436,7 +1436,7 @@ namespace SharepointRESTAPI
                     inContent.Seek(tOldPos, SeekOrigin.Begin);
 
                 if (inContent.CanSeek)
-                    inContent.Seek(tPos1, SeekOrigin.Begin);
+                    inContent.Seek(tCopyStartPos, SeekOrigin.Begin);
 
                 // 1) Cut file name if too long
                 var tDestFilenameWantedState = inFullUrl;
