@@ -89,23 +89,23 @@ namespace ALVORIA.SIPClientWrapper
         [MethodName("SIP_registrationTimer_Tick")]
         private void _registrationRenewTimer_Tick(object sender, EventArgs e)
         {
-            IDebugger mm = null;
-            if (Debugger.DebuggingIsActive) { mm = Debugger.PluginDebugger().StartMemberDebugging(); }
+            IDebugger memberDebugger = null;
+            if (Debugger.DebuggingIsActive) { memberDebugger = Debugger.PluginDebugger().StartMemberDebugging(); }
             try
             {
                 if (_mySoftphoneEngineModel == null)
                 {
-                    if (Debugger.DebuggingIsActive && mm != null) { mm.Error("no softphone engine model"); }
+                    if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Error("no softphone engine model"); }
                     return;
                 }
 
                 if (_mySoftphoneEngineModel.SelectedLine == null)
                 {
-                    if (Debugger.DebuggingIsActive && mm != null) { mm.Error("no selected line"); }
+                    if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Error("no selected line"); }
                     return;
                 }
 
-                if (Debugger.DebuggingIsActive && mm != null)
+                if (Debugger.DebuggingIsActive && memberDebugger != null)
                 {
                     try
                     {
@@ -121,11 +121,11 @@ namespace ALVORIA.SIPClientWrapper
                         info += "\nServerMinExpires: " + _mySoftphoneEngineModel.SelectedLine.RegistrationInfo.ServerMinExpires;
                         info += "\nStatusCode: " + _mySoftphoneEngineModel.SelectedLine.RegistrationInfo.StatusCode;
                         info += "\nRegisterInstanceID: " + _mySoftphoneEngineModel.SelectedLine.RegistrationInfo.RegisterInstanceID;
-                        mm.Information(info);
+                        memberDebugger.Information(info);
                     }
                     catch (Exception ex)
                     {
-                        mm.Error("msq error: " + ex.Message, ex);
+                        memberDebugger.Error("msq error: " + ex.Message, ex);
                     }
                 }
 
@@ -134,56 +134,56 @@ namespace ALVORIA.SIPClientWrapper
                 // only on the audio side, and only when the microphone is disconnected.
                 if (_mySoftphoneEngineModel.SelectedLine.RegState == RegState.NotRegistered)
                 {
-                    if (Debugger.DebuggingIsActive && mm != null) { mm.Error("No longer registerred. Try to re register"); }
+                    if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Error("No longer registerred. Try to re register"); }
                     var init = Initialize(new object[] { "reset" });
-                    if (Debugger.DebuggingIsActive && mm != null) { mm.Information("initialize return : " + init); }
+                    if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("initialize return : " + init); }
                 }
                 else if (_mySoftphoneEngineModel.SelectedLine.RegState == RegState.Error)
                 {
-                    if (Debugger.DebuggingIsActive && mm != null) { mm.Error("No longer registerred. Try to unregister and then register again re register"); }
+                    if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Error("No longer registerred. Try to unregister and then register again re register"); }
                     try
                     {
                         _mySoftphoneEngineModel.UnregisterPhoneLine();
                     }
                     catch (Exception un)
                     {
-                        if (Debugger.DebuggingIsActive && mm != null) { mm.Error("UnregisterPhoneLine Exception: " + un.Message, un); }
+                        if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Error("UnregisterPhoneLine Exception: " + un.Message, un); }
                     }
                     var init = Initialize(new object[] { "reset" });
-                    if (Debugger.DebuggingIsActive && mm != null) { mm.Information("initialize return : " + init); }
+                    if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("initialize return : " + init); }
                 }
                 else if (_mySoftphoneEngineModel.SelectedLine.RegState == RegState.RegistrationSucceeded)
                 {
                     // registered, but the microphone does not work
                     if (_mySoftphoneEngineModel.MediaHandlers?.MicrophoneProp?.State == Ozeki.Media.CaptureState.Disconnected)
                     {
-                        if (Debugger.DebuggingIsActive && mm != null) { mm.Error("registerred, but Microphone does not work"); }
+                        if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Error("registerred, but Microphone does not work"); }
                         var init = Initialize(new object[] { "audio" });
-                        if (Debugger.DebuggingIsActive && mm != null) { mm.Information("initialize return : " + init); }
+                        if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("initialize return : " + init); }
                     }
                 }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("finished"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("finished"); }
                 return;
 
             }
             catch (Exception exc)
             {
-                if (Debugger.DebuggingIsActive && mm != null)
+                if (Debugger.DebuggingIsActive && memberDebugger != null)
                 {
-                    mm.Error(exc);
+                    memberDebugger.Error(exc);
                     for (Exception iexc = exc.InnerException; iexc != null; iexc = iexc.InnerException)
                     {
-                        mm.InnerError(iexc);
+                        memberDebugger.InnerError(iexc);
                     }
-                    mm.LastException = exc;
+                    memberDebugger.LastException = exc;
                 }
 
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("ExceptionHandling returning"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("ExceptionHandling returning"); }
                 return;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.StopMemberDebugging(); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.StopMemberDebugging(); }
             }
         }
 
@@ -229,8 +229,8 @@ namespace ALVORIA.SIPClientWrapper
         [MethodName("SIP__mySoftphoneEngineModel_PhoneCallStateChanged")]
         private void _mySoftphoneEngineModel_PhoneCallStateChanged(object sender, GEventArgs<IPhoneCall> e)
         {
-            IDebugger mm = null;
-            if (Debugger.DebuggingIsActive) { mm = Debugger.UserDebugger.StartMemberDebugging(); }
+            IDebugger memberDebugger = null;
+            if (Debugger.DebuggingIsActive) { memberDebugger = Debugger.UserDebugger.StartMemberDebugging(); }
             try
             {
 
@@ -240,14 +240,14 @@ namespace ALVORIA.SIPClientWrapper
                     // Any state other than Ringing ends the ringing limit for the call.
                     if(_ringingTimer.IsEnabled || _ringingTimer.Interval.Ticks > 0) { _ringingTimer.Stop(); }
                 }
-                if (Debugger.DebuggingIsActive && mm != null)
+                if (Debugger.DebuggingIsActive && memberDebugger != null)
                 {
-                    mm.Information(phoneCallStateMsg);
-                    mm.Information(e.Item.CallID + " == " + _internalCallHandle);
+                    memberDebugger.Information(phoneCallStateMsg);
+                    memberDebugger.Information(e.Item.CallID + " == " + _internalCallHandle);
                     if (e.Item.OtherParty != null)
                     {
                         string otherparty = e.Item.OtherParty.UserName + " " + e.Item.OtherParty.GetFormattedString() + " " + e.Item.OtherParty.DisplayName + " " + e.Item.OtherParty.UriScheme;
-                        mm.Information(otherparty);
+                        memberDebugger.Information(otherparty);
                     }
                 }
                 // Call events are routed by the tracked CallID. An event for a different call,
@@ -340,7 +340,7 @@ namespace ALVORIA.SIPClientWrapper
                             }
                             else
                             {
-                                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("Incoming:" + e.Item.IsIncoming + " : " + e.Item.OtherParty.UserName + " " + e.Item.DialInfo.CallerID + " " + e.Item.DialInfo.Dialed); }
+                                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("Incoming:" + e.Item.IsIncoming + " : " + e.Item.OtherParty.UserName + " " + e.Item.DialInfo.CallerID + " " + e.Item.DialInfo.Dialed); }
                                 RaiseCallInfoEvent(e.Item.DialInfo.CallerID, e.Item.DialInfo.CallerDisplay, e.Item.OtherParty.UserName, e.Item.OtherParty.DisplayName);
                                 if (!_mySoftphoneEngineModel.MediaHandlers.IsRecording)
                                 {
@@ -373,14 +373,14 @@ namespace ALVORIA.SIPClientWrapper
                         }
                         else
                         {
-                            if (Debugger.DebuggingIsActive && mm != null) { mm.Information("OtherParty is null"); }
+                            if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("OtherParty is null"); }
                         }
                     }
                     else if (e.Item.CallState == CallState.Ringing || e.Item.CallState == CallState.Answered || e.Item.CallState == CallState.Setup)
                     {
                         if (e.Item.IsIncoming)
                         {
-                            if (Debugger.DebuggingIsActive && mm != null) { mm.Information("STARTING the ringingTimer."); }
+                            if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("STARTING the ringingTimer."); }
                             // The timer runs only when a positive maxRingingSec was configured,
                             // since the interval otherwise stays zero. Tag stores the CallID so
                             // the tick can drop only this same call.
@@ -448,7 +448,7 @@ namespace ALVORIA.SIPClientWrapper
                         _internalCallHandle = e.Item.CallID;
                         if (e.Item.IsIncoming)
                         {
-                            if (Debugger.DebuggingIsActive && mm != null) { mm.Information("STARTING the ringingTimer.."); }
+                            if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("STARTING the ringingTimer.."); }
                             if (_ringingTimer.Interval.Ticks > 0)
                             {
                                 _ringingTimer.Tag = e.Item.CallID;
@@ -465,29 +465,29 @@ namespace ALVORIA.SIPClientWrapper
                     }
                     #endregion
                 }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("finished"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("finished"); }
                 return;
             }
             catch (Exception exc)
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Error(exc); }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("ExceptionHandling returning"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Error(exc); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("ExceptionHandling returning"); }
                 return;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.StopMemberDebugging(); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.StopMemberDebugging(); }
             }
         }
 
         [MethodName("SIP_mySoftphoneEngineModel_PhoneLineStateChanged")]
         private void _mySoftphoneEngineModel_PhoneLineStateChanged(object sender, GEventArgs<IPhoneLine> e)
         {
-            IDebugger mm = null;
-            if (Debugger.DebuggingIsActive) { mm = Debugger.UserDebugger.StartMemberDebugging(); }
+            IDebugger memberDebugger = null;
+            if (Debugger.DebuggingIsActive) { memberDebugger = Debugger.UserDebugger.StartMemberDebugging(); }
             try
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information(e.Item.RegState.ToString() + " " + e.Item.SIPAccount.RegisterName + " : " + e.Item.RegistrationInfo.ReasonPhrase + " // " + e.Item.RegistrationInfo.StatusCode); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information(e.Item.RegState.ToString() + " " + e.Item.SIPAccount.RegisterName + " : " + e.Item.RegistrationInfo.ReasonPhrase + " // " + e.Item.RegistrationInfo.StatusCode); }
                 // Each RegistrationRequested restarts the 30-second answer window. Any other state
                 // cancels it.
                 if (e.Item.RegState == RegState.RegistrationRequested)
@@ -513,11 +513,11 @@ namespace ALVORIA.SIPClientWrapper
                 if(e.Item.RegState == RegState.NotRegistered || e.Item.RegState == RegState.Error)
                 {
                     OnUserNotify?.Invoke(this, "status line: " + e.Item.RegState + ": " + e.Item.RegistrationInfo.StatusCode, true);
-                    if (Debugger.DebuggingIsActive && mm != null)
+                    if (Debugger.DebuggingIsActive && memberDebugger != null)
                     {
                         if (e.Item.RegState == RegState.Error)
                         {
-                            mm.Error(e.Item.RegistrationInfo.Error + " / StatusCode: " + e.Item.RegistrationInfo.StatusCode);
+                            memberDebugger.Error(e.Item.RegistrationInfo.Error + " / StatusCode: " + e.Item.RegistrationInfo.StatusCode);
                         }
                         CurrentState = "Error: " + e.Item.RegistrationInfo.Error + " / StatusCode: " + e.Item.RegistrationInfo.StatusCode;
                         if (e.Item.RegistrationInfo.Error == RegError.UnexpectedSIPError)
@@ -537,48 +537,48 @@ namespace ALVORIA.SIPClientWrapper
                         OnError(this, true, pluginException.Message, pluginException);
                     }
                 }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("finished"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("finished"); }
                 return;
             }
             catch (Exception exc)
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Error(exc); }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("ExceptionHandling returning"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Error(exc); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("ExceptionHandling returning"); }
                 return;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.StopMemberDebugging(); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.StopMemberDebugging(); }
             }
         }
 
         [MethodName("SIP__mySoftphoneEngineModel_IncomingCall")]
         private void _mySoftphoneEngineModel_IncomingCall(object sender, GEventArgs<IPhoneCall> e)
         {
-            IDebugger mm = null;
-            if (Debugger.DebuggingIsActive) { mm = Debugger.UserDebugger.StartMemberDebugging(); }
+            IDebugger memberDebugger = null;
+            if (Debugger.DebuggingIsActive) { memberDebugger = Debugger.UserDebugger.StartMemberDebugging(); }
             try
             {
                 string incomingcall = e.Item.DialInfo.CallerID + "->" + e.Item.DialInfo.Dialed + "/" + e.Item.CallID + " by internalCallHandle: " + _internalCallHandle;
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information(incomingcall); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information(incomingcall); }
                 // An incoming call is adopted only when no call is tracked yet. A second call
                 // while one is active keeps the first handle.
                 if (string.IsNullOrEmpty(_internalCallHandle))
                 {
                     _internalCallHandle = e.Item.CallID;
                 }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("finished"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("finished"); }
                 return;
             }
             catch (Exception exc)
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Error(exc); }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("ExceptionHandling returning"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Error(exc); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("ExceptionHandling returning"); }
                 return;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.StopMemberDebugging(); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.StopMemberDebugging(); }
             }
         }
 
@@ -746,14 +746,14 @@ namespace ALVORIA.SIPClientWrapper
         [MethodName("SIP_RingingTimerTick")]
         private void _ringingTimer_Tick(object sender, EventArgs e)
         {
-            IDebugger mm = null;
-            if (Debugger.DebuggingIsActive) { mm = Debugger.UserDebugger.StartMemberDebugging(); }
+            IDebugger memberDebugger = null;
+            if (Debugger.DebuggingIsActive) { memberDebugger = Debugger.UserDebugger.StartMemberDebugging(); }
             try
             {
                 _ringingTimer.Stop();
                 if (MySoftphoneEngineModel.SelectedCall != null)
                 {
-                    if (Debugger.DebuggingIsActive && mm != null) { mm.Information("CHECK RINGING state / actual call state = " + MySoftphoneEngineModel.SelectedCall.CallState); }
+                    if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("CHECK RINGING state / actual call state = " + MySoftphoneEngineModel.SelectedCall.CallState); }
                     // Only a call that is still ringing, and is the same call that started the
                     // timer, gets dropped.
                     if( MySoftphoneEngineModel.SelectedCall.CallState == CallState.Ringing  && _ringingTimer.Tag != null && _ringingTimer.Tag.ToString() ==  MySoftphoneEngineModel.SelectedCall.CallID)
@@ -763,27 +763,27 @@ namespace ALVORIA.SIPClientWrapper
                     
                 }
                 _ringingTimer.Stop();
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("finished"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("finished"); }
                 return;
             }
             catch (Exception exc)
             {
-                if (Debugger.DebuggingIsActive && mm != null)
+                if (Debugger.DebuggingIsActive && memberDebugger != null)
                 {
-                    mm.Error(exc);
+                    memberDebugger.Error(exc);
                     for (Exception iexc = exc.InnerException; iexc != null; iexc = iexc.InnerException)
                     {
-                        mm.InnerError(iexc);
+                        memberDebugger.InnerError(iexc);
                     }
-                    mm.LastException = exc;
+                    memberDebugger.LastException = exc;
                 }
                 if (Debugger.ThrowOnException) { throw exc; }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("ExceptionHandling returning"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("ExceptionHandling returning"); }
                 return;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.StopMemberDebugging(); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.StopMemberDebugging(); }
             }
         }
 
@@ -1084,12 +1084,12 @@ namespace ALVORIA.SIPClientWrapper
         [MethodName("SIP_DialDTMF")]
         public void DialDTMF(string exp)
         {
-            IDebugger mm = null;
-            if (Debugger.DebuggingIsActive) { mm = Debugger.PluginDebugger().StartMemberDebugging(); }
+            IDebugger memberDebugger = null;
+            if (Debugger.DebuggingIsActive) { memberDebugger = Debugger.PluginDebugger().StartMemberDebugging(); }
 
             try
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information(exp); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information(exp); }
 
                 if (_mySoftphoneEngineModel != null && _mySoftphoneEngineModel.SelectedCall != null)
                 {
@@ -1106,35 +1106,35 @@ namespace ALVORIA.SIPClientWrapper
                     }
                 }
 
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("finished"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("finished"); }
                 return;
             }
             catch (Exception exc)
             {
-                if (Debugger.DebuggingIsActive && mm != null)
+                if (Debugger.DebuggingIsActive && memberDebugger != null)
                 {
-                    mm.Error(exc);
+                    memberDebugger.Error(exc);
                     for (Exception iexc = exc.InnerException; iexc != null; iexc = iexc.InnerException)
                     {
-                        mm.InnerError(iexc);
+                        memberDebugger.InnerError(iexc);
                     }
-                    mm.LastException = exc;
+                    memberDebugger.LastException = exc;
                 }
                 if (Debugger.ThrowOnException) { throw exc; }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("ExceptionHandling returning"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("ExceptionHandling returning"); }
                 return;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.StopMemberDebugging(); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.StopMemberDebugging(); }
             }
         }
 
         [MethodName("SIP_TaskSendDTMF_2")]
         private void TaskSendDTMF_2(string exp)
         {
-            IDebugger mm = null;
-            if (Debugger.DebuggingIsActive) { mm = Debugger.PluginDebugger().StartMemberDebugging(); }
+            IDebugger memberDebugger = null;
+            if (Debugger.DebuggingIsActive) { memberDebugger = Debugger.PluginDebugger().StartMemberDebugging(); }
 
             try
             {
@@ -1213,14 +1213,14 @@ namespace ALVORIA.SIPClientWrapper
 
                     var start = _mySoftphoneEngineModel.SelectedCall.StartDTMFSignal(myEvent);
 
-                    if (Debugger.DebuggingIsActive && mm != null) { mm.Information(myEvent + " -> " + start); }
+                    if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information(myEvent + " -> " + start); }
 
                     if (start == true)
                     {
                         // < PAUSE
 
                         var isDtmfDelay = CallController.GetLocalSettingValue("dtmfDelay");
-                        if(Debugger.DebuggingIsActive && mm != null) { mm.Information("local setting dtmfDelay : " + isDtmfDelay); }
+                        if(Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("local setting dtmfDelay : " + isDtmfDelay); }
 
                         // Each tone is held for "dtmfDelay" milliseconds, or 1500 if that setting
                         // is missing or not numeric. For example, "12#" with the default delay
@@ -1248,80 +1248,80 @@ namespace ALVORIA.SIPClientWrapper
                         {
                             stop = _mySoftphoneEngineModel.SelectedCall.StopDTMFSignal(myEvent);
                         }
-                        if (Debugger.DebuggingIsActive && mm != null) { mm.Information(myEvent + " ---> " + stop); }
+                        if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information(myEvent + " ---> " + stop); }
                     }
                 }
 
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("finished"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("finished"); }
                 return;
             }
             catch (Exception exc)
             {
-                if (Debugger.DebuggingIsActive && mm != null)
+                if (Debugger.DebuggingIsActive && memberDebugger != null)
                 {
-                    mm.Error(exc);
+                    memberDebugger.Error(exc);
                     for (Exception iexc = exc.InnerException; iexc != null; iexc = iexc.InnerException)
                     {
-                        mm.InnerError(iexc);
+                        memberDebugger.InnerError(iexc);
                     }
-                    mm.LastException = exc;
+                    memberDebugger.LastException = exc;
                 }
                 if (Debugger.ThrowOnException) { throw exc; }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("ExceptionHandling returning"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("ExceptionHandling returning"); }
                 return;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.StopMemberDebugging(); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.StopMemberDebugging(); }
             }
         }
 
         [MethodName("SIP_TaskSendDTMF")]
         private void TaskSendDTMF(DtmfNamedEvents dtmfSignal, int stop)
         {
-            IDebugger mm = null;
-            if (Debugger.DebuggingIsActive) { mm = Debugger.PluginDebugger().StartMemberDebugging(); }
+            IDebugger memberDebugger = null;
+            if (Debugger.DebuggingIsActive) { memberDebugger = Debugger.PluginDebugger().StartMemberDebugging(); }
 
             try
             {
                 bool start = _mySoftphoneEngineModel.SelectedCall.StartDTMFSignal(dtmfSignal);
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information(dtmfSignal + " -> " + start); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information(dtmfSignal + " -> " + start); }
                 if (start == true)
                 {
                     // < PAUSE
                     Thread.Sleep(TimeSpan.FromMilliseconds(500)); // < PAUSE
                     stop = _mySoftphoneEngineModel.SelectedCall.StopDTMFSignal(dtmfSignal);
-                    if (Debugger.DebuggingIsActive && mm != null) { mm.Information(dtmfSignal + " --> " + stop); }
+                    if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information(dtmfSignal + " --> " + stop); }
                 }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("finished"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("finished"); }
                 return;
             }
             catch (Exception exc)
             {
-                if (Debugger.DebuggingIsActive && mm != null)
+                if (Debugger.DebuggingIsActive && memberDebugger != null)
                 {
-                    mm.Error(exc);
+                    memberDebugger.Error(exc);
                     for (Exception iexc = exc.InnerException; iexc != null; iexc = iexc.InnerException)
                     {
-                        mm.InnerError(iexc);
+                        memberDebugger.InnerError(iexc);
                     }
-                    mm.LastException = exc;
+                    memberDebugger.LastException = exc;
                 }
                 if (Debugger.ThrowOnException) { throw exc; }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("ExceptionHandling returning"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("ExceptionHandling returning"); }
                 return;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.StopMemberDebugging(); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.StopMemberDebugging(); }
             }
         }
 
         [MethodName("SIP_AnswerCall")]
         public bool AnswerCall()
         {
-            IDebugger mm = null;
-            if (Debugger.DebuggingIsActive) { mm = Debugger.PluginDebugger().StartMemberDebugging(); }
+            IDebugger memberDebugger = null;
+            if (Debugger.DebuggingIsActive) { memberDebugger = Debugger.PluginDebugger().StartMemberDebugging(); }
 
             try
             {
@@ -1330,33 +1330,33 @@ namespace ALVORIA.SIPClientWrapper
                 {
                     if (_mySoftphoneEngineModel.IsRegisterred)
                     {
-                        if (Debugger.DebuggingIsActive && mm != null) { mm.Information("calling AnswerCall"); }
+                        if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("calling AnswerCall"); }
                         _mySoftphoneEngineModel.AnswerCall();
                         returnValue = true;
                     }
                     else
                     {
-                        if (Debugger.DebuggingIsActive && mm != null) { mm.Information("my SoftphoneEngineModel not registerred"); }
+                        if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("my SoftphoneEngineModel not registerred"); }
                         returnValue = false;
                     }
                 }
                 else
                 {
-                    if (Debugger.DebuggingIsActive && mm != null) { mm.Information("my SoftPhoneEngineModel is null"); }
+                    if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("my SoftPhoneEngineModel is null"); }
                     returnValue = false;
                 }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("finished"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("finished"); }
                 return returnValue;
             }
             catch (Exception exc)
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Error(exc); }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("ExceptionHandling returning"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Error(exc); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("ExceptionHandling returning"); }
                 return false;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.StopMemberDebugging(); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.StopMemberDebugging(); }
             }
         }
 
@@ -1410,15 +1410,15 @@ namespace ALVORIA.SIPClientWrapper
         [MethodName("SIP_DropCall")]
         public bool DropCall()
         {
-            IDebugger mm = null;
-            if (Debugger.DebuggingIsActive) { mm = Debugger.UserDebugger.StartMemberDebugging(); }
+            IDebugger memberDebugger = null;
+            if (Debugger.DebuggingIsActive) { memberDebugger = Debugger.UserDebugger.StartMemberDebugging(); }
 
             try
             {
                 bool returnValue = true;
                 if (_mySoftphoneEngineModel != null && _mySoftphoneEngineModel.IsRegisterred)
                 {
-                    if (Debugger.DebuggingIsActive && mm != null && _mySoftphoneEngineModel.SelectedCall != null) { mm.Information(_mySoftphoneEngineModel.SelectedCall.CallID + " [" + _mySoftphoneEngineModel.SelectedCall.DialInfo.CallerID + "-" + _mySoftphoneEngineModel.SelectedCall.DialInfo.Dialed + "]"); }
+                    if (Debugger.DebuggingIsActive && memberDebugger != null && _mySoftphoneEngineModel.SelectedCall != null) { memberDebugger.Information(_mySoftphoneEngineModel.SelectedCall.CallID + " [" + _mySoftphoneEngineModel.SelectedCall.DialInfo.CallerID + "-" + _mySoftphoneEngineModel.SelectedCall.DialInfo.Dialed + "]"); }
 
                     if (_mySoftphoneEngineModel.SelectedCall != null)
                     {
@@ -1446,18 +1446,18 @@ namespace ALVORIA.SIPClientWrapper
                 {
                     returnValue = false;
                 }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("finished"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("finished"); }
                 return returnValue;
             }
             catch (Exception exc)
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Error(exc); }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("ExceptionHandling returning"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Error(exc); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("ExceptionHandling returning"); }
                 return false;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.StopMemberDebugging(); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.StopMemberDebugging(); }
             }
         }
 
@@ -1469,8 +1469,8 @@ namespace ALVORIA.SIPClientWrapper
         [MethodName("SIP_GetConfigControl")]
         public IPluginConfiguration GetConfigControl()
         {
-            IDebugger mm = null;
-            if (Debugger.DebuggingIsActive) { mm = Debugger.UserDebugger.StartMemberDebugging(); }
+            IDebugger memberDebugger = null;
+            if (Debugger.DebuggingIsActive) { memberDebugger = Debugger.UserDebugger.StartMemberDebugging(); }
             string mm_msg = "";
             IPluginConfiguration returnValue = null;
             try
@@ -1479,7 +1479,7 @@ namespace ALVORIA.SIPClientWrapper
                 ucSIPClientPlugin SIPClientSetupCont = new ucSIPClientPlugin(this);
                 SIPClientSetupCont.OnTranslationRequest += isp_OnTranslationRequest;
                 returnValue = SIPClientSetupCont;
-                if (Debugger.DebuggingIsActive && mm != null)
+                if (Debugger.DebuggingIsActive && memberDebugger != null)
                 {
                     if (returnValue != null)
                     {
@@ -1494,8 +1494,8 @@ namespace ALVORIA.SIPClientWrapper
             }
             catch (Exception exc)
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Error(exc); }
-                if (Debugger.DebuggingIsActive && mm != null)
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Error(exc); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null)
                 {
                     if (returnValue != null)
                     {
@@ -1510,7 +1510,7 @@ namespace ALVORIA.SIPClientWrapper
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.StopMemberDebugging(mm_msg); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.StopMemberDebugging(mm_msg); }
             }
         }
 
@@ -1541,8 +1541,8 @@ namespace ALVORIA.SIPClientWrapper
         [MethodName("SIP_Initialize")]
         public bool Initialize(object[] param)
         {
-            IDebugger mm = null;
-            if (Debugger.DebuggingIsActive) { mm = Debugger.UserDebugger.StartMemberDebugging(); }
+            IDebugger memberDebugger = null;
+            if (Debugger.DebuggingIsActive) { memberDebugger = Debugger.UserDebugger.StartMemberDebugging(); }
             string mm_msg = "";
             bool returnValue = false;
 
@@ -1555,12 +1555,12 @@ namespace ALVORIA.SIPClientWrapper
                 // skips both and just builds the engine if needed, then registers.
                 if ((_mySoftphoneEngineModel != null) && (param != null) && (param[0].ToString().CompareTo("reset") == 0))
                 {
-                    if (Debugger.DebuggingIsActive && mm != null) { mm.Information("reset -> Shutdown()"); }
+                    if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("reset -> Shutdown()"); }
                     ShutDown();
                 }
                 else if ((_mySoftphoneEngineModel != null) && (param != null) && (param[0].ToString().CompareTo("audio") == 0))
                 {
-                    if (Debugger.DebuggingIsActive && mm != null) { mm.Information("WARNING: reset just audio)"); }
+                    if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("WARNING: reset just audio)"); }
                     try
                     {
                         _mySoftphoneEngineModel.DestroyMediaInstance();
@@ -1568,7 +1568,7 @@ namespace ALVORIA.SIPClientWrapper
                     }
                     catch (Exception exc_media_create)
                     {
-                        if (Debugger.DebuggingIsActive && mm != null) { mm.Error("mySoftphoneEnginmodel media destroy & creation failed: " + exc_media_create.Message, exc_media_create); }
+                        if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Error("mySoftphoneEnginmodel media destroy & creation failed: " + exc_media_create.Message, exc_media_create); }
                     }
 
                     // The result of the audio rebuild is whether the microphone came up
@@ -1580,7 +1580,7 @@ namespace ALVORIA.SIPClientWrapper
                     }
                     else
                     {
-                        if (Debugger.DebuggingIsActive && mm != null) { mm.Error("audio - Microphone is null"); }
+                        if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Error("audio - Microphone is null"); }
                         return false;
                     }
                 }
@@ -1623,15 +1623,15 @@ namespace ALVORIA.SIPClientWrapper
                 }
                 returnValue = true;
 
-                if (Debugger.DebuggingIsActive && mm != null) { mm_msg = "finished with " + returnValue; }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { mm_msg = "finished with " + returnValue; }
                 return returnValue;
             }
             catch (Ozeki.Common.MediaException media_ex)
             {
-                if (Debugger.DebuggingIsActive && mm != null)
+                if (Debugger.DebuggingIsActive && memberDebugger != null)
                 {
-                    mm.Error("MediaException : " + media_ex.Message);
-                    mm.Error(media_ex);
+                    memberDebugger.Error("MediaException : " + media_ex.Message);
+                    memberDebugger.Error(media_ex);
                     mm_msg = "MediaExceptionHandling returning defaultValue of " + mm_msg;
                 }
 
@@ -1648,10 +1648,10 @@ namespace ALVORIA.SIPClientWrapper
             }
             catch (Ozeki.Common.VoIPException voip_ex)
             {
-                if (Debugger.DebuggingIsActive && mm != null)
+                if (Debugger.DebuggingIsActive && memberDebugger != null)
                 {
-                    mm.Error("VoIPException : " + voip_ex.Message);
-                    mm.Error(voip_ex);
+                    memberDebugger.Error("VoIPException : " + voip_ex.Message);
+                    memberDebugger.Error(voip_ex);
                     mm_msg = "VoIPExceptionHandling returning defaultValue of " + mm_msg;
                 }
 
@@ -1666,10 +1666,10 @@ namespace ALVORIA.SIPClientWrapper
             }
             catch (Ozeki.Common.LicenseException lic_ex)
             {
-                if (Debugger.DebuggingIsActive && mm != null)
+                if (Debugger.DebuggingIsActive && memberDebugger != null)
                 {
-                    mm.Error("LicenseException : " + lic_ex.Message);
-                    mm.Error(lic_ex);
+                    memberDebugger.Error("LicenseException : " + lic_ex.Message);
+                    memberDebugger.Error(lic_ex);
                     mm_msg = "LicenseExceptionHandling returning defaultValue of " + mm_msg;
                 }
 
@@ -1684,12 +1684,12 @@ namespace ALVORIA.SIPClientWrapper
             }
             catch (Exception general_ex)
             {
-                if (Debugger.DebuggingIsActive && mm != null)
+                if (Debugger.DebuggingIsActive && memberDebugger != null)
                 {
-                    mm.Error("General_ex : " + general_ex.Message);
-                    mm.Error(general_ex);
+                    memberDebugger.Error("General_ex : " + general_ex.Message);
+                    memberDebugger.Error(general_ex);
                 }
-                if (Debugger.DebuggingIsActive && mm != null) { mm_msg = "ExceptionHandling returning defaultValue of " + mm_msg; }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { mm_msg = "ExceptionHandling returning defaultValue of " + mm_msg; }
 
                 CurrentState = "FAILED: " + general_ex.Message;
                 System.Threading.Tasks.Task.Run(new Action(() =>
@@ -1702,7 +1702,7 @@ namespace ALVORIA.SIPClientWrapper
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.StopMemberDebugging(mm_msg); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.StopMemberDebugging(mm_msg); }
             }
 
         }
@@ -1710,31 +1710,31 @@ namespace ALVORIA.SIPClientWrapper
         [MethodName("SIP_PropertyChanged")]
         private void _mySoftphoneEngineModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            IDebugger mm = null;
-            if (Debugger.DebuggingIsActive) { mm = Debugger.PluginDebugger().StartMemberDebugging(); }
+            IDebugger memberDebugger = null;
+            if (Debugger.DebuggingIsActive) { memberDebugger = Debugger.PluginDebugger().StartMemberDebugging(); }
             try
             {
-                if (e != null && Debugger.DebuggingIsActive && mm != null) { mm.Information(e.PropertyName); }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("finished"); }
+                if (e != null && Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information(e.PropertyName); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("finished"); }
                 return;
             }
             catch (Exception exc)
             {
-                if (Debugger.DebuggingIsActive && mm != null)
+                if (Debugger.DebuggingIsActive && memberDebugger != null)
                 {
-                    mm.Error(exc);
+                    memberDebugger.Error(exc);
                     for (Exception iexc = exc.InnerException; iexc != null; iexc = iexc.InnerException)
                     {
-                        mm.InnerError(iexc);
+                        memberDebugger.InnerError(iexc);
                     }
-                    mm.LastException = exc;
-                    mm.Information("ExceptionHandling returning");
+                    memberDebugger.LastException = exc;
+                    memberDebugger.Information("ExceptionHandling returning");
                 }
                 return;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.StopMemberDebugging(); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.StopMemberDebugging(); }
             }
         }
 
@@ -1756,13 +1756,13 @@ namespace ALVORIA.SIPClientWrapper
         [MethodName("SIP_MakeCall")]
         public bool MakeCall(string targetIdentifier)
         {
-            IDebugger mm = null;
-            if (Debugger.DebuggingIsActive) { mm = Debugger.UserDebugger.StartMemberDebugging(); }
+            IDebugger memberDebugger = null;
+            if (Debugger.DebuggingIsActive) { memberDebugger = Debugger.UserDebugger.StartMemberDebugging(); }
             string mm_msg = "";
             bool returnValue = false;
             try
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("param: " + targetIdentifier); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("param: " + targetIdentifier); }
                 if (_mySoftphoneEngineModel != null && !string.IsNullOrEmpty(targetIdentifier))
                 {
                     if (_mySoftphoneEngineModel.IsRegisterred)
@@ -1776,13 +1776,13 @@ namespace ALVORIA.SIPClientWrapper
                                 targetIdentifier = BeforeDial(this, targetIdentifier);
                             }
                         }
-                        if (Debugger.DebuggingIsActive && mm != null) { mm.Information("dial " + targetIdentifier); }
+                        if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("dial " + targetIdentifier); }
                         _mySoftphoneEngineModel.Dial(targetIdentifier, CallType.Normal);
                         returnValue = true;
                     }
                     else
                     {
-                        if (Debugger.DebuggingIsActive && mm != null) { mm.Information("SIP softphone not registerred - reinitialize"); }
+                        if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("SIP softphone not registerred - reinitialize"); }
                         // While unregistered, the call is not placed. DropAllCalls resets and
                         // re-initializes the engine, and false is returned.
                         DropAllCalls();
@@ -1790,34 +1790,34 @@ namespace ALVORIA.SIPClientWrapper
                 }
                 else
                 {
-                    if (Debugger.DebuggingIsActive && mm != null) { mm.Information("Can not dial."); }
+                    if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("Can not dial."); }
                     returnValue = false;
                 }
 
-                if (Debugger.DebuggingIsActive && mm != null) { mm_msg = "finished with " + returnValue.ToString(); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { mm_msg = "finished with " + returnValue.ToString(); }
                 return returnValue;
             }
             catch (Exception exc)
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Error(exc); }
-                if (Debugger.DebuggingIsActive && mm != null) { mm_msg = "ExceptionHandling returning defaultValue of "; }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Error(exc); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { mm_msg = "ExceptionHandling returning defaultValue of "; }
                 return false;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.StopMemberDebugging(mm_msg); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.StopMemberDebugging(mm_msg); }
             }
         }
 
         [MethodName("SIP_RaiseCallEvent")]
         public void RaiseCallEvent(LineCallState lineCallState)
         {
-            IDebugger mm = null;
-            if (Debugger.DebuggingIsActive) { mm = Debugger.UserDebugger.StartMemberDebugging(); }
+            IDebugger memberDebugger = null;
+            if (Debugger.DebuggingIsActive) { memberDebugger = Debugger.UserDebugger.StartMemberDebugging(); }
             try
             {
 
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information(lineCallState.ToString() + " with _activeCallHandle:" + _activeCallHandle); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information(lineCallState.ToString() + " with _activeCallHandle:" + _activeCallHandle); }
 
                 // A handle is assigned lazily on the first event and is cleared again on
                 // Disconnected.
@@ -1853,45 +1853,45 @@ namespace ALVORIA.SIPClientWrapper
                 {
                     OnCallStateEvent(CallHandle, lineCallState);
                 }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("finished with _activeCallHandle:" + _activeCallHandle + " _callActive:" + _callActive); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("finished with _activeCallHandle:" + _activeCallHandle + " _callActive:" + _callActive); }
                 return;
             }
             catch (Exception exc)
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Error(exc); }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("ExceptionHandling returning"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Error(exc); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("ExceptionHandling returning"); }
                 return;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.StopMemberDebugging(); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.StopMemberDebugging(); }
             }
         }
 
         [MethodName("SIP_RaiseCallInfoEvent")]
         public void RaiseCallInfoEvent(string callerNumber, string callerFullName, string calleeNumber, string calleeFullName)
         {
-            IDebugger mm = null;
-            if (Debugger.DebuggingIsActive) { mm = Debugger.PluginDebugger().StartMemberDebugging(); }
+            IDebugger memberDebugger = null;
+            if (Debugger.DebuggingIsActive) { memberDebugger = Debugger.PluginDebugger().StartMemberDebugging(); }
             try
             {
                 string param = "this.CallHandle:" + CallHandle + ", callerNumber: " + callerNumber + ", callerFullName:" + callerFullName + ", calleeNumber:" + calleeNumber + ", calleeFullName:" + calleeFullName;
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information(param); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information(param); }
                 OnCallStateInfoEvent(CallHandle, callerNumber, callerFullName, calleeNumber, calleeFullName, null, null);
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("finished"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("finished"); }
                 return;
 
             }
             catch (Exception exc)
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Error(exc); }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("ExceptionHandling returning"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Error(exc); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("ExceptionHandling returning"); }
 
                 return;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.StopMemberDebugging(); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.StopMemberDebugging(); }
             }
         }
 
@@ -1903,8 +1903,8 @@ namespace ALVORIA.SIPClientWrapper
         [MethodName("SIP_ShutDown")]
         public void ShutDown()
         {
-            IDebugger mm = null;
-            if (Debugger.DebuggingIsActive) { mm = Debugger.UserDebugger.StartMemberDebugging(); }
+            IDebugger memberDebugger = null;
+            if (Debugger.DebuggingIsActive) { memberDebugger = Debugger.UserDebugger.StartMemberDebugging(); }
             try
             {
                 if (_mySoftphoneEngineModel != null)
@@ -1928,26 +1928,26 @@ namespace ALVORIA.SIPClientWrapper
                     _mySoftphoneEngineModel.Dispose();
                     _mySoftphoneEngineModel = null;
                 }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("finished"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("finished"); }
                 return;
             }
             catch (Exception exc)
             {
-                if (Debugger.DebuggingIsActive && mm != null)
+                if (Debugger.DebuggingIsActive && memberDebugger != null)
                 {
-                    mm.Error(exc);
+                    memberDebugger.Error(exc);
                     for (Exception iexc = exc.InnerException; iexc != null; iexc = iexc.InnerException)
                     {
-                        mm.InnerError(iexc);
+                        memberDebugger.InnerError(iexc);
                     }
-                    mm.LastException = exc;
+                    memberDebugger.LastException = exc;
                 }
-                if (Debugger.DebuggingIsActive && mm != null) { mm.Information("ExceptionHandling returning"); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.Information("ExceptionHandling returning"); }
                 return;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && mm != null) { mm.StopMemberDebugging(); }
+                if (Debugger.DebuggingIsActive && memberDebugger != null) { memberDebugger.StopMemberDebugging(); }
             }
         }
 
