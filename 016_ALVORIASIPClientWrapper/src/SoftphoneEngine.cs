@@ -648,10 +648,9 @@ namespace ALVORIA.SIPClientWrapper
             
             SelectedLine.Subscription.Unsubscribe(_subs[SelectedLine]);
 
-            ISIPSubscription ss;
             // Removing the entry lets a later successful registration store its new subscription.
             // TryAdd never replaces an existing key.
-            _subs.TryRemove(SelectedLine, out ss);
+            _subs.TryRemove(SelectedLine, out _);
             
             softPhone.UnregisterPhoneLine(SelectedLine);
         }
