@@ -65,11 +65,11 @@ namespace SharepointRESTAPI
             {
                 return this.inEndpointName;
             }
-            private string _Endpoint(object[] i)
+            private string _Endpoint(object[] inEndpointParameters)
             {
                 // The endpoint name is a format string, with parameters filling {0}, {1} and so
                 // on.
-                if ( i != null ) return Tools.ConcatinateUri(_sharepointBase._absoluteWebUriPrefix, string.Format(_Endpoint(), i) );
+                if ( inEndpointParameters != null ) return Tools.ConcatinateUri(_sharepointBase._absoluteWebUriPrefix, string.Format(_Endpoint(), inEndpointParameters) );
                 else return Tools.ConcatinateUri(_sharepointBase._absoluteWebUriPrefix, _Endpoint());
             }
 
@@ -88,7 +88,7 @@ namespace SharepointRESTAPI
                 string filter = supportsFilter ?
                     CreateFilter(inFilters, eFilterOperator) :
                     null;
-                string select = supportsSelect ? _column() : null;
+                string select = supportsSelect ? _SelectQuery() : null;
                 if (!string.IsNullOrWhiteSpace(filter) || !string.IsNullOrWhiteSpace(select))
                 {
                     string endPointURI = _Endpoint(inEndpointParameters);
@@ -99,10 +99,10 @@ namespace SharepointRESTAPI
                 }
                 else return _Endpoint(inEndpointParameters);
             }
-            private string _column()
+            private string _SelectQuery()
             {
-                var cs = SelectExpression;
-                if (!string.IsNullOrEmpty(cs)) return "$select=" + cs;
+                var selectExpression = SelectExpression;
+                if (!string.IsNullOrEmpty(selectExpression)) return "$select=" + selectExpression;
                 return string.Empty;
             }
 
