@@ -15,9 +15,9 @@ namespace ALVORIA.UbityWrapper
         /// Loading here reads through CallController, which needs the wrapper set on the line
         /// before.
         /// </summary>
-        public UbityConfigClass(UbityWrapper p)
+        public UbityConfigClass(UbityWrapper wrapper)
         {
-            this.UbityPluginIterfaceProp = p;
+            this.UbityPluginIterfaceProp = wrapper;
             this.LoadConfigFromRegistry();
         }
 
