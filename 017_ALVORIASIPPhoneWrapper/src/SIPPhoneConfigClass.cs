@@ -18,9 +18,9 @@ namespace ALVORIA.SIPPhoneWrapper
 		{
 
 		}
-		public SIPPhoneConfigClass(SIPPhoneWrapper p)
+		public SIPPhoneConfigClass(SIPPhoneWrapper wrapper)
 		{
-			SipPhonePluginIterfaceProp = p;
+			SipPhonePluginIterfaceProp = wrapper;
 		}
 		public SIPPhoneWrapper SipPhonePluginIterfaceProp
 		{
