@@ -53,9 +53,9 @@ namespace ALVORIA.SIPClientWrapper
     /// <summary>
     /// Loading runs immediately and needs the plugin for the registry path through CallController.
     /// </summary>
-    public SIPClientConfigClass(SIPClientWrapper p):base()
+    public SIPClientConfigClass(SIPClientWrapper wrapper):base()
     {
-      this.SIPClientPluginIterfaceProp = p;
+      this.SIPClientPluginIterfaceProp = wrapper;
       this.LoadConfigFromRegistry();
     }
 
