@@ -1521,7 +1521,7 @@ namespace SharepointRESTAPI
                     }
                     JSONFile tJFile = (JSONFile)tWCRes.Item2;
                     bool tIsAlreadyCheckedOutByMyself = false;
-                    if ((int)tJFile.CheckOutType < 2)
+                    if (tJFile.CheckOutType < JSONFile.eCheckOutType.None)
                         tIsAlreadyCheckedOutByMyself = true;
 
                     if ((tParentLib?.EnableVersioning ?? true) & tIsAlreadyCheckedOutByMyself)
