@@ -15,7 +15,7 @@ namespace TIInst
 
         static public string GetRessourceString(string strName)
         {
-            return (string)ResourceStore.GetString(strName);
+            return ResourceStore.GetString(strName);
         }
 
         static public Image GetRessourceImage(string strName)
