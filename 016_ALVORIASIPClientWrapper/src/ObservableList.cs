@@ -28,12 +28,12 @@ namespace ALVORIA.SIPClientWrapper
                     // A handler owned by another thread's dispatcher is queued asynchronously at
                     // DataBind priority, so it may see the list after later changes.
                     if (target != null && !target.CheckAccess())
-                        target.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, (Delegate)@delegate, (object)this, new object[1]
+                        target.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, @delegate, this, new object[1]
                         {
-              (object) e
+              e
                         });
                     else
-                        @delegate((object)this, e);
+                        @delegate(this, e);
                 }
             }
         }
