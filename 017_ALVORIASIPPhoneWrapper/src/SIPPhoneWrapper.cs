@@ -456,11 +456,11 @@ namespace ALVORIA.SIPPhoneWrapper
 
                         if (string.IsNullOrEmpty(_sipPhoneConfigClassInstance.ActionURLPort)) return false;
                         if (!string.IsNullOrEmpty(_sipPhoneConfigClassInstance.SIPPhoneListenIP)) localHostIP = _sipPhoneConfigClassInstance.SIPPhoneListenIP;
-                        var s = "http://" + localHostIP + ":" + _sipPhoneConfigClassInstance.ActionURLPort + "/Api/";
+                        var listenerPrefix = "http://" + localHostIP + ":" + _sipPhoneConfigClassInstance.ActionURLPort + "/Api/";
 
-                        if (Debugger.DebuggingIsActive && Initialize_debug != null) Initialize_debug.Information("listener path: " +s);
+                        if (Debugger.DebuggingIsActive && Initialize_debug != null) Initialize_debug.Information("listener path: " +listenerPrefix);
 
-                        _listener.Prefixes.Add(s);
+                        _listener.Prefixes.Add(listenerPrefix);
                         _responderMethod = SendResponse;
 
                         _listener.Start();
