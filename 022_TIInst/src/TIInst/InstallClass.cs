@@ -88,7 +88,7 @@ namespace TIInst
             Debugger.StaticDebugger.Information("Enter Install2: " + strAssemblyPath);
             Debugger.DebugFolderLocation = strAssemblyPath;
             Debugger.UserDebugger.DebugFileName = "Setup-whole-sessions.txt";
-            InitParameters ip = null;
+            InitParameters initParameters = null;
             ManagedConnection titanConn =
                 ManagedConnection.GetManagedConnection(eProduct.TAPICTIClient, eProductType.Free, false, true);
             ManagedConnection.Instance.DebugMsg("1");
@@ -166,16 +166,16 @@ namespace TIInst
                 try
                 {
                     ManagedConnection.Instance.DebugMsg("Show connection settings.");
-                    // A throwing dialog is treated the same as a cancelled one: ip stays null and
+                    // A throwing dialog is treated the same as a cancelled one: initParameters stays null and
                     // the install returns -42 below.
-                    ip = titanConn.ShowConnectionDialog(true);
+                    initParameters = titanConn.ShowConnectionDialog(true);
                 }
                 catch (Exception)
                 {
                     // No messages
                 }
 
-                if (ip == null)
+                if (initParameters == null)
                 {
                     return (-42);
                 }
@@ -186,12 +186,12 @@ namespace TIInst
                     // back on right after it. If the write throws, the flag is left set, because
                     // the outer catch rethrows without resetting it.
                     DPRegistryController.Instance.SuspendRootCreate = true;
-                    ip.WriteToRegistryLocalMachine(ip.ActiveProfile);
+                    initParameters.WriteToRegistryLocalMachine(initParameters.ActiveProfile);
                     DPRegistryController.Instance.SuspendRootCreate = false;
                     ManagedConnection.Instance.DebugMsg("copy PREEA HLM data to HKCU.");
                     // The connection is reset only after it receives the new parameters, so it
                     // picks up the profile that was just written.
-                    titanConn.InitParameters = ip;
+                    titanConn.InitParameters = initParameters;
                     titanConn.ResetConnection();
                     ManagedConnection.Instance.DebugMsg("remove PREEA from HKLM.");
                     RegistryKey rkeuser = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regpath);
@@ -199,11 +199,11 @@ namespace TIInst
                     {
                         // The chosen profile is written to both HKCU and HKLM under the same
                         // ActiveProfile name, so both hives name the same active profile.
-                        rkeuser.SetValue("ActiveProfile", ip.ActiveProfile);
+                        rkeuser.SetValue("ActiveProfile", initParameters.ActiveProfile);
                         if (strAssemblyPath.Length > 0) rkeuser.SetValue("InstallationPath", strAssemblyPath);
                     }
                     rkehlm = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(regpath);
-                    if (rkehlm != null) rkehlm.SetValue("ActiveProfile",  ip.ActiveProfile);
+                    if (rkehlm != null) rkehlm.SetValue("ActiveProfile",  initParameters.ActiveProfile);
                 }
                 ManagedConnection.Instance.DebugMsg("Determine path to installed plug-in.");
                 exefile = @"TAPICallManager";
@@ -261,13 +261,13 @@ namespace TIInst
                     ManagedConnection.Instance.DebugMsg("Running CCheck for CallInfo4CRM, RunOnce-method.");
                     try
                     {
-                        RegistryKey rke2 = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", true);
+                        RegistryKey runOnceKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", true);
                         // The path is wrapped in quotes so spaces survive. Collapsing doubled
                         // quotes keeps an already quoted path from ending up as ""path"".
                         exefile = @"""" + Path.Combine(strAssemblyPath, @"TAPIAgent.exe") + @"""";
                         exefile = exefile.Replace(@"""""", @"""");
                         ManagedConnection.Instance.DebugMsg("Set RunOnce string to '" + exefile);
-                        rke2.SetValue("CompuTAPICheck", exefile);
+                        runOnceKey.SetValue("CompuTAPICheck", exefile);
                     }
                     catch (Exception rote)
                     {
@@ -281,12 +281,12 @@ namespace TIInst
                         ManagedConnection.Instance.DebugMsg("Running CCheck for CallInfo4CRM, Delete RunOnce-method.");
                         try
                         {
-                            RegistryKey rke2 = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", true);
+                            RegistryKey runOnceKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", true);
                             string oldvalue = "CompuTAPICheck";
-                            if (rke2.GetValue(oldvalue) != null)
+                            if (runOnceKey.GetValue(oldvalue) != null)
                             {
                                 ManagedConnection.Instance.DebugMsg("Running Delete of RunOnce value '" + oldvalue);
-                                rke2.DeleteValue(oldvalue);
+                                runOnceKey.DeleteValue(oldvalue);
                             }
                             else
                             {
@@ -482,11 +482,11 @@ namespace TIInst
                     ManagedConnection.Instance.DebugMsg("Running CCheck for CallInfo4CRM, RunOnce-method.");
                     try
                     {
-                        RegistryKey rke2 = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", true);
+                        RegistryKey runOnceKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", true);
                         exefile = @"""" + Path.Combine(strAssemblyPath, @"TAPIAgent.exe") + @"""";
                         exefile = exefile.Replace(@"""""", @"""");
                         ManagedConnection.Instance.DebugMsg("Set RunOnce string to '" + exefile);
-                        rke2.SetValue("CompuTAPICheck", exefile);
+                        runOnceKey.SetValue("CompuTAPICheck", exefile);
                     }
                     catch (Exception rote)
                     {
@@ -500,12 +500,12 @@ namespace TIInst
                         ManagedConnection.Instance.DebugMsg("Running CCheck for CallInfo4CRM, Delete RunOnce-method.");
                         try
                         {
-                            RegistryKey rke2 = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", true);
+                            RegistryKey runOnceKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", true);
                             string oldvalue = "CompuTAPICheck";
-                            if (rke2.GetValue(oldvalue) != null)
+                            if (runOnceKey.GetValue(oldvalue) != null)
                             {
                                 ManagedConnection.Instance.DebugMsg("Running Delete of RunOnce value '" + oldvalue);
-                                rke2.DeleteValue(oldvalue);
+                                runOnceKey.DeleteValue(oldvalue);
                             }
                             else
                             {
