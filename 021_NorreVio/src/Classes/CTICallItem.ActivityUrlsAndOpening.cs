@@ -631,17 +631,17 @@ namespace NorreVio.Classes
 
             // For an outgoing call the dialled number is stored as the incoming caller number, so
             // the activity URL is built from the number that was dialled.
-            this.IncomingCallerNumber = UIController.Instance.CallOutNumber;
+            this.incomingCallerNumber = UIController.Instance.CallOutNumber;
 
-            if (this.IncomingCallerNumber != null && this.IncomingCallerNumber.StartsWith(Prefixes.UnchangedExitCode))
+            if (this.incomingCallerNumber != null && this.incomingCallerNumber.StartsWith(Prefixes.UnchangedExitCode))
             {
                 if (String.IsNullOrEmpty(UIController.Instance.ExitCode))
                 {
-                    this.IncomingCallerNumber = this.IncomingCallerNumber.Replace(Prefixes.UnchangedExitCode, Prefixes.ExitCodeToken);
+                    this.incomingCallerNumber = this.incomingCallerNumber.Replace(Prefixes.UnchangedExitCode, Prefixes.ExitCodeToken);
                 }
                 else
                 {
-                    this.IncomingCallerNumber = this.IncomingCallerNumber.Replace(Prefixes.UnchangedExitCode, UIController.Instance.ExitCode);
+                    this.incomingCallerNumber = this.incomingCallerNumber.Replace(Prefixes.UnchangedExitCode, UIController.Instance.ExitCode);
                 }
             }
 

@@ -854,12 +854,12 @@ namespace NorreVio.Classes
 
         internal void SetCallOutInfo(string ipKonaStateajd)
         {
-            this.callOutInfo = ipKonaStateajd;
+            this.incomingCalledNumber = ipKonaStateajd;
         }
 
         internal void SetCallOutLabel(string newValue)
         {
-            this.IncomingCallerNumber = newValue;
+            this.incomingCallerNumber = newValue;
         }
 
         internal void SetCallStartTime(DateTime setDurationStart)

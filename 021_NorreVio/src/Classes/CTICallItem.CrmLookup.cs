@@ -483,16 +483,16 @@ namespace NorreVio.Classes
 
                             if (_TerminateCardPopup)
                             {
-                                // Short or internal numbers mark the call for saving; outside the
+                                // Short or internal numbers mark the call as internal; outside the
                                 // except-range case, disabled internal lookup ends the method here
                                 // without starting a search.
                                 if (resolvedNumber.Length < RegistryController.Instance.MinimumNumberLength || UIController.Instance.IsInternalNumber(resolvedNumber))
                                 {
-                                    isCrmSaveRequired = true;
+                                    isInternalCall = true;
                                     if (UIController.Instance.CanCreateDemandeEIS && direction == PluginDataManager.CallDirection.Incoming)
                                     {
                                         if (IsInExceptRangeNumber(resolvedNumber))
-                                            isCrmSaveRequired = true;
+                                            isInternalCall = true;
                                     }
                                     else
                                     {
@@ -665,7 +665,7 @@ namespace NorreVio.Classes
         /// </summary>
         public void RemoveVisualizationLink()
         {
-            tag = null;
+            visualization = null;
         }
 
         /// <summary>

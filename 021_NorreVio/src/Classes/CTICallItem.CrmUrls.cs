@@ -173,9 +173,9 @@ namespace NorreVio.Classes
                     {
                         if (!string.IsNullOrEmpty(IncomingCallerNbr) && IncomingCallerNbr.StartsWith("+"))
                             if (string.IsNullOrEmpty(UIController.Instance.ExitCode))
-                                IncomingCallerNumber = IncomingCallerNbr.Replace("+", "00");
+                                incomingCallerNumber = IncomingCallerNbr.Replace("+", "00");
                             else
-                                IncomingCallerNumber = IncomingCallerNbr.Replace("+", UIController.Instance.ExitCode);
+                                incomingCallerNumber = IncomingCallerNbr.Replace("+", UIController.Instance.ExitCode);
                         parameters.Add("subject", ServerSettingsController.Instance.AddToCrmNumber + IncomingCallerNbr);
                         parameters.Add("directioncode", "false");
                     }

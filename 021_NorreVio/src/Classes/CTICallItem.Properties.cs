@@ -407,7 +407,7 @@ namespace NorreVio.Classes
         /// <summary>
         /// The incoming called number (what happens if redirects, fwds,...)
         /// </summary>
-        public string IncomingCalledNbr { get => callOutInfo; }
+        public string IncomingCalledNbr { get => incomingCalledNumber; }
 
         /// <summary>
         /// The incoming caller nubmer
@@ -418,13 +418,13 @@ namespace NorreVio.Classes
             {
                 // Falls back to CallerNumber when no separately stored incoming number exists, so
                 // the result is only empty if both are empty.
-                if (string.IsNullOrEmpty(IncomingCallerNumber))
+                if (string.IsNullOrEmpty(incomingCallerNumber))
                 {
                     return CallerNumber;
                 }
                 else
                 {
-                    return IncomingCallerNumber;
+                    return incomingCallerNumber;
                 }
             }
         }
@@ -447,7 +447,7 @@ namespace NorreVio.Classes
                 // leaves IsSaved unchanged.
                 if (IsCallFromHistory)
                 {
-                    isCrmRequestPending = true;
+                    isSaved = true;
                 }
             }
         }
@@ -457,20 +457,17 @@ namespace NorreVio.Classes
         /// </summary>
         public bool IsInternalCall
         {
-            // This property and IsSaved, IsTop3, OpenInCrm and others map to fields with unrelated
-            // names. Code using the fields directly must go by these mappings, not by the field
-            // names.
-            get => isCrmSaveRequired;
+            get => isInternalCall;
             set
             {
-                isCrmSaveRequired = value;
+                isInternalCall = value;
             }
         }
 
         /// <summary>
         /// Indicates, whether the call item is saved or not.
         /// </summary>
-        public bool IsSaved { get => isCrmRequestPending; set => isCrmRequestPending = value; }
+        public bool IsSaved { get => isSaved; set => isSaved = value; }
 
         /// <summary>
         /// Indicates the time of the initial contact info (toast msg from plugin).
@@ -480,32 +477,32 @@ namespace NorreVio.Classes
         /// <summary>
         /// Indicates if the call is in the registry favourite list
         /// </summary>
-        public bool IsTop3 { get => isAutoAssigned; set => isAutoAssigned = value; }
+        public bool IsTop3 { get => isTop3; set => isTop3 = value; }
 
         /// <summary>
         /// Defines if the call is opened in crm, to modify its appearance
         /// </summary>
-        public bool OpenInCrm { get => isSubscribed; set => isSubscribed = value; }
+        public bool OpenInCrm { get => openInCrm; set => openInCrm = value; }
 
         /// <summary>
         /// Defines the phonePosition of the call
         /// </summary>
-        public string PhonePosition { get => crmSubjectText; set => crmSubjectText = value; }
+        public string PhonePosition { get => phonePosition; set => phonePosition = value; }
 
         /// <summary>
         /// Holds the phonePosition obsolete value, so it can be restored
         /// </summary>
-        public string PhonePositionObsolete { get => crmDescriptionText; set => crmDescriptionText = value; }
+        public string PhonePositionObsolete { get => phonePositionObsolete; set => phonePositionObsolete = value; }
 
         /// <summary>
         /// Holds the name of the plugin, we can save it in the call and send phonecalls to it
         /// </summary>
-        public string PluginName { get => crmPhoneText; set => crmPhoneText = value; }
+        public string PluginName { get => pluginName; set => pluginName = value; }
 
         /// <summary>
         /// Holds the redirected ID
         /// </summary>
-        public string RedirectedID { get => deferredCrmValue; set => deferredCrmValue = value; }
+        public string RedirectedID { get => redirectedId; set => redirectedId = value; }
 
         /// <summary>
         /// Assigned Crm data object. One CallItem can only point to one CrmDataObject at a time.
@@ -582,9 +579,9 @@ namespace NorreVio.Classes
         /// </summary>
         public string RelatedEntityGuid
         {
-            get => dialedPrefix;
+            get => relatedEntityGuid;
             set
-            { dialedPrefix = value; }
+            { relatedEntityGuid = value; }
         }
 
         /// <summary>
@@ -592,9 +589,9 @@ namespace NorreVio.Classes
         /// </summary>
         public string RelatedEntityType
         {
-            get => dialedSuffix;
+            get => relatedEntityType;
             set
-            { dialedSuffix = value; }
+            { relatedEntityType = value; }
         }
 
         /// <summary>
@@ -605,12 +602,12 @@ namespace NorreVio.Classes
         /// <summary>
         /// The Guid of the parent Entity.
         /// </summary>
-        public string ParentEntityGuid { get => lastDialedNumber; set => lastDialedNumber = value; }
+        public string ParentEntityGuid { get => parentEntityGuid; set => parentEntityGuid = value; }
 
         /// <summary>
         /// The name of the parent entity where this call is related to.
         /// </summary>
-        public string ParentEntityType { get => formattedNumber; set => formattedNumber = value; }
+        public string ParentEntityType { get => parentEntityType; set => parentEntityType = value; }
 
         /// <summary>
         /// The outgoing Activity Guid, used for Redirects
@@ -622,12 +619,12 @@ namespace NorreVio.Classes
         /// </summary>
         public int SendedDTMFdigits
         {
-            get => retryCount;
+            get => dtmfDigitsSent;
             set
             {
-                if (value != retryCount)
+                if (value != dtmfDigitsSent)
                 {
-                    retryCount = value;
+                    dtmfDigitsSent = value;
                 }
             }
         }
@@ -644,13 +641,13 @@ namespace NorreVio.Classes
         /// <summary>
         /// A unique identifier, that is not based on phonenumbers (call queues)
         /// </summary>
-        public int UniqueCallIdentifier { get => selectedLineIndex; set => selectedLineIndex = value; }
+        public int UniqueCallIdentifier { get => uniqueCallIdentifier; set => uniqueCallIdentifier = value; }
 
         /// <summary>
         /// A lightweight object, which is visualizing the CallItem on its assigned control (non-RegistryMenu control).
         /// Adding and removing this object from its related UserControl visualizes/hides the CallItem.
         /// </summary>
-        public object Visualization { get => tag; set => tag = value; }
+        public object Visualization { get => visualization; set => visualization = value; }
         #region CrmReadMethods
         /// <summary>
         /// Called after CrmData property is assigned with a new list of CRM Objects.
@@ -745,7 +742,7 @@ namespace NorreVio.Classes
             }
             // Overwrites the stored incoming caller number with the configured call-out number
             // before it is written into the activity.
-            IncomingCallerNumber = UIController.Instance.CallOutNumber;
+            incomingCallerNumber = UIController.Instance.CallOutNumber;
             // Reset first, so a previous activity id cannot trigger a popup if no create call is
             // made below.
             activityId = Guid.Empty;
@@ -755,11 +752,11 @@ namespace NorreVio.Classes
             // activityId empty.
             if (assignedObject == null)
             {
-                activityId = ControllerHelper.CreatePhoneCallActivity(crmServerURL, string.Empty, Guid.Empty, string.Empty, string.Empty, string.Empty, IncomingCallerNumber, true, null, null, decimal.Zero);
+                activityId = ControllerHelper.CreatePhoneCallActivity(crmServerURL, string.Empty, Guid.Empty, string.Empty, string.Empty, string.Empty, incomingCallerNumber, true, null, null, decimal.Zero);
             }
             else if (assignedObject is CrmMetaDataObject crmObject)
             {
-                activityId = ControllerHelper.CreatePhoneCallActivity(crmServerURL, string.Empty, crmObject.EntityGuid, crmObject.EntityObjectTypeName.ToString(), string.Empty, string.Empty, IncomingCallerNumber, true, null, null, decimal.Zero);
+                activityId = ControllerHelper.CreatePhoneCallActivity(crmServerURL, string.Empty, crmObject.EntityGuid, crmObject.EntityObjectTypeName.ToString(), string.Empty, string.Empty, incomingCallerNumber, true, null, null, decimal.Zero);
             }
             if (activityId != Guid.Empty)
             {

@@ -476,19 +476,19 @@ namespace NorreVio.Classes
         private bool isCallEnded;
         private bool crmReadSuppressed;
         private bool callFromHistory;
-        private object tag;
+        private object visualization;
         private Microsoft.Xrm.Sdk.EntityReference phoneNumberLookup;
         private List<Microsoft.Xrm.Sdk.EntityReference> phoneNumberLookupList;
         private bool hadConnection;
-        private bool isCrmSaveRequired;
-        private bool isAutoAssigned;
+        private bool isInternalCall;
+        private bool isTop3;
         private BaseMetaDataObject RegardingRecord;
         #endregion
         private Microsoft.Xrm.Sdk.Entity crmEntity;
-        private int retryCount;
+        private int dtmfDigitsSent;
         private bool callIsDisplayed;
         private string initialCallerId;
-        private bool isCrmRequestPending;
+        private bool isSaved;
         private Action<string> dataReadCallback;
         #region local class object variables
         private List<Guid> processedEntityGuids = new List<Guid>();
@@ -497,13 +497,13 @@ namespace NorreVio.Classes
         private List<ConferenceParticipant> conferenceParticipants = new List<ConferenceParticipant>();
         public List<ConferenceParticipant> ConferenceParticipants => conferenceParticipants;
         #endregion
-        private string deferredCrmValue;
+        private string redirectedId;
         private bool conferenceActive;
         private bool callSavedInHistory;
         private bool crmInfoRead;
         private bool crmInfoReading;
         private Guid callId;
-        private bool isSubscribed;
+        private bool openInCrm;
         /// <summary>
         /// An empty GUID means no CRM activity has been linked to this call yet.
         /// </summary>
@@ -520,8 +520,8 @@ namespace NorreVio.Classes
         private string crmAssignedText = String.Empty;
         private string callerIdText = String.Empty;
         private DateTime endTime = DateTime.MinValue;
-        private string callOutInfo = String.Empty;
-        private string IncomingCallerNumber = String.Empty;
+        private string incomingCalledNumber = String.Empty;
+        private string incomingCallerNumber = String.Empty;
         private DateTime callCreatedAt = DateTime.MinValue;
         private string notesText = String.Empty;
         /// <summary>
@@ -532,17 +532,17 @@ namespace NorreVio.Classes
         private string crmCaseText = String.Empty;
         private string crmOwnerText = String.Empty;
         private string crmStatusText = String.Empty;
-        private string dialedPrefix = String.Empty;
-        private string dialedSuffix = String.Empty;
-        private string lastDialedNumber = String.Empty;
-        private string formattedNumber = String.Empty;
+        private string relatedEntityGuid = String.Empty;
+        private string relatedEntityType = String.Empty;
+        private string parentEntityGuid = String.Empty;
+        private string parentEntityType = String.Empty;
         /// <summary>
-        /// An index of -1 means no line has been selected.
+        /// -1 means no unique call identifier has been set.
         /// </summary>
-        private int selectedLineIndex = -1;
-        private string crmSubjectText;
-        private string crmDescriptionText;
-        private string crmPhoneText;
+        private int uniqueCallIdentifier = -1;
+        private string phonePosition;
+        private string phonePositionObsolete;
+        private string pluginName;
         private string callOutAppId;
         private DialingEvent calledNameChangedHandlers;
         private DialingEvent calledNumberChanged;
