@@ -521,104 +521,104 @@ namespace NorreVio.Classes
 				iDebugger = Debugger.PluginDebugger(Guid.NewGuid()).StartMemberDebugging("PrepareNumberForCalling", null);
 			}
 			bool useOutsideAccessNumber = false;
-			string text = string.Empty;
+			string dialString = string.Empty;
 			try
 			{
-				string text2 = RegistryController.Instance.AreaCode;
-				if (text2 == null)
+				string areaCode = RegistryController.Instance.AreaCode;
+				if (areaCode == null)
 				{
-					text2 = string.Empty;
+					areaCode = string.Empty;
 				}
-				string text3 = RegistryController.Instance.OutsideAccess;
-				if (text3 == null)
+				string outsideAccess = RegistryController.Instance.OutsideAccess;
+				if (outsideAccess == null)
 				{
-					text3 = string.Empty;
+					outsideAccess = string.Empty;
 				}
-				string text4 = RegistryController.Instance.OutsideAccessLD;
-				if (text4 == null)
+				string outsideAccessLD = RegistryController.Instance.OutsideAccessLD;
+				if (outsideAccessLD == null)
 				{
-					text4 = string.Empty;
+					outsideAccessLD = string.Empty;
 				}
-				string text5 = RegistryController.Instance.OutsideAccessInt;
-				if (text5 == null)
+				string outsideAccessInt = RegistryController.Instance.OutsideAccessInt;
+				if (outsideAccessInt == null)
 				{
-					text5 = string.Empty;
+					outsideAccessInt = string.Empty;
 				}
-				string text6 = RegistryController.Instance.CountryCode;
-				if (text6 == null)
+				string countryCode = RegistryController.Instance.CountryCode;
+				if (countryCode == null)
 				{
-					text6 = string.Empty;
+					countryCode = string.Empty;
 				}
-				string text7 = number;
+				string dialNumber = number;
 				if (number == null)
 				{
-					text7 = string.Empty;
+					dialNumber = string.Empty;
 				}
-				string text8 = "-";
-				string text9 = RegistryController.Instance.TrunkCode;
+				string trunkCode = "-";
+				string configuredTrunkCode = RegistryController.Instance.TrunkCode;
 				// A trunk code of "~" counts as unset, and "-" is used in its place.
-				if (!string.IsNullOrEmpty(text9) && text9 != "~")
+				if (!string.IsNullOrEmpty(configuredTrunkCode) && configuredTrunkCode != "~")
 				{
-					text8 = text9;
+					trunkCode = configuredTrunkCode;
 				}
-				bool result = true;
+				bool removeLeadingChars = true;
 				try
 				{
-					result = bool.Parse(ServerSettingsController.Instance.ReadSetting("RemoveLeadingChars"));
+					removeLeadingChars = bool.Parse(ServerSettingsController.Instance.ReadSetting("RemoveLeadingChars"));
 				}
 				catch (Exception)
 				{
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("AreaCode:" + text2 + " OutsideAccess:" + text3 + " OutsideAccessLD:" + text4 + " CountryCode:" + text6 + " TrunkCode:" + text8 + " Number:" + number);
-					iDebugger.Information("RemoveLeadingChars:" + result.ToString());
+					iDebugger.Information("AreaCode:" + areaCode + " OutsideAccess:" + outsideAccess + " OutsideAccessLD:" + outsideAccessLD + " CountryCode:" + countryCode + " TrunkCode:" + trunkCode + " Number:" + number);
+					iDebugger.Information("RemoveLeadingChars:" + removeLeadingChars.ToString());
 				}
 				// Suppression mode is consumed here. Both outside access codes take the suppress
 				// number for this call only, and the mode is reset.
 				if (UIController.Instance.SuppressNumberMode && !string.IsNullOrEmpty(UIController.Instance.SuppressNumber))
 				{
-					text3 = (text4 = UIController.Instance.SuppressNumber);
+					outsideAccess = (outsideAccessLD = UIController.Instance.SuppressNumber);
 					UIController.Instance.SuppressNumberMode = false;
 				}
 				useOutsideAccessNumber = false;
-				// flag marks a number that was dialled internationally (exit code or '+'). A match
+				// isInternational marks a number that was dialled internationally (exit code or '+'). A match
 				// on the own country code below clears it again, so own-country numbers are
 				// dialled domestically.
-				bool flag = number.StartsWith(UIController.Instance.ExitCode) || number.StartsWith("+");
+				bool isInternational = number.StartsWith(UIController.Instance.ExitCode) || number.StartsWith("+");
 				// Removing the own country code turns the number into a national one. For example,
 				// with CountryCode "0049", TrunkCode "0" and number "004930123456", the result is
 				// "30123456", or "030123456" once the trunk code is put in front.
-				if (text6.Length > 0 && text7.Length >= text6.Length && text7.Substring(0, text6.Length) == text6)
+				if (countryCode.Length > 0 && dialNumber.Length >= countryCode.Length && dialNumber.Substring(0, countryCode.Length) == countryCode)
 				{
-					text7 = text7.Substring(text6.Length);
-					if (result && !RegistryController.Instance.IgnoreOutsideAccessNumber)
+					dialNumber = dialNumber.Substring(countryCode.Length);
+					if (removeLeadingChars && !RegistryController.Instance.IgnoreOutsideAccessNumber)
 					{
-						text7 = text8 + text7;
+						dialNumber = trunkCode + dialNumber;
 					}
 					useOutsideAccessNumber = true;
-					flag = false;
+					isInternational = false;
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("Number:" + text7 + " AreaCode:" + text2 + " TrunkCode:" + text8);
+					iDebugger.Information("Number:" + dialNumber + " AreaCode:" + areaCode + " TrunkCode:" + trunkCode);
 				}
-				if (text2.Length > 0)
+				if (areaCode.Length > 0)
 				{
 					// The area code is compared in its trunk-prefixed form. With area code "30"
 					// and trunk "0" it becomes "030". An area code that already starts with the
 					// trunk code is left unchanged.
-					if (result && text2.Substring(0, 1) != text8)
+					if (removeLeadingChars && areaCode.Substring(0, 1) != trunkCode)
 					{
-						text2 = text8 + text2;
+						areaCode = trunkCode + areaCode;
 					}
-					if (text7.Length >= text2.Length)
+					if (dialNumber.Length >= areaCode.Length)
 					{
 						// The number starts with trunk + own area code, so the call is local.
 						// Continuing the example, "030123456" either becomes "123456" (when
 						// RemoveLocalAreaCodeByDialOut is set) or stays as it is, and the plain
 						// outside access is used.
-						if (!string.IsNullOrEmpty(text8) && text7.StartsWith(text8) && text7.Substring(0, text2.Length) == text2)
+						if (!string.IsNullOrEmpty(trunkCode) && dialNumber.StartsWith(trunkCode) && dialNumber.Substring(0, areaCode.Length) == areaCode)
 						{
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
@@ -628,13 +628,13 @@ namespace NorreVio.Classes
 							{
 								if (Debugger.DebuggingIsActive && iDebugger != null)
 								{
-									iDebugger.Information("Removing area code " + text2 + " from " + text7);
+									iDebugger.Information("Removing area code " + areaCode + " from " + dialNumber);
 								}
-								text7 = text7.Substring(text2.Length);
+								dialNumber = dialNumber.Substring(areaCode.Length);
 							}
 							useOutsideAccessNumber = false;
 						}
-						else if (!string.IsNullOrEmpty(text8) && text7.StartsWith(text8) && text7.Substring(0, text2.Length) != text2)
+						else if (!string.IsNullOrEmpty(trunkCode) && dialNumber.StartsWith(trunkCode) && dialNumber.Substring(0, areaCode.Length) != areaCode)
 						{
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
@@ -642,35 +642,35 @@ namespace NorreVio.Classes
 							}
 							useOutsideAccessNumber = true;
 						}
-						else if (!string.IsNullOrEmpty(text8) && !text7.StartsWith(text8))
+						else if (!string.IsNullOrEmpty(trunkCode) && !dialNumber.StartsWith(trunkCode))
 						{
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
-								iDebugger.Information("Attaching trunk code " + text8 + " to " + text7);
+								iDebugger.Information("Attaching trunk code " + trunkCode + " to " + dialNumber);
 							}
-							// oldValue is the area code without its first character, i.e. without
+							// areaCodeWithoutTrunk is the area code without its first character, i.e. without
 							// the trunk code. It matches national numbers that were entered
 							// without the trunk, such as "30123456".
-							string oldValue = text2.Substring(1, text2.Length - 1);
-							// Throws if the number is shorter than oldValue. That exception is
+							string areaCodeWithoutTrunk = areaCode.Substring(1, areaCode.Length - 1);
+							// Throws if the number is shorter than areaCodeWithoutTrunk. That exception is
 							// handled by the outer catch, which returns the empty text.
-							if (text7.Substring(0, oldValue.Length) == oldValue)
+							if (dialNumber.Substring(0, areaCodeWithoutTrunk.Length) == areaCodeWithoutTrunk)
 							{
 								if (UIController.Instance.RemoveLocalAreaCodeByDialOut)
 								{
-									text7 = text7.Substring(oldValue.Length);
+									dialNumber = dialNumber.Substring(areaCodeWithoutTrunk.Length);
 								}
-								else if (result)
+								else if (removeLeadingChars)
 								{
-									text7 = text8 + text7;
+									dialNumber = trunkCode + dialNumber;
 								}
 								useOutsideAccessNumber = false;
 							}
 							else
 							{
-								if (result)
+								if (removeLeadingChars)
 								{
-									text7 = text8 + text7;
+									dialNumber = trunkCode + dialNumber;
 								}
 								useOutsideAccessNumber = true;
 							}
@@ -679,55 +679,55 @@ namespace NorreVio.Classes
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					string newValue = null;
+					string outsideAccessInfo = null;
 					if (useOutsideAccessNumber)
 					{
-						newValue = "OutsideAccessNo:" + text4;
+						outsideAccessInfo = "OutsideAccessNo:" + outsideAccessLD;
 					}
 					else
 					{
-						newValue = "OutsideAccessNo:" + text3;
+						outsideAccessInfo = "OutsideAccessNo:" + outsideAccess;
 					}
-					iDebugger.Information("UsingOutsideAccess:" + newValue + " Number:" + text7);
+					iDebugger.Information("UsingOutsideAccess:" + outsideAccessInfo + " Number:" + dialNumber);
 				}
-				// useOutsideAccessNumber selects the long distance access. flag selects exit code
+				// useOutsideAccessNumber selects the long distance access. isInternational selects exit code
 				// + international access. Otherwise the local outside access is used. The
 				// international case is checked before the local one.
-				if (useOutsideAccessNumber && !flag)
+				if (useOutsideAccessNumber && !isInternational)
 				{
-					text = text4 + text7;
+					dialString = outsideAccessLD + dialNumber;
 				}
-				else if (flag)
+				else if (isInternational)
 				{
 					// With no international access configured, the number is returned without any
 					// prefix. When one is configured, a leading '+' or exit code is replaced by
 					// exit code + international access.
-					if (!string.IsNullOrEmpty(text5))
+					if (!string.IsNullOrEmpty(outsideAccessInt))
 					{
-						if (text7.StartsWith("+"))
+						if (dialNumber.StartsWith("+"))
 						{
-							text7 = text7.Substring(1);
+							dialNumber = dialNumber.Substring(1);
 						}
-						else if (text7.StartsWith(UIController.Instance.ExitCode))
+						else if (dialNumber.StartsWith(UIController.Instance.ExitCode))
 						{
-							text7 = text7.Substring(UIController.Instance.ExitCode.Length);
+							dialNumber = dialNumber.Substring(UIController.Instance.ExitCode.Length);
 						}
-						text = UIController.Instance.ExitCode + text5 + text7;
+						dialString = UIController.Instance.ExitCode + outsideAccessInt + dialNumber;
 					}
 					else
 					{
-						text = text7;
+						dialString = dialNumber;
 					}
 				}
 				else if (!useOutsideAccessNumber)
 				{
-					text = text3 + text7;
+					dialString = outsideAccess + dialNumber;
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("Finished:" + text);
+					iDebugger.Information("Finished:" + dialString);
 				}
-				return text;
+				return dialString;
 			}
 			catch (Exception e)
 			{
@@ -748,7 +748,7 @@ namespace NorreVio.Classes
 				{
 					iDebugger.Information("STATUSCODE_TERMINATE");
 				}
-				return text;
+				return dialString;
 			}
 			finally
 			{
