@@ -965,7 +965,7 @@ namespace NorreVio.Classes
 			}
 			try
 			{
-				bool flag = false;
+				bool localAssumption = false;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
 					iDebugger.Information("NumberFailover Processing Start : " + number);
@@ -1009,30 +1009,30 @@ namespace NorreVio.Classes
 					}
 				}
 				string optionalDigitsExchangeExtNumber = ServerSettingsController.Instance.ReadSetting("OptionalDigitsExchangeExtNumber");
-				bool result = true;
+				bool removeLeadingChars = true;
 				try
 				{
-					result = bool.Parse(ServerSettingsController.Instance.ReadSetting("RemoveLeadingChars"));
+					removeLeadingChars = bool.Parse(ServerSettingsController.Instance.ReadSetting("RemoveLeadingChars"));
 				}
 				catch (Exception)
 				{
 				}
-				bool flag2 = false;
-				string text = string.Empty;
+				bool allowOptionalDigits = false;
+				string allowOptionalDigitsSetting = string.Empty;
 				try
 				{
-					text = ServerSettingsController.Instance.ReadSetting("AllowOptionalDigitsInPhoneNumberInternalExt");
-					if (string.IsNullOrEmpty(text))
+					allowOptionalDigitsSetting = ServerSettingsController.Instance.ReadSetting("AllowOptionalDigitsInPhoneNumberInternalExt");
+					if (string.IsNullOrEmpty(allowOptionalDigitsSetting))
 					{
-						flag2 = false;
+						allowOptionalDigits = false;
 					}
-					else if (text.ToUpper() == "TRUE")
+					else if (allowOptionalDigitsSetting.ToUpper() == "TRUE")
 					{
-						flag2 = true;
+						allowOptionalDigits = true;
 					}
 					else
 					{
-						flag2 = false;
+						allowOptionalDigits = false;
 					}
 				}
 				catch
@@ -1046,30 +1046,30 @@ namespace NorreVio.Classes
 				{
 					iDebugger.Information("AreaCodeFormat:" + areaCodeFormat + " OptionalDigitsExchangeExtNumber:" + optionalDigitsExchangeExtNumber);
 				}
-				string text4 = RegistryController.Instance.AreaCode;
-				string text3 = RegistryController.Instance.LongDistanceAccess;
-				string text5 = RegistryController.Instance.LongDistanceCarrierCode;
+				string areaCode = RegistryController.Instance.AreaCode;
+				string longDistanceAccess = RegistryController.Instance.LongDistanceAccess;
+				string longDistanceCarrierCode = RegistryController.Instance.LongDistanceCarrierCode;
 				string alvoRiaLongDistanceCarrierCode = RegistryController.Instance.ALVORIALongDistanceCarrierCode;
 				if (!string.IsNullOrEmpty(alvoRiaLongDistanceCarrierCode))
 				{
-					text5 = alvoRiaLongDistanceCarrierCode;
+					longDistanceCarrierCode = alvoRiaLongDistanceCarrierCode;
 				}
 				string countryCode = RegistryController.Instance.CountryCode;
 				string internationalCarrierCode = RegistryController.Instance.InternationalCarrierCode;
 				string outsideAccess = RegistryController.Instance.OutsideAccess;
-				string text7 = RegistryController.Instance.PureCountryCode;
+				string pureCountryCode = RegistryController.Instance.PureCountryCode;
 				string exitCode = UIController.Instance.ExitCode;
 				string trunkCode = UIController.Instance.TrunkCode;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("AreaCode is set to:" + text4);
-					iDebugger.Information("LongDistanceCode is set to:" + text3);
-					iDebugger.Information("LongDistanceCarrierCode is set to:" + text5);
+					iDebugger.Information("AreaCode is set to:" + areaCode);
+					iDebugger.Information("LongDistanceCode is set to:" + longDistanceAccess);
+					iDebugger.Information("LongDistanceCarrierCode is set to:" + longDistanceCarrierCode);
 					iDebugger.Information("CountryCode is set to:" + countryCode);
 					iDebugger.Information("InternationalCarrierCode is set to:" + internationalCarrierCode);
 					iDebugger.Information("OutSideAccess is set to:" + outsideAccess);
 					iDebugger.Information("ExitCode is set to:" + exitCode);
-					iDebugger.Information("PureCountryCode is set to:" + text7);
+					iDebugger.Information("PureCountryCode is set to:" + pureCountryCode);
 					iDebugger.Information("TrunkCode is set to:" + trunkCode);
 				}
 				// Suppression mode replaces the outside access for this one translation and is
@@ -1083,9 +1083,9 @@ namespace NorreVio.Classes
 						iDebugger.Information("Number Suppression Mode on! Changed OutsideAccess to " + outsideAccess);
 					}
 				}
-				bool flag3 = true;
+				bool isForeignNumber = true;
 				// A number starting with the exit code or '+' is compared against the own pure
-				// country code. flag3 stays true when the country differs; despite its log label,
+				// country code. isForeignNumber stays true when the country differs; despite its log label,
 				// it means "foreign".
 				if (number.IndexOf(exitCode) == 0 || number.IndexOf("+") == 0)
 				{
@@ -1097,17 +1097,17 @@ namespace NorreVio.Classes
 					{
 						// The test is IndexOf(...) < 0, so the exit code + own country code is
 						// matched anywhere in the number, not only at the start.
-						flag3 = number.IndexOf(exitCode + text7) < 0;
+						isForeignNumber = number.IndexOf(exitCode + pureCountryCode) < 0;
 					}
 					else
 					{
-						flag3 = number.IndexOf("+" + text7) < 0;
+						isForeignNumber = number.IndexOf("+" + pureCountryCode) < 0;
 					}
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("IsLongDistance:" + flag3.ToString());
+						iDebugger.Information("IsLongDistance:" + isForeignNumber.ToString());
 					}
-					if (flag3)
+					if (isForeignNumber)
 					{
 						try
 						{
@@ -1127,18 +1127,18 @@ namespace NorreVio.Classes
 								{
 									iDebugger.Information("Not using Centralized Access Code! Stripping leading international country code if it exists.");
 								}
-								string text8 = string.Empty;
-								text8 = ((string.IsNullOrEmpty(internationalCarrierCode)) ? (outsideAccess + number.Replace("+", exitCode)) : (internationalCarrierCode + number.Replace("+", exitCode)));
+								string translatedNumber = string.Empty;
+								translatedNumber = ((string.IsNullOrEmpty(internationalCarrierCode)) ? (outsideAccess + number.Replace("+", exitCode)) : (internationalCarrierCode + number.Replace("+", exitCode)));
 								if (Debugger.DebuggingIsActive && iDebugger != null)
 								{
-									iDebugger.Information("phoneNumber to translate:" + text8);
+									iDebugger.Information("phoneNumber to translate:" + translatedNumber);
 								}
-								text8 = ClearTelephoneNumber(text8);
+								translatedNumber = ClearTelephoneNumber(translatedNumber);
 								if (Debugger.DebuggingIsActive && iDebugger != null)
 								{
-									iDebugger.Information("Cleared phoneNumber returning as final format:" + text8);
+									iDebugger.Information("Cleared phoneNumber returning as final format:" + translatedNumber);
 								}
-								return text8;
+								return translatedNumber;
 							}
 						}
 						catch (Exception ex)
@@ -1151,22 +1151,22 @@ namespace NorreVio.Classes
 						}
 					}
 				}
-				string text9 = ServerSettingsController.Instance.OptionalDialOutStrings;
+				string optionalDialOutStrings = ServerSettingsController.Instance.OptionalDialOutStrings;
 				try
 				{
-					if (text9 != null && text9 != string.Empty)
+					if (optionalDialOutStrings != null && optionalDialOutStrings != string.Empty)
 					{
 						if (Debugger.DebuggingIsActive && iDebugger != null)
 						{
-							iDebugger.Information("Optional Dial Out Format found:" + text9);
+							iDebugger.Information("Optional Dial Out Format found:" + optionalDialOutStrings);
 						}
-						string[] array = text9.Split(new char[1]
+						string[] dialOutStrings = optionalDialOutStrings.Split(new char[1]
 						{
 							';'
 						}, StringSplitOptions.RemoveEmptyEntries);
-						foreach (string oldValue in array)
+						foreach (string dialOutString in dialOutStrings)
 						{
-							number = number.Replace(oldValue, string.Empty);
+							number = number.Replace(dialOutString, string.Empty);
 						}
 					}
 				}
@@ -1177,36 +1177,36 @@ namespace NorreVio.Classes
 						iDebugger.Error("Error on Optional Dial Out Format:" + ex2.Message, ex2);
 					}
 				}
-				// A pure country code of "0000" switches on the local assumption (flag). That
+				// A pure country code of "0000" switches on the local assumption (localAssumption). That
 				// enables the fixed-position split and the 11-digit trimming below.
-				if (text7 == "0000")
+				if (pureCountryCode == "0000")
 				{
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
 						iDebugger.Information("No Country Code Set using Local Assumption");
 					}
-					flag = true;
+					localAssumption = true;
 				}
-				string text10 = number.Replace("(", string.Empty);
+				string numberWithoutParenthesis = number.Replace("(", string.Empty);
 				// Under the local assumption, an 11-digit number starting with "1" loses that
 				// first digit, leaving the 10 digits the fixed split expects. Only '(' is removed
 				// before the length check, so an input with spaces or dashes does not match.
-				if (text10.Length == 11 && text10.IndexOf("1") == 0 && flag)
+				if (numberWithoutParenthesis.Length == 11 && numberWithoutParenthesis.IndexOf("1") == 0 && localAssumption)
 				{
-					number = text10.Substring(1);
+					number = numberWithoutParenthesis.Substring(1);
 				}
-				bool flag4 = true;
-				char[] array3 = areaCodeFormat.ToCharArray();
-				string[] array2 = new string[5];
-				string text11 = null;
-				int num = 0;
+				bool formatStartsWithPlus = true;
+				char[] formatChars = areaCodeFormat.ToCharArray();
+				string[] formatSlots = new string[5];
+				string slotText = null;
+				int slotIndex = 0;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
 					iDebugger.Information("foramtting onlyCADP");
 				}
 				try
 				{
-					// Splits the area code format into at most five slots of array2. Each
+					// Splits the area code format into at most five slots of formatSlots. Each
 					// bracketed group, with any text before it, fills one slot, and the text
 					// between a ']' and the next '[' fills the following slot. j-- leaves j on the
 					// '[' so the for loop's j++ does not skip it. For "+[cc] ([aaa]) [nnn]" the
@@ -1216,39 +1216,39 @@ namespace NorreVio.Classes
 						// A format that does not start with '+' leaves slot 0 empty and starts
 						// filling at slot 1. With "[aaa]-[nnn]" the slots become null, "[aaa]",
 						// "-", "[nnn]".
-						if (j == 0 && array3[j] != '+')
+						if (j == 0 && formatChars[j] != '+')
 						{
-							flag4 = false;
-							num = 1;
+							formatStartsWithPlus = false;
+							slotIndex = 1;
 						}
 						// If the format ends before five slots are full, these scans run past the
 						// end of the array. The exception is caught below and the slots filled so
 						// far are kept.
-						while (array3[j] != ']')
+						while (formatChars[j] != ']')
 						{
-							text11 += array3[j];
+							slotText += formatChars[j];
 							j++;
 						}
-						text11 += array3[j];
+						slotText += formatChars[j];
 						j++;
-						array2[num] = text11;
-						text11 = string.Empty;
-						num++;
+						formatSlots[slotIndex] = slotText;
+						slotText = string.Empty;
+						slotIndex++;
 						// Stops once all five slots are filled, so any trailing text in the format
 						// is ignored.
-						if (num >= array2.Length)
+						if (slotIndex >= formatSlots.Length)
 						{
 							break;
 						}
-						while (array3[j] != '[')
+						while (formatChars[j] != '[')
 						{
-							text11 += array3[j];
+							slotText += formatChars[j];
 							j++;
 						}
 						j--;
-						array2[num] = text11;
-						text11 = string.Empty;
-						num++;
+						formatSlots[slotIndex] = slotText;
+						slotText = string.Empty;
+						slotIndex++;
 					}
 				}
 				catch (Exception ex3)
@@ -1258,63 +1258,63 @@ namespace NorreVio.Classes
 						iDebugger.Error("Exception in formatting : " + ex3.Message, ex3);
 					}
 				}
-				string text12 = null;
-				string text13 = null;
-				string text14 = null;
+				string countryPart = null;
+				string areaCodePart = null;
+				string subscriberPart = null;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("isPlus:" + flag4.ToString() + " onlyCADP:" + flag.ToString());
+					iDebugger.Information("isPlus:" + formatStartsWithPlus.ToString() + " onlyCADP:" + localAssumption.ToString());
 					iDebugger.Information("new Number:" + number);
-					iDebugger.Information("areaCode_parts[1] + areaCode_parts[3]:" + array2[1] + "(" + array2[3]);
+					iDebugger.Information("areaCode_parts[1] + areaCode_parts[3]:" + formatSlots[1] + "(" + formatSlots[3]);
 				}
-				int num2 = -1;
-				int num3 = -1;
-				if (flag && !string.IsNullOrEmpty(number))
+				int areaCodeStart = -1;
+				int subscriberStart = -1;
+				if (localAssumption && !string.IsNullOrEmpty(number))
 				{
-					// array2[1] and array2[3] are the separators around the area code. num2 is
-					// where the country part ends and num3 is where the subscriber part begins.
-					// The search for num3 starts after num2, so a separator that appears twice is
+					// formatSlots[1] and formatSlots[3] are the separators around the area code. areaCodeStart is
+					// where the country part ends and subscriberStart is where the subscriber part begins.
+					// The search for subscriberStart starts after areaCodeStart, so a separator that appears twice is
 					// not matched at the same place.
-					num2 = number.IndexOf(array2[1]);
-					num3 = number.IndexOf(array2[3], num2 + 1);
+					areaCodeStart = number.IndexOf(formatSlots[1]);
+					subscriberStart = number.IndexOf(formatSlots[3], areaCodeStart + 1);
 				}
 				// Only one separator was found, so the number is treated as having no country
 				// part. The area code then runs from the start of the number up to that separator.
-				if (flag && num3 < 0 && num2 >= 0)
+				if (localAssumption && subscriberStart < 0 && areaCodeStart >= 0)
 				{
-					num3 = num2;
-					num2 = 0;
+					subscriberStart = areaCodeStart;
+					areaCodeStart = 0;
 				}
 				// No separator was found under the local assumption. The number is reduced to its
 				// digits and split at fixed positions: area code = digits 0..2, subscriber = the
 				// rest. If there are fewer than 10 digits, the own area code is put in front
 				// first. For example, "555 1234" with area code "212" becomes "2125551234", which
 				// splits into "212" and "5551234".
-				if (num2 < 0 && num3 < 0 && flag)
+				if (areaCodeStart < 0 && subscriberStart < 0 && localAssumption)
 				{
-					string text15 = string.Empty;
-					foreach (char text16 in number.ToCharArray())
+					string digits = string.Empty;
+					foreach (char character in number.ToCharArray())
 					{
-						if (char.IsDigit(text16))
+						if (char.IsDigit(character))
 						{
-							text15 += text16.ToString();
+							digits += character.ToString();
 						}
 					}
-					number = text15;
+					number = digits;
 					if (number.Length < 10)
 					{
-						number = text4 + number;
+						number = areaCode + number;
 					}
-					num2 = 0;
-					num3 = 3;
+					areaCodeStart = 0;
+					subscriberStart = 3;
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("first >> end : " + num2 + " >> " + num3);
+					iDebugger.Information("first >> end : " + areaCodeStart + " >> " + subscriberStart);
 				}
-				// Without the local assumption a format mismatch leaves num2 at -1. The number is
+				// Without the local assumption a format mismatch leaves areaCodeStart at -1. The number is
 				// then returned with its punctuation stripped and no other rewriting.
-				if (num2 < 0)
+				if (areaCodeStart < 0)
 				{
 					number = number.Replace("(", string.Empty);
 					number = number.Replace(")", string.Empty);
@@ -1324,137 +1324,137 @@ namespace NorreVio.Classes
 					number = number.Replace("?", string.Empty);
 					return number;
 				}
-				if (flag4)
+				if (formatStartsWithPlus)
 				{
-					text12 = number.Substring(0, num2).Replace("-", string.Empty).Replace(" ", string.Empty)
+					countryPart = number.Substring(0, areaCodeStart).Replace("-", string.Empty).Replace(" ", string.Empty)
 						.Trim();
 					// Under the local assumption an empty country part stands for the own country,
 					// so it becomes exit code + pure country code and the domestic branches below
 					// match.
-					if (string.IsNullOrEmpty(text12) && flag)
+					if (string.IsNullOrEmpty(countryPart) && localAssumption)
 					{
-						text12 = exitCode + text7;
+						countryPart = exitCode + pureCountryCode;
 					}
 				}
-				text13 = number.Substring(num2, num3 - num2).Replace("-", string.Empty).Replace(" ", string.Empty)
+				areaCodePart = number.Substring(areaCodeStart, subscriberStart - areaCodeStart).Replace("-", string.Empty).Replace(" ", string.Empty)
 					.Trim();
 				// A leading trunk digit is removed from both area codes so that the equality test
 				// at 1272/1284 compares like with like. For example, "030" and "30" with trunk "0"
 				// both become "30".
-				if (text13.Substring(0, 1) == trunkCode)
+				if (areaCodePart.Substring(0, 1) == trunkCode)
 				{
-					text13 = text13.Substring(1);
+					areaCodePart = areaCodePart.Substring(1);
 				}
-				if (text4.Substring(0, 1) == trunkCode)
+				if (areaCode.Substring(0, 1) == trunkCode)
 				{
-					text4 = text4.Substring(1);
+					areaCode = areaCode.Substring(1);
 				}
-				text14 = number.Substring(num3).Replace("-", string.Empty).Replace(" ", string.Empty)
+				subscriberPart = number.Substring(subscriberStart).Replace("-", string.Empty).Replace(" ", string.Empty)
 					.Trim();
 				// This test only writes a log line. The subscriber part is not shortened. It
 				// throws if the subscriber part has fewer than 3 characters, and that exception is
 				// handled by the outer catch, which returns the number unchanged.
-				if (optionalDigitsExchangeExtNumber.IndexOf("[" + text14.Substring(0, 3) + "]") > -1 && Debugger.DebuggingIsActive && iDebugger != null)
+				if (optionalDigitsExchangeExtNumber.IndexOf("[" + subscriberPart.Substring(0, 3) + "]") > -1 && Debugger.DebuggingIsActive && iDebugger != null)
 				{
 					iDebugger.Information("Contains one of the exchanges for DID:clearing to 3 digits");
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
 					iDebugger.Information("personGatewayAccessWithAreaCodeLocl:");
-					iDebugger.Information("countryCode:" + text12);
-					iDebugger.Information("areaCode:" + text13);
-					iDebugger.Information("areaCode:" + text14);
+					iDebugger.Information("countryCode:" + countryPart);
+					iDebugger.Information("areaCode:" + areaCodePart);
+					iDebugger.Information("areaCode:" + subscriberPart);
 				}
-				string text17 = outsideAccess;
+				string dialString = outsideAccess;
 				// The country part differs from the own country, so the prefix is the
 				// international carrier code + country part with '+' turned into the exit code +
 				// area code with no trunk digit.
-				if (text12.Replace("+", exitCode) != exitCode + text7)
+				if (countryPart.Replace("+", exitCode) != exitCode + pureCountryCode)
 				{
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
 						iDebugger.Information("dialing international");
 					}
-					text17 = internationalCarrierCode + text12.Replace("+", exitCode);
-					if (text13.Substring(0, 1) == trunkCode)
+					dialString = internationalCarrierCode + countryPart.Replace("+", exitCode);
+					if (areaCodePart.Substring(0, 1) == trunkCode)
 					{
-						text17 += text13.Substring(1);
+						dialString += areaCodePart.Substring(1);
 					}
 					else
 					{
-						text17 += text13;
+						dialString += areaCodePart;
 					}
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("personGatewayAccessWithAreaCodeLocl:" + text17);
+						iDebugger.Information("personGatewayAccessWithAreaCodeLocl:" + dialString);
 					}
 				}
 				// Same country but a different area code means long distance. The prefix is long
 				// distance access + carrier code + trunk code + area code.
-				if (text13 != text4 && text12.Replace("+", exitCode) == exitCode + text7)
+				if (areaCodePart != areaCode && countryPart.Replace("+", exitCode) == exitCode + pureCountryCode)
 				{
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
 						iDebugger.Information("dialing long distance");
 					}
-					text17 = text3 + text5 + trunkCode + text13;
+					dialString = longDistanceAccess + longDistanceCarrierCode + trunkCode + areaCodePart;
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("newNumber:" + text17);
+						iDebugger.Information("newNumber:" + dialString);
 					}
 				}
 				// Same country and same area code means a local call. RemoveLeadingChars decides
 				// whether trunk and area code stay in the prefix.
 				// AllowOptionalDigitsInPhoneNumberInternalExt decides whether the long distance
 				// carrier code is placed after the outside access.
-				if (text13 == text4 && text12.Replace("+", exitCode) == exitCode + text7)
+				if (areaCodePart == areaCode && countryPart.Replace("+", exitCode) == exitCode + pureCountryCode)
 				{
-					if (result)
+					if (removeLeadingChars)
 					{
-						if (flag2)
+						if (allowOptionalDigits)
 						{
-							text17 = outsideAccess + text5 + trunkCode + text13;
+							dialString = outsideAccess + longDistanceCarrierCode + trunkCode + areaCodePart;
 						}
 						else
 						{
-							text17 = outsideAccess + trunkCode + text13;
+							dialString = outsideAccess + trunkCode + areaCodePart;
 						}
 					}
-					else if (flag2)
+					else if (allowOptionalDigits)
 					{
-						text17 = outsideAccess + text5;
+						dialString = outsideAccess + longDistanceCarrierCode;
 					}
 					else
 					{
-						text17 = outsideAccess;
+						dialString = outsideAccess;
 					}
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("newNumber:" + text17);
+					iDebugger.Information("newNumber:" + dialString);
 				}
 				// The subscriber part is always appended after whichever prefix the three branches
 				// above produced.
-				text17 += text14;
+				dialString += subscriberPart;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("newNumber:" + text17);
+					iDebugger.Information("newNumber:" + dialString);
 				}
-				text17 = text17.Replace("-", string.Empty);
-				text17 = text17.Replace(" ", string.Empty);
-				text17 = text17.Replace("(", string.Empty);
-				text17 = text17.Replace(")", string.Empty);
-				text17 = text17.Replace("/", string.Empty);
-				text17 = text17.Replace("?", string.Empty);
+				dialString = dialString.Replace("-", string.Empty);
+				dialString = dialString.Replace(" ", string.Empty);
+				dialString = dialString.Replace("(", string.Empty);
+				dialString = dialString.Replace(")", string.Empty);
+				dialString = dialString.Replace("/", string.Empty);
+				dialString = dialString.Replace("?", string.Empty);
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("newNumber:" + text17);
+					iDebugger.Information("newNumber:" + dialString);
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
 					iDebugger.Information("STATUSCODE_ACTIVE");
 				}
-				return text17;
+				return dialString;
 			}
 			catch (Exception ex4)
 			{
