@@ -980,7 +980,7 @@ namespace NorreVio.Classes
 				{
 					// The extension is split off only if no extension sequence is pending and the
 					// separator occurs after position 0. The part after the separator is stored to
-					// be dialled as DTMF when the call connects (see 3476). For example, with
+					// be dialled as DTMF when the call connects (see DorroNoCallStateEvent). For example, with
 					// separator "---", "5551234---22" dials "5551234" and stores "22".
 					if (string.IsNullOrEmpty(UIController.Instance.ExtensionSequence) && !string.IsNullOrEmpty(extensionSeperator) && number.IndexOf(extensionSeperator) > 0)
 					{
@@ -1039,7 +1039,7 @@ namespace NorreVio.Classes
 				{
 				}
 				// The exchange list is wrapped in brackets so that "[" + three digits + "]" can be
-				// searched at 1240. This match is only reliable if the setting itself separates
+				// searched below. This match is only reliable if the setting itself separates
 				// its entries with "][".
 				optionalDigitsExchangeExtNumber = "[" + optionalDigitsExchangeExtNumber + "]";
 				if (Debugger.DebuggingIsActive && iDebugger != null)
@@ -1339,7 +1339,7 @@ namespace NorreVio.Classes
 				areaCodePart = number.Substring(areaCodeStart, subscriberStart - areaCodeStart).Replace("-", string.Empty).Replace(" ", string.Empty)
 					.Trim();
 				// A leading trunk digit is removed from both area codes so that the equality test
-				// at 1272/1284 compares like with like. For example, "030" and "30" with trunk "0"
+				// below compares like with like. For example, "030" and "30" with trunk "0"
 				// both become "30".
 				if (areaCodePart.Substring(0, 1) == trunkCode)
 				{
@@ -3810,7 +3810,7 @@ namespace NorreVio.Classes
 							// through the info handler. The new call is then marked connected.
 							if (ActiveCTICall == null && ParallelCall != null && ParallelCall.ActiveCallState == CALL_STATE.CS_OFFERING)
 							{
-								// Parallel calls carry negative ids (see 1811). Taking the
+								// Parallel calls carry negative ids (see CreateNewCall). Taking the
 								// absolute value gives the id the plugin uses for the same call as
 								// a main call.
 								ParallelCall.UniqueCallIdentifier = System.Math.Abs(ParallelCall.UniqueCallIdentifier);
