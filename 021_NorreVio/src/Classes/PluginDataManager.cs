@@ -60,27 +60,27 @@ namespace NorreVio.Classes
 		{
 			add
 			{
-				NewActiveCallDelegate newActiveCallDelegate = _OnNewActiveCall;
-				NewActiveCallDelegate newActiveCallDelegate2;
+				NewActiveCallDelegate currentHandlers = _OnNewActiveCall;
+				NewActiveCallDelegate expectedHandlers;
 				do
 				{
-					newActiveCallDelegate2 = newActiveCallDelegate;
-					NewActiveCallDelegate value2 = (NewActiveCallDelegate)System.Delegate.Combine(newActiveCallDelegate2, value);
-					newActiveCallDelegate = System.Threading.Interlocked.CompareExchange(ref _OnNewActiveCall, value2, newActiveCallDelegate2);
+					expectedHandlers = currentHandlers;
+					NewActiveCallDelegate updatedHandlers = (NewActiveCallDelegate)System.Delegate.Combine(expectedHandlers, value);
+					currentHandlers = System.Threading.Interlocked.CompareExchange(ref _OnNewActiveCall, updatedHandlers, expectedHandlers);
 				}
-				while (newActiveCallDelegate != newActiveCallDelegate2);
+				while (currentHandlers != expectedHandlers);
 			}
 			remove
 			{
-				NewActiveCallDelegate newActiveCallDelegate = _OnNewActiveCall;
-				NewActiveCallDelegate newActiveCallDelegate2;
+				NewActiveCallDelegate currentHandlers = _OnNewActiveCall;
+				NewActiveCallDelegate expectedHandlers;
 				do
 				{
-					newActiveCallDelegate2 = newActiveCallDelegate;
-					NewActiveCallDelegate value2 = (NewActiveCallDelegate)System.Delegate.Remove(newActiveCallDelegate2, value);
-					newActiveCallDelegate = System.Threading.Interlocked.CompareExchange(ref _OnNewActiveCall, value2, newActiveCallDelegate2);
+					expectedHandlers = currentHandlers;
+					NewActiveCallDelegate updatedHandlers = (NewActiveCallDelegate)System.Delegate.Remove(expectedHandlers, value);
+					currentHandlers = System.Threading.Interlocked.CompareExchange(ref _OnNewActiveCall, updatedHandlers, expectedHandlers);
 				}
-				while (newActiveCallDelegate != newActiveCallDelegate2);
+				while (currentHandlers != expectedHandlers);
 			}
 		}
 
@@ -126,9 +126,9 @@ namespace NorreVio.Classes
 						if (value == null && _liveCallItem != null)
 						{
 							ILinePlugin iLinePlugin = null;
-							foreach (ILinePlugin registeredPlugin2 in UIController.Instance.PluginManager.RegisteredPlugins)
+							foreach (ILinePlugin registeredPlugin in UIController.Instance.PluginManager.RegisteredPlugins)
 							{
-								iLinePlugin = registeredPlugin2;
+								iLinePlugin = registeredPlugin;
 								if (iLinePlugin != null && iLinePlugin.PluginName.ToLower().Contains("lync") && iLinePlugin.PluginReady)
 								{
 									try
@@ -143,15 +143,15 @@ namespace NorreVio.Classes
 						}
 						else if (value != null && _liveCallItem == null)
 						{
-							ILinePlugin iLinePlugin2 = null;
-							foreach (ILinePlugin registeredPlugin3 in UIController.Instance.PluginManager.RegisteredPlugins)
+							ILinePlugin iLinePlugin = null;
+							foreach (ILinePlugin registeredPlugin in UIController.Instance.PluginManager.RegisteredPlugins)
 							{
-								iLinePlugin2 = registeredPlugin3;
-								if (iLinePlugin2 != null && iLinePlugin2.PluginName.ToLower().Contains("lync") && iLinePlugin2.PluginReady)
+								iLinePlugin = registeredPlugin;
+								if (iLinePlugin != null && iLinePlugin.PluginName.ToLower().Contains("lync") && iLinePlugin.PluginReady)
 								{
 									try
 									{
-										iLinePlugin2.ChangeAvailabilityToBusy();
+										iLinePlugin.ChangeAvailabilityToBusy();
 									}
 									catch
 									{
@@ -208,23 +208,23 @@ namespace NorreVio.Classes
 		{
 			get
 			{
-				string text = null;
+				string callNumber = null;
 				if (ActiveCall != null)
 				{
 					if (ActiveCall.CallDirection == CallDirection.Incoming)
 					{
-						text = ActiveCall.CallerNumber;
+						callNumber = ActiveCall.CallerNumber;
 					}
 					else if (ActiveCall.CallDirection == CallDirection.Outgoing)
 					{
-						text = ActiveCall.CalledNumber;
+						callNumber = ActiveCall.CalledNumber;
 					}
 					else if (ActiveCall.CallDirection == CallDirection.Unknown)
 					{
-						text = ActiveCall.CallerNumber;
+						callNumber = ActiveCall.CallerNumber;
 					}
 				}
-				return text;
+				return callNumber;
 			}
 		}
 
@@ -281,7 +281,7 @@ namespace NorreVio.Classes
 		public static string ClearTelephoneNumber(string inNumber)
 		{
 			string optionalDialOutStrings;
-			string str = inNumber;
+			string number = inNumber;
 			// Null and empty input both return an empty string.
 			if (inNumber == string.Empty || inNumber == null)
 			{
@@ -292,29 +292,29 @@ namespace NorreVio.Classes
 				optionalDialOutStrings = ServerSettingsController.Instance.OptionalDialOutStrings;
 				if (optionalDialOutStrings != null && optionalDialOutStrings != string.Empty)
 				{
-					string[] array = optionalDialOutStrings.Split(new char[1]
+					string[] dialOutStrings = optionalDialOutStrings.Split(new char[1]
 					{
 						';'
 					}, StringSplitOptions.RemoveEmptyEntries);
-					foreach (string oldValue in array)
+					foreach (string dialOutString in dialOutStrings)
 					{
-						str = str.Replace(oldValue, string.Empty);
+						number = number.Replace(dialOutString, string.Empty);
 					}
 				}
-				str = str.Replace("(", string.Empty);
-				str = str.Replace(")", string.Empty);
-				str = str.Replace("-", string.Empty);
-				str = str.Replace("/", string.Empty);
-				str = str.Replace(" ", string.Empty);
-				str = str.Replace(" ", string.Empty);
+				number = number.Replace("(", string.Empty);
+				number = number.Replace(")", string.Empty);
+				number = number.Replace("-", string.Empty);
+				number = number.Replace("/", string.Empty);
+				number = number.Replace(" ", string.Empty);
+				number = number.Replace(" ", string.Empty);
 				// Throws on a string left empty by the removals. The catch below then makes the
 				// method return an empty string.
-				if (str.Substring(0, 1) == "+")
+				if (number.Substring(0, 1) == "+")
 				{
 					// '+' is always rewritten as "00" here, whatever exit code is configured.
-					str = "00" + str.Substring(1);
+					number = "00" + number.Substring(1);
 				}
-				return str;
+				return number;
 			}
 			catch
 			{
@@ -374,12 +374,12 @@ namespace NorreVio.Classes
 		{
 			if (_ExtensionSepatator == null)
 			{
-				string text = ServerSettingsController.Instance.ReadSetting("ExtensionSeperator");
-				if (string.IsNullOrEmpty(text))
+				string separator = ServerSettingsController.Instance.ReadSetting("ExtensionSeperator");
+				if (string.IsNullOrEmpty(separator))
 				{
-					text = "---";
+					separator = "---";
 				}
-				_ExtensionSepatator = text;
+				_ExtensionSepatator = separator;
 				return _ExtensionSepatator;
 			}
 			return _ExtensionSepatator;
@@ -401,9 +401,9 @@ namespace NorreVio.Classes
 				if (invocationList != null)
 				{
 					System.Delegate[] array = invocationList;
-					foreach (System.Delegate obj in array)
+					foreach (System.Delegate handler in array)
 					{
-						NewActiveCallCreated -= (NewActiveCallDelegate)obj;
+						NewActiveCallCreated -= (NewActiveCallDelegate)handler;
 					}
 				}
 			}
