@@ -400,8 +400,7 @@ namespace NorreVio.Classes
 				System.Delegate[] invocationList = _OnNewActiveCall.GetInvocationList();
 				if (invocationList != null)
 				{
-					System.Delegate[] array = invocationList;
-					foreach (System.Delegate handler in array)
+					foreach (System.Delegate handler in invocationList)
 					{
 						NewActiveCallCreated -= (NewActiveCallDelegate)handler;
 					}
