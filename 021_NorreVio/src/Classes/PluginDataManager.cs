@@ -1493,12 +1493,12 @@ namespace NorreVio.Classes
 
 		internal string CleanDialedNumber(string inNumber)
 		{
-			string _ = inNumber;
+			string number = inNumber;
 			if (inNumber == null)
 				return string.Empty;
 
 			if (UIController.Instance.DebugMode)
-				UIController.Instance.DebugMsg("MapDialingRulesOut:" + _);
+				UIController.Instance.DebugMsg("MapDialingRulesOut:" + number);
 
 			// 1. Optional Dial-Out Strings:
 			try
@@ -1511,7 +1511,7 @@ namespace NorreVio.Classes
 					// the number, not only as a prefix.
 					foreach (string token in split)
 						if (token != string.Empty)
-							_ = _.Replace(token, string.Empty);
+							number = number.Replace(token, string.Empty);
 				}
 			}
 			catch (Exception ex)
@@ -1521,46 +1521,46 @@ namespace NorreVio.Classes
 			}
 
 			if (UIController.Instance.DebugMode)
-				UIController.Instance.DebugMsg("<" + _);
+				UIController.Instance.DebugMsg("<" + number);
 
 			// 2. Remove non-numeric characters:
-			_ = _.Replace("(", string.Empty);
-			_ = _.Replace(")", string.Empty);
-			_ = _.Replace(".", string.Empty);
-			_ = _.Replace("-", string.Empty);
-			_ = _.Replace("/", string.Empty);
-			_ = _.Replace(" ", string.Empty);
-			_ = _.Replace("?", string.Empty);
-			_ = _.Replace("\t", string.Empty);
-			_ = _.Replace("[", string.Empty);
-			_ = _.Replace(",", string.Empty);
+			number = number.Replace("(", string.Empty);
+			number = number.Replace(")", string.Empty);
+			number = number.Replace(".", string.Empty);
+			number = number.Replace("-", string.Empty);
+			number = number.Replace("/", string.Empty);
+			number = number.Replace(" ", string.Empty);
+			number = number.Replace("?", string.Empty);
+			number = number.Replace("\t", string.Empty);
+			number = number.Replace("[", string.Empty);
+			number = number.Replace(",", string.Empty);
 
 			// 3. Handle "+" exit code:
-			if (_.Substring(0, 1) == "+")
+			if (number.Substring(0, 1) == "+")
 			{
 				if (string.IsNullOrEmpty(UIController.Instance.ExitCode))
 					UIController.Instance.ExitCode = "00";
-				_ = UIController.Instance.ExitCode + _.Substring(1);
+				number = UIController.Instance.ExitCode + number.Substring(1);
 			}
 
 			if (UIController.Instance.DebugMode)
-				UIController.Instance.DebugMsg("<" + _);
+				UIController.Instance.DebugMsg("<" + number);
 
 			try
 			{
 				// A number made only of zeros is reduced to an empty string. Any other number,
 				// including ones with leading zeros, passes through unchanged.
 				Regex rex = new Regex(@"^(0{1,})$", RegexOptions.Compiled | RegexOptions.IgnoreCase);
-				_ = rex.Replace(_, string.Empty);
+				number = rex.Replace(number, string.Empty);
 			}
 			catch
 			{
 			}
 
 			if (UIController.Instance.DebugMode)
-				UIController.Instance.DebugMsg("<" + _);
+				UIController.Instance.DebugMsg("<" + number);
 
-			return _;
+			return number;
 		}
 
 		[MethodName("BasicPreprocessing")]
@@ -1583,7 +1583,7 @@ namespace NorreVio.Classes
 					iDebugger.Information("Processing Begin for " + inNumber);
 					iDebugger.Information("outsideAccess:" + outsideAccess + " exitCode:" + exitCode + " pureCountryCode:" + pureCountryCode + " trunkCode:" + trunkCode + " areaCode:" + areaCode + "Processing End");
 				}
-				string text = inNumber;
+				string dialString = inNumber;
 				if (string.IsNullOrEmpty(inNumber))
 				{
 					return inNumber;
@@ -1603,14 +1603,14 @@ namespace NorreVio.Classes
 				}
 				if (inNumber.StartsWith("+"))
 				{
-					text = inNumber.Replace("+", exitCode);
-					text = outsideAccess + text;
-					return text;
+					dialString = inNumber.Replace("+", exitCode);
+					dialString = outsideAccess + dialString;
+					return dialString;
 				}
 				if (inNumber.StartsWith(exitCode))
 				{
-					text = outsideAccess + inNumber;
-					return text;
+					dialString = outsideAccess + inNumber;
+					return dialString;
 				}
 				// Because the trunk code was already removed above, this branch is taken only when
 				// the configured area code started with the trunk code twice.
@@ -1618,41 +1618,41 @@ namespace NorreVio.Classes
 				{
 					if (inNumber.StartsWith(areaCode))
 					{
-						text = outsideAccess + inNumber;
-						return text;
+						dialString = outsideAccess + inNumber;
+						return dialString;
 					}
-					string text2 = areaCode.Remove(0, trunkCode.Length);
-					if (inNumber.StartsWith(text2))
+					string areaCodeWithoutTrunk = areaCode.Remove(0, trunkCode.Length);
+					if (inNumber.StartsWith(areaCodeWithoutTrunk))
 					{
-						text = outsideAccess + trunkCode + inNumber;
-						return text;
+						dialString = outsideAccess + trunkCode + inNumber;
+						return dialString;
 					}
 				}
 				if (inNumber.StartsWith(trunkCode + areaCode))
 				{
-					text = outsideAccess + inNumber;
-					return text;
+					dialString = outsideAccess + inNumber;
+					return dialString;
 				}
 				// A national number without trunk gets outside access + trunk. For example,
 				// outside "9", trunk "0", area "030" and input "30123456" give "9030123456".
 				if (inNumber.StartsWith(areaCode))
 				{
-					text = outsideAccess + trunkCode + inNumber;
-					return text;
+					dialString = outsideAccess + trunkCode + inNumber;
+					return dialString;
 				}
 				if (inNumber.StartsWith(trunkCode))
 				{
-					text = outsideAccess + inNumber;
-					return text;
+					dialString = outsideAccess + inNumber;
+					return dialString;
 				}
 				// Anything else is treated as a subscriber number, and outside access, trunk and
 				// area code are all added in front.
-				text = outsideAccess + trunkCode + areaCode + inNumber;
+				dialString = outsideAccess + trunkCode + areaCode + inNumber;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("Processed Number:" + text);
+					iDebugger.Information("Processed Number:" + dialString);
 				}
-				return text;
+				return dialString;
 			}
 			catch (Exception e)
 			{
@@ -1700,7 +1700,7 @@ namespace NorreVio.Classes
 					iDebugger.Information("Processing Begin for " + inNumber);
 					iDebugger.Information("outsideAccess:" + outsideAccess + " exitCode:" + exitCode + " pureCountryCode:" + pureCountryCode + " trunkCode:" + trunkCode + " areaCode:" + areaCode + "Processing End");
 				}
-				string text = inNumber;
+				string dialString = inNumber;
 				if (string.IsNullOrEmpty(inNumber))
 				{
 					return inNumber;
@@ -1715,22 +1715,22 @@ namespace NorreVio.Classes
 				}
 				if (inNumber.StartsWith("+"))
 				{
-					text = inNumber.Replace("+", exitCode);
-					text = outsideAccess + text;
+					dialString = inNumber.Replace("+", exitCode);
+					dialString = outsideAccess + dialString;
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("Processed Number:" + text);
+						iDebugger.Information("Processed Number:" + dialString);
 					}
-					return text;
+					return dialString;
 				}
 				if (inNumber.StartsWith(exitCode))
 				{
-					text = outsideAccess + inNumber;
+					dialString = outsideAccess + inNumber;
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("Processed Number:" + text);
+						iDebugger.Information("Processed Number:" + dialString);
 					}
-					return text;
+					return dialString;
 				}
 				// In WYSIWYG mode a trunk-prefixed number is rewritten internationally: outside
 				// access + exit code + own country code + number without trunk. For example,
@@ -1738,20 +1738,20 @@ namespace NorreVio.Classes
 				// 67" without the space.
 				if (inNumber.StartsWith(trunkCode))
 				{
-					text = inNumber.Substring(trunkCode.Length);
-					text = outsideAccess + exitCode + pureCountryCode + text;
+					dialString = inNumber.Substring(trunkCode.Length);
+					dialString = outsideAccess + exitCode + pureCountryCode + dialString;
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("Processed Number:" + text);
+						iDebugger.Information("Processed Number:" + dialString);
 					}
-					return text;
+					return dialString;
 				}
-				text = outsideAccess + trunkCode + areaCode + inNumber;
+				dialString = outsideAccess + trunkCode + areaCode + inNumber;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("Processed Number:" + text);
+					iDebugger.Information("Processed Number:" + dialString);
 				}
-				return text;
+				return dialString;
 			}
 			catch (Exception e)
 			{
