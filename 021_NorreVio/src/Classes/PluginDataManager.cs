@@ -2646,7 +2646,7 @@ namespace NorreVio.Classes
 
 		private string ProcessNumberBeforeDial(ILinePlugin plugin, string inNumber)
 		{
-			string text = inNumber;
+			string number = inNumber;
 			// Basic preprocessing takes precedence over the plugin type. All dialling goes through
 			// DialingRulesTranslation and returns here. A non-numeric LocalDialingNumberLength
 			// makes Convert.ToInt32 throw to the caller.
@@ -2663,8 +2663,8 @@ namespace NorreVio.Classes
 				int subscriptionNumberLength = Convert.ToInt32(localDialingNumberLength);
 				bool alwaysDialAreaCode = RegistryController.Instance.AlwaysDialAreaCode;
 				bool alwaysDialAreaCodeWithTrunkCode = RegistryController.Instance.AlwaysDialAreaCodeWithTrunkCode;
-				text = DialingRulesTranslation(inNumber, useNADP, outsideAccess, outsideAccessLD, exitCode, countryCode, trunkCode, areaCode, subscriptionNumberLength, alwaysDialAreaCode, alwaysDialAreaCodeWithTrunkCode);
-				return text;
+				number = DialingRulesTranslation(inNumber, useNADP, outsideAccess, outsideAccessLD, exitCode, countryCode, trunkCode, areaCode, subscriptionNumberLength, alwaysDialAreaCode, alwaysDialAreaCodeWithTrunkCode);
+				return number;
 			}
 			// Dispatches on the plugin type name. Type names not listed here return the number
 			// unchanged.
@@ -2672,121 +2672,121 @@ namespace NorreVio.Classes
 			{
 				if (RegistryController.Instance.BaicPreprocessing)
 				{
-					text = MapDialingRulesOut_basicProcessingEnabled(text);
+					number = MapDialingRulesOut_basicProcessingEnabled(number);
 				}
 				else
 				{
-					text = TAPIPreProcessing(plugin, text);
+					number = TAPIPreProcessing(plugin, number);
 				}
 			}
 			else if (plugin.PluginTypeName == "plugin_type_02")
 			{
-				text = TAPIPreProcessing(plugin, text);
+				number = TAPIPreProcessing(plugin, number);
 			}
 			else if (plugin.PluginTypeName == "plugin_type_03")
 			{
 				if (UIController.Instance.UseNADP)
 				{
-					text = TAPIPreProcessing(plugin, text);
+					number = TAPIPreProcessing(plugin, number);
 				}
 				if (RegistryController.Instance.BaicPreprocessing)
 				{
-					text = MapDialingRulesOut_basicProcessingEnabled(text);
+					number = MapDialingRulesOut_basicProcessingEnabled(number);
 				}
 				else
 				{
-					text = SkypePreProcessing(plugin, text);
+					number = SkypePreProcessing(plugin, number);
 				}
 			}
 			else if (plugin.PluginTypeName == "plugin_type_04")
 			{
-				text = OCSPreProcessing(plugin, text);
+				number = OCSPreProcessing(plugin, number);
 			}
 			else if (plugin.PluginTypeName == "plugin_type_05")
 			{
-				text = LyncPreProcessing(plugin, text);
+				number = LyncPreProcessing(plugin, number);
 			}
 			else if (plugin.PluginTypeName == "plugin_type_06")
 			{
 				if (RegistryController.Instance.BaicPreprocessing)
 				{
-					text = MapDialingRulesOut_basicProcessingEnabled(text);
+					number = MapDialingRulesOut_basicProcessingEnabled(number);
 				}
 				else
 				{
-					text = LyncPreProcessing(plugin, text);
+					number = LyncPreProcessing(plugin, number);
 				}
 			}
 			else if (plugin.PluginTypeName == "plugin_type_07")
 			{
 				if (RegistryController.Instance.BaicPreprocessing)
 				{
-					text = MapDialingRulesOut_basicProcessingEnabled(text);
+					number = MapDialingRulesOut_basicProcessingEnabled(number);
 				}
 				else if (RegistryController.Instance.WYSIWYG_Preprocessing)
 				{
-					text = MapDialingRulesOut_WYSIWYG_Processing(text);
+					number = MapDialingRulesOut_WYSIWYG_Processing(number);
 				}
-				else if (!string.IsNullOrEmpty(text))
+				else if (!string.IsNullOrEmpty(number))
 				{
 					// An all-digit number takes the telephony rules, and anything else, such as a
 					// SIP address, takes the Lync rules.
-					if (text.All(char.IsDigit))
+					if (number.All(char.IsDigit))
 					{
-						text = TAPIPreProcessing(plugin, text);
+						number = TAPIPreProcessing(plugin, number);
 					}
 					else
 					{
-						text = LyncPreProcessing(plugin, text);
+						number = LyncPreProcessing(plugin, number);
 					}
 				}
 			}
 			else if (plugin.PluginTypeName == "plugin_type_08")
 			{
-				text = TAPIPreProcessing(plugin, text);
+				number = TAPIPreProcessing(plugin, number);
 			}
 			else if (plugin.PluginTypeName == "plugin_type_09")
 			{
 				if (RegistryController.Instance.BaicPreprocessing)
 				{
-					text = MapDialingRulesOut_basicProcessingEnabled(text);
+					number = MapDialingRulesOut_basicProcessingEnabled(number);
 				}
 				else
 				{
-					text = TAPIPreProcessing(plugin, text);
+					number = TAPIPreProcessing(plugin, number);
 				}
 			}
 			else if (plugin.PluginTypeName == "plugin_type_10")
 			{
 				if (RegistryController.Instance.BaicPreprocessing)
 				{
-					text = MapDialingRulesOut_basicProcessingEnabled(text);
+					number = MapDialingRulesOut_basicProcessingEnabled(number);
 				}
 				else if (RegistryController.Instance.WYSIWYG_Preprocessing)
 				{
-					text = MapDialingRulesOut_WYSIWYG_Processing(text);
+					number = MapDialingRulesOut_WYSIWYG_Processing(number);
 				}
 				else
 				{
-					text = TAPIPreProcessing(plugin, text);
+					number = TAPIPreProcessing(plugin, number);
 				}
 			}
 			else if (plugin.PluginTypeName == "plugin_type_11")
 			{
-				text = TAPIPreProcessing(plugin, text);
+				number = TAPIPreProcessing(plugin, number);
 			}
 			else if (plugin.PluginTypeName == "plugin_type_12")
 			{
 				if (RegistryController.Instance.BaicPreprocessing)
 				{
-					text = MapDialingRulesOut_basicProcessingEnabled(text);
+					number = MapDialingRulesOut_basicProcessingEnabled(number);
 				}
 				else
 				{
-					text = TAPIPreProcessing(plugin, text);
+					number = TAPIPreProcessing(plugin, number);
 				}
 			}
-			return text;
+			return number;
 		}
 
 		private void IlinePlugin_CallRecordingEndedEvent(string filename)
@@ -3215,19 +3215,19 @@ namespace NorreVio.Classes
 				iDebugger = Debugger.UserDebugger.StartMemberDebugging("LyncPreProcessing", null);
 			}
 			string methodResult = string.Empty;
-			string s = inStrippedNumber;
+			string processedNumber = inStrippedNumber;
 			try
 			{
 				if (UIController.Instance.DebugMode)
 				{
 					UIController.Instance.DebugMsg("LyncPreProcessing:" + inStrippedNumber);
 				}
-				string text = "";
+				string areaCode = "";
 				string countryCode = "";
-				string exitCode = "";
+				string outsideAccess = "";
 				if (RegistryController.Instance.AreaCode != null)
 				{
-					text = RegistryController.Instance.AreaCode;
+					areaCode = RegistryController.Instance.AreaCode;
 				}
 				if (RegistryController.Instance.CountryCode != null)
 				{
@@ -3235,15 +3235,15 @@ namespace NorreVio.Classes
 				}
 				if (RegistryController.Instance.OutsideAccess != null)
 				{
-					exitCode = RegistryController.Instance.OutsideAccess;
+					outsideAccess = RegistryController.Instance.OutsideAccess;
 				}
 				if (UIController.Instance.DebugMode)
 				{
-					UIController.Instance.DebugMsg("Lync-AreaCode:" + countryCode + " TApiAreaCode:" + exitCode + " TApiCountryCode:" + text);
+					UIController.Instance.DebugMsg("Lync-AreaCode:" + countryCode + " TApiAreaCode:" + outsideAccess + " TApiCountryCode:" + areaCode);
 				}
 				// Only the part after the first '-' of the area code is used. An area code without
 				// '-' is kept whole.
-				text = text.Substring(text.IndexOf("-") + 1);
+				areaCode = areaCode.Substring(areaCode.IndexOf("-") + 1);
 				bool useCADP = ServerSettingsController.Instance.UseCADP;
 				// A number containing '#' is passed through unchanged.
 				if (!inStrippedNumber.Contains("#"))
@@ -3288,7 +3288,7 @@ namespace NorreVio.Classes
 								{
 									UIController.Instance.DebugMsg("Number has a length which is smaller than 9 digits: next inStrippedNumber gets a AreaCode at the beginning");
 								}
-								inStrippedNumber = text.TrimStart('0') + inStrippedNumber;
+								inStrippedNumber = areaCode.TrimStart('0') + inStrippedNumber;
 							}
 							if (UIController.Instance.DebugMode)
 							{
@@ -3348,7 +3348,7 @@ namespace NorreVio.Classes
 									{
 										UIController.Instance.DebugMsg("number starts with a '0' - we use here the outside access");
 									}
-									inStrippedNumber = exitCode + inStrippedNumber;
+									inStrippedNumber = outsideAccess + inStrippedNumber;
 								}
 							}
 							else
@@ -3359,13 +3359,13 @@ namespace NorreVio.Classes
 								}
 								if (!useCADP)
 								{
-									if (!inStrippedNumber.StartsWith(text.TrimStart('0')) && !inStrippedNumber.StartsWith(text))
+									if (!inStrippedNumber.StartsWith(areaCode.TrimStart('0')) && !inStrippedNumber.StartsWith(areaCode))
 									{
 										if (UIController.Instance.DebugMode)
 										{
 											UIController.Instance.DebugMsg("number does not start with the area code - adding country code and area code");
 										}
-										inStrippedNumber = "+" + countryCode.TrimStart('0') + text.TrimStart('0') + inStrippedNumber;
+										inStrippedNumber = "+" + countryCode.TrimStart('0') + areaCode.TrimStart('0') + inStrippedNumber;
 									}
 									else
 									{
@@ -3382,7 +3382,7 @@ namespace NorreVio.Classes
 									{
 										UIController.Instance.DebugMsg("CADP is used - adding outside access");
 									}
-									inStrippedNumber = exitCode + inStrippedNumber;
+									inStrippedNumber = outsideAccess + inStrippedNumber;
 								}
 							}
 						}
@@ -3392,12 +3392,12 @@ namespace NorreVio.Classes
 				{
 					UIController.Instance.DebugMsg("LyncPreProcessing Result:" + inStrippedNumber);
 				}
-				s = inStrippedNumber;
+				processedNumber = inStrippedNumber;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					methodResult = ((s != null) ? ("Result:" + s.ToString()) : "null");
+					methodResult = ((processedNumber != null) ? ("Result:" + processedNumber.ToString()) : "null");
 				}
-				return s;
+				return processedNumber;
 			}
 			catch (Exception ex)
 			{
@@ -3416,7 +3416,7 @@ namespace NorreVio.Classes
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					methodResult = ((s != null) ? "EndsWITHException" : "null");
+					methodResult = ((processedNumber != null) ? "EndsWITHException" : "null");
 				}
 				// On failure null is returned, and TAPIPreProcessing treats a null result as the
 				// signal to fall back.
