@@ -3465,11 +3465,11 @@ namespace NorreVio.Classes
 				{
 					iDebugger.Information("OCSPreProcessing:" + inStrippedNumber);
 				}
-				string text2 = "";
+				string configuredAreaCode = "";
 				string countryCode = "";
 				if (RegistryController.Instance.AreaCode != null)
 				{
-					text2 = RegistryController.Instance.AreaCode;
+					configuredAreaCode = RegistryController.Instance.AreaCode;
 				}
 				if (RegistryController.Instance.CountryCode != null)
 				{
@@ -3477,7 +3477,7 @@ namespace NorreVio.Classes
 				}
 				// Only the part after the first '-' of the area code is used for the area code
 				// tests.
-				string text3 = text2.Substring(text2.IndexOf("-") + 1);
+				string areaCode = configuredAreaCode.Substring(configuredAreaCode.IndexOf("-") + 1);
 				if (!inStrippedNumber.Contains("#"))
 				{
 					if (Debugger.DebuggingIsActive && iDebugger != null)
@@ -3517,7 +3517,7 @@ namespace NorreVio.Classes
 								{
 									iDebugger.Information("Number length < 9 ->");
 								}
-								inStrippedNumber = text3.TrimStart('0') + inStrippedNumber;
+								inStrippedNumber = areaCode.TrimStart('0') + inStrippedNumber;
 							}
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
@@ -3575,13 +3575,13 @@ namespace NorreVio.Classes
 								{
 									iDebugger.Information("+ is replaced by + + countrycode + areacode");
 								}
-								if (!inStrippedNumber.StartsWith(text3.TrimStart('0')) && !inStrippedNumber.StartsWith(text3))
+								if (!inStrippedNumber.StartsWith(areaCode.TrimStart('0')) && !inStrippedNumber.StartsWith(areaCode))
 								{
 									if (Debugger.DebuggingIsActive && iDebugger != null)
 									{
 										iDebugger.Information("adding countrycode and areacode");
 									}
-									inStrippedNumber = "+" + countryCode.TrimStart('0') + text3.TrimStart('0') + inStrippedNumber;
+									inStrippedNumber = "+" + countryCode.TrimStart('0') + areaCode.TrimStart('0') + inStrippedNumber;
 								}
 								else
 								{
@@ -3654,15 +3654,15 @@ namespace NorreVio.Classes
 				string optionalDialOutStrings = ServerSettingsController.Instance.OptionalDialOutStrings;
 				if (optionalDialOutStrings != null && optionalDialOutStrings != string.Empty)
 				{
-					string[] array = optionalDialOutStrings.Split(new char[1]
+					string[] dialOutStrings = optionalDialOutStrings.Split(new char[1]
 					{
 						';'
 					}, StringSplitOptions.RemoveEmptyEntries);
-					foreach (string text in array)
+					foreach (string dialOutString in dialOutStrings)
 					{
-						if (text != string.Empty)
+						if (dialOutString != string.Empty)
 						{
-							inNumber = inNumber.Replace(text, string.Empty);
+							inNumber = inNumber.Replace(dialOutString, string.Empty);
 						}
 					}
 					inNumber = inNumber.Replace("(", string.Empty);
