@@ -3925,38 +3925,38 @@ namespace NorreVio.Classes
 				iDebugger = Debugger.UserDebugger.StartMemberDebugging("RemoveLeadingCharacter", null);
 			}
 			string methodResult = string.Empty;
-			string text = numberParam;
+			string number = numberParam;
 			try
 			{
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
 					iDebugger.Information("RemoveLeadingCharacter:" + numberParam);
 				}
-				if (text == null)
+				if (number == null)
 				{
-					text = string.Empty;
+					number = string.Empty;
 				}
 				else
 				{
 					// Dashes are removed and every '+' becomes the exit code, or "00" if none is
 					// set, before any prefix stripping.
-					if (text.Contains("-"))
+					if (number.Contains("-"))
 					{
-						text = text.Replace("-", string.Empty);
+						number = number.Replace("-", string.Empty);
 					}
-					if (text.Contains("+"))
+					if (number.Contains("+"))
 					{
-						text = ((string.IsNullOrEmpty(UIController.Instance.ExitCode)) ? text.Replace("+", "00") : text.Replace("+", UIController.Instance.ExitCode));
+						number = ((string.IsNullOrEmpty(UIController.Instance.ExitCode)) ? number.Replace("+", "00") : number.Replace("+", UIController.Instance.ExitCode));
 						if (Debugger.DebuggingIsActive && iDebugger != null)
 						{
-							iDebugger.Information("Replaced Result(+):" + text);
+							iDebugger.Information("Replaced Result(+):" + number);
 						}
 					}
 					if (RegistryController.Instance.RemoveLeadingCharacterOnNumber)
 					{
 						if (Debugger.DebuggingIsActive && iDebugger != null)
 						{
-							iDebugger.Information("Entering with:" + text);
+							iDebugger.Information("Entering with:" + number);
 						}
 						string removeLeadingChars = RegistryController.Instance.RemoveLeadingChars;
 						if (Debugger.DebuggingIsActive && iDebugger != null)
@@ -3966,50 +3966,50 @@ namespace NorreVio.Classes
 						// With no prefixes configured, a single leading "0" is removed.
 						if (string.IsNullOrEmpty(removeLeadingChars))
 						{
-							if (text.StartsWith("0"))
+							if (number.StartsWith("0"))
 							{
-								text = text.Substring(1);
+								number = number.Substring(1);
 							}
 						}
 						else
 						{
-							string[] array = removeLeadingChars.Split(new char[1]
+							string[] prefixes = removeLeadingChars.Split(new char[1]
 							{
 								';'
 							}, StringSplitOptions.RemoveEmptyEntries);
-							string text2 = RegistryController.Instance.InternationalCarrierCode;
-							string[] array2 = array;
+							string internationalCarrierCode = RegistryController.Instance.InternationalCarrierCode;
+							string[] configuredPrefixes = prefixes;
 							// Prefixes are applied in the configured order, each to the result of
 							// the previous one, so two listed prefixes can both be stripped. A
 							// removed prefix equal to the international carrier code is replaced
 							// by "00".
-							foreach (string text3 in array2)
+							foreach (string prefix in configuredPrefixes)
 							{
-								if (text.IndexOf(text3) == 0)
+								if (number.IndexOf(prefix) == 0)
 								{
-									text = text.Substring(text3.Length);
-									if (!string.IsNullOrEmpty(text2) && text3.Equals(text2))
+									number = number.Substring(prefix.Length);
+									if (!string.IsNullOrEmpty(internationalCarrierCode) && prefix.Equals(internationalCarrierCode))
 									{
-										text = "00" + text;
+										number = "00" + number;
 									}
 								}
 							}
 						}
 						if (Debugger.DebuggingIsActive && iDebugger != null)
 						{
-							iDebugger.Information("Post Process:" + text);
+							iDebugger.Information("Post Process:" + number);
 						}
 					}
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("Returning:" + text);
+						iDebugger.Information("Returning:" + number);
 					}
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					methodResult = ((text != null) ? ("Result_1:" + text.ToString()) : "null");
+					methodResult = ((number != null) ? ("Result_1:" + number.ToString()) : "null");
 				}
-				return text;
+				return number;
 			}
 			catch (Exception ex)
 			{
@@ -4028,7 +4028,7 @@ namespace NorreVio.Classes
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					methodResult = ((text != null) ? "EndsWITHException_1" : "null");
+					methodResult = ((number != null) ? "EndsWITHException_1" : "null");
 				}
 				return null;
 			}
