@@ -3978,12 +3978,11 @@ namespace NorreVio.Classes
 								';'
 							}, StringSplitOptions.RemoveEmptyEntries);
 							string internationalCarrierCode = RegistryController.Instance.InternationalCarrierCode;
-							string[] configuredPrefixes = prefixes;
 							// Prefixes are applied in the configured order, each to the result of
 							// the previous one, so two listed prefixes can both be stripped. A
 							// removed prefix equal to the international carrier code is replaced
 							// by "00".
-							foreach (string prefix in configuredPrefixes)
+							foreach (string prefix in prefixes)
 							{
 								if (number.IndexOf(prefix) == 0)
 								{
