@@ -4090,24 +4090,24 @@ namespace NorreVio.Classes
 				iDebugger = Debugger.UserDebugger.StartMemberDebugging("SkypePreProcessing", null);
 			}
 			string methodResult = string.Empty;
-			string text = null;
-			string s = null;
+			string processedNumber = null;
+			string areaCode = null;
 			try
 			{
-				s = RegistryController.Instance.AreaCode;
-				string text2 = RegistryController.Instance.CountryCode;
+				areaCode = RegistryController.Instance.AreaCode;
+				string countryCode = RegistryController.Instance.CountryCode;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information(inStrippedNumber + " TAPIAreaCode:" + s + " TAPICountryCode:" + text2);
+					iDebugger.Information(inStrippedNumber + " TAPIAreaCode:" + areaCode + " TAPICountryCode:" + countryCode);
 				}
-				s = s.Substring(s.IndexOf("-") + 1);
-				string value = string.Empty;
+				areaCode = areaCode.Substring(areaCode.IndexOf("-") + 1);
+				string translatedNumber = string.Empty;
 				int firstDigit;
 				// A number starting with a character that is neither '+' nor a digit, such as a
 				// user name, is returned as entered.
 				if (!inStrippedNumber.StartsWith("+") && !int.TryParse(inStrippedNumber[0].ToString(), out firstDigit))
 				{
-					value = inStrippedNumber;
+					translatedNumber = inStrippedNumber;
 				}
 				else
 				{
@@ -4117,33 +4117,33 @@ namespace NorreVio.Classes
 						{
 							// A number starting with "-" has the dash replaced by the country
 							// code. Every other non-'#' number gets the country code put in front.
-							inStrippedNumber = text2 + inStrippedNumber.Substring(inStrippedNumber.IndexOf("-") + 1);
+							inStrippedNumber = countryCode + inStrippedNumber.Substring(inStrippedNumber.IndexOf("-") + 1);
 						}
-						else if (inStrippedNumber.StartsWith(s))
+						else if (inStrippedNumber.StartsWith(areaCode))
 						{
-							inStrippedNumber = text2 + inStrippedNumber;
+							inStrippedNumber = countryCode + inStrippedNumber;
 						}
-						else if (inStrippedNumber.StartsWith("-" + s))
+						else if (inStrippedNumber.StartsWith("-" + areaCode))
 						{
-							inStrippedNumber = text2 + inStrippedNumber;
+							inStrippedNumber = countryCode + inStrippedNumber;
 						}
 						else
 						{
-							inStrippedNumber = text2 + inStrippedNumber;
+							inStrippedNumber = countryCode + inStrippedNumber;
 						}
 					}
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
 						iDebugger.Information("Skype_WYSIWYG_Reprocessed:" + inStrippedNumber);
 					}
-					value = RemoveOptionalDialOutStrings_skypePreProcessing(inStrippedNumber);
+					translatedNumber = RemoveOptionalDialOutStrings_skypePreProcessing(inStrippedNumber);
 				}
-				text = value;
+				processedNumber = translatedNumber;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					methodResult = ((text == null) ? "null" : ("Result_2:" + text.ToString()));
+					methodResult = ((processedNumber == null) ? "null" : ("Result_2:" + processedNumber.ToString()));
 				}
-				return text;
+				return processedNumber;
 			}
 			catch (Exception ex)
 			{
@@ -4162,7 +4162,7 @@ namespace NorreVio.Classes
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					methodResult = ((text == null) ? "null" : "EndsWITHException_2");
+					methodResult = ((processedNumber == null) ? "null" : "EndsWITHException_2");
 				}
 				return null;
 			}
@@ -4193,7 +4193,7 @@ namespace NorreVio.Classes
 				iDebugger = Debugger.UserDebugger.StartMemberDebugging("TAPIPreProcessing", null);
 			}
 			string methodResult = string.Empty;
-			string value = string.Empty;
+			string processedNumber = string.Empty;
 			try
 			{
 				if (Debugger.DebuggingIsActive && iDebugger != null)
@@ -4201,12 +4201,12 @@ namespace NorreVio.Classes
 					iDebugger.Information("TAPIPreProcessing to process:" + inStrippedNumber);
 				}
 				inStrippedNumber = inStrippedNumber.Replace(Environment.NewLine, string.Empty);
-				string text = inStrippedNumber;
-				if (DirectDialingIDFisExisting(text))
+				string number = inStrippedNumber;
+				if (DirectDialingIDFisExisting(number))
 				{
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("DirectDialingIdentifier found in:" + text);
+						iDebugger.Information("DirectDialingIdentifier found in:" + number);
 					}
 					string directDialingIdentifierPrefix = RegistryController.Instance.DirectDialingIdentifierPrefix;
 					if (Debugger.DebuggingIsActive && iDebugger != null)
@@ -4217,9 +4217,9 @@ namespace NorreVio.Classes
 					// the prefix is put in front and the identifier is kept.
 					if (string.IsNullOrEmpty(directDialingIdentifierPrefix))
 					{
-						return text.Substring(1);
+						return number.Substring(1);
 					}
-					return directDialingIdentifierPrefix + text;
+					return directDialingIdentifierPrefix + number;
 				}
 				if (UIController.Instance.UseNADP)
 				{
@@ -4227,48 +4227,48 @@ namespace NorreVio.Classes
 					{
 						iDebugger.Information("personUseNADP");
 					}
-					if (!UIController.Instance.IsInternalNumber(text))
+					if (!UIController.Instance.IsInternalNumber(number))
 					{
 						// With NADP and the Lync option, only a plugin type matching "KdtlPlugin"
 						// gets its own LyncPreProcessing via reflection. A null result falls back
-						// to TranslateNumberFailover on the original text.
+						// to TranslateNumberFailover on the original number.
 						if (ServerSettingsController.Instance.ReadSetting("ActivateNADPwithLync").ToLower() == "true")
 						{
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
 								iDebugger.Information("NADP is activated for LYNC-but ->");
 							}
-							string str = text;
+							string originalNumber = number;
 							if (plugin.GetType().Name.Like("KdtlPlugin"))
 							{
 								if (Debugger.DebuggingIsActive && iDebugger != null)
 								{
-									iDebugger.Information("Processing nadp-plugin specific number:" + text);
+									iDebugger.Information("Processing nadp-plugin specific number:" + number);
 								}
 								MethodInfo method = plugin.GetType().GetMethod("LyncPreProcessing", BindingFlags.Instance | BindingFlags.Public);
 								if (method != null)
 								{
-									text = (method.Invoke(plugin, new object[1]
+									number = (method.Invoke(plugin, new object[1]
 									{
-										text
+										number
 									}) as string);
 								}
 								if (Debugger.DebuggingIsActive && iDebugger != null)
 								{
-									iDebugger.Information("NADP number returned:" + text);
+									iDebugger.Information("NADP number returned:" + number);
 								}
-								if (text == null)
+								if (number == null)
 								{
-									text = str;
-									text = TranslateNumberFailover(text);
-									text = text.Replace("(", string.Empty);
+									number = originalNumber;
+									number = TranslateNumberFailover(number);
+									number = number.Replace("(", string.Empty);
 								}
 							}
 						}
 						else
 						{
-							text = TranslateNumberFailover(text);
-							text = text.Replace("(", string.Empty);
+							number = TranslateNumberFailover(number);
+							number = number.Replace("(", string.Empty);
 						}
 					}
 					else if (Debugger.DebuggingIsActive && iDebugger != null)
@@ -4280,34 +4280,34 @@ namespace NorreVio.Classes
 				{
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("NO NADP - classic way:" + text);
+						iDebugger.Information("NO NADP - classic way:" + number);
 					}
 					// Without NADP the number is cleaned first, and only external numbers go
 					// through the dial rules, so internal extensions keep their short form.
-					text = CleanDialedNumber(inStrippedNumber);
+					number = CleanDialedNumber(inStrippedNumber);
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("MapDialingRulesOut Results:" + text);
+						iDebugger.Information("MapDialingRulesOut Results:" + number);
 					}
-					if (!UIController.Instance.IsInternalNumber(text))
+					if (!UIController.Instance.IsInternalNumber(number))
 					{
-						text = PrepareNumberForCalling(text);
+						number = PrepareNumberForCalling(number);
 					}
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("MapDialingRulesOut Results:" + text);
+					iDebugger.Information("MapDialingRulesOut Results:" + number);
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("TAPIPreProcessing:input:" + inStrippedNumber + ":output:" + text);
+					iDebugger.Information("TAPIPreProcessing:input:" + inStrippedNumber + ":output:" + number);
 				}
-				value = text;
+				processedNumber = number;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					methodResult = ((value == null) ? "null" : ("Result_2TAPI:" + value.ToString()));
+					methodResult = ((processedNumber == null) ? "null" : ("Result_2TAPI:" + processedNumber.ToString()));
 				}
-				return value;
+				return processedNumber;
 			}
 			catch (Exception e)
 			{
@@ -4326,7 +4326,7 @@ namespace NorreVio.Classes
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					methodResult = ((value == null) ? "null" : "EndsWITHException_2TAPI");
+					methodResult = ((processedNumber == null) ? "null" : "EndsWITHException_2TAPI");
 				}
 				return null;
 			}
