@@ -734,15 +734,15 @@ namespace NorreVio.Classes
         /// <summary>
         /// Exact string comparison, unlike the suffix matching in AlreadyResolvedOnce.
         /// </summary>
-        internal bool IsNumberResolved(string testMe)
+        internal bool IsNumberResolved(string number)
         {
-            if (this.relatedCaseTitles.Contains(testMe))
+            if (this.relatedCaseTitles.Contains(number))
                 return true;
             return false;
         }
 
         [ALVORIA.CrmDataProvider.BrimeZa.MethodName("AlreadyResolvedOnce")]
-        internal bool AlreadyResolvedOnce(string appoPhoneNumber)
+        internal bool AlreadyResolvedOnce(string phoneNumber)
         {
             ALVORIA.CrmDataProvider.BrimeZa.IDebugger userDebugger = null;
             if (ALVORIA.CrmDataProvider.BrimeZa.Debugger.DebuggingIsActive)
@@ -757,14 +757,14 @@ namespace NorreVio.Classes
             {
                 #region context
                     if (ALVORIA.CrmDataProvider.BrimeZa.Debugger.DebuggingIsActive && userDebugger != null)
-                        userDebugger.Information(XSettings.AK + appoPhoneNumber);
+                        userDebugger.Information(XSettings.AK + phoneNumber);
 
                     bool alreadyFound = false;
 
                     try
                     {
                         // An empty number counts as already resolved, so callers skip it.
-                        if (string.IsNullOrEmpty(appoPhoneNumber))
+                        if (string.IsNullOrEmpty(phoneNumber))
                             alreadyFound = true;
                         else if (crmDataKeys == null || crmDataKeys.Count == 0)
                         {
@@ -780,10 +780,10 @@ namespace NorreVio.Classes
                                     // Matches in both directions by suffix, so "0612345678" and
                                     // "612345678" are treated as the same number. A stored empty
                                     // string would match every number.
-                                    if (alreadyResolvedConnectedNumber.EndsWith(appoPhoneNumber) || appoPhoneNumber.EndsWith(alreadyResolvedConnectedNumber))
+                                    if (alreadyResolvedConnectedNumber.EndsWith(phoneNumber) || phoneNumber.EndsWith(alreadyResolvedConnectedNumber))
                                     {
                                         if (ALVORIA.CrmDataProvider.BrimeZa.Debugger.DebuggingIsActive && userDebugger != null)
-                                            userDebugger.Information(XSettings.AO + appoPhoneNumber + XSettings.AL + alreadyResolvedConnectedNumber);
+                                            userDebugger.Information(XSettings.AO + phoneNumber + XSettings.AL + alreadyResolvedConnectedNumber);
 
                                         alreadyFound = true;
                                         break;
@@ -827,34 +827,34 @@ namespace NorreVio.Classes
             return result;
         }
 
-        internal void MarkNumberResolved(string appoPhoneNumber)
+        internal void MarkNumberResolved(string phoneNumber)
         {
             // Adds each number only once.
-            if (!this.relatedCaseTitles.Contains(appoPhoneNumber))
-                this.relatedCaseTitles.Add(appoPhoneNumber);
+            if (!this.relatedCaseTitles.Contains(phoneNumber))
+                this.relatedCaseTitles.Add(phoneNumber);
         }
 
-        internal void RegisterKnownNumber(string outcomingNumber)
+        internal void RegisterKnownNumber(string number)
         {
             // Numbers from call history are never registered, so they do not suppress later
             // lookups.
-            if(!callFromHistory && !string.IsNullOrEmpty(outcomingNumber))
-                this.crmDataKeys.Add(outcomingNumber);
+            if(!callFromHistory && !string.IsNullOrEmpty(number))
+                this.crmDataKeys.Add(number);
         }
 
-        internal void SetCallDirection(PluginDataManager.CallDirection outbound)
+        internal void SetCallDirection(PluginDataManager.CallDirection callDirection)
         {
-            this.direction = outbound;
+            this.direction = callDirection;
         }
 
-        internal void RefreshCrmData(bool b)
+        internal void RefreshCrmData(bool value)
         {
-            SetHadConnection(b);
+            SetHadConnection(value);
         }
 
-        internal void SetCallOutInfo(string ipKonaStateajd)
+        internal void SetCallOutInfo(string number)
         {
-            this.incomingCalledNumber = ipKonaStateajd;
+            this.incomingCalledNumber = number;
         }
 
         internal void SetCallOutLabel(string newValue)
@@ -862,13 +862,13 @@ namespace NorreVio.Classes
             this.incomingCallerNumber = newValue;
         }
 
-        internal void SetCallStartTime(DateTime setDurationStart)
+        internal void SetCallStartTime(DateTime startTime)
         {
             // The given ticks are taken as UTC whatever their Kind, then shown as local time. For
             // example, 10:00 given in UTC+2 is stored as 12:00 local.
-            DateTime localTime = new System.DateTime(setDurationStart.Ticks, System.DateTimeKind.Utc);
-            var universalTime = localTime.ToLocalTime();
-            this.callCreatedAt = universalTime;
+            DateTime utcTime = new System.DateTime(startTime.Ticks, System.DateTimeKind.Utc);
+            var localTime = utcTime.ToLocalTime();
+            this.callCreatedAt = localTime;
         }
 
         internal void SetUniqueCallIdentifier(int callIdentifier)
