@@ -736,7 +736,7 @@ namespace NorreVio.Classes
         /// </summary>
         internal bool IsNumberResolved(string number)
         {
-            if (this.relatedCaseTitles.Contains(number))
+            if (this.resolvedNumbers.Contains(number))
                 return true;
             return false;
         }
@@ -766,14 +766,14 @@ namespace NorreVio.Classes
                         // An empty number counts as already resolved, so callers skip it.
                         if (string.IsNullOrEmpty(phoneNumber))
                             alreadyFound = true;
-                        else if (crmDataKeys == null || crmDataKeys.Count == 0)
+                        else if (knownNumbers == null || knownNumbers.Count == 0)
                         {
                             alreadyFound = false;
                         }
                         else
                         {
 
-                            foreach (string alreadyResolvedConnectedNumber in crmDataKeys)
+                            foreach (string alreadyResolvedConnectedNumber in knownNumbers)
                             {
                                 if (alreadyResolvedConnectedNumber != null)
                                 {
@@ -830,8 +830,8 @@ namespace NorreVio.Classes
         internal void MarkNumberResolved(string phoneNumber)
         {
             // Adds each number only once.
-            if (!this.relatedCaseTitles.Contains(phoneNumber))
-                this.relatedCaseTitles.Add(phoneNumber);
+            if (!this.resolvedNumbers.Contains(phoneNumber))
+                this.resolvedNumbers.Add(phoneNumber);
         }
 
         internal void RegisterKnownNumber(string number)
@@ -839,7 +839,7 @@ namespace NorreVio.Classes
             // Numbers from call history are never registered, so they do not suppress later
             // lookups.
             if(!callFromHistory && !string.IsNullOrEmpty(number))
-                this.crmDataKeys.Add(number);
+                this.knownNumbers.Add(number);
         }
 
         internal void SetCallDirection(PluginDataManager.CallDirection callDirection)

@@ -492,8 +492,8 @@ namespace NorreVio.Classes
         private Action<string> dataReadCallback;
         #region local class object variables
         private List<Guid> processedEntityGuids = new List<Guid>();
-        private List<string> relatedCaseTitles = new List<string>();
-        private List<string> crmDataKeys = new List<string>();
+        private List<string> resolvedNumbers = new List<string>();
+        private List<string> knownNumbers = new List<string>();
         private List<ConferenceParticipant> conferenceParticipants = new List<ConferenceParticipant>();
         public List<ConferenceParticipant> ConferenceParticipants => conferenceParticipants;
         #endregion
