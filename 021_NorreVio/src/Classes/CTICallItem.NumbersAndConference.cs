@@ -200,14 +200,14 @@ namespace NorreVio.Classes
             }
         }
 
-        private void SetDialedNumber(string number)
+        private void SetCalledName(string name)
         {
-            if ((number != null) && (number != string.Empty))
+            if ((name != null) && (name != string.Empty))
             {
-                calledNameText = number;
+                calledNameText = name;
                 if (calledNameChangedHandlers != null)
                 {
-                    calledNameChangedHandlers(number);
+                    calledNameChangedHandlers(name);
                 }
             }
         }
@@ -450,14 +450,14 @@ namespace NorreVio.Classes
             }
         }
 
-        private void SetIncomingCallerNumber(string CallerName)
+        private void SetCallerName(string name)
         {
-            if ((CallerName != null) && (CallerName != string.Empty))
+            if ((name != null) && (name != string.Empty))
             {
-                callerName = CallerName;
+                callerName = name;
                 if (callerNameChangedHandlers != null)
                 {
-                    callerNameChangedHandlers(CallerName);
+                    callerNameChangedHandlers(name);
                 }
             }
         }

@@ -153,9 +153,9 @@ namespace NorreVio.Classes
                     {
                         dbg.Information(value);
                     }
-                    // The new name is handed to SetIncomingCallerNumber; the CRM lookup by name is
+                    // The new name is handed to SetCallerName; the CRM lookup by name is
                     // only logged, not performed.
-                    SetIncomingCallerNumber(value);
+                    SetCallerName(value);
                     if (callerName != null)
                     {
                         if (this.direction == PluginDataManager.CallDirection.Incoming)

@@ -285,9 +285,9 @@ namespace NorreVio.Classes
                         {
                             debugger.Information(StringLookup.ii(-1439172521) + value + StringLookup.ii(-1439172533) + calledNameText);
                         }
-                        // SetDialedNumber receives the new value before calledNameText is compared
+                        // SetCalledName receives the new value before calledNameText is compared
                         // below, so the check sees the previous name.
-                        SetDialedNumber(value);
+                        SetCalledName(value);
                         // This check only writes debug output. It runs when a name already
                         // existed, the call is outgoing and CRM reading is not suppressed.
                         if (calledNameText != null && direction == PluginDataManager.CallDirection.Outgoing && !crmReadSuppressed)
