@@ -390,11 +390,11 @@ namespace NorreVio.Classes
             }
         }
 
-        private void SetCalledNumber(string CallInfo)
+        private void SetCalledNumber(string number)
         {
             if (UIController.Instance.DebugMode)
-                UIController.Instance.DebugMsg("  CallInfo changed to " + CallInfo + " old:" + calledNumber);
-            if ((CallInfo != null) && (CallInfo != string.Empty) && (string.IsNullOrWhiteSpace(CallInfo) == false))
+                UIController.Instance.DebugMsg("  CallInfo changed to " + number + " old:" + calledNumber);
+            if ((number != null) && (number != string.Empty) && (string.IsNullOrWhiteSpace(number) == false))
             {
                 // The dialing popup only opens for a fresh outgoing call. That means the idle
                 // state, not redialled from history, and the window not already visible.
@@ -409,7 +409,7 @@ namespace NorreVio.Classes
                             if (UIController.Instance.LinkedPluginDataManager.GetGUI().Visible == false)
                             {
                                 bool internalNumber =
-                                    UIController.Instance.IsInternalNumber(CallInfo);
+                                    UIController.Instance.IsInternalNumber(number);
                                 // External numbers open the popup whenever dialing popups are
                                 // allowed. Internal numbers also need the outgoing internal
                                 // balloon setting.
@@ -437,12 +437,12 @@ namespace NorreVio.Classes
 
                 // The change event fires only when the value actually differs, so repeated updates
                 // with the same number stay silent.
-                if (CallInfo != calledNumber)
+                if (number != calledNumber)
                 {
-                    calledNumber = CallInfo;
+                    calledNumber = number;
                     if (calledNumberChanged != null)
                     {
-                        calledNumberChanged(CallInfo);
+                        calledNumberChanged(number);
                     }
                     if (UIController.Instance.DebugMode == true)
                         UIController.Instance.DebugMsg("CallInfo changed to " + calledNumber);
