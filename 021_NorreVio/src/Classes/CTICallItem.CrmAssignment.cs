@@ -847,7 +847,7 @@ namespace NorreVio.Classes
             this.direction = callDirection;
         }
 
-        internal void RefreshCrmData(bool value)
+        internal void RestoreHadConnection(bool value)
         {
             SetHadConnection(value);
         }

@@ -136,10 +136,10 @@ namespace NorreVio.DAL
 
                             if (ent.Attributes.ContainsKey("tidata_state"))
                             {
-                                // RefreshCrmData must run before Start is read from IssuedDate,
+                                // RestoreHadConnection must run before Start is read from IssuedDate,
                                 // and before HadConnection is checked further down. Without
                                 // tidata_state, Start and End stay unset.
-                                newCallItem.RefreshCrmData((bool)ent.Attributes["tidata_state"]);
+                                newCallItem.RestoreHadConnection((bool)ent.Attributes["tidata_state"]);
 
                                 newCallItem.Start = newCallItem.IssuedDate;
 
