@@ -852,12 +852,12 @@ namespace NorreVio.Classes
             SetHadConnection(value);
         }
 
-        internal void SetCallOutInfo(string number)
+        internal void SetIncomingCalledNumber(string number)
         {
             this.incomingCalledNumber = number;
         }
 
-        internal void SetCallOutLabel(string newValue)
+        internal void SetIncomingCallerNumber(string newValue)
         {
             this.incomingCallerNumber = newValue;
         }
