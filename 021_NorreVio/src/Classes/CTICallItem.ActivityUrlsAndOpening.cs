@@ -386,7 +386,7 @@ namespace NorreVio.Classes
                 }
 
                 // Outlook takes priority over the default browser, which takes priority over
-                // Internet Explorer. Only the Internet Explorer path updates isCrmSaved.
+                // Internet Explorer. Only the Internet Explorer path updates isCrmLoaded.
                 if (RegistryController.Instance.UseOutlookOnly)
                 {
                     Process.Start("outlook.exe", GetCrmUrlForCall());
@@ -404,11 +404,11 @@ namespace NorreVio.Classes
                         _debugger.Information(crmUrl + " --> " + direction);
                     }
 
-                    isCrmSaved = NorreVio.Helper.ControllerHelper.OpenUrlInInternetExplorer(crmUrl, direction, true);
+                    isCrmLoaded = NorreVio.Helper.ControllerHelper.OpenUrlInInternetExplorer(crmUrl, direction, true);
 
                     if (Debugger.DebuggingIsActive && _debugger != null)
                     {
-                        _debugger.Information("IE1.isCrmLoaded --> " + isCrmSaved.ToString());
+                        _debugger.Information("IE1.isCrmLoaded --> " + isCrmLoaded.ToString());
                     }
                 }
 

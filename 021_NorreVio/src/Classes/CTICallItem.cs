@@ -471,7 +471,7 @@ namespace NorreVio.Classes
         #region local class variables
         private bool isParallel;
         private bool hasPendingCrmUpdate;
-        private bool isCrmSaved;
+        private bool isCrmLoaded;
         private bool isLinked;
         private bool isCallEnded;
         private bool crmReadSuppressed;
