@@ -60,27 +60,27 @@ namespace NorreVio.Classes
 		{
 			add
 			{
-				NewActiveCallDelegate newActiveCallDelegate = _OnNewActiveCall;
-				NewActiveCallDelegate newActiveCallDelegate2;
+				NewActiveCallDelegate currentHandlers = _OnNewActiveCall;
+				NewActiveCallDelegate expectedHandlers;
 				do
 				{
-					newActiveCallDelegate2 = newActiveCallDelegate;
-					NewActiveCallDelegate value2 = (NewActiveCallDelegate)System.Delegate.Combine(newActiveCallDelegate2, value);
-					newActiveCallDelegate = System.Threading.Interlocked.CompareExchange(ref _OnNewActiveCall, value2, newActiveCallDelegate2);
+					expectedHandlers = currentHandlers;
+					NewActiveCallDelegate updatedHandlers = (NewActiveCallDelegate)System.Delegate.Combine(expectedHandlers, value);
+					currentHandlers = System.Threading.Interlocked.CompareExchange(ref _OnNewActiveCall, updatedHandlers, expectedHandlers);
 				}
-				while (newActiveCallDelegate != newActiveCallDelegate2);
+				while (currentHandlers != expectedHandlers);
 			}
 			remove
 			{
-				NewActiveCallDelegate newActiveCallDelegate = _OnNewActiveCall;
-				NewActiveCallDelegate newActiveCallDelegate2;
+				NewActiveCallDelegate currentHandlers = _OnNewActiveCall;
+				NewActiveCallDelegate expectedHandlers;
 				do
 				{
-					newActiveCallDelegate2 = newActiveCallDelegate;
-					NewActiveCallDelegate value2 = (NewActiveCallDelegate)System.Delegate.Remove(newActiveCallDelegate2, value);
-					newActiveCallDelegate = System.Threading.Interlocked.CompareExchange(ref _OnNewActiveCall, value2, newActiveCallDelegate2);
+					expectedHandlers = currentHandlers;
+					NewActiveCallDelegate updatedHandlers = (NewActiveCallDelegate)System.Delegate.Remove(expectedHandlers, value);
+					currentHandlers = System.Threading.Interlocked.CompareExchange(ref _OnNewActiveCall, updatedHandlers, expectedHandlers);
 				}
-				while (newActiveCallDelegate != newActiveCallDelegate2);
+				while (currentHandlers != expectedHandlers);
 			}
 		}
 
@@ -126,9 +126,9 @@ namespace NorreVio.Classes
 						if (value == null && _liveCallItem != null)
 						{
 							ILinePlugin iLinePlugin = null;
-							foreach (ILinePlugin registeredPlugin2 in UIController.Instance.PluginManager.RegisteredPlugins)
+							foreach (ILinePlugin registeredPlugin in UIController.Instance.PluginManager.RegisteredPlugins)
 							{
-								iLinePlugin = registeredPlugin2;
+								iLinePlugin = registeredPlugin;
 								if (iLinePlugin != null && iLinePlugin.PluginName.ToLower().Contains("lync") && iLinePlugin.PluginReady)
 								{
 									try
@@ -143,15 +143,15 @@ namespace NorreVio.Classes
 						}
 						else if (value != null && _liveCallItem == null)
 						{
-							ILinePlugin iLinePlugin2 = null;
-							foreach (ILinePlugin registeredPlugin3 in UIController.Instance.PluginManager.RegisteredPlugins)
+							ILinePlugin iLinePlugin = null;
+							foreach (ILinePlugin registeredPlugin in UIController.Instance.PluginManager.RegisteredPlugins)
 							{
-								iLinePlugin2 = registeredPlugin3;
-								if (iLinePlugin2 != null && iLinePlugin2.PluginName.ToLower().Contains("lync") && iLinePlugin2.PluginReady)
+								iLinePlugin = registeredPlugin;
+								if (iLinePlugin != null && iLinePlugin.PluginName.ToLower().Contains("lync") && iLinePlugin.PluginReady)
 								{
 									try
 									{
-										iLinePlugin2.ChangeAvailabilityToBusy();
+										iLinePlugin.ChangeAvailabilityToBusy();
 									}
 									catch
 									{
@@ -208,23 +208,23 @@ namespace NorreVio.Classes
 		{
 			get
 			{
-				string text = null;
+				string callNumber = null;
 				if (ActiveCall != null)
 				{
 					if (ActiveCall.CallDirection == CallDirection.Incoming)
 					{
-						text = ActiveCall.CallerNumber;
+						callNumber = ActiveCall.CallerNumber;
 					}
 					else if (ActiveCall.CallDirection == CallDirection.Outgoing)
 					{
-						text = ActiveCall.CalledNumber;
+						callNumber = ActiveCall.CalledNumber;
 					}
 					else if (ActiveCall.CallDirection == CallDirection.Unknown)
 					{
-						text = ActiveCall.CallerNumber;
+						callNumber = ActiveCall.CallerNumber;
 					}
 				}
-				return text;
+				return callNumber;
 			}
 		}
 
@@ -281,7 +281,7 @@ namespace NorreVio.Classes
 		public static string ClearTelephoneNumber(string inNumber)
 		{
 			string optionalDialOutStrings;
-			string str = inNumber;
+			string number = inNumber;
 			// Null and empty input both return an empty string.
 			if (inNumber == string.Empty || inNumber == null)
 			{
@@ -292,29 +292,29 @@ namespace NorreVio.Classes
 				optionalDialOutStrings = ServerSettingsController.Instance.OptionalDialOutStrings;
 				if (optionalDialOutStrings != null && optionalDialOutStrings != string.Empty)
 				{
-					string[] array = optionalDialOutStrings.Split(new char[1]
+					string[] dialOutStrings = optionalDialOutStrings.Split(new char[1]
 					{
 						';'
 					}, StringSplitOptions.RemoveEmptyEntries);
-					foreach (string oldValue in array)
+					foreach (string dialOutString in dialOutStrings)
 					{
-						str = str.Replace(oldValue, string.Empty);
+						number = number.Replace(dialOutString, string.Empty);
 					}
 				}
-				str = str.Replace("(", string.Empty);
-				str = str.Replace(")", string.Empty);
-				str = str.Replace("-", string.Empty);
-				str = str.Replace("/", string.Empty);
-				str = str.Replace(" ", string.Empty);
-				str = str.Replace(" ", string.Empty);
+				number = number.Replace("(", string.Empty);
+				number = number.Replace(")", string.Empty);
+				number = number.Replace("-", string.Empty);
+				number = number.Replace("/", string.Empty);
+				number = number.Replace(" ", string.Empty);
+				number = number.Replace(" ", string.Empty);
 				// Throws on a string left empty by the removals. The catch below then makes the
 				// method return an empty string.
-				if (str.Substring(0, 1) == "+")
+				if (number.Substring(0, 1) == "+")
 				{
 					// '+' is always rewritten as "00" here, whatever exit code is configured.
-					str = "00" + str.Substring(1);
+					number = "00" + number.Substring(1);
 				}
-				return str;
+				return number;
 			}
 			catch
 			{
@@ -374,12 +374,12 @@ namespace NorreVio.Classes
 		{
 			if (_ExtensionSepatator == null)
 			{
-				string text = ServerSettingsController.Instance.ReadSetting("ExtensionSeperator");
-				if (string.IsNullOrEmpty(text))
+				string separator = ServerSettingsController.Instance.ReadSetting("ExtensionSeperator");
+				if (string.IsNullOrEmpty(separator))
 				{
-					text = "---";
+					separator = "---";
 				}
-				_ExtensionSepatator = text;
+				_ExtensionSepatator = separator;
 				return _ExtensionSepatator;
 			}
 			return _ExtensionSepatator;
@@ -400,10 +400,9 @@ namespace NorreVio.Classes
 				System.Delegate[] invocationList = _OnNewActiveCall.GetInvocationList();
 				if (invocationList != null)
 				{
-					System.Delegate[] array = invocationList;
-					foreach (System.Delegate obj in array)
+					foreach (System.Delegate handler in invocationList)
 					{
-						NewActiveCallCreated -= (NewActiveCallDelegate)obj;
+						NewActiveCallCreated -= (NewActiveCallDelegate)handler;
 					}
 				}
 			}
@@ -521,104 +520,104 @@ namespace NorreVio.Classes
 				iDebugger = Debugger.PluginDebugger(Guid.NewGuid()).StartMemberDebugging("PrepareNumberForCalling", null);
 			}
 			bool useOutsideAccessNumber = false;
-			string text = string.Empty;
+			string dialString = string.Empty;
 			try
 			{
-				string text2 = RegistryController.Instance.AreaCode;
-				if (text2 == null)
+				string areaCode = RegistryController.Instance.AreaCode;
+				if (areaCode == null)
 				{
-					text2 = string.Empty;
+					areaCode = string.Empty;
 				}
-				string text3 = RegistryController.Instance.OutsideAccess;
-				if (text3 == null)
+				string outsideAccess = RegistryController.Instance.OutsideAccess;
+				if (outsideAccess == null)
 				{
-					text3 = string.Empty;
+					outsideAccess = string.Empty;
 				}
-				string text4 = RegistryController.Instance.OutsideAccessLD;
-				if (text4 == null)
+				string outsideAccessLD = RegistryController.Instance.OutsideAccessLD;
+				if (outsideAccessLD == null)
 				{
-					text4 = string.Empty;
+					outsideAccessLD = string.Empty;
 				}
-				string text5 = RegistryController.Instance.OutsideAccessInt;
-				if (text5 == null)
+				string outsideAccessInt = RegistryController.Instance.OutsideAccessInt;
+				if (outsideAccessInt == null)
 				{
-					text5 = string.Empty;
+					outsideAccessInt = string.Empty;
 				}
-				string text6 = RegistryController.Instance.CountryCode;
-				if (text6 == null)
+				string countryCode = RegistryController.Instance.CountryCode;
+				if (countryCode == null)
 				{
-					text6 = string.Empty;
+					countryCode = string.Empty;
 				}
-				string text7 = number;
+				string dialNumber = number;
 				if (number == null)
 				{
-					text7 = string.Empty;
+					dialNumber = string.Empty;
 				}
-				string text8 = "-";
-				string text9 = RegistryController.Instance.TrunkCode;
+				string trunkCode = "-";
+				string configuredTrunkCode = RegistryController.Instance.TrunkCode;
 				// A trunk code of "~" counts as unset, and "-" is used in its place.
-				if (!string.IsNullOrEmpty(text9) && text9 != "~")
+				if (!string.IsNullOrEmpty(configuredTrunkCode) && configuredTrunkCode != "~")
 				{
-					text8 = text9;
+					trunkCode = configuredTrunkCode;
 				}
-				bool result = true;
+				bool removeLeadingChars = true;
 				try
 				{
-					result = bool.Parse(ServerSettingsController.Instance.ReadSetting("RemoveLeadingChars"));
+					removeLeadingChars = bool.Parse(ServerSettingsController.Instance.ReadSetting("RemoveLeadingChars"));
 				}
 				catch (Exception)
 				{
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("AreaCode:" + text2 + " OutsideAccess:" + text3 + " OutsideAccessLD:" + text4 + " CountryCode:" + text6 + " TrunkCode:" + text8 + " Number:" + number);
-					iDebugger.Information("RemoveLeadingChars:" + result.ToString());
+					iDebugger.Information("AreaCode:" + areaCode + " OutsideAccess:" + outsideAccess + " OutsideAccessLD:" + outsideAccessLD + " CountryCode:" + countryCode + " TrunkCode:" + trunkCode + " Number:" + number);
+					iDebugger.Information("RemoveLeadingChars:" + removeLeadingChars.ToString());
 				}
 				// Suppression mode is consumed here. Both outside access codes take the suppress
 				// number for this call only, and the mode is reset.
 				if (UIController.Instance.SuppressNumberMode && !string.IsNullOrEmpty(UIController.Instance.SuppressNumber))
 				{
-					text3 = (text4 = UIController.Instance.SuppressNumber);
+					outsideAccess = (outsideAccessLD = UIController.Instance.SuppressNumber);
 					UIController.Instance.SuppressNumberMode = false;
 				}
 				useOutsideAccessNumber = false;
-				// flag marks a number that was dialled internationally (exit code or '+'). A match
+				// isInternational marks a number that was dialled internationally (exit code or '+'). A match
 				// on the own country code below clears it again, so own-country numbers are
 				// dialled domestically.
-				bool flag = number.StartsWith(UIController.Instance.ExitCode) || number.StartsWith("+");
+				bool isInternational = number.StartsWith(UIController.Instance.ExitCode) || number.StartsWith("+");
 				// Removing the own country code turns the number into a national one. For example,
 				// with CountryCode "0049", TrunkCode "0" and number "004930123456", the result is
 				// "30123456", or "030123456" once the trunk code is put in front.
-				if (text6.Length > 0 && text7.Length >= text6.Length && text7.Substring(0, text6.Length) == text6)
+				if (countryCode.Length > 0 && dialNumber.Length >= countryCode.Length && dialNumber.Substring(0, countryCode.Length) == countryCode)
 				{
-					text7 = text7.Substring(text6.Length);
-					if (result && !RegistryController.Instance.IgnoreOutsideAccessNumber)
+					dialNumber = dialNumber.Substring(countryCode.Length);
+					if (removeLeadingChars && !RegistryController.Instance.IgnoreOutsideAccessNumber)
 					{
-						text7 = text8 + text7;
+						dialNumber = trunkCode + dialNumber;
 					}
 					useOutsideAccessNumber = true;
-					flag = false;
+					isInternational = false;
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("Number:" + text7 + " AreaCode:" + text2 + " TrunkCode:" + text8);
+					iDebugger.Information("Number:" + dialNumber + " AreaCode:" + areaCode + " TrunkCode:" + trunkCode);
 				}
-				if (text2.Length > 0)
+				if (areaCode.Length > 0)
 				{
 					// The area code is compared in its trunk-prefixed form. With area code "30"
 					// and trunk "0" it becomes "030". An area code that already starts with the
 					// trunk code is left unchanged.
-					if (result && text2.Substring(0, 1) != text8)
+					if (removeLeadingChars && areaCode.Substring(0, 1) != trunkCode)
 					{
-						text2 = text8 + text2;
+						areaCode = trunkCode + areaCode;
 					}
-					if (text7.Length >= text2.Length)
+					if (dialNumber.Length >= areaCode.Length)
 					{
 						// The number starts with trunk + own area code, so the call is local.
 						// Continuing the example, "030123456" either becomes "123456" (when
 						// RemoveLocalAreaCodeByDialOut is set) or stays as it is, and the plain
 						// outside access is used.
-						if (!string.IsNullOrEmpty(text8) && text7.StartsWith(text8) && text7.Substring(0, text2.Length) == text2)
+						if (!string.IsNullOrEmpty(trunkCode) && dialNumber.StartsWith(trunkCode) && dialNumber.Substring(0, areaCode.Length) == areaCode)
 						{
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
@@ -628,13 +627,13 @@ namespace NorreVio.Classes
 							{
 								if (Debugger.DebuggingIsActive && iDebugger != null)
 								{
-									iDebugger.Information("Removing area code " + text2 + " from " + text7);
+									iDebugger.Information("Removing area code " + areaCode + " from " + dialNumber);
 								}
-								text7 = text7.Substring(text2.Length);
+								dialNumber = dialNumber.Substring(areaCode.Length);
 							}
 							useOutsideAccessNumber = false;
 						}
-						else if (!string.IsNullOrEmpty(text8) && text7.StartsWith(text8) && text7.Substring(0, text2.Length) != text2)
+						else if (!string.IsNullOrEmpty(trunkCode) && dialNumber.StartsWith(trunkCode) && dialNumber.Substring(0, areaCode.Length) != areaCode)
 						{
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
@@ -642,35 +641,35 @@ namespace NorreVio.Classes
 							}
 							useOutsideAccessNumber = true;
 						}
-						else if (!string.IsNullOrEmpty(text8) && !text7.StartsWith(text8))
+						else if (!string.IsNullOrEmpty(trunkCode) && !dialNumber.StartsWith(trunkCode))
 						{
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
-								iDebugger.Information("Attaching trunk code " + text8 + " to " + text7);
+								iDebugger.Information("Attaching trunk code " + trunkCode + " to " + dialNumber);
 							}
-							// oldValue is the area code without its first character, i.e. without
+							// areaCodeWithoutTrunk is the area code without its first character, i.e. without
 							// the trunk code. It matches national numbers that were entered
 							// without the trunk, such as "30123456".
-							string oldValue = text2.Substring(1, text2.Length - 1);
-							// Throws if the number is shorter than oldValue. That exception is
+							string areaCodeWithoutTrunk = areaCode.Substring(1, areaCode.Length - 1);
+							// Throws if the number is shorter than areaCodeWithoutTrunk. That exception is
 							// handled by the outer catch, which returns the empty text.
-							if (text7.Substring(0, oldValue.Length) == oldValue)
+							if (dialNumber.Substring(0, areaCodeWithoutTrunk.Length) == areaCodeWithoutTrunk)
 							{
 								if (UIController.Instance.RemoveLocalAreaCodeByDialOut)
 								{
-									text7 = text7.Substring(oldValue.Length);
+									dialNumber = dialNumber.Substring(areaCodeWithoutTrunk.Length);
 								}
-								else if (result)
+								else if (removeLeadingChars)
 								{
-									text7 = text8 + text7;
+									dialNumber = trunkCode + dialNumber;
 								}
 								useOutsideAccessNumber = false;
 							}
 							else
 							{
-								if (result)
+								if (removeLeadingChars)
 								{
-									text7 = text8 + text7;
+									dialNumber = trunkCode + dialNumber;
 								}
 								useOutsideAccessNumber = true;
 							}
@@ -679,55 +678,55 @@ namespace NorreVio.Classes
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					string newValue = null;
+					string outsideAccessInfo = null;
 					if (useOutsideAccessNumber)
 					{
-						newValue = "OutsideAccessNo:" + text4;
+						outsideAccessInfo = "OutsideAccessNo:" + outsideAccessLD;
 					}
 					else
 					{
-						newValue = "OutsideAccessNo:" + text3;
+						outsideAccessInfo = "OutsideAccessNo:" + outsideAccess;
 					}
-					iDebugger.Information("UsingOutsideAccess:" + newValue + " Number:" + text7);
+					iDebugger.Information("UsingOutsideAccess:" + outsideAccessInfo + " Number:" + dialNumber);
 				}
-				// useOutsideAccessNumber selects the long distance access. flag selects exit code
+				// useOutsideAccessNumber selects the long distance access. isInternational selects exit code
 				// + international access. Otherwise the local outside access is used. The
 				// international case is checked before the local one.
-				if (useOutsideAccessNumber && !flag)
+				if (useOutsideAccessNumber && !isInternational)
 				{
-					text = text4 + text7;
+					dialString = outsideAccessLD + dialNumber;
 				}
-				else if (flag)
+				else if (isInternational)
 				{
 					// With no international access configured, the number is returned without any
 					// prefix. When one is configured, a leading '+' or exit code is replaced by
 					// exit code + international access.
-					if (!string.IsNullOrEmpty(text5))
+					if (!string.IsNullOrEmpty(outsideAccessInt))
 					{
-						if (text7.StartsWith("+"))
+						if (dialNumber.StartsWith("+"))
 						{
-							text7 = text7.Substring(1);
+							dialNumber = dialNumber.Substring(1);
 						}
-						else if (text7.StartsWith(UIController.Instance.ExitCode))
+						else if (dialNumber.StartsWith(UIController.Instance.ExitCode))
 						{
-							text7 = text7.Substring(UIController.Instance.ExitCode.Length);
+							dialNumber = dialNumber.Substring(UIController.Instance.ExitCode.Length);
 						}
-						text = UIController.Instance.ExitCode + text5 + text7;
+						dialString = UIController.Instance.ExitCode + outsideAccessInt + dialNumber;
 					}
 					else
 					{
-						text = text7;
+						dialString = dialNumber;
 					}
 				}
 				else if (!useOutsideAccessNumber)
 				{
-					text = text3 + text7;
+					dialString = outsideAccess + dialNumber;
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("Finished:" + text);
+					iDebugger.Information("Finished:" + dialString);
 				}
-				return text;
+				return dialString;
 			}
 			catch (Exception e)
 			{
@@ -748,7 +747,7 @@ namespace NorreVio.Classes
 				{
 					iDebugger.Information("STATUSCODE_TERMINATE");
 				}
-				return text;
+				return dialString;
 			}
 			finally
 			{
@@ -965,7 +964,7 @@ namespace NorreVio.Classes
 			}
 			try
 			{
-				bool flag = false;
+				bool localAssumption = false;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
 					iDebugger.Information("NumberFailover Processing Start : " + number);
@@ -980,7 +979,7 @@ namespace NorreVio.Classes
 				{
 					// The extension is split off only if no extension sequence is pending and the
 					// separator occurs after position 0. The part after the separator is stored to
-					// be dialled as DTMF when the call connects (see 3476). For example, with
+					// be dialled as DTMF when the call connects (see DorroNoCallStateEvent). For example, with
 					// separator "---", "5551234---22" dials "5551234" and stores "22".
 					if (string.IsNullOrEmpty(UIController.Instance.ExtensionSequence) && !string.IsNullOrEmpty(extensionSeperator) && number.IndexOf(extensionSeperator) > 0)
 					{
@@ -1009,67 +1008,67 @@ namespace NorreVio.Classes
 					}
 				}
 				string optionalDigitsExchangeExtNumber = ServerSettingsController.Instance.ReadSetting("OptionalDigitsExchangeExtNumber");
-				bool result = true;
+				bool removeLeadingChars = true;
 				try
 				{
-					result = bool.Parse(ServerSettingsController.Instance.ReadSetting("RemoveLeadingChars"));
+					removeLeadingChars = bool.Parse(ServerSettingsController.Instance.ReadSetting("RemoveLeadingChars"));
 				}
 				catch (Exception)
 				{
 				}
-				bool flag2 = false;
-				string text = string.Empty;
+				bool allowOptionalDigits = false;
+				string allowOptionalDigitsSetting = string.Empty;
 				try
 				{
-					text = ServerSettingsController.Instance.ReadSetting("AllowOptionalDigitsInPhoneNumberInternalExt");
-					if (string.IsNullOrEmpty(text))
+					allowOptionalDigitsSetting = ServerSettingsController.Instance.ReadSetting("AllowOptionalDigitsInPhoneNumberInternalExt");
+					if (string.IsNullOrEmpty(allowOptionalDigitsSetting))
 					{
-						flag2 = false;
+						allowOptionalDigits = false;
 					}
-					else if (text.ToUpper() == "TRUE")
+					else if (allowOptionalDigitsSetting.ToUpper() == "TRUE")
 					{
-						flag2 = true;
+						allowOptionalDigits = true;
 					}
 					else
 					{
-						flag2 = false;
+						allowOptionalDigits = false;
 					}
 				}
 				catch
 				{
 				}
 				// The exchange list is wrapped in brackets so that "[" + three digits + "]" can be
-				// searched at 1240. This match is only reliable if the setting itself separates
+				// searched below. This match is only reliable if the setting itself separates
 				// its entries with "][".
 				optionalDigitsExchangeExtNumber = "[" + optionalDigitsExchangeExtNumber + "]";
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
 					iDebugger.Information("AreaCodeFormat:" + areaCodeFormat + " OptionalDigitsExchangeExtNumber:" + optionalDigitsExchangeExtNumber);
 				}
-				string text4 = RegistryController.Instance.AreaCode;
-				string text3 = RegistryController.Instance.LongDistanceAccess;
-				string text5 = RegistryController.Instance.LongDistanceCarrierCode;
+				string areaCode = RegistryController.Instance.AreaCode;
+				string longDistanceAccess = RegistryController.Instance.LongDistanceAccess;
+				string longDistanceCarrierCode = RegistryController.Instance.LongDistanceCarrierCode;
 				string alvoRiaLongDistanceCarrierCode = RegistryController.Instance.ALVORIALongDistanceCarrierCode;
 				if (!string.IsNullOrEmpty(alvoRiaLongDistanceCarrierCode))
 				{
-					text5 = alvoRiaLongDistanceCarrierCode;
+					longDistanceCarrierCode = alvoRiaLongDistanceCarrierCode;
 				}
 				string countryCode = RegistryController.Instance.CountryCode;
 				string internationalCarrierCode = RegistryController.Instance.InternationalCarrierCode;
 				string outsideAccess = RegistryController.Instance.OutsideAccess;
-				string text7 = RegistryController.Instance.PureCountryCode;
+				string pureCountryCode = RegistryController.Instance.PureCountryCode;
 				string exitCode = UIController.Instance.ExitCode;
 				string trunkCode = UIController.Instance.TrunkCode;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("AreaCode is set to:" + text4);
-					iDebugger.Information("LongDistanceCode is set to:" + text3);
-					iDebugger.Information("LongDistanceCarrierCode is set to:" + text5);
+					iDebugger.Information("AreaCode is set to:" + areaCode);
+					iDebugger.Information("LongDistanceCode is set to:" + longDistanceAccess);
+					iDebugger.Information("LongDistanceCarrierCode is set to:" + longDistanceCarrierCode);
 					iDebugger.Information("CountryCode is set to:" + countryCode);
 					iDebugger.Information("InternationalCarrierCode is set to:" + internationalCarrierCode);
 					iDebugger.Information("OutSideAccess is set to:" + outsideAccess);
 					iDebugger.Information("ExitCode is set to:" + exitCode);
-					iDebugger.Information("PureCountryCode is set to:" + text7);
+					iDebugger.Information("PureCountryCode is set to:" + pureCountryCode);
 					iDebugger.Information("TrunkCode is set to:" + trunkCode);
 				}
 				// Suppression mode replaces the outside access for this one translation and is
@@ -1083,9 +1082,9 @@ namespace NorreVio.Classes
 						iDebugger.Information("Number Suppression Mode on! Changed OutsideAccess to " + outsideAccess);
 					}
 				}
-				bool flag3 = true;
+				bool isForeignNumber = true;
 				// A number starting with the exit code or '+' is compared against the own pure
-				// country code. flag3 stays true when the country differs; despite its log label,
+				// country code. isForeignNumber stays true when the country differs; despite its log label,
 				// it means "foreign".
 				if (number.IndexOf(exitCode) == 0 || number.IndexOf("+") == 0)
 				{
@@ -1097,17 +1096,17 @@ namespace NorreVio.Classes
 					{
 						// The test is IndexOf(...) < 0, so the exit code + own country code is
 						// matched anywhere in the number, not only at the start.
-						flag3 = number.IndexOf(exitCode + text7) < 0;
+						isForeignNumber = number.IndexOf(exitCode + pureCountryCode) < 0;
 					}
 					else
 					{
-						flag3 = number.IndexOf("+" + text7) < 0;
+						isForeignNumber = number.IndexOf("+" + pureCountryCode) < 0;
 					}
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("IsLongDistance:" + flag3.ToString());
+						iDebugger.Information("IsLongDistance:" + isForeignNumber.ToString());
 					}
-					if (flag3)
+					if (isForeignNumber)
 					{
 						try
 						{
@@ -1127,18 +1126,18 @@ namespace NorreVio.Classes
 								{
 									iDebugger.Information("Not using Centralized Access Code! Stripping leading international country code if it exists.");
 								}
-								string text8 = string.Empty;
-								text8 = ((string.IsNullOrEmpty(internationalCarrierCode)) ? (outsideAccess + number.Replace("+", exitCode)) : (internationalCarrierCode + number.Replace("+", exitCode)));
+								string translatedNumber = string.Empty;
+								translatedNumber = ((string.IsNullOrEmpty(internationalCarrierCode)) ? (outsideAccess + number.Replace("+", exitCode)) : (internationalCarrierCode + number.Replace("+", exitCode)));
 								if (Debugger.DebuggingIsActive && iDebugger != null)
 								{
-									iDebugger.Information("phoneNumber to translate:" + text8);
+									iDebugger.Information("phoneNumber to translate:" + translatedNumber);
 								}
-								text8 = ClearTelephoneNumber(text8);
+								translatedNumber = ClearTelephoneNumber(translatedNumber);
 								if (Debugger.DebuggingIsActive && iDebugger != null)
 								{
-									iDebugger.Information("Cleared phoneNumber returning as final format:" + text8);
+									iDebugger.Information("Cleared phoneNumber returning as final format:" + translatedNumber);
 								}
-								return text8;
+								return translatedNumber;
 							}
 						}
 						catch (Exception ex)
@@ -1151,22 +1150,22 @@ namespace NorreVio.Classes
 						}
 					}
 				}
-				string text9 = ServerSettingsController.Instance.OptionalDialOutStrings;
+				string optionalDialOutStrings = ServerSettingsController.Instance.OptionalDialOutStrings;
 				try
 				{
-					if (text9 != null && text9 != string.Empty)
+					if (optionalDialOutStrings != null && optionalDialOutStrings != string.Empty)
 					{
 						if (Debugger.DebuggingIsActive && iDebugger != null)
 						{
-							iDebugger.Information("Optional Dial Out Format found:" + text9);
+							iDebugger.Information("Optional Dial Out Format found:" + optionalDialOutStrings);
 						}
-						string[] array = text9.Split(new char[1]
+						string[] dialOutStrings = optionalDialOutStrings.Split(new char[1]
 						{
 							';'
 						}, StringSplitOptions.RemoveEmptyEntries);
-						foreach (string oldValue in array)
+						foreach (string dialOutString in dialOutStrings)
 						{
-							number = number.Replace(oldValue, string.Empty);
+							number = number.Replace(dialOutString, string.Empty);
 						}
 					}
 				}
@@ -1177,36 +1176,36 @@ namespace NorreVio.Classes
 						iDebugger.Error("Error on Optional Dial Out Format:" + ex2.Message, ex2);
 					}
 				}
-				// A pure country code of "0000" switches on the local assumption (flag). That
+				// A pure country code of "0000" switches on the local assumption (localAssumption). That
 				// enables the fixed-position split and the 11-digit trimming below.
-				if (text7 == "0000")
+				if (pureCountryCode == "0000")
 				{
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
 						iDebugger.Information("No Country Code Set using Local Assumption");
 					}
-					flag = true;
+					localAssumption = true;
 				}
-				string text10 = number.Replace("(", string.Empty);
+				string numberWithoutParenthesis = number.Replace("(", string.Empty);
 				// Under the local assumption, an 11-digit number starting with "1" loses that
 				// first digit, leaving the 10 digits the fixed split expects. Only '(' is removed
 				// before the length check, so an input with spaces or dashes does not match.
-				if (text10.Length == 11 && text10.IndexOf("1") == 0 && flag)
+				if (numberWithoutParenthesis.Length == 11 && numberWithoutParenthesis.IndexOf("1") == 0 && localAssumption)
 				{
-					number = text10.Substring(1);
+					number = numberWithoutParenthesis.Substring(1);
 				}
-				bool flag4 = true;
-				char[] array3 = areaCodeFormat.ToCharArray();
-				string[] array2 = new string[5];
-				string text11 = null;
-				int num = 0;
+				bool formatStartsWithPlus = true;
+				char[] formatChars = areaCodeFormat.ToCharArray();
+				string[] formatSlots = new string[5];
+				string slotText = null;
+				int slotIndex = 0;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
 					iDebugger.Information("foramtting onlyCADP");
 				}
 				try
 				{
-					// Splits the area code format into at most five slots of array2. Each
+					// Splits the area code format into at most five slots of formatSlots. Each
 					// bracketed group, with any text before it, fills one slot, and the text
 					// between a ']' and the next '[' fills the following slot. j-- leaves j on the
 					// '[' so the for loop's j++ does not skip it. For "+[cc] ([aaa]) [nnn]" the
@@ -1216,39 +1215,39 @@ namespace NorreVio.Classes
 						// A format that does not start with '+' leaves slot 0 empty and starts
 						// filling at slot 1. With "[aaa]-[nnn]" the slots become null, "[aaa]",
 						// "-", "[nnn]".
-						if (j == 0 && array3[j] != '+')
+						if (j == 0 && formatChars[j] != '+')
 						{
-							flag4 = false;
-							num = 1;
+							formatStartsWithPlus = false;
+							slotIndex = 1;
 						}
 						// If the format ends before five slots are full, these scans run past the
 						// end of the array. The exception is caught below and the slots filled so
 						// far are kept.
-						while (array3[j] != ']')
+						while (formatChars[j] != ']')
 						{
-							text11 += array3[j];
+							slotText += formatChars[j];
 							j++;
 						}
-						text11 += array3[j];
+						slotText += formatChars[j];
 						j++;
-						array2[num] = text11;
-						text11 = string.Empty;
-						num++;
+						formatSlots[slotIndex] = slotText;
+						slotText = string.Empty;
+						slotIndex++;
 						// Stops once all five slots are filled, so any trailing text in the format
 						// is ignored.
-						if (num >= array2.Length)
+						if (slotIndex >= formatSlots.Length)
 						{
 							break;
 						}
-						while (array3[j] != '[')
+						while (formatChars[j] != '[')
 						{
-							text11 += array3[j];
+							slotText += formatChars[j];
 							j++;
 						}
 						j--;
-						array2[num] = text11;
-						text11 = string.Empty;
-						num++;
+						formatSlots[slotIndex] = slotText;
+						slotText = string.Empty;
+						slotIndex++;
 					}
 				}
 				catch (Exception ex3)
@@ -1258,63 +1257,63 @@ namespace NorreVio.Classes
 						iDebugger.Error("Exception in formatting : " + ex3.Message, ex3);
 					}
 				}
-				string text12 = null;
-				string text13 = null;
-				string text14 = null;
+				string countryPart = null;
+				string areaCodePart = null;
+				string subscriberPart = null;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("isPlus:" + flag4.ToString() + " onlyCADP:" + flag.ToString());
+					iDebugger.Information("isPlus:" + formatStartsWithPlus.ToString() + " onlyCADP:" + localAssumption.ToString());
 					iDebugger.Information("new Number:" + number);
-					iDebugger.Information("areaCode_parts[1] + areaCode_parts[3]:" + array2[1] + "(" + array2[3]);
+					iDebugger.Information("areaCode_parts[1] + areaCode_parts[3]:" + formatSlots[1] + "(" + formatSlots[3]);
 				}
-				int num2 = -1;
-				int num3 = -1;
-				if (flag && !string.IsNullOrEmpty(number))
+				int areaCodeStart = -1;
+				int subscriberStart = -1;
+				if (localAssumption && !string.IsNullOrEmpty(number))
 				{
-					// array2[1] and array2[3] are the separators around the area code. num2 is
-					// where the country part ends and num3 is where the subscriber part begins.
-					// The search for num3 starts after num2, so a separator that appears twice is
+					// formatSlots[1] and formatSlots[3] are the separators around the area code. areaCodeStart is
+					// where the country part ends and subscriberStart is where the subscriber part begins.
+					// The search for subscriberStart starts after areaCodeStart, so a separator that appears twice is
 					// not matched at the same place.
-					num2 = number.IndexOf(array2[1]);
-					num3 = number.IndexOf(array2[3], num2 + 1);
+					areaCodeStart = number.IndexOf(formatSlots[1]);
+					subscriberStart = number.IndexOf(formatSlots[3], areaCodeStart + 1);
 				}
 				// Only one separator was found, so the number is treated as having no country
 				// part. The area code then runs from the start of the number up to that separator.
-				if (flag && num3 < 0 && num2 >= 0)
+				if (localAssumption && subscriberStart < 0 && areaCodeStart >= 0)
 				{
-					num3 = num2;
-					num2 = 0;
+					subscriberStart = areaCodeStart;
+					areaCodeStart = 0;
 				}
 				// No separator was found under the local assumption. The number is reduced to its
 				// digits and split at fixed positions: area code = digits 0..2, subscriber = the
 				// rest. If there are fewer than 10 digits, the own area code is put in front
 				// first. For example, "555 1234" with area code "212" becomes "2125551234", which
 				// splits into "212" and "5551234".
-				if (num2 < 0 && num3 < 0 && flag)
+				if (areaCodeStart < 0 && subscriberStart < 0 && localAssumption)
 				{
-					string text15 = string.Empty;
-					foreach (char text16 in number.ToCharArray())
+					string digits = string.Empty;
+					foreach (char character in number.ToCharArray())
 					{
-						if (char.IsDigit(text16))
+						if (char.IsDigit(character))
 						{
-							text15 += text16.ToString();
+							digits += character.ToString();
 						}
 					}
-					number = text15;
+					number = digits;
 					if (number.Length < 10)
 					{
-						number = text4 + number;
+						number = areaCode + number;
 					}
-					num2 = 0;
-					num3 = 3;
+					areaCodeStart = 0;
+					subscriberStart = 3;
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("first >> end : " + num2 + " >> " + num3);
+					iDebugger.Information("first >> end : " + areaCodeStart + " >> " + subscriberStart);
 				}
-				// Without the local assumption a format mismatch leaves num2 at -1. The number is
+				// Without the local assumption a format mismatch leaves areaCodeStart at -1. The number is
 				// then returned with its punctuation stripped and no other rewriting.
-				if (num2 < 0)
+				if (areaCodeStart < 0)
 				{
 					number = number.Replace("(", string.Empty);
 					number = number.Replace(")", string.Empty);
@@ -1324,137 +1323,137 @@ namespace NorreVio.Classes
 					number = number.Replace("?", string.Empty);
 					return number;
 				}
-				if (flag4)
+				if (formatStartsWithPlus)
 				{
-					text12 = number.Substring(0, num2).Replace("-", string.Empty).Replace(" ", string.Empty)
+					countryPart = number.Substring(0, areaCodeStart).Replace("-", string.Empty).Replace(" ", string.Empty)
 						.Trim();
 					// Under the local assumption an empty country part stands for the own country,
 					// so it becomes exit code + pure country code and the domestic branches below
 					// match.
-					if (string.IsNullOrEmpty(text12) && flag)
+					if (string.IsNullOrEmpty(countryPart) && localAssumption)
 					{
-						text12 = exitCode + text7;
+						countryPart = exitCode + pureCountryCode;
 					}
 				}
-				text13 = number.Substring(num2, num3 - num2).Replace("-", string.Empty).Replace(" ", string.Empty)
+				areaCodePart = number.Substring(areaCodeStart, subscriberStart - areaCodeStart).Replace("-", string.Empty).Replace(" ", string.Empty)
 					.Trim();
 				// A leading trunk digit is removed from both area codes so that the equality test
-				// at 1272/1284 compares like with like. For example, "030" and "30" with trunk "0"
+				// below compares like with like. For example, "030" and "30" with trunk "0"
 				// both become "30".
-				if (text13.Substring(0, 1) == trunkCode)
+				if (areaCodePart.Substring(0, 1) == trunkCode)
 				{
-					text13 = text13.Substring(1);
+					areaCodePart = areaCodePart.Substring(1);
 				}
-				if (text4.Substring(0, 1) == trunkCode)
+				if (areaCode.Substring(0, 1) == trunkCode)
 				{
-					text4 = text4.Substring(1);
+					areaCode = areaCode.Substring(1);
 				}
-				text14 = number.Substring(num3).Replace("-", string.Empty).Replace(" ", string.Empty)
+				subscriberPart = number.Substring(subscriberStart).Replace("-", string.Empty).Replace(" ", string.Empty)
 					.Trim();
 				// This test only writes a log line. The subscriber part is not shortened. It
 				// throws if the subscriber part has fewer than 3 characters, and that exception is
 				// handled by the outer catch, which returns the number unchanged.
-				if (optionalDigitsExchangeExtNumber.IndexOf("[" + text14.Substring(0, 3) + "]") > -1 && Debugger.DebuggingIsActive && iDebugger != null)
+				if (optionalDigitsExchangeExtNumber.IndexOf("[" + subscriberPart.Substring(0, 3) + "]") > -1 && Debugger.DebuggingIsActive && iDebugger != null)
 				{
 					iDebugger.Information("Contains one of the exchanges for DID:clearing to 3 digits");
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
 					iDebugger.Information("personGatewayAccessWithAreaCodeLocl:");
-					iDebugger.Information("countryCode:" + text12);
-					iDebugger.Information("areaCode:" + text13);
-					iDebugger.Information("areaCode:" + text14);
+					iDebugger.Information("countryCode:" + countryPart);
+					iDebugger.Information("areaCode:" + areaCodePart);
+					iDebugger.Information("areaCode:" + subscriberPart);
 				}
-				string text17 = outsideAccess;
+				string dialString = outsideAccess;
 				// The country part differs from the own country, so the prefix is the
 				// international carrier code + country part with '+' turned into the exit code +
 				// area code with no trunk digit.
-				if (text12.Replace("+", exitCode) != exitCode + text7)
+				if (countryPart.Replace("+", exitCode) != exitCode + pureCountryCode)
 				{
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
 						iDebugger.Information("dialing international");
 					}
-					text17 = internationalCarrierCode + text12.Replace("+", exitCode);
-					if (text13.Substring(0, 1) == trunkCode)
+					dialString = internationalCarrierCode + countryPart.Replace("+", exitCode);
+					if (areaCodePart.Substring(0, 1) == trunkCode)
 					{
-						text17 += text13.Substring(1);
+						dialString += areaCodePart.Substring(1);
 					}
 					else
 					{
-						text17 += text13;
+						dialString += areaCodePart;
 					}
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("personGatewayAccessWithAreaCodeLocl:" + text17);
+						iDebugger.Information("personGatewayAccessWithAreaCodeLocl:" + dialString);
 					}
 				}
 				// Same country but a different area code means long distance. The prefix is long
 				// distance access + carrier code + trunk code + area code.
-				if (text13 != text4 && text12.Replace("+", exitCode) == exitCode + text7)
+				if (areaCodePart != areaCode && countryPart.Replace("+", exitCode) == exitCode + pureCountryCode)
 				{
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
 						iDebugger.Information("dialing long distance");
 					}
-					text17 = text3 + text5 + trunkCode + text13;
+					dialString = longDistanceAccess + longDistanceCarrierCode + trunkCode + areaCodePart;
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("newNumber:" + text17);
+						iDebugger.Information("newNumber:" + dialString);
 					}
 				}
 				// Same country and same area code means a local call. RemoveLeadingChars decides
 				// whether trunk and area code stay in the prefix.
 				// AllowOptionalDigitsInPhoneNumberInternalExt decides whether the long distance
 				// carrier code is placed after the outside access.
-				if (text13 == text4 && text12.Replace("+", exitCode) == exitCode + text7)
+				if (areaCodePart == areaCode && countryPart.Replace("+", exitCode) == exitCode + pureCountryCode)
 				{
-					if (result)
+					if (removeLeadingChars)
 					{
-						if (flag2)
+						if (allowOptionalDigits)
 						{
-							text17 = outsideAccess + text5 + trunkCode + text13;
+							dialString = outsideAccess + longDistanceCarrierCode + trunkCode + areaCodePart;
 						}
 						else
 						{
-							text17 = outsideAccess + trunkCode + text13;
+							dialString = outsideAccess + trunkCode + areaCodePart;
 						}
 					}
-					else if (flag2)
+					else if (allowOptionalDigits)
 					{
-						text17 = outsideAccess + text5;
+						dialString = outsideAccess + longDistanceCarrierCode;
 					}
 					else
 					{
-						text17 = outsideAccess;
+						dialString = outsideAccess;
 					}
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("newNumber:" + text17);
+					iDebugger.Information("newNumber:" + dialString);
 				}
 				// The subscriber part is always appended after whichever prefix the three branches
 				// above produced.
-				text17 += text14;
+				dialString += subscriberPart;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("newNumber:" + text17);
+					iDebugger.Information("newNumber:" + dialString);
 				}
-				text17 = text17.Replace("-", string.Empty);
-				text17 = text17.Replace(" ", string.Empty);
-				text17 = text17.Replace("(", string.Empty);
-				text17 = text17.Replace(")", string.Empty);
-				text17 = text17.Replace("/", string.Empty);
-				text17 = text17.Replace("?", string.Empty);
+				dialString = dialString.Replace("-", string.Empty);
+				dialString = dialString.Replace(" ", string.Empty);
+				dialString = dialString.Replace("(", string.Empty);
+				dialString = dialString.Replace(")", string.Empty);
+				dialString = dialString.Replace("/", string.Empty);
+				dialString = dialString.Replace("?", string.Empty);
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("newNumber:" + text17);
+					iDebugger.Information("newNumber:" + dialString);
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
 					iDebugger.Information("STATUSCODE_ACTIVE");
 				}
-				return text17;
+				return dialString;
 			}
 			catch (Exception ex4)
 			{
@@ -1494,12 +1493,12 @@ namespace NorreVio.Classes
 
 		internal string CleanDialedNumber(string inNumber)
 		{
-			string _ = inNumber;
+			string number = inNumber;
 			if (inNumber == null)
 				return string.Empty;
 
 			if (UIController.Instance.DebugMode)
-				UIController.Instance.DebugMsg("MapDialingRulesOut:" + _);
+				UIController.Instance.DebugMsg("MapDialingRulesOut:" + number);
 
 			// 1. Optional Dial-Out Strings:
 			try
@@ -1512,7 +1511,7 @@ namespace NorreVio.Classes
 					// the number, not only as a prefix.
 					foreach (string token in split)
 						if (token != string.Empty)
-							_ = _.Replace(token, string.Empty);
+							number = number.Replace(token, string.Empty);
 				}
 			}
 			catch (Exception ex)
@@ -1522,46 +1521,46 @@ namespace NorreVio.Classes
 			}
 
 			if (UIController.Instance.DebugMode)
-				UIController.Instance.DebugMsg("<" + _);
+				UIController.Instance.DebugMsg("<" + number);
 
 			// 2. Remove non-numeric characters:
-			_ = _.Replace("(", string.Empty);
-			_ = _.Replace(")", string.Empty);
-			_ = _.Replace(".", string.Empty);
-			_ = _.Replace("-", string.Empty);
-			_ = _.Replace("/", string.Empty);
-			_ = _.Replace(" ", string.Empty);
-			_ = _.Replace("?", string.Empty);
-			_ = _.Replace("\t", string.Empty);
-			_ = _.Replace("[", string.Empty);
-			_ = _.Replace(",", string.Empty);
+			number = number.Replace("(", string.Empty);
+			number = number.Replace(")", string.Empty);
+			number = number.Replace(".", string.Empty);
+			number = number.Replace("-", string.Empty);
+			number = number.Replace("/", string.Empty);
+			number = number.Replace(" ", string.Empty);
+			number = number.Replace("?", string.Empty);
+			number = number.Replace("\t", string.Empty);
+			number = number.Replace("[", string.Empty);
+			number = number.Replace(",", string.Empty);
 
 			// 3. Handle "+" exit code:
-			if (_.Substring(0, 1) == "+")
+			if (number.Substring(0, 1) == "+")
 			{
 				if (string.IsNullOrEmpty(UIController.Instance.ExitCode))
 					UIController.Instance.ExitCode = "00";
-				_ = UIController.Instance.ExitCode + _.Substring(1);
+				number = UIController.Instance.ExitCode + number.Substring(1);
 			}
 
 			if (UIController.Instance.DebugMode)
-				UIController.Instance.DebugMsg("<" + _);
+				UIController.Instance.DebugMsg("<" + number);
 
 			try
 			{
 				// A number made only of zeros is reduced to an empty string. Any other number,
 				// including ones with leading zeros, passes through unchanged.
 				Regex rex = new Regex(@"^(0{1,})$", RegexOptions.Compiled | RegexOptions.IgnoreCase);
-				_ = rex.Replace(_, string.Empty);
+				number = rex.Replace(number, string.Empty);
 			}
 			catch
 			{
 			}
 
 			if (UIController.Instance.DebugMode)
-				UIController.Instance.DebugMsg("<" + _);
+				UIController.Instance.DebugMsg("<" + number);
 
-			return _;
+			return number;
 		}
 
 		[MethodName("BasicPreprocessing")]
@@ -1584,7 +1583,7 @@ namespace NorreVio.Classes
 					iDebugger.Information("Processing Begin for " + inNumber);
 					iDebugger.Information("outsideAccess:" + outsideAccess + " exitCode:" + exitCode + " pureCountryCode:" + pureCountryCode + " trunkCode:" + trunkCode + " areaCode:" + areaCode + "Processing End");
 				}
-				string text = inNumber;
+				string dialString = inNumber;
 				if (string.IsNullOrEmpty(inNumber))
 				{
 					return inNumber;
@@ -1604,14 +1603,14 @@ namespace NorreVio.Classes
 				}
 				if (inNumber.StartsWith("+"))
 				{
-					text = inNumber.Replace("+", exitCode);
-					text = outsideAccess + text;
-					return text;
+					dialString = inNumber.Replace("+", exitCode);
+					dialString = outsideAccess + dialString;
+					return dialString;
 				}
 				if (inNumber.StartsWith(exitCode))
 				{
-					text = outsideAccess + inNumber;
-					return text;
+					dialString = outsideAccess + inNumber;
+					return dialString;
 				}
 				// Because the trunk code was already removed above, this branch is taken only when
 				// the configured area code started with the trunk code twice.
@@ -1619,41 +1618,41 @@ namespace NorreVio.Classes
 				{
 					if (inNumber.StartsWith(areaCode))
 					{
-						text = outsideAccess + inNumber;
-						return text;
+						dialString = outsideAccess + inNumber;
+						return dialString;
 					}
-					string text2 = areaCode.Remove(0, trunkCode.Length);
-					if (inNumber.StartsWith(text2))
+					string areaCodeWithoutTrunk = areaCode.Remove(0, trunkCode.Length);
+					if (inNumber.StartsWith(areaCodeWithoutTrunk))
 					{
-						text = outsideAccess + trunkCode + inNumber;
-						return text;
+						dialString = outsideAccess + trunkCode + inNumber;
+						return dialString;
 					}
 				}
 				if (inNumber.StartsWith(trunkCode + areaCode))
 				{
-					text = outsideAccess + inNumber;
-					return text;
+					dialString = outsideAccess + inNumber;
+					return dialString;
 				}
 				// A national number without trunk gets outside access + trunk. For example,
 				// outside "9", trunk "0", area "030" and input "30123456" give "9030123456".
 				if (inNumber.StartsWith(areaCode))
 				{
-					text = outsideAccess + trunkCode + inNumber;
-					return text;
+					dialString = outsideAccess + trunkCode + inNumber;
+					return dialString;
 				}
 				if (inNumber.StartsWith(trunkCode))
 				{
-					text = outsideAccess + inNumber;
-					return text;
+					dialString = outsideAccess + inNumber;
+					return dialString;
 				}
 				// Anything else is treated as a subscriber number, and outside access, trunk and
 				// area code are all added in front.
-				text = outsideAccess + trunkCode + areaCode + inNumber;
+				dialString = outsideAccess + trunkCode + areaCode + inNumber;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("Processed Number:" + text);
+					iDebugger.Information("Processed Number:" + dialString);
 				}
-				return text;
+				return dialString;
 			}
 			catch (Exception e)
 			{
@@ -1701,7 +1700,7 @@ namespace NorreVio.Classes
 					iDebugger.Information("Processing Begin for " + inNumber);
 					iDebugger.Information("outsideAccess:" + outsideAccess + " exitCode:" + exitCode + " pureCountryCode:" + pureCountryCode + " trunkCode:" + trunkCode + " areaCode:" + areaCode + "Processing End");
 				}
-				string text = inNumber;
+				string dialString = inNumber;
 				if (string.IsNullOrEmpty(inNumber))
 				{
 					return inNumber;
@@ -1716,22 +1715,22 @@ namespace NorreVio.Classes
 				}
 				if (inNumber.StartsWith("+"))
 				{
-					text = inNumber.Replace("+", exitCode);
-					text = outsideAccess + text;
+					dialString = inNumber.Replace("+", exitCode);
+					dialString = outsideAccess + dialString;
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("Processed Number:" + text);
+						iDebugger.Information("Processed Number:" + dialString);
 					}
-					return text;
+					return dialString;
 				}
 				if (inNumber.StartsWith(exitCode))
 				{
-					text = outsideAccess + inNumber;
+					dialString = outsideAccess + inNumber;
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("Processed Number:" + text);
+						iDebugger.Information("Processed Number:" + dialString);
 					}
-					return text;
+					return dialString;
 				}
 				// In WYSIWYG mode a trunk-prefixed number is rewritten internationally: outside
 				// access + exit code + own country code + number without trunk. For example,
@@ -1739,20 +1738,20 @@ namespace NorreVio.Classes
 				// 67" without the space.
 				if (inNumber.StartsWith(trunkCode))
 				{
-					text = inNumber.Substring(trunkCode.Length);
-					text = outsideAccess + exitCode + pureCountryCode + text;
+					dialString = inNumber.Substring(trunkCode.Length);
+					dialString = outsideAccess + exitCode + pureCountryCode + dialString;
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("Processed Number:" + text);
+						iDebugger.Information("Processed Number:" + dialString);
 					}
-					return text;
+					return dialString;
 				}
-				text = outsideAccess + trunkCode + areaCode + inNumber;
+				dialString = outsideAccess + trunkCode + areaCode + inNumber;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("Processed Number:" + text);
+					iDebugger.Information("Processed Number:" + dialString);
 				}
-				return text;
+				return dialString;
 			}
 			catch (Exception e)
 			{
@@ -2647,7 +2646,7 @@ namespace NorreVio.Classes
 
 		private string ProcessNumberBeforeDial(ILinePlugin plugin, string inNumber)
 		{
-			string text = inNumber;
+			string number = inNumber;
 			// Basic preprocessing takes precedence over the plugin type. All dialling goes through
 			// DialingRulesTranslation and returns here. A non-numeric LocalDialingNumberLength
 			// makes Convert.ToInt32 throw to the caller.
@@ -2664,8 +2663,8 @@ namespace NorreVio.Classes
 				int subscriptionNumberLength = Convert.ToInt32(localDialingNumberLength);
 				bool alwaysDialAreaCode = RegistryController.Instance.AlwaysDialAreaCode;
 				bool alwaysDialAreaCodeWithTrunkCode = RegistryController.Instance.AlwaysDialAreaCodeWithTrunkCode;
-				text = DialingRulesTranslation(inNumber, useNADP, outsideAccess, outsideAccessLD, exitCode, countryCode, trunkCode, areaCode, subscriptionNumberLength, alwaysDialAreaCode, alwaysDialAreaCodeWithTrunkCode);
-				return text;
+				number = DialingRulesTranslation(inNumber, useNADP, outsideAccess, outsideAccessLD, exitCode, countryCode, trunkCode, areaCode, subscriptionNumberLength, alwaysDialAreaCode, alwaysDialAreaCodeWithTrunkCode);
+				return number;
 			}
 			// Dispatches on the plugin type name. Type names not listed here return the number
 			// unchanged.
@@ -2673,121 +2672,121 @@ namespace NorreVio.Classes
 			{
 				if (RegistryController.Instance.BaicPreprocessing)
 				{
-					text = MapDialingRulesOut_basicProcessingEnabled(text);
+					number = MapDialingRulesOut_basicProcessingEnabled(number);
 				}
 				else
 				{
-					text = TAPIPreProcessing(plugin, text);
+					number = TAPIPreProcessing(plugin, number);
 				}
 			}
 			else if (plugin.PluginTypeName == "plugin_type_02")
 			{
-				text = TAPIPreProcessing(plugin, text);
+				number = TAPIPreProcessing(plugin, number);
 			}
 			else if (plugin.PluginTypeName == "plugin_type_03")
 			{
 				if (UIController.Instance.UseNADP)
 				{
-					text = TAPIPreProcessing(plugin, text);
+					number = TAPIPreProcessing(plugin, number);
 				}
 				if (RegistryController.Instance.BaicPreprocessing)
 				{
-					text = MapDialingRulesOut_basicProcessingEnabled(text);
+					number = MapDialingRulesOut_basicProcessingEnabled(number);
 				}
 				else
 				{
-					text = SkypePreProcessing(plugin, text);
+					number = SkypePreProcessing(plugin, number);
 				}
 			}
 			else if (plugin.PluginTypeName == "plugin_type_04")
 			{
-				text = OCSPreProcessing(plugin, text);
+				number = OCSPreProcessing(plugin, number);
 			}
 			else if (plugin.PluginTypeName == "plugin_type_05")
 			{
-				text = LyncPreProcessing(plugin, text);
+				number = LyncPreProcessing(plugin, number);
 			}
 			else if (plugin.PluginTypeName == "plugin_type_06")
 			{
 				if (RegistryController.Instance.BaicPreprocessing)
 				{
-					text = MapDialingRulesOut_basicProcessingEnabled(text);
+					number = MapDialingRulesOut_basicProcessingEnabled(number);
 				}
 				else
 				{
-					text = LyncPreProcessing(plugin, text);
+					number = LyncPreProcessing(plugin, number);
 				}
 			}
 			else if (plugin.PluginTypeName == "plugin_type_07")
 			{
 				if (RegistryController.Instance.BaicPreprocessing)
 				{
-					text = MapDialingRulesOut_basicProcessingEnabled(text);
+					number = MapDialingRulesOut_basicProcessingEnabled(number);
 				}
 				else if (RegistryController.Instance.WYSIWYG_Preprocessing)
 				{
-					text = MapDialingRulesOut_WYSIWYG_Processing(text);
+					number = MapDialingRulesOut_WYSIWYG_Processing(number);
 				}
-				else if (!string.IsNullOrEmpty(text))
+				else if (!string.IsNullOrEmpty(number))
 				{
 					// An all-digit number takes the telephony rules, and anything else, such as a
 					// SIP address, takes the Lync rules.
-					if (text.All(char.IsDigit))
+					if (number.All(char.IsDigit))
 					{
-						text = TAPIPreProcessing(plugin, text);
+						number = TAPIPreProcessing(plugin, number);
 					}
 					else
 					{
-						text = LyncPreProcessing(plugin, text);
+						number = LyncPreProcessing(plugin, number);
 					}
 				}
 			}
 			else if (plugin.PluginTypeName == "plugin_type_08")
 			{
-				text = TAPIPreProcessing(plugin, text);
+				number = TAPIPreProcessing(plugin, number);
 			}
 			else if (plugin.PluginTypeName == "plugin_type_09")
 			{
 				if (RegistryController.Instance.BaicPreprocessing)
 				{
-					text = MapDialingRulesOut_basicProcessingEnabled(text);
+					number = MapDialingRulesOut_basicProcessingEnabled(number);
 				}
 				else
 				{
-					text = TAPIPreProcessing(plugin, text);
+					number = TAPIPreProcessing(plugin, number);
 				}
 			}
 			else if (plugin.PluginTypeName == "plugin_type_10")
 			{
 				if (RegistryController.Instance.BaicPreprocessing)
 				{
-					text = MapDialingRulesOut_basicProcessingEnabled(text);
+					number = MapDialingRulesOut_basicProcessingEnabled(number);
 				}
 				else if (RegistryController.Instance.WYSIWYG_Preprocessing)
 				{
-					text = MapDialingRulesOut_WYSIWYG_Processing(text);
+					number = MapDialingRulesOut_WYSIWYG_Processing(number);
 				}
 				else
 				{
-					text = TAPIPreProcessing(plugin, text);
+					number = TAPIPreProcessing(plugin, number);
 				}
 			}
 			else if (plugin.PluginTypeName == "plugin_type_11")
 			{
-				text = TAPIPreProcessing(plugin, text);
+				number = TAPIPreProcessing(plugin, number);
 			}
 			else if (plugin.PluginTypeName == "plugin_type_12")
 			{
 				if (RegistryController.Instance.BaicPreprocessing)
 				{
-					text = MapDialingRulesOut_basicProcessingEnabled(text);
+					number = MapDialingRulesOut_basicProcessingEnabled(number);
 				}
 				else
 				{
-					text = TAPIPreProcessing(plugin, text);
+					number = TAPIPreProcessing(plugin, number);
 				}
 			}
-			return text;
+			return number;
 		}
 
 		private void IlinePlugin_CallRecordingEndedEvent(string filename)
@@ -3216,19 +3215,19 @@ namespace NorreVio.Classes
 				iDebugger = Debugger.UserDebugger.StartMemberDebugging("LyncPreProcessing", null);
 			}
 			string methodResult = string.Empty;
-			string s = inStrippedNumber;
+			string processedNumber = inStrippedNumber;
 			try
 			{
 				if (UIController.Instance.DebugMode)
 				{
 					UIController.Instance.DebugMsg("LyncPreProcessing:" + inStrippedNumber);
 				}
-				string text = "";
+				string areaCode = "";
 				string countryCode = "";
-				string exitCode = "";
+				string outsideAccess = "";
 				if (RegistryController.Instance.AreaCode != null)
 				{
-					text = RegistryController.Instance.AreaCode;
+					areaCode = RegistryController.Instance.AreaCode;
 				}
 				if (RegistryController.Instance.CountryCode != null)
 				{
@@ -3236,15 +3235,15 @@ namespace NorreVio.Classes
 				}
 				if (RegistryController.Instance.OutsideAccess != null)
 				{
-					exitCode = RegistryController.Instance.OutsideAccess;
+					outsideAccess = RegistryController.Instance.OutsideAccess;
 				}
 				if (UIController.Instance.DebugMode)
 				{
-					UIController.Instance.DebugMsg("Lync-AreaCode:" + countryCode + " TApiAreaCode:" + exitCode + " TApiCountryCode:" + text);
+					UIController.Instance.DebugMsg("Lync-AreaCode:" + countryCode + " TApiAreaCode:" + outsideAccess + " TApiCountryCode:" + areaCode);
 				}
 				// Only the part after the first '-' of the area code is used. An area code without
 				// '-' is kept whole.
-				text = text.Substring(text.IndexOf("-") + 1);
+				areaCode = areaCode.Substring(areaCode.IndexOf("-") + 1);
 				bool useCADP = ServerSettingsController.Instance.UseCADP;
 				// A number containing '#' is passed through unchanged.
 				if (!inStrippedNumber.Contains("#"))
@@ -3289,7 +3288,7 @@ namespace NorreVio.Classes
 								{
 									UIController.Instance.DebugMsg("Number has a length which is smaller than 9 digits: next inStrippedNumber gets a AreaCode at the beginning");
 								}
-								inStrippedNumber = text.TrimStart('0') + inStrippedNumber;
+								inStrippedNumber = areaCode.TrimStart('0') + inStrippedNumber;
 							}
 							if (UIController.Instance.DebugMode)
 							{
@@ -3349,7 +3348,7 @@ namespace NorreVio.Classes
 									{
 										UIController.Instance.DebugMsg("number starts with a '0' - we use here the outside access");
 									}
-									inStrippedNumber = exitCode + inStrippedNumber;
+									inStrippedNumber = outsideAccess + inStrippedNumber;
 								}
 							}
 							else
@@ -3360,13 +3359,13 @@ namespace NorreVio.Classes
 								}
 								if (!useCADP)
 								{
-									if (!inStrippedNumber.StartsWith(text.TrimStart('0')) && !inStrippedNumber.StartsWith(text))
+									if (!inStrippedNumber.StartsWith(areaCode.TrimStart('0')) && !inStrippedNumber.StartsWith(areaCode))
 									{
 										if (UIController.Instance.DebugMode)
 										{
 											UIController.Instance.DebugMsg("number does not start with the area code - adding country code and area code");
 										}
-										inStrippedNumber = "+" + countryCode.TrimStart('0') + text.TrimStart('0') + inStrippedNumber;
+										inStrippedNumber = "+" + countryCode.TrimStart('0') + areaCode.TrimStart('0') + inStrippedNumber;
 									}
 									else
 									{
@@ -3383,7 +3382,7 @@ namespace NorreVio.Classes
 									{
 										UIController.Instance.DebugMsg("CADP is used - adding outside access");
 									}
-									inStrippedNumber = exitCode + inStrippedNumber;
+									inStrippedNumber = outsideAccess + inStrippedNumber;
 								}
 							}
 						}
@@ -3393,12 +3392,12 @@ namespace NorreVio.Classes
 				{
 					UIController.Instance.DebugMsg("LyncPreProcessing Result:" + inStrippedNumber);
 				}
-				s = inStrippedNumber;
+				processedNumber = inStrippedNumber;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					methodResult = ((s != null) ? ("Result:" + s.ToString()) : "null");
+					methodResult = ((processedNumber != null) ? ("Result:" + processedNumber.ToString()) : "null");
 				}
-				return s;
+				return processedNumber;
 			}
 			catch (Exception ex)
 			{
@@ -3417,7 +3416,7 @@ namespace NorreVio.Classes
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					methodResult = ((s != null) ? "EndsWITHException" : "null");
+					methodResult = ((processedNumber != null) ? "EndsWITHException" : "null");
 				}
 				// On failure null is returned, and TAPIPreProcessing treats a null result as the
 				// signal to fall back.
@@ -3466,11 +3465,11 @@ namespace NorreVio.Classes
 				{
 					iDebugger.Information("OCSPreProcessing:" + inStrippedNumber);
 				}
-				string text2 = "";
+				string configuredAreaCode = "";
 				string countryCode = "";
 				if (RegistryController.Instance.AreaCode != null)
 				{
-					text2 = RegistryController.Instance.AreaCode;
+					configuredAreaCode = RegistryController.Instance.AreaCode;
 				}
 				if (RegistryController.Instance.CountryCode != null)
 				{
@@ -3478,7 +3477,7 @@ namespace NorreVio.Classes
 				}
 				// Only the part after the first '-' of the area code is used for the area code
 				// tests.
-				string text3 = text2.Substring(text2.IndexOf("-") + 1);
+				string areaCode = configuredAreaCode.Substring(configuredAreaCode.IndexOf("-") + 1);
 				if (!inStrippedNumber.Contains("#"))
 				{
 					if (Debugger.DebuggingIsActive && iDebugger != null)
@@ -3518,7 +3517,7 @@ namespace NorreVio.Classes
 								{
 									iDebugger.Information("Number length < 9 ->");
 								}
-								inStrippedNumber = text3.TrimStart('0') + inStrippedNumber;
+								inStrippedNumber = areaCode.TrimStart('0') + inStrippedNumber;
 							}
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
@@ -3576,13 +3575,13 @@ namespace NorreVio.Classes
 								{
 									iDebugger.Information("+ is replaced by + + countrycode + areacode");
 								}
-								if (!inStrippedNumber.StartsWith(text3.TrimStart('0')) && !inStrippedNumber.StartsWith(text3))
+								if (!inStrippedNumber.StartsWith(areaCode.TrimStart('0')) && !inStrippedNumber.StartsWith(areaCode))
 								{
 									if (Debugger.DebuggingIsActive && iDebugger != null)
 									{
 										iDebugger.Information("adding countrycode and areacode");
 									}
-									inStrippedNumber = "+" + countryCode.TrimStart('0') + text3.TrimStart('0') + inStrippedNumber;
+									inStrippedNumber = "+" + countryCode.TrimStart('0') + areaCode.TrimStart('0') + inStrippedNumber;
 								}
 								else
 								{
@@ -3655,15 +3654,15 @@ namespace NorreVio.Classes
 				string optionalDialOutStrings = ServerSettingsController.Instance.OptionalDialOutStrings;
 				if (optionalDialOutStrings != null && optionalDialOutStrings != string.Empty)
 				{
-					string[] array = optionalDialOutStrings.Split(new char[1]
+					string[] dialOutStrings = optionalDialOutStrings.Split(new char[1]
 					{
 						';'
 					}, StringSplitOptions.RemoveEmptyEntries);
-					foreach (string text in array)
+					foreach (string dialOutString in dialOutStrings)
 					{
-						if (text != string.Empty)
+						if (dialOutString != string.Empty)
 						{
-							inNumber = inNumber.Replace(text, string.Empty);
+							inNumber = inNumber.Replace(dialOutString, string.Empty);
 						}
 					}
 					inNumber = inNumber.Replace("(", string.Empty);
@@ -3810,7 +3809,7 @@ namespace NorreVio.Classes
 							// through the info handler. The new call is then marked connected.
 							if (ActiveCTICall == null && ParallelCall != null && ParallelCall.ActiveCallState == CALL_STATE.CS_OFFERING)
 							{
-								// Parallel calls carry negative ids (see 1811). Taking the
+								// Parallel calls carry negative ids (see CreateNewCall). Taking the
 								// absolute value gives the id the plugin uses for the same call as
 								// a main call.
 								ParallelCall.UniqueCallIdentifier = System.Math.Abs(ParallelCall.UniqueCallIdentifier);
@@ -3926,38 +3925,38 @@ namespace NorreVio.Classes
 				iDebugger = Debugger.UserDebugger.StartMemberDebugging("RemoveLeadingCharacter", null);
 			}
 			string methodResult = string.Empty;
-			string text = numberParam;
+			string number = numberParam;
 			try
 			{
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
 					iDebugger.Information("RemoveLeadingCharacter:" + numberParam);
 				}
-				if (text == null)
+				if (number == null)
 				{
-					text = string.Empty;
+					number = string.Empty;
 				}
 				else
 				{
 					// Dashes are removed and every '+' becomes the exit code, or "00" if none is
 					// set, before any prefix stripping.
-					if (text.Contains("-"))
+					if (number.Contains("-"))
 					{
-						text = text.Replace("-", string.Empty);
+						number = number.Replace("-", string.Empty);
 					}
-					if (text.Contains("+"))
+					if (number.Contains("+"))
 					{
-						text = ((string.IsNullOrEmpty(UIController.Instance.ExitCode)) ? text.Replace("+", "00") : text.Replace("+", UIController.Instance.ExitCode));
+						number = ((string.IsNullOrEmpty(UIController.Instance.ExitCode)) ? number.Replace("+", "00") : number.Replace("+", UIController.Instance.ExitCode));
 						if (Debugger.DebuggingIsActive && iDebugger != null)
 						{
-							iDebugger.Information("Replaced Result(+):" + text);
+							iDebugger.Information("Replaced Result(+):" + number);
 						}
 					}
 					if (RegistryController.Instance.RemoveLeadingCharacterOnNumber)
 					{
 						if (Debugger.DebuggingIsActive && iDebugger != null)
 						{
-							iDebugger.Information("Entering with:" + text);
+							iDebugger.Information("Entering with:" + number);
 						}
 						string removeLeadingChars = RegistryController.Instance.RemoveLeadingChars;
 						if (Debugger.DebuggingIsActive && iDebugger != null)
@@ -3967,50 +3966,49 @@ namespace NorreVio.Classes
 						// With no prefixes configured, a single leading "0" is removed.
 						if (string.IsNullOrEmpty(removeLeadingChars))
 						{
-							if (text.StartsWith("0"))
+							if (number.StartsWith("0"))
 							{
-								text = text.Substring(1);
+								number = number.Substring(1);
 							}
 						}
 						else
 						{
-							string[] array = removeLeadingChars.Split(new char[1]
+							string[] prefixes = removeLeadingChars.Split(new char[1]
 							{
 								';'
 							}, StringSplitOptions.RemoveEmptyEntries);
-							string text2 = RegistryController.Instance.InternationalCarrierCode;
-							string[] array2 = array;
+							string internationalCarrierCode = RegistryController.Instance.InternationalCarrierCode;
 							// Prefixes are applied in the configured order, each to the result of
 							// the previous one, so two listed prefixes can both be stripped. A
 							// removed prefix equal to the international carrier code is replaced
 							// by "00".
-							foreach (string text3 in array2)
+							foreach (string prefix in prefixes)
 							{
-								if (text.IndexOf(text3) == 0)
+								if (number.IndexOf(prefix) == 0)
 								{
-									text = text.Substring(text3.Length);
-									if (!string.IsNullOrEmpty(text2) && text3.Equals(text2))
+									number = number.Substring(prefix.Length);
+									if (!string.IsNullOrEmpty(internationalCarrierCode) && prefix.Equals(internationalCarrierCode))
 									{
-										text = "00" + text;
+										number = "00" + number;
 									}
 								}
 							}
 						}
 						if (Debugger.DebuggingIsActive && iDebugger != null)
 						{
-							iDebugger.Information("Post Process:" + text);
+							iDebugger.Information("Post Process:" + number);
 						}
 					}
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("Returning:" + text);
+						iDebugger.Information("Returning:" + number);
 					}
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					methodResult = ((text != null) ? ("Result_1:" + text.ToString()) : "null");
+					methodResult = ((number != null) ? ("Result_1:" + number.ToString()) : "null");
 				}
-				return text;
+				return number;
 			}
 			catch (Exception ex)
 			{
@@ -4029,7 +4027,7 @@ namespace NorreVio.Classes
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					methodResult = ((text != null) ? "EndsWITHException_1" : "null");
+					methodResult = ((number != null) ? "EndsWITHException_1" : "null");
 				}
 				return null;
 			}
@@ -4092,24 +4090,24 @@ namespace NorreVio.Classes
 				iDebugger = Debugger.UserDebugger.StartMemberDebugging("SkypePreProcessing", null);
 			}
 			string methodResult = string.Empty;
-			string text = null;
-			string s = null;
+			string processedNumber = null;
+			string areaCode = null;
 			try
 			{
-				s = RegistryController.Instance.AreaCode;
-				string text2 = RegistryController.Instance.CountryCode;
+				areaCode = RegistryController.Instance.AreaCode;
+				string countryCode = RegistryController.Instance.CountryCode;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information(inStrippedNumber + " TAPIAreaCode:" + s + " TAPICountryCode:" + text2);
+					iDebugger.Information(inStrippedNumber + " TAPIAreaCode:" + areaCode + " TAPICountryCode:" + countryCode);
 				}
-				s = s.Substring(s.IndexOf("-") + 1);
-				string value = string.Empty;
+				areaCode = areaCode.Substring(areaCode.IndexOf("-") + 1);
+				string translatedNumber = string.Empty;
 				int firstDigit;
 				// A number starting with a character that is neither '+' nor a digit, such as a
 				// user name, is returned as entered.
 				if (!inStrippedNumber.StartsWith("+") && !int.TryParse(inStrippedNumber[0].ToString(), out firstDigit))
 				{
-					value = inStrippedNumber;
+					translatedNumber = inStrippedNumber;
 				}
 				else
 				{
@@ -4119,33 +4117,33 @@ namespace NorreVio.Classes
 						{
 							// A number starting with "-" has the dash replaced by the country
 							// code. Every other non-'#' number gets the country code put in front.
-							inStrippedNumber = text2 + inStrippedNumber.Substring(inStrippedNumber.IndexOf("-") + 1);
+							inStrippedNumber = countryCode + inStrippedNumber.Substring(inStrippedNumber.IndexOf("-") + 1);
 						}
-						else if (inStrippedNumber.StartsWith(s))
+						else if (inStrippedNumber.StartsWith(areaCode))
 						{
-							inStrippedNumber = text2 + inStrippedNumber;
+							inStrippedNumber = countryCode + inStrippedNumber;
 						}
-						else if (inStrippedNumber.StartsWith("-" + s))
+						else if (inStrippedNumber.StartsWith("-" + areaCode))
 						{
-							inStrippedNumber = text2 + inStrippedNumber;
+							inStrippedNumber = countryCode + inStrippedNumber;
 						}
 						else
 						{
-							inStrippedNumber = text2 + inStrippedNumber;
+							inStrippedNumber = countryCode + inStrippedNumber;
 						}
 					}
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
 						iDebugger.Information("Skype_WYSIWYG_Reprocessed:" + inStrippedNumber);
 					}
-					value = RemoveOptionalDialOutStrings_skypePreProcessing(inStrippedNumber);
+					translatedNumber = RemoveOptionalDialOutStrings_skypePreProcessing(inStrippedNumber);
 				}
-				text = value;
+				processedNumber = translatedNumber;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					methodResult = ((text == null) ? "null" : ("Result_2:" + text.ToString()));
+					methodResult = ((processedNumber == null) ? "null" : ("Result_2:" + processedNumber.ToString()));
 				}
-				return text;
+				return processedNumber;
 			}
 			catch (Exception ex)
 			{
@@ -4164,7 +4162,7 @@ namespace NorreVio.Classes
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					methodResult = ((text == null) ? "null" : "EndsWITHException_2");
+					methodResult = ((processedNumber == null) ? "null" : "EndsWITHException_2");
 				}
 				return null;
 			}
@@ -4195,7 +4193,7 @@ namespace NorreVio.Classes
 				iDebugger = Debugger.UserDebugger.StartMemberDebugging("TAPIPreProcessing", null);
 			}
 			string methodResult = string.Empty;
-			string value = string.Empty;
+			string processedNumber = string.Empty;
 			try
 			{
 				if (Debugger.DebuggingIsActive && iDebugger != null)
@@ -4203,12 +4201,12 @@ namespace NorreVio.Classes
 					iDebugger.Information("TAPIPreProcessing to process:" + inStrippedNumber);
 				}
 				inStrippedNumber = inStrippedNumber.Replace(Environment.NewLine, string.Empty);
-				string text = inStrippedNumber;
-				if (DirectDialingIDFisExisting(text))
+				string number = inStrippedNumber;
+				if (DirectDialingIDFisExisting(number))
 				{
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("DirectDialingIdentifier found in:" + text);
+						iDebugger.Information("DirectDialingIdentifier found in:" + number);
 					}
 					string directDialingIdentifierPrefix = RegistryController.Instance.DirectDialingIdentifierPrefix;
 					if (Debugger.DebuggingIsActive && iDebugger != null)
@@ -4219,9 +4217,9 @@ namespace NorreVio.Classes
 					// the prefix is put in front and the identifier is kept.
 					if (string.IsNullOrEmpty(directDialingIdentifierPrefix))
 					{
-						return text.Substring(1);
+						return number.Substring(1);
 					}
-					return directDialingIdentifierPrefix + text;
+					return directDialingIdentifierPrefix + number;
 				}
 				if (UIController.Instance.UseNADP)
 				{
@@ -4229,48 +4227,48 @@ namespace NorreVio.Classes
 					{
 						iDebugger.Information("personUseNADP");
 					}
-					if (!UIController.Instance.IsInternalNumber(text))
+					if (!UIController.Instance.IsInternalNumber(number))
 					{
 						// With NADP and the Lync option, only a plugin type matching "KdtlPlugin"
 						// gets its own LyncPreProcessing via reflection. A null result falls back
-						// to TranslateNumberFailover on the original text.
+						// to TranslateNumberFailover on the original number.
 						if (ServerSettingsController.Instance.ReadSetting("ActivateNADPwithLync").ToLower() == "true")
 						{
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
 								iDebugger.Information("NADP is activated for LYNC-but ->");
 							}
-							string str = text;
+							string originalNumber = number;
 							if (plugin.GetType().Name.Like("KdtlPlugin"))
 							{
 								if (Debugger.DebuggingIsActive && iDebugger != null)
 								{
-									iDebugger.Information("Processing nadp-plugin specific number:" + text);
+									iDebugger.Information("Processing nadp-plugin specific number:" + number);
 								}
 								MethodInfo method = plugin.GetType().GetMethod("LyncPreProcessing", BindingFlags.Instance | BindingFlags.Public);
 								if (method != null)
 								{
-									text = (method.Invoke(plugin, new object[1]
+									number = (method.Invoke(plugin, new object[1]
 									{
-										text
+										number
 									}) as string);
 								}
 								if (Debugger.DebuggingIsActive && iDebugger != null)
 								{
-									iDebugger.Information("NADP number returned:" + text);
+									iDebugger.Information("NADP number returned:" + number);
 								}
-								if (text == null)
+								if (number == null)
 								{
-									text = str;
-									text = TranslateNumberFailover(text);
-									text = text.Replace("(", string.Empty);
+									number = originalNumber;
+									number = TranslateNumberFailover(number);
+									number = number.Replace("(", string.Empty);
 								}
 							}
 						}
 						else
 						{
-							text = TranslateNumberFailover(text);
-							text = text.Replace("(", string.Empty);
+							number = TranslateNumberFailover(number);
+							number = number.Replace("(", string.Empty);
 						}
 					}
 					else if (Debugger.DebuggingIsActive && iDebugger != null)
@@ -4282,34 +4280,34 @@ namespace NorreVio.Classes
 				{
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("NO NADP - classic way:" + text);
+						iDebugger.Information("NO NADP - classic way:" + number);
 					}
 					// Without NADP the number is cleaned first, and only external numbers go
 					// through the dial rules, so internal extensions keep their short form.
-					text = CleanDialedNumber(inStrippedNumber);
+					number = CleanDialedNumber(inStrippedNumber);
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("MapDialingRulesOut Results:" + text);
+						iDebugger.Information("MapDialingRulesOut Results:" + number);
 					}
-					if (!UIController.Instance.IsInternalNumber(text))
+					if (!UIController.Instance.IsInternalNumber(number))
 					{
-						text = PrepareNumberForCalling(text);
+						number = PrepareNumberForCalling(number);
 					}
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("MapDialingRulesOut Results:" + text);
+					iDebugger.Information("MapDialingRulesOut Results:" + number);
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Information("TAPIPreProcessing:input:" + inStrippedNumber + ":output:" + text);
+					iDebugger.Information("TAPIPreProcessing:input:" + inStrippedNumber + ":output:" + number);
 				}
-				value = text;
+				processedNumber = number;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					methodResult = ((value == null) ? "null" : ("Result_2TAPI:" + value.ToString()));
+					methodResult = ((processedNumber == null) ? "null" : ("Result_2TAPI:" + processedNumber.ToString()));
 				}
-				return value;
+				return processedNumber;
 			}
 			catch (Exception e)
 			{
@@ -4328,7 +4326,7 @@ namespace NorreVio.Classes
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					methodResult = ((value == null) ? "null" : "EndsWITHException_2TAPI");
+					methodResult = ((processedNumber == null) ? "null" : "EndsWITHException_2TAPI");
 				}
 				return null;
 			}

@@ -386,7 +386,7 @@ namespace NorreVio.Classes
                 }
 
                 // Outlook takes priority over the default browser, which takes priority over
-                // Internet Explorer. Only the Internet Explorer path updates isCrmSaved.
+                // Internet Explorer. Only the Internet Explorer path updates isCrmLoaded.
                 if (RegistryController.Instance.UseOutlookOnly)
                 {
                     Process.Start("outlook.exe", GetCrmUrlForCall());
@@ -404,11 +404,11 @@ namespace NorreVio.Classes
                         _debugger.Information(crmUrl + " --> " + direction);
                     }
 
-                    isCrmSaved = NorreVio.Helper.ControllerHelper.OpenUrlInInternetExplorer(crmUrl, direction, true);
+                    isCrmLoaded = NorreVio.Helper.ControllerHelper.OpenUrlInInternetExplorer(crmUrl, direction, true);
 
                     if (Debugger.DebuggingIsActive && _debugger != null)
                     {
-                        _debugger.Information("IE1.isCrmLoaded --> " + isCrmSaved.ToString());
+                        _debugger.Information("IE1.isCrmLoaded --> " + isCrmLoaded.ToString());
                     }
                 }
 
@@ -631,17 +631,17 @@ namespace NorreVio.Classes
 
             // For an outgoing call the dialled number is stored as the incoming caller number, so
             // the activity URL is built from the number that was dialled.
-            this.IncomingCallerNumber = UIController.Instance.CallOutNumber;
+            this.incomingCallerNumber = UIController.Instance.CallOutNumber;
 
-            if (this.IncomingCallerNumber != null && this.IncomingCallerNumber.StartsWith(Prefixes.UnchangedExitCode))
+            if (this.incomingCallerNumber != null && this.incomingCallerNumber.StartsWith(Prefixes.UnchangedExitCode))
             {
                 if (String.IsNullOrEmpty(UIController.Instance.ExitCode))
                 {
-                    this.IncomingCallerNumber = this.IncomingCallerNumber.Replace(Prefixes.UnchangedExitCode, Prefixes.ExitCodeToken);
+                    this.incomingCallerNumber = this.incomingCallerNumber.Replace(Prefixes.UnchangedExitCode, Prefixes.ExitCodeToken);
                 }
                 else
                 {
-                    this.IncomingCallerNumber = this.IncomingCallerNumber.Replace(Prefixes.UnchangedExitCode, UIController.Instance.ExitCode);
+                    this.incomingCallerNumber = this.incomingCallerNumber.Replace(Prefixes.UnchangedExitCode, UIController.Instance.ExitCode);
                 }
             }
 
