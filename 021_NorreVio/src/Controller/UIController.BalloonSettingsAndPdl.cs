@@ -40,11 +40,11 @@ namespace NorreVio.Controller
                         string RetValue;
                         ServerSettingsController.eServerConfigStrings key = ServerSettingsController.eServerConfigStrings.useNADP;
                         RetValue = ServerSettingsController.Instance.ReadSetting(key.ToString());
-                        boolFlag05 = !string.IsNullOrEmpty(RetValue);
+                        isServerOverride = !string.IsNullOrEmpty(RetValue);
 
                         // Parsing is case-insensitive, so "True" and "true" both work. Any other
                         // text throws and gives false.
-                        cachedUseNadp = boolFlag05 ? bool.Parse(RetValue) : RegistryController.Instance.UseNADP;
+                        cachedUseNadp = isServerOverride ? bool.Parse(RetValue) : RegistryController.Instance.UseNADP;
                         return cachedUseNadp.Value;
                     }
                     catch
@@ -80,9 +80,9 @@ namespace NorreVio.Controller
                         string RetValue;
                         ServerSettingsController.eServerConfigStrings key = ServerSettingsController.eServerConfigStrings.CallTreshold;
                         RetValue = ServerSettingsController.Instance.ReadSetting(key.ToString());
-                        boolFlag05 = !string.IsNullOrEmpty(RetValue);
+                        isServerOverride = !string.IsNullOrEmpty(RetValue);
 
-                        cachedCallTreshold = boolFlag05 ? int.Parse(RetValue) : RegistryController.Instance.CallThreshold;
+                        cachedCallTreshold = isServerOverride ? int.Parse(RetValue) : RegistryController.Instance.CallThreshold;
                         return cachedCallTreshold.Value;
                     }
                     catch
@@ -111,9 +111,9 @@ namespace NorreVio.Controller
                         string RetValue;
                         ServerSettingsController.eServerConfigStrings key = ServerSettingsController.eServerConfigStrings.BalloonDelay;
                         RetValue = ServerSettingsController.Instance.ReadSetting(key.ToString());
-                        boolFlag05 = !string.IsNullOrEmpty(RetValue);
+                        isServerOverride = !string.IsNullOrEmpty(RetValue);
 
-                        cachedBalloonDelay = boolFlag05 ? int.Parse(RetValue) : RegistryController.Instance.BalloonDelay;
+                        cachedBalloonDelay = isServerOverride ? int.Parse(RetValue) : RegistryController.Instance.BalloonDelay;
                         return cachedBalloonDelay.Value;
 
                     }
@@ -144,9 +144,9 @@ namespace NorreVio.Controller
                         string RetValue;
                         ServerSettingsController.eServerConfigStrings key = ServerSettingsController.eServerConfigStrings.DisplayValueFontSize;
                         RetValue = ServerSettingsController.Instance.ReadSetting(key.ToString());
-                        boolFlag05 = !string.IsNullOrEmpty(RetValue);
+                        isServerOverride = !string.IsNullOrEmpty(RetValue);
 
-                        cachedDisplayValueFontSize = boolFlag05 ? int.Parse(RetValue) : RegistryController.Instance.DisplayValueFontSize;
+                        cachedDisplayValueFontSize = isServerOverride ? int.Parse(RetValue) : RegistryController.Instance.DisplayValueFontSize;
                         return cachedDisplayValueFontSize.Value;
                     }
                     catch
@@ -175,9 +175,9 @@ namespace NorreVio.Controller
                         string RetValue;
                         ServerSettingsController.eServerConfigStrings key = ServerSettingsController.eServerConfigStrings.DisplayCRMValuesFontSize;
                         RetValue = ServerSettingsController.Instance.ReadSetting(key.ToString());
-                        boolFlag05 = !string.IsNullOrEmpty(RetValue);
+                        isServerOverride = !string.IsNullOrEmpty(RetValue);
 
-                        cachedDisplayCrmValuesFontSize = boolFlag05 ? int.Parse(RetValue) : RegistryController.Instance.DisplayCRMValuesFontSize;
+                        cachedDisplayCrmValuesFontSize = isServerOverride ? int.Parse(RetValue) : RegistryController.Instance.DisplayCRMValuesFontSize;
                         return cachedDisplayCrmValuesFontSize.Value;
                     }
                     catch
@@ -206,9 +206,9 @@ namespace NorreVio.Controller
                         string RetValue;
                         ServerSettingsController.eServerConfigStrings key = ServerSettingsController.eServerConfigStrings.BalloonAutoClose;
                         RetValue = ServerSettingsController.Instance.ReadSetting(key.ToString());
-                        boolFlag05 = !string.IsNullOrEmpty(RetValue);
+                        isServerOverride = !string.IsNullOrEmpty(RetValue);
 
-                        cachedAutoCloseBalloon = boolFlag05 ? bool.Parse(RetValue) : RegistryController.Instance.BalloonAutoClose;
+                        cachedAutoCloseBalloon = isServerOverride ? bool.Parse(RetValue) : RegistryController.Instance.BalloonAutoClose;
                         return cachedAutoCloseBalloon.Value;
 
                     }
@@ -239,9 +239,9 @@ namespace NorreVio.Controller
                         string RetValue;
                         ServerSettingsController.eServerConfigStrings key = ServerSettingsController.eServerConfigStrings.ShowEntityFirst;
                         RetValue = ServerSettingsController.Instance.ReadSetting(key.ToString());
-                        boolFlag05 = !string.IsNullOrEmpty(RetValue);
+                        isServerOverride = !string.IsNullOrEmpty(RetValue);
 
-                        cachedShowEntityFirst = boolFlag05 ? bool.Parse(RetValue) : RegistryController.Instance.ShowEntityFirst;
+                        cachedShowEntityFirst = isServerOverride ? bool.Parse(RetValue) : RegistryController.Instance.ShowEntityFirst;
                         return cachedShowEntityFirst.Value;
                     }
                     catch
@@ -271,9 +271,9 @@ namespace NorreVio.Controller
                         string RetValue;
                         ServerSettingsController.eServerConfigStrings key = ServerSettingsController.eServerConfigStrings.returnEntitiesWithoutNumbers;
                         RetValue = ServerSettingsController.Instance.ReadSetting(key.ToString());
-                        boolFlag05 = !string.IsNullOrEmpty(RetValue);
+                        isServerOverride = !string.IsNullOrEmpty(RetValue);
 
-                        cachedReturnEntitiesWithoutNumbers = boolFlag05 ? bool.Parse(RetValue) : RegistryController.Instance.ReturnEntitiesWithoutNumbers;
+                        cachedReturnEntitiesWithoutNumbers = isServerOverride ? bool.Parse(RetValue) : RegistryController.Instance.ReturnEntitiesWithoutNumbers;
                         return cachedReturnEntitiesWithoutNumbers.Value;
                     }
                     catch
@@ -308,9 +308,9 @@ namespace NorreVio.Controller
                         RetValue = ServerSettingsController.Instance.ReadSetting(key.ToString());
                         // Only an exact empty string falls back to the registry. A null value
                         // would compare as unequal and give overlapping.
-                        boolFlag05 = RetValue != string.Empty;
+                        isServerOverride = RetValue != string.Empty;
 
-                        if (!boolFlag05)
+                        if (!isServerOverride)
                         {
                             cachedPopupPositionStyle = RegistryController.Instance.PopupPositionStyle;
                             return cachedPopupPositionStyle.Value;
@@ -375,8 +375,8 @@ namespace NorreVio.Controller
 
         public int? OriginCodeOSVValue
         {
-            get { return counter09; }
-            set { counter09 = value; }
+            get { return originCodeOsvValue; }
+            set { originCodeOsvValue = value; }
         }
 
         /// <summary>
@@ -393,9 +393,9 @@ namespace NorreVio.Controller
                         string RetValue;
                         ServerSettingsController.eServerConfigStrings key = ServerSettingsController.eServerConfigStrings.StoreChatAtEnd;
                         RetValue = ServerSettingsController.Instance.ReadSetting(key.ToString());
-                        boolFlag05 = !string.IsNullOrEmpty(RetValue);
+                        isServerOverride = !string.IsNullOrEmpty(RetValue);
 
-                        cachedStoreChatAtEnd = boolFlag05 ? bool.Parse(RetValue) : RegistryController.Instance.StoreChatAtEnd;
+                        cachedStoreChatAtEnd = isServerOverride ? bool.Parse(RetValue) : RegistryController.Instance.StoreChatAtEnd;
                         return cachedStoreChatAtEnd.Value;
                     }
                     catch

@@ -517,7 +517,7 @@ namespace NorreVio.Controller
                     else if (p.Label.UserLocalizedLabel.Label.ToLower().Contains("planned"))
                         badStatusValue = p.Value;
                     else if (p.Label.UserLocalizedLabel.Label.ToLower().Contains("private"))
-                        optionValueTwo = p.Value;
+                        unknownStatusValue = p.Value;
                 }
             }
         }

@@ -118,15 +118,15 @@ namespace NorreVio.Controller
         {
             get
             {
-                return boolFlag04;
+                return refreshPdlRequested;
             }
             set
             {
                 // The flag is compared before it is written, so setting true twice triggers only
                 // one check. It must be reset to false before another request can trigger again.
-                if (boolFlag04 != value)
+                if (refreshPdlRequested != value)
                 {
-                    boolFlag04 = value;
+                    refreshPdlRequested = value;
                     if (value)
                     {
                         // The dialer list is checked right away only when no interval is
@@ -322,8 +322,8 @@ namespace NorreVio.Controller
                     // Every server-backed getter overwrites this shared flag. IsServerOverride
                     // therefore reflects whichever setting was resolved most recently, not one
                     // specific option.
-                    boolFlag05 = !String.IsNullOrEmpty(setting);
-                    if (boolFlag05)
+                    isServerOverride = !String.IsNullOrEmpty(setting);
+                    if (isServerOverride)
                         cachedPreventOfferingPopups = new Nullable<Boolean>(Boolean.Parse(setting));
                     else
                         cachedPreventOfferingPopups = new Nullable<Boolean>(RegistryController.Instance.PreventOfferingPopups);
@@ -353,8 +353,8 @@ namespace NorreVio.Controller
                 try
                 {
                     String setting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.IC_open.ToString());
-                    boolFlag05 = !String.IsNullOrEmpty(setting);
-                    if (boolFlag05)
+                    isServerOverride = !String.IsNullOrEmpty(setting);
+                    if (isServerOverride)
                         cachedIcOpen = new Nullable<Boolean>(Boolean.Parse(setting));
                     else
                         cachedIcOpen = new Nullable<Boolean>(RegistryController.Instance.IncomingCallOpenEntity);
@@ -381,11 +381,11 @@ namespace NorreVio.Controller
                 try
                 {
                     String setting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.IC_open_new_acc.ToString());
-                    boolFlag05 = !String.IsNullOrEmpty(setting);
+                    isServerOverride = !String.IsNullOrEmpty(setting);
                     // Here the server value is only tested for presence, never parsed. A stored
                     // "false" still yields true, so the only way to get false from the server side
                     // is to leave the setting empty.
-                    if (boolFlag05)
+                    if (isServerOverride)
                         cachedIcOpenNewAcc = new Nullable<Boolean>(true);
                     else
                         cachedIcOpenNewAcc = new Nullable<Boolean>(RegistryController.Instance.IncomingCallOpenNewEntity);
@@ -409,8 +409,8 @@ namespace NorreVio.Controller
             {
                 // An empty string counts as not cached, so a resolved empty value is re-read from
                 // the server on every access.
-                if (!String.IsNullOrEmpty(textValue01))
-                    return textValue01;
+                if (!String.IsNullOrEmpty(cachedUnknownCallerEntity))
+                    return cachedUnknownCallerEntity;
                 try
                 {
                     String entitySetting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.unknownCallerEntity.ToString());
@@ -418,22 +418,22 @@ namespace NorreVio.Controller
                     // The new-account setting takes priority over the entity setting when both are
                     // present. For example, entity "lead" plus new-account "account" gives
                     // "account". The registry is used only when both are empty.
-                    boolFlag05 = !String.IsNullOrEmpty(entitySetting) || !String.IsNullOrEmpty(newAccountSetting);
-                    if (!boolFlag05)
-                        textValue01 = RegistryController.Instance.UnknownCallerEntity;
+                    isServerOverride = !String.IsNullOrEmpty(entitySetting) || !String.IsNullOrEmpty(newAccountSetting);
+                    if (!isServerOverride)
+                        cachedUnknownCallerEntity = RegistryController.Instance.UnknownCallerEntity;
                     else if (String.IsNullOrEmpty(newAccountSetting))
-                        textValue01 = entitySetting;
+                        cachedUnknownCallerEntity = entitySetting;
                     else
-                        textValue01 = newAccountSetting;
+                        cachedUnknownCallerEntity = newAccountSetting;
                 }
                 catch
                 {
                     // Any failure while reading falls back to a fixed lookup string. That string
                     // is cached like a normal result, so it is not retried until
                     // SetUnknownCallerEntity replaces it.
-                    textValue01 = StringLookup.ii(-1439178648);
+                    cachedUnknownCallerEntity = StringLookup.ii(-1439178648);
                 }
-                return textValue01;
+                return cachedUnknownCallerEntity;
             }
         }
 
@@ -443,7 +443,7 @@ namespace NorreVio.Controller
         /// </summary>
         internal void SetUnknownCallerEntity(String value)
         {
-            textValue01 = value;
+            cachedUnknownCallerEntity = value;
         }
 
         public Boolean OpenActivityUnrecognized
@@ -455,8 +455,8 @@ namespace NorreVio.Controller
                 try
                 {
                     String setting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.openActivityUnrecognized.ToString());
-                    boolFlag05 = !String.IsNullOrEmpty(setting);
-                    if (boolFlag05)
+                    isServerOverride = !String.IsNullOrEmpty(setting);
+                    if (isServerOverride)
                         cachedOpenActivityUnrecognized = new Nullable<Boolean>(Boolean.Parse(setting));
                     else
                         cachedOpenActivityUnrecognized = new Nullable<Boolean>(RegistryController.Instance.OpenActivityUnrecongized);
@@ -478,27 +478,27 @@ namespace NorreVio.Controller
         {
             get
             {
-                if (cachedIncomingOption.HasValue)
-                    return cachedIncomingOption.Value;
+                if (cachedSuppressActivityIncoming.HasValue)
+                    return cachedSuppressActivityIncoming.Value;
                 try
                 {
                     String setting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.SuppressActivityIncoming.ToString());
-                    boolFlag05 = !String.IsNullOrEmpty(setting);
-                    if (boolFlag05)
-                        cachedIncomingOption = new Nullable<Boolean>(Boolean.Parse(setting));
+                    isServerOverride = !String.IsNullOrEmpty(setting);
+                    if (isServerOverride)
+                        cachedSuppressActivityIncoming = new Nullable<Boolean>(Boolean.Parse(setting));
                     else
-                        cachedIncomingOption = new Nullable<Boolean>(RegistryController.Instance.SuppressActivityIncoming);
-                    return cachedIncomingOption.Value;
+                        cachedSuppressActivityIncoming = new Nullable<Boolean>(RegistryController.Instance.SuppressActivityIncoming);
+                    return cachedSuppressActivityIncoming.Value;
                 }
                 catch
                 {
-                    cachedIncomingOption = new Nullable<Boolean>(false);
-                    return cachedIncomingOption.Value;
+                    cachedSuppressActivityIncoming = new Nullable<Boolean>(false);
+                    return cachedSuppressActivityIncoming.Value;
                 }
             }
             set
             {
-                cachedIncomingOption = new Nullable<Boolean>(value);
+                cachedSuppressActivityIncoming = new Nullable<Boolean>(value);
             }
         }
 
@@ -511,8 +511,8 @@ namespace NorreVio.Controller
                 try
                 {
                     String setting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.openPhoneActivityOnPersonalNumbersOnIncommingCalls.ToString());
-                    boolFlag05 = !String.IsNullOrEmpty(setting);
-                    if (boolFlag05)
+                    isServerOverride = !String.IsNullOrEmpty(setting);
+                    if (isServerOverride)
                         cachedOpenPhoneActivityIncoming = new Nullable<Boolean>(Boolean.Parse(setting));
                     else
                         cachedOpenPhoneActivityIncoming = new Nullable<Boolean>(RegistryController.Instance.OpenPhoneActivityOnPersonalNumbersOnIncommingCalls);
@@ -539,8 +539,8 @@ namespace NorreVio.Controller
                 try
                 {
                     String setting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.openPhoneActivityOnPersonalNumbersOnOutgoingCalls.ToString());
-                    boolFlag05 = !String.IsNullOrEmpty(setting);
-                    if (boolFlag05)
+                    isServerOverride = !String.IsNullOrEmpty(setting);
+                    if (isServerOverride)
                         cachedOpenPhoneActivityOutgoing = new Nullable<Boolean>(Boolean.Parse(setting));
                     else
                         cachedOpenPhoneActivityOutgoing = new Nullable<Boolean>(RegistryController.Instance.OpenPhoneActivityOnPersonalNumbersOnOutgoingCalls);
@@ -567,8 +567,8 @@ namespace NorreVio.Controller
                 try
                 {
                     String setting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.IC_gen_act.ToString());
-                    boolFlag05 = !String.IsNullOrEmpty(setting);
-                    if (boolFlag05)
+                    isServerOverride = !String.IsNullOrEmpty(setting);
+                    if (isServerOverride)
                         cachedIcGenAct = new Nullable<Boolean>(Boolean.Parse(setting));
                     else
                         cachedIcGenAct = new Nullable<Boolean>(RegistryController.Instance.IncomingCallGenerateActivity);
@@ -609,10 +609,10 @@ namespace NorreVio.Controller
                     // override, even if that setting's value is "false". In that case the getter
                     // returns true without parsing any of them, so the registry value is ignored.
                     if (!String.IsNullOrEmpty(unrecognizedSetting) || !String.IsNullOrEmpty(personalNumbersSetting) || !String.IsNullOrEmpty(generateActivitySetting) || !String.IsNullOrEmpty(suppressActivitySetting))
-                        boolFlag05 = true;
+                        isServerOverride = true;
                     else
-                        boolFlag05 = false;
-                    if (boolFlag05)
+                        isServerOverride = false;
+                    if (isServerOverride)
                     {
                         cachedIncomingCallOpenActivity = new Nullable<Boolean>(true);
                         return cachedIncomingCallOpenActivity.Value;
@@ -642,8 +642,8 @@ namespace NorreVio.Controller
                 try
                 {
                     String setting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.OutgoingCallOpenEntity.ToString());
-                    boolFlag05 = !String.IsNullOrEmpty(setting);
-                    if (boolFlag05)
+                    isServerOverride = !String.IsNullOrEmpty(setting);
+                    if (isServerOverride)
                         cachedOutgoingCallOpenEntity = new Nullable<Boolean>(Boolean.Parse(setting));
                     else
                         cachedOutgoingCallOpenEntity = new Nullable<Boolean>(RegistryController.Instance.OutgoingCallOpenEntity);
@@ -679,10 +679,10 @@ namespace NorreVio.Controller
                     // Same rule as IncomingCallOpenActivity, over three outgoing settings: if any
                     // is non-empty, the result is true and the registry value is not read.
                     if (!String.IsNullOrEmpty(personalNumbersSetting) || !String.IsNullOrEmpty(generateActivitySetting) || !String.IsNullOrEmpty(suppressActivitySetting))
-                        boolFlag05 = true;
+                        isServerOverride = true;
                     else
-                        boolFlag05 = false;
-                    if (boolFlag05)
+                        isServerOverride = false;
+                    if (isServerOverride)
                     {
                         cachedOutgoingCallOpenActivity = new Nullable<Boolean>(true);
                         return cachedOutgoingCallOpenActivity.Value;
@@ -712,8 +712,8 @@ namespace NorreVio.Controller
                 try
                 {
                     String setting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.OutgoingCallGenerateActivity.ToString());
-                    boolFlag05 = !String.IsNullOrEmpty(setting);
-                    if (boolFlag05)
+                    isServerOverride = !String.IsNullOrEmpty(setting);
+                    if (isServerOverride)
                         cachedOutgoingCallGenerateActivity = new Nullable<Boolean>(Boolean.Parse(setting));
                     else
                         cachedOutgoingCallGenerateActivity = new Nullable<Boolean>(RegistryController.Instance.OutgoingCallGenerateActivity);
@@ -740,8 +740,8 @@ namespace NorreVio.Controller
                 try
                 {
                     String setting = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.SuppressActivityOutgoing.ToString());
-                    boolFlag05 = !String.IsNullOrEmpty(setting);
-                    if (boolFlag05)
+                    isServerOverride = !String.IsNullOrEmpty(setting);
+                    if (isServerOverride)
                         cachedSuppressActivityOutgoing = new Nullable<Boolean>(Boolean.Parse(setting));
                     else
                         cachedSuppressActivityOutgoing = new Nullable<Boolean>(RegistryController.Instance.SuppressActivityOutgoing);
@@ -799,7 +799,7 @@ namespace NorreVio.Controller
         {
             get
             {
-                return boolFlag05;
+                return isServerOverride;
             }
         }
 
@@ -809,7 +809,7 @@ namespace NorreVio.Controller
         /// </summary>
         internal void SetServerOverride(Boolean value)
         {
-            boolFlag05 = value;
+            isServerOverride = value;
         }
 
         public Boolean NewDemandeB

@@ -22,12 +22,12 @@ namespace NorreVio.Controller
                     // Check first if server Config contains this value
                     string sValue = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.ReactOnLift.ToString());
 
-                    // boolFlag05 is a shared field that ReactOnLift, PreventDialingPopups and
+                    // isServerOverride is a shared field that ReactOnLift, PreventDialingPopups and
                     // UseDefaultBrowserOnly all overwrite, so it only reflects whichever getter
                     // filled its cache last.
-                    boolFlag05 = !string.IsNullOrEmpty(sValue);
+                    isServerOverride = !string.IsNullOrEmpty(sValue);
 
-                    if (boolFlag05)
+                    if (isServerOverride)
                     {
                         // A server value that is present but not "true" or "false" makes
                         // bool.Parse throw; the catch then caches false and does not fall back to
@@ -66,9 +66,9 @@ namespace NorreVio.Controller
                 {
                     string sValue = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.PreventDialingPopups.ToString());
 
-                    boolFlag05 = !string.IsNullOrEmpty(sValue);
+                    isServerOverride = !string.IsNullOrEmpty(sValue);
 
-                    if (boolFlag05)
+                    if (isServerOverride)
                     {
                         // As in ReactOnLift, a malformed server value caches false and skips the
                         // registry fallback.
@@ -233,20 +233,20 @@ namespace NorreVio.Controller
         #region DisableAddPhoneNumberToExistingRecord
 
         /// <summary>
-        /// cachedServiceOption serves as the cache for this option; setting it only changes the cache and writes
+        /// cachedDisableAddPhoneNumberToExistingRecord serves as the cache for this option; setting it only changes the cache and writes
         /// nothing to the registry.
         /// </summary>
         public bool DisableAddPhoneNumberToExistingRecord
         {
             set
             {
-                cachedServiceOption = value;
+                cachedDisableAddPhoneNumberToExistingRecord = value;
             }
 
             get
             {
-                if (cachedServiceOption.HasValue)
-                    return cachedServiceOption.Value;
+                if (cachedDisableAddPhoneNumberToExistingRecord.HasValue)
+                    return cachedDisableAddPhoneNumberToExistingRecord.Value;
 
                 try
                 {
@@ -258,21 +258,21 @@ namespace NorreVio.Controller
                     if (!string.IsNullOrEmpty(value))
                     {
                         if (bool.TryParse(value, out var converted))
-                            cachedServiceOption = converted;
+                            cachedDisableAddPhoneNumberToExistingRecord = converted;
                         else
-                            cachedServiceOption = false;
+                            cachedDisableAddPhoneNumberToExistingRecord = false;
                     }
                     else
                     {
-                        cachedServiceOption = false;
+                        cachedDisableAddPhoneNumberToExistingRecord = false;
                     }
                 }
                 catch
                 {
-                    cachedServiceOption = false;
+                    cachedDisableAddPhoneNumberToExistingRecord = false;
                 }
 
-                return cachedServiceOption.Value;
+                return cachedDisableAddPhoneNumberToExistingRecord.Value;
             }
         }
 
@@ -500,8 +500,8 @@ namespace NorreVio.Controller
             get
             {
 
-                if (textValue12 != null)
-                    return textValue12;
+                if (cachedUserStateKey != null)
+                    return cachedUserStateKey;
 
                 try
                 {
@@ -511,15 +511,15 @@ namespace NorreVio.Controller
                     // A missing registry value gives "F12", but a failed read caches string.Empty;
                     // since the cache test is against null, that empty string stays for the rest
                     // of the session.
-                    textValue12 = _value == null ? "F12" : _value;
+                    cachedUserStateKey = _value == null ? "F12" : _value;
 
                 }
                 catch
                 {
-                    textValue12 = string.Empty;
+                    cachedUserStateKey = string.Empty;
                 }
 
-                return textValue12;
+                return cachedUserStateKey;
             }
         }
 
@@ -610,8 +610,8 @@ namespace NorreVio.Controller
         {
             get
             {
-                if (textValue15 != null)
-                    return textValue15;
+                if (cachedTrunkCode != null)
+                    return cachedTrunkCode;
 
                 try
                 {
@@ -626,23 +626,23 @@ namespace NorreVio.Controller
                     // "0".
                     if (value == null)
 
-                        textValue15 = "0";
+                        cachedTrunkCode = "0";
                     else
 
-                        textValue15 = value;
+                        cachedTrunkCode = value;
                 }
                 catch
                 {
-                    textValue15 = "0";
+                    cachedTrunkCode = "0";
                 }
 
-                return textValue15;
+                return cachedTrunkCode;
             }
             set
             {
                 // The setter writes through to the registry on every assignment, even when the
                 // value is unchanged, unlike ExitCode.
-                textValue15 = value;
+                cachedTrunkCode = value;
                 RegistryController.Instance.TrunkCode = value;
             }
         }
@@ -838,13 +838,13 @@ namespace NorreVio.Controller
         {
             get
             {
-                return cachedObject;
+                return pureCountryCode;
             }
         }
 
         internal void SetPureCountryCode(object countryCode)
         {
-            this.cachedObject = countryCode;
+            this.pureCountryCode = countryCode;
         }
 
 
@@ -865,9 +865,9 @@ namespace NorreVio.Controller
                     // Check first if server Config contains this value
                     string sValue = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.UseDefaultBrowserOnly.ToString());
 
-                    boolFlag05 = !string.IsNullOrEmpty(sValue);
+                    isServerOverride = !string.IsNullOrEmpty(sValue);
 
-                    if (boolFlag05)
+                    if (isServerOverride)
                     {
                         // As in ReactOnLift, a malformed server value caches false and skips the
                         // registry fallback.

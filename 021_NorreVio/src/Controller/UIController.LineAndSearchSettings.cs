@@ -20,9 +20,9 @@ namespace NorreVio.Controller
                 {
                 // The flag is cached after the first read. Later changes to the setting take
                 // effect only after a restart.
-                if ( stateFlag71.HasValue == true )
+                if ( cachedUseLazyDebugger.HasValue == true )
                     {
-                    return stateFlag71.Value;
+                    return cachedUseLazyDebugger.Value;
                     }
 
                 // Server settings take precedence. The registry is consulted only when the server
@@ -34,11 +34,11 @@ namespace NorreVio.Controller
                         {
                         // A value that is not "true" or "false" (case-insensitive, as bool.Parse
                         // accepts) turns debugging off instead of throwing.
-                        stateFlag71 = bool.Parse( strType );
+                        cachedUseLazyDebugger = bool.Parse( strType );
                         }
                     catch
                         {
-                        stateFlag71 = false;
+                        cachedUseLazyDebugger = false;
                         }
                     }
                 else
@@ -48,19 +48,19 @@ namespace NorreVio.Controller
                         {
                         try
                             {
-                            stateFlag71 = bool.Parse( strType );
+                            cachedUseLazyDebugger = bool.Parse( strType );
                             }
                         catch
                             {
-                            stateFlag71 = false;
+                            cachedUseLazyDebugger = false;
                             }
                         }
                     else
                         {
-                        stateFlag71 = false;
+                        cachedUseLazyDebugger = false;
                         }
                     }
-                return stateFlag71.Value;
+                return cachedUseLazyDebugger.Value;
                 }
             }
 
@@ -130,9 +130,9 @@ namespace NorreVio.Controller
             {
             get
                 {
-                if ( stateFlag35.HasValue == true )
+                if ( cachedUseUsd.HasValue == true )
                     {
-                    return stateFlag35.Value;
+                    return cachedUseUsd.Value;
                     }
                 try
                     {
@@ -146,17 +146,17 @@ namespace NorreVio.Controller
                         value = RegistryController.Instance.ReadRegistryKey(key.ToString());
                         // A missing registry value makes bool.Parse throw, and the catch caches
                         // false.
-                        stateFlag35 = bool.Parse(value);
+                        cachedUseUsd = bool.Parse(value);
                         }
                     else
                         {
-                        stateFlag35 = bool.Parse(value);
+                        cachedUseUsd = bool.Parse(value);
                         }
-                    return stateFlag35.Value;
+                    return cachedUseUsd.Value;
                     }
                 catch
                     {
-                    stateFlag35 = false;
+                    cachedUseUsd = false;
                     return false;
                     }
                 }
@@ -205,9 +205,9 @@ namespace NorreVio.Controller
             {
             get
                 {
-                if ( counter01.HasValue == true )
+                if ( cachedExceptStartNumber.HasValue == true )
                     {
-                    return counter01.Value;
+                    return cachedExceptStartNumber.Value;
                     }
                 try
                     {
@@ -220,7 +220,7 @@ namespace NorreVio.Controller
                         // With no range configured, the start is int.MaxValue and the end (see
                         // ExceptEndNumber) is int.MaxValue - 3. The start is then above the end,
                         // so no number can fall inside the range.
-                        counter01 = int.MaxValue;
+                        cachedExceptStartNumber = int.MaxValue;
                         }
                     else 
                         {
@@ -232,11 +232,11 @@ namespace NorreVio.Controller
                             {
                             // int.Parse throws on a non-numeric part, for example "abc-199". The
                             // catch below then falls back to int.MaxValue.
-                            counter01 = int.Parse( splits[ 0 ] );
+                            cachedExceptStartNumber = int.Parse( splits[ 0 ] );
                             }
                         else
                             {
-                            counter01 = int.MaxValue;
+                            cachedExceptStartNumber = int.MaxValue;
                             }
                         }
                     }
@@ -244,22 +244,22 @@ namespace NorreVio.Controller
                     {
                     // Any parse or read failure caches the fallback, so a bad value is not retried
                     // until the setter assigns a new one.
-                    counter01 = int.MaxValue;
+                    cachedExceptStartNumber = int.MaxValue;
                     }
-                return counter01.Value;
+                return cachedExceptStartNumber.Value;
                 }
             set
                 {
-                counter01 = value;
+                cachedExceptStartNumber = value;
                 }
             }
         public int ExceptEndNumber
             {
             get
                 {
-                if ( counter02.HasValue == true )
+                if ( cachedExceptEndNumber.HasValue == true )
                     {
-                    return counter02.Value;
+                    return cachedExceptEndNumber.Value;
                     }
                 try
                     {
@@ -270,18 +270,18 @@ namespace NorreVio.Controller
                         {
                         // int.MaxValue - 3 stays below the int.MaxValue start fallback, which
                         // keeps the unset range empty.
-                        counter02 = int.MaxValue - 3;
+                        cachedExceptEndNumber = int.MaxValue - 3;
                         }
                     else 
                         {
                         string[] splits = except.Split( new[] { "-" } , StringSplitOptions.RemoveEmptyEntries );
                         if ( splits != null && splits.Length == 2 )
                             {
-                            counter02 = int.Parse( splits[ 1 ] );
+                            cachedExceptEndNumber = int.Parse( splits[ 1 ] );
                             }
                         else
                             {
-                            counter02 = int.MaxValue - 3;
+                            cachedExceptEndNumber = int.MaxValue - 3;
                             }
                         }
                     }
@@ -289,13 +289,13 @@ namespace NorreVio.Controller
                     {
                     // This matches the empty-range fallback, so a malformed range behaves like a
                     // missing one.
-                    counter02 = int.MaxValue - 3;
+                    cachedExceptEndNumber = int.MaxValue - 3;
                     }
-                return counter02.Value;
+                return cachedExceptEndNumber.Value;
                 }
             set
                 {
-                counter02 = value;
+                cachedExceptEndNumber = value;
                 }
             }
         public bool IsTAPI2Active {
@@ -648,11 +648,11 @@ namespace NorreVio.Controller
             {
             get
                 {
-                return boolFlag03;
+                return setFocus;
                 }
             set
                 {
-                boolFlag03 = value;
+                setFocus = value;
                 }
             }
         public bool SearchThroughCallIndexTable

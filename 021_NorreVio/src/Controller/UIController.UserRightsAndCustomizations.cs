@@ -38,14 +38,14 @@ namespace NorreVio.Controller
         }
         public bool CanConnectCRM
         {
-            get => boolFlag01;
+            get => canConnectCrm;
             set
             {
                 // The handler fires only on a change to true. A change to false, or setting the
                 // same value again, raises nothing.
-                if (boolFlag01 != value)
+                if (canConnectCrm != value)
                 {
-                    boolFlag01 = value;
+                    canConnectCrm = value;
                     if (value)
                     {
                         if (connectionChangedHandler != null)
@@ -56,7 +56,7 @@ namespace NorreVio.Controller
         }
         public bool UsePredictiveDialing
         {
-            get => boolFlag02; set => boolFlag02 = value;
+            get => usePredictiveDialing; set => usePredictiveDialing = value;
         }
 
         public bool CanCreateTask
@@ -445,19 +445,19 @@ namespace NorreVio.Controller
         {
             get
             {
-                // cachedCustomizationOption is used as the cache for this flag. A non-null value means the setting was
+                // cachedFendelinCustomization is used as the cache for this flag. A non-null value means the setting was
                 // already read or defaulted.
-                if (this.cachedCustomizationOption != null)
-                    return cachedCustomizationOption.Value;
+                if (this.cachedFendelinCustomization != null)
+                    return cachedFendelinCustomization.Value;
                 try
                 {
                     var settingValue = ServerSettingsController.Instance.ReadSetting(ServerSettingsController.eServerConfigStrings.IsFENDELINCustomization.ToString());
-                    cachedCustomizationOption = bool.Parse(settingValue);
-                    return cachedCustomizationOption.Value;
+                    cachedFendelinCustomization = bool.Parse(settingValue);
+                    return cachedFendelinCustomization.Value;
                 }
                 catch
                 {
-                    cachedCustomizationOption = false;
+                    cachedFendelinCustomization = false;
                     return false;
                 }
             }
@@ -641,21 +641,21 @@ namespace NorreVio.Controller
         {
             get
             {
-                if (cachedViewOption != null)
-                    return cachedViewOption.Value;
+                if (cachedSuppressBalloonByChat != null)
+                    return cachedSuppressBalloonByChat.Value;
                 try
                 {
                     var settingValue = RegistryController.Instance.ReadRegistryKey(RegistryController.eRegKeys.SuppressBalloonByChat.ToString());
                     // A missing registry value means false. A value that Boolean.Parse rejects
                     // throws, and the result is cached as false too.
-                    cachedViewOption = (settingValue == null) ? false : Boolean.Parse(settingValue);
+                    cachedSuppressBalloonByChat = (settingValue == null) ? false : Boolean.Parse(settingValue);
 
-                    return cachedViewOption.Value;
+                    return cachedSuppressBalloonByChat.Value;
                 }
                 catch
                 {
-                    cachedViewOption = false;
-                    return cachedViewOption.Value;
+                    cachedSuppressBalloonByChat = false;
+                    return cachedSuppressBalloonByChat.Value;
                 }
             }
         }

@@ -80,7 +80,7 @@ namespace NorreVio.Controller
 
       private bool? cachedOpenActivityUnrecognized;
 
-      private bool? cachedIncomingOption;
+      private bool? cachedSuppressActivityIncoming;
 
       private bool? cachedOpenPhoneActivityIncoming;
 
@@ -88,7 +88,7 @@ namespace NorreVio.Controller
 
       private bool? cachedIncomingCallOpenActivity;
 
-      private string textValue01;
+      private string cachedUnknownCallerEntity;
 
       private bool? cachedSuppressActivityOutgoing;
 
@@ -102,7 +102,7 @@ namespace NorreVio.Controller
 
       private int? badStatusValue;
 
-      private int? optionValueTwo;
+      private int? unknownStatusValue;
 
       private int? goodStatusValue;
 
@@ -118,9 +118,9 @@ namespace NorreVio.Controller
 
       private ALVORIAWhoAmIResponse cachedCurrentUser;
 
-      private bool boolFlag01;
+      private bool canConnectCrm;
 
-      private bool boolFlag02;
+      private bool usePredictiveDialing;
 
       private bool? cachedCanCreateTask;
 
@@ -150,7 +150,7 @@ namespace NorreVio.Controller
 
       private bool? cachedBelsarioAndAssociateCustomization;
 
-      private bool? cachedCustomizationOption;
+      private bool? cachedFendelinCustomization;
 
       private bool? cachedPmsCustomization;
 
@@ -164,7 +164,7 @@ namespace NorreVio.Controller
 
       private string cachedTeldefenOrgName;
 
-      private bool? cachedServiceOption;
+      private bool? cachedDisableAddPhoneNumberToExistingRecord;
 
       private string cachedLocalTapiExt;
 
@@ -172,13 +172,13 @@ namespace NorreVio.Controller
 
       private bool? isTapi1Active;
 
-      private bool? stateFlag35;
+      private bool? cachedUseUsd;
 
       private string privateNumberList;
 
-      private int? counter01;
+      private int? cachedExceptStartNumber;
 
-      private int? counter02;
+      private int? cachedExceptEndNumber;
 
       private bool? isTapi2Active;
 
@@ -212,7 +212,7 @@ namespace NorreVio.Controller
 
       private string leadTop1;
 
-      private bool boolFlag03;
+      private bool setFocus;
 
       private bool? searchThroughCallIndexTable;
 
@@ -242,7 +242,7 @@ namespace NorreVio.Controller
 
       private CrmUser crmUser;
 
-      private bool boolFlag04;
+      private bool refreshPdlRequested;
 
       private PluginDataManager pluginDataManager;
 
@@ -264,7 +264,7 @@ namespace NorreVio.Controller
 
       private bool? cachedDisablePersonalPhoneBook;
 
-      private bool? cachedViewOption;
+      private bool? cachedSuppressBalloonByChat;
 
       private bool? cachedShowRelatedActivities;
 
@@ -276,13 +276,13 @@ namespace NorreVio.Controller
 
       private bool? cachedUserStateControl;
 
-      private string textValue12;
+      private string cachedUserStateKey;
 
       private string removeLeadingByResolving;
 
       private string exitCode;
 
-      private string textValue15;
+      private string cachedTrunkCode;
 
       private string showResultsEntityOrder;
 
@@ -316,7 +316,7 @@ namespace NorreVio.Controller
 
       private CrmDataProvider.CRMWebService.UserSettings userSettingsCache;
 
-      private bool boolFlag05;
+      private bool isServerOverride;
 
       private OnUserNotification userNotification;
 
@@ -328,17 +328,17 @@ namespace NorreVio.Controller
 
       private string pmsPropertyValue;
 
-      private bool? stateFlag71;
+      private bool? cachedUseLazyDebugger;
 
       private Dictionary<Guid, string> appModuleDictionary;
 
       private string appId;
 
-      private object cachedObject;
+      private object pureCountryCode;
 
       private bool? cachedStoreChatAtEnd;
 
-      private int? counter09;
+      private int? originCodeOsvValue;
 
       #endregion
 
@@ -801,14 +801,14 @@ namespace NorreVio.Controller
       {
          get
          {
-            if (optionValueTwo.HasValue)
+            if (unknownStatusValue.HasValue)
             {
-               return optionValueTwo.Value;
+               return unknownStatusValue.Value;
             }
 
             LoadOptionSetValues();
 
-            return optionValueTwo ?? -1;
+            return unknownStatusValue ?? -1;
          }
       }
 

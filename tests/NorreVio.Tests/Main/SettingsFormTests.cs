@@ -92,7 +92,7 @@ namespace NorreVio.Tests.Main
                 Assert.Equal("Lead", RegistryController.Instance.ReadRegistryKey("unknownCallerEntity"));
                 // the controllers keep the saved values for the process: back as they were
                 UIController.Instance.IncomingCallOpenActivity = !openActivity;
-                typeof(UIController).GetField("textValue01", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(UIController.Instance, null);
+                typeof(UIController).GetField("cachedUnknownCallerEntity", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(UIController.Instance, null);
                 typeof(RegistryController).GetField("callIndexText", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(RegistryController.Instance, null);
             }
         }
