@@ -653,14 +653,14 @@ namespace NorreVio.Controller
         }
 
         /// <summary>
-        /// Local store only; the server is not consulted. The result is cached in optionalFlag02,
+        /// Local store only; the server is not consulted. The result is cached in cachedStoreChatAtEnd,
         /// and the default is false when the value is missing or unparsable.
         /// </summary>
         public Boolean StoreChatAtEnd
         {
             get
             {
-                if(this.optionalFlag02 != null) return this.optionalFlag02.Value;
+                if(this.cachedStoreChatAtEnd != null) return this.cachedStoreChatAtEnd.Value;
 
                 eRegKeys eRegKey = eRegKeys.StoreChatAtEnd;
                 string value = null;
@@ -670,38 +670,38 @@ namespace NorreVio.Controller
                     value = ReadRegistryKey(eRegKey.ToString());
                     if(string.IsNullOrEmpty(value))
                     {
-                        this.optionalFlag02 = false;
-                        return this.optionalFlag02.Value;
+                        this.cachedStoreChatAtEnd = false;
+                        return this.cachedStoreChatAtEnd.Value;
                     }
                     else
-                        this.optionalFlag02 = bool.Parse(value);
+                        this.cachedStoreChatAtEnd = bool.Parse(value);
 
-                    return this.optionalFlag02.Value;
+                    return this.cachedStoreChatAtEnd.Value;
                 }
                 catch 
                 {
-                    this.optionalFlag02 = false;
-                    return this.optionalFlag02.Value;
+                    this.cachedStoreChatAtEnd = false;
+                    return this.cachedStoreChatAtEnd.Value;
                 }
             }
 
             // Keeps the cache and the store in step, so reads after this return the new value.
             set
             {
-                this.optionalFlag02 = value;
+                this.cachedStoreChatAtEnd = value;
 
                 eRegKeys eRegKey = eRegKeys.StoreChatAtEnd;
                 WriteCurrentUserKey(eRegKey.ToString(), value.ToString());
             }
         }
         /// <summary>
-        /// Local store only, cached in optionalFlag01. The default is false.
+        /// Local store only, cached in cachedUseNadp. The default is false.
         /// </summary>
         public bool UseNADP
         {
             get
             {
-                if (this.optionalFlag01 != null) return this.optionalFlag01.Value;
+                if (this.cachedUseNadp != null) return this.cachedUseNadp.Value;
 
                 eRegKeys eRegKey = eRegKeys.UseNADP;
                 string value = null;
@@ -711,24 +711,24 @@ namespace NorreVio.Controller
                     value = ReadRegistryKey(eRegKey.ToString());
                     if (string.IsNullOrEmpty(value))
                     {
-                        this.optionalFlag01 = false;
-                        return this.optionalFlag01.Value;
+                        this.cachedUseNadp = false;
+                        return this.cachedUseNadp.Value;
                     }
                     else
-                        this.optionalFlag01 = bool.Parse(value);
+                        this.cachedUseNadp = bool.Parse(value);
 
-                    return this.optionalFlag01.Value;
+                    return this.cachedUseNadp.Value;
                 }
                 catch
                 {
-                    this.optionalFlag01 = false;
-                    return this.optionalFlag01.Value;
+                    this.cachedUseNadp = false;
+                    return this.cachedUseNadp.Value;
                 }
             }
 
             set
             {
-                this.optionalFlag01 = value;
+                this.cachedUseNadp = value;
 
                 eRegKeys eRegKey = eRegKeys.UseNADP;
                 WriteCurrentUserKey(eRegKey.ToString(), value.ToString());
@@ -881,14 +881,14 @@ namespace NorreVio.Controller
         }
 
         /// <summary>
-        /// Cached in callIndexText after the first read. A value that is null or empty from both
+        /// Cached in cachedUnknownCallerEntity after the first read. A value that is null or empty from both
         /// sources becomes the built-in "To:(Unknown Caller entity)" text.
         /// </summary>
         public string UnknownCallerEntity
         {
             get
             {
-                if(this.callIndexText != null) return this.callIndexText;
+                if(this.cachedUnknownCallerEntity != null) return this.cachedUnknownCallerEntity;
                 eRegKeys eRegKey = default(eRegKeys);
                 String value = string.Empty;
 
@@ -909,12 +909,12 @@ namespace NorreVio.Controller
                     if(value == null || value == string.Empty)
                         value = "To:(Unknown Caller entity)";
 
-                    this.callIndexText = value;
+                    this.cachedUnknownCallerEntity = value;
                     return value;
                 }
                 catch
                 {
-                    this.callIndexText = "To:(Unknown Caller entity)";
+                    this.cachedUnknownCallerEntity = "To:(Unknown Caller entity)";
                     return "To:(Unknown Caller entity)";
                 }
             }
@@ -927,7 +927,7 @@ namespace NorreVio.Controller
         {
             eRegKeys eRegKey = eRegKeys.unknownCallerEntity;
             Instance.WriteCurrentUserKey(eRegKey.ToString(), value.ToString());
-            this.callIndexText = value;
+            this.cachedUnknownCallerEntity = value;
         }
     }
 }

@@ -620,7 +620,7 @@ namespace NorreVio.Controller
                 {
                     // Server value first, then registry; anything unparseable becomes false, and
                     // the result is cached.
-                    if (optionalFlag12 != null) return (bool) optionalFlag12;
+                    if (cachedUseSimpleBalloon != null) return (bool) cachedUseSimpleBalloon;
                     var regKey = eRegKeys.useSimpleBalloon;
                     var strUseSimpleBalloon = string.Empty;
                     var boolUseSimpleBalloon = false;
@@ -633,13 +633,13 @@ namespace NorreVio.Controller
                         boolUseSimpleBalloon = false;
                         // TryParse leaves false on failure, so a bad value never throws here.
                         Boolean.TryParse(strUseSimpleBalloon, out boolUseSimpleBalloon);
-                        optionalFlag12 = boolUseSimpleBalloon;
+                        cachedUseSimpleBalloon = boolUseSimpleBalloon;
                         return boolUseSimpleBalloon;
                     }
                     catch
                     {
-                        optionalFlag12 = false;
-                        return (bool) optionalFlag12;
+                        cachedUseSimpleBalloon = false;
+                        return (bool) cachedUseSimpleBalloon;
                     }
                 }
         }

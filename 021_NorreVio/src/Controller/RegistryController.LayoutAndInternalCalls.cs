@@ -422,9 +422,9 @@ namespace NorreVio.Controller
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internCall_showBalloon_IN;
 				// The value is cached after the first read. Later changes on the server or in the
 				// registry are not seen until the setter runs or the process restarts.
-				if (optionalFlag18.HasValue)
+				if (cachedInternalCallShowBalloonIn.HasValue)
 				{
-					bool? nullable = optionalFlag18;
+					bool? nullable = cachedInternalCallShowBalloonIn;
 					return nullable.Value;
 				}
 				try
@@ -446,19 +446,19 @@ namespace NorreVio.Controller
 					// default.
 					if (string.IsNullOrEmpty(value))
 					{
-						optionalFlag18 = true;
+						cachedInternalCallShowBalloonIn = true;
 					}
 					else
 					{
-						optionalFlag18 = new bool?(bool.Parse(value));
+						cachedInternalCallShowBalloonIn = new bool?(bool.Parse(value));
 					}
-					bool? nullable1 = optionalFlag18;
+					bool? nullable1 = cachedInternalCallShowBalloonIn;
 					return nullable1.Value;
 				}
 				catch
 				{
-					optionalFlag18 = true;
-					bool? nullable2 = optionalFlag18;
+					cachedInternalCallShowBalloonIn = true;
+					bool? nullable2 = cachedInternalCallShowBalloonIn;
 					return nullable2.Value;
 				}
 			}
@@ -467,7 +467,7 @@ namespace NorreVio.Controller
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internCall_showBalloon_IN;
 				// The cache is updated before the write, so this process sees the new value right
 				// away.
-				optionalFlag18 = new bool?(value);
+				cachedInternalCallShowBalloonIn = new bool?(value);
 				Instance.WriteCurrentUserKey(eRegKey.ToString(), value.ToString());
 			}
 		}
@@ -480,9 +480,9 @@ namespace NorreVio.Controller
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internCall_showBalloon_OUT;
 				// Same caching as the incoming balloon flag: the first read decides until the
 				// setter is used.
-				if (optionalFlag19.HasValue)
+				if (cachedInternalCallShowBalloonOut.HasValue)
 				{
-					bool? nullable = optionalFlag19;
+					bool? nullable = cachedInternalCallShowBalloonOut;
 					return nullable.Value;
 				}
 				try
@@ -502,25 +502,25 @@ namespace NorreVio.Controller
 					}
 					if (string.IsNullOrEmpty(value))
 					{
-						optionalFlag19 = true;
+						cachedInternalCallShowBalloonOut = true;
 					}
 					else
 					{
-						optionalFlag19 = new bool?(bool.Parse(value));
+						cachedInternalCallShowBalloonOut = new bool?(bool.Parse(value));
 					}
-					bool? nullable1 = optionalFlag19;
+					bool? nullable1 = cachedInternalCallShowBalloonOut;
 					return nullable1.Value;
 				}
 				catch
 				{
-					optionalFlag19 = true;
+					cachedInternalCallShowBalloonOut = true;
 					return true;
 				}
 			}
 			set
 			{
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internCall_showBalloon_OUT;
-				optionalFlag19 = new bool?(value);
+				cachedInternalCallShowBalloonOut = new bool?(value);
 				Instance.WriteCurrentUserKey(eRegKey.ToString(), value.ToString());
 			}
 		}
@@ -759,10 +759,10 @@ namespace NorreVio.Controller
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.CFG_Supress_Message;
 				// This is read only from the registry, with no server lookup, and cached. Empty or
 				// unparseable text caches false.
-				bool? nullable = optionalFlag21;
+				bool? nullable = cachedSuppressChat;
 				if (nullable.HasValue)
 				{
-					bool? nullable1 = optionalFlag21;
+					bool? nullable1 = cachedSuppressChat;
 					return nullable1.Value;
 				}
 				try
@@ -770,19 +770,19 @@ namespace NorreVio.Controller
 					string str = ReadRegistryKey(eRegKey.ToString());
 					if (string.IsNullOrEmpty(str))
 					{
-						optionalFlag21 = false;
+						cachedSuppressChat = false;
 					}
 					else
 					{
-						optionalFlag21 = new bool?(bool.Parse(str));
+						cachedSuppressChat = new bool?(bool.Parse(str));
 					}
-					bool? nullable2 = optionalFlag21;
+					bool? nullable2 = cachedSuppressChat;
 					return nullable2.Value;
 				}
 				catch
 				{
-					optionalFlag21 = false;
-					bool? nullable3 = optionalFlag21;
+					cachedSuppressChat = false;
+					bool? nullable3 = cachedSuppressChat;
 					return nullable3.Value;
 				}
 			}
@@ -832,10 +832,10 @@ namespace NorreVio.Controller
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.cfg_Outlook_saving_time_intervall;
 				int num;
 				// The value is cached after the first attempt, including the fallback.
-				int? nullable = optionalNumber04;
+				int? nullable = cachedSavingTimeInterval;
 				if (nullable.HasValue)
 				{
-					int? nullable1 = optionalNumber04;
+					int? nullable1 = cachedSavingTimeInterval;
 					num = nullable1.Value;
 				}
 				else
@@ -849,13 +849,13 @@ namespace NorreVio.Controller
 						// rather than 500. Empty text throws FormatException, and values outside
 						// -32768..32767 throw OverflowException; both end in the catch, which
 						// caches 500.
-						optionalNumber04 = new int?((int)Convert.ToInt16(value));
-						num = optionalNumber04.Value;
+						cachedSavingTimeInterval = new int?((int)Convert.ToInt16(value));
+						num = cachedSavingTimeInterval.Value;
 					}
 					catch
 					{
-						optionalNumber04 = 500;
-						num = optionalNumber04.Value;
+						cachedSavingTimeInterval = 500;
+						num = cachedSavingTimeInterval.Value;
 					}
 				}
 				return num;

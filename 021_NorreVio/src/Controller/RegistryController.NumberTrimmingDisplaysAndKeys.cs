@@ -18,9 +18,9 @@ namespace NorreVio.Controller
         {
             get
             {
-                if (this.optionalNumber05.HasValue)
+                if (this.cachedTakeMaxRightDigitsFromIncomingNumber.HasValue)
                 {
-                    return this.optionalNumber05.Value;
+                    return this.cachedTakeMaxRightDigitsFromIncomingNumber.Value;
                 }
                 try
                 {
@@ -38,7 +38,7 @@ namespace NorreVio.Controller
                     // If there is no value anywhere, the default is 2.
                     if (string.IsNullOrEmpty(str2))
                     {
-                        this.optionalNumber05 = new int?(2);
+                        this.cachedTakeMaxRightDigitsFromIncomingNumber = new int?(2);
                     }
                     else
                     {
@@ -47,28 +47,28 @@ namespace NorreVio.Controller
                         // of the 0 that TryParse leaves in result.
                         if (int.TryParse(str2, out result))
                         {
-                            this.optionalNumber05 = new int?(result);
+                            this.cachedTakeMaxRightDigitsFromIncomingNumber = new int?(result);
                         }
                         else
                         {
-                            this.optionalNumber05 = new int?(2);
+                            this.cachedTakeMaxRightDigitsFromIncomingNumber = new int?(2);
                         }
                     }
                 }
                 catch
                 {
-                    this.optionalNumber05 = new int?(2);
+                    this.cachedTakeMaxRightDigitsFromIncomingNumber = new int?(2);
                 }
-                return this.optionalNumber05.Value;
+                return this.cachedTakeMaxRightDigitsFromIncomingNumber.Value;
             }
             set
             {
                 // The new value goes only to the current-user registry, never to the server. If
                 // the server has its own value, that value wins again on the next fresh load.
-                this.optionalNumber05 = new int?(value);
+                this.cachedTakeMaxRightDigitsFromIncomingNumber = new int?(value);
                 // The nullable here always has a value, so ToString gives plain digits such as
                 // "2".
-                Instance.WriteRegistryCUKey(eRegKeys.TakeMaxRightDigitsFromIncomingNumber.ToString(), this.optionalNumber05.ToString());
+                Instance.WriteRegistryCUKey(eRegKeys.TakeMaxRightDigitsFromIncomingNumber.ToString(), this.cachedTakeMaxRightDigitsFromIncomingNumber.ToString());
             }
         }
 
@@ -76,9 +76,9 @@ namespace NorreVio.Controller
         {
             get
             {
-                if (this.optionalNumber06.HasValue)
+                if (this.cachedTakeMaxRightDigitsFromOriginal.HasValue)
                 {
-                    return this.optionalNumber06.Value;
+                    return this.cachedTakeMaxRightDigitsFromOriginal.Value;
                 }
                 try
                 {
@@ -92,31 +92,31 @@ namespace NorreVio.Controller
                     }
                     if (string.IsNullOrEmpty(str2))
                     {
-                        this.optionalNumber06 = new int?(2);
+                        this.cachedTakeMaxRightDigitsFromOriginal = new int?(2);
                     }
                     else
                     {
                         int result = 2;
                         if (int.TryParse(str2, out result))
                         {
-                            this.optionalNumber06 = new int?(result);
+                            this.cachedTakeMaxRightDigitsFromOriginal = new int?(result);
                         }
                         else
                         {
-                            this.optionalNumber06 = new int?(2);
+                            this.cachedTakeMaxRightDigitsFromOriginal = new int?(2);
                         }
                     }
                 }
                 catch
                 {
-                    this.optionalNumber06 = new int?(2);
+                    this.cachedTakeMaxRightDigitsFromOriginal = new int?(2);
                 }
-                return this.optionalNumber06.Value;
+                return this.cachedTakeMaxRightDigitsFromOriginal.Value;
             }
             set
             {
-                this.optionalNumber06 = new int?(value);
-                Instance.WriteRegistryCUKey(eRegKeys.TakeMaxRightDigitsFromOriginal.ToString(), this.optionalNumber06.ToString());
+                this.cachedTakeMaxRightDigitsFromOriginal = new int?(value);
+                Instance.WriteRegistryCUKey(eRegKeys.TakeMaxRightDigitsFromOriginal.ToString(), this.cachedTakeMaxRightDigitsFromOriginal.ToString());
             }
         }
 
@@ -124,9 +124,9 @@ namespace NorreVio.Controller
         {
             get
             {
-                if (this.optionalFlag23.HasValue)
+                if (this.cachedRemoveLeadingCharIncoming.HasValue)
                 {
-                    return this.optionalFlag23.Value;
+                    return this.cachedRemoveLeadingCharIncoming.Value;
                 }
                 try
                 {
@@ -139,7 +139,7 @@ namespace NorreVio.Controller
                     }
                     if (string.IsNullOrEmpty(str2))
                     {
-                        this.optionalFlag23 = new bool?(true);
+                        this.cachedRemoveLeadingCharIncoming = new bool?(true);
                     }
                     else
                     {
@@ -149,25 +149,25 @@ namespace NorreVio.Controller
                         // to true.
                         if (bool.TryParse(str2, out result))
                         {
-                            this.optionalFlag23 = new bool?(result);
+                            this.cachedRemoveLeadingCharIncoming = new bool?(result);
                         }
                         else
                         {
-                            this.optionalFlag23 = new bool?(true);
+                            this.cachedRemoveLeadingCharIncoming = new bool?(true);
                         }
                     }
                 }
                 catch
                 {
-                    this.optionalFlag23 = new bool?(true);
+                    this.cachedRemoveLeadingCharIncoming = new bool?(true);
                 }
-                return this.optionalFlag23.Value;
+                return this.cachedRemoveLeadingCharIncoming.Value;
             }
             set
             {
-                this.optionalFlag23 = new bool?(value);
+                this.cachedRemoveLeadingCharIncoming = new bool?(value);
                 // The nullable bool writes "True" or "False", and the getter parses that back.
-                Instance.WriteRegistryCUKey(eRegKeys.RemoveLeadingCharIncoming.ToString(), this.optionalFlag23.ToString());
+                Instance.WriteRegistryCUKey(eRegKeys.RemoveLeadingCharIncoming.ToString(), this.cachedRemoveLeadingCharIncoming.ToString());
             }
         }
 
@@ -175,9 +175,9 @@ namespace NorreVio.Controller
         {
             get
             {
-                if (this.optionalFlag24.HasValue)
+                if (this.cachedRemoveLeadingCharOutgoing.HasValue)
                 {
-                    return this.optionalFlag24.Value;
+                    return this.cachedRemoveLeadingCharOutgoing.Value;
                 }
                 try
                 {
@@ -190,31 +190,31 @@ namespace NorreVio.Controller
                     }
                     if (string.IsNullOrEmpty(str2))
                     {
-                        this.optionalFlag24 = new bool?(true);
+                        this.cachedRemoveLeadingCharOutgoing = new bool?(true);
                     }
                     else
                     {
                         bool result = true;
                         if (bool.TryParse(str2, out result))
                         {
-                            this.optionalFlag24 = new bool?(result);
+                            this.cachedRemoveLeadingCharOutgoing = new bool?(result);
                         }
                         else
                         {
-                            this.optionalFlag24 = new bool?(true);
+                            this.cachedRemoveLeadingCharOutgoing = new bool?(true);
                         }
                     }
                 }
                 catch
                 {
-                    this.optionalFlag24 = new bool?(true);
+                    this.cachedRemoveLeadingCharOutgoing = new bool?(true);
                 }
-                return this.optionalFlag24.Value;
+                return this.cachedRemoveLeadingCharOutgoing.Value;
             }
             set
             {
-                this.optionalFlag24 = new bool?(value);
-                Instance.WriteRegistryCUKey(eRegKeys.RemoveLeadingCharOutgoing.ToString(), this.optionalFlag24.ToString());
+                this.cachedRemoveLeadingCharOutgoing = new bool?(value);
+                Instance.WriteRegistryCUKey(eRegKeys.RemoveLeadingCharOutgoing.ToString(), this.cachedRemoveLeadingCharOutgoing.ToString());
             }
         }
 
@@ -295,31 +295,31 @@ namespace NorreVio.Controller
             {
                 // An empty string is a valid cached state. Once a missing registry value has been
                 // read as empty, the registry is not read again.
-                if (this.settingText22 != null)
+                if (this.cachedUnifiedInterfaceId != null)
                 {
-                    return this.settingText22;
+                    return this.cachedUnifiedInterfaceId;
                 }
                 string str = Instance.ReadRegistryKey(eRegKeys.UnifiedInterfaceID.ToString());
                 // A missing or empty registry value is stored as an empty string, so the getter
                 // never returns null after this read.
                 if (!string.IsNullOrEmpty(str))
                 {
-                    this.settingText22 = str;
+                    this.cachedUnifiedInterfaceId = str;
                 }
                 else
                 {
-                    this.settingText22 = string.Empty;
+                    this.cachedUnifiedInterfaceId = string.Empty;
                 }
-                return this.settingText22;
+                return this.cachedUnifiedInterfaceId;
             }
             set
             {
                 // Assigning null writes an empty string to the registry but caches null. The next
                 // get therefore reads the registry again.
-                if (value != this.settingText22)
+                if (value != this.cachedUnifiedInterfaceId)
                 {
-                    this.settingText22 = value;
-                    Instance.WriteRegistryCUKey(eRegKeys.UnifiedInterfaceID.ToString(), (this.settingText22 != null) ? this.settingText22.ToString() : string.Empty);
+                    this.cachedUnifiedInterfaceId = value;
+                    Instance.WriteRegistryCUKey(eRegKeys.UnifiedInterfaceID.ToString(), (this.cachedUnifiedInterfaceId != null) ? this.cachedUnifiedInterfaceId.ToString() : string.Empty);
                 }
             }
         }

@@ -128,8 +128,8 @@ namespace NorreVio.Controller
         private bool overrideFlag55;
         private bool overrideFlag56;
 
-        private bool? optionalFlag01;
-        private bool? optionalFlag02;
+        private bool? cachedUseNadp;
+        private bool? cachedStoreChatAtEnd;
 
         /// <summary>
         /// set while the registry entries are being created
@@ -152,7 +152,7 @@ namespace NorreVio.Controller
         public int? _windowWidth;
         private bool overrideBallonDelayValue;
         public int? _ballonDelay;
-        private string callIndexText;
+        private string cachedUnknownCallerEntity;
         public bool? _reactOnLift;
         private PositionStyle? balloonPositionStyle;
         private bool? cachedOpenPhoneOnIncomingPersonal;
@@ -167,7 +167,7 @@ namespace NorreVio.Controller
         private bool? defaultBrowserCache;
         private string appIdCache;
         private bool? ignoreNextDatePdlCache;
-        private bool? optionalFlag12;
+        private bool? cachedUseSimpleBalloon;
         private string cachedPureCountryCode;
         private string cachedExitCode;
         private string cachedTrunkCode;
@@ -184,21 +184,21 @@ namespace NorreVio.Controller
         private string cachedPhoneActionMode;
         private bool? cachedIgnoreOutsideAccessNumber;
         private bool? cachedInvokeSavePdl;
-        private bool? optionalFlag18;
-        private bool? optionalFlag19;
+        private bool? cachedInternalCallShowBalloonIn;
+        private bool? cachedInternalCallShowBalloonOut;
         private int? connectionCheckIntervalCache;
         private bool? answerBtnEnabledCache;
-        private bool? optionalFlag21;
+        private bool? cachedSuppressChat;
         private bool? endcallBtnEnabledCache;
-        private int? optionalNumber04;
+        private int? cachedSavingTimeInterval;
         private string searchPotentialMatchesCache;
-        private int? optionalNumber05;
-        private int? optionalNumber06;
-        private bool? optionalFlag23;
-        private bool? optionalFlag24;
+        private int? cachedTakeMaxRightDigitsFromIncomingNumber;
+        private int? cachedTakeMaxRightDigitsFromOriginal;
+        private bool? cachedRemoveLeadingCharIncoming;
+        private bool? cachedRemoveLeadingCharOutgoing;
         private List<string> displays;
         private string selectedDisplay;
-        private string settingText22;
+        private string cachedUnifiedInterfaceId;
 
         #endregion
 

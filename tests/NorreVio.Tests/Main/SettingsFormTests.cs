@@ -93,7 +93,7 @@ namespace NorreVio.Tests.Main
                 // the controllers keep the saved values for the process: back as they were
                 UIController.Instance.IncomingCallOpenActivity = !openActivity;
                 typeof(UIController).GetField("cachedUnknownCallerEntity", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(UIController.Instance, null);
-                typeof(RegistryController).GetField("callIndexText", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(RegistryController.Instance, null);
+                typeof(RegistryController).GetField("cachedUnknownCallerEntity", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(RegistryController.Instance, null);
             }
         }
     }
