@@ -26,17 +26,17 @@ namespace NorreVio.Controller
                 {
                     // A non-empty server setting takes precedence. The user's registry value is
                     // read only when the server returns null or an empty string.
-                    string str2 = ServerSettingsController.Instance.ReadSetting(eRegKeys.TakeMaxRightDigitsFromIncomingNumber.ToString());
+                    string settingValue = ServerSettingsController.Instance.ReadSetting(eRegKeys.TakeMaxRightDigitsFromIncomingNumber.ToString());
                     // This field is shared by every property in this class that has a server
                     // fallback. It reflects only the most recent uncached read, not this property
                     // in particular.
-                    this.valueLoaded = !string.IsNullOrEmpty(str2);
+                    this.valueLoaded = !string.IsNullOrEmpty(settingValue);
                     if (!this.valueLoaded)
                     {
-                        str2 = Instance.ReadRegistryKey(eRegKeys.TakeMaxRightDigitsFromIncomingNumber.ToString());
+                        settingValue = Instance.ReadRegistryKey(eRegKeys.TakeMaxRightDigitsFromIncomingNumber.ToString());
                     }
                     // If there is no value anywhere, the default is 2.
-                    if (string.IsNullOrEmpty(str2))
+                    if (string.IsNullOrEmpty(settingValue))
                     {
                         this.cachedTakeMaxRightDigitsFromIncomingNumber = new int?(2);
                     }
@@ -45,7 +45,7 @@ namespace NorreVio.Controller
                         int result = 2;
                         // Text that is not an integer (for example "abc") falls back to 2 instead
                         // of the 0 that TryParse leaves in result.
-                        if (int.TryParse(str2, out result))
+                        if (int.TryParse(settingValue, out result))
                         {
                             this.cachedTakeMaxRightDigitsFromIncomingNumber = new int?(result);
                         }
@@ -84,20 +84,20 @@ namespace NorreVio.Controller
                 {
                     // Same lookup order and caching as TakeMaxRightDigitsFromIncomingNumber, with
                     // a default of 2.
-                    string str2 = ServerSettingsController.Instance.ReadSetting(eRegKeys.TakeMaxRightDigitsFromOriginal.ToString());
-                    this.valueLoaded = !string.IsNullOrEmpty(str2);
+                    string settingValue = ServerSettingsController.Instance.ReadSetting(eRegKeys.TakeMaxRightDigitsFromOriginal.ToString());
+                    this.valueLoaded = !string.IsNullOrEmpty(settingValue);
                     if (!this.valueLoaded)
                     {
-                        str2 = Instance.ReadRegistryKey(eRegKeys.TakeMaxRightDigitsFromOriginal.ToString());
+                        settingValue = Instance.ReadRegistryKey(eRegKeys.TakeMaxRightDigitsFromOriginal.ToString());
                     }
-                    if (string.IsNullOrEmpty(str2))
+                    if (string.IsNullOrEmpty(settingValue))
                     {
                         this.cachedTakeMaxRightDigitsFromOriginal = new int?(2);
                     }
                     else
                     {
                         int result = 2;
-                        if (int.TryParse(str2, out result))
+                        if (int.TryParse(settingValue, out result))
                         {
                             this.cachedTakeMaxRightDigitsFromOriginal = new int?(result);
                         }
@@ -131,13 +131,13 @@ namespace NorreVio.Controller
                 try
                 {
                     // Same lookup order as the numeric settings, but the default is true.
-                    string str2 = ServerSettingsController.Instance.ReadSetting(eRegKeys.RemoveLeadingCharIncoming.ToString());
-                    this.valueLoaded = !string.IsNullOrEmpty(str2);
+                    string settingValue = ServerSettingsController.Instance.ReadSetting(eRegKeys.RemoveLeadingCharIncoming.ToString());
+                    this.valueLoaded = !string.IsNullOrEmpty(settingValue);
                     if (!this.valueLoaded)
                     {
-                        str2 = Instance.ReadRegistryKey(eRegKeys.RemoveLeadingCharIncoming.ToString());
+                        settingValue = Instance.ReadRegistryKey(eRegKeys.RemoveLeadingCharIncoming.ToString());
                     }
-                    if (string.IsNullOrEmpty(str2))
+                    if (string.IsNullOrEmpty(settingValue))
                     {
                         this.cachedRemoveLeadingCharIncoming = new bool?(true);
                     }
@@ -147,7 +147,7 @@ namespace NorreVio.Controller
                         // bool.TryParse accepts only "True" or "False" in any letter case, with
                         // surrounding whitespace allowed. Anything else, such as "1", falls back
                         // to true.
-                        if (bool.TryParse(str2, out result))
+                        if (bool.TryParse(settingValue, out result))
                         {
                             this.cachedRemoveLeadingCharIncoming = new bool?(result);
                         }
@@ -182,20 +182,20 @@ namespace NorreVio.Controller
                 try
                 {
                     // Same lookup order and default of true as RemoveLeadingCharIncoming.
-                    string str2 = ServerSettingsController.Instance.ReadSetting(eRegKeys.RemoveLeadingCharOutgoing.ToString());
-                    this.valueLoaded = !string.IsNullOrEmpty(str2);
+                    string settingValue = ServerSettingsController.Instance.ReadSetting(eRegKeys.RemoveLeadingCharOutgoing.ToString());
+                    this.valueLoaded = !string.IsNullOrEmpty(settingValue);
                     if (!this.valueLoaded)
                     {
-                        str2 = Instance.ReadRegistryKey(eRegKeys.RemoveLeadingCharOutgoing.ToString());
+                        settingValue = Instance.ReadRegistryKey(eRegKeys.RemoveLeadingCharOutgoing.ToString());
                     }
-                    if (string.IsNullOrEmpty(str2))
+                    if (string.IsNullOrEmpty(settingValue))
                     {
                         this.cachedRemoveLeadingCharOutgoing = new bool?(true);
                     }
                     else
                     {
                         bool result = true;
-                        if (bool.TryParse(str2, out result))
+                        if (bool.TryParse(settingValue, out result))
                         {
                             this.cachedRemoveLeadingCharOutgoing = new bool?(result);
                         }
