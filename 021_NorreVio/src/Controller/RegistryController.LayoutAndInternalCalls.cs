@@ -16,8 +16,7 @@ namespace NorreVio.Controller
 				bool length;
 				try
 				{
-					string str = ReadRegistryKey(eRegKey.ToString());
-					value = str;
+					value = ReadRegistryKey(eRegKey.ToString());
 					// A missing or empty value means false. Text that does not parse as a bool
 					// throws, and the catch also returns false.
 					length = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
@@ -45,8 +44,7 @@ namespace NorreVio.Controller
 				bool length;
 				try
 				{
-					string str = ReadRegistryKey(eRegKey.ToString());
-					value = str;
+					value = ReadRegistryKey(eRegKey.ToString());
 					length = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
 				}
 				catch
@@ -72,8 +70,7 @@ namespace NorreVio.Controller
 				bool length;
 				try
 				{
-					string str = ReadRegistryKey(eRegKey.ToString());
-					value = str;
+					value = ReadRegistryKey(eRegKey.ToString());
 					length = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
 				}
 				catch
@@ -101,16 +98,14 @@ namespace NorreVio.Controller
 				double num;
 				try
 				{
-					string str = ReadRegistryKey(eRegKey.ToString());
-					value = str;
+					value = ReadRegistryKey(eRegKey.ToString());
 					num = (string.IsNullOrEmpty(value) ? 300 : double.Parse(value));
 				}
 				catch
 				{
 					num = 300;
 				}
-				double num1 = num;
-				return num1;
+				return num;
 			}
 			set
 			{
@@ -129,16 +124,14 @@ namespace NorreVio.Controller
 				double num;
 				try
 				{
-					string str = ReadRegistryKey(eRegKey.ToString());
-					value = str;
+					value = ReadRegistryKey(eRegKey.ToString());
 					num = (string.IsNullOrEmpty(value) ? 200 : double.Parse(value));
 				}
 				catch
 				{
 					num = 200;
 				}
-				double num1 = num;
-				return num1;
+				return num;
 			}
 			set
 			{
@@ -158,8 +151,7 @@ namespace NorreVio.Controller
 					// This reads a fixed path under the current user's hive, not the tool's own
 					// key. The stored LCID is turned into an IETF tag such as "en-US". When
 					// nothing is stored, the result is an empty string.
-					string str = ReadRegistryCUKey("Software\\Microsoft\\Communicator", "UILanguageLCID");
-					value = str;
+					value = ReadRegistryCUKey("Software\\Microsoft\\Communicator", "UILanguageLCID");
 					if (string.IsNullOrEmpty(value))
 					{
 						iETFLanguageTag = string.Empty;
@@ -424,8 +416,7 @@ namespace NorreVio.Controller
 				// registry are not seen until the setter runs or the process restarts.
 				if (cachedInternalCallShowBalloonIn.HasValue)
 				{
-					bool? nullable = cachedInternalCallShowBalloonIn;
-					return nullable.Value;
+					return cachedInternalCallShowBalloonIn.Value;
 				}
 				try
 				{
@@ -452,14 +443,12 @@ namespace NorreVio.Controller
 					{
 						cachedInternalCallShowBalloonIn = new bool?(bool.Parse(value));
 					}
-					bool? nullable1 = cachedInternalCallShowBalloonIn;
-					return nullable1.Value;
+					return cachedInternalCallShowBalloonIn.Value;
 				}
 				catch
 				{
 					cachedInternalCallShowBalloonIn = true;
-					bool? nullable2 = cachedInternalCallShowBalloonIn;
-					return nullable2.Value;
+					return cachedInternalCallShowBalloonIn.Value;
 				}
 			}
 			set
@@ -482,8 +471,7 @@ namespace NorreVio.Controller
 				// setter is used.
 				if (cachedInternalCallShowBalloonOut.HasValue)
 				{
-					bool? nullable = cachedInternalCallShowBalloonOut;
-					return nullable.Value;
+					return cachedInternalCallShowBalloonOut.Value;
 				}
 				try
 				{
@@ -508,8 +496,7 @@ namespace NorreVio.Controller
 					{
 						cachedInternalCallShowBalloonOut = new bool?(bool.Parse(value));
 					}
-					bool? nullable1 = cachedInternalCallShowBalloonOut;
-					return nullable1.Value;
+					return cachedInternalCallShowBalloonOut.Value;
 				}
 				catch
 				{
@@ -686,11 +673,9 @@ namespace NorreVio.Controller
 				// The interval is read from the registry once and then cached. There is no setter,
 				// so it stays fixed for the life of the process. Empty or unparseable text gives
 				// 15.
-				int? nullable = connectionCheckIntervalCache;
-				if (nullable.HasValue)
+				if (connectionCheckIntervalCache.HasValue)
 				{
-					int? nullable1 = connectionCheckIntervalCache;
-					return nullable1.Value;
+					return connectionCheckIntervalCache.Value;
 				}
 				try
 				{
@@ -703,14 +688,12 @@ namespace NorreVio.Controller
 					{
 						connectionCheckIntervalCache = new int?(int.Parse(str));
 					}
-					int? nullable2 = connectionCheckIntervalCache;
-					return nullable2.Value;
+					return connectionCheckIntervalCache.Value;
 				}
 				catch
 				{
 					connectionCheckIntervalCache = 15;
-					int? nullable3 = connectionCheckIntervalCache;
-					return nullable3.Value;
+					return connectionCheckIntervalCache.Value;
 				}
 			}
 		}
@@ -723,11 +706,9 @@ namespace NorreVio.Controller
 				// The result is cached after the first read, and there is no setter. Empty or
 				// unparseable text caches true, so the answer button is enabled by default. The
 				// returned nullable always has a value.
-				bool? nullable = answerBtnEnabledCache;
-				if (nullable.HasValue)
+				if (answerBtnEnabledCache.HasValue)
 				{
-					bool? nullable1 = answerBtnEnabledCache;
-					return new bool?(nullable1.Value);
+					return new bool?(answerBtnEnabledCache.Value);
 				}
 				try
 				{
@@ -740,14 +721,12 @@ namespace NorreVio.Controller
 					{
 						answerBtnEnabledCache = new bool?(bool.Parse(str));
 					}
-					bool? nullable2 = answerBtnEnabledCache;
-					return new bool?(nullable2.Value);
+					return new bool?(answerBtnEnabledCache.Value);
 				}
 				catch
 				{
 					answerBtnEnabledCache = true;
-					bool? nullable3 = answerBtnEnabledCache;
-					return new bool?(nullable3.Value);
+					return new bool?(answerBtnEnabledCache.Value);
 				}
 			}
 		}
@@ -759,11 +738,9 @@ namespace NorreVio.Controller
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.CFG_Supress_Message;
 				// This is read only from the registry, with no server lookup, and cached. Empty or
 				// unparseable text caches false.
-				bool? nullable = cachedSuppressChat;
-				if (nullable.HasValue)
+				if (cachedSuppressChat.HasValue)
 				{
-					bool? nullable1 = cachedSuppressChat;
-					return nullable1.Value;
+					return cachedSuppressChat.Value;
 				}
 				try
 				{
@@ -776,14 +753,12 @@ namespace NorreVio.Controller
 					{
 						cachedSuppressChat = new bool?(bool.Parse(str));
 					}
-					bool? nullable2 = cachedSuppressChat;
-					return nullable2.Value;
+					return cachedSuppressChat.Value;
 				}
 				catch
 				{
 					cachedSuppressChat = false;
-					bool? nullable3 = cachedSuppressChat;
-					return nullable3.Value;
+					return cachedSuppressChat.Value;
 				}
 			}
 		}
@@ -795,11 +770,9 @@ namespace NorreVio.Controller
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.Cfg_EndCall_Button_Enabled;
 				// This works like AnswerBtnEnabled: read once from the registry, cached, and
 				// defaulting to true.
-				bool? nullable = endcallBtnEnabledCache;
-				if (nullable.HasValue)
+				if (endcallBtnEnabledCache.HasValue)
 				{
-					bool? nullable1 = endcallBtnEnabledCache;
-					return new bool?(nullable1.Value);
+					return new bool?(endcallBtnEnabledCache.Value);
 				}
 				try
 				{
@@ -812,14 +785,12 @@ namespace NorreVio.Controller
 					{
 						endcallBtnEnabledCache = new bool?(bool.Parse(str));
 					}
-					bool? nullable2 = endcallBtnEnabledCache;
-					return new bool?(nullable2.Value);
+					return new bool?(endcallBtnEnabledCache.Value);
 				}
 				catch
 				{
 					endcallBtnEnabledCache = true;
-					bool? nullable3 = endcallBtnEnabledCache;
-					return new bool?(nullable3.Value);
+					return new bool?(endcallBtnEnabledCache.Value);
 				}
 			}
 		}
@@ -832,19 +803,16 @@ namespace NorreVio.Controller
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.cfg_Outlook_saving_time_intervall;
 				int num;
 				// The value is cached after the first attempt, including the fallback.
-				int? nullable = cachedSavingTimeInterval;
-				if (nullable.HasValue)
+				if (cachedSavingTimeInterval.HasValue)
 				{
-					int? nullable1 = cachedSavingTimeInterval;
-					num = nullable1.Value;
+					num = cachedSavingTimeInterval.Value;
 				}
 				else
 				{
 					try
 					{
 						RegistryController instance = Instance;
-						string str = instance.ReadRegistryKey(eRegKey.ToString());
-						value = str;
+						value = instance.ReadRegistryKey(eRegKey.ToString());
 						// Convert.ToInt16 returns 0 for a null string, so a missing key caches 0
 						// rather than 500. Empty text throws FormatException, and values outside
 						// -32768..32767 throw OverflowException; both end in the catch, which
