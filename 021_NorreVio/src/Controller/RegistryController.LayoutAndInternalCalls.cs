@@ -13,19 +13,19 @@ namespace NorreVio.Controller
 				// to case.
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internSearch_Exact_Matches_INCOMING;
 				string value = string.Empty;
-				bool length;
+				bool isSet;
 				try
 				{
 					value = ReadRegistryKey(eRegKey.ToString());
 					// A missing or empty value means false. Text that does not parse as a bool
 					// throws, and the catch also returns false.
-					length = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
+					isSet = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
 				}
 				catch
 				{
-					length = false;
+					isSet = false;
 				}
-				return length;
+				return isSet;
 			}
 			set
 			{
@@ -41,17 +41,17 @@ namespace NorreVio.Controller
 				// Same pattern as the incoming flag: empty or unparseable text gives false.
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internSearch_Exact_Matches_OUTGOING;
 				string value = string.Empty;
-				bool length;
+				bool isSet;
 				try
 				{
 					value = ReadRegistryKey(eRegKey.ToString());
-					length = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
+					isSet = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
 				}
 				catch
 				{
-					length = false;
+					isSet = false;
 				}
-				return length;
+				return isSet;
 			}
 			set
 			{
@@ -67,17 +67,17 @@ namespace NorreVio.Controller
 				// Empty or unparseable text gives false, so the expander starts closed.
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.cfg_PDL_Expander_Open;
 				string value = string.Empty;
-				bool length;
+				bool isSet;
 				try
 				{
 					value = ReadRegistryKey(eRegKey.ToString());
-					length = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
+					isSet = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
 				}
 				catch
 				{
-					length = false;
+					isSet = false;
 				}
-				return length;
+				return isSet;
 			}
 			set
 			{
@@ -369,7 +369,7 @@ namespace NorreVio.Controller
 		{
 			get
 			{
-				string empty = string.Empty;
+				string value = string.Empty;
 				// The same key name is used for the server lookup and the registry fallback.
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.isLyncChatEnabled;
 				bool isLyncChatEnabled;
@@ -377,20 +377,20 @@ namespace NorreVio.Controller
 				{
 					try
 					{
-						empty = ServerSettingsController.Instance.ReadSetting(eRegKey.ToString());
+						value = ServerSettingsController.Instance.ReadSetting(eRegKey.ToString());
 					}
 					catch
 					{
 					}
-					valueLoaded = empty != string.Empty;
+					valueLoaded = value != string.Empty;
 					if (!valueLoaded)
 					{
 						eRegKey = RegistryController.eRegKeys.isLyncChatEnabled;
-						empty = ReadRegistryKey(eRegKey.ToString());
+						value = ReadRegistryKey(eRegKey.ToString());
 					}
 					// Empty text means chat is enabled (true). Text that does not parse as a bool
 					// goes to the catch, which gives false.
-					bool result = (string.IsNullOrEmpty(empty) ? true : bool.Parse(empty));
+					bool result = (string.IsNullOrEmpty(value) ? true : bool.Parse(value));
 					return result;
 				}
 				catch (Exception)
@@ -518,7 +518,7 @@ namespace NorreVio.Controller
 			{
 				string value = string.Empty;
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internCall_NumberLookup_IN;
-				bool length;
+				bool isSet;
 				try
 				{
 					try
@@ -535,13 +535,13 @@ namespace NorreVio.Controller
 						value = ReadRegistryKey(eRegKey.ToString());
 					}
 					// Empty or unparseable text gives false, so number lookup is off by default.
-					length = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
+					isSet = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
 				}
 				catch
 				{
-					length = false;
+					isSet = false;
 				}
-				return length;
+				return isSet;
 			}
 			set
 			{
@@ -556,7 +556,7 @@ namespace NorreVio.Controller
 			{
 				string value = string.Empty;
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internCall_NumberLookup_OUT;
-				bool length;
+				bool isSet;
 				try
 				{
 					try
@@ -573,13 +573,13 @@ namespace NorreVio.Controller
 						value = ReadRegistryKey(eRegKey.ToString());
 					}
 					// Empty or unparseable text gives false.
-					length = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
+					isSet = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
 				}
 				catch
 				{
-					length = false;
+					isSet = false;
 				}
-				return length;
+				return isSet;
 			}
 			set
 			{
@@ -594,7 +594,7 @@ namespace NorreVio.Controller
 			{
 				string value = string.Empty;
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internCall_OpenIExplorer_IN;
-				bool length;
+				bool isSet;
 				try
 				{
 					try
@@ -612,13 +612,13 @@ namespace NorreVio.Controller
 						eRegKey = RegistryController.eRegKeys.internCall_OpenIExplorer_IN;
 						value = ReadRegistryKey(eRegKey.ToString());
 					}
-					length = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
+					isSet = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
 				}
 				catch
 				{
-					length = false;
+					isSet = false;
 				}
-				return length;
+				return isSet;
 			}
 			set
 			{
@@ -633,7 +633,7 @@ namespace NorreVio.Controller
 			{
 				string value = string.Empty;
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internCall_OpenIExplorer_OUT;
-				bool length;
+				bool isSet;
 				try
 				{
 					try
@@ -650,13 +650,13 @@ namespace NorreVio.Controller
 						value = ReadRegistryKey(eRegKey.ToString());
 					}
 					// Empty or unparseable text gives false.
-					length = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
+					isSet = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
 				}
 				catch
 				{
-					length = false;
+					isSet = false;
 				}
-				return length;
+				return isSet;
 			}
 			set
 			{
