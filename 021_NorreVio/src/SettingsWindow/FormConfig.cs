@@ -428,13 +428,13 @@ namespace NorreVio.SettingsWindow
 				{
 					if (cbAutorunEnabled.Checked)
 					{
-						RegistryKey registryKey2 = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", writable: true);
+						RegistryKey runKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", writable: true);
 						// The executable path is quoted so that a path with spaces still starts
 						// from the Run entry.
-						string text = "\"" + Path.Combine(DPRegistryController.ApplicationInstallationPath, "NorreVio.exe") + "\"";
-						text = text.Replace("\\\\", "\\\\\\\\");
-						ManagedConnection.Instance.DebugMsg("AutorunEnable Value: " + text);
-						registryKey2.SetValue("TAPI-Integration", text);
+						string autorunCommand = "\"" + Path.Combine(DPRegistryController.ApplicationInstallationPath, "NorreVio.exe") + "\"";
+						autorunCommand = autorunCommand.Replace("\\\\", "\\\\\\\\");
+						ManagedConnection.Instance.DebugMsg("AutorunEnable Value: " + autorunCommand);
+						runKey.SetValue("TAPI-Integration", autorunCommand);
 					}
 					else
 					{
@@ -475,23 +475,23 @@ namespace NorreVio.SettingsWindow
 				catch
 				{
 				}
-				// flag records that some plugin's enabled state changed, which needs a restart.
-				// flag2 records that an enabled ETapi page has been seen.
-				bool flag = false;
-				bool flag2 = false;
+				// restartNeeded records that some plugin's enabled state changed, which needs a restart.
+				// etapiPageEnabled records that an enabled ETapi page has been seen.
+				bool restartNeeded = false;
+				bool etapiPageEnabled = false;
 				foreach (TabPage tabPage2 in tabControl.TabPages)
 				{
 					foreach (Control control2 in tabPage2.Controls)
 					{
 						IPluginConfiguration pluginConfiguration2 = control2 as IPluginConfiguration;
 						// Lync2010 is switched off only if an enabled ETapi page came earlier in
-						// tab order. flag2 is never reset, so every enabled Lync2010 page after
+						// tab order. etapiPageEnabled is never reset, so every enabled Lync2010 page after
 						// that point is disabled.
 						if (pluginConfiguration2 != null && pluginConfiguration2.PluginEnabled && pluginConfiguration2.GetType().ToString() == "NorreVio.Plugins.Lync2010.ExtendedTapi.ETapi")
 						{
-							flag2 = true;
+							etapiPageEnabled = true;
 						}
-						if (pluginConfiguration2 != null && pluginConfiguration2.PluginEnabled && pluginConfiguration2.GetType().ToString() == "NorreVio.Plugins.Lync2010.Lync2010" && flag2)
+						if (pluginConfiguration2 != null && pluginConfiguration2.PluginEnabled && pluginConfiguration2.GetType().ToString() == "NorreVio.Plugins.Lync2010.Lync2010" && etapiPageEnabled)
 						{
 							pluginConfiguration2.DefaultPlugin = false;
 							pluginConfiguration2.PluginEnabled = false;
@@ -501,7 +501,7 @@ namespace NorreVio.SettingsWindow
 						{
 							if (pluginConfiguration2.PluginEnabledChanged)
 							{
-								flag = true;
+								restartNeeded = true;
 							}
 							pluginConfiguration2.Save();
 						}
@@ -515,24 +515,24 @@ namespace NorreVio.SettingsWindow
 					// changed.
 					if (RegistryController.Instance.IsLync2010Activated && RegistryController.Instance.IsLync2013Activated)
 					{
-						string text2 = UIController.Instance.Translator.TranslateString("excludepluginwarning", "rather use plugin only / do not use Lync 2010 and Lync 2013 at the same time");
+						string lyncWarning = UIController.Instance.Translator.TranslateString("excludepluginwarning", "rather use plugin only / do not use Lync 2010 and Lync 2013 at the same time");
 						string caption = "TAPI-Integration";
 						try
 						{
-							MessageBox.Show(this, text2, caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+							MessageBox.Show(this, lyncWarning, caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 						}
 						catch
 						{
 						}
 					}
-					if (flag)
+					if (restartNeeded)
 					{
-						flag = false;
-						string text3 = UIController.Instance.Translator.TranslateString("pluginwarning", "application must be restarted to take effect.");
+						restartNeeded = false;
+						string restartWarning = UIController.Instance.Translator.TranslateString("pluginwarning", "application must be restarted to take effect.");
 						string caption2 = "TAPI-Integration";
 						try
 						{
-							MessageBox.Show(this, text3, caption2, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+							MessageBox.Show(this, restartWarning, caption2, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 						}
 						catch
 						{
@@ -879,9 +879,9 @@ namespace NorreVio.SettingsWindow
 			// A change of connection type only takes effect after a restart, so the user is told.
 			if (initParameters2.CrmConnectionType != initParameters.CrmConnectionType)
 			{
-				string text = UIController.Instance.Translator.TranslateString("warningMultipleDefaultPluginsMissing", "Connection-Mode changes not property takeover, until the Client restarted!");
-				string text2 = UIController.Instance.Translator.TranslateString("warningMultipleDefaultPluginicon", "Please restart the Client!");
-				MessageBox.Show(text, text2);
+				string message = UIController.Instance.Translator.TranslateString("warningMultipleDefaultPluginsMissing", "Connection-Mode changes not property takeover, until the Client restarted!");
+				string title = UIController.Instance.Translator.TranslateString("warningMultipleDefaultPluginicon", "Please restart the Client!");
+				MessageBox.Show(message, title);
 			}
 		}
 
@@ -899,7 +899,7 @@ namespace NorreVio.SettingsWindow
 				return;
 			}
 			IPluginConfiguration pluginConfiguration = null;
-			bool flag = false;
+			bool restartNeeded = false;
 			foreach (TabPage tabPage in tabControl.TabPages)
 			{
 				// Plugin pages track their own edits, so they are folded into hasChanges here.
@@ -914,7 +914,7 @@ namespace NorreVio.SettingsWindow
 						}
 						if (pluginConfiguration.PluginEnabledChanged)
 						{
-							flag = true;
+							restartNeeded = true;
 						}
 					}
 				}
@@ -934,12 +934,12 @@ namespace NorreVio.SettingsWindow
 						}
 					}
 				}
-				if (flag)
+				if (restartNeeded)
 				{
-					flag = false;
-					string text = UIController.Instance.Translator.TranslateString("pluginwarning", "application must be restarted to take effect.");
+					restartNeeded = false;
+					string restartWarning = UIController.Instance.Translator.TranslateString("pluginwarning", "application must be restarted to take effect.");
 					string caption = "TAPI-Integration";
-					MessageBox.Show(this, text, caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+					MessageBox.Show(this, restartWarning, caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 				}
 				saveOnClosing = true;
 				// Reuses the OK path. saveOnClosing must be set first so that path shows no second
