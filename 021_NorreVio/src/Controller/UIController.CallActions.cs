@@ -152,12 +152,12 @@ namespace NorreVio.Controller
                         if (plugin.CallActive == false)
                         {
                             //do try calling
-                            var v = new BackgroundWorker();
+                            var dialWorker = new BackgroundWorker();
 
                             // An exception thrown in DoWork is not raised on the caller. It only
                             // appears here in e.Error, so without this handler a failed dial would
                             // go unreported.
-                            v.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs e) =>
+                            dialWorker.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs e) =>
                             {
                                 if (e.Error != null)
                                 {
@@ -169,14 +169,14 @@ namespace NorreVio.Controller
                             // Dialing runs on a background worker so the UI thread is not blocked
                             // by the plugin. Any existing calls are dropped before the new number
                             // is dialed.
-                            v.DoWork += delegate (object sender, DoWorkEventArgs e)
+                            dialWorker.DoWork += delegate (object sender, DoWorkEventArgs e)
                             {
                                 plugin.DropAllCalls();
 
                                 plugin.MakeCall(number);
                             };
 
-                            v.RunWorkerAsync();
+                            dialWorker.RunWorkerAsync();
                         }
                         else
                         {
