@@ -269,7 +269,7 @@ namespace NorreVio.Controller
         public void DropCall(ALVORIA.PluginInterfaces.Interfaces.ILinePlugin plugin)
         {
             {
-                bool b = plugin.DropCall();
+                plugin.DropCall();
             }
         }
 
@@ -279,7 +279,7 @@ namespace NorreVio.Controller
         public void HoldCall(ALVORIA.PluginInterfaces.Interfaces.ILinePlugin plugin)
         {
             {
-                bool b = plugin.HoldCall();
+                plugin.HoldCall();
             }
         }
 
@@ -289,7 +289,7 @@ namespace NorreVio.Controller
         public void UnHoldCall(ALVORIA.PluginInterfaces.Interfaces.ILinePlugin plugin)
         {
             {
-                bool b = plugin.UnHoldCall();
+                plugin.UnHoldCall();
             }
         }
 

@@ -341,8 +341,7 @@ namespace NorreVio.Controller
                     if (cachedCanCreateOpportunity.Value)
                         if (this.UndesiredEntities.Contains("opportunity"))
                             cachedCanCreateOpportunity = false;
-                    bool flag = this.cachedCanCreateOpportunity.Value;
-                    return flag;
+                    return this.cachedCanCreateOpportunity.Value;
                 }
                 catch
                 {
