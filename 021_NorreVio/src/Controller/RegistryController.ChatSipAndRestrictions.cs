@@ -687,8 +687,8 @@ namespace NorreVio.Controller
                     regKey = eRegKeys.popupBlockExceptionList;
                     // Unlike most settings, a registry value present for the user overrides the
                     // server value, even when empty.
-                    var value2 = ReadRegistryKey(regKey.ToString());
-                    if (value2 != null) value = value2;
+                    var registryValue = ReadRegistryKey(regKey.ToString());
+                    if (registryValue != null) value = registryValue;
 
                     return value;
                 }
@@ -711,8 +711,8 @@ namespace NorreVio.Controller
                     value = ServerSettingsController.Instance.ReadSetting(regKey.ToString());
                     valueLoaded = value != string.Empty;
                     regKey = eRegKeys.limitAllPopupsToThreshold;
-                    var value2 = ReadRegistryKey(regKey.ToString());
-                    if (value2 != null) value = value2;
+                    var registryValue = ReadRegistryKey(regKey.ToString());
+                    if (registryValue != null) value = registryValue;
                     // An empty or non-boolean result makes Parse throw, which is reported as
                     // false.
                     return bool.Parse(value);
