@@ -272,11 +272,7 @@ namespace NorreVio.Controller
             // before anything is written.
             set
             {
-                RegistryController controller = Instance;
-                eRegKeys eRegKeys = eRegKeys.Active;
-                String key = eRegKeys.ToString();
-                String value2 = value.ToString();
-                controller.WriteCurrentUserKey(key, value2);
+                Instance.WriteCurrentUserKey(eRegKeys.Active.ToString(), value.ToString());
             }
         }
 
@@ -315,11 +311,7 @@ namespace NorreVio.Controller
 
             set
             {
-                RegistryController controller = Instance;
-                eRegKeys eRegKeys = eRegKeys.DefaultPlugin;
-                String key = eRegKeys.ToString();
-                String value2 = value.ToString();
-                controller.WriteCurrentUserKey(key, value2);
+                Instance.WriteCurrentUserKey(eRegKeys.DefaultPlugin.ToString(), value.ToString());
             }
         }
 
@@ -516,11 +508,7 @@ namespace NorreVio.Controller
             {
                 _reactOnLift = value;
 
-                RegistryController controller = Instance;
-                eRegKeys eRegKeys = eRegKeys.reactOnLift;
-                String key = eRegKeys.ToString();
-                String value2 = value.ToString();
-                controller.WriteCurrentUserKey(key, value2);
+                Instance.WriteCurrentUserKey(eRegKeys.reactOnLift.ToString(), value.ToString());
             }
         }
         /// <summary>
