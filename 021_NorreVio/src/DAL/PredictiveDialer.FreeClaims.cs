@@ -35,9 +35,7 @@ namespace NorreVio.DAL
                 query.Criteria.FilterOperator = LogicalOperator.And;
                 query.Criteria.Conditions.Add(new ConditionExpression("ownerid", ConditionOperator.EqualUserId));
                 FilterExpression excludePissedOffStatuses = new FilterExpression(LogicalOperator.Or);
-                PDCallState s = PDCallState.PissedOff;
-                string retVal = GetIdForState(s.ToString());
-                string logical = retVal;
+                string logical = GetIdForState(PDCallState.PissedOff.ToString());
 
                 // With no option value for the state, no query can be built, so the method stops
                 // without releasing anything.
