@@ -526,22 +526,22 @@ namespace NorreVio.DAL
                 if (!phonecall.Attributes.ContainsKey("statecode"))
                     return DateTime.Today.ToLocalTime();
 
-                object obj = phonecall.Attributes["statecode"];
+                object stateCodeAttribute = phonecall.Attributes["statecode"];
 
                 // A statecode key holding null ends the search with the current time.
-                if (obj == null)
+                if (stateCodeAttribute == null)
                     // aktuelle Zeit, falls kein Status vorhanden
                     return DateTime.Now;
 
-                Microsoft.Xrm.Sdk.OptionSetValue v = obj as OptionSetValue;
+                Microsoft.Xrm.Sdk.OptionSetValue stateCode = stateCodeAttribute as OptionSetValue;
 
                 // A statecode that is not an OptionSetValue is skipped.
-                if (v == null)
+                if (stateCode == null)
                     // Anruf ohne Statuswert überspringen
                     continue;
                 #endregion
 
-                int detail_phonecall_statecode = v.Value;
+                int detail_phonecall_statecode = stateCode.Value;
 				// The state is compared by its lower-case name, so "Open" and "open" behave the
 				// same.
 				string des = GetStateForId(detail_phonecall_statecode.ToString()).ToLower();

@@ -374,12 +374,12 @@ namespace NorreVio.DAL
                                     if (md.LogicalName.CompareTo("ticallstate") == 0)
                                     {
                                         OptionMetadataCollection options = (md as EnumAttributeMetadata).OptionSet.Options;
-                                        string s = string.Empty;
+                                        string optionText = string.Empty;
                                         foreach (OptionMetadata o in options)
                                         {
-                                            s = o.Label.UserLocalizedLabel.Label + ",," + o.Value;
+                                            optionText = o.Label.UserLocalizedLabel.Label + ",," + o.Value;
                                             if (Debugger.DebuggingIsActive && debugger != null)
-                                                debugger.Information("optionSet: " + s);
+                                                debugger.Information("optionSet: " + optionText);
                                             // Keys are the option values as strings (for example
                                             // "3"), and the values are the user-localized labels.
                                             // If an option value is already present, the first

@@ -66,17 +66,17 @@ namespace NorreVio.DAL
 
                 try
                 {
-                    String s = ((QueryExpressionToFetchXmlResponse)UIController.Instance.ManagedConnection.CrmCommunicator.Execute(fetchRequest2)).FetchXml;
+                    String fetchXml = ((QueryExpressionToFetchXmlResponse)UIController.Instance.ManagedConnection.CrmCommunicator.Execute(fetchRequest2)).FetchXml;
 
-                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("FetchXML: " + s);
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("FetchXML: " + fetchXml);
 
-                    var es = UIController.Instance.ManagedConnection.CrmCommunicator.Fetch(s);
+                    var fetchResult = UIController.Instance.ManagedConnection.CrmCommunicator.Fetch(fetchXml);
 
-                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("FetchXML Output: " + es.ToString());
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("FetchXML Output: " + fetchResult.ToString());
 
-                    if (es != null)
+                    if (fetchResult != null)
                     {
-                        doc = XDocument.Parse(es);
+                        doc = XDocument.Parse(fetchResult);
                         XElement status = null;
                         XElement claimTime = null;
                         XElement processedOn = null;
@@ -164,13 +164,13 @@ namespace NorreVio.DAL
 
                             if (statusAttribute != null)
                             {
-                                String x = statusAttribute.Value;
+                                String statusLabel = statusAttribute.Value;
 
-                                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("XStatus: " + x);
+                                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("XStatus: " + statusLabel);
 
                                 PDCallState result = PDCallState.Unknown;
 
-                                switch (x)
+                                switch (statusLabel)
                                 {
                                     // An open call that is already marked claimable is claimed the
                                     // same way as an unclaimed one.
