@@ -288,11 +288,11 @@ namespace NorreVio.Controller
         {
             get
             {
-                return boolFlag06;
+                return disableNumberAfterDialing;
             }
             set
             {
-                boolFlag06 = value;
+                disableNumberAfterDialing = value;
             }
         }
 

@@ -412,7 +412,7 @@ namespace NorreVio.Controller
       {
          internal static Dictionary<string, BitmapImage> imageCache = new Dictionary<string, BitmapImage>();
       }
-      private bool boolFlag06 = true;
+      private bool disableNumberAfterDialing = true;
       private string ctiVersionString = string.Empty;
 
       /// <summary>
