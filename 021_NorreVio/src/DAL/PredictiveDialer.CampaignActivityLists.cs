@@ -99,15 +99,15 @@ namespace NorreVio.DAL
 
                 foreach (var a in activityCollection.Entities)
                 {
-                    EntityReference refObj = null;
-                    EntityReference refObj2 = null;
+                    EntityReference regardingObject = null;
+                    EntityReference regardingCampaign = null;
                     var campName = "no name";
                     var aliasName = string.Empty;
                     var aliasId = Guid.Empty;
                     try
                     {
-                        refObj = GetAttributeOrFallback<EntityReference>(a, "regardingobjectid", null);
-                        refObj2 = GetAttributeOrFallback<EntityReference>(a, "aa.crmspam_campaignid", null);
+                        regardingObject = GetAttributeOrFallback<EntityReference>(a, "regardingobjectid", null);
+                        regardingCampaign = GetAttributeOrFallback<EntityReference>(a, "aa.crmspam_campaignid", null);
                         campName = GetAttributeOrFallback(a, "subject", string.Empty);
                         aliasName = GetAttributeOrFallback(a, "aa.crmspam_campaignTelefondaten", string.Empty);
                         aliasId = GetAttributeOrFallback(a, "activityid", Guid.Empty);
@@ -118,12 +118,12 @@ namespace NorreVio.DAL
                         debugger?.Information("entity opened");
 
 
-                        // If regardingobjectid is missing, refObj is null and this line throws.
+                        // If regardingobjectid is missing, regardingObject is null and this line throws.
                         // The catch at the end of the loop body then skips only this activity.
-                        var pdlist = new PDList(aliasId, campName, refObj.Name, 0, 0, DateTime.Now.ToLocalTime());
+                        var pdlist = new PDList(aliasId, campName, regardingObject.Name, 0, 0, DateTime.Now.ToLocalTime());
 
                         //if campaign is null, name set to a placeholder text
-                        if (refObj2 == null)
+                        if (regardingCampaign == null)
                         {
                             // When the record has no campaign reference, this fixed text is shown
                             // as the campaign name and RegardingCampaign stays unset.
@@ -131,8 +131,8 @@ namespace NorreVio.DAL
                         }
                         else
                         {
-                            pdlist.RegardingCampaign = refObj2;
-                            pdlist.RegardingCampaignName = refObj2.Name;
+                            pdlist.RegardingCampaign = regardingCampaign;
+                            pdlist.RegardingCampaignName = regardingCampaign.Name;
                         }
 
                         // These values come from the outer-joined campaign activity under its
