@@ -499,13 +499,13 @@ namespace NorreVio.DAL
                                                     {
                                                         string connectionRoleName = setting.CrmEntityType;
 
-                                                        object value2 = null;
+                                                        object roleReference = null;
                                                         // By default the entity type name is used as the
                                                         // role label. It is replaced with the connection
                                                         // role's name when the role is present.
-                                                        if (connection.Attributes.TryGetValue("record2roleid", out value2))
+                                                        if (connection.Attributes.TryGetValue("record2roleid", out roleReference))
                                                         {
-                                                            connectionRoleName = (value2 as EntityReference).Name;
+                                                            connectionRoleName = (roleReference as EntityReference).Name;
                                                         }
 
                                                         // Each connected record is fetched separately with
@@ -663,10 +663,10 @@ namespace NorreVio.DAL
                                                         {
                                                             string connectionRoleName = setting.CrmEntityType;
 
-                                                            object value2 = null;
-                                                            if (connection.Attributes.TryGetValue("record2roleid", out value2))
+                                                            object roleReference = null;
+                                                            if (connection.Attributes.TryGetValue("record2roleid", out roleReference))
                                                             {
-                                                                connectionRoleName = (value2 as EntityReference).Name;
+                                                                connectionRoleName = (roleReference as EntityReference).Name;
                                                             }
                                                         }
                                                     }
