@@ -185,7 +185,7 @@ namespace NorreVio.DAL
                                             // This type code is resolved from the locally held
                                             // PersonalNumberList instead of a CRM query. An ID
                                             // that is not in that list leaves the item unassigned.
-                                            case 8945614:
+                                            case UIController.PersonalNumberListItemObjectTypeCode:
                                                 try
                                                 {
                                                     var assignedEntityResultSettingFields = UIController.Instance.PersonalNumberList;
@@ -196,7 +196,7 @@ namespace NorreVio.DAL
                                                         {
                                                             BaseMetaDataObject entity = new BaseMetaDataObject();
                                                             entity.EntityGuid = assignedTarget.ID;
-                                                            entity.EntityObjectTypeCode = 8945614;
+                                                            entity.EntityObjectTypeCode = UIController.PersonalNumberListItemObjectTypeCode;
                                                             entity.PrimaryValue = assignedTarget.FormatedFullName;
                                                             newCallItem.AssignedDataObject = entity;
                                                         }
@@ -263,7 +263,7 @@ namespace NorreVio.DAL
                                         {
                                             // Regarding links of this type code are deliberately
                                             // left unresolved.
-                                            case 8945614:
+                                            case UIController.PersonalNumberListItemObjectTypeCode:
                                                 break;
                                             default:
                                                 try
