@@ -811,13 +811,12 @@ namespace NorreVio.Controller
 				{
 					try
 					{
-						RegistryController instance = Instance;
-						value = instance.ReadRegistryKey(eRegKey.ToString());
+						value = Instance.ReadRegistryKey(eRegKey.ToString());
 						// Convert.ToInt16 returns 0 for a null string, so a missing key caches 0
 						// rather than 500. Empty text throws FormatException, and values outside
 						// -32768..32767 throw OverflowException; both end in the catch, which
 						// caches 500.
-						cachedSavingTimeInterval = new int?((int)Convert.ToInt16(value));
+						cachedSavingTimeInterval = new int?(Convert.ToInt16(value));
 						num = cachedSavingTimeInterval.Value;
 					}
 					catch
