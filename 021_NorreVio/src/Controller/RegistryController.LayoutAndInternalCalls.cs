@@ -200,8 +200,7 @@ namespace NorreVio.Controller
 						eRegKey = RegistryController.eRegKeys.Min_Num_Len;
 						value = ReadRegistryKey(eRegKey.ToString());
 					}
-					int num = (string.IsNullOrEmpty(value) ? 4 : int.Parse(value));
-					return num;
+					return string.IsNullOrEmpty(value) ? 4 : int.Parse(value);
 				}
 				catch
 				{
@@ -235,8 +234,7 @@ namespace NorreVio.Controller
 					}
 					// An empty value gives 18. Text that does not parse as an int goes to the
 					// catch, which returns 11.
-					int num = (string.IsNullOrEmpty(value) ? 18 : int.Parse(value));
-					return num;
+					return string.IsNullOrEmpty(value) ? 18 : int.Parse(value);
 				}
 				catch
 				{
@@ -272,8 +270,7 @@ namespace NorreVio.Controller
 						value = ReadRegistryKey(eRegKey.ToString());
 					}
 					// An empty value gives 32, and so does unparseable text.
-					int num = (string.IsNullOrEmpty(value) ? 32 : int.Parse(value));
-					return num;
+					return string.IsNullOrEmpty(value) ? 32 : int.Parse(value);
 				}
 				catch
 				{
@@ -310,8 +307,7 @@ namespace NorreVio.Controller
 					}
 					// 0 means no horizontal offset, both when nothing is stored and when the text
 					// does not parse.
-					int num = (string.IsNullOrEmpty(value) ? 0 : int.Parse(value));
-					return num;
+					return string.IsNullOrEmpty(value) ? 0 : int.Parse(value);
 				}
 				catch
 				{
@@ -350,8 +346,7 @@ namespace NorreVio.Controller
 					// contains "4.0.xx.xx", otherwise 0. If no default plugin is loaded, the
 					// default is 0. This check happens only when the value is empty; a stored
 					// number always wins.
-					int num = (string.IsNullOrEmpty(value) ? (UIController.Instance.PluginManager.DefaultPlugin == null || !UIController.Instance.PluginManager.DefaultPlugin.PluginName.Contains("4.0.xx.xx") ? 0 : 100) : int.Parse(value));
-					return num;
+					return string.IsNullOrEmpty(value) ? (UIController.Instance.PluginManager.DefaultPlugin == null || !UIController.Instance.PluginManager.DefaultPlugin.PluginName.Contains("4.0.xx.xx") ? 0 : 100) : int.Parse(value);
 				}
 				catch
 				{
@@ -390,8 +385,7 @@ namespace NorreVio.Controller
 					}
 					// Empty text means chat is enabled (true). Text that does not parse as a bool
 					// goes to the catch, which gives false.
-					bool result = (string.IsNullOrEmpty(value) ? true : bool.Parse(value));
-					return result;
+					return string.IsNullOrEmpty(value) ? true : bool.Parse(value);
 				}
 				catch (Exception)
 				{
