@@ -35,9 +35,7 @@ namespace NorreVio.DAL
                 query.Criteria.FilterOperator = LogicalOperator.And;
                 query.Criteria.Conditions.Add(new ConditionExpression("ownerid", ConditionOperator.EqualUserId));
                 FilterExpression excludePissedOffStatuses = new FilterExpression(LogicalOperator.Or);
-                PDCallState s = PDCallState.PissedOff;
-                string retVal = GetIdForState(s.ToString());
-                string logical = retVal;
+                string logical = GetIdForState(PDCallState.PissedOff.ToString());
 
                 // With no option value for the state, no query can be built, so the method stops
                 // without releasing anything.
@@ -376,12 +374,12 @@ namespace NorreVio.DAL
                                     if (md.LogicalName.CompareTo("ticallstate") == 0)
                                     {
                                         OptionMetadataCollection options = (md as EnumAttributeMetadata).OptionSet.Options;
-                                        string s = string.Empty;
+                                        string optionText = string.Empty;
                                         foreach (OptionMetadata o in options)
                                         {
-                                            s = o.Label.UserLocalizedLabel.Label + ",," + o.Value;
+                                            optionText = o.Label.UserLocalizedLabel.Label + ",," + o.Value;
                                             if (Debugger.DebuggingIsActive && debugger != null)
-                                                debugger.Information("optionSet: " + s);
+                                                debugger.Information("optionSet: " + optionText);
                                             // Keys are the option values as strings (for example
                                             // "3"), and the values are the user-localized labels.
                                             // If an option value is already present, the first

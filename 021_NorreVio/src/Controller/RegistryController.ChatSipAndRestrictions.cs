@@ -620,7 +620,7 @@ namespace NorreVio.Controller
                 {
                     // Server value first, then registry; anything unparseable becomes false, and
                     // the result is cached.
-                    if (optionalFlag12 != null) return (bool) optionalFlag12;
+                    if (cachedUseSimpleBalloon != null) return (bool) cachedUseSimpleBalloon;
                     var regKey = eRegKeys.useSimpleBalloon;
                     var strUseSimpleBalloon = string.Empty;
                     var boolUseSimpleBalloon = false;
@@ -633,13 +633,13 @@ namespace NorreVio.Controller
                         boolUseSimpleBalloon = false;
                         // TryParse leaves false on failure, so a bad value never throws here.
                         Boolean.TryParse(strUseSimpleBalloon, out boolUseSimpleBalloon);
-                        optionalFlag12 = boolUseSimpleBalloon;
+                        cachedUseSimpleBalloon = boolUseSimpleBalloon;
                         return boolUseSimpleBalloon;
                     }
                     catch
                     {
-                        optionalFlag12 = false;
-                        return (bool) optionalFlag12;
+                        cachedUseSimpleBalloon = false;
+                        return (bool) cachedUseSimpleBalloon;
                     }
                 }
         }
@@ -687,8 +687,8 @@ namespace NorreVio.Controller
                     regKey = eRegKeys.popupBlockExceptionList;
                     // Unlike most settings, a registry value present for the user overrides the
                     // server value, even when empty.
-                    var value2 = ReadRegistryKey(regKey.ToString());
-                    if (value2 != null) value = value2;
+                    var registryValue = ReadRegistryKey(regKey.ToString());
+                    if (registryValue != null) value = registryValue;
 
                     return value;
                 }
@@ -711,8 +711,8 @@ namespace NorreVio.Controller
                     value = ServerSettingsController.Instance.ReadSetting(regKey.ToString());
                     valueLoaded = value != string.Empty;
                     regKey = eRegKeys.limitAllPopupsToThreshold;
-                    var value2 = ReadRegistryKey(regKey.ToString());
-                    if (value2 != null) value = value2;
+                    var registryValue = ReadRegistryKey(regKey.ToString());
+                    if (registryValue != null) value = registryValue;
                     // An empty or non-boolean result makes Parse throw, which is reported as
                     // false.
                     return bool.Parse(value);

@@ -13,20 +13,19 @@ namespace NorreVio.Controller
 				// to case.
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internSearch_Exact_Matches_INCOMING;
 				string value = string.Empty;
-				bool length;
+				bool isSet;
 				try
 				{
-					string str = ReadRegistryKey(eRegKey.ToString());
-					value = str;
+					value = ReadRegistryKey(eRegKey.ToString());
 					// A missing or empty value means false. Text that does not parse as a bool
 					// throws, and the catch also returns false.
-					length = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
+					isSet = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
 				}
 				catch
 				{
-					length = false;
+					isSet = false;
 				}
-				return length;
+				return isSet;
 			}
 			set
 			{
@@ -42,18 +41,17 @@ namespace NorreVio.Controller
 				// Same pattern as the incoming flag: empty or unparseable text gives false.
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internSearch_Exact_Matches_OUTGOING;
 				string value = string.Empty;
-				bool length;
+				bool isSet;
 				try
 				{
-					string str = ReadRegistryKey(eRegKey.ToString());
-					value = str;
-					length = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
+					value = ReadRegistryKey(eRegKey.ToString());
+					isSet = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
 				}
 				catch
 				{
-					length = false;
+					isSet = false;
 				}
-				return length;
+				return isSet;
 			}
 			set
 			{
@@ -69,18 +67,17 @@ namespace NorreVio.Controller
 				// Empty or unparseable text gives false, so the expander starts closed.
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.cfg_PDL_Expander_Open;
 				string value = string.Empty;
-				bool length;
+				bool isSet;
 				try
 				{
-					string str = ReadRegistryKey(eRegKey.ToString());
-					value = str;
-					length = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
+					value = ReadRegistryKey(eRegKey.ToString());
+					isSet = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
 				}
 				catch
 				{
-					length = false;
+					isSet = false;
 				}
-				return length;
+				return isSet;
 			}
 			set
 			{
@@ -101,16 +98,14 @@ namespace NorreVio.Controller
 				double num;
 				try
 				{
-					string str = ReadRegistryKey(eRegKey.ToString());
-					value = str;
+					value = ReadRegistryKey(eRegKey.ToString());
 					num = (string.IsNullOrEmpty(value) ? 300 : double.Parse(value));
 				}
 				catch
 				{
 					num = 300;
 				}
-				double num1 = num;
-				return num1;
+				return num;
 			}
 			set
 			{
@@ -129,16 +124,14 @@ namespace NorreVio.Controller
 				double num;
 				try
 				{
-					string str = ReadRegistryKey(eRegKey.ToString());
-					value = str;
+					value = ReadRegistryKey(eRegKey.ToString());
 					num = (string.IsNullOrEmpty(value) ? 200 : double.Parse(value));
 				}
 				catch
 				{
 					num = 200;
 				}
-				double num1 = num;
-				return num1;
+				return num;
 			}
 			set
 			{
@@ -158,8 +151,7 @@ namespace NorreVio.Controller
 					// This reads a fixed path under the current user's hive, not the tool's own
 					// key. The stored LCID is turned into an IETF tag such as "en-US". When
 					// nothing is stored, the result is an empty string.
-					string str = ReadRegistryCUKey("Software\\Microsoft\\Communicator", "UILanguageLCID");
-					value = str;
+					value = ReadRegistryCUKey("Software\\Microsoft\\Communicator", "UILanguageLCID");
 					if (string.IsNullOrEmpty(value))
 					{
 						iETFLanguageTag = string.Empty;
@@ -208,8 +200,7 @@ namespace NorreVio.Controller
 						eRegKey = RegistryController.eRegKeys.Min_Num_Len;
 						value = ReadRegistryKey(eRegKey.ToString());
 					}
-					int num = (string.IsNullOrEmpty(value) ? 4 : int.Parse(value));
-					return num;
+					return string.IsNullOrEmpty(value) ? 4 : int.Parse(value);
 				}
 				catch
 				{
@@ -243,8 +234,7 @@ namespace NorreVio.Controller
 					}
 					// An empty value gives 18. Text that does not parse as an int goes to the
 					// catch, which returns 11.
-					int num = (string.IsNullOrEmpty(value) ? 18 : int.Parse(value));
-					return num;
+					return string.IsNullOrEmpty(value) ? 18 : int.Parse(value);
 				}
 				catch
 				{
@@ -280,8 +270,7 @@ namespace NorreVio.Controller
 						value = ReadRegistryKey(eRegKey.ToString());
 					}
 					// An empty value gives 32, and so does unparseable text.
-					int num = (string.IsNullOrEmpty(value) ? 32 : int.Parse(value));
-					return num;
+					return string.IsNullOrEmpty(value) ? 32 : int.Parse(value);
 				}
 				catch
 				{
@@ -318,8 +307,7 @@ namespace NorreVio.Controller
 					}
 					// 0 means no horizontal offset, both when nothing is stored and when the text
 					// does not parse.
-					int num = (string.IsNullOrEmpty(value) ? 0 : int.Parse(value));
-					return num;
+					return string.IsNullOrEmpty(value) ? 0 : int.Parse(value);
 				}
 				catch
 				{
@@ -358,8 +346,7 @@ namespace NorreVio.Controller
 					// contains "4.0.xx.xx", otherwise 0. If no default plugin is loaded, the
 					// default is 0. This check happens only when the value is empty; a stored
 					// number always wins.
-					int num = (string.IsNullOrEmpty(value) ? (UIController.Instance.PluginManager.DefaultPlugin == null || !UIController.Instance.PluginManager.DefaultPlugin.PluginName.Contains("4.0.xx.xx") ? 0 : 100) : int.Parse(value));
-					return num;
+					return string.IsNullOrEmpty(value) ? (UIController.Instance.PluginManager.DefaultPlugin == null || !UIController.Instance.PluginManager.DefaultPlugin.PluginName.Contains("4.0.xx.xx") ? 0 : 100) : int.Parse(value);
 				}
 				catch
 				{
@@ -377,7 +364,7 @@ namespace NorreVio.Controller
 		{
 			get
 			{
-				string empty = string.Empty;
+				string value = string.Empty;
 				// The same key name is used for the server lookup and the registry fallback.
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.isLyncChatEnabled;
 				bool isLyncChatEnabled;
@@ -385,21 +372,20 @@ namespace NorreVio.Controller
 				{
 					try
 					{
-						empty = ServerSettingsController.Instance.ReadSetting(eRegKey.ToString());
+						value = ServerSettingsController.Instance.ReadSetting(eRegKey.ToString());
 					}
 					catch
 					{
 					}
-					valueLoaded = empty != string.Empty;
+					valueLoaded = value != string.Empty;
 					if (!valueLoaded)
 					{
 						eRegKey = RegistryController.eRegKeys.isLyncChatEnabled;
-						empty = ReadRegistryKey(eRegKey.ToString());
+						value = ReadRegistryKey(eRegKey.ToString());
 					}
 					// Empty text means chat is enabled (true). Text that does not parse as a bool
 					// goes to the catch, which gives false.
-					bool result = (string.IsNullOrEmpty(empty) ? true : bool.Parse(empty));
-					return result;
+					return string.IsNullOrEmpty(value) ? true : bool.Parse(value);
 				}
 				catch (Exception)
 				{
@@ -422,10 +408,9 @@ namespace NorreVio.Controller
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internCall_showBalloon_IN;
 				// The value is cached after the first read. Later changes on the server or in the
 				// registry are not seen until the setter runs or the process restarts.
-				if (optionalFlag18.HasValue)
+				if (cachedInternalCallShowBalloonIn.HasValue)
 				{
-					bool? nullable = optionalFlag18;
-					return nullable.Value;
+					return cachedInternalCallShowBalloonIn.Value;
 				}
 				try
 				{
@@ -446,20 +431,18 @@ namespace NorreVio.Controller
 					// default.
 					if (string.IsNullOrEmpty(value))
 					{
-						optionalFlag18 = true;
+						cachedInternalCallShowBalloonIn = true;
 					}
 					else
 					{
-						optionalFlag18 = new bool?(bool.Parse(value));
+						cachedInternalCallShowBalloonIn = new bool?(bool.Parse(value));
 					}
-					bool? nullable1 = optionalFlag18;
-					return nullable1.Value;
+					return cachedInternalCallShowBalloonIn.Value;
 				}
 				catch
 				{
-					optionalFlag18 = true;
-					bool? nullable2 = optionalFlag18;
-					return nullable2.Value;
+					cachedInternalCallShowBalloonIn = true;
+					return cachedInternalCallShowBalloonIn.Value;
 				}
 			}
 			set
@@ -467,7 +450,7 @@ namespace NorreVio.Controller
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internCall_showBalloon_IN;
 				// The cache is updated before the write, so this process sees the new value right
 				// away.
-				optionalFlag18 = new bool?(value);
+				cachedInternalCallShowBalloonIn = new bool?(value);
 				Instance.WriteCurrentUserKey(eRegKey.ToString(), value.ToString());
 			}
 		}
@@ -480,10 +463,9 @@ namespace NorreVio.Controller
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internCall_showBalloon_OUT;
 				// Same caching as the incoming balloon flag: the first read decides until the
 				// setter is used.
-				if (optionalFlag19.HasValue)
+				if (cachedInternalCallShowBalloonOut.HasValue)
 				{
-					bool? nullable = optionalFlag19;
-					return nullable.Value;
+					return cachedInternalCallShowBalloonOut.Value;
 				}
 				try
 				{
@@ -502,25 +484,24 @@ namespace NorreVio.Controller
 					}
 					if (string.IsNullOrEmpty(value))
 					{
-						optionalFlag19 = true;
+						cachedInternalCallShowBalloonOut = true;
 					}
 					else
 					{
-						optionalFlag19 = new bool?(bool.Parse(value));
+						cachedInternalCallShowBalloonOut = new bool?(bool.Parse(value));
 					}
-					bool? nullable1 = optionalFlag19;
-					return nullable1.Value;
+					return cachedInternalCallShowBalloonOut.Value;
 				}
 				catch
 				{
-					optionalFlag19 = true;
+					cachedInternalCallShowBalloonOut = true;
 					return true;
 				}
 			}
 			set
 			{
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internCall_showBalloon_OUT;
-				optionalFlag19 = new bool?(value);
+				cachedInternalCallShowBalloonOut = new bool?(value);
 				Instance.WriteCurrentUserKey(eRegKey.ToString(), value.ToString());
 			}
 		}
@@ -531,7 +512,7 @@ namespace NorreVio.Controller
 			{
 				string value = string.Empty;
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internCall_NumberLookup_IN;
-				bool length;
+				bool isSet;
 				try
 				{
 					try
@@ -548,13 +529,13 @@ namespace NorreVio.Controller
 						value = ReadRegistryKey(eRegKey.ToString());
 					}
 					// Empty or unparseable text gives false, so number lookup is off by default.
-					length = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
+					isSet = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
 				}
 				catch
 				{
-					length = false;
+					isSet = false;
 				}
-				return length;
+				return isSet;
 			}
 			set
 			{
@@ -569,7 +550,7 @@ namespace NorreVio.Controller
 			{
 				string value = string.Empty;
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internCall_NumberLookup_OUT;
-				bool length;
+				bool isSet;
 				try
 				{
 					try
@@ -586,13 +567,13 @@ namespace NorreVio.Controller
 						value = ReadRegistryKey(eRegKey.ToString());
 					}
 					// Empty or unparseable text gives false.
-					length = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
+					isSet = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
 				}
 				catch
 				{
-					length = false;
+					isSet = false;
 				}
-				return length;
+				return isSet;
 			}
 			set
 			{
@@ -607,7 +588,7 @@ namespace NorreVio.Controller
 			{
 				string value = string.Empty;
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internCall_OpenIExplorer_IN;
-				bool length;
+				bool isSet;
 				try
 				{
 					try
@@ -625,13 +606,13 @@ namespace NorreVio.Controller
 						eRegKey = RegistryController.eRegKeys.internCall_OpenIExplorer_IN;
 						value = ReadRegistryKey(eRegKey.ToString());
 					}
-					length = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
+					isSet = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
 				}
 				catch
 				{
-					length = false;
+					isSet = false;
 				}
-				return length;
+				return isSet;
 			}
 			set
 			{
@@ -646,7 +627,7 @@ namespace NorreVio.Controller
 			{
 				string value = string.Empty;
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.internCall_OpenIExplorer_OUT;
-				bool length;
+				bool isSet;
 				try
 				{
 					try
@@ -663,13 +644,13 @@ namespace NorreVio.Controller
 						value = ReadRegistryKey(eRegKey.ToString());
 					}
 					// Empty or unparseable text gives false.
-					length = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
+					isSet = (string.IsNullOrEmpty(value) ? false : bool.Parse(value));
 				}
 				catch
 				{
-					length = false;
+					isSet = false;
 				}
-				return length;
+				return isSet;
 			}
 			set
 			{
@@ -686,11 +667,9 @@ namespace NorreVio.Controller
 				// The interval is read from the registry once and then cached. There is no setter,
 				// so it stays fixed for the life of the process. Empty or unparseable text gives
 				// 15.
-				int? nullable = connectionCheckIntervalCache;
-				if (nullable.HasValue)
+				if (connectionCheckIntervalCache.HasValue)
 				{
-					int? nullable1 = connectionCheckIntervalCache;
-					return nullable1.Value;
+					return connectionCheckIntervalCache.Value;
 				}
 				try
 				{
@@ -703,14 +682,12 @@ namespace NorreVio.Controller
 					{
 						connectionCheckIntervalCache = new int?(int.Parse(str));
 					}
-					int? nullable2 = connectionCheckIntervalCache;
-					return nullable2.Value;
+					return connectionCheckIntervalCache.Value;
 				}
 				catch
 				{
 					connectionCheckIntervalCache = 15;
-					int? nullable3 = connectionCheckIntervalCache;
-					return nullable3.Value;
+					return connectionCheckIntervalCache.Value;
 				}
 			}
 		}
@@ -723,11 +700,9 @@ namespace NorreVio.Controller
 				// The result is cached after the first read, and there is no setter. Empty or
 				// unparseable text caches true, so the answer button is enabled by default. The
 				// returned nullable always has a value.
-				bool? nullable = answerBtnEnabledCache;
-				if (nullable.HasValue)
+				if (answerBtnEnabledCache.HasValue)
 				{
-					bool? nullable1 = answerBtnEnabledCache;
-					return new bool?(nullable1.Value);
+					return new bool?(answerBtnEnabledCache.Value);
 				}
 				try
 				{
@@ -740,14 +715,12 @@ namespace NorreVio.Controller
 					{
 						answerBtnEnabledCache = new bool?(bool.Parse(str));
 					}
-					bool? nullable2 = answerBtnEnabledCache;
-					return new bool?(nullable2.Value);
+					return new bool?(answerBtnEnabledCache.Value);
 				}
 				catch
 				{
 					answerBtnEnabledCache = true;
-					bool? nullable3 = answerBtnEnabledCache;
-					return new bool?(nullable3.Value);
+					return new bool?(answerBtnEnabledCache.Value);
 				}
 			}
 		}
@@ -759,31 +732,27 @@ namespace NorreVio.Controller
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.CFG_Supress_Message;
 				// This is read only from the registry, with no server lookup, and cached. Empty or
 				// unparseable text caches false.
-				bool? nullable = optionalFlag21;
-				if (nullable.HasValue)
+				if (cachedSuppressChat.HasValue)
 				{
-					bool? nullable1 = optionalFlag21;
-					return nullable1.Value;
+					return cachedSuppressChat.Value;
 				}
 				try
 				{
 					string str = ReadRegistryKey(eRegKey.ToString());
 					if (string.IsNullOrEmpty(str))
 					{
-						optionalFlag21 = false;
+						cachedSuppressChat = false;
 					}
 					else
 					{
-						optionalFlag21 = new bool?(bool.Parse(str));
+						cachedSuppressChat = new bool?(bool.Parse(str));
 					}
-					bool? nullable2 = optionalFlag21;
-					return nullable2.Value;
+					return cachedSuppressChat.Value;
 				}
 				catch
 				{
-					optionalFlag21 = false;
-					bool? nullable3 = optionalFlag21;
-					return nullable3.Value;
+					cachedSuppressChat = false;
+					return cachedSuppressChat.Value;
 				}
 			}
 		}
@@ -795,11 +764,9 @@ namespace NorreVio.Controller
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.Cfg_EndCall_Button_Enabled;
 				// This works like AnswerBtnEnabled: read once from the registry, cached, and
 				// defaulting to true.
-				bool? nullable = endcallBtnEnabledCache;
-				if (nullable.HasValue)
+				if (endcallBtnEnabledCache.HasValue)
 				{
-					bool? nullable1 = endcallBtnEnabledCache;
-					return new bool?(nullable1.Value);
+					return new bool?(endcallBtnEnabledCache.Value);
 				}
 				try
 				{
@@ -812,14 +779,12 @@ namespace NorreVio.Controller
 					{
 						endcallBtnEnabledCache = new bool?(bool.Parse(str));
 					}
-					bool? nullable2 = endcallBtnEnabledCache;
-					return new bool?(nullable2.Value);
+					return new bool?(endcallBtnEnabledCache.Value);
 				}
 				catch
 				{
 					endcallBtnEnabledCache = true;
-					bool? nullable3 = endcallBtnEnabledCache;
-					return new bool?(nullable3.Value);
+					return new bool?(endcallBtnEnabledCache.Value);
 				}
 			}
 		}
@@ -832,30 +797,26 @@ namespace NorreVio.Controller
 				RegistryController.eRegKeys eRegKey = RegistryController.eRegKeys.cfg_Outlook_saving_time_intervall;
 				int num;
 				// The value is cached after the first attempt, including the fallback.
-				int? nullable = optionalNumber04;
-				if (nullable.HasValue)
+				if (cachedSavingTimeInterval.HasValue)
 				{
-					int? nullable1 = optionalNumber04;
-					num = nullable1.Value;
+					num = cachedSavingTimeInterval.Value;
 				}
 				else
 				{
 					try
 					{
-						RegistryController instance = Instance;
-						string str = instance.ReadRegistryKey(eRegKey.ToString());
-						value = str;
+						value = Instance.ReadRegistryKey(eRegKey.ToString());
 						// Convert.ToInt16 returns 0 for a null string, so a missing key caches 0
 						// rather than 500. Empty text throws FormatException, and values outside
 						// -32768..32767 throw OverflowException; both end in the catch, which
 						// caches 500.
-						optionalNumber04 = new int?((int)Convert.ToInt16(value));
-						num = optionalNumber04.Value;
+						cachedSavingTimeInterval = new int?(Convert.ToInt16(value));
+						num = cachedSavingTimeInterval.Value;
 					}
 					catch
 					{
-						optionalNumber04 = 500;
-						num = optionalNumber04.Value;
+						cachedSavingTimeInterval = 500;
+						num = cachedSavingTimeInterval.Value;
 					}
 				}
 				return num;

@@ -152,12 +152,12 @@ namespace NorreVio.Controller
                         if (plugin.CallActive == false)
                         {
                             //do try calling
-                            var v = new BackgroundWorker();
+                            var dialWorker = new BackgroundWorker();
 
                             // An exception thrown in DoWork is not raised on the caller. It only
                             // appears here in e.Error, so without this handler a failed dial would
                             // go unreported.
-                            v.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs e) =>
+                            dialWorker.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs e) =>
                             {
                                 if (e.Error != null)
                                 {
@@ -169,14 +169,14 @@ namespace NorreVio.Controller
                             // Dialing runs on a background worker so the UI thread is not blocked
                             // by the plugin. Any existing calls are dropped before the new number
                             // is dialed.
-                            v.DoWork += delegate (object sender, DoWorkEventArgs e)
+                            dialWorker.DoWork += delegate (object sender, DoWorkEventArgs e)
                             {
                                 plugin.DropAllCalls();
 
                                 plugin.MakeCall(number);
                             };
 
-                            v.RunWorkerAsync();
+                            dialWorker.RunWorkerAsync();
                         }
                         else
                         {
@@ -269,7 +269,7 @@ namespace NorreVio.Controller
         public void DropCall(ALVORIA.PluginInterfaces.Interfaces.ILinePlugin plugin)
         {
             {
-                bool b = plugin.DropCall();
+                plugin.DropCall();
             }
         }
 
@@ -279,7 +279,7 @@ namespace NorreVio.Controller
         public void HoldCall(ALVORIA.PluginInterfaces.Interfaces.ILinePlugin plugin)
         {
             {
-                bool b = plugin.HoldCall();
+                plugin.HoldCall();
             }
         }
 
@@ -289,7 +289,7 @@ namespace NorreVio.Controller
         public void UnHoldCall(ALVORIA.PluginInterfaces.Interfaces.ILinePlugin plugin)
         {
             {
-                bool b = plugin.UnHoldCall();
+                plugin.UnHoldCall();
             }
         }
 
@@ -517,7 +517,7 @@ namespace NorreVio.Controller
                     else if (p.Label.UserLocalizedLabel.Label.ToLower().Contains("planned"))
                         badStatusValue = p.Value;
                     else if (p.Label.UserLocalizedLabel.Label.ToLower().Contains("private"))
-                        optionValueTwo = p.Value;
+                        unknownStatusValue = p.Value;
                 }
             }
         }
