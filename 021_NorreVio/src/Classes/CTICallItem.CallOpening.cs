@@ -687,7 +687,7 @@ namespace NorreVio.Classes
                         {
                             PrimaryValue = item.FirstName + " " + item.LastName,
                             EntityGuid = item.ID,
-                            EntityObjectTypeCode = 8945614
+                            EntityObjectTypeCode = UIController.PersonalNumberListItemObjectTypeCode
                         });
                     }
                 }
