@@ -584,9 +584,9 @@ namespace ALVORIA.DorroNoWrapper
         [MethodName("DorroNoCtrlInitialize")]
         public bool Initialize(object[] symbol_data)
         {
-            IDebugger sym = null;
+            IDebugger debugger = null;
             if (Debugger.DebuggingIsActive)
-                sym = Debugger.UserDebugger.StartMemberDebugging("Initialize");
+                debugger = Debugger.UserDebugger.StartMemberDebugging("Initialize");
             string dbg_result = String.Empty;
             bool retvalue = false;
             try
@@ -616,7 +616,7 @@ namespace ALVORIA.DorroNoWrapper
                             isconnect = true;
                         if (isconnect)
                         {
-                            if (Debugger.DebuggingIsActive && sym != null) sym.Information("Restart Kd Tele Service");
+                            if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("Restart Kd Tele Service");
 
                             try
                             {
@@ -639,26 +639,26 @@ namespace ALVORIA.DorroNoWrapper
                                     kdPhone.MediaMode = 0;
                                 }
                                 #endregion
-                                if (Debugger.DebuggingIsActive && sym != null) sym.Information("Reconnect to '" + localTAPIext + "'");
+                                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("Reconnect to '" + localTAPIext + "'");
                                 bool has = ActivateLine(localTAPIext);
-                                if (Debugger.DebuggingIsActive && sym != null) sym.Information("Reconnect to '" + localTAPIext + "' result=" + has.ToString());
+                                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("Reconnect to '" + localTAPIext + "' result=" + has.ToString());
                             }
                             catch (Exception exinner)
                             {
-                                if (Debugger.DebuggingIsActive && sym != null) sym.Error("Re-Initialize failed: " + exinner.Message, exinner);
+                                if (Debugger.DebuggingIsActive && debugger != null) debugger.Error("Re-Initialize failed: " + exinner.Message, exinner);
                             }
                         }
                     }
                     catch (Exception exinner)
                     {
-                        if (Debugger.DebuggingIsActive && sym != null) sym.Error(exinner.Message, exinner);
+                        if (Debugger.DebuggingIsActive && debugger != null) debugger.Error(exinner.Message, exinner);
                     }
                     #endregion
 
                     // A phone created on this path reactivates the last line index.
                     if (kdPhone == null)
                     {
-                        if (Debugger.DebuggingIsActive && sym != null) sym.Information("Init kd phone");
+                        if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("Init kd phone");
 
                         kdPhone = new DorroNo.KDPhoneClass();
                         kdPhone.LicenseName = "LICENSE_NAME_PLACEHOLDER";
@@ -668,41 +668,41 @@ namespace ALVORIA.DorroNoWrapper
                         kdPhone.MediaMode = 0;
 
                         bool has = ActivateLine(activeLine);
-                        if (Debugger.DebuggingIsActive && sym != null) sym.Information("line '" + activeLine.ToString() + "' result=" + has.ToString());
+                        if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("line '" + activeLine.ToString() + "' result=" + has.ToString());
                     }
 
                     retvalue = true;
                 }
                 catch (Exception error)
                 {
-                    if (Debugger.DebuggingIsActive && sym != null) sym.Error("Class library not found:" + error.Message, error);
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Error("Class library not found:" + error.Message, error);
                     if (!Disabled)
                         WrapperError(error.Message);
                     retvalue = false;
                 }
 
-                if (Debugger.DebuggingIsActive && sym != null) dbg_result = "return " + retvalue.ToString();
+                if (Debugger.DebuggingIsActive && debugger != null) dbg_result = "return " + retvalue.ToString();
                 return retvalue;
             }
             catch (Exception e2)
             {
-                if (Debugger.DebuggingIsActive && sym != null)
+                if (Debugger.DebuggingIsActive && debugger != null)
                 {
-                    sym.Error(e2);
+                    debugger.Error(e2);
                     Exception exchecker = e2.InnerException;
                     while (exchecker != null)
                     {
-                        sym.InnerError(exchecker);
+                        debugger.InnerError(exchecker);
                         exchecker = exchecker.InnerException;
                     }
-                    sym.LastException = e2;
+                    debugger.LastException = e2;
                 }
-                if (Debugger.DebuggingIsActive && sym != null) dbg_result = "return False";
+                if (Debugger.DebuggingIsActive && debugger != null) dbg_result = "return False";
                 return false;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && sym != null) sym.StopMemberDebugging(dbg_result);
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.StopMemberDebugging(dbg_result);
             }
         }
 
@@ -898,24 +898,24 @@ namespace ALVORIA.DorroNoWrapper
         [MethodName("ActivateLine")]
         public bool ActivateLine(string inLineName)
         {
-            IDebugger sym = null;
+            IDebugger debugger = null;
             if (Debugger.DebuggingIsActive)
-                sym = Debugger.PluginDebugger(Guid.NewGuid()).StartMemberDebugging("ActivateLine");
+                debugger = Debugger.PluginDebugger(Guid.NewGuid()).StartMemberDebugging("ActivateLine");
             try
             {
                 bool ret = ActivateLine(inLineName, 10000);
-                if (Debugger.DebuggingIsActive && sym != null) sym.Information("line " + inLineName + ", return state=" + ret.ToString());
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("line " + inLineName + ", return state=" + ret.ToString());
                 return ret;
             }
             catch (Exception symex)
             {
-                if (sym != null)
-                    sym.Error(symex);
+                if (debugger != null)
+                    debugger.Error(symex);
                 return false;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && sym != null) sym.StopMemberDebugging();
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.StopMemberDebugging();
             }
         }
         #endregion
@@ -996,19 +996,19 @@ namespace ALVORIA.DorroNoWrapper
         [MethodName("TAPI_MakeCall")]
         public bool MakeCall(string inNumber)
         {
-            IDebugger sym = null;
+            IDebugger debugger = null;
             if (Debugger.DebuggingIsActive)
-                sym = Debugger.UserDebugger.StartMemberDebugging("MakeCall");
+                debugger = Debugger.UserDebugger.StartMemberDebugging("MakeCall");
             string dbg_result = string.Empty;
             bool retval = false;
             try
             {
-                if (Debugger.DebuggingIsActive && sym != null) sym.Information("called '" + inNumber + "' ");
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("called '" + inNumber + "' ");
 
                 OriginalCalledNumber = inNumber;
                 try
                 {
-                    if (Debugger.DebuggingIsActive && sym != null) sym.Information("callnumbersplitter: '" + inNumber + "' through activeline=" + activeLine.ToString());
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("callnumbersplitter: '" + inNumber + "' through activeline=" + activeLine.ToString());
 
                     #region check line switching
                     string extSeperator = string.Empty;
@@ -1051,11 +1051,11 @@ namespace ALVORIA.DorroNoWrapper
                     if (BeforeDial != null)
                         inNumber = BeforeDial(this, inNumber);
 
-                    if (Debugger.DebuggingIsActive && sym != null) sym.Information("will call '" + inNumber + "' ");
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("will call '" + inNumber + "' ");
 
                     int returnvalue = kdPhone.DialNumber(inNumber, 0);
 
-                    if (Debugger.DebuggingIsActive && sym != null) sym.Information("result=" + returnvalue.ToString());
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("result=" + returnvalue.ToString());
 
                     // A failed dial triggers one re-initialisation and one retry. The user is told
                     // about the first failure even when the retry succeeds.
@@ -1074,12 +1074,12 @@ namespace ALVORIA.DorroNoWrapper
                         SimulationForm.SimOutboundCall();
                     if (returnvalue != 0)
                     {
-                        if (Debugger.DebuggingIsActive && sym != null) sym.Error("failed calling with error=" + returnvalue.ToString());
+                        if (Debugger.DebuggingIsActive && debugger != null) debugger.Error("failed calling with error=" + returnvalue.ToString());
                         UserMessageHandling("DorroNo.CallError", " '" + kdPhone.GetErrorMsg(returnvalue) + "'", true);
                     }
                     else
                     {
-                        if (Debugger.DebuggingIsActive && sym != null) sym.Information("callnumbersplitter: '" + inNumber + "' through activeline=" + activeLine.ToString() + " ready");
+                        if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("callnumbersplitter: '" + inNumber + "' through activeline=" + activeLine.ToString() + " ready");
                     }
                     #region Execute waitstate
                     // The timer only logs and disposes itself after two seconds; the result does
@@ -1102,34 +1102,34 @@ namespace ALVORIA.DorroNoWrapper
                 }
                 catch (Exception e1)
                 {
-                    if (Debugger.DebuggingIsActive && sym != null) sym.Error("failed calling " + e1.Message);
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Error("failed calling " + e1.Message);
                     UserMessageHandling("DorroNo.CallError", e1.Message, true);
 
                     retval = false;
                 }
 
-                if (Debugger.DebuggingIsActive && sym != null) sym.Information("return " + retval.ToString());
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("return " + retval.ToString());
                 return retval;
             }
             catch (Exception e2)
             {
-                if (Debugger.DebuggingIsActive && sym != null)
+                if (Debugger.DebuggingIsActive && debugger != null)
                 {
-                    sym.Error(e2);
+                    debugger.Error(e2);
                     Exception exchecker = e2.InnerException;
                     while (exchecker != null)
                     {
-                        sym.InnerError(exchecker);
+                        debugger.InnerError(exchecker);
                         exchecker = exchecker.InnerException;
                     }
-                    sym.LastException = e2;
+                    debugger.LastException = e2;
                 }
 
                 retval = false;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && sym != null) sym.StopMemberDebugging(dbg_result);
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.StopMemberDebugging(dbg_result);
             }
 
             return retval;
@@ -1277,21 +1277,21 @@ namespace ALVORIA.DorroNoWrapper
         [MethodName("TAPI_DropCall")]
         public bool DropCall()
         {
-            IDebugger sym = null;
+            IDebugger debugger = null;
             if (Debugger.DebuggingIsActive)
-                sym = Debugger.UserDebugger.StartMemberDebugging("DropCall");
+                debugger = Debugger.UserDebugger.StartMemberDebugging("DropCall");
             string dbg_result = string.Empty;
 
             bool ret = true;
             try
             {
-                if (Debugger.DebuggingIsActive && sym != null) sym.Information("hangup activeline=" + activeLine.ToString());
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("hangup activeline=" + activeLine.ToString());
 
                 TxLinePrivilege currPrivilege = kdPhone.CurrentLinePrivilege;
 
                 int returnvalue = kdPhone.Hangup();
 
-                if (Debugger.DebuggingIsActive && sym != null) sym.Information("result = " + returnvalue.ToString());
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("result = " + returnvalue.ToString());
 
                 // A failed hangup still raises Disconnected, so listeners close the call.
                 if (returnvalue != 0)
@@ -1300,39 +1300,39 @@ namespace ALVORIA.DorroNoWrapper
                 }
                 else
                 {
-                    if (Debugger.DebuggingIsActive && sym != null) sym.Information("hangup activeline=" + activeLine.ToString() + " successfully");
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("hangup activeline=" + activeLine.ToString() + " successfully");
                 }
                 if (returnvalue != 116 && 0 != returnvalue)
                     ResetPrevCallHandle();
 
                 ret = (returnvalue == 0);
 
-                if (Debugger.DebuggingIsActive && sym != null) dbg_result = "return " + ret.ToString();
+                if (Debugger.DebuggingIsActive && debugger != null) dbg_result = "return " + ret.ToString();
                 return ret;
             }
             catch (Exception e2)
             {
-                if (Debugger.DebuggingIsActive && sym != null)
+                if (Debugger.DebuggingIsActive && debugger != null)
                 {
-                    sym.Error(e2);
+                    debugger.Error(e2);
                     Exception exchecker = e2.InnerException;
                     while (exchecker != null)
                     {
-                        sym.InnerError(exchecker);
+                        debugger.InnerError(exchecker);
                         exchecker = exchecker.InnerException;
                     }
-                    sym.LastException = e2;
+                    debugger.LastException = e2;
                 }
 
                 if(Debugger.ThrowOnException)
                     throw e2;
 
-                if (Debugger.DebuggingIsActive && sym != null) dbg_result = "failed, return " + ret.ToString();
+                if (Debugger.DebuggingIsActive && debugger != null) dbg_result = "failed, return " + ret.ToString();
                 return ret;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && sym != null) sym.StopMemberDebugging(dbg_result);
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.StopMemberDebugging(dbg_result);
             }
         }
         #endregion
@@ -2598,9 +2598,9 @@ namespace ALVORIA.DorroNoWrapper
         [MethodName("DorroNoEndCTICall")]
         private void DorroNoEndCTICall()
         {
-            IDebugger sym = null;
+            IDebugger debugger = null;
             if (Debugger.DebuggingIsActive)
-                sym = Debugger.PluginDebugger(Guid.NewGuid()).StartMemberDebugging("DorroNoEndCTICall");
+                debugger = Debugger.PluginDebugger(Guid.NewGuid()).StartMemberDebugging("DorroNoEndCTICall");
             try
             {
                 // State is cleared before Disconnected is raised, so handlers that query the
@@ -2620,44 +2620,44 @@ namespace ALVORIA.DorroNoWrapper
                 // call ended here.
                 if (ICT.GetSettingsValue("ForceEndConnection") != null && ICT.GetSettingsValue("ForceEndConnection").ToString() == "true")
                 {
-                    if (Debugger.DebuggingIsActive && sym != null) sym.Information("CTEvent: Disconnect started");
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("CTEvent: Disconnect started");
                     ShutDown();
                     try
                     {
                         Application.DoEvents();
                     }
                     catch { }
-                    if (Debugger.DebuggingIsActive && sym != null) sym.Information("CTEvent: Connect started");
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("CTEvent: Connect started");
                     Initialize(null);
                     ActivateLine(activeLine);
-                    if (Debugger.DebuggingIsActive && sym != null) sym.Information("CTEvent: Connect finished");
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("CTEvent: Connect finished");
                 }
 
-                if (Debugger.DebuggingIsActive && sym != null) sym.Information("CTEvent: Clear Connection finished");
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("CTEvent: Clear Connection finished");
             }
             catch (Exception e2)
             {
 
-                if (Debugger.DebuggingIsActive && sym != null)
+                if (Debugger.DebuggingIsActive && debugger != null)
                 {
-                    sym.Error(e2);
+                    debugger.Error(e2);
                     Exception exchecker = e2.InnerException;
                     while (exchecker != null)
                     {
-                        sym.InnerError(exchecker);
+                        debugger.InnerError(exchecker);
                         exchecker = exchecker.InnerException;
                     }
-                    sym.LastException = e2;
+                    debugger.LastException = e2;
                 }
 
                 if (Debugger.ThrowOnException)
                     throw e2;
 
-                if (Debugger.DebuggingIsActive && sym != null) sym.Information("CTEvent: Clear Connection failed");
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("CTEvent: Clear Connection failed");
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && sym != null) sym.StopMemberDebugging();
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.StopMemberDebugging();
             }
         }
 
