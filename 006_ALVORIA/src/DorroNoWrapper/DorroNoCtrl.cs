@@ -611,19 +611,19 @@ namespace ALVORIA.DorroNoWrapper
                     #region Marked for Reconnect
                     try
                     {
-                        bool isconnect = false;
+                        bool isReconnect = false;
                         if (symbol_data != null && symbol_data[0] is string && symbol_data[0].ToString().ToLower() == "re-initialize")
-                            isconnect = true;
-                        if (isconnect)
+                            isReconnect = true;
+                        if (isReconnect)
                         {
                             if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("Restart Kd Tele Service");
 
                             try
                             {
-                                string lineX = String.Empty;
+                                string display = String.Empty;
                                 // Reading the display first makes a dead connection throw here,
                                 // which skips the rebuild below.
-                                kdPhone.ExtPhoneGetDisplay(ref lineX);
+                                kdPhone.ExtPhoneGetDisplay(ref display);
                                 string localTAPIext = RetrieveTapiLine();
                                 #region Re-initilization when error in default interface
                                 // The connection is shut down before the phone is re-created and
@@ -640,8 +640,8 @@ namespace ALVORIA.DorroNoWrapper
                                 }
                                 #endregion
                                 if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("Reconnect to '" + localTAPIext + "'");
-                                bool has = ActivateLine(localTAPIext);
-                                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("Reconnect to '" + localTAPIext + "' result=" + has.ToString());
+                                bool activated = ActivateLine(localTAPIext);
+                                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("Reconnect to '" + localTAPIext + "' result=" + activated.ToString());
                             }
                             catch (Exception exinner)
                             {
@@ -667,8 +667,8 @@ namespace ALVORIA.DorroNoWrapper
                         kdPhone.LinePrivilege = TxLinePrivilege.LP_CONTROL_ALLOW;
                         kdPhone.MediaMode = 0;
 
-                        bool has = ActivateLine(activeLine);
-                        if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("line '" + activeLine.ToString() + "' result=" + has.ToString());
+                        bool activated = ActivateLine(activeLine);
+                        if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("line '" + activeLine.ToString() + "' result=" + activated.ToString());
                     }
 
                     retvalue = true;
@@ -907,10 +907,10 @@ namespace ALVORIA.DorroNoWrapper
                 if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("line " + inLineName + ", return state=" + ret.ToString());
                 return ret;
             }
-            catch (Exception symex)
+            catch (Exception ex)
             {
                 if (debugger != null)
-                    debugger.Error(symex);
+                    debugger.Error(ex);
                 return false;
             }
             finally
@@ -1173,13 +1173,13 @@ namespace ALVORIA.DorroNoWrapper
                 // The number must start with predial, or Substring throws and the catch reports a
                 // call error.
                 string extention = inNumber.Substring(predial.Length);
-                int returnvalue1 = kdPhone.DialNumber(predial, 0);
-                if (returnvalue1 != 0)
+                int dialResult = kdPhone.DialNumber(predial, 0);
+                if (dialResult != 0)
                 {
                     // If the prefix fails, the line is reactivated and the full number is dialled
                     // instead, followed by the extension as DTMF.
                     ActivateLine(activeLine);
-                    returnvalue1 = kdPhone.DialNumber(inNumber, 0);
+                    dialResult = kdPhone.DialNumber(inNumber, 0);
                 }
                 // Delay Processing
                 DateTime delayTime = DateTime.Now;
@@ -1188,11 +1188,11 @@ namespace ALVORIA.DorroNoWrapper
                 {
                 } while (delayTime > DateTime.Now);
                 // Send DTMF
-                returnvalue1 += kdPhone.GenerateDTMFDigits(extention);
-                if (returnvalue1 != 0)
+                dialResult += kdPhone.GenerateDTMFDigits(extention);
+                if (dialResult != 0)
                 {
-                    DebugMessage("Setup of Call failed with error: " + returnvalue1);
-                    UserMessageHandling("DorroNo.CallError", " '" + kdPhone.GetErrorMsg(returnvalue1) + "'", true);
+                    DebugMessage("Setup of Call failed with error: " + dialResult);
+                    UserMessageHandling("DorroNo.CallError", " '" + kdPhone.GetErrorMsg(dialResult) + "'", true);
                 }
                 else
                 {
@@ -1477,8 +1477,8 @@ namespace ALVORIA.DorroNoWrapper
                 return;
             }
 
-            string dbg1 = ((TxKDPhoneEvents)eventID).ToString() + " (" + eventID.ToString() + ") msgId=" + msgID + ", " + port + ", " + param2 + ", " + handle + ", " + pMsg1 + ", " + pMsg2;
-            DebugMessage("CTEvent: eventID " + dbg1 + ". ActiveCallHandle: " + ActiveCallHandle);
+            string eventDescription = ((TxKDPhoneEvents)eventID).ToString() + " (" + eventID.ToString() + ") msgId=" + msgID + ", " + port + ", " + param2 + ", " + handle + ", " + pMsg1 + ", " + pMsg2;
+            DebugMessage("CTEvent: eventID " + eventDescription + ". ActiveCallHandle: " + ActiveCallHandle);
 
             // Messages 16 and 17 on an ACD call-info event are dropped outright when multiple
             // calls are ignored, before any waiting-call recovery or filtering runs.
@@ -1929,14 +1929,14 @@ namespace ALVORIA.DorroNoWrapper
                         bool proceed = true;
                         if (ICT.IsCallActive())
                         {
-                            var nummer = ICT.CurrentCallNumber;
-                            if (nummer != null)
+                            var currentCallNumber = ICT.CurrentCallNumber;
+                            if (currentCallNumber != null)
                             {
-                                DebugMessage("CTEvent: actcall-exists: " + nummer);
+                                DebugMessage("CTEvent: actcall-exists: " + currentCallNumber);
                                 // During an active call on the same port, a negotiated number that
                                 // differs from the current number is sent as an info update
                                 // instead of opening a call.
-                                if (ActiveCallHandle == port && nummer != pMsg1)
+                                if (ActiveCallHandle == port && currentCallNumber != pMsg1)
                                 {
                                     RaiseCallInfoEvent(pMsg1, null, null, null, port.ToString(), null, null);
                                     proceed = false;
@@ -2663,9 +2663,9 @@ namespace ALVORIA.DorroNoWrapper
 
         public void ShowSimulator()
         {
-            Form1 form2 = new Form1(this);
-            sim = form2;
-            form2.Show();
+            Form1 simulator = new Form1(this);
+            sim = simulator;
+            simulator.Show();
         }
 
         #region Raising external callback events
@@ -3017,9 +3017,9 @@ namespace ALVORIA.DorroNoWrapper
                         }
                         else
                         {
-                            bool dedval = true;
-                            if (bool.TryParse(val, out dedval))
-                                _IgnoreMultipleCalls = dedval;
+                            bool parsed = true;
+                            if (bool.TryParse(val, out parsed))
+                                _IgnoreMultipleCalls = parsed;
                             else
                                 _IgnoreMultipleCalls = false;   // default
                         }
