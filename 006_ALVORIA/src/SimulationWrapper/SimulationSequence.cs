@@ -87,7 +87,7 @@ namespace ALVORIA.SimulationWrapper
 			{
 				// Each entry starts at "DEBUG:". Its fields are separated by '|', with the
 				// timestamp in field 0 and the message in field 3.
-				string[ ] tmpSplit = ( string[ ] )( File.ReadAllText( inLogFile ).Split( new String[ ] { "DEBUG:" }, StringSplitOptions.RemoveEmptyEntries ) );
+				string[ ] tmpSplit = File.ReadAllText( inLogFile ).Split( new String[ ] { "DEBUG:" }, StringSplitOptions.RemoveEmptyEntries );
 				if ( tmpSplit != null )
 				{
 					DateTime? prevDate = null;
@@ -146,16 +146,14 @@ namespace ALVORIA.SimulationWrapper
 									theEvent.ParentSequence = theNewSequence;
 
 									// Set delay
-									TapiEvent teOp = theEvent;
-
 									// The first event keeps the default delay. Later events get
 									// the gap to the previous timestamp, for example 00:00:01.250
 									// minus 00:00:00.900 gives 350.
 									if ( prevDate != null && timestamp != DateTime.MinValue )
 									{
-										teOp.DelayMilliseconds = ( int )( timestamp - prevDate.Value ).TotalMilliseconds;
+										theEvent.DelayMilliseconds = ( int )( timestamp - prevDate.Value ).TotalMilliseconds;
 									}
-									theNewSequence.EventQueue.Add( teOp );
+									theNewSequence.EventQueue.Add( theEvent );
 
 									if ( timestamp != DateTime.MinValue )
 										prevDate = timestamp;
