@@ -43,8 +43,7 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl.Controller
                 {
                     // The value is read under CurrentUser with an empty subkey path. Any error
                     // gives an empty string.
-                    var id = RegistryValueName.callOutNumber2;
-                    return ReadRegistryKey(id.ToString(), string.Empty);
+                    return ReadRegistryKey(RegistryValueName.callOutNumber2.ToString(), string.Empty);
                 }
                 catch
                 {
@@ -135,10 +134,9 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl.Controller
             {
                 try
                 {
-                    var id = RegistryValueName.window_param2;
                     // The default text is returned only when reading throws. A missing value
                     // yields an empty string, or null when the key is missing.
-                    return ReadCurrentUserValue(id.ToString());
+                    return ReadCurrentUserValue(RegistryValueName.window_param2.ToString());
                 }
                 catch
                 {
@@ -202,10 +200,9 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl.Controller
             {
                 try
                 {
-                    var id = RegistryValueName.numOfLines;
                     // An empty string or null makes int.Parse throw, so a missing value reads as
                     // 0.
-                    return int.Parse(ReadCurrentUserValue(id.ToString()));
+                    return int.Parse(ReadCurrentUserValue(RegistryValueName.numOfLines.ToString()));
                 }
                 catch
                 {
@@ -224,8 +221,7 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl.Controller
             {
                 try
                 {
-                    var id = RegistryValueName.tapiLineID2;
-                    return int.Parse(ReadCurrentUserValue(id.ToString()));
+                    return int.Parse(ReadCurrentUserValue(RegistryValueName.tapiLineID2.ToString()));
                 }
                 catch
                 {
@@ -265,10 +261,9 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl.Controller
             {
                 try
                 {
-                    var id = RegistryValueName.path2;
                     // The path is read from the TAPI key under CurrentUser, not from the call info
                     // key used by InstallationPath.
-                    return ReadRegistryKey(id.ToString(), const_tapiRegKey);
+                    return ReadRegistryKey(RegistryValueName.path2.ToString(), const_tapiRegKey);
                 }
                 catch
                 {
@@ -283,8 +278,7 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl.Controller
             {
                 try
                 {
-                    var id = RegistryValueName.line_name2;
-                    return ReadRegistryKey(id.ToString(), const_tapiRegKey);
+                    return ReadRegistryKey(RegistryValueName.line_name2.ToString(), const_tapiRegKey);
                 }
                 catch
                 {
@@ -299,8 +293,7 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl.Controller
             {
                 try
                 {
-                    var id = RegistryValueName.own_number2;
-                    return ReadCurrentUserValue(id.ToString());
+                    return ReadCurrentUserValue(RegistryValueName.own_number2.ToString());
                 }
                 catch
                 {
@@ -315,10 +308,9 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl.Controller
             {
                 try
                 {
-                    var id = RegistryValueName.IC_open2;
                     // bool.Parse accepts "True" or "false" in any case. An empty or missing value
                     // throws and yields the default, which is true here.
-                    return bool.Parse(ReadCurrentUserValue(id.ToString()));
+                    return bool.Parse(ReadCurrentUserValue(RegistryValueName.IC_open2.ToString()));
                 }
                 catch
                 {
@@ -333,8 +325,7 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl.Controller
             {
                 try
                 {
-                    var id = RegistryValueName.IC_activity2;
-                    return bool.Parse(ReadCurrentUserValue(id.ToString()));
+                    return bool.Parse(ReadCurrentUserValue(RegistryValueName.IC_activity2.ToString()));
                 }
                 catch
                 {
@@ -371,8 +362,7 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl.Controller
             {
                 try
                 {
-                    var id = RegistryValueName.IC_open_new_acc2;
-                    return bool.Parse(ReadCurrentUserValue(id.ToString()));
+                    return bool.Parse(ReadCurrentUserValue(RegistryValueName.IC_open_new_acc2.ToString()));
                 }
                 catch
                 {
@@ -387,8 +377,7 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl.Controller
             {
                 try
                 {
-                    var id = RegistryValueName.IC_gen_act2;
-                    return bool.Parse(ReadCurrentUserValue(id.ToString()));
+                    return bool.Parse(ReadCurrentUserValue(RegistryValueName.IC_gen_act2.ToString()));
                 }
                 catch
                 {
@@ -403,8 +392,7 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl.Controller
             {
                 try
                 {
-                    var id = RegistryValueName.OC_activity2;
-                    return bool.Parse(ReadCurrentUserValue(id.ToString()));
+                    return bool.Parse(ReadCurrentUserValue(RegistryValueName.OC_activity2.ToString()));
                 }
                 catch
                 {
@@ -419,8 +407,7 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl.Controller
             {
                 try
                 {
-                    var id = RegistryValueName.OC_gen_act2;
-                    return bool.Parse(ReadCurrentUserValue(id.ToString()));
+                    return bool.Parse(ReadCurrentUserValue(RegistryValueName.OC_gen_act2.ToString()));
                 }
                 catch
                 {
@@ -435,8 +422,7 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl.Controller
             {
                 try
                 {
-                    var id = RegistryValueName.debug;
-                    return bool.Parse(ReadCurrentUserValue(id.ToString()));
+                    return bool.Parse(ReadCurrentUserValue(RegistryValueName.debug.ToString()));
                 }
                 catch
                 {
@@ -557,9 +543,8 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl.Controller
             {
                 try
                 {
-                    var id = RegistryValueName.Min_Num_Len2;
                     // A missing or non-numeric value gives a minimum length of 4.
-                    return int.Parse(ReadCurrentUserValue(id.ToString()));
+                    return int.Parse(ReadCurrentUserValue(RegistryValueName.Min_Num_Len2.ToString()));
                 }
                 catch
                 {
