@@ -101,32 +101,32 @@ namespace ALVORIA.DorroNoWrapper2.SetupControl
             SendLogService("Existing line name: " + existingLineName);
             ListViewItem defaultItem = null;
             SendLogService("Instantiating DorroNo");
-            DorroNoCtrl2 _tmpTele = new DorroNoCtrl2(null, string.Empty);
+            DorroNoCtrl2 dorroNoCtrl = new DorroNoCtrl2(null, string.Empty);
             SendLogService("Acquiring lines");
 
             Dictionary<string, int> allLines = new Dictionary<string, int>();
-            if (_tmpTele != null)
+            if (dorroNoCtrl != null)
             {
-                allLines = _tmpTele.GetLines();
+                allLines = dorroNoCtrl.GetLines();
             } else
             {
                 SendLogService("error Instantiating DorroNo");
             }
-            foreach (KeyValuePair<string, int> de in allLines)
+            foreach (KeyValuePair<string, int> line in allLines)
             {
-                SendLogService("available: " + de.Key);
+                SendLogService("available: " + line.Key);
                 try
                 {
                     // A failing add is swallowed so one bad entry does not stop the rest of the
                     // list.
-                    ListViewItem lvi = lv_Lines.Items.Add(de.Key, 0);
-                    lvi.Tag = de.Value;
+                    ListViewItem lvi = lv_Lines.Items.Add(line.Key, 0);
+                    lvi.Tag = line.Value;
                     // Exact match here, unlike the prefix match in SelectFromString.
-                    if (existingLineName == de.Key)
+                    if (existingLineName == line.Key)
                     {
                         defaultItem = lvi;
                     }
-                    SendLogService(StringLookup.cq(1579084087) + de.Value);
+                    SendLogService(StringLookup.cq(1579084087) + line.Value);
                 }
                 catch
                 {
