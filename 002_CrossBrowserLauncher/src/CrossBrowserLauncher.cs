@@ -18,7 +18,7 @@ namespace CrossBrowserLauncher
         /// </summary>
         public static bool devDebug = false;
 
-        private Product p;
+        private Product product;
 
         /// <summary>
         /// the constructor
@@ -62,9 +62,9 @@ namespace CrossBrowserLauncher
                         default:
                             // Anything else is treated as a link in args[0], with an optional
                             // product name in args[1] chosen by Factory.
-                            p = Factory.Initialize(args);
-                            p.InitializeDebugging();
-                            p.Perform(args[0]);
+                            product = Factory.Initialize(args);
+                            product.InitializeDebugging();
+                            product.Perform(args[0]);
 
                             break;
                     }

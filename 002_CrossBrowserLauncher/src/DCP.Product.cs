@@ -112,12 +112,12 @@ namespace CrossBrowserLauncher
                 {
                     debugger.Information("Start Print");
                 }
-                PrintInWord p = new PrintInWord(Application.StartupPath);
+                PrintInWord printInWord = new PrintInWord(Application.StartupPath);
                 if (ALVORIA.CrmDataProvider.PerfectCoding.Debugger.DebuggingIsActive && debugger != null)
                 {
                     debugger.Information("Call");
                 }
-                p.StartWord(this.ButtonClickFix);
+                printInWord.StartWord(this.ButtonClickFix);
 
                 if (ALVORIA.CrmDataProvider.PerfectCoding.Debugger.DebuggingIsActive && debugger != null)
                 {
