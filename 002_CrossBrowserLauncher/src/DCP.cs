@@ -223,12 +223,12 @@ namespace CrossBrowserLauncher
                 if (Debugger.DebuggingIsActive && ID != null) ID.Information("Get Type");
                 // The type is looked up by the instance's ToString(), so this only works while
                 // that returns the full type name of the ApplicationClass.
-                Type headword = this.WordInterop.GetType(this.ApplicationClass.ToString());
+                Type applicationType = this.WordInterop.GetType(this.ApplicationClass.ToString());
 
-                if ((headword != null))
+                if ((applicationType != null))
                 {
                     if (Debugger.DebuggingIsActive && ID != null) ID.Information("Get Property Visible");
-                    PropertyInfo visibleProperty = headword.GetProperty("Visible");
+                    PropertyInfo visibleProperty = applicationType.GetProperty("Visible");
 
                     if ((visibleProperty != null))
                     {
@@ -267,12 +267,12 @@ namespace CrossBrowserLauncher
                 if (Debugger.DebuggingIsActive && ID != null) ID.Information("Get Type");
                 // GetMethod("Activate") throws AmbiguousMatchException if the type has more than
                 // one Activate overload.
-                Type headword = this.WordInterop.GetType(this.ApplicationClass.ToString());
+                Type applicationType = this.WordInterop.GetType(this.ApplicationClass.ToString());
 
-                if (headword != null)
+                if (applicationType != null)
                 {
                     if (Debugger.DebuggingIsActive && ID != null) ID.Information("Get Methode Activate");
-                    MethodInfo methodActivate = headword.GetMethod("Activate");
+                    MethodInfo methodActivate = applicationType.GetMethod("Activate");
 
                     if (methodActivate != null)
                     {
@@ -356,14 +356,14 @@ namespace CrossBrowserLauncher
                     if (Debugger.DebuggingIsActive && ID != null) ID.Information("Get toolbarname: " + toolbarName);
 
                     if (Debugger.DebuggingIsActive && ID != null) ID.Information("get type");
-                    Type headword = this.WordInterop.GetType(this.ApplicationClass.ToString());
+                    Type applicationType = this.WordInterop.GetType(this.ApplicationClass.ToString());
 
                     // With the click fix on, the search is skipped entirely and only the registry
                     // fallback below is used.
-                    if ((headword != null) && !useClickFix)
+                    if ((applicationType != null) && !useClickFix)
                     {
                         if (Debugger.DebuggingIsActive && ID != null) ID.Information("Get CommandBars");
-                        object commandbars = this.GetPropertyValue(headword, "CommandBars", this.ApplicationClass);
+                        object commandbars = this.GetPropertyValue(applicationType, "CommandBars", this.ApplicationClass);
 
                         if (commandbars is IEnumerable)
                         {
@@ -597,10 +597,10 @@ namespace CrossBrowserLauncher
 
         /// <summary>
         /// Returns null when the property is missing or the read fails; it never throws to the
-        /// caller, except when t itself is null.
+        /// caller, except when type itself is null.
         /// </summary>
         [MethodName("GetPropertyValue")]
-        private object GetPropertyValue(Type t, string propertyName, object item)
+        private object GetPropertyValue(Type type, string propertyName, object item)
         {
             IDebugger ID = null;
             if (Debugger.DebuggingIsActive)
@@ -608,7 +608,7 @@ namespace CrossBrowserLauncher
             object returnValue = null;
             try
             {
-                PropertyInfo property = t.GetProperty(propertyName);
+                PropertyInfo property = type.GetProperty(propertyName);
                 if ((property != null))
                 {
                     if (Debugger.DebuggingIsActive && ID != null)
