@@ -543,12 +543,12 @@ namespace ALVORIA.InInWrapper.SetupControl.Controller
                     // Debug mode is read only from current user under const_callInfoRegKey, not
                     // through RegistryRoot. It therefore depends on the root having been set or on
                     // a write having filled in the fallback.
-                    string a = ReadCurrentUserValue(RegistrySetting.debug.ToString());
+                    string debugValue = ReadCurrentUserValue(RegistrySetting.debug.ToString());
                     // Null, from a missing key, and empty, from a missing value, both mean false.
                     // Text that is not boolean is caught and gives false too.
-                    if (!string.IsNullOrEmpty(a))
+                    if (!string.IsNullOrEmpty(debugValue))
                     {
-                        this.debugMode = bool.Parse(a);
+                        this.debugMode = bool.Parse(debugValue);
                     }
                     else
                     {
