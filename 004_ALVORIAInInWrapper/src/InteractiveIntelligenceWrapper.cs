@@ -597,13 +597,13 @@ namespace ALVORIA.InInWrapper
                             // After the newly added call has been selected and validated, generate an integer handle from the string Call-Id
                             // First take the CallId, convert it to a number, then use modulo math on it against the min and max handles when
                             // initializing the integer
-                            int intOverflow = Convert.ToInt32(e.Interaction.InteractionId.Id) % (MaximumCallHandleValue - MinimumCallHandleValue);
+                            int handleOffset = Convert.ToInt32(e.Interaction.InteractionId.Id) % (MaximumCallHandleValue - MinimumCallHandleValue);
 
                             // Continuing the example, the handle becomes 1310720 + 68929 =
                             // 1379649. Because the remainder is at most span - 1, a derived handle
                             // lies between MinimumCallHandleValue and MaximumCallHandleValue - 1,
                             // so CallHandleIsValid accepts it.
-                            this.IntCallHandle = MinimumCallHandleValue + intOverflow;
+                            this.IntCallHandle = MinimumCallHandleValue + handleOffset;
 
                             if (BrimeZa.Debugger.DebuggingIsActive && debugger != null) { debugger.Information("'if (this.currentCall == null)' - CallHandle '" + this.IntCallHandle + "'"); }
 
@@ -681,9 +681,9 @@ namespace ALVORIA.InInWrapper
                 if (BrimeZa.Debugger.DebuggingIsActive && debugger != null)
                 {
                     // Determine what this call handle or call call ID's integer value would be through modulo math before the items are removed from the interactions collection
-                    int intOverflow = Convert.ToInt32(e.Interaction.InteractionId.Id) % (MaximumCallHandleValue - MinimumCallHandleValue);
-                    int TempIntCallHandle = MinimumCallHandleValue + intOverflow;
-                    debugger.Information("Interaction Changed Event for ID '" + e.Interaction.InteractionId.Id + "' and generating a new CallHandle '" + TempIntCallHandle);
+                    int handleOffset = Convert.ToInt32(e.Interaction.InteractionId.Id) % (MaximumCallHandleValue - MinimumCallHandleValue);
+                    int derivedCallHandle = MinimumCallHandleValue + handleOffset;
+                    debugger.Information("Interaction Changed Event for ID '" + e.Interaction.InteractionId.Id + "' and generating a new CallHandle '" + derivedCallHandle);
                     debugger.Information(e.InteractionAttributeNames.Count + " entries in 'InteractionAttributeNames' available.");
                 }
 
@@ -697,9 +697,9 @@ namespace ALVORIA.InInWrapper
                     this.currentCall = new InInCallData(e.Interaction);
 
                     // Init the IntCallHandle based on the initial interaction ID
-                    int intOverflow = Convert.ToInt32(e.Interaction.InteractionId.Id) % (MaximumCallHandleValue - MinimumCallHandleValue);
+                    int handleOffset = Convert.ToInt32(e.Interaction.InteractionId.Id) % (MaximumCallHandleValue - MinimumCallHandleValue);
 
-                    this.IntCallHandle = MinimumCallHandleValue + intOverflow;
+                    this.IntCallHandle = MinimumCallHandleValue + handleOffset;
                     if (BrimeZa.Debugger.DebuggingIsActive && debugger != null) { debugger.Information("'if (this.currentCall == null)' - The value of this.IntCallHandle: " + this.IntCallHandle); }
                 }
 
@@ -937,9 +937,9 @@ namespace ALVORIA.InInWrapper
                 {
                     // Determine what this call handle or call call ID's integer value would be through modulo math before
                     // the items are removed from the interactions collection
-                    int intOverflow = Convert.ToInt32(e.Interaction.InteractionId.Id) % (MaximumCallHandleValue - MinimumCallHandleValue);
-                    int TempIntCallHandle = MinimumCallHandleValue + intOverflow;
-                    debugger.Information("Interaction Removed Event for ID '" + e.Interaction.InteractionId.Id + "' and generating a possible call handle '" + TempIntCallHandle);
+                    int handleOffset = Convert.ToInt32(e.Interaction.InteractionId.Id) % (MaximumCallHandleValue - MinimumCallHandleValue);
+                    int derivedCallHandle = MinimumCallHandleValue + handleOffset;
+                    debugger.Information("Interaction Removed Event for ID '" + e.Interaction.InteractionId.Id + "' and generating a possible call handle '" + derivedCallHandle);
                 }
                     
                 // Only the tracked call is cleared. Removal of any other interaction from the
