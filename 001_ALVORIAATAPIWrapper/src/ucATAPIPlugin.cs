@@ -345,7 +345,7 @@ namespace ALVORIA.ATAPIWrapper
         if(lb != null)
         {
           if(lb.SelectedItem != null)
-            this._atapiConfigClass.SelectedATAPILine = (sender as ListBox).SelectedItem.ToString();
+            this._atapiConfigClass.SelectedATAPILine = lb.SelectedItem.ToString();
         }
         
       }
