@@ -24,11 +24,11 @@ namespace ALVORIA.ATAPIWrapper
 
         }
 
-        public ATAPIConfigClass(ATAPIWrapper p)
+        public ATAPIConfigClass(ATAPIWrapper atapiWrapper)
         {
             // Must be set before loading, since the registry path comes from CallController
             // through this wrapper.
-            ATAPIPluginIterfaceProp = p;
+            ATAPIPluginIterfaceProp = atapiWrapper;
             LoadConfigFromRegistry();
         }
 

@@ -341,11 +341,11 @@ namespace ALVORIA.ATAPIWrapper
 
       if (this._atapiConfigClass != null)
       {
-        ListBox lb = sender as ListBox;
-        if(lb != null)
+        ListBox listBox = sender as ListBox;
+        if(listBox != null)
         {
-          if(lb.SelectedItem != null)
-            this._atapiConfigClass.SelectedATAPILine = lb.SelectedItem.ToString();
+          if(listBox.SelectedItem != null)
+            this._atapiConfigClass.SelectedATAPILine = listBox.SelectedItem.ToString();
         }
         
       }
