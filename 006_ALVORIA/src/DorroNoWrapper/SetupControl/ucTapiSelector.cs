@@ -119,11 +119,11 @@ namespace ALVORIA.DorroNoWrapper.SetupControl
             await task;
         }
 
-        private void Log(string p)
+        private void Log(string message)
         {
             if (ucTapiSelector.OnLogMessage != null)
             {
-                ucTapiSelector.OnLogMessage(null, p);
+                ucTapiSelector.OnLogMessage(null, message);
             }
         }
 
@@ -189,10 +189,10 @@ namespace ALVORIA.DorroNoWrapper.SetupControl
             Log("TAPI: DorroNoCtrl created");
 
             // get installed TAPI lines (DorroNo wrapper), get names and LineIDs
-            Dictionary<string, int> r = new Dictionary<string, int>();
+            Dictionary<string, int> lines = new Dictionary<string, int>();
             if (ctrl != null)
             {
-                r = ctrl.GetLines();
+                lines = ctrl.GetLines();
             }
             else
             {
@@ -200,7 +200,7 @@ namespace ALVORIA.DorroNoWrapper.SetupControl
             }
 
             // An empty dictionary leaves the list empty, and no line is then selected.
-            foreach (KeyValuePair<string, int> linePair in r)
+            foreach (KeyValuePair<string, int> linePair in lines)
             {
                 Log("TAPI: line: ID: " + linePair.Key);
                 try
