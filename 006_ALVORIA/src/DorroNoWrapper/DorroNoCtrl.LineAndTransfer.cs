@@ -10,15 +10,15 @@ namespace ALVORIA.DorroNoWrapper
     {
         /// <summary>
         /// Activates the line with this device index; from then on the control's events reach
-        /// KDPhoneSoftEventError. The index is kept as the line to reactivate after a restart.
+        /// HandleKDPhoneEvent. The index is kept as the line to reactivate after a restart.
         /// </summary>
         public bool ActivateLine(int lineIndex)
         {
             if (kdPhone == null)
                 return false;
             activeLine = lineIndex;
-            kdPhone.OnKDPhoneEvent -= KDPhoneSoftEventError;
-            kdPhone.OnKDPhoneEvent += KDPhoneSoftEventError;
+            kdPhone.OnKDPhoneEvent -= HandleKDPhoneEvent;
+            kdPhone.OnKDPhoneEvent += HandleKDPhoneEvent;
             int ret = kdPhone.ActivateLine(lineIndex);
             if (ret != 0)
             {
@@ -44,7 +44,7 @@ namespace ALVORIA.DorroNoWrapper
         {
             if (kdPhone == null)
                 return;
-            kdPhone.OnKDPhoneEvent -= KDPhoneSoftEventError;
+            kdPhone.OnKDPhoneEvent -= HandleKDPhoneEvent;
             kdPhone.DeactivateLine();
             kdPhone = null;
         }
@@ -109,7 +109,7 @@ namespace ALVORIA.DorroNoWrapper
         /// </summary>
         public void simulate_event(int eventID, int msgID, int port, int param2, int handle, string pMsg1, string pMsg2, bool pCancel)
         {
-            KDPhoneSoftEventError(eventID, msgID, port, param2, handle, pMsg1, pMsg2, pCancel);
+            HandleKDPhoneEvent(eventID, msgID, port, param2, handle, pMsg1, pMsg2, pCancel);
         }
     }
 }

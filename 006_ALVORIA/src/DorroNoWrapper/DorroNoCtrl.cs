@@ -1467,7 +1467,7 @@ namespace ALVORIA.DorroNoWrapper
         }
 
         #region call events
-        internal void KDPhoneSoftEventError(int eventID, int msgID, int port, int param2, int handle, string pMsg1, string pMsg2, bool pCancel)
+        internal void HandleKDPhoneEvent(int eventID, int msgID, int port, int param2, int handle, string pMsg1, string pMsg2, bool pCancel)
         {
             // When the handler forces event drops, every phone event is ignored before any state
             // changes.
