@@ -47,9 +47,9 @@ namespace ALVORIA.DorroNoWrapper2
         private void FillLines()
         {
             l_View.Items.Clear();
-            foreach (string s in allLines)
+            foreach (string lineName in allLines)
             {
-                l_View.Items.Add(s, 0);
+                l_View.Items.Add(lineName, 0);
             }
         }
 
