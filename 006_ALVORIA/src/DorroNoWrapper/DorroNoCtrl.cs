@@ -980,7 +980,7 @@ namespace ALVORIA.DorroNoWrapper
         /// </summary>
         /// <param name="number"></param>
         /// <returns></returns>
-        private string SMSPlatzhalter(string number)
+        private string RemoveNonDigits(string number)
         {
             Regex rgx = new Regex(@"[^\d]+", RegexOptions.IgnoreCase | RegexOptions.Compiled);
             number = rgx.Replace(number, string.Empty);
@@ -1166,7 +1166,7 @@ namespace ALVORIA.DorroNoWrapper
         /// <param name="predial">pre-extension</param>
         public void MakeCall(string inNumber, string predial)
         {
-            inNumber = SMSPlatzhalter(inNumber);
+            inNumber = RemoveNonDigits(inNumber);
             try
             {
                 DebugMessage("KD Tele MakeCall:" + inNumber);
