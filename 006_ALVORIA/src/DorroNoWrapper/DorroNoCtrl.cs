@@ -584,9 +584,9 @@ namespace ALVORIA.DorroNoWrapper
         [MethodName("DorroNoCtrlInitialize")]
         public bool Initialize(object[] symbol_data)
         {
-            IDebugger sym = null;
+            IDebugger debugger = null;
             if (Debugger.DebuggingIsActive)
-                sym = Debugger.UserDebugger.StartMemberDebugging("Initialize");
+                debugger = Debugger.UserDebugger.StartMemberDebugging("Initialize");
             string dbg_result = String.Empty;
             bool retvalue = false;
             try
@@ -611,19 +611,19 @@ namespace ALVORIA.DorroNoWrapper
                     #region Marked for Reconnect
                     try
                     {
-                        bool isconnect = false;
+                        bool isReconnect = false;
                         if (symbol_data != null && symbol_data[0] is string && symbol_data[0].ToString().ToLower() == "re-initialize")
-                            isconnect = true;
-                        if (isconnect)
+                            isReconnect = true;
+                        if (isReconnect)
                         {
-                            if (Debugger.DebuggingIsActive && sym != null) sym.Information("Restart Kd Tele Service");
+                            if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("Restart Kd Tele Service");
 
                             try
                             {
-                                string lineX = String.Empty;
+                                string display = String.Empty;
                                 // Reading the display first makes a dead connection throw here,
                                 // which skips the rebuild below.
-                                kdPhone.ExtPhoneGetDisplay(ref lineX);
+                                kdPhone.ExtPhoneGetDisplay(ref display);
                                 string localTAPIext = RetrieveTapiLine();
                                 #region Re-initilization when error in default interface
                                 // The connection is shut down before the phone is re-created and
@@ -639,26 +639,26 @@ namespace ALVORIA.DorroNoWrapper
                                     kdPhone.MediaMode = 0;
                                 }
                                 #endregion
-                                if (Debugger.DebuggingIsActive && sym != null) sym.Information("Reconnect to '" + localTAPIext + "'");
-                                bool has = ActivateLine(localTAPIext);
-                                if (Debugger.DebuggingIsActive && sym != null) sym.Information("Reconnect to '" + localTAPIext + "' result=" + has.ToString());
+                                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("Reconnect to '" + localTAPIext + "'");
+                                bool activated = ActivateLine(localTAPIext);
+                                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("Reconnect to '" + localTAPIext + "' result=" + activated.ToString());
                             }
                             catch (Exception exinner)
                             {
-                                if (Debugger.DebuggingIsActive && sym != null) sym.Error("Re-Initialize failed: " + exinner.Message, exinner);
+                                if (Debugger.DebuggingIsActive && debugger != null) debugger.Error("Re-Initialize failed: " + exinner.Message, exinner);
                             }
                         }
                     }
                     catch (Exception exinner)
                     {
-                        if (Debugger.DebuggingIsActive && sym != null) sym.Error(exinner.Message, exinner);
+                        if (Debugger.DebuggingIsActive && debugger != null) debugger.Error(exinner.Message, exinner);
                     }
                     #endregion
 
                     // A phone created on this path reactivates the last line index.
                     if (kdPhone == null)
                     {
-                        if (Debugger.DebuggingIsActive && sym != null) sym.Information("Init kd phone");
+                        if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("Init kd phone");
 
                         kdPhone = new DorroNo.KDPhoneClass();
                         kdPhone.LicenseName = "LICENSE_NAME_PLACEHOLDER";
@@ -667,42 +667,42 @@ namespace ALVORIA.DorroNoWrapper
                         kdPhone.LinePrivilege = TxLinePrivilege.LP_CONTROL_ALLOW;
                         kdPhone.MediaMode = 0;
 
-                        bool has = ActivateLine(activeLine);
-                        if (Debugger.DebuggingIsActive && sym != null) sym.Information("line '" + activeLine.ToString() + "' result=" + has.ToString());
+                        bool activated = ActivateLine(activeLine);
+                        if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("line '" + activeLine.ToString() + "' result=" + activated.ToString());
                     }
 
                     retvalue = true;
                 }
                 catch (Exception error)
                 {
-                    if (Debugger.DebuggingIsActive && sym != null) sym.Error("Class library not found:" + error.Message, error);
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Error("Class library not found:" + error.Message, error);
                     if (!Disabled)
                         WrapperError(error.Message);
                     retvalue = false;
                 }
 
-                if (Debugger.DebuggingIsActive && sym != null) dbg_result = "return " + retvalue.ToString();
+                if (Debugger.DebuggingIsActive && debugger != null) dbg_result = "return " + retvalue.ToString();
                 return retvalue;
             }
             catch (Exception e2)
             {
-                if (Debugger.DebuggingIsActive && sym != null)
+                if (Debugger.DebuggingIsActive && debugger != null)
                 {
-                    sym.Error(e2);
+                    debugger.Error(e2);
                     Exception exchecker = e2.InnerException;
                     while (exchecker != null)
                     {
-                        sym.InnerError(exchecker);
+                        debugger.InnerError(exchecker);
                         exchecker = exchecker.InnerException;
                     }
-                    sym.LastException = e2;
+                    debugger.LastException = e2;
                 }
-                if (Debugger.DebuggingIsActive && sym != null) dbg_result = "return False";
+                if (Debugger.DebuggingIsActive && debugger != null) dbg_result = "return False";
                 return false;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && sym != null) sym.StopMemberDebugging(dbg_result);
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.StopMemberDebugging(dbg_result);
             }
         }
 
@@ -898,24 +898,24 @@ namespace ALVORIA.DorroNoWrapper
         [MethodName("ActivateLine")]
         public bool ActivateLine(string inLineName)
         {
-            IDebugger sym = null;
+            IDebugger debugger = null;
             if (Debugger.DebuggingIsActive)
-                sym = Debugger.PluginDebugger(Guid.NewGuid()).StartMemberDebugging("ActivateLine");
+                debugger = Debugger.PluginDebugger(Guid.NewGuid()).StartMemberDebugging("ActivateLine");
             try
             {
                 bool ret = ActivateLine(inLineName, 10000);
-                if (Debugger.DebuggingIsActive && sym != null) sym.Information("line " + inLineName + ", return state=" + ret.ToString());
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("line " + inLineName + ", return state=" + ret.ToString());
                 return ret;
             }
-            catch (Exception symex)
+            catch (Exception ex)
             {
-                if (sym != null)
-                    sym.Error(symex);
+                if (debugger != null)
+                    debugger.Error(ex);
                 return false;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && sym != null) sym.StopMemberDebugging();
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.StopMemberDebugging();
             }
         }
         #endregion
@@ -980,7 +980,7 @@ namespace ALVORIA.DorroNoWrapper
         /// </summary>
         /// <param name="number"></param>
         /// <returns></returns>
-        private string SMSPlatzhalter(string number)
+        private string RemoveNonDigits(string number)
         {
             Regex rgx = new Regex(@"[^\d]+", RegexOptions.IgnoreCase | RegexOptions.Compiled);
             number = rgx.Replace(number, string.Empty);
@@ -996,19 +996,19 @@ namespace ALVORIA.DorroNoWrapper
         [MethodName("TAPI_MakeCall")]
         public bool MakeCall(string inNumber)
         {
-            IDebugger sym = null;
+            IDebugger debugger = null;
             if (Debugger.DebuggingIsActive)
-                sym = Debugger.UserDebugger.StartMemberDebugging("MakeCall");
+                debugger = Debugger.UserDebugger.StartMemberDebugging("MakeCall");
             string dbg_result = string.Empty;
             bool retval = false;
             try
             {
-                if (Debugger.DebuggingIsActive && sym != null) sym.Information("called '" + inNumber + "' ");
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("called '" + inNumber + "' ");
 
                 OriginalCalledNumber = inNumber;
                 try
                 {
-                    if (Debugger.DebuggingIsActive && sym != null) sym.Information("callnumbersplitter: '" + inNumber + "' through activeline=" + activeLine.ToString());
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("callnumbersplitter: '" + inNumber + "' through activeline=" + activeLine.ToString());
 
                     #region check line switching
                     string extSeperator = string.Empty;
@@ -1051,11 +1051,11 @@ namespace ALVORIA.DorroNoWrapper
                     if (BeforeDial != null)
                         inNumber = BeforeDial(this, inNumber);
 
-                    if (Debugger.DebuggingIsActive && sym != null) sym.Information("will call '" + inNumber + "' ");
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("will call '" + inNumber + "' ");
 
                     int returnvalue = kdPhone.DialNumber(inNumber, 0);
 
-                    if (Debugger.DebuggingIsActive && sym != null) sym.Information("result=" + returnvalue.ToString());
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("result=" + returnvalue.ToString());
 
                     // A failed dial triggers one re-initialisation and one retry. The user is told
                     // about the first failure even when the retry succeeds.
@@ -1074,12 +1074,12 @@ namespace ALVORIA.DorroNoWrapper
                         SimulationForm.SimOutboundCall();
                     if (returnvalue != 0)
                     {
-                        if (Debugger.DebuggingIsActive && sym != null) sym.Error("failed calling with error=" + returnvalue.ToString());
+                        if (Debugger.DebuggingIsActive && debugger != null) debugger.Error("failed calling with error=" + returnvalue.ToString());
                         UserMessageHandling("DorroNo.CallError", " '" + kdPhone.GetErrorMsg(returnvalue) + "'", true);
                     }
                     else
                     {
-                        if (Debugger.DebuggingIsActive && sym != null) sym.Information("callnumbersplitter: '" + inNumber + "' through activeline=" + activeLine.ToString() + " ready");
+                        if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("callnumbersplitter: '" + inNumber + "' through activeline=" + activeLine.ToString() + " ready");
                     }
                     #region Execute waitstate
                     // The timer only logs and disposes itself after two seconds; the result does
@@ -1102,34 +1102,34 @@ namespace ALVORIA.DorroNoWrapper
                 }
                 catch (Exception e1)
                 {
-                    if (Debugger.DebuggingIsActive && sym != null) sym.Error("failed calling " + e1.Message);
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Error("failed calling " + e1.Message);
                     UserMessageHandling("DorroNo.CallError", e1.Message, true);
 
                     retval = false;
                 }
 
-                if (Debugger.DebuggingIsActive && sym != null) sym.Information("return " + retval.ToString());
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("return " + retval.ToString());
                 return retval;
             }
             catch (Exception e2)
             {
-                if (Debugger.DebuggingIsActive && sym != null)
+                if (Debugger.DebuggingIsActive && debugger != null)
                 {
-                    sym.Error(e2);
+                    debugger.Error(e2);
                     Exception exchecker = e2.InnerException;
                     while (exchecker != null)
                     {
-                        sym.InnerError(exchecker);
+                        debugger.InnerError(exchecker);
                         exchecker = exchecker.InnerException;
                     }
-                    sym.LastException = e2;
+                    debugger.LastException = e2;
                 }
 
                 retval = false;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && sym != null) sym.StopMemberDebugging(dbg_result);
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.StopMemberDebugging(dbg_result);
             }
 
             return retval;
@@ -1166,20 +1166,20 @@ namespace ALVORIA.DorroNoWrapper
         /// <param name="predial">pre-extension</param>
         public void MakeCall(string inNumber, string predial)
         {
-            inNumber = SMSPlatzhalter(inNumber);
+            inNumber = RemoveNonDigits(inNumber);
             try
             {
                 DebugMessage("KD Tele MakeCall:" + inNumber);
                 // The number must start with predial, or Substring throws and the catch reports a
                 // call error.
                 string extention = inNumber.Substring(predial.Length);
-                int returnvalue1 = kdPhone.DialNumber(predial, 0);
-                if (returnvalue1 != 0)
+                int dialResult = kdPhone.DialNumber(predial, 0);
+                if (dialResult != 0)
                 {
                     // If the prefix fails, the line is reactivated and the full number is dialled
                     // instead, followed by the extension as DTMF.
                     ActivateLine(activeLine);
-                    returnvalue1 = kdPhone.DialNumber(inNumber, 0);
+                    dialResult = kdPhone.DialNumber(inNumber, 0);
                 }
                 // Delay Processing
                 DateTime delayTime = DateTime.Now;
@@ -1188,11 +1188,11 @@ namespace ALVORIA.DorroNoWrapper
                 {
                 } while (delayTime > DateTime.Now);
                 // Send DTMF
-                returnvalue1 += kdPhone.GenerateDTMFDigits(extention);
-                if (returnvalue1 != 0)
+                dialResult += kdPhone.GenerateDTMFDigits(extention);
+                if (dialResult != 0)
                 {
-                    DebugMessage("Setup of Call failed with error: " + returnvalue1);
-                    UserMessageHandling("DorroNo.CallError", " '" + kdPhone.GetErrorMsg(returnvalue1) + "'", true);
+                    DebugMessage("Setup of Call failed with error: " + dialResult);
+                    UserMessageHandling("DorroNo.CallError", " '" + kdPhone.GetErrorMsg(dialResult) + "'", true);
                 }
                 else
                 {
@@ -1277,21 +1277,21 @@ namespace ALVORIA.DorroNoWrapper
         [MethodName("TAPI_DropCall")]
         public bool DropCall()
         {
-            IDebugger sym = null;
+            IDebugger debugger = null;
             if (Debugger.DebuggingIsActive)
-                sym = Debugger.UserDebugger.StartMemberDebugging("DropCall");
+                debugger = Debugger.UserDebugger.StartMemberDebugging("DropCall");
             string dbg_result = string.Empty;
 
             bool ret = true;
             try
             {
-                if (Debugger.DebuggingIsActive && sym != null) sym.Information("hangup activeline=" + activeLine.ToString());
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("hangup activeline=" + activeLine.ToString());
 
                 TxLinePrivilege currPrivilege = kdPhone.CurrentLinePrivilege;
 
                 int returnvalue = kdPhone.Hangup();
 
-                if (Debugger.DebuggingIsActive && sym != null) sym.Information("result = " + returnvalue.ToString());
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("result = " + returnvalue.ToString());
 
                 // A failed hangup still raises Disconnected, so listeners close the call.
                 if (returnvalue != 0)
@@ -1300,39 +1300,39 @@ namespace ALVORIA.DorroNoWrapper
                 }
                 else
                 {
-                    if (Debugger.DebuggingIsActive && sym != null) sym.Information("hangup activeline=" + activeLine.ToString() + " successfully");
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("hangup activeline=" + activeLine.ToString() + " successfully");
                 }
                 if (returnvalue != 116 && 0 != returnvalue)
                     ResetPrevCallHandle();
 
                 ret = (returnvalue == 0);
 
-                if (Debugger.DebuggingIsActive && sym != null) dbg_result = "return " + ret.ToString();
+                if (Debugger.DebuggingIsActive && debugger != null) dbg_result = "return " + ret.ToString();
                 return ret;
             }
             catch (Exception e2)
             {
-                if (Debugger.DebuggingIsActive && sym != null)
+                if (Debugger.DebuggingIsActive && debugger != null)
                 {
-                    sym.Error(e2);
+                    debugger.Error(e2);
                     Exception exchecker = e2.InnerException;
                     while (exchecker != null)
                     {
-                        sym.InnerError(exchecker);
+                        debugger.InnerError(exchecker);
                         exchecker = exchecker.InnerException;
                     }
-                    sym.LastException = e2;
+                    debugger.LastException = e2;
                 }
 
                 if(Debugger.ThrowOnException)
                     throw e2;
 
-                if (Debugger.DebuggingIsActive && sym != null) dbg_result = "failed, return " + ret.ToString();
+                if (Debugger.DebuggingIsActive && debugger != null) dbg_result = "failed, return " + ret.ToString();
                 return ret;
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && sym != null) sym.StopMemberDebugging(dbg_result);
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.StopMemberDebugging(dbg_result);
             }
         }
         #endregion
@@ -1467,7 +1467,7 @@ namespace ALVORIA.DorroNoWrapper
         }
 
         #region call events
-        internal void KDPhoneSoftEventError(int eventID, int msgID, int port, int param2, int handle, string pMsg1, string pMsg2, bool pCancel)
+        internal void HandleKDPhoneEvent(int eventID, int msgID, int port, int param2, int handle, string pMsg1, string pMsg2, bool pCancel)
         {
             // When the handler forces event drops, every phone event is ignored before any state
             // changes.
@@ -1477,8 +1477,8 @@ namespace ALVORIA.DorroNoWrapper
                 return;
             }
 
-            string dbg1 = ((TxKDPhoneEvents)eventID).ToString() + " (" + eventID.ToString() + ") msgId=" + msgID + ", " + port + ", " + param2 + ", " + handle + ", " + pMsg1 + ", " + pMsg2;
-            DebugMessage("CTEvent: eventID " + dbg1 + ". ActiveCallHandle: " + ActiveCallHandle);
+            string eventDescription = ((TxKDPhoneEvents)eventID).ToString() + " (" + eventID.ToString() + ") msgId=" + msgID + ", " + port + ", " + param2 + ", " + handle + ", " + pMsg1 + ", " + pMsg2;
+            DebugMessage("CTEvent: eventID " + eventDescription + ". ActiveCallHandle: " + ActiveCallHandle);
 
             // Messages 16 and 17 on an ACD call-info event are dropped outright when multiple
             // calls are ignored, before any waiting-call recovery or filtering runs.
@@ -1929,14 +1929,14 @@ namespace ALVORIA.DorroNoWrapper
                         bool proceed = true;
                         if (ICT.IsCallActive())
                         {
-                            var nummer = ICT.CurrentCallNumber;
-                            if (nummer != null)
+                            var currentCallNumber = ICT.CurrentCallNumber;
+                            if (currentCallNumber != null)
                             {
-                                DebugMessage("CTEvent: actcall-exists: " + nummer);
+                                DebugMessage("CTEvent: actcall-exists: " + currentCallNumber);
                                 // During an active call on the same port, a negotiated number that
                                 // differs from the current number is sent as an info update
                                 // instead of opening a call.
-                                if (ActiveCallHandle == port && nummer != pMsg1)
+                                if (ActiveCallHandle == port && currentCallNumber != pMsg1)
                                 {
                                     RaiseCallInfoEvent(pMsg1, null, null, null, port.ToString(), null, null);
                                     proceed = false;
@@ -2598,9 +2598,9 @@ namespace ALVORIA.DorroNoWrapper
         [MethodName("DorroNoEndCTICall")]
         private void DorroNoEndCTICall()
         {
-            IDebugger sym = null;
+            IDebugger debugger = null;
             if (Debugger.DebuggingIsActive)
-                sym = Debugger.PluginDebugger(Guid.NewGuid()).StartMemberDebugging("DorroNoEndCTICall");
+                debugger = Debugger.PluginDebugger(Guid.NewGuid()).StartMemberDebugging("DorroNoEndCTICall");
             try
             {
                 // State is cleared before Disconnected is raised, so handlers that query the
@@ -2620,52 +2620,52 @@ namespace ALVORIA.DorroNoWrapper
                 // call ended here.
                 if (ICT.GetSettingsValue("ForceEndConnection") != null && ICT.GetSettingsValue("ForceEndConnection").ToString() == "true")
                 {
-                    if (Debugger.DebuggingIsActive && sym != null) sym.Information("CTEvent: Disconnect started");
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("CTEvent: Disconnect started");
                     ShutDown();
                     try
                     {
                         Application.DoEvents();
                     }
                     catch { }
-                    if (Debugger.DebuggingIsActive && sym != null) sym.Information("CTEvent: Connect started");
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("CTEvent: Connect started");
                     Initialize(null);
                     ActivateLine(activeLine);
-                    if (Debugger.DebuggingIsActive && sym != null) sym.Information("CTEvent: Connect finished");
+                    if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("CTEvent: Connect finished");
                 }
 
-                if (Debugger.DebuggingIsActive && sym != null) sym.Information("CTEvent: Clear Connection finished");
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("CTEvent: Clear Connection finished");
             }
             catch (Exception e2)
             {
 
-                if (Debugger.DebuggingIsActive && sym != null)
+                if (Debugger.DebuggingIsActive && debugger != null)
                 {
-                    sym.Error(e2);
+                    debugger.Error(e2);
                     Exception exchecker = e2.InnerException;
                     while (exchecker != null)
                     {
-                        sym.InnerError(exchecker);
+                        debugger.InnerError(exchecker);
                         exchecker = exchecker.InnerException;
                     }
-                    sym.LastException = e2;
+                    debugger.LastException = e2;
                 }
 
                 if (Debugger.ThrowOnException)
                     throw e2;
 
-                if (Debugger.DebuggingIsActive && sym != null) sym.Information("CTEvent: Clear Connection failed");
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.Information("CTEvent: Clear Connection failed");
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && sym != null) sym.StopMemberDebugging();
+                if (Debugger.DebuggingIsActive && debugger != null) debugger.StopMemberDebugging();
             }
         }
 
         public void ShowSimulator()
         {
-            Form1 form2 = new Form1(this);
-            sim = form2;
-            form2.Show();
+            Form1 simulator = new Form1(this);
+            sim = simulator;
+            simulator.Show();
         }
 
         #region Raising external callback events
@@ -3017,9 +3017,9 @@ namespace ALVORIA.DorroNoWrapper
                         }
                         else
                         {
-                            bool dedval = true;
-                            if (bool.TryParse(val, out dedval))
-                                _IgnoreMultipleCalls = dedval;
+                            bool parsed = true;
+                            if (bool.TryParse(val, out parsed))
+                                _IgnoreMultipleCalls = parsed;
                             else
                                 _IgnoreMultipleCalls = false;   // default
                         }
