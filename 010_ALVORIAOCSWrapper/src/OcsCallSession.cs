@@ -77,9 +77,9 @@ namespace ALVORIA.OCSWrapper
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
 					debugger.Error(ex);
-					for (Exception ex2 = ex.InnerException; ex2 != null; ex2 = ex2.InnerException)
+					for (Exception innerException = ex.InnerException; innerException != null; innerException = innerException.InnerException)
 					{
-						debugger.InnerError(ex2);
+						debugger.InnerError(innerException);
 					}
 					debugger.LastException = ex;
 				}
@@ -493,11 +493,11 @@ namespace ALVORIA.OCSWrapper
 							}
 							uccSessionParticipant = this.Session().CreateParticipant(uri, this.manager.GetContext());
 						}
-						catch (Exception ex2)
+						catch (Exception ex)
 						{
 							if (Debugger.DebuggingIsActive && debugger != null)
 							{
-								debugger.Error("End. Could not Create Participant for " + number + " -this session is not usable.", ex2);
+								debugger.Error("End. Could not Create Participant for " + number + " -this session is not usable.", ex);
 							}
 							MiscFunc.Show("This number is not dialable. Please re-enter the number and dial without adding additional characters", "Number not dialable", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 							flag = false;
@@ -594,11 +594,11 @@ namespace ALVORIA.OCSWrapper
 								debugger.Information("local is null");
 							}
 						}
-						catch (Exception ex3)
+						catch (Exception ex)
 						{
 							if (Debugger.DebuggingIsActive && debugger != null)
 							{
-								debugger.Error("Could not find Remote Participant. This should ONLY be possible on conf join session.", ex3);
+								debugger.Error("Could not find Remote Participant. This should ONLY be possible on conf join session.", ex);
 							}
 						}
 					}
@@ -658,11 +658,11 @@ namespace ALVORIA.OCSWrapper
 					// has connected.
 					flag = true;
 				}
-				catch (Exception ex4)
+				catch (Exception ex)
 				{
 					if (Debugger.DebuggingIsActive && debugger != null)
 					{
-						debugger.Error("Exception Encountered", ex4);
+						debugger.Error("Exception Encountered", ex);
 					}
 					flag = false;
 				}
@@ -672,16 +672,16 @@ namespace ALVORIA.OCSWrapper
 					empty = "Exit StartSession result =" + flag.ToString();
 				}
 			}
-			catch (Exception ex5)
+			catch (Exception ex)
 			{
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					debugger.Error(ex5);
-					for (Exception ex2 = ex5.InnerException; ex2 != null; ex2 = ex2.InnerException)
+					debugger.Error(ex);
+					for (Exception innerException = ex.InnerException; innerException != null; innerException = innerException.InnerException)
 					{
-						debugger.InnerError(ex2);
+						debugger.InnerError(innerException);
 					}
-					debugger.LastException = ex5;
+					debugger.LastException = ex;
 				}
 				flag = false;
 				result = flag;
@@ -891,9 +891,9 @@ namespace ALVORIA.OCSWrapper
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
 					debugger.Error(ex);
-					for (Exception ex2 = ex.InnerException; ex2 != null; ex2 = ex2.InnerException)
+					for (Exception innerException = ex.InnerException; innerException != null; innerException = innerException.InnerException)
 					{
-						debugger.InnerError(ex2);
+						debugger.InnerError(innerException);
 					}
 					debugger.LastException = ex;
 				}
@@ -977,16 +977,16 @@ namespace ALVORIA.OCSWrapper
 					result = false;
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					debugger.Error(ex2);
-					for (Exception ex3 = ex2.InnerException; ex3 != null; ex3 = ex3.InnerException)
+					debugger.Error(ex);
+					for (Exception innerException = ex.InnerException; innerException != null; innerException = innerException.InnerException)
 					{
-						debugger.InnerError(ex3);
+						debugger.InnerError(innerException);
 					}
-					debugger.LastException = ex2;
+					debugger.LastException = ex;
 				}
 				if (Debugger.ThrowOnException)
 				{
@@ -1076,9 +1076,9 @@ namespace ALVORIA.OCSWrapper
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
 					debugger.Error(ex);
-					for (Exception ex2 = ex.InnerException; ex2 != null; ex2 = ex2.InnerException)
+					for (Exception innerException = ex.InnerException; innerException != null; innerException = innerException.InnerException)
 					{
-						debugger.InnerError(ex2);
+						debugger.InnerError(innerException);
 					}
 					debugger.LastException = ex;
 				}
@@ -1508,11 +1508,11 @@ namespace ALVORIA.OCSWrapper
 							debugger.Information("There are NO active outbound calls at this point");
 						}
 					}
-					catch (Exception ex3)
+					catch (Exception ex)
 					{
 						if (Debugger.DebuggingIsActive && debugger != null)
 						{
-							debugger.Error("Exception Encountered" + ex3.StackTrace, ex3);
+							debugger.Error("Exception Encountered" + ex.StackTrace, ex);
 						}
 					}
 					if (Debugger.DebuggingIsActive && debugger != null)
@@ -1520,16 +1520,16 @@ namespace ALVORIA.OCSWrapper
 						debugger.Information("Exit OnStateChanged");
 					}
 				}
-				catch (Exception ex4)
+				catch (Exception ex)
 				{
 					if (Debugger.DebuggingIsActive && debugger != null)
 					{
-						debugger.Error(ex4);
-						for (Exception ex5 = ex4.InnerException; ex5 != null; ex5 = ex5.InnerException)
+						debugger.Error(ex);
+						for (Exception innerException = ex.InnerException; innerException != null; innerException = innerException.InnerException)
 						{
-							debugger.InnerError(ex5);
+							debugger.InnerError(innerException);
 						}
-						debugger.LastException = ex4;
+						debugger.LastException = ex;
 					}
 					if (Debugger.ThrowOnException)
 					{
@@ -1680,9 +1680,9 @@ namespace ALVORIA.OCSWrapper
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
 					debugger.Error(ex);
-					for (Exception ex2 = ex.InnerException; ex2 != null; ex2 = ex2.InnerException)
+					for (Exception innerException = ex.InnerException; innerException != null; innerException = innerException.InnerException)
 					{
-						debugger.InnerError(ex2);
+						debugger.InnerError(innerException);
 					}
 					debugger.LastException = ex;
 				}
@@ -1927,16 +1927,16 @@ namespace ALVORIA.OCSWrapper
 					debugger.Information("Exit OnTransferProgress");
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					debugger.Error(ex2);
-					for (Exception ex3 = ex2.InnerException; ex3 != null; ex3 = ex3.InnerException)
+					debugger.Error(ex);
+					for (Exception innerException = ex.InnerException; innerException != null; innerException = innerException.InnerException)
 					{
-						debugger.InnerError(ex3);
+						debugger.InnerError(innerException);
 					}
-					debugger.LastException = ex2;
+					debugger.LastException = ex;
 				}
 				if (Debugger.ThrowOnException)
 				{
