@@ -393,8 +393,8 @@ namespace ALVORIA.OCSWrapper
 			{
 				debugger = Debugger.UserDebugger.StartMemberDebugging("StartSession", null);
 			}
-			string empty = string.Empty;
-			bool flag = false;
+			string exitMessage = string.Empty;
+			bool started = false;
 			bool result;
 			try
 			{
@@ -430,8 +430,8 @@ namespace ALVORIA.OCSWrapper
 							{
 								debugger.Error("Session Creation failed!", ex);
 							}
-							flag = false;
-							result = flag;
+							started = false;
+							result = started;
 							return result;
 						}
 						IUccSessionParticipant uccSessionParticipant = null;
@@ -500,8 +500,8 @@ namespace ALVORIA.OCSWrapper
 								debugger.Error("End. Could not Create Participant for " + number + " -this session is not usable.", ex);
 							}
 							MiscFunc.Show("This number is not dialable. Please re-enter the number and dial without adding additional characters", "Number not dialable", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-							flag = false;
-							result = flag;
+							started = false;
+							result = started;
 							return result;
 						}
 						if (Debugger.DebuggingIsActive && debugger != null)
@@ -656,7 +656,7 @@ namespace ALVORIA.OCSWrapper
 					}
 					// True means the session was set up and subscribed. It does not mean the call
 					// has connected.
-					flag = true;
+					started = true;
 				}
 				catch (Exception ex)
 				{
@@ -664,12 +664,12 @@ namespace ALVORIA.OCSWrapper
 					{
 						debugger.Error("Exception Encountered", ex);
 					}
-					flag = false;
+					started = false;
 				}
-				result = flag;
+				result = started;
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					empty = "Exit StartSession result =" + flag.ToString();
+					exitMessage = "Exit StartSession result =" + started.ToString();
 				}
 			}
 			catch (Exception ex)
@@ -683,14 +683,14 @@ namespace ALVORIA.OCSWrapper
 					}
 					debugger.LastException = ex;
 				}
-				flag = false;
-				result = flag;
+				started = false;
+				result = started;
 			}
 			finally
 			{
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					debugger.StopMemberDebugging(empty);
+					debugger.StopMemberDebugging(exitMessage);
 				}
 			}
 			return result;
@@ -765,12 +765,12 @@ namespace ALVORIA.OCSWrapper
 							}
 							else if (this.manager.IsProxyEndpoint((IUccEndpoint)this.SessionManager()))
 							{
-								string text2 = "sip:" + destination;
+								string sipUri = "sip:" + destination;
 								if (Debugger.DebuggingIsActive && debugger != null)
 								{
-									debugger.Information("AVPhone = " + text2);
+									debugger.Information("AVPhone = " + sipUri);
 								}
-								uri = (UccUri)this.manager.GetUriManager().ParseUri(text2);
+								uri = (UccUri)this.manager.GetUriManager().ParseUri(sipUri);
 							}
 							UccOperationContext uccOperationContext = new UccOperationContext();
 							uccOperationContext.Initialize(operationId, null);
@@ -849,7 +849,7 @@ namespace ALVORIA.OCSWrapper
 			{
 				debugger = Debugger.UserDebugger.StartMemberDebugging("GetAppropriateSessionManager", null);
 			}
-			string empty = string.Empty;
+			string exitMessage = string.Empty;
 			IUccSessionManager uccSessionManager = null;
 			try
 			{
@@ -877,11 +877,11 @@ namespace ALVORIA.OCSWrapper
 				{
 					if (null != uccSessionManager)
 					{
-						empty = "Exit GetAppropriateSessionMgr Result=" + uccSessionManager.ToString();
+						exitMessage = "Exit GetAppropriateSessionMgr Result=" + uccSessionManager.ToString();
 					}
 					else
 					{
-						empty = "Exit GetAppropriateSessionMgr Result= is NOTHING";
+						exitMessage = "Exit GetAppropriateSessionMgr Result= is NOTHING";
 					}
 				}
 				return uccSessionManager;
@@ -905,11 +905,11 @@ namespace ALVORIA.OCSWrapper
 				{
 					if (null != uccSessionManager)
 					{
-						empty = StringLookup.bu(544017280);
+						exitMessage = StringLookup.bu(544017280);
 					}
 					else
 					{
-						empty = StringLookup.bu(544017271);
+						exitMessage = StringLookup.bu(544017271);
 					}
 				}
 				return null;
@@ -918,7 +918,7 @@ namespace ALVORIA.OCSWrapper
 			{
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					debugger.StopMemberDebugging(empty);
+					debugger.StopMemberDebugging(exitMessage);
 				}
 			}
 		}
@@ -935,7 +935,7 @@ namespace ALVORIA.OCSWrapper
 			{
 				debugger = Debugger.UserDebugger.StartMemberDebugging("Wrap_ConsultativeTransfer", null);
 			}
-			string empty = "Wrap_ConsultativeTransfer";
+			string exitMessage = "Wrap_ConsultativeTransfer";
 			bool result = false;
 			try
 			{
@@ -994,7 +994,7 @@ namespace ALVORIA.OCSWrapper
 				}
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					empty = "Exit Wrap_ConsultativeTransfer Result=" + false.ToString();
+					exitMessage = "Exit Wrap_ConsultativeTransfer Result=" + false.ToString();
 				}
 				result = false;
 			}
@@ -1002,7 +1002,7 @@ namespace ALVORIA.OCSWrapper
 			{
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					debugger.StopMemberDebugging(empty);
+					debugger.StopMemberDebugging(exitMessage);
 				}
 			}
 			return result;
@@ -1215,8 +1215,8 @@ namespace ALVORIA.OCSWrapper
 							this.manager.GetOcsWrapper().HoldOnMedia(false, this.manager.GetMediaDeviceManager());
 							if (Debugger.DebuggingIsActive && debugger != null)
 							{
-								bool flag = this.AreParticipantsTerminated();
-								debugger.Information("dropCall = " + flag.ToString());
+								bool participantsTerminated = this.AreParticipantsTerminated();
+								debugger.Information("dropCall = " + participantsTerminated.ToString());
 							}
 							this.manager.GetOcsWrapper().IsConsultiveTransferCallActive = false;
 							this.manager.GetOcsWrapper().IsReadyToExecuteConsultativeTransfer = false;
@@ -1273,10 +1273,10 @@ namespace ALVORIA.OCSWrapper
 									{
 										debugger.Information("Outbound Calls unclaimed by dialplan " + this.manager.GetCallSessions().Count.ToString() + StringLookup.bu(544019536));
 									}
-									string text3 = "null";
+									string noUri = "null";
 									// -1 marks "not found". Dictionary entries are matched by the
 									// CallId of their value, not by key equality with this call.
-									int num = -1;
+									int terminatedKey = -1;
 									foreach (KeyValuePair<int, OcsCallSession> keyValuePair2 in this.manager.GetCallSessions())
 									{
 										string message = string.Concat(new object[]
@@ -1286,9 +1286,9 @@ namespace ALVORIA.OCSWrapper
 											"; OCSCall: ",
 											keyValuePair2.Value,
 											"; Local: ",
-											(null != keyValuePair2.Value.LocalParticipant()) ? keyValuePair2.Value.LocalParticipant().Uri.Value : text3,
+											(null != keyValuePair2.Value.LocalParticipant()) ? keyValuePair2.Value.LocalParticipant().Uri.Value : noUri,
 											"; Remote: ",
-											(null != keyValuePair2.Value.RemoteParticipant()) ? keyValuePair2.Value.RemoteParticipant().Uri.Value : text3,
+											(null != keyValuePair2.Value.RemoteParticipant()) ? keyValuePair2.Value.RemoteParticipant().Uri.Value : noUri,
 											"\r\n"
 										});
 										if (Debugger.DebuggingIsActive && debugger != null)
@@ -1297,14 +1297,14 @@ namespace ALVORIA.OCSWrapper
 										}
 										if (keyValuePair2.Value.CallId() == this.CallId())
 										{
-											num = keyValuePair2.Key;
+											terminatedKey = keyValuePair2.Key;
 										}
 									}
-									if (-1 != num)
+									if (-1 != terminatedKey)
 									{
 										if (Debugger.DebuggingIsActive && debugger != null)
 										{
-											debugger.Information("Call terminated from Session Key = " + num + " adding to cache.");
+											debugger.Information("Call terminated from Session Key = " + terminatedKey + " adding to cache.");
 										}
 										// OCSDropCall is tried first. DropCall runs only when it
 										// reports failure.
@@ -1324,9 +1324,9 @@ namespace ALVORIA.OCSWrapper
 													"; OCSCall: ",
 													keyValuePair3.Value,
 													"; Local: ",
-													(null != keyValuePair3.Value.LocalParticipant()) ? keyValuePair3.Value.LocalParticipant().Uri.Value : text3,
+													(null != keyValuePair3.Value.LocalParticipant()) ? keyValuePair3.Value.LocalParticipant().Uri.Value : noUri,
 													"; Remote: ",
-													(null != keyValuePair3.Value.RemoteParticipant()) ? keyValuePair3.Value.RemoteParticipant().Uri.Value : text3,
+													(null != keyValuePair3.Value.RemoteParticipant()) ? keyValuePair3.Value.RemoteParticipant().Uri.Value : noUri,
 													"\r\n"
 												});
 												debugger.Information(message2);
@@ -1406,8 +1406,8 @@ namespace ALVORIA.OCSWrapper
 										bool swap = false;
 										if (Debugger.DebuggingIsActive && debugger != null)
 										{
-											bool flag = this.IsRemoteConnected();
-											debugger.Information("CurrentIncomingEstablished = " + flag.ToString());
+											bool remoteConnected = this.IsRemoteConnected();
+											debugger.Information("CurrentIncomingEstablished = " + remoteConnected.ToString());
 										}
 										// The swap happens when both remaining legs are connected,
 										// or when both are still connecting, which is the held
@@ -1483,7 +1483,7 @@ namespace ALVORIA.OCSWrapper
 							}
 							if (Debugger.DebuggingIsActive && debugger != null)
 							{
-								string text4 = "null";
+								string noUri = "null";
 								foreach (KeyValuePair<int, OcsCallSession> keyValuePair4 in this.manager.GetCallSessions())
 								{
 									string message3 = string.Concat(new object[]
@@ -1493,9 +1493,9 @@ namespace ALVORIA.OCSWrapper
 										"; OCSCall: ",
 										keyValuePair4.Value,
 										"; Local: ",
-										(null != keyValuePair4.Value.LocalParticipant()) ? keyValuePair4.Value.LocalParticipant().Uri.Value : text4,
+										(null != keyValuePair4.Value.LocalParticipant()) ? keyValuePair4.Value.LocalParticipant().Uri.Value : noUri,
 										"; Remote: ",
-										(null != keyValuePair4.Value.RemoteParticipant()) ? keyValuePair4.Value.RemoteParticipant().Uri.Value : text4,
+										(null != keyValuePair4.Value.RemoteParticipant()) ? keyValuePair4.Value.RemoteParticipant().Uri.Value : noUri,
 										"\r\n"
 									});
 									debugger.Information(message3);
@@ -1858,7 +1858,7 @@ namespace ALVORIA.OCSWrapper
 								}
 								if (Debugger.DebuggingIsActive && debugger != null)
 								{
-									string text2 = "null";
+									string noUri = "null";
 									foreach (KeyValuePair<int, OcsCallSession> keyValuePair2 in this.manager.GetCallSessions())
 									{
 										string message3 = string.Concat(new object[]
@@ -1868,9 +1868,9 @@ namespace ALVORIA.OCSWrapper
 											"; OCSCall: ",
 											keyValuePair2.Value,
 											"; Local: ",
-											(null != keyValuePair2.Value.LocalParticipant()) ? keyValuePair2.Value.LocalParticipant().Uri.Value : text2,
+											(null != keyValuePair2.Value.LocalParticipant()) ? keyValuePair2.Value.LocalParticipant().Uri.Value : noUri,
 											"; Remote: ",
-											(null != keyValuePair2.Value.RemoteParticipant()) ? keyValuePair2.Value.RemoteParticipant().Uri.Value : text2,
+											(null != keyValuePair2.Value.RemoteParticipant()) ? keyValuePair2.Value.RemoteParticipant().Uri.Value : noUri,
 											"\r\n"
 										});
 										debugger.Information(message3);
@@ -1888,7 +1888,7 @@ namespace ALVORIA.OCSWrapper
 								this.manager.GetOcsWrapper().DropCall();
 								if (Debugger.DebuggingIsActive && debugger != null)
 								{
-									string text3 = "null";
+									string noUri = "null";
 									foreach (KeyValuePair<int, OcsCallSession> keyValuePair3 in this.manager.GetCallSessions())
 									{
 										string message4 = string.Concat(new object[]
@@ -1898,9 +1898,9 @@ namespace ALVORIA.OCSWrapper
 											"; OCSCall: ",
 											keyValuePair3.Value,
 											"; Local: ",
-											(null != keyValuePair3.Value.LocalParticipant()) ? keyValuePair3.Value.LocalParticipant().Uri.Value : text3,
+											(null != keyValuePair3.Value.LocalParticipant()) ? keyValuePair3.Value.LocalParticipant().Uri.Value : noUri,
 											"; Remote: ",
-											(null != keyValuePair3.Value.RemoteParticipant()) ? keyValuePair3.Value.RemoteParticipant().Uri.Value : text3,
+											(null != keyValuePair3.Value.RemoteParticipant()) ? keyValuePair3.Value.RemoteParticipant().Uri.Value : noUri,
 											"\r\n"
 										});
 										debugger.Information(message4);
