@@ -496,11 +496,10 @@ namespace ALVORIA.OCSWrapper
                         }
                         catch (Exception exception)
                         {
-                            Exception exception1 = exception;
                             this.txtPassword.Text = string.Empty;
                             if (this.m_OCSPlugin.GetCallController().IsDebugActive())
                             {
-                                this.m_OCSPlugin.GetSessions().LogDebug(StringLookup.bu(544066666) + exception1.Message);
+                                this.m_OCSPlugin.GetSessions().LogDebug(StringLookup.bu(544066666) + exception.Message);
                             }
                         }
                     }
@@ -583,12 +582,11 @@ namespace ALVORIA.OCSWrapper
                 // no-plugin paths.
                 this.m_plConfig.ConfigPanel(this);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                Exception exception3 = exception2;
                 if (this.m_OCSPlugin.GetCallController().IsDebugActive())
                 {
-                    this.m_OCSPlugin.GetSessions().LogDebug(StringLookup.bu(544066599) + exception3.Message + StringLookup.bu(544033816) + exception3.StackTrace);
+                    this.m_OCSPlugin.GetSessions().LogDebug(StringLookup.bu(544066599) + exception.Message + StringLookup.bu(544033816) + exception.StackTrace);
                 }
             }
         }
@@ -786,8 +784,7 @@ namespace ALVORIA.OCSWrapper
                 }
                 catch (Exception exception)
                 {
-                    Exception exception1 = exception;
-                    IAMessageBox.Show(StringLookup.bu(544066072) + exception1.Message);
+                    IAMessageBox.Show(StringLookup.bu(544066072) + exception.Message);
                     IAMessageBox.Show(StringLookup.bu(544066501));
                 }
             }
@@ -922,10 +919,9 @@ namespace ALVORIA.OCSWrapper
             }
             catch (Exception exception)
             {
-                Exception exception1 = exception;
                 if (this.m_OCSPlugin.GetCallController().IsDebugActive())
                 {
-                    this.m_OCSPlugin.GetSessions().LogDebug(StringLookup.bu(544066588) + exception1.Message);
+                    this.m_OCSPlugin.GetSessions().LogDebug(StringLookup.bu(544066588) + exception.Message);
                 }
             }
         }
@@ -1039,9 +1035,8 @@ namespace ALVORIA.OCSWrapper
                         ocsPlugin.GetSessions().ResetEndpoints();
                     }
                 }
-                catch (Exception exception4)
+                catch (Exception exception)
                 {
-                    Exception exception = exception4;
                     this.label13.Text = StringLookup.bu(544065898);
                     MessageBox.Show(exception.Message + StringLookup.bu(544017747) + exception.StackTrace, exception.Source, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     this.WriteLog(exception.Message + StringLookup.bu(544017747) + exception.StackTrace, exception);
@@ -1053,11 +1048,10 @@ namespace ALVORIA.OCSWrapper
                 ocsPlugin = null;
                 this.pbInitialization.Value = 100;
             }
-            catch (Exception exception6)
+            catch (Exception exception)
             {
-                Exception exception1 = exception6;
-                MessageBox.Show(exception1.Message + StringLookup.bu(544017747) + exception1.StackTrace, exception1.Source, MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                this.WriteLog(exception1.Message + StringLookup.bu(544017747) + exception1.StackTrace, exception1);
+                MessageBox.Show(exception.Message + StringLookup.bu(544017747) + exception.StackTrace, exception.Source, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                this.WriteLog(exception.Message + StringLookup.bu(544017747) + exception.StackTrace, exception);
             }
             // The status label is set on every exit path, including after an exception.
             this.label13.Text = StringLookup.bu(544065862);
@@ -1190,10 +1184,9 @@ namespace ALVORIA.OCSWrapper
             }
             catch (Exception exception)
             {
-                Exception exception1 = exception;
                 if (this.m_OCSPlugin.GetCallController().IsDebugActive())
                 {
-                    this.m_OCSPlugin.GetSessions().LogDebug(StringLookup.bu(544067070) + exception1.Message);
+                    this.m_OCSPlugin.GetSessions().LogDebug(StringLookup.bu(544067070) + exception.Message);
                 }
             }
         }
