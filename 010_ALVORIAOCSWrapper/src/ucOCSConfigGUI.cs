@@ -248,12 +248,12 @@ namespace ALVORIA.OCSWrapper
                 else
                 {
                     // The stored password is encrypted, so it is decrypted before the comparison.
-                    // If decryption throws, str stays empty, and any non-empty password box
+                    // If decryption throws, storedPassword stays empty, and any non-empty password box
                     // reports a change.
-                    string str = string.Empty;
+                    string storedPassword = string.Empty;
                     try
                     {
-                        str = this.m_plConfig.TeleHandler().Decrypt(this.m_plConfig.ProfileName(), string.Empty);
+                        storedPassword = this.m_plConfig.TeleHandler().Decrypt(this.m_plConfig.ProfileName(), string.Empty);
                     }
                     catch
                     {
@@ -261,7 +261,7 @@ namespace ALVORIA.OCSWrapper
                     if (
                         this.txtFileLocation.Text != this.m_plConfig.Department() || this.txtDescription.Text != this.m_plConfig.Location() ||
                         this.txtSipUrl.Text != this.m_plConfig.Manager() || this.txtAddress.Text != this.m_plConfig.ServerPort() ||
-                        this.txtExchangeServer.Text != this.m_plConfig.EmailAddress() || this.txtPassword.Text != str ||
+                        this.txtExchangeServer.Text != this.m_plConfig.EmailAddress() || this.txtPassword.Text != storedPassword ||
                         this.txtLogin.Text != this.m_plConfig.GroupNames() || this.txtDomain.Text != this.m_plConfig.UserName() ||
                         this.txtCompany.Text != this.m_plConfig.PhoneNumber() || pEnum != this.m_plConfig.ServerName() || this.chkDefault.Checked != this.m_plConfig.IsRegistered() ||
                         !this.chkPlugin.Checked != this.m_plConfig.IsEnabled() || this.chkOCSDll.Checked != this.m_plConfig.LoggingEnabled() ||
@@ -395,8 +395,8 @@ namespace ALVORIA.OCSWrapper
         {
             get
             {
-                bool flag = !this.chkPlugin.Checked;
-                if (flag != this.m_plConfig.IsEnabled())
+                bool storedEnabled = !this.chkPlugin.Checked;
+                if (storedEnabled != this.m_plConfig.IsEnabled())
                 {
                     return true;
                 }
@@ -538,34 +538,34 @@ namespace ALVORIA.OCSWrapper
                         {
                             this.comboBox2.Items.Add(device.Id);
                         }
-                        foreach (IUccMediaDevice device1 in this.m_OCSPlugin.GetSessions().GetMediaDeviceManager().GetDevices(UCC_MEDIA_TYPES.UCCMT_AUDIO, UCC_MEDIA_DIRECTIONS.UCCMD_RENDER))
+                        foreach (IUccMediaDevice renderDevice in this.m_OCSPlugin.GetSessions().GetMediaDeviceManager().GetDevices(UCC_MEDIA_TYPES.UCCMT_AUDIO, UCC_MEDIA_DIRECTIONS.UCCMD_RENDER))
                         {
-                            this.comboBox1.Items.Add(device1.Id);
+                            this.comboBox1.Items.Add(renderDevice.Id);
                         }
                         // With no stored device, the loop stops at once and nothing is selected. A
                         // stored Id that no longer matches any present device also leaves the list
                         // unselected.
-                        foreach (object obj in this.comboBox2.Items)
+                        foreach (object captureId in this.comboBox2.Items)
                         {
                             if (this.m_plConfig.SecondaryDevice() == null)
                             {
                                 break;
                             }
-                            if (obj.ToString() == this.m_plConfig.SecondaryDevice().Id)
+                            if (captureId.ToString() == this.m_plConfig.SecondaryDevice().Id)
                             {
-                                this.comboBox2.SelectedItem = obj;
+                                this.comboBox2.SelectedItem = captureId;
                                 break;
                             }
                         }
-                        foreach (object obj1 in this.comboBox1.Items)
+                        foreach (object renderId in this.comboBox1.Items)
                         {
                             if (this.m_plConfig.PrimaryDevice() == null)
                             {
                                 break;
                             }
-                            if (obj1.ToString() == this.m_plConfig.PrimaryDevice().Id)
+                            if (renderId.ToString() == this.m_plConfig.PrimaryDevice().Id)
                             {
-                                this.comboBox1.SelectedItem = obj1;
+                                this.comboBox1.SelectedItem = renderId;
                                 break;
                             }
                         }
@@ -750,8 +750,8 @@ namespace ALVORIA.OCSWrapper
                 {
                     if (IAMessageBox.Show(StringLookup.bu(544067032), StringLookup.bu(544066876), MessageBoxButtons.YesNo) == DialogResult.Yes)
                     {
-                        string str = StringLookup.bu(544066841);
-                        if (!File.Exists(str))
+                        string filePath = StringLookup.bu(544066841);
+                        if (!File.Exists(filePath))
                         {
                             IAMessageBox.Show(StringLookup.bu(544066290), StringLookup.bu(544066256));
                         }
@@ -759,11 +759,11 @@ namespace ALVORIA.OCSWrapper
                         {
                             // The object initializer clears the read-only attribute on disk right
                             // away, so WriteAllText below can overwrite the file.
-                            FileInfo fileInfo = new FileInfo(str)
+                            FileInfo fileInfo = new FileInfo(filePath)
                             {
                                 IsReadOnly = false
                             };
-                            string str1 = File.ReadAllText(str);
+                            string fileText = File.ReadAllText(filePath);
                             // The placeholder in the file is replaced with the current working
                             // directory, with its separators rewritten and one more separator
                             // added at the end. The result depends on the directory the host
@@ -771,13 +771,13 @@ namespace ALVORIA.OCSWrapper
                             string currentDirectory = Directory.GetCurrentDirectory();
                             currentDirectory = currentDirectory.Replace(StringLookup.bu(544066215), StringLookup.bu(544066223));
                             currentDirectory = currentDirectory + StringLookup.bu(544066223);
-                            str1 = str1.Replace(StringLookup.bu(544066228), currentDirectory);
-                            File.WriteAllText(str, str1);
-                            string str2 = StringLookup.bu(544066187);
-                            string str3 = StringLookup.bu(544066201) + str;
+                            fileText = fileText.Replace(StringLookup.bu(544066228), currentDirectory);
+                            File.WriteAllText(filePath, fileText);
+                            string fileName = StringLookup.bu(544066187);
+                            string arguments = StringLookup.bu(544066201) + filePath;
                             // WaitForExit blocks the UI thread until the started process ends, and
                             // the confirmation is shown only afterwards.
-                            Process.Start(str2, str3).WaitForExit();
+                            Process.Start(fileName, arguments).WaitForExit();
                             IAMessageBox.Show(StringLookup.bu(544066148), StringLookup.bu(544066111));
                         }
                     }
@@ -815,28 +815,28 @@ namespace ALVORIA.OCSWrapper
         /// </summary>
         private void txtAddress_Validated(object sender, EventArgs e)
         {
-            string str = ((TextBox)sender).Text;
-            str = str.Replace(StringLookup.bu(544066481), string.Empty);
-            str = str.Replace(StringLookup.bu(544015063), string.Empty);
-            str = str.Replace(StringLookup.bu(544066495), string.Empty);
-            str = str.Replace("\u2013", string.Empty);
-            str = str.Replace(StringLookup.bu(544024017), string.Empty);
-            str = str.Replace(StringLookup.bu(544016727), string.Empty);
-            str = str.Replace(StringLookup.bu(544016735), string.Empty);
-            str = str.Replace(StringLookup.bu(544020995), string.Empty);
-            str = str.Replace(StringLookup.bu(544066439), string.Empty);
-            str = str.Replace(StringLookup.bu(544017747), string.Empty);
+            string number = ((TextBox)sender).Text;
+            number = number.Replace(StringLookup.bu(544066481), string.Empty);
+            number = number.Replace(StringLookup.bu(544015063), string.Empty);
+            number = number.Replace(StringLookup.bu(544066495), string.Empty);
+            number = number.Replace("\u2013", string.Empty);
+            number = number.Replace(StringLookup.bu(544024017), string.Empty);
+            number = number.Replace(StringLookup.bu(544016727), string.Empty);
+            number = number.Replace(StringLookup.bu(544016735), string.Empty);
+            number = number.Replace(StringLookup.bu(544020995), string.Empty);
+            number = number.Replace(StringLookup.bu(544066439), string.Empty);
+            number = number.Replace(StringLookup.bu(544017747), string.Empty);
             // If the number does not already start with the first prefix but starts with the
             // second, every leading zero is trimmed, not just one, and the first prefix is put in
             // front.
-            if (!str.StartsWith(StringLookup.bu(544066447)))
+            if (!number.StartsWith(StringLookup.bu(544066447)))
             {
-                if (str.StartsWith(StringLookup.bu(544066455)))
+                if (number.StartsWith(StringLookup.bu(544066455)))
                 {
-                    str = StringLookup.bu(544066447) + str.TrimStart(new char[] { '0' });
+                    number = StringLookup.bu(544066447) + number.TrimStart(new char[] { '0' });
                 }
             }
-            ((TextBox)sender).Text = str;
+            ((TextBox)sender).Text = number;
         }
 
         /// <summary>
@@ -928,13 +928,13 @@ namespace ALVORIA.OCSWrapper
 
         /// <summary>
         /// Tests the connection with a throwaway wrapper built only from the current form values;
-        /// m_plConfig is never read or changed. A true flag suppresses the result message boxes.
+        /// m_plConfig is never read or changed. When silent is true, no result message box is shown.
         /// The method returns false if an exception occurs before the result is known.
         /// </summary>
-        private bool TestConnection(bool flag)
+        private bool TestConnection(bool silent)
         {
             OCSWrapper ocsPlugin = null;
-            bool flag2 = false;
+            bool connected = false;
             try
             {
                 this.pbInitialization.Value = 0;
@@ -1006,26 +1006,26 @@ namespace ALVORIA.OCSWrapper
                 this.pbInitialization.Value = 95;
                 if (!initialized)
                 {
-                    if (!flag)
+                    if (!silent)
                     {
                         this.label13.Text = StringLookup.bu(544065696);
                         MessageBox.Show(StringLookup.bu(544065721), StringLookup.bu(544065621), MessageBoxButtons.OK, MessageBoxIcon.Hand);
                         this.WriteLog(StringLookup.bu(544065696), null);
                     }
-                    flag2 = false;
+                    connected = false;
                 }
                 else
                 {
-                    if (!flag)
+                    if (!silent)
                     {
                         this.label13.Text = StringLookup.bu(544065580);
                         MessageBox.Show(StringLookup.bu(544065550), StringLookup.bu(544066021), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                         this.WriteLog(StringLookup.bu(544065986), null);
                     }
-                    flag2 = true;
+                    connected = true;
                 }
                 // Teardown runs after a success or a failure. Errors here are shown and logged but
-                // do not change the result already in flag2.
+                // do not change the result already in connected.
                 try
                 {
                     this.WriteLog(StringLookup.bu(544066009), null);
@@ -1055,7 +1055,7 @@ namespace ALVORIA.OCSWrapper
             }
             // The status label is set on every exit path, including after an exception.
             this.label13.Text = StringLookup.bu(544065862);
-            return flag2;
+            return connected;
         }
 
         /// <summary>
@@ -1066,39 +1066,39 @@ namespace ALVORIA.OCSWrapper
         /// </summary>
         private bool ValidateInput()
         {
-            bool flag = false;
+            bool valid = false;
             if (!string.IsNullOrEmpty(txtLogin.Text))
             {
                 if (!(string.IsNullOrEmpty(txtSipUrl.Text) || string.IsNullOrEmpty(txtAddress.Text) || string.IsNullOrEmpty(txtDescription.Text) || string.IsNullOrEmpty(txtCompany.Text)))
                 {
-                    flag = true;
+                    valid = true;
                     if (this.rbNoLogon.Checked || this.rbLogon.Checked)
                     {
-                        flag = true;
+                        valid = true;
                     }
                     else
                     {
-                        flag = false;
+                        valid = false;
                     }
-                    if (flag && !this.chkOCSDll.Checked)
+                    if (valid && !this.chkOCSDll.Checked)
                     {
                         if (!(string.IsNullOrEmpty(txtDomain.Text) || string.IsNullOrEmpty(txtPassword.Text) || string.IsNullOrEmpty(txtFileLocation.Text)))
                         {
-                            flag = true;
+                            valid = true;
                         }
                         else
                         {
-                            flag = false;
+                            valid = false;
                         }
                     }
                 }
             }
             // One message covers every missing field, so it does not say which field failed.
-            if (!flag)
+            if (!valid)
             {
                 MessageBox.Show(StringLookup.bu(544065824), StringLookup.bu(544069364), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
-            return flag;
+            return valid;
         }
 
         /// <summary>
@@ -1167,13 +1167,13 @@ namespace ALVORIA.OCSWrapper
                 }
                 if (this.comboBox1.SelectedItem != null)
                 {
-                    foreach (IUccMediaDevice device1 in this.m_OCSPlugin.GetSessions().GetMediaDeviceManager().GetDevices(UCC_MEDIA_TYPES.UCCMT_AUDIO, UCC_MEDIA_DIRECTIONS.UCCMD_RENDER))
+                    foreach (IUccMediaDevice renderDevice in this.m_OCSPlugin.GetSessions().GetMediaDeviceManager().GetDevices(UCC_MEDIA_TYPES.UCCMT_AUDIO, UCC_MEDIA_DIRECTIONS.UCCMD_RENDER))
                     {
-                        if (device1.Id != comboBox1.SelectedItem.ToString())
+                        if (renderDevice.Id != comboBox1.SelectedItem.ToString())
                         {
                             continue;
                         }
-                        this.m_plConfig.PrimaryDevice(device1);
+                        this.m_plConfig.PrimaryDevice(renderDevice);
                         break;
                     }
                 }
