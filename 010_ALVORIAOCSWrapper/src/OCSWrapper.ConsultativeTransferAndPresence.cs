@@ -12,9 +12,8 @@ namespace ALVORIA.OCSWrapper
 		public bool RequestTransferCallConsultative(string targetIdentifier)
 		{
 			IDebugger iDebugger = (Debugger.DebuggingIsActive ? Debugger.UserDebugger.StartMemberDebugging(StringLookup.Get(544044339), (string)null) : null);
-			string empty = StringLookup.Get(544044339);
-			bool flag = false;
-			bool flag2 = false;
+			string exitMessage = StringLookup.Get(544044339);
+			bool dialed = false;
 			// The outer handler sees only exceptions that escape the inner block, such as failures
 			// in logging; it rethrows when ThrowOnException is set and otherwise returns false.
 			try
@@ -36,7 +35,7 @@ namespace ALVORIA.OCSWrapper
 					// The consult call counts as active only when dialling reports success, and
 					// that flag is also the return value.
 					IsConsultiveTransferCallActive = DialNumber(targetIdentifier);
-					flag = IsConsultiveTransferCallActive;
+					dialed = IsConsultiveTransferCallActive;
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
 						iDebugger.Information(StringLookup.Get(544043773) + IsConsultiveTransferCallActive.ToString());
@@ -50,14 +49,13 @@ namespace ALVORIA.OCSWrapper
 						iDebugger.Error(StringLookup.Get(544017514) + ex.Message, ex);
 					}
 					RaiseNotify(StringLookup.Get(544043739), true);
-					flag = false;
+					dialed = false;
 				}
-				flag2 = flag;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					empty = StringLookup.Get(544017532) + flag2.ToString();
+					exitMessage = StringLookup.Get(544017532) + dialed.ToString();
 				}
-				return flag2;
+				return dialed;
 			}
 			catch (Exception ex)
 			{
@@ -78,7 +76,7 @@ namespace ALVORIA.OCSWrapper
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					empty = StringLookup.Get(544017280);
+					exitMessage = StringLookup.Get(544017280);
 				}
 				return false;
 			}
@@ -86,7 +84,7 @@ namespace ALVORIA.OCSWrapper
 			{
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.StopMemberDebugging(empty);
+					iDebugger.StopMemberDebugging(exitMessage);
 				}
 			}
 		}
@@ -95,11 +93,10 @@ namespace ALVORIA.OCSWrapper
 		public bool ConnectTransferCallConsultative()
 		{
 			OcsCallSession lineCallInfo = null;
-			int num = 0;
+			int consultKey = 0;
 			IDebugger iDebugger = (Debugger.DebuggingIsActive ? Debugger.UserDebugger.StartMemberDebugging(StringLookup.Get(544043653), (string)null) : null);
 			bool result = false;
-			bool flag = false;
-			string empty = StringLookup.Get(544043653);
+			string exitMessage = StringLookup.Get(544043653);
 			try
 			{
 				try
@@ -121,14 +118,14 @@ namespace ALVORIA.OCSWrapper
 						// The consult call is the session keyed callId - handleOffset and the
 						// original call is the key one below it, so both must be in the map; with
 						// exactly two sessions the original was opened just before the consult.
-						num = callId - handleOffset;
+						consultKey = callId - handleOffset;
 						if (Debugger.DebuggingIsActive && iDebugger != null)
 						{
-							iDebugger.Information(StringLookup.Get(544043631) + num);
+							iDebugger.Information(StringLookup.Get(544043631) + consultKey);
 						}
-						if (GetSessions().GetCallSessions().ContainsKey(num))
+						if (GetSessions().GetCallSessions().ContainsKey(consultKey))
 						{
-							OcsCallSession lineCallInfo3 = GetSessions().GetCallSessions()[num];
+							OcsCallSession lineCallInfo3 = GetSessions().GetCallSessions()[consultKey];
 							lineCallInfo = lineCallInfo3;
 							// Marked before the transfer runs, so the session's own handlers can
 							// tell this call is being transferred rather than hung up.
@@ -147,9 +144,9 @@ namespace ALVORIA.OCSWrapper
 							}
 							throw new PluginException(1307980, StringLookup.Get(544043968));
 						}
-						if (GetSessions().GetCallSessions().ContainsKey(num - 1))
+						if (GetSessions().GetCallSessions().ContainsKey(consultKey - 1))
 						{
-							OcsCallSession lineCallInfo4 = GetSessions().GetCallSessions()[num - 1];
+							OcsCallSession lineCallInfo4 = GetSessions().GetCallSessions()[consultKey - 1];
 							lineCallInfo2 = lineCallInfo4;
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
@@ -226,12 +223,11 @@ namespace ALVORIA.OCSWrapper
 					RaiseNotify(StringLookup.Get(544043372), true);
 					result = false;
 				}
-				flag = result;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					empty = StringLookup.Get(544017532) + flag.ToString();
+					exitMessage = StringLookup.Get(544017532) + result.ToString();
 				}
-				return flag;
+				return result;
 			}
 			catch (Exception ex)
 			{
@@ -252,7 +248,7 @@ namespace ALVORIA.OCSWrapper
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					empty = StringLookup.Get(544017280);
+					exitMessage = StringLookup.Get(544017280);
 				}
 				return false;
 			}
@@ -260,7 +256,7 @@ namespace ALVORIA.OCSWrapper
 			{
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.StopMemberDebugging(empty);
+					iDebugger.StopMemberDebugging(exitMessage);
 				}
 			}
 		}
@@ -293,7 +289,7 @@ namespace ALVORIA.OCSWrapper
 					// Subscribes to the contact on first request, so the first query for a contact
 					// may return Unknown until its presence event arrives.
 					AddContactToContactManagersDict(inContact);
-					string text2 = string.Empty;
+					string contactKey = string.Empty;
 					if (contactManager != null)
 					{
 						// Only contacts with the expected four-character prefix are matched; the
@@ -301,13 +297,13 @@ namespace ALVORIA.OCSWrapper
 						// other contact keeps an empty key and normally stays Unknown.
 						if (inContact.StartsWith(StringLookup.Get(544015345)))
 						{
-							text2 = inContact.Substring(4);
+							contactKey = inContact.Substring(4);
 						}
 						// The first matching key decides the state; the stored text is tested in a
 						// fixed order, so text matching several words takes the earliest state.
 						foreach (KeyValuePair<string, string> item in contactManager.ContactsDict)
 						{
-							if (text2 == item.Key)
+							if (contactKey == item.Key)
 							{
 								if (item.Value.Contains(StringLookup.Get(544043267)))
 								{
