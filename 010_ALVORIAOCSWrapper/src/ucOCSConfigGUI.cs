@@ -91,29 +91,29 @@ namespace ALVORIA.OCSWrapper
         {
             add
             {
-                LocalizedStringRequest translationRequest;
-                LocalizedStringRequest translationRequest1 = this.m_TranslationRequest;
+                LocalizedStringRequest expected;
+                LocalizedStringRequest current = this.m_TranslationRequest;
                 do
                 {
-                    translationRequest = translationRequest1;
+                    expected = current;
                     // A new combined delegate is built each time, so a raise that already read the
                     // old field still invokes the old list.
-                    LocalizedStringRequest translationRequest2 = (LocalizedStringRequest)Delegate.Combine(translationRequest, value);
-                    translationRequest1 = Interlocked.CompareExchange<LocalizedStringRequest>(ref this.m_TranslationRequest, translationRequest2, translationRequest);
+                    LocalizedStringRequest combined = (LocalizedStringRequest)Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange<LocalizedStringRequest>(ref this.m_TranslationRequest, combined, expected);
                 }
-                while ((object)translationRequest1 != (object)translationRequest);
+                while ((object)current != (object)expected);
             }
             remove
             {
-                LocalizedStringRequest translationRequest;
-                LocalizedStringRequest translationRequest1 = this.m_TranslationRequest;
+                LocalizedStringRequest expected;
+                LocalizedStringRequest current = this.m_TranslationRequest;
                 do
                 {
-                    translationRequest = translationRequest1;
-                    LocalizedStringRequest translationRequest2 = (LocalizedStringRequest)Delegate.Remove(translationRequest, value);
-                    translationRequest1 = Interlocked.CompareExchange<LocalizedStringRequest>(ref this.m_TranslationRequest, translationRequest2, translationRequest);
+                    expected = current;
+                    LocalizedStringRequest remaining = (LocalizedStringRequest)Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange<LocalizedStringRequest>(ref this.m_TranslationRequest, remaining, expected);
                 }
-                while ((object)translationRequest1 != (object)translationRequest);
+                while ((object)current != (object)expected);
             }
         }
 
@@ -121,27 +121,27 @@ namespace ALVORIA.OCSWrapper
         {
             add
             {
-                PluginUpdateEvent pluginUpdateEvent;
-                PluginUpdateEvent pluginUpdateEvent1 = this.m_PluginUpdateEvent;
+                PluginUpdateEvent expected;
+                PluginUpdateEvent current = this.m_PluginUpdateEvent;
                 do
                 {
-                    pluginUpdateEvent = pluginUpdateEvent1;
-                    PluginUpdateEvent pluginUpdateEvent2 = (PluginUpdateEvent)Delegate.Combine(pluginUpdateEvent, value);
-                    pluginUpdateEvent1 = Interlocked.CompareExchange<PluginUpdateEvent>(ref this.m_PluginUpdateEvent, pluginUpdateEvent2, pluginUpdateEvent);
+                    expected = current;
+                    PluginUpdateEvent combined = (PluginUpdateEvent)Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange<PluginUpdateEvent>(ref this.m_PluginUpdateEvent, combined, expected);
                 }
-                while ((object)pluginUpdateEvent1 != (object)pluginUpdateEvent);
+                while ((object)current != (object)expected);
             }
             remove
             {
-                PluginUpdateEvent pluginUpdateEvent;
-                PluginUpdateEvent pluginUpdateEvent1 = this.m_PluginUpdateEvent;
+                PluginUpdateEvent expected;
+                PluginUpdateEvent current = this.m_PluginUpdateEvent;
                 do
                 {
-                    pluginUpdateEvent = pluginUpdateEvent1;
-                    PluginUpdateEvent pluginUpdateEvent2 = (PluginUpdateEvent)Delegate.Remove(pluginUpdateEvent, value);
-                    pluginUpdateEvent1 = Interlocked.CompareExchange<PluginUpdateEvent>(ref this.m_PluginUpdateEvent, pluginUpdateEvent2, pluginUpdateEvent);
+                    expected = current;
+                    PluginUpdateEvent remaining = (PluginUpdateEvent)Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange<PluginUpdateEvent>(ref this.m_PluginUpdateEvent, remaining, expected);
                 }
-                while ((object)pluginUpdateEvent1 != (object)pluginUpdateEvent);
+                while ((object)current != (object)expected);
             }
         }
 
@@ -149,27 +149,27 @@ namespace ALVORIA.OCSWrapper
         {
             add
             {
-                PluginChangedEvent pluginChangedEvent;
-                PluginChangedEvent pluginChangedEvent1 = this.m_PluginConfigurationEvent;
+                PluginChangedEvent expected;
+                PluginChangedEvent current = this.m_PluginConfigurationEvent;
                 do
                 {
-                    pluginChangedEvent = pluginChangedEvent1;
-                    PluginChangedEvent pluginChangedEvent2 = (PluginChangedEvent)Delegate.Combine(pluginChangedEvent, value);
-                    pluginChangedEvent1 = Interlocked.CompareExchange<PluginChangedEvent>(ref this.m_PluginConfigurationEvent, pluginChangedEvent2, pluginChangedEvent);
+                    expected = current;
+                    PluginChangedEvent combined = (PluginChangedEvent)Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange<PluginChangedEvent>(ref this.m_PluginConfigurationEvent, combined, expected);
                 }
-                while ((object)pluginChangedEvent1 != (object)pluginChangedEvent);
+                while ((object)current != (object)expected);
             }
             remove
             {
-                PluginChangedEvent pluginChangedEvent;
-                PluginChangedEvent pluginChangedEvent1 = this.m_PluginConfigurationEvent;
+                PluginChangedEvent expected;
+                PluginChangedEvent current = this.m_PluginConfigurationEvent;
                 do
                 {
-                    pluginChangedEvent = pluginChangedEvent1;
-                    PluginChangedEvent pluginChangedEvent2 = (PluginChangedEvent)Delegate.Remove(pluginChangedEvent, value);
-                    pluginChangedEvent1 = Interlocked.CompareExchange<PluginChangedEvent>(ref this.m_PluginConfigurationEvent, pluginChangedEvent2, pluginChangedEvent);
+                    expected = current;
+                    PluginChangedEvent remaining = (PluginChangedEvent)Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange<PluginChangedEvent>(ref this.m_PluginConfigurationEvent, remaining, expected);
                 }
-                while ((object)pluginChangedEvent1 != (object)pluginChangedEvent);
+                while ((object)current != (object)expected);
             }
         }
 
@@ -177,27 +177,27 @@ namespace ALVORIA.OCSWrapper
         {
             add
             {
-                PluginDefaultEvent pluginDefaultEvent;
-                PluginDefaultEvent pluginDefaultEvent1 = this.m_PluginDefaultEvent;
+                PluginDefaultEvent expected;
+                PluginDefaultEvent current = this.m_PluginDefaultEvent;
                 do
                 {
-                    pluginDefaultEvent = pluginDefaultEvent1;
-                    PluginDefaultEvent pluginDefaultEvent2 = (PluginDefaultEvent)Delegate.Combine(pluginDefaultEvent, value);
-                    pluginDefaultEvent1 = Interlocked.CompareExchange<PluginDefaultEvent>(ref this.m_PluginDefaultEvent, pluginDefaultEvent2, pluginDefaultEvent);
+                    expected = current;
+                    PluginDefaultEvent combined = (PluginDefaultEvent)Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange<PluginDefaultEvent>(ref this.m_PluginDefaultEvent, combined, expected);
                 }
-                while ((object)pluginDefaultEvent1 != (object)pluginDefaultEvent);
+                while ((object)current != (object)expected);
             }
             remove
             {
-                PluginDefaultEvent pluginDefaultEvent;
-                PluginDefaultEvent pluginDefaultEvent1 = this.m_PluginDefaultEvent;
+                PluginDefaultEvent expected;
+                PluginDefaultEvent current = this.m_PluginDefaultEvent;
                 do
                 {
-                    pluginDefaultEvent = pluginDefaultEvent1;
-                    PluginDefaultEvent pluginDefaultEvent2 = (PluginDefaultEvent)Delegate.Remove(pluginDefaultEvent, value);
-                    pluginDefaultEvent1 = Interlocked.CompareExchange<PluginDefaultEvent>(ref this.m_PluginDefaultEvent, pluginDefaultEvent2, pluginDefaultEvent);
+                    expected = current;
+                    PluginDefaultEvent remaining = (PluginDefaultEvent)Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange<PluginDefaultEvent>(ref this.m_PluginDefaultEvent, remaining, expected);
                 }
-                while ((object)pluginDefaultEvent1 != (object)pluginDefaultEvent);
+                while ((object)current != (object)expected);
             }
         }
 

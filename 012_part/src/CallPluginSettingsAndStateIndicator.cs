@@ -246,30 +246,30 @@ public sealed class Settings
 
 	public void AddErrorHandler(ErrorHandler handler)
 	{
-		ErrorHandler l = _errorHandler;
-		ErrorHandler l2;
+		ErrorHandler current = _errorHandler;
+		ErrorHandler expected;
 		// Lock-free add: retries until no other thread has swapped the handler list between the
 		// read and the CompareExchange, so concurrent subscriptions are never lost.
 		do
 		{
-			l2 = l;
-			ErrorHandler value = (ErrorHandler)Delegate.Combine(l2, handler);
-			l = System.Threading.Interlocked.CompareExchange(ref _errorHandler, value, l2);
+			expected = current;
+			ErrorHandler combined = (ErrorHandler)Delegate.Combine(expected, handler);
+			current = System.Threading.Interlocked.CompareExchange(ref _errorHandler, combined, expected);
 		}
-		while ((object)l != l2);
+		while ((object)current != expected);
 	}
 
 	public void RemoveErrorHandler(ErrorHandler handler)
 	{
-		ErrorHandler l = _errorHandler;
-		ErrorHandler l2;
+		ErrorHandler current = _errorHandler;
+		ErrorHandler expected;
 		do
 		{
-			l2 = l;
-			ErrorHandler value = (ErrorHandler)Delegate.Remove(l2, handler);
-			l = System.Threading.Interlocked.CompareExchange(ref _errorHandler, value, l2);
+			expected = current;
+			ErrorHandler remaining = (ErrorHandler)Delegate.Remove(expected, handler);
+			current = System.Threading.Interlocked.CompareExchange(ref _errorHandler, remaining, expected);
 		}
-		while ((object)l != l2);
+		while ((object)current != expected);
 	}
 
 	public static Settings GetInstance()

@@ -33,15 +33,15 @@ public sealed class WizardControl : System.Windows.Forms.UserControl
     /// </summary>
     public void AddBackValidating(WizardControl.CanNavigateHandler delegate_)
     {
-        WizardControl.CanNavigateHandler handler;
-        WizardControl.CanNavigateHandler @new = this.backValidating;
+        WizardControl.CanNavigateHandler expected;
+        WizardControl.CanNavigateHandler current = this.backValidating;
         do
         {
-            handler = @new;
-            WizardControl.CanNavigateHandler value = (WizardControl.CanNavigateHandler)System.Delegate.Combine(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.backValidating, value, handler);
+            expected = current;
+            WizardControl.CanNavigateHandler combined = (WizardControl.CanNavigateHandler)System.Delegate.Combine(expected, delegate_);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.backValidating, combined, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
     /// <summary>
     /// Removing a handler that was never added leaves the list unchanged. Removing the last one
@@ -49,145 +49,145 @@ public sealed class WizardControl : System.Windows.Forms.UserControl
     /// </summary>
     public void RemoveBackValidating(WizardControl.CanNavigateHandler delegate_)
     {
-        WizardControl.CanNavigateHandler handler;
-        WizardControl.CanNavigateHandler @new = this.backValidating;
+        WizardControl.CanNavigateHandler expected;
+        WizardControl.CanNavigateHandler current = this.backValidating;
         do
         {
-            handler = @new;
-            WizardControl.CanNavigateHandler value = (WizardControl.CanNavigateHandler)System.Delegate.Remove(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.backValidating, value, handler);
+            expected = current;
+            WizardControl.CanNavigateHandler remaining = (WizardControl.CanNavigateHandler)System.Delegate.Remove(expected, delegate_);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.backValidating, remaining, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
 
     private WizardControl.CanNavigateHandler nextValidating;
     public void AddNextValidating(WizardControl.CanNavigateHandler delegate_)
     {
-        WizardControl.CanNavigateHandler handler;
-        WizardControl.CanNavigateHandler @new = this.nextValidating;
+        WizardControl.CanNavigateHandler expected;
+        WizardControl.CanNavigateHandler current = this.nextValidating;
         do
         {
-            handler = @new;
-            WizardControl.CanNavigateHandler value = (WizardControl.CanNavigateHandler)System.Delegate.Combine(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.nextValidating, value, handler);
+            expected = current;
+            WizardControl.CanNavigateHandler combined = (WizardControl.CanNavigateHandler)System.Delegate.Combine(expected, delegate_);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.nextValidating, combined, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
     public void RemoveNextValidating(WizardControl.CanNavigateHandler delegate_)
     {
-        WizardControl.CanNavigateHandler handler;
-        WizardControl.CanNavigateHandler @new = this.nextValidating;
+        WizardControl.CanNavigateHandler expected;
+        WizardControl.CanNavigateHandler current = this.nextValidating;
         do
         {
-            handler = @new;
-            WizardControl.CanNavigateHandler value = (WizardControl.CanNavigateHandler)System.Delegate.Remove(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.nextValidating, value, handler);
+            expected = current;
+            WizardControl.CanNavigateHandler remaining = (WizardControl.CanNavigateHandler)System.Delegate.Remove(expected, delegate_);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.nextValidating, remaining, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
 
     private WizardControl.NavigatingHandler selecting;
     public void AddSelecting(WizardControl.NavigatingHandler delegate_)
     {
-        WizardControl.NavigatingHandler handler;
-        WizardControl.NavigatingHandler @new = this.selecting;
+        WizardControl.NavigatingHandler expected;
+        WizardControl.NavigatingHandler current = this.selecting;
         do
         {
-            handler = @new;
-            WizardControl.NavigatingHandler value = (WizardControl.NavigatingHandler)System.Delegate.Combine(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatingHandler>(ref this.selecting, value, handler);
+            expected = current;
+            WizardControl.NavigatingHandler combined = (WizardControl.NavigatingHandler)System.Delegate.Combine(expected, delegate_);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatingHandler>(ref this.selecting, combined, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
     public void RemoveSelecting(WizardControl.NavigatingHandler delegate_)
     {
-        WizardControl.NavigatingHandler handler;
-        WizardControl.NavigatingHandler @new = this.selecting;
+        WizardControl.NavigatingHandler expected;
+        WizardControl.NavigatingHandler current = this.selecting;
         do
         {
-            handler = @new;
-            WizardControl.NavigatingHandler value = (WizardControl.NavigatingHandler)System.Delegate.Remove(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatingHandler>(ref this.selecting, value, handler);
+            expected = current;
+            WizardControl.NavigatingHandler remaining = (WizardControl.NavigatingHandler)System.Delegate.Remove(expected, delegate_);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatingHandler>(ref this.selecting, remaining, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
 
     private WizardControl.NavigatedHandler backNavigated;
     public void AddBackNavigated(WizardControl.NavigatedHandler delegate_)
     {
-        WizardControl.NavigatedHandler handler;
-        WizardControl.NavigatedHandler @new = this.backNavigated;
+        WizardControl.NavigatedHandler expected;
+        WizardControl.NavigatedHandler current = this.backNavigated;
         do
         {
-            handler = @new;
-            WizardControl.NavigatedHandler value = (WizardControl.NavigatedHandler)System.Delegate.Combine(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.backNavigated, value, handler);
+            expected = current;
+            WizardControl.NavigatedHandler combined = (WizardControl.NavigatedHandler)System.Delegate.Combine(expected, delegate_);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.backNavigated, combined, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
     public void RemoveBackNavigated(WizardControl.NavigatedHandler delegate_)
     {
-        WizardControl.NavigatedHandler handler;
-        WizardControl.NavigatedHandler @new = this.backNavigated;
+        WizardControl.NavigatedHandler expected;
+        WizardControl.NavigatedHandler current = this.backNavigated;
         do
         {
-            handler = @new;
-            WizardControl.NavigatedHandler value = (WizardControl.NavigatedHandler)System.Delegate.Remove(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.backNavigated, value, handler);
+            expected = current;
+            WizardControl.NavigatedHandler remaining = (WizardControl.NavigatedHandler)System.Delegate.Remove(expected, delegate_);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.backNavigated, remaining, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
 
     private WizardControl.NavigatedHandler nextNavigated;
     public void AddNextNavigated(WizardControl.NavigatedHandler delegate_)
     {
-        WizardControl.NavigatedHandler handler;
-        WizardControl.NavigatedHandler @new = this.nextNavigated;
+        WizardControl.NavigatedHandler expected;
+        WizardControl.NavigatedHandler current = this.nextNavigated;
         do
         {
-            handler = @new;
-            WizardControl.NavigatedHandler value = (WizardControl.NavigatedHandler)System.Delegate.Combine(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.nextNavigated, value, handler);
+            expected = current;
+            WizardControl.NavigatedHandler combined = (WizardControl.NavigatedHandler)System.Delegate.Combine(expected, delegate_);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.nextNavigated, combined, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
     public void RemoveNextNavigated(WizardControl.NavigatedHandler delegate_)
     {
-        WizardControl.NavigatedHandler handler;
-        WizardControl.NavigatedHandler @new = this.nextNavigated;
+        WizardControl.NavigatedHandler expected;
+        WizardControl.NavigatedHandler current = this.nextNavigated;
         do
         {
-            handler = @new;
-            WizardControl.NavigatedHandler value = (WizardControl.NavigatedHandler)System.Delegate.Remove(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.nextNavigated, value, handler);
+            expected = current;
+            WizardControl.NavigatedHandler remaining = (WizardControl.NavigatedHandler)System.Delegate.Remove(expected, delegate_);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.nextNavigated, remaining, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
 
     private WizardControl.NavigatedHandler pageChanged;
     public void AddPageChanged(WizardControl.NavigatedHandler delegate_)
     {
-        WizardControl.NavigatedHandler handler;
-        WizardControl.NavigatedHandler @new = this.pageChanged;
+        WizardControl.NavigatedHandler expected;
+        WizardControl.NavigatedHandler current = this.pageChanged;
         do
         {
-            handler = @new;
-            WizardControl.NavigatedHandler value = (WizardControl.NavigatedHandler)System.Delegate.Combine(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.pageChanged, value, handler);
+            expected = current;
+            WizardControl.NavigatedHandler combined = (WizardControl.NavigatedHandler)System.Delegate.Combine(expected, delegate_);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.pageChanged, combined, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
     public void RemovePageChanged(WizardControl.NavigatedHandler delegate_)
     {
-        WizardControl.NavigatedHandler handler;
-        WizardControl.NavigatedHandler @new = this.pageChanged;
+        WizardControl.NavigatedHandler expected;
+        WizardControl.NavigatedHandler current = this.pageChanged;
         do
         {
-            handler = @new;
-            WizardControl.NavigatedHandler value = (WizardControl.NavigatedHandler)System.Delegate.Remove(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.pageChanged, value, handler);
+            expected = current;
+            WizardControl.NavigatedHandler remaining = (WizardControl.NavigatedHandler)System.Delegate.Remove(expected, delegate_);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.pageChanged, remaining, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
 
     private WizardControl nextPage;

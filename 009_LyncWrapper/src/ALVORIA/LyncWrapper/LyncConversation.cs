@@ -25,104 +25,104 @@ namespace ALVORIA.LyncWrapper
             // is therefore not lost. The loop repeats until no other thread has changed the field
             // between the read and the swap.
             add {
-                LyncConversation.LyncDropCallEventHandler handler2;
+                LyncConversation.LyncDropCallEventHandler expected;
                 LyncConversation.LyncDropCallEventHandler current = this.requestDropCallHandler;
                 do
                 {
-                    handler2 = current;
-                    LyncConversation.LyncDropCallEventHandler handler3 = (LyncConversation.LyncDropCallEventHandler) Delegate.Combine(handler2, value);
-                    current = System.Threading.Interlocked.CompareExchange<LyncConversation.LyncDropCallEventHandler>(ref this.requestDropCallHandler, handler3, handler2);
+                    expected = current;
+                    LyncConversation.LyncDropCallEventHandler combined = (LyncConversation.LyncDropCallEventHandler) Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange<LyncConversation.LyncDropCallEventHandler>(ref this.requestDropCallHandler, combined, expected);
                 }
-                while (current != handler2);
+                while (current != expected);
             }
             remove {
-                LyncConversation.LyncDropCallEventHandler handler2;
+                LyncConversation.LyncDropCallEventHandler expected;
                 LyncConversation.LyncDropCallEventHandler current = this.requestDropCallHandler;
                 do
                 {
-                    handler2 = current;
-                    LyncConversation.LyncDropCallEventHandler handler3 = (LyncConversation.LyncDropCallEventHandler) Delegate.Remove(handler2, value);
-                    current = System.Threading.Interlocked.CompareExchange<LyncConversation.LyncDropCallEventHandler>(ref this.requestDropCallHandler, handler3, handler2);
+                    expected = current;
+                    LyncConversation.LyncDropCallEventHandler remaining = (LyncConversation.LyncDropCallEventHandler) Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange<LyncConversation.LyncDropCallEventHandler>(ref this.requestDropCallHandler, remaining, expected);
                 }
-                while (current != handler2);
+                while (current != expected);
             }
         }
 
         public event LyncConversation.LyncCallStateEventHandler ConvOnCallStateEvent
         {
             add {
-                LyncConversation.LyncCallStateEventHandler handler2;
+                LyncConversation.LyncCallStateEventHandler expected;
                 LyncConversation.LyncCallStateEventHandler current = this.callStateHandler;
                 do
                 {
-                    handler2 = current;
-                    LyncConversation.LyncCallStateEventHandler handler3 = (LyncConversation.LyncCallStateEventHandler) Delegate.Combine(handler2, value);
-                    current = System.Threading.Interlocked.CompareExchange<LyncConversation.LyncCallStateEventHandler>(ref this.callStateHandler, handler3, handler2);
+                    expected = current;
+                    LyncConversation.LyncCallStateEventHandler combined = (LyncConversation.LyncCallStateEventHandler) Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange<LyncConversation.LyncCallStateEventHandler>(ref this.callStateHandler, combined, expected);
                 }
-                while (current != handler2);
+                while (current != expected);
             }
             remove {
-                LyncConversation.LyncCallStateEventHandler handler2;
+                LyncConversation.LyncCallStateEventHandler expected;
                 LyncConversation.LyncCallStateEventHandler current = this.callStateHandler;
                 do
                 {
-                    handler2 = current;
-                    LyncConversation.LyncCallStateEventHandler handler3 = (LyncConversation.LyncCallStateEventHandler) Delegate.Remove(handler2, value);
-                    current = System.Threading.Interlocked.CompareExchange<LyncConversation.LyncCallStateEventHandler>(ref this.callStateHandler, handler3, handler2);
+                    expected = current;
+                    LyncConversation.LyncCallStateEventHandler remaining = (LyncConversation.LyncCallStateEventHandler) Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange<LyncConversation.LyncCallStateEventHandler>(ref this.callStateHandler, remaining, expected);
                 }
-                while (current != handler2);
+                while (current != expected);
             }
         }
 
         public event LyncConversation.LyncCallStateInfoEventHandler ConvOnCallStateInfoEvent
         {
             add {
-                LyncConversation.LyncCallStateInfoEventHandler handler2;
+                LyncConversation.LyncCallStateInfoEventHandler expected;
                 LyncConversation.LyncCallStateInfoEventHandler current = this.callStateInfoHandler;
                 do
                 {
-                    handler2 = current;
-                    LyncConversation.LyncCallStateInfoEventHandler handler3 = (LyncConversation.LyncCallStateInfoEventHandler) Delegate.Combine(handler2, value);
-                    current = System.Threading.Interlocked.CompareExchange<LyncConversation.LyncCallStateInfoEventHandler>(ref this.callStateInfoHandler, handler3, handler2);
+                    expected = current;
+                    LyncConversation.LyncCallStateInfoEventHandler combined = (LyncConversation.LyncCallStateInfoEventHandler) Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange<LyncConversation.LyncCallStateInfoEventHandler>(ref this.callStateInfoHandler, combined, expected);
                 }
-                while (current != handler2);
+                while (current != expected);
             }
             remove {
-                LyncConversation.LyncCallStateInfoEventHandler handler2;
+                LyncConversation.LyncCallStateInfoEventHandler expected;
                 LyncConversation.LyncCallStateInfoEventHandler current = this.callStateInfoHandler;
                 do
                 {
-                    handler2 = current;
-                    LyncConversation.LyncCallStateInfoEventHandler handler3 = (LyncConversation.LyncCallStateInfoEventHandler) Delegate.Remove(handler2, value);
-                    current = System.Threading.Interlocked.CompareExchange<LyncConversation.LyncCallStateInfoEventHandler>(ref this.callStateInfoHandler, handler3, handler2);
+                    expected = current;
+                    LyncConversation.LyncCallStateInfoEventHandler remaining = (LyncConversation.LyncCallStateInfoEventHandler) Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange<LyncConversation.LyncCallStateInfoEventHandler>(ref this.callStateInfoHandler, remaining, expected);
                 }
-                while (current != handler2);
+                while (current != expected);
             }
         }
 
         public event LyncConversation.SignalParticipantInfoEventHandler SignalParticipantInfoEvent
         {
             add {
-                LyncConversation.SignalParticipantInfoEventHandler handler2;
+                LyncConversation.SignalParticipantInfoEventHandler expected;
                 LyncConversation.SignalParticipantInfoEventHandler current = this.participantInfoHandler;
                 do
                 {
-                    handler2 = current;
-                    LyncConversation.SignalParticipantInfoEventHandler handler3 = (LyncConversation.SignalParticipantInfoEventHandler) Delegate.Combine(handler2, value);
-                    current = System.Threading.Interlocked.CompareExchange<LyncConversation.SignalParticipantInfoEventHandler>(ref this.participantInfoHandler, handler3, handler2);
+                    expected = current;
+                    LyncConversation.SignalParticipantInfoEventHandler combined = (LyncConversation.SignalParticipantInfoEventHandler) Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange<LyncConversation.SignalParticipantInfoEventHandler>(ref this.participantInfoHandler, combined, expected);
                 }
-                while (current != handler2);
+                while (current != expected);
             }
             remove {
-                LyncConversation.SignalParticipantInfoEventHandler handler2;
+                LyncConversation.SignalParticipantInfoEventHandler expected;
                 LyncConversation.SignalParticipantInfoEventHandler current = this.participantInfoHandler;
                 do
                 {
-                    handler2 = current;
-                    LyncConversation.SignalParticipantInfoEventHandler handler3 = (LyncConversation.SignalParticipantInfoEventHandler) Delegate.Remove(handler2, value);
-                    current = System.Threading.Interlocked.CompareExchange<LyncConversation.SignalParticipantInfoEventHandler>(ref this.participantInfoHandler, handler3, handler2);
+                    expected = current;
+                    LyncConversation.SignalParticipantInfoEventHandler remaining = (LyncConversation.SignalParticipantInfoEventHandler) Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange<LyncConversation.SignalParticipantInfoEventHandler>(ref this.participantInfoHandler, remaining, expected);
                 }
-                while (current != handler2);
+                while (current != expected);
             }
         }
 
