@@ -31,14 +31,14 @@ public sealed class WizardControl : System.Windows.Forms.UserControl
     /// field between the read and the exchange, the loop rereads and combines again, so no
     /// registration is lost.
     /// </summary>
-    public void AddBackValidating(WizardControl.CanNavigateHandler delegate_)
+    public void AddBackValidating(WizardControl.CanNavigateHandler handler)
     {
         WizardControl.CanNavigateHandler expected;
         WizardControl.CanNavigateHandler current = this.backValidating;
         do
         {
             expected = current;
-            WizardControl.CanNavigateHandler combined = (WizardControl.CanNavigateHandler)System.Delegate.Combine(expected, delegate_);
+            WizardControl.CanNavigateHandler combined = (WizardControl.CanNavigateHandler)System.Delegate.Combine(expected, handler);
             current = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.backValidating, combined, expected);
         }
         while ((object)current != expected);
@@ -47,144 +47,144 @@ public sealed class WizardControl : System.Windows.Forms.UserControl
     /// Removing a handler that was never added leaves the list unchanged. Removing the last one
     /// sets the field back to null, which the click handlers treat as "no validator".
     /// </summary>
-    public void RemoveBackValidating(WizardControl.CanNavigateHandler delegate_)
+    public void RemoveBackValidating(WizardControl.CanNavigateHandler handler)
     {
         WizardControl.CanNavigateHandler expected;
         WizardControl.CanNavigateHandler current = this.backValidating;
         do
         {
             expected = current;
-            WizardControl.CanNavigateHandler remaining = (WizardControl.CanNavigateHandler)System.Delegate.Remove(expected, delegate_);
+            WizardControl.CanNavigateHandler remaining = (WizardControl.CanNavigateHandler)System.Delegate.Remove(expected, handler);
             current = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.backValidating, remaining, expected);
         }
         while ((object)current != expected);
     }
 
     private WizardControl.CanNavigateHandler nextValidating;
-    public void AddNextValidating(WizardControl.CanNavigateHandler delegate_)
+    public void AddNextValidating(WizardControl.CanNavigateHandler handler)
     {
         WizardControl.CanNavigateHandler expected;
         WizardControl.CanNavigateHandler current = this.nextValidating;
         do
         {
             expected = current;
-            WizardControl.CanNavigateHandler combined = (WizardControl.CanNavigateHandler)System.Delegate.Combine(expected, delegate_);
+            WizardControl.CanNavigateHandler combined = (WizardControl.CanNavigateHandler)System.Delegate.Combine(expected, handler);
             current = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.nextValidating, combined, expected);
         }
         while ((object)current != expected);
     }
-    public void RemoveNextValidating(WizardControl.CanNavigateHandler delegate_)
+    public void RemoveNextValidating(WizardControl.CanNavigateHandler handler)
     {
         WizardControl.CanNavigateHandler expected;
         WizardControl.CanNavigateHandler current = this.nextValidating;
         do
         {
             expected = current;
-            WizardControl.CanNavigateHandler remaining = (WizardControl.CanNavigateHandler)System.Delegate.Remove(expected, delegate_);
+            WizardControl.CanNavigateHandler remaining = (WizardControl.CanNavigateHandler)System.Delegate.Remove(expected, handler);
             current = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.nextValidating, remaining, expected);
         }
         while ((object)current != expected);
     }
 
     private WizardControl.NavigatingHandler selecting;
-    public void AddSelecting(WizardControl.NavigatingHandler delegate_)
+    public void AddSelecting(WizardControl.NavigatingHandler handler)
     {
         WizardControl.NavigatingHandler expected;
         WizardControl.NavigatingHandler current = this.selecting;
         do
         {
             expected = current;
-            WizardControl.NavigatingHandler combined = (WizardControl.NavigatingHandler)System.Delegate.Combine(expected, delegate_);
+            WizardControl.NavigatingHandler combined = (WizardControl.NavigatingHandler)System.Delegate.Combine(expected, handler);
             current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatingHandler>(ref this.selecting, combined, expected);
         }
         while ((object)current != expected);
     }
-    public void RemoveSelecting(WizardControl.NavigatingHandler delegate_)
+    public void RemoveSelecting(WizardControl.NavigatingHandler handler)
     {
         WizardControl.NavigatingHandler expected;
         WizardControl.NavigatingHandler current = this.selecting;
         do
         {
             expected = current;
-            WizardControl.NavigatingHandler remaining = (WizardControl.NavigatingHandler)System.Delegate.Remove(expected, delegate_);
+            WizardControl.NavigatingHandler remaining = (WizardControl.NavigatingHandler)System.Delegate.Remove(expected, handler);
             current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatingHandler>(ref this.selecting, remaining, expected);
         }
         while ((object)current != expected);
     }
 
     private WizardControl.NavigatedHandler backNavigated;
-    public void AddBackNavigated(WizardControl.NavigatedHandler delegate_)
+    public void AddBackNavigated(WizardControl.NavigatedHandler handler)
     {
         WizardControl.NavigatedHandler expected;
         WizardControl.NavigatedHandler current = this.backNavigated;
         do
         {
             expected = current;
-            WizardControl.NavigatedHandler combined = (WizardControl.NavigatedHandler)System.Delegate.Combine(expected, delegate_);
+            WizardControl.NavigatedHandler combined = (WizardControl.NavigatedHandler)System.Delegate.Combine(expected, handler);
             current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.backNavigated, combined, expected);
         }
         while ((object)current != expected);
     }
-    public void RemoveBackNavigated(WizardControl.NavigatedHandler delegate_)
+    public void RemoveBackNavigated(WizardControl.NavigatedHandler handler)
     {
         WizardControl.NavigatedHandler expected;
         WizardControl.NavigatedHandler current = this.backNavigated;
         do
         {
             expected = current;
-            WizardControl.NavigatedHandler remaining = (WizardControl.NavigatedHandler)System.Delegate.Remove(expected, delegate_);
+            WizardControl.NavigatedHandler remaining = (WizardControl.NavigatedHandler)System.Delegate.Remove(expected, handler);
             current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.backNavigated, remaining, expected);
         }
         while ((object)current != expected);
     }
 
     private WizardControl.NavigatedHandler nextNavigated;
-    public void AddNextNavigated(WizardControl.NavigatedHandler delegate_)
+    public void AddNextNavigated(WizardControl.NavigatedHandler handler)
     {
         WizardControl.NavigatedHandler expected;
         WizardControl.NavigatedHandler current = this.nextNavigated;
         do
         {
             expected = current;
-            WizardControl.NavigatedHandler combined = (WizardControl.NavigatedHandler)System.Delegate.Combine(expected, delegate_);
+            WizardControl.NavigatedHandler combined = (WizardControl.NavigatedHandler)System.Delegate.Combine(expected, handler);
             current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.nextNavigated, combined, expected);
         }
         while ((object)current != expected);
     }
-    public void RemoveNextNavigated(WizardControl.NavigatedHandler delegate_)
+    public void RemoveNextNavigated(WizardControl.NavigatedHandler handler)
     {
         WizardControl.NavigatedHandler expected;
         WizardControl.NavigatedHandler current = this.nextNavigated;
         do
         {
             expected = current;
-            WizardControl.NavigatedHandler remaining = (WizardControl.NavigatedHandler)System.Delegate.Remove(expected, delegate_);
+            WizardControl.NavigatedHandler remaining = (WizardControl.NavigatedHandler)System.Delegate.Remove(expected, handler);
             current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.nextNavigated, remaining, expected);
         }
         while ((object)current != expected);
     }
 
     private WizardControl.NavigatedHandler pageChanged;
-    public void AddPageChanged(WizardControl.NavigatedHandler delegate_)
+    public void AddPageChanged(WizardControl.NavigatedHandler handler)
     {
         WizardControl.NavigatedHandler expected;
         WizardControl.NavigatedHandler current = this.pageChanged;
         do
         {
             expected = current;
-            WizardControl.NavigatedHandler combined = (WizardControl.NavigatedHandler)System.Delegate.Combine(expected, delegate_);
+            WizardControl.NavigatedHandler combined = (WizardControl.NavigatedHandler)System.Delegate.Combine(expected, handler);
             current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.pageChanged, combined, expected);
         }
         while ((object)current != expected);
     }
-    public void RemovePageChanged(WizardControl.NavigatedHandler delegate_)
+    public void RemovePageChanged(WizardControl.NavigatedHandler handler)
     {
         WizardControl.NavigatedHandler expected;
         WizardControl.NavigatedHandler current = this.pageChanged;
         do
         {
             expected = current;
-            WizardControl.NavigatedHandler remaining = (WizardControl.NavigatedHandler)System.Delegate.Remove(expected, delegate_);
+            WizardControl.NavigatedHandler remaining = (WizardControl.NavigatedHandler)System.Delegate.Remove(expected, handler);
             current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.pageChanged, remaining, expected);
         }
         while ((object)current != expected);
