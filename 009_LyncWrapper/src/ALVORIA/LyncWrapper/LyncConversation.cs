@@ -133,17 +133,17 @@ namespace ALVORIA.LyncWrapper
         [MethodName("LyncConversation")]
         public LyncConversation(Conversation inConversation)
         {
-            IDebugger select = null;
+            IDebugger debug = null;
             if (Debugger.DebuggingIsActive)
             {
-                select = Debugger.UserDebugger.StartMemberDebugging("LyncConversation", null);
+                debug = Debugger.UserDebugger.StartMemberDebugging("LyncConversation", null);
             }
             try
             {
                 this.MyConversation = inConversation;
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("Entry");
+                    debug.Information("Entry");
                 }
                 // Both action lists start empty and are only filled by the
                 // ActionAvailabilityChanged handlers. They reflect only the changes reported after
@@ -151,21 +151,21 @@ namespace ALVORIA.LyncWrapper
                 this.SetAvailableModalityActions(new List<ModalityAction>());
                 this.SetAvailableConversationActions(new List<ConversationAction>());
                 this.TransferInProgress = false;
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("Exit");
+                    debug.Information("Exit");
                 }
             }
             catch (Exception exception)
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Error(exception);
+                    debug.Error(exception);
                     for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
                     {
-                        select.InnerError(exception2);
+                        debug.InnerError(exception2);
                     }
-                    select.LastException = exception;
+                    debug.LastException = exception;
                 }
                 // When ThrowOnException is false, the exception is swallowed and the constructor
                 // completes. Fields that were set before the failure keep their values.
@@ -173,16 +173,16 @@ namespace ALVORIA.LyncWrapper
                 {
                     throw exception;
                 }
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("Rethrow: False");
+                    debug.Information("Rethrow: False");
                 }
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.StopMemberDebugging();
+                    debug.StopMemberDebugging();
                 }
             }
         }
@@ -231,10 +231,10 @@ namespace ALVORIA.LyncWrapper
         [MethodName("RegisterConversationEvents")]
         public void RegisterConversationEvents(Conversation source)
         {
-            IDebugger select = null;
+            IDebugger debug = null;
             if (Debugger.DebuggingIsActive)
             {
-                select = Debugger.UserDebugger.StartMemberDebugging("RegisterConversationEvents", null);
+                debug = Debugger.UserDebugger.StartMemberDebugging("RegisterConversationEvents", null);
             }
             try
             {
@@ -243,7 +243,7 @@ namespace ALVORIA.LyncWrapper
                 // handlers are attached unless the cast succeeded.
                 AVModality modality = (AVModality) source.Modalities[ModalityTypes.AudioVideo];
                 AudioChannel audioChannel = modality.AudioChannel;
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
                     IEnumerable<Participant> enumerable = from p in source.Participants
                                                           where !p.IsSelf
@@ -253,13 +253,13 @@ namespace ALVORIA.LyncWrapper
                     {
                         str = str + participant.Contact.Uri + "; ";
                     }
-                    select.Information("Participants: " + str);
-                    select.Information("Conversation state: " + source.State.ToString());
-                    select.Information("Modality state: " + modality.State.ToString());
+                    debug.Information("Participants: " + str);
+                    debug.Information("Conversation state: " + source.State.ToString());
+                    debug.Information("Modality state: " + modality.State.ToString());
                 }
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("entry");
+                    debug.Information("entry");
                 }
                 // These eight subscriptions must stay matched one to one with the removals in
                 // UnregisterConversationEvents. If one is missing there, this instance keeps
@@ -272,36 +272,36 @@ namespace ALVORIA.LyncWrapper
                 modality.ModalityStateChanged += new EventHandler<ModalityStateChangedEventArgs>(this.avModality_ModalityStateChanged);
                 audioChannel.ActionAvailabilityChanged += new EventHandler<ChannelActionAvailabilityEventArgs>(this.audioChannel_ActionAvailabilityChanged);
                 audioChannel.StateChanged += new EventHandler<ChannelStateChangedEventArgs>(this.audioChannel_StateChanged);
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("Exit");
+                    debug.Information("Exit");
                 }
             }
             catch (Exception exception)
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Error(exception);
+                    debug.Error(exception);
                     for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
                     {
-                        select.InnerError(exception2);
+                        debug.InnerError(exception2);
                     }
-                    select.LastException = exception;
+                    debug.LastException = exception;
                 }
                 if (Debugger.ThrowOnException)
                 {
                     throw exception;
                 }
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("Rethrow: False");
+                    debug.Information("Rethrow: False");
                 }
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.StopMemberDebugging();
+                    debug.StopMemberDebugging();
                 }
             }
         }
@@ -309,10 +309,10 @@ namespace ALVORIA.LyncWrapper
         [MethodName("UnregisterConversationEvents")]
         public void UnregisterConversationEvents(Conversation source)
         {
-            IDebugger select = null;
+            IDebugger debug = null;
             if (Debugger.DebuggingIsActive)
             {
-                select = Debugger.UserDebugger.StartMemberDebugging("UnregisterConversationEvents", null);
+                debug = Debugger.UserDebugger.StartMemberDebugging("UnregisterConversationEvents", null);
             }
             try
             {
@@ -321,14 +321,14 @@ namespace ALVORIA.LyncWrapper
                 // objects stay attached.
                 AVModality modality = (AVModality) source.Modalities[ModalityTypes.AudioVideo];
                 AudioChannel audioChannel = modality.AudioChannel;
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("Conversation state: " + source.State.ToString());
-                    select.Information("Modality state: " + modality.State.ToString());
+                    debug.Information("Conversation state: " + source.State.ToString());
+                    debug.Information("Modality state: " + modality.State.ToString());
                 }
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("Entry");
+                    debug.Information("Entry");
                 }
                 // Delegates built from the same instance method compare equal, so these new
                 // delegate objects remove the handlers added in RegisterConversationEvents.
@@ -341,36 +341,36 @@ namespace ALVORIA.LyncWrapper
                 modality.ModalityStateChanged -= new EventHandler<ModalityStateChangedEventArgs>(this.avModality_ModalityStateChanged);
                 audioChannel.ActionAvailabilityChanged -= new EventHandler<ChannelActionAvailabilityEventArgs>(this.audioChannel_ActionAvailabilityChanged);
                 audioChannel.StateChanged -= new EventHandler<ChannelStateChangedEventArgs>(this.audioChannel_StateChanged);
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("Exit");
+                    debug.Information("Exit");
                 }
             }
             catch (Exception exception)
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Error(exception);
+                    debug.Error(exception);
                     for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
                     {
-                        select.InnerError(exception2);
+                        debug.InnerError(exception2);
                     }
-                    select.LastException = exception;
+                    debug.LastException = exception;
                 }
                 if (Debugger.ThrowOnException)
                 {
                     throw exception;
                 }
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("Rethrow: False");
+                    debug.Information("Rethrow: False");
                 }
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.StopMemberDebugging();
+                    debug.StopMemberDebugging();
                 }
             }
         }
@@ -378,16 +378,16 @@ namespace ALVORIA.LyncWrapper
         [MethodName("conversation_StateChanged")]
         private void conversation_StateChanged(object sender, ConversationStateChangedEventArgs e)
         {
-            IDebugger select = null;
+            IDebugger debug = null;
             if (Debugger.DebuggingIsActive)
             {
-                select = Debugger.UserDebugger.StartMemberDebugging("conversation_StateChanged", null);
+                debug = Debugger.UserDebugger.StartMemberDebugging("conversation_StateChanged", null);
             }
             try
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("Event: ConversationStateChanged; CallID: " + this.CallID.ToString() + "; Old state: " + e.OldState.ToString() + "; New state: " + e.NewState.ToString());
+                    debug.Information("Event: ConversationStateChanged; CallID: " + this.CallID.ToString() + "; Old state: " + e.OldState.ToString() + "; New state: " + e.NewState.ToString());
                 }
                 // State changes are ignored until the AV modality has reached Connected, which
                 // sets IsActiveConversation. Conversations that never connected produce no
@@ -396,18 +396,18 @@ namespace ALVORIA.LyncWrapper
                 {
                     if (this.TransferInProgress)
                     {
-                        if (Debugger.DebuggingIsActive && (select != null))
+                        if (Debugger.DebuggingIsActive && (debug != null))
                         {
-                            select.Information("Event: ConversationStateChanged; Transfer ConvState...");
+                            debug.Information("Event: ConversationStateChanged; Transfer ConvState...");
                         }
                         // When a transfer completes, the conversation becomes Inactive. Only a log
                         // entry is written and no call state is raised. The transfer flag stays
                         // set.
                         if (e.NewState == ConversationState.Inactive)
                         {
-                            if (Debugger.DebuggingIsActive && (select != null))
+                            if (Debugger.DebuggingIsActive && (debug != null))
                             {
-                                select.Information("Event: ConversationStateChanged; ... transfer completed");
+                                debug.Information("Event: ConversationStateChanged; ... transfer completed");
                             }
                         }
                         else if (e.NewState == ConversationState.Active)
@@ -417,9 +417,9 @@ namespace ALVORIA.LyncWrapper
                             // a later Active state will try again.
                             if (this.avModality.CanInvoke(ModalityAction.Retrieve) || this.avModality.CanInvoke(ModalityAction.Resume))
                             {
-                                if (Debugger.DebuggingIsActive && (select != null))
+                                if (Debugger.DebuggingIsActive && (debug != null))
                                 {
-                                    select.Information("Event: ConversationStateChanged; ... consultation active;");
+                                    debug.Information("Event: ConversationStateChanged; ... consultation active;");
                                 }
                                 // The retrieve is started asynchronously, and EndRetrieve is used
                                 // directly as the completion callback. The flag is cleared
@@ -431,9 +431,9 @@ namespace ALVORIA.LyncWrapper
                         }
                         else if (e.NewState == ConversationState.Terminated)
                         {
-                            if (Debugger.DebuggingIsActive && (select != null))
+                            if (Debugger.DebuggingIsActive && (debug != null))
                             {
-                                select.Information("Event: ConversationStateChanged; ... conversation is terminated.");
+                                debug.Information("Event: ConversationStateChanged; ... conversation is terminated.");
                             }
                             // If a transfer is in progress and the conversation terminates, this
                             // still reports Disconnected to the telephony layer, the same as in
@@ -443,15 +443,15 @@ namespace ALVORIA.LyncWrapper
                     }
                     else
                     {
-                        if (Debugger.DebuggingIsActive && (select != null))
+                        if (Debugger.DebuggingIsActive && (debug != null))
                         {
-                            select.Information("Event: ConversationStateChanged; Normal ConvState");
+                            debug.Information("Event: ConversationStateChanged; Normal ConvState");
                         }
                         if (e.NewState == ConversationState.Terminated)
                         {
-                            if (Debugger.DebuggingIsActive && (select != null))
+                            if (Debugger.DebuggingIsActive && (debug != null))
                             {
-                                select.Information("Event: ConversationStateChanged; ... disconnecting line call.");
+                                debug.Information("Event: ConversationStateChanged; ... disconnecting line call.");
                             }
                             this.callStateHandler(this.CallID, LineCallState.Disconnected);
                         }
@@ -460,29 +460,29 @@ namespace ALVORIA.LyncWrapper
             }
             catch (Exception exception)
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Error(exception);
+                    debug.Error(exception);
                     for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
                     {
-                        select.InnerError(exception2);
+                        debug.InnerError(exception2);
                     }
-                    select.LastException = exception;
+                    debug.LastException = exception;
                 }
                 if (Debugger.ThrowOnException)
                 {
                     throw exception;
                 }
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("Rethrow: False");
+                    debug.Information("Rethrow: False");
                 }
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.StopMemberDebugging();
+                    debug.StopMemberDebugging();
                 }
             }
         }
@@ -490,10 +490,10 @@ namespace ALVORIA.LyncWrapper
         [MethodName("conversation_ParticipantAdded")]
         private void conversation_ParticipantAdded(object sender, ParticipantCollectionChangedEventArgs e)
         {
-            IDebugger select = null;
+            IDebugger debug = null;
             if (Debugger.DebuggingIsActive)
             {
-                select = Debugger.UserDebugger.StartMemberDebugging("conversation_ParticipantAdded", null);
+                debug = Debugger.UserDebugger.StartMemberDebugging("conversation_ParticipantAdded", null);
             }
             try
             {
@@ -501,61 +501,61 @@ namespace ALVORIA.LyncWrapper
                 // is dropped before the participant is inspected. Zero and positive codes go on.
                 if (e.StatusCode < 0)
                 {
-                    if (Debugger.DebuggingIsActive && (select != null))
+                    if (Debugger.DebuggingIsActive && (debug != null))
                     {
-                        select.Information("Event: Participant added, e.StatusCode=" + e.StatusCode);
+                        debug.Information("Event: Participant added, e.StatusCode=" + e.StatusCode);
                     }
                     return;
                 }
                 else if (!e.Participant.IsSelf)
                 {
                     string str = "";
-                    if (Debugger.DebuggingIsActive && (select != null))
+                    if (Debugger.DebuggingIsActive && (debug != null))
                     {
-                        select.Information("Event: Participant added; " + (e.Participant.Contact != null ? e.Participant.Contact.Uri.ToString() : str));
+                        debug.Information("Event: Participant added; " + (e.Participant.Contact != null ? e.Participant.Contact.Uri.ToString() : str));
                     }
                     // Participants are forwarded only after the call has connected. Participants
                     // added earlier are read through GetParticipantURI when the Connected state
                     // arrives.
                     if (this.IsActiveConversation)
                     {
-                        if (Debugger.DebuggingIsActive && (select != null))
+                        if (Debugger.DebuggingIsActive && (debug != null))
                         {
-                            select.Information("After active conversation; " + e.Participant.Contact.Uri);
+                            debug.Information("After active conversation; " + e.Participant.Contact.Uri);
                         }
                         this.participantInfoHandler(e.Participant);
                     }
                 }
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("Exit");
+                    debug.Information("Exit");
                 }
             }
             catch (Exception exception)
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Error(exception);
+                    debug.Error(exception);
                     for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
                     {
-                        select.InnerError(exception2);
+                        debug.InnerError(exception2);
                     }
-                    select.LastException = exception;
+                    debug.LastException = exception;
                 }
                 if (Debugger.ThrowOnException)
                 {
                     throw exception;
                 }
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("Rethrow: False");
+                    debug.Information("Rethrow: False");
                 }
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.StopMemberDebugging();
+                    debug.StopMemberDebugging();
                 }
             }
         }
@@ -563,39 +563,39 @@ namespace ALVORIA.LyncWrapper
         [MethodName("conversation_ParticipantRemoved")]
         private void conversation_ParticipantRemoved(object sender, ParticipantCollectionChangedEventArgs e)
         {
-            IDebugger select = null;
+            IDebugger debug = null;
             if (Debugger.DebuggingIsActive)
             {
-                select = Debugger.UserDebugger.StartMemberDebugging("conversation_ParticipantRemoved", null);
+                debug = Debugger.UserDebugger.StartMemberDebugging("conversation_ParticipantRemoved", null);
             }
             try
             {
             }
             catch (Exception exception)
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Error(exception);
+                    debug.Error(exception);
                     for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
                     {
-                        select.InnerError(exception2);
+                        debug.InnerError(exception2);
                     }
-                    select.LastException = exception;
+                    debug.LastException = exception;
                 }
                 if (Debugger.ThrowOnException)
                 {
                     throw exception;
                 }
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("Rethrow: False");
+                    debug.Information("Rethrow: False");
                 }
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.StopMemberDebugging();
+                    debug.StopMemberDebugging();
                 }
             }
         }
@@ -603,9 +603,9 @@ namespace ALVORIA.LyncWrapper
         [MethodName("conversation_ActionAvailabilityChanged")]
         private void conversation_ActionAvailabilityChanged(object sender, ConversationActionAvailabilityEventArgs e)
         {
-            // This handler never starts member debugging, so select stays null and the logging
+            // This handler never starts member debugging, so debug stays null and the logging
             // branches in the catch never run. Only the ThrowOnException check has any effect.
-            IDebugger select = null;
+            IDebugger debug = null;
             try
             {
                 if (e.IsAvailable)
@@ -624,14 +624,14 @@ namespace ALVORIA.LyncWrapper
             }
             catch (Exception exception)
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Error(exception);
+                    debug.Error(exception);
                     for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
                     {
-                        select.InnerError(exception2);
+                        debug.InnerError(exception2);
                     }
-                    select.LastException = exception;
+                    debug.LastException = exception;
                 }
                 if (Debugger.ThrowOnException)
                 {
@@ -643,7 +643,7 @@ namespace ALVORIA.LyncWrapper
         [MethodName("avModality_ActionAvailabilityChanged")]
         private void avModality_ActionAvailabilityChanged(object sender, ModalityActionAvailabilityChangedEventArgs e)
         {
-            IDebugger select = null;
+            IDebugger debug = null;
             try
             {
                 if (e.IsAvailable)
@@ -663,14 +663,14 @@ namespace ALVORIA.LyncWrapper
             }
             catch (Exception exception)
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Error(exception);
+                    debug.Error(exception);
                     for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
                     {
-                        select.InnerError(exception2);
+                        debug.InnerError(exception2);
                     }
-                    select.LastException = exception;
+                    debug.LastException = exception;
                 }
                 if (Debugger.ThrowOnException)
                 {
@@ -682,16 +682,16 @@ namespace ALVORIA.LyncWrapper
         [MethodName("avModality_ModalityStateChanged")]
         private void avModality_ModalityStateChanged(object sender, ModalityStateChangedEventArgs e)
         {
-            IDebugger select = null;
+            IDebugger debug = null;
             if (Debugger.DebuggingIsActive)
             {
-                select = Debugger.UserDebugger.StartMemberDebugging("avModality_ModalityStateChanged", null);
+                debug = Debugger.UserDebugger.StartMemberDebugging("avModality_ModalityStateChanged", null);
             }
             try
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("Event: ModalityStateChanged; CallID: " + this.CallID.ToString() + "; Old state: " + e.OldState.ToString() + "; New state: " + e.NewState.ToString());
+                    debug.Information("Event: ModalityStateChanged; CallID: " + this.CallID.ToString() + "; Old state: " + e.OldState.ToString() + "; New state: " + e.NewState.ToString());
                 }
                 switch (e.NewState)
                 {
@@ -701,9 +701,9 @@ namespace ALVORIA.LyncWrapper
                         // conversation_StateChanged and conversation_ParticipantAdded ignore
                         // events while it is false.
                         this.IsActiveConversation = true;
-                        if (Debugger.DebuggingIsActive && (select != null))
+                        if (Debugger.DebuggingIsActive && (debug != null))
                         {
-                            select.Information("State for CallID " + this.CallID.ToString() + " = Connected");
+                            debug.Information("State for CallID " + this.CallID.ToString() + " = Connected");
                         }
                         this.callStateHandler(this.CallID, LineCallState.Connected);
                         // This runs after the Connected state is raised, so listeners see the call
@@ -730,9 +730,9 @@ namespace ALVORIA.LyncWrapper
                                 str = str.Split(new char[] { ';' })[0];
                             }
                         }
-                        if (Debugger.DebuggingIsActive && (select != null))
+                        if (Debugger.DebuggingIsActive && (debug != null))
                         {
-                            select.Information("Event: ModalityStateChanged; Raise LyncCallStateInfoEvent for CallID " + this.CallID.ToString() + "; CallerID= " + str);
+                            debug.Information("Event: ModalityStateChanged; Raise LyncCallStateInfoEvent for CallID " + this.CallID.ToString() + "; CallerID= " + str);
                         }
                         // The same value goes in as caller ID, caller name and connected ID, and
                         // the called and redirected IDs are passed as null. If str is still null
@@ -747,9 +747,9 @@ namespace ALVORIA.LyncWrapper
                         // once.
                         if (e.OldState == ModalityState.Connecting)
                         {
-                            if (Debugger.DebuggingIsActive && (select != null))
+                            if (Debugger.DebuggingIsActive && (debug != null))
                             {
-                                select.Information("State for CallID " + this.CallID.ToString() + " = Disconnected");
+                                debug.Information("State for CallID " + this.CallID.ToString() + " = Disconnected");
                             }
                             this.callStateHandler(this.CallID, LineCallState.Disconnected);
                         }
@@ -765,29 +765,29 @@ namespace ALVORIA.LyncWrapper
             }
             catch (Exception exception)
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Error(exception);
+                    debug.Error(exception);
                     for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
                     {
-                        select.InnerError(exception2);
+                        debug.InnerError(exception2);
                     }
-                    select.LastException = exception;
+                    debug.LastException = exception;
                 }
                 if (Debugger.ThrowOnException)
                 {
                     throw exception;
                 }
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("Rethrow: False");
+                    debug.Information("Rethrow: False");
                 }
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.StopMemberDebugging();
+                    debug.StopMemberDebugging();
                 }
             }
         }
@@ -795,15 +795,15 @@ namespace ALVORIA.LyncWrapper
         [MethodName("audioChannel_ActionAvailabilityChanged")]
         private void audioChannel_ActionAvailabilityChanged(object sender, ChannelActionAvailabilityEventArgs e)
         {
-            IDebugger select = null;
+            IDebugger debug = null;
             try
             {
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.StopMemberDebugging();
+                    debug.StopMemberDebugging();
                 }
             }
         }
@@ -811,43 +811,43 @@ namespace ALVORIA.LyncWrapper
         [MethodName("audioChannel_StateChanged")]
         private void audioChannel_StateChanged(object sender, ChannelStateChangedEventArgs e)
         {
-            IDebugger select = null;
+            IDebugger debug = null;
             if (Debugger.DebuggingIsActive)
             {
-                select = Debugger.UserDebugger.StartMemberDebugging("audioChannel_StateChanged", null);
+                debug = Debugger.UserDebugger.StartMemberDebugging("audioChannel_StateChanged", null);
             }
             try
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("Event: AudioChannelStateChanged;  Old state: " + e.OldState.ToString() + "; New state: " + e.NewState.ToString());
+                    debug.Information("Event: AudioChannelStateChanged;  Old state: " + e.OldState.ToString() + "; New state: " + e.NewState.ToString());
                 }
             }
             catch (Exception exception)
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Error(exception);
+                    debug.Error(exception);
                     for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
                     {
-                        select.InnerError(exception2);
+                        debug.InnerError(exception2);
                     }
-                    select.LastException = exception;
+                    debug.LastException = exception;
                 }
                 if (Debugger.ThrowOnException)
                 {
                     throw exception;
                 }
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.Information("Rethrow: False");
+                    debug.Information("Rethrow: False");
                 }
             }
             finally
             {
-                if (Debugger.DebuggingIsActive && (select != null))
+                if (Debugger.DebuggingIsActive && (debug != null))
                 {
-                    select.StopMemberDebugging();
+                    debug.StopMemberDebugging();
                 }
             }
         }
