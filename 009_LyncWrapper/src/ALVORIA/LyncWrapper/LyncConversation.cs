@@ -161,9 +161,9 @@ namespace ALVORIA.LyncWrapper
                 if (Debugger.DebuggingIsActive && (debug != null))
                 {
                     debug.Error(exception);
-                    for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
+                    for (Exception innerException = exception.InnerException; innerException != null; innerException = innerException.InnerException)
                     {
-                        debug.InnerError(exception2);
+                        debug.InnerError(innerException);
                     }
                     debug.LastException = exception;
                 }
@@ -282,9 +282,9 @@ namespace ALVORIA.LyncWrapper
                 if (Debugger.DebuggingIsActive && (debug != null))
                 {
                     debug.Error(exception);
-                    for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
+                    for (Exception innerException = exception.InnerException; innerException != null; innerException = innerException.InnerException)
                     {
-                        debug.InnerError(exception2);
+                        debug.InnerError(innerException);
                     }
                     debug.LastException = exception;
                 }
@@ -351,9 +351,9 @@ namespace ALVORIA.LyncWrapper
                 if (Debugger.DebuggingIsActive && (debug != null))
                 {
                     debug.Error(exception);
-                    for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
+                    for (Exception innerException = exception.InnerException; innerException != null; innerException = innerException.InnerException)
                     {
-                        debug.InnerError(exception2);
+                        debug.InnerError(innerException);
                     }
                     debug.LastException = exception;
                 }
@@ -463,9 +463,9 @@ namespace ALVORIA.LyncWrapper
                 if (Debugger.DebuggingIsActive && (debug != null))
                 {
                     debug.Error(exception);
-                    for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
+                    for (Exception innerException = exception.InnerException; innerException != null; innerException = innerException.InnerException)
                     {
-                        debug.InnerError(exception2);
+                        debug.InnerError(innerException);
                     }
                     debug.LastException = exception;
                 }
@@ -536,9 +536,9 @@ namespace ALVORIA.LyncWrapper
                 if (Debugger.DebuggingIsActive && (debug != null))
                 {
                     debug.Error(exception);
-                    for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
+                    for (Exception innerException = exception.InnerException; innerException != null; innerException = innerException.InnerException)
                     {
-                        debug.InnerError(exception2);
+                        debug.InnerError(innerException);
                     }
                     debug.LastException = exception;
                 }
@@ -576,9 +576,9 @@ namespace ALVORIA.LyncWrapper
                 if (Debugger.DebuggingIsActive && (debug != null))
                 {
                     debug.Error(exception);
-                    for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
+                    for (Exception innerException = exception.InnerException; innerException != null; innerException = innerException.InnerException)
                     {
-                        debug.InnerError(exception2);
+                        debug.InnerError(innerException);
                     }
                     debug.LastException = exception;
                 }
@@ -627,9 +627,9 @@ namespace ALVORIA.LyncWrapper
                 if (Debugger.DebuggingIsActive && (debug != null))
                 {
                     debug.Error(exception);
-                    for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
+                    for (Exception innerException = exception.InnerException; innerException != null; innerException = innerException.InnerException)
                     {
-                        debug.InnerError(exception2);
+                        debug.InnerError(innerException);
                     }
                     debug.LastException = exception;
                 }
@@ -666,9 +666,9 @@ namespace ALVORIA.LyncWrapper
                 if (Debugger.DebuggingIsActive && (debug != null))
                 {
                     debug.Error(exception);
-                    for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
+                    for (Exception innerException = exception.InnerException; innerException != null; innerException = innerException.InnerException)
                     {
-                        debug.InnerError(exception2);
+                        debug.InnerError(innerException);
                     }
                     debug.LastException = exception;
                 }
@@ -768,9 +768,9 @@ namespace ALVORIA.LyncWrapper
                 if (Debugger.DebuggingIsActive && (debug != null))
                 {
                     debug.Error(exception);
-                    for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
+                    for (Exception innerException = exception.InnerException; innerException != null; innerException = innerException.InnerException)
                     {
-                        debug.InnerError(exception2);
+                        debug.InnerError(innerException);
                     }
                     debug.LastException = exception;
                 }
@@ -828,9 +828,9 @@ namespace ALVORIA.LyncWrapper
                 if (Debugger.DebuggingIsActive && (debug != null))
                 {
                     debug.Error(exception);
-                    for (Exception exception2 = exception.InnerException; exception2 != null; exception2 = exception2.InnerException)
+                    for (Exception innerException = exception.InnerException; innerException != null; innerException = innerException.InnerException)
                     {
-                        debug.InnerError(exception2);
+                        debug.InnerError(innerException);
                     }
                     debug.LastException = exception;
                 }

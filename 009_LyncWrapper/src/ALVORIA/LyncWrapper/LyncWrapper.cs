@@ -1462,9 +1462,9 @@ namespace ALVORIA.LyncWrapper
          {
             lyncClient.Self.BeginPublishContactInformation(dictionary, MyEndPublish, null);
          }
-         catch (Exception ex2)
+         catch (Exception ex)
          {
-            MessageBox.Show(ex2.Message);
+            MessageBox.Show(ex.Message);
          }
       }
 
@@ -1492,9 +1492,9 @@ namespace ALVORIA.LyncWrapper
          {
             lyncClient.Self.BeginPublishContactInformation(dictionary, MyEndPublish, null);
          }
-         catch (Exception ex2)
+         catch (Exception ex)
          {
-            MessageBox.Show(ex2.Message);
+            MessageBox.Show(ex.Message);
          }
       }
       #endregion
