@@ -218,14 +218,14 @@ namespace ALVORIA.LyncWrapper
             {
                 return false;
             }
-            bool flag = true;
+            bool allContained = true;
             foreach (Participant participant in conv.Participants)
             {
                 // Contains depends on how the SDK compares Participant instances. The loop does
                 // not stop early and checks every participant even after a mismatch.
-                flag = flag && this.MyConversation.Participants.Contains(participant);
+                allContained = allContained && this.MyConversation.Participants.Contains(participant);
             }
-            return flag;
+            return allContained;
         }
 
         [MethodName("RegisterConversationEvents")]
@@ -248,12 +248,12 @@ namespace ALVORIA.LyncWrapper
                     IEnumerable<Participant> enumerable = from p in source.Participants
                                                           where !p.IsSelf
                                                           select p;
-                    string str = string.Empty;
+                    string participantUris = string.Empty;
                     foreach (Participant participant in enumerable)
                     {
-                        str = str + participant.Contact.Uri + "; ";
+                        participantUris = participantUris + participant.Contact.Uri + "; ";
                     }
-                    debug.Information("Participants: " + str);
+                    debug.Information("Participants: " + participantUris);
                     debug.Information("Conversation state: " + source.State.ToString());
                     debug.Information("Modality state: " + modality.State.ToString());
                 }
@@ -509,10 +509,10 @@ namespace ALVORIA.LyncWrapper
                 }
                 else if (!e.Participant.IsSelf)
                 {
-                    string str = "";
+                    string emptyUri = "";
                     if (Debugger.DebuggingIsActive && (debug != null))
                     {
-                        debug.Information("Event: Participant added; " + (e.Participant.Contact != null ? e.Participant.Contact.Uri.ToString() : str));
+                        debug.Information("Event: Participant added; " + (e.Participant.Contact != null ? e.Participant.Contact.Uri.ToString() : emptyUri));
                     }
                     // Participants are forwarded only after the call has connected. Participants
                     // added earlier are read through GetParticipantURI when the Connected state
@@ -708,36 +708,36 @@ namespace ALVORIA.LyncWrapper
                         this.callStateHandler(this.CallID, LineCallState.Connected);
                         // This runs after the Connected state is raised, so listeners see the call
                         // connected before they receive the caller info for the same CallID.
-                        string str = this.GetParticipantURI();
+                        string callerId = this.GetParticipantURI();
                         // The result is discarded. This call only reads the participant URIs
                         // unchanged and alters no state.
                         this.GetParticipantURINative();
-                        if (str != null)
+                        if (callerId != null)
                         {
                             // Any caller URI containing "tel" is replaced with a fixed resource
                             // text, so the CRM gets that text instead of the number. Both the
                             // Contains test and the replacement apply to the whole joined string,
                             // so one "tel" participant among several replaces all of them.
-                            if (str.Contains("tel"))
+                            if (callerId.Contains("tel"))
                             {
-                                str = ResourceTextLookup.LookupText(-444486120);
+                                callerId = ResourceTextLookup.LookupText(-444486120);
                             }
                             // GetParticipantURI joins several remote participants with ';'. Only
                             // the first one reaches the CRM. For example, "1234;5678" becomes
                             // "1234".
-                            if (str.Contains(";"))
+                            if (callerId.Contains(";"))
                             {
-                                str = str.Split(new char[] { ';' })[0];
+                                callerId = callerId.Split(new char[] { ';' })[0];
                             }
                         }
                         if (Debugger.DebuggingIsActive && (debug != null))
                         {
-                            debug.Information("Event: ModalityStateChanged; Raise LyncCallStateInfoEvent for CallID " + this.CallID.ToString() + "; CallerID= " + str);
+                            debug.Information("Event: ModalityStateChanged; Raise LyncCallStateInfoEvent for CallID " + this.CallID.ToString() + "; CallerID= " + callerId);
                         }
                         // The same value goes in as caller ID, caller name and connected ID, and
-                        // the called and redirected IDs are passed as null. If str is still null
+                        // the called and redirected IDs are passed as null. If callerId is still null
                         // here, all three string arguments are null.
-                        this.callStateInfoHandler(this.CallID, str, str, null, null, str, null);
+                        this.callStateInfoHandler(this.CallID, callerId, callerId, null, null, callerId, null);
                         break;
 
                     case ModalityState.Disconnected:
@@ -939,22 +939,22 @@ namespace ALVORIA.LyncWrapper
         {
             if (this.MyConversation != null)
             {
-                string str = string.Empty;
+                string uris = string.Empty;
                 foreach (Participant participant in this.MyConversation.Participants)
                 {
                     if (!participant.IsSelf)
                     {
-                        if (str != string.Empty)
+                        if (uris != string.Empty)
                         {
-                            str = str + ";" + participant.Contact.Uri;
+                            uris = uris + ";" + participant.Contact.Uri;
                         }
                         else
                         {
-                            str += participant.Contact.Uri;
+                            uris += participant.Contact.Uri;
                         }
                     }
                 }
-                return str;
+                return uris;
             }
             return null;
         }
@@ -1016,33 +1016,33 @@ namespace ALVORIA.LyncWrapper
         {
             if (this.MyConversation != null)
             {
-                string str = string.Empty;
+                string uris = string.Empty;
                 foreach (Participant participant in this.MyConversation.Participants)
                 {
                     if (!participant.IsSelf)
                     {
-                        if (str != string.Empty)
+                        if (uris != string.Empty)
                         {
                             if (participant.Contact.Uri.ToLower().StartsWith("tel:") || participant.Contact.Uri.ToLower().StartsWith("sip:+"))
                             {
-                                str = str + ";" + participant.Contact.Uri.Substring(4);
+                                uris = uris + ";" + participant.Contact.Uri.Substring(4);
                             }
                             else
                             {
-                                str = str + ";" + participant.Contact.Uri;
+                                uris = uris + ";" + participant.Contact.Uri;
                             }
                         }
                         else if (participant.Contact.Uri.ToLower().StartsWith("tel:") || participant.Contact.Uri.ToLower().StartsWith("sip:+"))
                         {
-                            str += participant.Contact.Uri.Substring(4);
+                            uris += participant.Contact.Uri.Substring(4);
                         }
                         else
                         {
-                            str += participant.Contact.Uri;
+                            uris += participant.Contact.Uri;
                         }
                     }
                 }
-                return str;
+                return uris;
             }
             return null;
         }
