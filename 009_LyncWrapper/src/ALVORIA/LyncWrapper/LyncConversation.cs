@@ -509,10 +509,9 @@ namespace ALVORIA.LyncWrapper
                 }
                 else if (!e.Participant.IsSelf)
                 {
-                    string emptyUri = "";
                     if (Debugger.DebuggingIsActive && (debug != null))
                     {
-                        debug.Information("Event: Participant added; " + (e.Participant.Contact != null ? e.Participant.Contact.Uri.ToString() : emptyUri));
+                        debug.Information("Event: Participant added; " + (e.Participant.Contact != null ? e.Participant.Contact.Uri.ToString() : ""));
                     }
                     // Participants are forwarded only after the call has connected. Participants
                     // added earlier are read through GetParticipantURI when the Connected state
