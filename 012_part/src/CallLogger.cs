@@ -575,15 +575,15 @@ public sealed class CallLogger {
         // The data connection goes to the same host as the control connection.
         IPAddress serverAddress = ((IPEndPoint)cmdSocket.RemoteEndPoint).Address;
 
-        Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+        Socket dataSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         IPEndPoint ep = new IPEndPoint(serverAddress, port);
         try {
-            s.Connect(ep);
+            dataSocket.Connect(ep);
         } catch (Exception) {
             throw new IOException("Can't connect to remote server");
         }
 
-        return s;
+        return dataSocket;
     }
 
 

@@ -1001,25 +1001,25 @@ public sealed class CallPlugin : PluginBase
 	}
 
 	/// <summary>
-	/// Only the first text goes to the output box; text4 and text6 are ignored.
+	/// Only the caller id goes to the output box; calledIdName and redirectedId are ignored.
 	/// </summary>
-	private void OnCallStateInfo(int callId, string text1, string text2, string text3, string text4, string text5, string text6)
+	private void OnCallStateInfo(int callId, string callerId, string callerIdName, string calledId, string calledIdName, string connectedId, string redirectedId)
 	{
-		if (text1 != null && _outputBox != null)
+		if (callerId != null && _outputBox != null)
 		{
-			_outputBox.Text = text1;
+			_outputBox.Text = callerId;
 		}
-		if (text2 != null && DiagnosticLog.ox().kh())
+		if (callerIdName != null && DiagnosticLog.ox().kh())
 		{
-			DiagnosticLog.ox().pa(StringDecoder.ie(1557723490) + text2);
+			DiagnosticLog.ox().pa(StringDecoder.ie(1557723490) + callerIdName);
 		}
-		if (text3 != null && DiagnosticLog.ox().kh())
+		if (calledId != null && DiagnosticLog.ox().kh())
 		{
-			DiagnosticLog.ox().pa(StringDecoder.ie(1557723523) + text3);
+			DiagnosticLog.ox().pa(StringDecoder.ie(1557723523) + calledId);
 		}
-		if (text5 != null && DiagnosticLog.ox().kh())
+		if (connectedId != null && DiagnosticLog.ox().kh())
 		{
-			DiagnosticLog.ox().pa(StringDecoder.ie(1557723552) + text5);
+			DiagnosticLog.ox().pa(StringDecoder.ie(1557723552) + connectedId);
 		}
 	}
 

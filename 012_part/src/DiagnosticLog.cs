@@ -96,8 +96,8 @@ public sealed partial class DiagnosticLog {
     public void RefreshLoggingFlag() {
         // Any value other than "true" in any letter case turns logging off. A missing key falls
         // back to the debug setting.
-        string str = GetSetting("Logging Enabled", Settings.GetInstance().GetDebug().ToString()).ToLower();
-        if (str.ToLower() == "true")
+        string setting = GetSetting("Logging Enabled", Settings.GetInstance().GetDebug().ToString()).ToLower();
+        if (setting.ToLower() == "true")
             SetLoggingEnabled(true);
         else
             SetLoggingEnabled(false);

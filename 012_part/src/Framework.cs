@@ -531,7 +531,7 @@ public sealed class Resources2
     {
         string[] strResources = Assembly.GetExecutingAssembly().GetManifestResourceNames();
         bool has = false;
-        string str = iconName;
+        string resourceName = iconName;
         for (int i = 0; i < strResources.Length; i++)
         {
             if (strResources[i].ToUpper() == ("ALVORIA.TI.TAPI2CallOut.pug."+iconName).ToUpper())
@@ -539,13 +539,13 @@ public sealed class Resources2
                 has = true;
                 // The exact stored name is kept, because GetManifestResourceStream matches names
                 // case-sensitively.
-                str = strResources[i];
+                resourceName = strResources[i];
                 break;
             }
         }
         if (!has) return null;
         // Requesting 16x16 picks the closest image in the icon file to that size.
-        Icon setIcon = new Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream(str), 16, 16);
+        Icon setIcon = new Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName), 16, 16);
         return setIcon;
     }
 }

@@ -235,15 +235,15 @@ public sealed class MainForm : Form
 
             // The path is lowercased before the "callout.exe" replacement, so the match works
             // whatever the case of the executable's file name.
-            string s = System.Windows.Forms.Application.ExecutablePath.ToLower();
+            string ocxPath = System.Windows.Forms.Application.ExecutablePath.ToLower();
 
-            s = s.Replace("callout.exe", "ALVORIA.DorroNoWrp.ocx");
+            ocxPath = ocxPath.Replace("callout.exe", "ALVORIA.DorroNoWrp.ocx");
 
             Process proc = new Process();
 
             proc.StartInfo.FileName = "regsvr32.exe";
 
-            proc.StartInfo.Arguments = "\"" + s;
+            proc.StartInfo.Arguments = "\"" + ocxPath;
 
             proc.StartInfo.CreateNoWindow = false;
 
@@ -262,13 +262,13 @@ public sealed class MainForm : Form
         // Only unregisters what checkInstallation registered in this run.
         if (linkOCX)
         {
-            string s = System.Windows.Forms.Application.ExecutablePath.ToLower();
-            s = s.Replace("callout.exe", "ALVORIA.DorroNoWrp.ocx");
+            string ocxPath = System.Windows.Forms.Application.ExecutablePath.ToLower();
+            ocxPath = ocxPath.Replace("callout.exe", "ALVORIA.DorroNoWrp.ocx");
 
             Process proc = new Process();
 
             proc.StartInfo.FileName = "regsvr32.exe";
-            proc.StartInfo.Arguments = "/u \"" + s;
+            proc.StartInfo.Arguments = "/u \"" + ocxPath;
 
             proc.StartInfo.CreateNoWindow = false;
             proc.StartInfo.UseShellExecute = true;
