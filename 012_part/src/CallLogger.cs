@@ -522,12 +522,12 @@ public sealed class CallLogger {
             throw new IOException(response.Substring(4));
         }
 
-        int index1 = response.IndexOf('(');
-        int index2 = response.IndexOf(')');
-        if (index1 < 0 || index2 <= index1) {
+        int openParen = response.IndexOf('(');
+        int closeParen = response.IndexOf(')');
+        if (openParen < 0 || closeParen <= openParen) {
             throw new IOException("Malformed PASV reply: " + response);
         }
-        string ipData = response.Substring(index1 + 1, index2 - index1 - 1);
+        string ipData = response.Substring(openParen + 1, closeParen - openParen - 1);
 
         int[] parts = new int[6];
 
