@@ -709,7 +709,7 @@ namespace ALVORIA.OCSWrapper
 			{
 				debugger = Debugger.UserDebugger.StartMemberDebugging("Wrap_BlindTransfer", null);
 			}
-			string text = "Wrap_BlindTransfer";
+			string exitMessage = "Wrap_BlindTransfer";
 			bool result;
 			try
 			{
@@ -830,7 +830,7 @@ namespace ALVORIA.OCSWrapper
 			{
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					debugger.StopMemberDebugging(text);
+					debugger.StopMemberDebugging(exitMessage);
 				}
 			}
 			return result;
@@ -1041,7 +1041,7 @@ namespace ALVORIA.OCSWrapper
 						if (Debugger.DebuggingIsActive && debugger != null)
 						{
 							debugger.Information("Attempted Removing outbound call " + this.callId.ToString() + " failed due to Outbound Key Mismatch!");
-							string text = "null";
+							string noUri = "null";
 							foreach (KeyValuePair<int, OcsCallSession> keyValuePair in this.manager.GetCallSessions())
 							{
 								string message = string.Concat(new object[]
@@ -1051,9 +1051,9 @@ namespace ALVORIA.OCSWrapper
 									"; OCSCall: ",
 									keyValuePair.Value,
 									"; Local: ",
-									(null != keyValuePair.Value.LocalParticipant()) ? keyValuePair.Value.LocalParticipant().Uri.Value : text,
+									(null != keyValuePair.Value.LocalParticipant()) ? keyValuePair.Value.LocalParticipant().Uri.Value : noUri,
 									"; Remote: ",
-									(null != keyValuePair.Value.RemoteParticipant()) ? keyValuePair.Value.RemoteParticipant().Uri.Value : text,
+									(null != keyValuePair.Value.RemoteParticipant()) ? keyValuePair.Value.RemoteParticipant().Uri.Value : noUri,
 									"\r\n"
 								});
 								debugger.Information(message);
@@ -1562,21 +1562,21 @@ namespace ALVORIA.OCSWrapper
 			{
 				if (this.manager.GetOcsWrapper().GetCallController().IsCallActive())
 				{
-					string text = "Do OnParticipantAdded";
+					string message = "Do OnParticipantAdded";
 					try
 					{
-						text = text + " sessionType=" + session.Type.ToString();
-						text = text + " participantsInSession=" + session.Participants.Count;
-						text = text + " participant=" + eventData.Participant.Uri.Value;
-						text = text + " participantSessionsInSession=" + eventData.Participant.Session.Participants.Count;
-						text = text + " participantstate=" + eventData.Participant.State.ToString();
+						message = message + " sessionType=" + session.Type.ToString();
+						message = message + " participantsInSession=" + session.Participants.Count;
+						message = message + " participant=" + eventData.Participant.Uri.Value;
+						message = message + " participantSessionsInSession=" + eventData.Participant.Session.Participants.Count;
+						message = message + " participantstate=" + eventData.Participant.State.ToString();
 					}
 					catch
 					{
 					}
 					if (Debugger.DebuggingIsActive && debugger != null)
 					{
-						debugger.Information(text);
+						debugger.Information(message);
 					}
 					if (session.Participants.Count == 1 && Debugger.DebuggingIsActive && debugger != null)
 					{
@@ -1606,19 +1606,19 @@ namespace ALVORIA.OCSWrapper
 			}
 			try
 			{
-				string text = "Do OnParticipantRemoved";
+				string message = "Do OnParticipantRemoved";
 				try
 				{
-					text = text + " sessionType=" + session.Type.ToString();
-					text = text + " participant=" + eventData.Participant.Uri.Value;
-					text = text + " participantstate=" + eventData.Participant.State.ToString();
+					message = message + " sessionType=" + session.Type.ToString();
+					message = message + " participant=" + eventData.Participant.Uri.Value;
+					message = message + " participantstate=" + eventData.Participant.State.ToString();
 				}
 				catch
 				{
 				}
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					debugger.Information(text);
+					debugger.Information(message);
 				}
 			}
 			catch
@@ -1784,7 +1784,7 @@ namespace ALVORIA.OCSWrapper
 									}
 									if (this.manager.GetCallSessions().Count > 0)
 									{
-										string text = "null";
+										string noUri = "null";
 										foreach (KeyValuePair<int, OcsCallSession> keyValuePair in this.manager.GetCallSessions())
 										{
 											string message2 = string.Concat(new object[]
@@ -1794,9 +1794,9 @@ namespace ALVORIA.OCSWrapper
 												"; OCSCall: ",
 												keyValuePair.Value,
 												"; Local: ",
-												(null != keyValuePair.Value.LocalParticipant()) ? keyValuePair.Value.LocalParticipant().Uri.Value : text,
+												(null != keyValuePair.Value.LocalParticipant()) ? keyValuePair.Value.LocalParticipant().Uri.Value : noUri,
 												"; Remote: ",
-												(null != keyValuePair.Value.RemoteParticipant()) ? keyValuePair.Value.RemoteParticipant().Uri.Value : text,
+												(null != keyValuePair.Value.RemoteParticipant()) ? keyValuePair.Value.RemoteParticipant().Uri.Value : noUri,
 												"\r\n"
 											});
 											if (Debugger.DebuggingIsActive && debugger != null)
