@@ -92,7 +92,7 @@ namespace ALVORIA.OCSWrapper
 		[MethodName("ConnectTransferCallConsultative")]
 		public bool ConnectTransferCallConsultative()
 		{
-			OcsCallSession lineCallInfo = null;
+			OcsCallSession consultCall = null;
 			int consultKey = 0;
 			IDebugger iDebugger = (Debugger.DebuggingIsActive ? Debugger.UserDebugger.StartMemberDebugging(StringLookup.Get(544043653), (string)null) : null);
 			bool result = false;
@@ -113,8 +113,8 @@ namespace ALVORIA.OCSWrapper
 					// failure without touching either call.
 					if (GetSessions().GetCallSessions() != null && GetSessions().GetCallSessions().Count == 2)
 					{
-						lineCallInfo = null;
-						OcsCallSession lineCallInfo2 = null;
+						consultCall = null;
+						OcsCallSession originalCall = null;
 						// The consult call is the session keyed callId - handleOffset and the
 						// original call is the key one below it, so both must be in the map; with
 						// exactly two sessions the original was opened just before the consult.
@@ -126,13 +126,13 @@ namespace ALVORIA.OCSWrapper
 						if (GetSessions().GetCallSessions().ContainsKey(consultKey))
 						{
 							OcsCallSession lineCallInfo3 = GetSessions().GetCallSessions()[consultKey];
-							lineCallInfo = lineCallInfo3;
+							consultCall = lineCallInfo3;
 							// Marked before the transfer runs, so the session's own handlers can
 							// tell this call is being transferred rather than hung up.
-							lineCallInfo.ConsultativeTransferStarted(true);
+							consultCall.ConsultativeTransferStarted(true);
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
-								iDebugger.Information(StringLookup.Get(544043598) + lineCallInfo.CallId());
+								iDebugger.Information(StringLookup.Get(544043598) + consultCall.CallId());
 							}
 						}
 						else
@@ -147,10 +147,10 @@ namespace ALVORIA.OCSWrapper
 						if (GetSessions().GetCallSessions().ContainsKey(consultKey - 1))
 						{
 							OcsCallSession lineCallInfo4 = GetSessions().GetCallSessions()[consultKey - 1];
-							lineCallInfo2 = lineCallInfo4;
+							originalCall = lineCallInfo4;
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
-								iDebugger.Information(StringLookup.Get(544043949) + lineCallInfo2.CallId());
+								iDebugger.Information(StringLookup.Get(544043949) + originalCall.CallId());
 							}
 						}
 						else
@@ -169,7 +169,7 @@ namespace ALVORIA.OCSWrapper
 						bool isTransferSuccesful = false;
 						// The original call's session goes first and the consult session second;
 						// swapping them would change which party is handed over.
-						if ((isTransferSuccesful = lineCallInfo.Wrap_ConsultativeTransfer(lineCallInfo2.Session(), lineCallInfo.Session())) && Debugger.DebuggingIsActive && iDebugger != null)
+						if ((isTransferSuccesful = consultCall.Wrap_ConsultativeTransfer(originalCall.Session(), consultCall.Session())) && Debugger.DebuggingIsActive && iDebugger != null)
 						{
 							iDebugger.Information(StringLookup.Get(544043155) + isTransferSuccesful.ToString());
 						}
@@ -192,18 +192,18 @@ namespace ALVORIA.OCSWrapper
 						{
 							string fallback = StringLookup.Get(544043027);
 							iDebugger.Information(string.Concat(StringLookup.Get(544043037), GetSessions().GetCallSessions().Count, StringLookup.Get(544043474)));
-							foreach (KeyValuePair<int, OcsCallSession> lineCallInfo5 in GetSessions().GetCallSessions())
+							foreach (KeyValuePair<int, OcsCallSession> sessionEntry in GetSessions().GetCallSessions())
 							{
 								string entry = string.Concat(new object[]
 								{
 									StringLookup.Get(544021604),
-									lineCallInfo5.Key,
+									sessionEntry.Key,
 									StringLookup.Get(544016343),
-									lineCallInfo5.Value,
+									sessionEntry.Value,
 									StringLookup.Get(544016472),
-									(lineCallInfo5.Value.LocalParticipant() != null) ? ((IUccUri)lineCallInfo5.Value.LocalParticipant().Uri).Value : fallback,
+									(sessionEntry.Value.LocalParticipant() != null) ? ((IUccUri)sessionEntry.Value.LocalParticipant().Uri).Value : fallback,
 									StringLookup.Get(544016420),
-									(lineCallInfo5.Value.RemoteParticipant() != null) ? ((IUccUri)lineCallInfo5.Value.RemoteParticipant().Uri).Value : fallback,
+									(sessionEntry.Value.RemoteParticipant() != null) ? ((IUccUri)sessionEntry.Value.RemoteParticipant().Uri).Value : fallback,
 									StringLookup.Get(544016438)
 								});
 								iDebugger.Information(entry);
