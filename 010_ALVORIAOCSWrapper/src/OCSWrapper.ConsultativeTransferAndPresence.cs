@@ -125,8 +125,7 @@ namespace ALVORIA.OCSWrapper
 						}
 						if (GetSessions().GetCallSessions().ContainsKey(consultKey))
 						{
-							OcsCallSession lineCallInfo3 = GetSessions().GetCallSessions()[consultKey];
-							consultCall = lineCallInfo3;
+							consultCall = GetSessions().GetCallSessions()[consultKey];
 							// Marked before the transfer runs, so the session's own handlers can
 							// tell this call is being transferred rather than hung up.
 							consultCall.ConsultativeTransferStarted(true);
@@ -146,8 +145,7 @@ namespace ALVORIA.OCSWrapper
 						}
 						if (GetSessions().GetCallSessions().ContainsKey(consultKey - 1))
 						{
-							OcsCallSession lineCallInfo4 = GetSessions().GetCallSessions()[consultKey - 1];
-							originalCall = lineCallInfo4;
+							originalCall = GetSessions().GetCallSessions()[consultKey - 1];
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
 								iDebugger.Information(StringLookup.Get(544043949) + originalCall.CallId());
@@ -277,7 +275,6 @@ namespace ALVORIA.OCSWrapper
 			IDebugger iDebugger = (Debugger.DebuggingIsActive ? Debugger.UserDebugger.StartMemberDebugging(StringLookup.Get(544043358), (string)null) : null);
 			string text = StringLookup.Get(544043358);
 			PresenceInfoState presenceInfoState = PresenceInfoState.Unknown;
-			PresenceInfoState presenceInfoState2 = PresenceInfoState.Unknown;
 			try
 			{
 				if (Debugger.DebuggingIsActive && iDebugger != null)
@@ -352,12 +349,11 @@ namespace ALVORIA.OCSWrapper
 						iDebugger.Error(StringLookup.Get(544046693), ex);
 					}
 				}
-				presenceInfoState2 = presenceInfoState;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					text = StringLookup.Get(544017532) + presenceInfoState2.ToString();
+					text = StringLookup.Get(544017532) + presenceInfoState.ToString();
 				}
-				return presenceInfoState2;
+				return presenceInfoState;
 			}
 			catch (Exception ex)
 			{
@@ -378,7 +374,7 @@ namespace ALVORIA.OCSWrapper
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					text = StringLookup.Get(544017280) + presenceInfoState2.ToString();
+					text = StringLookup.Get(544017280) + presenceInfoState.ToString();
 				}
 				return PresenceInfoState.Unknown;
 			}
