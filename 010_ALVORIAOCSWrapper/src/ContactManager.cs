@@ -425,7 +425,7 @@ namespace ALVORIA.OCSWrapper
                     {
                         if (context.Context.Count > 0)
                         {
-                            Object temp = (context.Context).get_NamedProperty("Publication");
+                            Object publicationProperty = (context.Context).get_NamedProperty("Publication");
 
                         }
                     }
@@ -538,8 +538,8 @@ namespace ALVORIA.OCSWrapper
             }
             catch (COMException ex)
             {
-                string str = ex.ToString();
-                Utilities.ReportError(str);
+                string errorText = ex.ToString();
+                Utilities.ReportError(errorText);
                 opContext = null;
             }
             catch (Exception exception)

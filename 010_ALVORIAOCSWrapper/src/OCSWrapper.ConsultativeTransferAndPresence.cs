@@ -273,7 +273,7 @@ namespace ALVORIA.OCSWrapper
 		public PresenceInfoState GetPresenceInfo(string inContact)
 		{
 			IDebugger iDebugger = (Debugger.DebuggingIsActive ? Debugger.UserDebugger.StartMemberDebugging(StringLookup.Get(544043358), (string)null) : null);
-			string text = StringLookup.Get(544043358);
+			string exitMessage = StringLookup.Get(544043358);
 			PresenceInfoState presenceInfoState = PresenceInfoState.Unknown;
 			try
 			{
@@ -351,7 +351,7 @@ namespace ALVORIA.OCSWrapper
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					text = StringLookup.Get(544017532) + presenceInfoState.ToString();
+					exitMessage = StringLookup.Get(544017532) + presenceInfoState.ToString();
 				}
 				return presenceInfoState;
 			}
@@ -374,7 +374,7 @@ namespace ALVORIA.OCSWrapper
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					text = StringLookup.Get(544017280) + presenceInfoState.ToString();
+					exitMessage = StringLookup.Get(544017280) + presenceInfoState.ToString();
 				}
 				return PresenceInfoState.Unknown;
 			}
@@ -382,7 +382,7 @@ namespace ALVORIA.OCSWrapper
 			{
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.StopMemberDebugging(text);
+					iDebugger.StopMemberDebugging(exitMessage);
 				}
 			}
 		}
