@@ -3401,11 +3401,11 @@ namespace ALVORIA.LyncWrapper2013
 
         static void conversationManager_ConversationAdded(Microsoft.Lync.Model.Conversation.ConversationManagerEventArgs e, string convId)
         {
-            e.Conversation.PropertyChanged += delegate (object p0, ConversationPropertyChangedEventArgs p1)
+            e.Conversation.PropertyChanged += delegate (object sender, ConversationPropertyChangedEventArgs args)
             {
-                if ( p1.Property == ConversationProperty.Id)
+                if ( args.Property == ConversationProperty.Id)
                 {
-                    convId = p1.Value.ToString();
+                    convId = args.Value.ToString();
                 }
             };
         }
