@@ -127,19 +127,19 @@ internal sealed class RegistrySettings
 			{
 				SetProfileName(ResourceTextLookup.LookupText(-444486754));
 			}
-			string text = registryKey.GetValue(ResourceTextLookup.LookupText(-444486690), ResourceTextLookup.LookupText(-444486897)).ToString();
+			string enabledText = registryKey.GetValue(ResourceTextLookup.LookupText(-444486690), ResourceTextLookup.LookupText(-444486897)).ToString();
 			bool enabled = default(bool);
 			// An unparsable value leaves the flag false, since TryParse sets its out value to
 			// false on failure.
-			bool.TryParse(text, out enabled);
+			bool.TryParse(enabledText, out enabled);
 			SetEnabled(enabled);
-			string text2 = registryKey.GetValue(ResourceTextLookup.LookupText(-444486661), ResourceTextLookup.LookupText(-444486897)).ToString();
+			string isVisibleText = registryKey.GetValue(ResourceTextLookup.LookupText(-444486661), ResourceTextLookup.LookupText(-444486897)).ToString();
 			bool isVisible = default(bool);
-			bool.TryParse(text2, out isVisible);
+			bool.TryParse(isVisibleText, out isVisible);
 			SetIsVisible(isVisible);
-			string text3 = registryKey.GetValue(ResourceTextLookup.LookupText(-444486687), ResourceTextLookup.LookupText(-444486897)).ToString();
+			string startWithWindowsText = registryKey.GetValue(ResourceTextLookup.LookupText(-444486687), ResourceTextLookup.LookupText(-444486897)).ToString();
 			bool startWithWindows = default(bool);
-			bool.TryParse(text3, out startWithWindows);
+			bool.TryParse(startWithWindowsText, out startWithWindows);
 			_StartWithWindows = startWithWindows;
 		}
 		catch
