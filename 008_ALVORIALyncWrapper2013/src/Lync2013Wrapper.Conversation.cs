@@ -23,17 +23,17 @@ namespace ALVORIA.LyncWrapper2013
     public class LyncConversation : INotifyPropertyChanged
     {
 
-        private MyLyncConv relatedLMyLyncConv_1 = null;
+        private MyLyncConv relatedMyLyncConv = null;
 
         public MyLyncConv relatedLMyLyncConv
         {
             get
             {
-                return relatedLMyLyncConv_1;
+                return relatedMyLyncConv;
             }
             internal set
             {
-                relatedLMyLyncConv_1 = value;
+                relatedMyLyncConv = value;
             }
         }
 
