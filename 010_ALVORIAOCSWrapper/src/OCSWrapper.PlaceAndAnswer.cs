@@ -318,216 +318,216 @@ namespace ALVORIA.OCSWrapper
         [MethodName("AnswerCall")]
         public bool AnswerCall()
         {
-            OcsCallSession __currentCall = null;
+            OcsCallSession currentCall = null;
             bool _tempReturn = false;
             int sessionID;
             string _debugBase = String.Empty;
             string _localAddress;
             bool _returnValue = false;
-            IDebugger _processDebug = null;
+            IDebugger debugger = null;
             if( Debugger.DebuggingIsActive )
             {
-                _processDebug = Debugger.UserDebugger.StartMemberDebugging( "AnswerCall", null );
+                debugger = Debugger.UserDebugger.StartMemberDebugging( "AnswerCall", null );
             }
             try
             {
                 try
                 {
                     // If debugging is activated then write debug information to the debuglog
-                    if( Debugger.DebuggingIsActive && _processDebug != null )
+                    if( Debugger.DebuggingIsActive && debugger != null )
                     {
-                        _processDebug.Information( "AnswerCall" );
+                        debugger.Information( "AnswerCall" );
                     }
                     // This reverses the offset applied when the call id was issued.
                     sessionID = callId - handleOffset;
 
                     if( Debugger.DebuggingIsActive )
                     {
-                        if( _processDebug != null )
+                        if( debugger != null )
                         {
-                            _processDebug.Information( "Answering UCC session: " + sessionID );
+                            debugger.Information( "Answering UCC session: " + sessionID );
                         }
                     }
-                    __currentCall = null;
+                    currentCall = null;
                     // Get the right session on which we are able to accept the call
                     if( GetSessions().GetCallSessions().ContainsKey( sessionID ) )
                     {
-                        __currentCall = GetSessions().GetCallSessions()[ sessionID ];
+                        currentCall = GetSessions().GetCallSessions()[ sessionID ];
                     }
                     else
                     {
-                        if( Debugger.DebuggingIsActive && _processDebug != null )
+                        if( Debugger.DebuggingIsActive && debugger != null )
                         {
-                            _processDebug.Information( "-------------------------------------" );
+                            debugger.Information( "-------------------------------------" );
                             foreach( KeyValuePair<int, OcsCallSession> kvp in GetSessions().GetCallSessions() )
                             {
-                                _processDebug.Information( "Key = " + kvp.Key + ", Value = " + kvp.Value + "\n" );
+                                debugger.Information( "Key = " + kvp.Key + ", Value = " + kvp.Value + "\n" );
                             }
-                            _processDebug.Information( "*************************************" );
+                            debugger.Information( "*************************************" );
                         }
                     }
-                    if( __currentCall != null )
+                    if( currentCall != null )
                     {
                         // Only unanswered inbound calls are accepted. Outbound calls and calls
                         // already answered simply return true.
-                        if( !__currentCall.Answered() && __currentCall.Direction() != CallDirection.Outbound )
+                        if( !currentCall.Answered() && currentCall.Direction() != CallDirection.Outbound )
                         {
                             // Accepting call to internal, we have to check if we are able to accept
-                            if( Debugger.DebuggingIsActive && _processDebug != null )
+                            if( Debugger.DebuggingIsActive && debugger != null )
                             {
-                                _processDebug.Information( "Accepting call to internal" );
+                                debugger.Information( "Accepting call to internal" );
                             }
                             // Accept is called only while neither the session nor the remote
                             // participant is connected. Otherwise the call has already been
                             // connected elsewhere and only needs to be marked as answered.
-                            if( ( __currentCall.EntityState() != ConnectedSessionState ) && ( __currentCall.RemoteParticipant().State != ConnectedSessionState ) )
+                            if( ( currentCall.EntityState() != ConnectedSessionState ) && ( currentCall.RemoteParticipant().State != ConnectedSessionState ) )
                             {
                                 // We are sure that we can accept, if something fails you will see that below...
-                                if( Debugger.DebuggingIsActive && _processDebug != null )
+                                if( Debugger.DebuggingIsActive && debugger != null )
                                 {
-                                    _processDebug.Information( "Calling Accept function to internal" );
+                                    debugger.Information( "Calling Accept function to internal" );
                                 }
-                                if( GetCallController().IsDebugActive() && _processDebug != null )
+                                if( GetCallController().IsDebugActive() && debugger != null )
                                 {
-                                    if( __currentCall.LocalParticipant() != null )
+                                    if( currentCall.LocalParticipant() != null )
                                     {
-                                        _processDebug.Information( "Accepting resumed session " );
+                                        debugger.Information( "Accepting resumed session " );
                                     }
                                     else
                                     {
-                                        _processDebug.Information( "Accepting regular session" );
+                                        debugger.Information( "Accepting regular session" );
                                     }
                                 }
                                 try
                                 {
-                                    __currentCall.IncomingEvent().Accept();
+                                    currentCall.IncomingEvent().Accept();
                                     // Sessions without a local participant do not get a connected
                                     // state from the stack, so it is set here by hand.
-                                    if( __currentCall.LocalParticipant() == null )
+                                    if( currentCall.LocalParticipant() == null )
                                     {
-                                        __currentCall.EntityState( ConnectedSessionState );
+                                        currentCall.EntityState( ConnectedSessionState );
                                     }
-                                    if( Debugger.DebuggingIsActive && _processDebug != null )
+                                    if( Debugger.DebuggingIsActive && debugger != null )
                                     {
-                                        _processDebug.Information( "Accepted call " + callId + ", firing __CallStateEvent(CALL_CONNECTED)" );
+                                        debugger.Information( "Accepted call " + callId + ", firing __CallStateEvent(CALL_CONNECTED)" );
                                     }
                                     callStateHandler( callId, LineCallState.Connected );
-                                    __currentCall.Answered( true );
-                                    if( Debugger.DebuggingIsActive && _processDebug != null )
+                                    currentCall.Answered( true );
+                                    if( Debugger.DebuggingIsActive && debugger != null )
                                     {
-                                        _processDebug.Information( "After create talking" );
+                                        debugger.Information( "After create talking" );
                                     }
                                 }
-                                catch( Exception ex1 )
+                                catch( Exception ex )
                                 {
-                                    if( Debugger.DebuggingIsActive && _processDebug != null )
+                                    if( Debugger.DebuggingIsActive && debugger != null )
                                     {
-                                        _processDebug.Error( "Could not accept call: ", ex1 );
+                                        debugger.Error( "Could not accept call: ", ex );
                                     }
                                     RaiseNotify( "Could not accept call: ", true );
                                     callStateHandler( callId, LineCallState.Disconnected );
                                     // The host has already been told the call is Disconnected
                                     // before the exception goes up. The outer handler turns it
                                     // into a false return.
-                                    throw ex1;
+                                    throw ex;
                                 }
                             }
                             else
                             {
-                                if( Debugger.DebuggingIsActive && _processDebug != null )
+                                if( Debugger.DebuggingIsActive && debugger != null )
                                 {
-                                    _processDebug.Information( "Call state rang, also important for partial connect" );
+                                    debugger.Information( "Call state rang, also important for partial connect" );
                                 }
-                                if( !__currentCall.Answered() )
+                                if( !currentCall.Answered() )
                                 {
-                                    if( Debugger.DebuggingIsActive && _processDebug != null )
+                                    if( Debugger.DebuggingIsActive && debugger != null )
                                     {
-                                        _processDebug.Information( "Blablabla" );
+                                        debugger.Information( "Blablabla" );
                                     }
-                                    if( __currentCall.LocalParticipant() == null )
+                                    if( currentCall.LocalParticipant() == null )
                                     {
-                                        __currentCall.EntityState( ConnectedSessionState );
+                                        currentCall.EntityState( ConnectedSessionState );
                                     }
-                                    if( Debugger.DebuggingIsActive && _processDebug != null )
+                                    if( Debugger.DebuggingIsActive && debugger != null )
                                     {
-                                        _processDebug.Information( "Accepted call " + callId + ", firing __CallStateEvent(CALL_CONNECTED)" );
+                                        debugger.Information( "Accepted call " + callId + ", firing __CallStateEvent(CALL_CONNECTED)" );
                                     }
                                     callStateHandler( callId, LineCallState.Connected );
-                                    __currentCall.Answered( true );
-                                    if( Debugger.DebuggingIsActive && _processDebug != null )
+                                    currentCall.Answered( true );
+                                    if( Debugger.DebuggingIsActive && debugger != null )
                                     {
-                                        _processDebug.Information( "After create talking" );
+                                        debugger.Information( "After create talking" );
                                     }
                                 }
                             }
-                            if( Debugger.DebuggingIsActive && _processDebug != null )
+                            if( Debugger.DebuggingIsActive && debugger != null )
                             {
-                                _processDebug.Information( "Mele 0" );
+                                debugger.Information( "Mele 0" );
                             }
                             // The incoming event is cleared once the call is handled, so it cannot
                             // be accepted twice.
-                            __currentCall.IncomingEvent( null );
-                            if( Debugger.DebuggingIsActive && _processDebug != null )
+                            currentCall.IncomingEvent( null );
+                            if( Debugger.DebuggingIsActive && debugger != null )
                             {
-                                _processDebug.Information( "Mele 1" );
+                                debugger.Information( "Mele 1" );
                             }
-                            _localAddress = __currentCall.LocalUri();
+                            _localAddress = currentCall.LocalUri();
                             string remoteUrl;
                             string dnMin;
                             remoteUrl = string.Empty;
                             dnMin = string.Empty;
-                            if( __currentCall.RemoteParticipant() != null )
+                            if( currentCall.RemoteParticipant() != null )
                             {
-                                remoteUrl = ( (IUccUri)( __currentCall.RemoteParticipant().Uri ) ).UserAtHost;
-                                dnMin = ( (IUccUri)( __currentCall.RemoteParticipant().Uri ) ).Value;
+                                remoteUrl = ( (IUccUri)( currentCall.RemoteParticipant().Uri ) ).UserAtHost;
+                                dnMin = ( (IUccUri)( currentCall.RemoteParticipant().Uri ) ).Value;
                             }
 
                             //Remove default country code prefix, by adjusting to and from addresses
                             if( _localAddress.StartsWith( GetPresence().ServerPort() ) )
                             {
-                                if( Debugger.DebuggingIsActive && _processDebug != null )
+                                if( Debugger.DebuggingIsActive && debugger != null )
                                 {
-                                    _processDebug.Information( "Removing prefix..." );
+                                    debugger.Information( "Removing prefix..." );
                                 }
                                 _localAddress = _localAddress.Replace( GetPresence().ServerPort(), string.Empty );
                                 remoteUrl = remoteUrl.Replace( GetPresence().ServerPort(), string.Empty );
-                                __currentCall.Domain( CallDomain.Internal );
+                                currentCall.Domain( CallDomain.Internal );
                             }
 
                             // Parameters after ';' (such as user=phone) are removed before the
                             // host part is cut off.
                             if( _localAddress.ToLower().Contains( "user=phone" ) )
                             {
-                                if( Debugger.DebuggingIsActive && _processDebug != null )
+                                if( Debugger.DebuggingIsActive && debugger != null )
                                 {
-                                    _processDebug.Information( "_localAddress before: " + _localAddress );
+                                    debugger.Information( "_localAddress before: " + _localAddress );
                                 }
                                 _localAddress = _localAddress.Split( ';' )[ 0 ];
-                                if( Debugger.DebuggingIsActive && _processDebug != null )
+                                if( Debugger.DebuggingIsActive && debugger != null )
                                 {
-                                    _processDebug.Information( "_localAddress after: " + _localAddress );
+                                    debugger.Information( "_localAddress after: " + _localAddress );
                                 }
                             }
                             if( _localAddress.ToLower().Contains( "@" ) )
                             {
-                                if( Debugger.DebuggingIsActive && _processDebug != null )
+                                if( Debugger.DebuggingIsActive && debugger != null )
                                 {
-                                    _processDebug.Information( "_localAddress before: " + _localAddress );
+                                    debugger.Information( "_localAddress before: " + _localAddress );
                                 }
                                 _localAddress = _localAddress.Split( '@' )[ 0 ];
-                                if( Debugger.DebuggingIsActive && _processDebug != null )
+                                if( Debugger.DebuggingIsActive && debugger != null )
                                 {
-                                    _processDebug.Information( "_localAddress after: " + _localAddress );
+                                    debugger.Information( "_localAddress after: " + _localAddress );
                                 }
                             }
                             // The remote host part is removed only for outbound calls. Inbound
                             // calls keep any "@host" in the remote address.
-                            if( __currentCall.Direction() == CallDirection.Outbound && dnMin != string.Empty && dnMin.Contains( "@" ) )
+                            if( currentCall.Direction() == CallDirection.Outbound && dnMin != string.Empty && dnMin.Contains( "@" ) )
                             {
                                 remoteUrl = remoteUrl.Split( '@' )[ 0 ];
-                                if( Debugger.DebuggingIsActive && _processDebug != null )
+                                if( Debugger.DebuggingIsActive && debugger != null )
                                 {
-                                    _processDebug.Information( "remoteUrl after: " + remoteUrl );
+                                    debugger.Information( "remoteUrl after: " + remoteUrl );
                                 }
                             }
                             // Replace removes every "+" or "%2B", not only the leading one.
@@ -547,24 +547,24 @@ namespace ALVORIA.OCSWrapper
                             {
                                 remoteUrl = remoteUrl.Replace( "%2B", string.Empty );
                             }
-                            if( Debugger.DebuggingIsActive && _processDebug != null )
+                            if( Debugger.DebuggingIsActive && debugger != null )
                             {
-                                _processDebug.Information( "LocalUrl: " + _localAddress + "/RemoteURl: " + remoteUrl );
-                                _processDebug.Information( "Firing event CallStateInfoEvent(" + callId + "==," + _localAddress + "," + _localAddress + "," + remoteUrl + "," + remoteUrl + ",,)" );
+                                debugger.Information( "LocalUrl: " + _localAddress + "/RemoteURl: " + remoteUrl );
+                                debugger.Information( "Firing event CallStateInfoEvent(" + callId + "==," + _localAddress + "," + _localAddress + "," + remoteUrl + "," + remoteUrl + ",,)" );
                             }
                             callStateInfoHandler( callId, _localAddress, _localAddress, remoteUrl, remoteUrl, null, null );
-                            if( Debugger.DebuggingIsActive && _processDebug != null )
+                            if( Debugger.DebuggingIsActive && debugger != null )
                             {
-                                _processDebug.Information( "A5" );
+                                debugger.Information( "A5" );
                             }
                             GetSessions().PublishAvailability( OcsManager.PresenceAvailability.Busy );
                             _returnValue = true;
                         }
                         else
                         {
-                            if( Debugger.DebuggingIsActive && _processDebug != null )
+                            if( Debugger.DebuggingIsActive && debugger != null )
                             {
-                                _processDebug.Information( "Outbound call or talking, returning true" );
+                                debugger.Information( "Outbound call or talking, returning true" );
                             }
                             _returnValue = true;
                         }
@@ -572,14 +572,14 @@ namespace ALVORIA.OCSWrapper
                 }
                 catch( Exception ex )
                 {
-                    if( Debugger.DebuggingIsActive && _processDebug != null )
+                    if( Debugger.DebuggingIsActive && debugger != null )
                     {
-                        _processDebug.Error( "Answering: " + ex.Message, ex );
+                        debugger.Error( "Answering: " + ex.Message, ex );
                     }
                     _returnValue = false;
                 }
                 _tempReturn = _returnValue;
-                if( Debugger.DebuggingIsActive && _processDebug != null )
+                if( Debugger.DebuggingIsActive && debugger != null )
                 {
                     _debugBase = "AnswerCall returning " + _tempReturn.ToString();
                 }
@@ -587,15 +587,15 @@ namespace ALVORIA.OCSWrapper
             }
             catch( Exception _exception )
             {
-                if( Debugger.DebuggingIsActive && _processDebug != null )
+                if( Debugger.DebuggingIsActive && debugger != null )
                 {
-                    _processDebug.Error( _exception );
+                    debugger.Error( _exception );
                     for( Exception inner = _exception.InnerException; inner != null; inner = inner.InnerException )
                     {
-                        _processDebug.InnerError( inner );
+                        debugger.InnerError( inner );
                     }
 
-                    _processDebug.LastException = _exception;
+                    debugger.LastException = _exception;
                 }
                 // Debugger.ThrowOnException decides whether errors go to the caller or end as a
                 // false return.
@@ -603,7 +603,7 @@ namespace ALVORIA.OCSWrapper
                 {
                     throw _exception;
                 }
-                if( Debugger.DebuggingIsActive && _processDebug != null )
+                if( Debugger.DebuggingIsActive && debugger != null )
                 {
                     _debugBase = "AnswerCall returning FALSE";
                 }
@@ -611,9 +611,9 @@ namespace ALVORIA.OCSWrapper
             }
             finally
             {
-                if( Debugger.DebuggingIsActive && _processDebug != null )
+                if( Debugger.DebuggingIsActive && debugger != null )
                 {
-                    _processDebug.StopMemberDebugging( _debugBase );
+                    debugger.StopMemberDebugging( _debugBase );
                 }
             }
         }
