@@ -555,26 +555,26 @@ namespace ALVORIA.OCSWrapper
 					// For inbound calls the roles are inverted: the IsLocal participant is stored
 					// as RemoteParticipant and the other as LocalParticipant. Every state check in
 					// this class relies on that mapping.
-					foreach (IUccSessionParticipant uccSessionParticipant2 in this.Session().Participants)
+					foreach (IUccSessionParticipant sessionParticipant in this.Session().Participants)
 					{
-						if (uccSessionParticipant2.IsLocal)
+						if (sessionParticipant.IsLocal)
 						{
 							if (this.Direction() == CallDirection.Outbound)
 							{
-								this.LocalParticipant(uccSessionParticipant2);
+								this.LocalParticipant(sessionParticipant);
 							}
 							else
 							{
-								this.RemoteParticipant(uccSessionParticipant2);
+								this.RemoteParticipant(sessionParticipant);
 							}
 						}
 						else if (this.Direction() == CallDirection.Outbound)
 						{
-							this.RemoteParticipant(uccSessionParticipant2);
+							this.RemoteParticipant(sessionParticipant);
 						}
 						else
 						{
-							this.LocalParticipant(uccSessionParticipant2);
+							this.LocalParticipant(sessionParticipant);
 						}
 					}
 					// The remote URI is read without a null check. Any failure here is confined to
@@ -1277,27 +1277,27 @@ namespace ALVORIA.OCSWrapper
 									// -1 marks "not found". Dictionary entries are matched by the
 									// CallId of their value, not by key equality with this call.
 									int terminatedKey = -1;
-									foreach (KeyValuePair<int, OcsCallSession> keyValuePair2 in this.manager.GetCallSessions())
+									foreach (KeyValuePair<int, OcsCallSession> keyValuePair in this.manager.GetCallSessions())
 									{
 										string message = string.Concat(new object[]
 										{
 											"Key: ",
-											keyValuePair2.Key,
+											keyValuePair.Key,
 											"; OCSCall: ",
-											keyValuePair2.Value,
+											keyValuePair.Value,
 											"; Local: ",
-											(null != keyValuePair2.Value.LocalParticipant()) ? keyValuePair2.Value.LocalParticipant().Uri.Value : noUri,
+											(null != keyValuePair.Value.LocalParticipant()) ? keyValuePair.Value.LocalParticipant().Uri.Value : noUri,
 											"; Remote: ",
-											(null != keyValuePair2.Value.RemoteParticipant()) ? keyValuePair2.Value.RemoteParticipant().Uri.Value : noUri,
+											(null != keyValuePair.Value.RemoteParticipant()) ? keyValuePair.Value.RemoteParticipant().Uri.Value : noUri,
 											"\r\n"
 										});
 										if (Debugger.DebuggingIsActive && debugger != null)
 										{
 											debugger.Information(message);
 										}
-										if (keyValuePair2.Value.CallId() == this.CallId())
+										if (keyValuePair.Value.CallId() == this.CallId())
 										{
-											terminatedKey = keyValuePair2.Key;
+											terminatedKey = keyValuePair.Key;
 										}
 									}
 									if (-1 != terminatedKey)
@@ -1315,21 +1315,21 @@ namespace ALVORIA.OCSWrapper
 										if (Debugger.DebuggingIsActive && debugger != null && this.manager.GetCallSessions().Count != 0)
 										{
 											debugger.Information("Outbound Calls still unclaimed after this call process ");
-											foreach (KeyValuePair<int, OcsCallSession> keyValuePair3 in this.manager.GetCallSessions())
+											foreach (KeyValuePair<int, OcsCallSession> keyValuePair in this.manager.GetCallSessions())
 											{
-												string message2 = string.Concat(new object[]
+												string message = string.Concat(new object[]
 												{
 													"Key: ",
-													keyValuePair3.Key,
+													keyValuePair.Key,
 													"; OCSCall: ",
-													keyValuePair3.Value,
+													keyValuePair.Value,
 													"; Local: ",
-													(null != keyValuePair3.Value.LocalParticipant()) ? keyValuePair3.Value.LocalParticipant().Uri.Value : noUri,
+													(null != keyValuePair.Value.LocalParticipant()) ? keyValuePair.Value.LocalParticipant().Uri.Value : noUri,
 													"; Remote: ",
-													(null != keyValuePair3.Value.RemoteParticipant()) ? keyValuePair3.Value.RemoteParticipant().Uri.Value : noUri,
+													(null != keyValuePair.Value.RemoteParticipant()) ? keyValuePair.Value.RemoteParticipant().Uri.Value : noUri,
 													"\r\n"
 												});
-												debugger.Information(message2);
+												debugger.Information(message);
 											}
 										}
 									}
@@ -1484,21 +1484,21 @@ namespace ALVORIA.OCSWrapper
 							if (Debugger.DebuggingIsActive && debugger != null)
 							{
 								string noUri = "null";
-								foreach (KeyValuePair<int, OcsCallSession> keyValuePair4 in this.manager.GetCallSessions())
+								foreach (KeyValuePair<int, OcsCallSession> keyValuePair in this.manager.GetCallSessions())
 								{
-									string message3 = string.Concat(new object[]
+									string message = string.Concat(new object[]
 									{
 										"Key: ",
-										keyValuePair4.Key,
+										keyValuePair.Key,
 										"; OCSCall: ",
-										keyValuePair4.Value,
+										keyValuePair.Value,
 										"; Local: ",
-										(null != keyValuePair4.Value.LocalParticipant()) ? keyValuePair4.Value.LocalParticipant().Uri.Value : noUri,
+										(null != keyValuePair.Value.LocalParticipant()) ? keyValuePair.Value.LocalParticipant().Uri.Value : noUri,
 										"; Remote: ",
-										(null != keyValuePair4.Value.RemoteParticipant()) ? keyValuePair4.Value.RemoteParticipant().Uri.Value : noUri,
+										(null != keyValuePair.Value.RemoteParticipant()) ? keyValuePair.Value.RemoteParticipant().Uri.Value : noUri,
 										"\r\n"
 									});
-									debugger.Information(message3);
+									debugger.Information(message);
 								}
 								debugger.Information("-End-");
 							}
@@ -1787,7 +1787,7 @@ namespace ALVORIA.OCSWrapper
 										string noUri = "null";
 										foreach (KeyValuePair<int, OcsCallSession> keyValuePair in this.manager.GetCallSessions())
 										{
-											string message2 = string.Concat(new object[]
+											string message = string.Concat(new object[]
 											{
 												"Key: ",
 												keyValuePair.Key,
@@ -1801,7 +1801,7 @@ namespace ALVORIA.OCSWrapper
 											});
 											if (Debugger.DebuggingIsActive && debugger != null)
 											{
-												debugger.Information(message2 + StringLookup.bu(544021572) + this.manager.GetCallSessions().Count);
+												debugger.Information(message + StringLookup.bu(544021572) + this.manager.GetCallSessions().Count);
 											}
 										}
 										this.manager.GetOcsWrapper().HoldOnMedia(false, this.manager.GetMediaDeviceManager());
@@ -1830,19 +1830,19 @@ namespace ALVORIA.OCSWrapper
 						{
 							debugger.Information("HardDropDueToTransfer=true BEFORE");
 						}
-						foreach (IUccSessionParticipant uccSessionParticipant2 in session.Participants)
+						foreach (IUccSessionParticipant sessionParticipant in session.Participants)
 						{
-							if (uccSessionParticipant2.Uri.User == session.LocalParticipant.Uri.User && eventData.TransferState == StateConnected)
+							if (sessionParticipant.Uri.User == session.LocalParticipant.Uri.User && eventData.TransferState == StateConnected)
 							{
 								if (Debugger.DebuggingIsActive && debugger != null)
 								{
-									debugger.Information("Dropping consult call, participant with uri of [" + uccSessionParticipant2.Uri.User + "] will be dropped with participants.count=" + session.Participants.Count);
+									debugger.Information("Dropping consult call, participant with uri of [" + sessionParticipant.Uri.User + "] will be dropped with participants.count=" + session.Participants.Count);
 								}
-								session.RemoveParticipant(uccSessionParticipant2, null);
+								session.RemoveParticipant(sessionParticipant, null);
 								this.manager.SetCallCapped(false);
 								if (Debugger.DebuggingIsActive && debugger != null)
 								{
-									debugger.Information("Dropped consult call, participant with uri of [" + uccSessionParticipant2.Uri.User + "] was dropped.  Participant count should be 1.  CurrentCount=" + session.Participants.Count);
+									debugger.Information("Dropped consult call, participant with uri of [" + sessionParticipant.Uri.User + "] was dropped.  Participant count should be 1.  CurrentCount=" + session.Participants.Count);
 								}
 								if (Debugger.DebuggingIsActive && debugger != null)
 								{
@@ -1859,27 +1859,27 @@ namespace ALVORIA.OCSWrapper
 								if (Debugger.DebuggingIsActive && debugger != null)
 								{
 									string noUri = "null";
-									foreach (KeyValuePair<int, OcsCallSession> keyValuePair2 in this.manager.GetCallSessions())
+									foreach (KeyValuePair<int, OcsCallSession> keyValuePair in this.manager.GetCallSessions())
 									{
-										string message3 = string.Concat(new object[]
+										string message = string.Concat(new object[]
 										{
 											"Key: ",
-											keyValuePair2.Key,
+											keyValuePair.Key,
 											"; OCSCall: ",
-											keyValuePair2.Value,
+											keyValuePair.Value,
 											"; Local: ",
-											(null != keyValuePair2.Value.LocalParticipant()) ? keyValuePair2.Value.LocalParticipant().Uri.Value : noUri,
+											(null != keyValuePair.Value.LocalParticipant()) ? keyValuePair.Value.LocalParticipant().Uri.Value : noUri,
 											"; Remote: ",
-											(null != keyValuePair2.Value.RemoteParticipant()) ? keyValuePair2.Value.RemoteParticipant().Uri.Value : noUri,
+											(null != keyValuePair.Value.RemoteParticipant()) ? keyValuePair.Value.RemoteParticipant().Uri.Value : noUri,
 											"\r\n"
 										});
-										debugger.Information(message3);
+										debugger.Information(message);
 									}
 									debugger.Information("-End- ObCall Dictionary");
 								}
 								break;
 							}
-							if (uccSessionParticipant2.Uri.User == session.LocalParticipant.Uri.User && eventData.TransferState == StateDisconnected)
+							if (sessionParticipant.Uri.User == session.LocalParticipant.Uri.User && eventData.TransferState == StateDisconnected)
 							{
 								if (Debugger.DebuggingIsActive && debugger != null)
 								{
@@ -1889,21 +1889,21 @@ namespace ALVORIA.OCSWrapper
 								if (Debugger.DebuggingIsActive && debugger != null)
 								{
 									string noUri = "null";
-									foreach (KeyValuePair<int, OcsCallSession> keyValuePair3 in this.manager.GetCallSessions())
+									foreach (KeyValuePair<int, OcsCallSession> keyValuePair in this.manager.GetCallSessions())
 									{
-										string message4 = string.Concat(new object[]
+										string message = string.Concat(new object[]
 										{
 											"Key: ",
-											keyValuePair3.Key,
+											keyValuePair.Key,
 											"; OCSCall: ",
-											keyValuePair3.Value,
+											keyValuePair.Value,
 											"; Local: ",
-											(null != keyValuePair3.Value.LocalParticipant()) ? keyValuePair3.Value.LocalParticipant().Uri.Value : noUri,
+											(null != keyValuePair.Value.LocalParticipant()) ? keyValuePair.Value.LocalParticipant().Uri.Value : noUri,
 											"; Remote: ",
-											(null != keyValuePair3.Value.RemoteParticipant()) ? keyValuePair3.Value.RemoteParticipant().Uri.Value : noUri,
+											(null != keyValuePair.Value.RemoteParticipant()) ? keyValuePair.Value.RemoteParticipant().Uri.Value : noUri,
 											"\r\n"
 										});
-										debugger.Information(message4);
+										debugger.Information(message);
 									}
 									debugger.Information("-End- ObCall Dictionary");
 								}
