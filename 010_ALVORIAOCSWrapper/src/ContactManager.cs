@@ -748,7 +748,7 @@ namespace ALVORIA.OCSWrapper
             // changed by then.
             if (contactURI.ToLower().Contains("@"))
             {
-                localUri = (UccUri)this._uriManager.ParseUri(contactURI);
+                localUri = this._uriManager.ParseUri(contactURI);
             }
             else
             {

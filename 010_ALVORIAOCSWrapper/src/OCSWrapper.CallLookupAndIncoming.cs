@@ -61,7 +61,7 @@ namespace ALVORIA.OCSWrapper
 
                         if (Debugger.DebuggingIsActive == true && ciDebug != null)
                         {
-                            ciDebug.Information("Participant Uri for Drop Call = " + ((IUccUri)pParticipant.Uri).Value);
+                            ciDebug.Information("Participant Uri for Drop Call = " + pParticipant.Uri.Value);
                         }
                     }
                     catch (Exception e)
@@ -466,7 +466,7 @@ namespace ALVORIA.OCSWrapper
                         // This builds the trace text on every pass, even when debugging is off. It
                         // dereferences value.Value without a check, so a null session in the
                         // dictionary throws here and the method returns -1.
-                        string arg = "\t(" + value.Key + ") Looking in hashtable\n\titem:" + value.Value + "\n\tsession = " + (value.Value.LocalParticipant() != null ? ((IUccUri)value.Value.LocalParticipant().Uri).Value : string.Empty) + "\n\tparticipant = " + (value.Value.RemoteParticipant() != null ? ((IUccUri)value.Value.RemoteParticipant().Uri).Value : string.Empty) + "\n\n";
+                        string arg = "\t(" + value.Key + ") Looking in hashtable\n\titem:" + value.Value + "\n\tsession = " + (value.Value.LocalParticipant() != null ? value.Value.LocalParticipant().Uri.Value : string.Empty) + "\n\tparticipant = " + (value.Value.RemoteParticipant() != null ? value.Value.RemoteParticipant().Uri.Value : string.Empty) + "\n\n";
                         if (Debugger.DebuggingIsActive == true && ciDebug != null)
                         {
                             ciDebug.Information(arg);
@@ -477,7 +477,7 @@ namespace ALVORIA.OCSWrapper
                         // passed participant's URI. Sessions are walked in dictionary order and
                         // the first match wins, so if two sessions share a remote URI only one key
                         // is returned.
-                        if (value.Value.LocalParticipant() == pCurrentParticipant || (value.Value.RemoteParticipant() != null && ((IUccUri)value.Value.RemoteParticipant().Uri).Value == ((IUccUri)pCurrentParticipant.Uri).Value))
+                        if (value.Value.LocalParticipant() == pCurrentParticipant || (value.Value.RemoteParticipant() != null && value.Value.RemoteParticipant().Uri.Value == pCurrentParticipant.Uri.Value))
                         {
                             nCallKey = value.Key;
                             return nCallKey;
@@ -737,7 +737,7 @@ namespace ALVORIA.OCSWrapper
 
                         if (callSession.RemoteParticipant() != null)
                         {
-                            sOutboundDisplayName = ((IUccUri)callSession.RemoteParticipant().Uri).UserAtHost;
+                            sOutboundDisplayName = callSession.RemoteParticipant().Uri.UserAtHost;
                         }
                     
                         // Only when both sides begin with the ServerPort() prefix is the call marked

@@ -199,9 +199,9 @@ namespace ALVORIA.OCSWrapper
 									StringLookup.Get(544016343),
 									sessionEntry.Value,
 									StringLookup.Get(544016472),
-									(sessionEntry.Value.LocalParticipant() != null) ? ((IUccUri)sessionEntry.Value.LocalParticipant().Uri).Value : fallback,
+									(sessionEntry.Value.LocalParticipant() != null) ? sessionEntry.Value.LocalParticipant().Uri.Value : fallback,
 									StringLookup.Get(544016420),
-									(sessionEntry.Value.RemoteParticipant() != null) ? ((IUccUri)sessionEntry.Value.RemoteParticipant().Uri).Value : fallback,
+									(sessionEntry.Value.RemoteParticipant() != null) ? sessionEntry.Value.RemoteParticipant().Uri.Value : fallback,
 									StringLookup.Get(544016438)
 								});
 								iDebugger.Information(entry);

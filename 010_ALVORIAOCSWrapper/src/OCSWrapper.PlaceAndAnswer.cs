@@ -136,8 +136,8 @@ namespace ALVORIA.OCSWrapper
                             try
                             {
                                 localAddress = GetSessions().GetCallSessions()[ sessionId ].LocalUserAtHost();
-                                remoteAddress = ( (IUccUri)( GetSessions().GetCallSessions()[ sessionId ].RemoteParticipant().Uri ) ).UserAtHost;
-                                remoteUri = ( (IUccUri)( GetSessions().GetCallSessions()[ sessionId ].RemoteParticipant().Uri ) ).Value;
+                                remoteAddress = GetSessions().GetCallSessions()[ sessionId ].RemoteParticipant().Uri.UserAtHost;
+                                remoteUri = GetSessions().GetCallSessions()[ sessionId ].RemoteParticipant().Uri.Value;
                             }
                             catch
                             {
@@ -478,8 +478,8 @@ namespace ALVORIA.OCSWrapper
                             dnMin = string.Empty;
                             if( currentCall.RemoteParticipant() != null )
                             {
-                                remoteUrl = ( (IUccUri)( currentCall.RemoteParticipant().Uri ) ).UserAtHost;
-                                dnMin = ( (IUccUri)( currentCall.RemoteParticipant().Uri ) ).Value;
+                                remoteUrl = currentCall.RemoteParticipant().Uri.UserAtHost;
+                                dnMin = currentCall.RemoteParticipant().Uri.Value;
                             }
 
                             //Remove default country code prefix, by adjusting to and from addresses

@@ -467,16 +467,16 @@ namespace ALVORIA.OCSWrapper
 									// eh(), goes into the URI.
 									if (!this.manager.GetOcsWrapper().GetPresence().nu())
 									{
-										uri = (UccUri)this.manager.GetUriManager().ParseUri("tel:" + number + "@telephony.example;dtg=" + this.manager.GetOcsWrapper().GetPresence().ei() + ";user=phone");
+										uri = this.manager.GetUriManager().ParseUri("tel:" + number + "@telephony.example;dtg=" + this.manager.GetOcsWrapper().GetPresence().ei() + ";user=phone");
 									}
 									else
 									{
-										uri = (UccUri)this.manager.GetUriManager().ParseUri("tel:" + number + "@telephony.example;dtg=" + this.manager.GetOcsWrapper().GetPresence().eh() + ";user=phone");
+										uri = this.manager.GetUriManager().ParseUri("tel:" + number + "@telephony.example;dtg=" + this.manager.GetOcsWrapper().GetPresence().eh() + ";user=phone");
 									}
 								}
 								else
 								{
-									uri = (UccUri)this.manager.GetUriManager().ParseUri("tel:" + number);
+									uri = this.manager.GetUriManager().ParseUri("tel:" + number);
 								}
 							}
 							else if (this.manager.IsProxyEndpoint((IUccEndpoint)this.SessionManager()))
@@ -485,7 +485,7 @@ namespace ALVORIA.OCSWrapper
 								{
 									debugger.Information("AVPhone");
 								}
-								uri = (UccUri)this.manager.GetUriManager().ParseUri("sip:" + number);
+								uri = this.manager.GetUriManager().ParseUri("sip:" + number);
 							}
 							if (Debugger.DebuggingIsActive && debugger != null)
 							{
@@ -756,11 +756,11 @@ namespace ALVORIA.OCSWrapper
 									}
 									// Unlike StartSession, a blind transfer always uses the ei()
 									// dtg value.
-									uri = (UccUri)this.manager.GetUriManager().ParseUri("tel:" + destination + "@telephony.example;dtg=" + this.manager.GetOcsWrapper().GetPresence().ei() + ";user=phone");
+									uri = this.manager.GetUriManager().ParseUri("tel:" + destination + "@telephony.example;dtg=" + this.manager.GetOcsWrapper().GetPresence().ei() + ";user=phone");
 								}
 								else
 								{
-									uri = (UccUri)this.manager.GetUriManager().ParseUri("tel:" + destination);
+									uri = this.manager.GetUriManager().ParseUri("tel:" + destination);
 								}
 							}
 							else if (this.manager.IsProxyEndpoint((IUccEndpoint)this.SessionManager()))
@@ -770,7 +770,7 @@ namespace ALVORIA.OCSWrapper
 								{
 									debugger.Information("AVPhone = " + sipUri);
 								}
-								uri = (UccUri)this.manager.GetUriManager().ParseUri(sipUri);
+								uri = this.manager.GetUriManager().ParseUri(sipUri);
 							}
 							UccOperationContext uccOperationContext = new UccOperationContext();
 							uccOperationContext.Initialize(operationId, null);
