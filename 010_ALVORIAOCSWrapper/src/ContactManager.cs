@@ -425,7 +425,7 @@ namespace ALVORIA.OCSWrapper
                     {
                         if (context.Context.Count > 0)
                         {
-                            Object temp = (context.Context).get_NamedProperty("Publication");
+                            Object publicationProperty = (context.Context).get_NamedProperty("Publication");
 
                         }
                     }
@@ -538,8 +538,8 @@ namespace ALVORIA.OCSWrapper
             }
             catch (COMException ex)
             {
-                string str = ex.ToString();
-                Utilities.ReportError(str);
+                string errorText = ex.ToString();
+                Utilities.ReportError(errorText);
                 opContext = null;
             }
             catch (Exception exception)
@@ -748,7 +748,7 @@ namespace ALVORIA.OCSWrapper
             // changed by then.
             if (contactURI.ToLower().Contains("@"))
             {
-                localUri = (UccUri)this._uriManager.ParseUri(contactURI);
+                localUri = this._uriManager.ParseUri(contactURI);
             }
             else
             {

@@ -77,9 +77,9 @@ namespace ALVORIA.OCSWrapper
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
 					debugger.Error(ex);
-					for (Exception ex2 = ex.InnerException; ex2 != null; ex2 = ex2.InnerException)
+					for (Exception innerException = ex.InnerException; innerException != null; innerException = innerException.InnerException)
 					{
-						debugger.InnerError(ex2);
+						debugger.InnerError(innerException);
 					}
 					debugger.LastException = ex;
 				}
@@ -393,8 +393,8 @@ namespace ALVORIA.OCSWrapper
 			{
 				debugger = Debugger.UserDebugger.StartMemberDebugging("StartSession", null);
 			}
-			string empty = string.Empty;
-			bool flag = false;
+			string exitMessage = string.Empty;
+			bool started = false;
 			bool result;
 			try
 			{
@@ -430,8 +430,8 @@ namespace ALVORIA.OCSWrapper
 							{
 								debugger.Error("Session Creation failed!", ex);
 							}
-							flag = false;
-							result = flag;
+							started = false;
+							result = started;
 							return result;
 						}
 						IUccSessionParticipant uccSessionParticipant = null;
@@ -467,16 +467,16 @@ namespace ALVORIA.OCSWrapper
 									// eh(), goes into the URI.
 									if (!this.manager.GetOcsWrapper().GetPresence().nu())
 									{
-										uri = (UccUri)this.manager.GetUriManager().ParseUri("tel:" + number + "@telephony.example;dtg=" + this.manager.GetOcsWrapper().GetPresence().ei() + ";user=phone");
+										uri = this.manager.GetUriManager().ParseUri("tel:" + number + "@telephony.example;dtg=" + this.manager.GetOcsWrapper().GetPresence().ei() + ";user=phone");
 									}
 									else
 									{
-										uri = (UccUri)this.manager.GetUriManager().ParseUri("tel:" + number + "@telephony.example;dtg=" + this.manager.GetOcsWrapper().GetPresence().eh() + ";user=phone");
+										uri = this.manager.GetUriManager().ParseUri("tel:" + number + "@telephony.example;dtg=" + this.manager.GetOcsWrapper().GetPresence().eh() + ";user=phone");
 									}
 								}
 								else
 								{
-									uri = (UccUri)this.manager.GetUriManager().ParseUri("tel:" + number);
+									uri = this.manager.GetUriManager().ParseUri("tel:" + number);
 								}
 							}
 							else if (this.manager.IsProxyEndpoint((IUccEndpoint)this.SessionManager()))
@@ -485,7 +485,7 @@ namespace ALVORIA.OCSWrapper
 								{
 									debugger.Information("AVPhone");
 								}
-								uri = (UccUri)this.manager.GetUriManager().ParseUri("sip:" + number);
+								uri = this.manager.GetUriManager().ParseUri("sip:" + number);
 							}
 							if (Debugger.DebuggingIsActive && debugger != null)
 							{
@@ -493,15 +493,15 @@ namespace ALVORIA.OCSWrapper
 							}
 							uccSessionParticipant = this.Session().CreateParticipant(uri, this.manager.GetContext());
 						}
-						catch (Exception ex2)
+						catch (Exception ex)
 						{
 							if (Debugger.DebuggingIsActive && debugger != null)
 							{
-								debugger.Error("End. Could not Create Participant for " + number + " -this session is not usable.", ex2);
+								debugger.Error("End. Could not Create Participant for " + number + " -this session is not usable.", ex);
 							}
 							MiscFunc.Show("This number is not dialable. Please re-enter the number and dial without adding additional characters", "Number not dialable", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-							flag = false;
-							result = flag;
+							started = false;
+							result = started;
 							return result;
 						}
 						if (Debugger.DebuggingIsActive && debugger != null)
@@ -555,26 +555,26 @@ namespace ALVORIA.OCSWrapper
 					// For inbound calls the roles are inverted: the IsLocal participant is stored
 					// as RemoteParticipant and the other as LocalParticipant. Every state check in
 					// this class relies on that mapping.
-					foreach (IUccSessionParticipant uccSessionParticipant2 in this.Session().Participants)
+					foreach (IUccSessionParticipant sessionParticipant in this.Session().Participants)
 					{
-						if (uccSessionParticipant2.IsLocal)
+						if (sessionParticipant.IsLocal)
 						{
 							if (this.Direction() == CallDirection.Outbound)
 							{
-								this.LocalParticipant(uccSessionParticipant2);
+								this.LocalParticipant(sessionParticipant);
 							}
 							else
 							{
-								this.RemoteParticipant(uccSessionParticipant2);
+								this.RemoteParticipant(sessionParticipant);
 							}
 						}
 						else if (this.Direction() == CallDirection.Outbound)
 						{
-							this.RemoteParticipant(uccSessionParticipant2);
+							this.RemoteParticipant(sessionParticipant);
 						}
 						else
 						{
-							this.LocalParticipant(uccSessionParticipant2);
+							this.LocalParticipant(sessionParticipant);
 						}
 					}
 					// The remote URI is read without a null check. Any failure here is confined to
@@ -594,11 +594,11 @@ namespace ALVORIA.OCSWrapper
 								debugger.Information("local is null");
 							}
 						}
-						catch (Exception ex3)
+						catch (Exception ex)
 						{
 							if (Debugger.DebuggingIsActive && debugger != null)
 							{
-								debugger.Error("Could not find Remote Participant. This should ONLY be possible on conf join session.", ex3);
+								debugger.Error("Could not find Remote Participant. This should ONLY be possible on conf join session.", ex);
 							}
 						}
 					}
@@ -656,41 +656,41 @@ namespace ALVORIA.OCSWrapper
 					}
 					// True means the session was set up and subscribed. It does not mean the call
 					// has connected.
-					flag = true;
+					started = true;
 				}
-				catch (Exception ex4)
+				catch (Exception ex)
 				{
 					if (Debugger.DebuggingIsActive && debugger != null)
 					{
-						debugger.Error("Exception Encountered", ex4);
+						debugger.Error("Exception Encountered", ex);
 					}
-					flag = false;
+					started = false;
 				}
-				result = flag;
+				result = started;
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					empty = "Exit StartSession result =" + flag.ToString();
+					exitMessage = "Exit StartSession result =" + started.ToString();
 				}
 			}
-			catch (Exception ex5)
+			catch (Exception ex)
 			{
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					debugger.Error(ex5);
-					for (Exception ex2 = ex5.InnerException; ex2 != null; ex2 = ex2.InnerException)
+					debugger.Error(ex);
+					for (Exception innerException = ex.InnerException; innerException != null; innerException = innerException.InnerException)
 					{
-						debugger.InnerError(ex2);
+						debugger.InnerError(innerException);
 					}
-					debugger.LastException = ex5;
+					debugger.LastException = ex;
 				}
-				flag = false;
-				result = flag;
+				started = false;
+				result = started;
 			}
 			finally
 			{
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					debugger.StopMemberDebugging(empty);
+					debugger.StopMemberDebugging(exitMessage);
 				}
 			}
 			return result;
@@ -709,7 +709,7 @@ namespace ALVORIA.OCSWrapper
 			{
 				debugger = Debugger.UserDebugger.StartMemberDebugging("Wrap_BlindTransfer", null);
 			}
-			string text = "Wrap_BlindTransfer";
+			string exitMessage = "Wrap_BlindTransfer";
 			bool result;
 			try
 			{
@@ -756,21 +756,21 @@ namespace ALVORIA.OCSWrapper
 									}
 									// Unlike StartSession, a blind transfer always uses the ei()
 									// dtg value.
-									uri = (UccUri)this.manager.GetUriManager().ParseUri("tel:" + destination + "@telephony.example;dtg=" + this.manager.GetOcsWrapper().GetPresence().ei() + ";user=phone");
+									uri = this.manager.GetUriManager().ParseUri("tel:" + destination + "@telephony.example;dtg=" + this.manager.GetOcsWrapper().GetPresence().ei() + ";user=phone");
 								}
 								else
 								{
-									uri = (UccUri)this.manager.GetUriManager().ParseUri("tel:" + destination);
+									uri = this.manager.GetUriManager().ParseUri("tel:" + destination);
 								}
 							}
 							else if (this.manager.IsProxyEndpoint((IUccEndpoint)this.SessionManager()))
 							{
-								string text2 = "sip:" + destination;
+								string sipUri = "sip:" + destination;
 								if (Debugger.DebuggingIsActive && debugger != null)
 								{
-									debugger.Information("AVPhone = " + text2);
+									debugger.Information("AVPhone = " + sipUri);
 								}
-								uri = (UccUri)this.manager.GetUriManager().ParseUri(text2);
+								uri = this.manager.GetUriManager().ParseUri(sipUri);
 							}
 							UccOperationContext uccOperationContext = new UccOperationContext();
 							uccOperationContext.Initialize(operationId, null);
@@ -830,7 +830,7 @@ namespace ALVORIA.OCSWrapper
 			{
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					debugger.StopMemberDebugging(text);
+					debugger.StopMemberDebugging(exitMessage);
 				}
 			}
 			return result;
@@ -849,7 +849,7 @@ namespace ALVORIA.OCSWrapper
 			{
 				debugger = Debugger.UserDebugger.StartMemberDebugging("GetAppropriateSessionManager", null);
 			}
-			string empty = string.Empty;
+			string exitMessage = string.Empty;
 			IUccSessionManager uccSessionManager = null;
 			try
 			{
@@ -877,11 +877,11 @@ namespace ALVORIA.OCSWrapper
 				{
 					if (null != uccSessionManager)
 					{
-						empty = "Exit GetAppropriateSessionMgr Result=" + uccSessionManager.ToString();
+						exitMessage = "Exit GetAppropriateSessionMgr Result=" + uccSessionManager.ToString();
 					}
 					else
 					{
-						empty = "Exit GetAppropriateSessionMgr Result= is NOTHING";
+						exitMessage = "Exit GetAppropriateSessionMgr Result= is NOTHING";
 					}
 				}
 				return uccSessionManager;
@@ -891,9 +891,9 @@ namespace ALVORIA.OCSWrapper
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
 					debugger.Error(ex);
-					for (Exception ex2 = ex.InnerException; ex2 != null; ex2 = ex2.InnerException)
+					for (Exception innerException = ex.InnerException; innerException != null; innerException = innerException.InnerException)
 					{
-						debugger.InnerError(ex2);
+						debugger.InnerError(innerException);
 					}
 					debugger.LastException = ex;
 				}
@@ -905,11 +905,11 @@ namespace ALVORIA.OCSWrapper
 				{
 					if (null != uccSessionManager)
 					{
-						empty = StringLookup.bu(544017280);
+						exitMessage = StringLookup.bu(544017280);
 					}
 					else
 					{
-						empty = StringLookup.bu(544017271);
+						exitMessage = StringLookup.bu(544017271);
 					}
 				}
 				return null;
@@ -918,7 +918,7 @@ namespace ALVORIA.OCSWrapper
 			{
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					debugger.StopMemberDebugging(empty);
+					debugger.StopMemberDebugging(exitMessage);
 				}
 			}
 		}
@@ -935,7 +935,7 @@ namespace ALVORIA.OCSWrapper
 			{
 				debugger = Debugger.UserDebugger.StartMemberDebugging("Wrap_ConsultativeTransfer", null);
 			}
-			string empty = "Wrap_ConsultativeTransfer";
+			string exitMessage = "Wrap_ConsultativeTransfer";
 			bool result = false;
 			try
 			{
@@ -977,16 +977,16 @@ namespace ALVORIA.OCSWrapper
 					result = false;
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					debugger.Error(ex2);
-					for (Exception ex3 = ex2.InnerException; ex3 != null; ex3 = ex3.InnerException)
+					debugger.Error(ex);
+					for (Exception innerException = ex.InnerException; innerException != null; innerException = innerException.InnerException)
 					{
-						debugger.InnerError(ex3);
+						debugger.InnerError(innerException);
 					}
-					debugger.LastException = ex2;
+					debugger.LastException = ex;
 				}
 				if (Debugger.ThrowOnException)
 				{
@@ -994,7 +994,7 @@ namespace ALVORIA.OCSWrapper
 				}
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					empty = "Exit Wrap_ConsultativeTransfer Result=" + false.ToString();
+					exitMessage = "Exit Wrap_ConsultativeTransfer Result=" + false.ToString();
 				}
 				result = false;
 			}
@@ -1002,7 +1002,7 @@ namespace ALVORIA.OCSWrapper
 			{
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					debugger.StopMemberDebugging(empty);
+					debugger.StopMemberDebugging(exitMessage);
 				}
 			}
 			return result;
@@ -1041,7 +1041,7 @@ namespace ALVORIA.OCSWrapper
 						if (Debugger.DebuggingIsActive && debugger != null)
 						{
 							debugger.Information("Attempted Removing outbound call " + this.callId.ToString() + " failed due to Outbound Key Mismatch!");
-							string text = "null";
+							string noUri = "null";
 							foreach (KeyValuePair<int, OcsCallSession> keyValuePair in this.manager.GetCallSessions())
 							{
 								string message = string.Concat(new object[]
@@ -1051,9 +1051,9 @@ namespace ALVORIA.OCSWrapper
 									"; OCSCall: ",
 									keyValuePair.Value,
 									"; Local: ",
-									(null != keyValuePair.Value.LocalParticipant()) ? keyValuePair.Value.LocalParticipant().Uri.Value : text,
+									(null != keyValuePair.Value.LocalParticipant()) ? keyValuePair.Value.LocalParticipant().Uri.Value : noUri,
 									"; Remote: ",
-									(null != keyValuePair.Value.RemoteParticipant()) ? keyValuePair.Value.RemoteParticipant().Uri.Value : text,
+									(null != keyValuePair.Value.RemoteParticipant()) ? keyValuePair.Value.RemoteParticipant().Uri.Value : noUri,
 									"\r\n"
 								});
 								debugger.Information(message);
@@ -1076,9 +1076,9 @@ namespace ALVORIA.OCSWrapper
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
 					debugger.Error(ex);
-					for (Exception ex2 = ex.InnerException; ex2 != null; ex2 = ex2.InnerException)
+					for (Exception innerException = ex.InnerException; innerException != null; innerException = innerException.InnerException)
 					{
-						debugger.InnerError(ex2);
+						debugger.InnerError(innerException);
 					}
 					debugger.LastException = ex;
 				}
@@ -1215,8 +1215,8 @@ namespace ALVORIA.OCSWrapper
 							this.manager.GetOcsWrapper().HoldOnMedia(false, this.manager.GetMediaDeviceManager());
 							if (Debugger.DebuggingIsActive && debugger != null)
 							{
-								bool flag = this.AreParticipantsTerminated();
-								debugger.Information("dropCall = " + flag.ToString());
+								bool participantsTerminated = this.AreParticipantsTerminated();
+								debugger.Information("dropCall = " + participantsTerminated.ToString());
 							}
 							this.manager.GetOcsWrapper().IsConsultiveTransferCallActive = false;
 							this.manager.GetOcsWrapper().IsReadyToExecuteConsultativeTransfer = false;
@@ -1273,38 +1273,38 @@ namespace ALVORIA.OCSWrapper
 									{
 										debugger.Information("Outbound Calls unclaimed by dialplan " + this.manager.GetCallSessions().Count.ToString() + StringLookup.bu(544019536));
 									}
-									string text3 = "null";
+									string noUri = "null";
 									// -1 marks "not found". Dictionary entries are matched by the
 									// CallId of their value, not by key equality with this call.
-									int num = -1;
-									foreach (KeyValuePair<int, OcsCallSession> keyValuePair2 in this.manager.GetCallSessions())
+									int terminatedKey = -1;
+									foreach (KeyValuePair<int, OcsCallSession> keyValuePair in this.manager.GetCallSessions())
 									{
 										string message = string.Concat(new object[]
 										{
 											"Key: ",
-											keyValuePair2.Key,
+											keyValuePair.Key,
 											"; OCSCall: ",
-											keyValuePair2.Value,
+											keyValuePair.Value,
 											"; Local: ",
-											(null != keyValuePair2.Value.LocalParticipant()) ? keyValuePair2.Value.LocalParticipant().Uri.Value : text3,
+											(null != keyValuePair.Value.LocalParticipant()) ? keyValuePair.Value.LocalParticipant().Uri.Value : noUri,
 											"; Remote: ",
-											(null != keyValuePair2.Value.RemoteParticipant()) ? keyValuePair2.Value.RemoteParticipant().Uri.Value : text3,
+											(null != keyValuePair.Value.RemoteParticipant()) ? keyValuePair.Value.RemoteParticipant().Uri.Value : noUri,
 											"\r\n"
 										});
 										if (Debugger.DebuggingIsActive && debugger != null)
 										{
 											debugger.Information(message);
 										}
-										if (keyValuePair2.Value.CallId() == this.CallId())
+										if (keyValuePair.Value.CallId() == this.CallId())
 										{
-											num = keyValuePair2.Key;
+											terminatedKey = keyValuePair.Key;
 										}
 									}
-									if (-1 != num)
+									if (-1 != terminatedKey)
 									{
 										if (Debugger.DebuggingIsActive && debugger != null)
 										{
-											debugger.Information("Call terminated from Session Key = " + num + " adding to cache.");
+											debugger.Information("Call terminated from Session Key = " + terminatedKey + " adding to cache.");
 										}
 										// OCSDropCall is tried first. DropCall runs only when it
 										// reports failure.
@@ -1315,21 +1315,21 @@ namespace ALVORIA.OCSWrapper
 										if (Debugger.DebuggingIsActive && debugger != null && this.manager.GetCallSessions().Count != 0)
 										{
 											debugger.Information("Outbound Calls still unclaimed after this call process ");
-											foreach (KeyValuePair<int, OcsCallSession> keyValuePair3 in this.manager.GetCallSessions())
+											foreach (KeyValuePair<int, OcsCallSession> keyValuePair in this.manager.GetCallSessions())
 											{
-												string message2 = string.Concat(new object[]
+												string message = string.Concat(new object[]
 												{
 													"Key: ",
-													keyValuePair3.Key,
+													keyValuePair.Key,
 													"; OCSCall: ",
-													keyValuePair3.Value,
+													keyValuePair.Value,
 													"; Local: ",
-													(null != keyValuePair3.Value.LocalParticipant()) ? keyValuePair3.Value.LocalParticipant().Uri.Value : text3,
+													(null != keyValuePair.Value.LocalParticipant()) ? keyValuePair.Value.LocalParticipant().Uri.Value : noUri,
 													"; Remote: ",
-													(null != keyValuePair3.Value.RemoteParticipant()) ? keyValuePair3.Value.RemoteParticipant().Uri.Value : text3,
+													(null != keyValuePair.Value.RemoteParticipant()) ? keyValuePair.Value.RemoteParticipant().Uri.Value : noUri,
 													"\r\n"
 												});
-												debugger.Information(message2);
+												debugger.Information(message);
 											}
 										}
 									}
@@ -1406,8 +1406,8 @@ namespace ALVORIA.OCSWrapper
 										bool swap = false;
 										if (Debugger.DebuggingIsActive && debugger != null)
 										{
-											bool flag = this.IsRemoteConnected();
-											debugger.Information("CurrentIncomingEstablished = " + flag.ToString());
+											bool remoteConnected = this.IsRemoteConnected();
+											debugger.Information("CurrentIncomingEstablished = " + remoteConnected.ToString());
 										}
 										// The swap happens when both remaining legs are connected,
 										// or when both are still connecting, which is the held
@@ -1483,22 +1483,22 @@ namespace ALVORIA.OCSWrapper
 							}
 							if (Debugger.DebuggingIsActive && debugger != null)
 							{
-								string text4 = "null";
-								foreach (KeyValuePair<int, OcsCallSession> keyValuePair4 in this.manager.GetCallSessions())
+								string noUri = "null";
+								foreach (KeyValuePair<int, OcsCallSession> keyValuePair in this.manager.GetCallSessions())
 								{
-									string message3 = string.Concat(new object[]
+									string message = string.Concat(new object[]
 									{
 										"Key: ",
-										keyValuePair4.Key,
+										keyValuePair.Key,
 										"; OCSCall: ",
-										keyValuePair4.Value,
+										keyValuePair.Value,
 										"; Local: ",
-										(null != keyValuePair4.Value.LocalParticipant()) ? keyValuePair4.Value.LocalParticipant().Uri.Value : text4,
+										(null != keyValuePair.Value.LocalParticipant()) ? keyValuePair.Value.LocalParticipant().Uri.Value : noUri,
 										"; Remote: ",
-										(null != keyValuePair4.Value.RemoteParticipant()) ? keyValuePair4.Value.RemoteParticipant().Uri.Value : text4,
+										(null != keyValuePair.Value.RemoteParticipant()) ? keyValuePair.Value.RemoteParticipant().Uri.Value : noUri,
 										"\r\n"
 									});
-									debugger.Information(message3);
+									debugger.Information(message);
 								}
 								debugger.Information("-End-");
 							}
@@ -1508,11 +1508,11 @@ namespace ALVORIA.OCSWrapper
 							debugger.Information("There are NO active outbound calls at this point");
 						}
 					}
-					catch (Exception ex3)
+					catch (Exception ex)
 					{
 						if (Debugger.DebuggingIsActive && debugger != null)
 						{
-							debugger.Error("Exception Encountered" + ex3.StackTrace, ex3);
+							debugger.Error("Exception Encountered" + ex.StackTrace, ex);
 						}
 					}
 					if (Debugger.DebuggingIsActive && debugger != null)
@@ -1520,16 +1520,16 @@ namespace ALVORIA.OCSWrapper
 						debugger.Information("Exit OnStateChanged");
 					}
 				}
-				catch (Exception ex4)
+				catch (Exception ex)
 				{
 					if (Debugger.DebuggingIsActive && debugger != null)
 					{
-						debugger.Error(ex4);
-						for (Exception ex5 = ex4.InnerException; ex5 != null; ex5 = ex5.InnerException)
+						debugger.Error(ex);
+						for (Exception innerException = ex.InnerException; innerException != null; innerException = innerException.InnerException)
 						{
-							debugger.InnerError(ex5);
+							debugger.InnerError(innerException);
 						}
-						debugger.LastException = ex4;
+						debugger.LastException = ex;
 					}
 					if (Debugger.ThrowOnException)
 					{
@@ -1562,21 +1562,21 @@ namespace ALVORIA.OCSWrapper
 			{
 				if (this.manager.GetOcsWrapper().GetCallController().IsCallActive())
 				{
-					string text = "Do OnParticipantAdded";
+					string message = "Do OnParticipantAdded";
 					try
 					{
-						text = text + " sessionType=" + session.Type.ToString();
-						text = text + " participantsInSession=" + session.Participants.Count;
-						text = text + " participant=" + eventData.Participant.Uri.Value;
-						text = text + " participantSessionsInSession=" + eventData.Participant.Session.Participants.Count;
-						text = text + " participantstate=" + eventData.Participant.State.ToString();
+						message = message + " sessionType=" + session.Type.ToString();
+						message = message + " participantsInSession=" + session.Participants.Count;
+						message = message + " participant=" + eventData.Participant.Uri.Value;
+						message = message + " participantSessionsInSession=" + eventData.Participant.Session.Participants.Count;
+						message = message + " participantstate=" + eventData.Participant.State.ToString();
 					}
 					catch
 					{
 					}
 					if (Debugger.DebuggingIsActive && debugger != null)
 					{
-						debugger.Information(text);
+						debugger.Information(message);
 					}
 					if (session.Participants.Count == 1 && Debugger.DebuggingIsActive && debugger != null)
 					{
@@ -1606,19 +1606,19 @@ namespace ALVORIA.OCSWrapper
 			}
 			try
 			{
-				string text = "Do OnParticipantRemoved";
+				string message = "Do OnParticipantRemoved";
 				try
 				{
-					text = text + " sessionType=" + session.Type.ToString();
-					text = text + " participant=" + eventData.Participant.Uri.Value;
-					text = text + " participantstate=" + eventData.Participant.State.ToString();
+					message = message + " sessionType=" + session.Type.ToString();
+					message = message + " participant=" + eventData.Participant.Uri.Value;
+					message = message + " participantstate=" + eventData.Participant.State.ToString();
 				}
 				catch
 				{
 				}
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					debugger.Information(text);
+					debugger.Information(message);
 				}
 			}
 			catch
@@ -1680,9 +1680,9 @@ namespace ALVORIA.OCSWrapper
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
 					debugger.Error(ex);
-					for (Exception ex2 = ex.InnerException; ex2 != null; ex2 = ex2.InnerException)
+					for (Exception innerException = ex.InnerException; innerException != null; innerException = innerException.InnerException)
 					{
-						debugger.InnerError(ex2);
+						debugger.InnerError(innerException);
 					}
 					debugger.LastException = ex;
 				}
@@ -1784,24 +1784,24 @@ namespace ALVORIA.OCSWrapper
 									}
 									if (this.manager.GetCallSessions().Count > 0)
 									{
-										string text = "null";
+										string noUri = "null";
 										foreach (KeyValuePair<int, OcsCallSession> keyValuePair in this.manager.GetCallSessions())
 										{
-											string message2 = string.Concat(new object[]
+											string message = string.Concat(new object[]
 											{
 												"Key: ",
 												keyValuePair.Key,
 												"; OCSCall: ",
 												keyValuePair.Value,
 												"; Local: ",
-												(null != keyValuePair.Value.LocalParticipant()) ? keyValuePair.Value.LocalParticipant().Uri.Value : text,
+												(null != keyValuePair.Value.LocalParticipant()) ? keyValuePair.Value.LocalParticipant().Uri.Value : noUri,
 												"; Remote: ",
-												(null != keyValuePair.Value.RemoteParticipant()) ? keyValuePair.Value.RemoteParticipant().Uri.Value : text,
+												(null != keyValuePair.Value.RemoteParticipant()) ? keyValuePair.Value.RemoteParticipant().Uri.Value : noUri,
 												"\r\n"
 											});
 											if (Debugger.DebuggingIsActive && debugger != null)
 											{
-												debugger.Information(message2 + StringLookup.bu(544021572) + this.manager.GetCallSessions().Count);
+												debugger.Information(message + StringLookup.bu(544021572) + this.manager.GetCallSessions().Count);
 											}
 										}
 										this.manager.GetOcsWrapper().HoldOnMedia(false, this.manager.GetMediaDeviceManager());
@@ -1830,19 +1830,19 @@ namespace ALVORIA.OCSWrapper
 						{
 							debugger.Information("HardDropDueToTransfer=true BEFORE");
 						}
-						foreach (IUccSessionParticipant uccSessionParticipant2 in session.Participants)
+						foreach (IUccSessionParticipant sessionParticipant in session.Participants)
 						{
-							if (uccSessionParticipant2.Uri.User == session.LocalParticipant.Uri.User && eventData.TransferState == StateConnected)
+							if (sessionParticipant.Uri.User == session.LocalParticipant.Uri.User && eventData.TransferState == StateConnected)
 							{
 								if (Debugger.DebuggingIsActive && debugger != null)
 								{
-									debugger.Information("Dropping consult call, participant with uri of [" + uccSessionParticipant2.Uri.User + "] will be dropped with participants.count=" + session.Participants.Count);
+									debugger.Information("Dropping consult call, participant with uri of [" + sessionParticipant.Uri.User + "] will be dropped with participants.count=" + session.Participants.Count);
 								}
-								session.RemoveParticipant(uccSessionParticipant2, null);
+								session.RemoveParticipant(sessionParticipant, null);
 								this.manager.SetCallCapped(false);
 								if (Debugger.DebuggingIsActive && debugger != null)
 								{
-									debugger.Information("Dropped consult call, participant with uri of [" + uccSessionParticipant2.Uri.User + "] was dropped.  Participant count should be 1.  CurrentCount=" + session.Participants.Count);
+									debugger.Information("Dropped consult call, participant with uri of [" + sessionParticipant.Uri.User + "] was dropped.  Participant count should be 1.  CurrentCount=" + session.Participants.Count);
 								}
 								if (Debugger.DebuggingIsActive && debugger != null)
 								{
@@ -1858,28 +1858,28 @@ namespace ALVORIA.OCSWrapper
 								}
 								if (Debugger.DebuggingIsActive && debugger != null)
 								{
-									string text2 = "null";
-									foreach (KeyValuePair<int, OcsCallSession> keyValuePair2 in this.manager.GetCallSessions())
+									string noUri = "null";
+									foreach (KeyValuePair<int, OcsCallSession> keyValuePair in this.manager.GetCallSessions())
 									{
-										string message3 = string.Concat(new object[]
+										string message = string.Concat(new object[]
 										{
 											"Key: ",
-											keyValuePair2.Key,
+											keyValuePair.Key,
 											"; OCSCall: ",
-											keyValuePair2.Value,
+											keyValuePair.Value,
 											"; Local: ",
-											(null != keyValuePair2.Value.LocalParticipant()) ? keyValuePair2.Value.LocalParticipant().Uri.Value : text2,
+											(null != keyValuePair.Value.LocalParticipant()) ? keyValuePair.Value.LocalParticipant().Uri.Value : noUri,
 											"; Remote: ",
-											(null != keyValuePair2.Value.RemoteParticipant()) ? keyValuePair2.Value.RemoteParticipant().Uri.Value : text2,
+											(null != keyValuePair.Value.RemoteParticipant()) ? keyValuePair.Value.RemoteParticipant().Uri.Value : noUri,
 											"\r\n"
 										});
-										debugger.Information(message3);
+										debugger.Information(message);
 									}
 									debugger.Information("-End- ObCall Dictionary");
 								}
 								break;
 							}
-							if (uccSessionParticipant2.Uri.User == session.LocalParticipant.Uri.User && eventData.TransferState == StateDisconnected)
+							if (sessionParticipant.Uri.User == session.LocalParticipant.Uri.User && eventData.TransferState == StateDisconnected)
 							{
 								if (Debugger.DebuggingIsActive && debugger != null)
 								{
@@ -1888,22 +1888,22 @@ namespace ALVORIA.OCSWrapper
 								this.manager.GetOcsWrapper().DropCall();
 								if (Debugger.DebuggingIsActive && debugger != null)
 								{
-									string text3 = "null";
-									foreach (KeyValuePair<int, OcsCallSession> keyValuePair3 in this.manager.GetCallSessions())
+									string noUri = "null";
+									foreach (KeyValuePair<int, OcsCallSession> keyValuePair in this.manager.GetCallSessions())
 									{
-										string message4 = string.Concat(new object[]
+										string message = string.Concat(new object[]
 										{
 											"Key: ",
-											keyValuePair3.Key,
+											keyValuePair.Key,
 											"; OCSCall: ",
-											keyValuePair3.Value,
+											keyValuePair.Value,
 											"; Local: ",
-											(null != keyValuePair3.Value.LocalParticipant()) ? keyValuePair3.Value.LocalParticipant().Uri.Value : text3,
+											(null != keyValuePair.Value.LocalParticipant()) ? keyValuePair.Value.LocalParticipant().Uri.Value : noUri,
 											"; Remote: ",
-											(null != keyValuePair3.Value.RemoteParticipant()) ? keyValuePair3.Value.RemoteParticipant().Uri.Value : text3,
+											(null != keyValuePair.Value.RemoteParticipant()) ? keyValuePair.Value.RemoteParticipant().Uri.Value : noUri,
 											"\r\n"
 										});
-										debugger.Information(message4);
+										debugger.Information(message);
 									}
 									debugger.Information("-End- ObCall Dictionary");
 								}
@@ -1927,16 +1927,16 @@ namespace ALVORIA.OCSWrapper
 					debugger.Information("Exit OnTransferProgress");
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
 				if (Debugger.DebuggingIsActive && debugger != null)
 				{
-					debugger.Error(ex2);
-					for (Exception ex3 = ex2.InnerException; ex3 != null; ex3 = ex3.InnerException)
+					debugger.Error(ex);
+					for (Exception innerException = ex.InnerException; innerException != null; innerException = innerException.InnerException)
 					{
-						debugger.InnerError(ex3);
+						debugger.InnerError(innerException);
 					}
-					debugger.LastException = ex2;
+					debugger.LastException = ex;
 				}
 				if (Debugger.ThrowOnException)
 				{

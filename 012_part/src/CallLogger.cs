@@ -522,12 +522,12 @@ public sealed class CallLogger {
             throw new IOException(response.Substring(4));
         }
 
-        int index1 = response.IndexOf('(');
-        int index2 = response.IndexOf(')');
-        if (index1 < 0 || index2 <= index1) {
+        int openParen = response.IndexOf('(');
+        int closeParen = response.IndexOf(')');
+        if (openParen < 0 || closeParen <= openParen) {
             throw new IOException("Malformed PASV reply: " + response);
         }
-        string ipData = response.Substring(index1 + 1, index2 - index1 - 1);
+        string ipData = response.Substring(openParen + 1, closeParen - openParen - 1);
 
         int[] parts = new int[6];
 
@@ -575,15 +575,15 @@ public sealed class CallLogger {
         // The data connection goes to the same host as the control connection.
         IPAddress serverAddress = ((IPEndPoint)cmdSocket.RemoteEndPoint).Address;
 
-        Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+        Socket dataSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         IPEndPoint ep = new IPEndPoint(serverAddress, port);
         try {
-            s.Connect(ep);
+            dataSocket.Connect(ep);
         } catch (Exception) {
             throw new IOException("Can't connect to remote server");
         }
 
-        return s;
+        return dataSocket;
     }
 
 

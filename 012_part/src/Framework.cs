@@ -31,163 +31,163 @@ public sealed class WizardControl : System.Windows.Forms.UserControl
     /// field between the read and the exchange, the loop rereads and combines again, so no
     /// registration is lost.
     /// </summary>
-    public void AddBackValidating(WizardControl.CanNavigateHandler delegate_)
+    public void AddBackValidating(WizardControl.CanNavigateHandler handler)
     {
-        WizardControl.CanNavigateHandler handler;
-        WizardControl.CanNavigateHandler @new = this.backValidating;
+        WizardControl.CanNavigateHandler expected;
+        WizardControl.CanNavigateHandler current = this.backValidating;
         do
         {
-            handler = @new;
-            WizardControl.CanNavigateHandler value = (WizardControl.CanNavigateHandler)System.Delegate.Combine(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.backValidating, value, handler);
+            expected = current;
+            WizardControl.CanNavigateHandler combined = (WizardControl.CanNavigateHandler)System.Delegate.Combine(expected, handler);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.backValidating, combined, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
     /// <summary>
     /// Removing a handler that was never added leaves the list unchanged. Removing the last one
     /// sets the field back to null, which the click handlers treat as "no validator".
     /// </summary>
-    public void RemoveBackValidating(WizardControl.CanNavigateHandler delegate_)
+    public void RemoveBackValidating(WizardControl.CanNavigateHandler handler)
     {
-        WizardControl.CanNavigateHandler handler;
-        WizardControl.CanNavigateHandler @new = this.backValidating;
+        WizardControl.CanNavigateHandler expected;
+        WizardControl.CanNavigateHandler current = this.backValidating;
         do
         {
-            handler = @new;
-            WizardControl.CanNavigateHandler value = (WizardControl.CanNavigateHandler)System.Delegate.Remove(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.backValidating, value, handler);
+            expected = current;
+            WizardControl.CanNavigateHandler remaining = (WizardControl.CanNavigateHandler)System.Delegate.Remove(expected, handler);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.backValidating, remaining, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
 
     private WizardControl.CanNavigateHandler nextValidating;
-    public void AddNextValidating(WizardControl.CanNavigateHandler delegate_)
+    public void AddNextValidating(WizardControl.CanNavigateHandler handler)
     {
-        WizardControl.CanNavigateHandler handler;
-        WizardControl.CanNavigateHandler @new = this.nextValidating;
+        WizardControl.CanNavigateHandler expected;
+        WizardControl.CanNavigateHandler current = this.nextValidating;
         do
         {
-            handler = @new;
-            WizardControl.CanNavigateHandler value = (WizardControl.CanNavigateHandler)System.Delegate.Combine(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.nextValidating, value, handler);
+            expected = current;
+            WizardControl.CanNavigateHandler combined = (WizardControl.CanNavigateHandler)System.Delegate.Combine(expected, handler);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.nextValidating, combined, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
-    public void RemoveNextValidating(WizardControl.CanNavigateHandler delegate_)
+    public void RemoveNextValidating(WizardControl.CanNavigateHandler handler)
     {
-        WizardControl.CanNavigateHandler handler;
-        WizardControl.CanNavigateHandler @new = this.nextValidating;
+        WizardControl.CanNavigateHandler expected;
+        WizardControl.CanNavigateHandler current = this.nextValidating;
         do
         {
-            handler = @new;
-            WizardControl.CanNavigateHandler value = (WizardControl.CanNavigateHandler)System.Delegate.Remove(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.nextValidating, value, handler);
+            expected = current;
+            WizardControl.CanNavigateHandler remaining = (WizardControl.CanNavigateHandler)System.Delegate.Remove(expected, handler);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.CanNavigateHandler>(ref this.nextValidating, remaining, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
 
     private WizardControl.NavigatingHandler selecting;
-    public void AddSelecting(WizardControl.NavigatingHandler delegate_)
+    public void AddSelecting(WizardControl.NavigatingHandler handler)
     {
-        WizardControl.NavigatingHandler handler;
-        WizardControl.NavigatingHandler @new = this.selecting;
+        WizardControl.NavigatingHandler expected;
+        WizardControl.NavigatingHandler current = this.selecting;
         do
         {
-            handler = @new;
-            WizardControl.NavigatingHandler value = (WizardControl.NavigatingHandler)System.Delegate.Combine(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatingHandler>(ref this.selecting, value, handler);
+            expected = current;
+            WizardControl.NavigatingHandler combined = (WizardControl.NavigatingHandler)System.Delegate.Combine(expected, handler);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatingHandler>(ref this.selecting, combined, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
-    public void RemoveSelecting(WizardControl.NavigatingHandler delegate_)
+    public void RemoveSelecting(WizardControl.NavigatingHandler handler)
     {
-        WizardControl.NavigatingHandler handler;
-        WizardControl.NavigatingHandler @new = this.selecting;
+        WizardControl.NavigatingHandler expected;
+        WizardControl.NavigatingHandler current = this.selecting;
         do
         {
-            handler = @new;
-            WizardControl.NavigatingHandler value = (WizardControl.NavigatingHandler)System.Delegate.Remove(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatingHandler>(ref this.selecting, value, handler);
+            expected = current;
+            WizardControl.NavigatingHandler remaining = (WizardControl.NavigatingHandler)System.Delegate.Remove(expected, handler);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatingHandler>(ref this.selecting, remaining, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
 
     private WizardControl.NavigatedHandler backNavigated;
-    public void AddBackNavigated(WizardControl.NavigatedHandler delegate_)
+    public void AddBackNavigated(WizardControl.NavigatedHandler handler)
     {
-        WizardControl.NavigatedHandler handler;
-        WizardControl.NavigatedHandler @new = this.backNavigated;
+        WizardControl.NavigatedHandler expected;
+        WizardControl.NavigatedHandler current = this.backNavigated;
         do
         {
-            handler = @new;
-            WizardControl.NavigatedHandler value = (WizardControl.NavigatedHandler)System.Delegate.Combine(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.backNavigated, value, handler);
+            expected = current;
+            WizardControl.NavigatedHandler combined = (WizardControl.NavigatedHandler)System.Delegate.Combine(expected, handler);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.backNavigated, combined, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
-    public void RemoveBackNavigated(WizardControl.NavigatedHandler delegate_)
+    public void RemoveBackNavigated(WizardControl.NavigatedHandler handler)
     {
-        WizardControl.NavigatedHandler handler;
-        WizardControl.NavigatedHandler @new = this.backNavigated;
+        WizardControl.NavigatedHandler expected;
+        WizardControl.NavigatedHandler current = this.backNavigated;
         do
         {
-            handler = @new;
-            WizardControl.NavigatedHandler value = (WizardControl.NavigatedHandler)System.Delegate.Remove(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.backNavigated, value, handler);
+            expected = current;
+            WizardControl.NavigatedHandler remaining = (WizardControl.NavigatedHandler)System.Delegate.Remove(expected, handler);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.backNavigated, remaining, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
 
     private WizardControl.NavigatedHandler nextNavigated;
-    public void AddNextNavigated(WizardControl.NavigatedHandler delegate_)
+    public void AddNextNavigated(WizardControl.NavigatedHandler handler)
     {
-        WizardControl.NavigatedHandler handler;
-        WizardControl.NavigatedHandler @new = this.nextNavigated;
+        WizardControl.NavigatedHandler expected;
+        WizardControl.NavigatedHandler current = this.nextNavigated;
         do
         {
-            handler = @new;
-            WizardControl.NavigatedHandler value = (WizardControl.NavigatedHandler)System.Delegate.Combine(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.nextNavigated, value, handler);
+            expected = current;
+            WizardControl.NavigatedHandler combined = (WizardControl.NavigatedHandler)System.Delegate.Combine(expected, handler);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.nextNavigated, combined, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
-    public void RemoveNextNavigated(WizardControl.NavigatedHandler delegate_)
+    public void RemoveNextNavigated(WizardControl.NavigatedHandler handler)
     {
-        WizardControl.NavigatedHandler handler;
-        WizardControl.NavigatedHandler @new = this.nextNavigated;
+        WizardControl.NavigatedHandler expected;
+        WizardControl.NavigatedHandler current = this.nextNavigated;
         do
         {
-            handler = @new;
-            WizardControl.NavigatedHandler value = (WizardControl.NavigatedHandler)System.Delegate.Remove(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.nextNavigated, value, handler);
+            expected = current;
+            WizardControl.NavigatedHandler remaining = (WizardControl.NavigatedHandler)System.Delegate.Remove(expected, handler);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.nextNavigated, remaining, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
 
     private WizardControl.NavigatedHandler pageChanged;
-    public void AddPageChanged(WizardControl.NavigatedHandler delegate_)
+    public void AddPageChanged(WizardControl.NavigatedHandler handler)
     {
-        WizardControl.NavigatedHandler handler;
-        WizardControl.NavigatedHandler @new = this.pageChanged;
+        WizardControl.NavigatedHandler expected;
+        WizardControl.NavigatedHandler current = this.pageChanged;
         do
         {
-            handler = @new;
-            WizardControl.NavigatedHandler value = (WizardControl.NavigatedHandler)System.Delegate.Combine(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.pageChanged, value, handler);
+            expected = current;
+            WizardControl.NavigatedHandler combined = (WizardControl.NavigatedHandler)System.Delegate.Combine(expected, handler);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.pageChanged, combined, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
-    public void RemovePageChanged(WizardControl.NavigatedHandler delegate_)
+    public void RemovePageChanged(WizardControl.NavigatedHandler handler)
     {
-        WizardControl.NavigatedHandler handler;
-        WizardControl.NavigatedHandler @new = this.pageChanged;
+        WizardControl.NavigatedHandler expected;
+        WizardControl.NavigatedHandler current = this.pageChanged;
         do
         {
-            handler = @new;
-            WizardControl.NavigatedHandler value = (WizardControl.NavigatedHandler)System.Delegate.Remove(handler, delegate_);
-            @new = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.pageChanged, value, handler);
+            expected = current;
+            WizardControl.NavigatedHandler remaining = (WizardControl.NavigatedHandler)System.Delegate.Remove(expected, handler);
+            current = System.Threading.Interlocked.CompareExchange<WizardControl.NavigatedHandler>(ref this.pageChanged, remaining, expected);
         }
-        while ((object)@new != handler);
+        while ((object)current != expected);
     }
 
     private WizardControl nextPage;
@@ -531,7 +531,7 @@ public sealed class Resources2
     {
         string[] strResources = Assembly.GetExecutingAssembly().GetManifestResourceNames();
         bool has = false;
-        string str = iconName;
+        string resourceName = iconName;
         for (int i = 0; i < strResources.Length; i++)
         {
             if (strResources[i].ToUpper() == ("ALVORIA.TI.TAPI2CallOut.pug."+iconName).ToUpper())
@@ -539,13 +539,13 @@ public sealed class Resources2
                 has = true;
                 // The exact stored name is kept, because GetManifestResourceStream matches names
                 // case-sensitively.
-                str = strResources[i];
+                resourceName = strResources[i];
                 break;
             }
         }
         if (!has) return null;
         // Requesting 16x16 picks the closest image in the icon file to that size.
-        Icon setIcon = new Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream(str), 16, 16);
+        Icon setIcon = new Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName), 16, 16);
         return setIcon;
     }
 }

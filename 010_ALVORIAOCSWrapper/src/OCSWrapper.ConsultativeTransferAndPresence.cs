@@ -12,9 +12,8 @@ namespace ALVORIA.OCSWrapper
 		public bool RequestTransferCallConsultative(string targetIdentifier)
 		{
 			IDebugger iDebugger = (Debugger.DebuggingIsActive ? Debugger.UserDebugger.StartMemberDebugging(StringLookup.Get(544044339), (string)null) : null);
-			string empty = StringLookup.Get(544044339);
-			bool flag = false;
-			bool flag2 = false;
+			string exitMessage = StringLookup.Get(544044339);
+			bool dialed = false;
 			// The outer handler sees only exceptions that escape the inner block, such as failures
 			// in logging; it rethrows when ThrowOnException is set and otherwise returns false.
 			try
@@ -36,7 +35,7 @@ namespace ALVORIA.OCSWrapper
 					// The consult call counts as active only when dialling reports success, and
 					// that flag is also the return value.
 					IsConsultiveTransferCallActive = DialNumber(targetIdentifier);
-					flag = IsConsultiveTransferCallActive;
+					dialed = IsConsultiveTransferCallActive;
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
 						iDebugger.Information(StringLookup.Get(544043773) + IsConsultiveTransferCallActive.ToString());
@@ -50,14 +49,13 @@ namespace ALVORIA.OCSWrapper
 						iDebugger.Error(StringLookup.Get(544017514) + ex.Message, ex);
 					}
 					RaiseNotify(StringLookup.Get(544043739), true);
-					flag = false;
+					dialed = false;
 				}
-				flag2 = flag;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					empty = StringLookup.Get(544017532) + flag2.ToString();
+					exitMessage = StringLookup.Get(544017532) + dialed.ToString();
 				}
-				return flag2;
+				return dialed;
 			}
 			catch (Exception ex)
 			{
@@ -78,7 +76,7 @@ namespace ALVORIA.OCSWrapper
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					empty = StringLookup.Get(544017280);
+					exitMessage = StringLookup.Get(544017280);
 				}
 				return false;
 			}
@@ -86,7 +84,7 @@ namespace ALVORIA.OCSWrapper
 			{
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.StopMemberDebugging(empty);
+					iDebugger.StopMemberDebugging(exitMessage);
 				}
 			}
 		}
@@ -94,12 +92,11 @@ namespace ALVORIA.OCSWrapper
 		[MethodName("ConnectTransferCallConsultative")]
 		public bool ConnectTransferCallConsultative()
 		{
-			OcsCallSession lineCallInfo = null;
-			int num = 0;
+			OcsCallSession consultCall = null;
+			int consultKey = 0;
 			IDebugger iDebugger = (Debugger.DebuggingIsActive ? Debugger.UserDebugger.StartMemberDebugging(StringLookup.Get(544043653), (string)null) : null);
 			bool result = false;
-			bool flag = false;
-			string empty = StringLookup.Get(544043653);
+			string exitMessage = StringLookup.Get(544043653);
 			try
 			{
 				try
@@ -116,26 +113,25 @@ namespace ALVORIA.OCSWrapper
 					// failure without touching either call.
 					if (GetSessions().GetCallSessions() != null && GetSessions().GetCallSessions().Count == 2)
 					{
-						lineCallInfo = null;
-						OcsCallSession lineCallInfo2 = null;
+						consultCall = null;
+						OcsCallSession originalCall = null;
 						// The consult call is the session keyed callId - handleOffset and the
 						// original call is the key one below it, so both must be in the map; with
 						// exactly two sessions the original was opened just before the consult.
-						num = callId - handleOffset;
+						consultKey = callId - handleOffset;
 						if (Debugger.DebuggingIsActive && iDebugger != null)
 						{
-							iDebugger.Information(StringLookup.Get(544043631) + num);
+							iDebugger.Information(StringLookup.Get(544043631) + consultKey);
 						}
-						if (GetSessions().GetCallSessions().ContainsKey(num))
+						if (GetSessions().GetCallSessions().ContainsKey(consultKey))
 						{
-							OcsCallSession lineCallInfo3 = GetSessions().GetCallSessions()[num];
-							lineCallInfo = lineCallInfo3;
+							consultCall = GetSessions().GetCallSessions()[consultKey];
 							// Marked before the transfer runs, so the session's own handlers can
 							// tell this call is being transferred rather than hung up.
-							lineCallInfo.ConsultativeTransferStarted(true);
+							consultCall.ConsultativeTransferStarted(true);
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
-								iDebugger.Information(StringLookup.Get(544043598) + lineCallInfo.CallId());
+								iDebugger.Information(StringLookup.Get(544043598) + consultCall.CallId());
 							}
 						}
 						else
@@ -147,13 +143,12 @@ namespace ALVORIA.OCSWrapper
 							}
 							throw new PluginException(1307980, StringLookup.Get(544043968));
 						}
-						if (GetSessions().GetCallSessions().ContainsKey(num - 1))
+						if (GetSessions().GetCallSessions().ContainsKey(consultKey - 1))
 						{
-							OcsCallSession lineCallInfo4 = GetSessions().GetCallSessions()[num - 1];
-							lineCallInfo2 = lineCallInfo4;
+							originalCall = GetSessions().GetCallSessions()[consultKey - 1];
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
-								iDebugger.Information(StringLookup.Get(544043949) + lineCallInfo2.CallId());
+								iDebugger.Information(StringLookup.Get(544043949) + originalCall.CallId());
 							}
 						}
 						else
@@ -172,7 +167,7 @@ namespace ALVORIA.OCSWrapper
 						bool isTransferSuccesful = false;
 						// The original call's session goes first and the consult session second;
 						// swapping them would change which party is handed over.
-						if ((isTransferSuccesful = lineCallInfo.Wrap_ConsultativeTransfer(lineCallInfo2.Session(), lineCallInfo.Session())) && Debugger.DebuggingIsActive && iDebugger != null)
+						if ((isTransferSuccesful = consultCall.Wrap_ConsultativeTransfer(originalCall.Session(), consultCall.Session())) && Debugger.DebuggingIsActive && iDebugger != null)
 						{
 							iDebugger.Information(StringLookup.Get(544043155) + isTransferSuccesful.ToString());
 						}
@@ -195,18 +190,18 @@ namespace ALVORIA.OCSWrapper
 						{
 							string fallback = StringLookup.Get(544043027);
 							iDebugger.Information(string.Concat(StringLookup.Get(544043037), GetSessions().GetCallSessions().Count, StringLookup.Get(544043474)));
-							foreach (KeyValuePair<int, OcsCallSession> lineCallInfo5 in GetSessions().GetCallSessions())
+							foreach (KeyValuePair<int, OcsCallSession> sessionEntry in GetSessions().GetCallSessions())
 							{
 								string entry = string.Concat(new object[]
 								{
 									StringLookup.Get(544021604),
-									lineCallInfo5.Key,
+									sessionEntry.Key,
 									StringLookup.Get(544016343),
-									lineCallInfo5.Value,
+									sessionEntry.Value,
 									StringLookup.Get(544016472),
-									(lineCallInfo5.Value.LocalParticipant() != null) ? ((IUccUri)lineCallInfo5.Value.LocalParticipant().Uri).Value : fallback,
+									(sessionEntry.Value.LocalParticipant() != null) ? sessionEntry.Value.LocalParticipant().Uri.Value : fallback,
 									StringLookup.Get(544016420),
-									(lineCallInfo5.Value.RemoteParticipant() != null) ? ((IUccUri)lineCallInfo5.Value.RemoteParticipant().Uri).Value : fallback,
+									(sessionEntry.Value.RemoteParticipant() != null) ? sessionEntry.Value.RemoteParticipant().Uri.Value : fallback,
 									StringLookup.Get(544016438)
 								});
 								iDebugger.Information(entry);
@@ -226,12 +221,11 @@ namespace ALVORIA.OCSWrapper
 					RaiseNotify(StringLookup.Get(544043372), true);
 					result = false;
 				}
-				flag = result;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					empty = StringLookup.Get(544017532) + flag.ToString();
+					exitMessage = StringLookup.Get(544017532) + result.ToString();
 				}
-				return flag;
+				return result;
 			}
 			catch (Exception ex)
 			{
@@ -252,7 +246,7 @@ namespace ALVORIA.OCSWrapper
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					empty = StringLookup.Get(544017280);
+					exitMessage = StringLookup.Get(544017280);
 				}
 				return false;
 			}
@@ -260,7 +254,7 @@ namespace ALVORIA.OCSWrapper
 			{
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.StopMemberDebugging(empty);
+					iDebugger.StopMemberDebugging(exitMessage);
 				}
 			}
 		}
@@ -279,9 +273,8 @@ namespace ALVORIA.OCSWrapper
 		public PresenceInfoState GetPresenceInfo(string inContact)
 		{
 			IDebugger iDebugger = (Debugger.DebuggingIsActive ? Debugger.UserDebugger.StartMemberDebugging(StringLookup.Get(544043358), (string)null) : null);
-			string text = StringLookup.Get(544043358);
+			string exitMessage = StringLookup.Get(544043358);
 			PresenceInfoState presenceInfoState = PresenceInfoState.Unknown;
-			PresenceInfoState presenceInfoState2 = PresenceInfoState.Unknown;
 			try
 			{
 				if (Debugger.DebuggingIsActive && iDebugger != null)
@@ -293,7 +286,7 @@ namespace ALVORIA.OCSWrapper
 					// Subscribes to the contact on first request, so the first query for a contact
 					// may return Unknown until its presence event arrives.
 					AddContactToContactManagersDict(inContact);
-					string text2 = string.Empty;
+					string contactKey = string.Empty;
 					if (contactManager != null)
 					{
 						// Only contacts with the expected four-character prefix are matched; the
@@ -301,13 +294,13 @@ namespace ALVORIA.OCSWrapper
 						// other contact keeps an empty key and normally stays Unknown.
 						if (inContact.StartsWith(StringLookup.Get(544015345)))
 						{
-							text2 = inContact.Substring(4);
+							contactKey = inContact.Substring(4);
 						}
 						// The first matching key decides the state; the stored text is tested in a
 						// fixed order, so text matching several words takes the earliest state.
 						foreach (KeyValuePair<string, string> item in contactManager.ContactsDict)
 						{
-							if (text2 == item.Key)
+							if (contactKey == item.Key)
 							{
 								if (item.Value.Contains(StringLookup.Get(544043267)))
 								{
@@ -356,12 +349,11 @@ namespace ALVORIA.OCSWrapper
 						iDebugger.Error(StringLookup.Get(544046693), ex);
 					}
 				}
-				presenceInfoState2 = presenceInfoState;
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					text = StringLookup.Get(544017532) + presenceInfoState2.ToString();
+					exitMessage = StringLookup.Get(544017532) + presenceInfoState.ToString();
 				}
-				return presenceInfoState2;
+				return presenceInfoState;
 			}
 			catch (Exception ex)
 			{
@@ -382,7 +374,7 @@ namespace ALVORIA.OCSWrapper
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					text = StringLookup.Get(544017280) + presenceInfoState2.ToString();
+					exitMessage = StringLookup.Get(544017280) + presenceInfoState.ToString();
 				}
 				return PresenceInfoState.Unknown;
 			}
@@ -390,7 +382,7 @@ namespace ALVORIA.OCSWrapper
 			{
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.StopMemberDebugging(text);
+					iDebugger.StopMemberDebugging(exitMessage);
 				}
 			}
 		}
