@@ -543,27 +543,27 @@ namespace CTIWPFControls.ViewModel
 				// that setting decides where the messenger address goes.
 				string fieldNameFromSipURI = "telephone1";
 				fieldNameFromSipURI = NorreVio.Controller.RegistryController.Instance.sipContactField;
-				KeyValuePair<string, string> item = new KeyValuePair<string, string>(fieldNameFromSipURI, ContactURI);
+				KeyValuePair<string, string> sipAddress = new KeyValuePair<string, string>(fieldNameFromSipURI, ContactURI);
 				if (!string.IsNullOrEmpty(ContactName))
 				{
 					// The name is split on single spaces and only the first two parts are used,
 					// e.g. "Ana Maria Lopez" gives firstname "Ana" and lastname "Maria". A
 					// single-word name prefills only the messenger address field.
-					string[] array = ContactName.Split(' ');
-					if (array != null && array.Length > 1)
+					string[] nameParts = ContactName.Split(' ');
+					if (nameParts != null && nameParts.Length > 1)
 					{
-						KeyValuePair<string, string> item2 = new KeyValuePair<string, string>("firstname", array[0]);
-						KeyValuePair<string, string> item3 = new KeyValuePair<string, string>("lastname", array[1]);
-						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("contact"), item2, item3, item);
+						KeyValuePair<string, string> firstName = new KeyValuePair<string, string>("firstname", nameParts[0]);
+						KeyValuePair<string, string> lastName = new KeyValuePair<string, string>("lastname", nameParts[1]);
+						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("contact"), firstName, lastName, sipAddress);
 					}
 					else
 					{
-						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("contact"), item);
+						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("contact"), sipAddress);
 					}
 				}
 				else
 				{
-					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("contact"), item);
+					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("contact"), sipAddress);
 				}
 			}
 			catch (Exception ex)
@@ -595,26 +595,26 @@ namespace CTIWPFControls.ViewModel
 		{
 			try
 			{
-				string text = "telephone1";
-				text = NorreVio.Controller.RegistryController.Instance.sipLeadField;
-				KeyValuePair<string, string> item = new KeyValuePair<string, string>(text, ContactURI);
+				string fieldName = "telephone1";
+				fieldName = NorreVio.Controller.RegistryController.Instance.sipLeadField;
+				KeyValuePair<string, string> sipAddress = new KeyValuePair<string, string>(fieldName, ContactURI);
 				if (!string.IsNullOrEmpty(ContactName))
 				{
-					string[] array = ContactName.Split(' ');
-					if (array != null && array.Length > 1)
+					string[] nameParts = ContactName.Split(' ');
+					if (nameParts != null && nameParts.Length > 1)
 					{
-						KeyValuePair<string, string> item2 = new KeyValuePair<string, string>("firstname", array[0]);
-						KeyValuePair<string, string> item3 = new KeyValuePair<string, string>("lastname", array[1]);
-						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("lead"), item2, item3, item);
+						KeyValuePair<string, string> firstName = new KeyValuePair<string, string>("firstname", nameParts[0]);
+						KeyValuePair<string, string> lastName = new KeyValuePair<string, string>("lastname", nameParts[1]);
+						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("lead"), firstName, lastName, sipAddress);
 					}
 					else
 					{
-						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("lead"), item);
+						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("lead"), sipAddress);
 					}
 				}
 				else
 				{
-					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("lead"), item);
+					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("lead"), sipAddress);
 				}
 			}
 			catch (Exception ex)
@@ -631,18 +631,18 @@ namespace CTIWPFControls.ViewModel
 		{
 			try
 			{
-				string text = "telephone1";
-				text = NorreVio.Controller.RegistryController.Instance.sipAccountField;
-				KeyValuePair<string, string> item = new KeyValuePair<string, string>(text, ContactURI);
+				string fieldName = "telephone1";
+				fieldName = NorreVio.Controller.RegistryController.Instance.sipAccountField;
+				KeyValuePair<string, string> sipAddress = new KeyValuePair<string, string>(fieldName, ContactURI);
 				if (!string.IsNullOrEmpty(ContactName))
 				{
 					// Accounts take the whole display name as "name" without splitting it.
-					KeyValuePair<string, string> item2 = new KeyValuePair<string, string>("name", ContactName);
-					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("account"), item2, item);
+					KeyValuePair<string, string> accountName = new KeyValuePair<string, string>("name", ContactName);
+					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("account"), accountName, sipAddress);
 				}
 				else
 				{
-					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("account"), item);
+					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("account"), sipAddress);
 				}
 			}
 			catch (Exception ex)
@@ -679,24 +679,24 @@ namespace CTIWPFControls.ViewModel
 				// whenever exactly one CRM record matched and ContactCrmData is set.
 				if (CrmDataCollection.Count == 1 && ContactCrmData != null)
 				{
-					List<CrmMetaDataObject> list = new List<CrmMetaDataObject>();
-					list.Add(ContactCrmData);
-					ParentViewModel.CreateChatActivity(ConversationTitle, ConversationChat, ConversationID, list, IsOutgoing);
+					List<CrmMetaDataObject> records = new List<CrmMetaDataObject>();
+					records.Add(ContactCrmData);
+					ParentViewModel.CreateChatActivity(ConversationTitle, ConversationChat, ConversationID, records, IsOutgoing);
 					return;
 				}
 				// With no selection, the activity is linked to every non-null record in
 				// CrmDataCollection.
 				if (c == null && CrmDataCollection != null && CrmDataCollection.Count > 0)
 				{
-					List<CrmMetaDataObject> list2 = new List<CrmMetaDataObject>();
-					foreach (CrmMetaDataObject item in CrmDataCollection)
+					List<CrmMetaDataObject> records = new List<CrmMetaDataObject>();
+					foreach (CrmMetaDataObject record in CrmDataCollection)
 					{
-						if (item != null)
+						if (record != null)
 						{
-							list2.Add(item);
+							records.Add(record);
 						}
 					}
-					ParentViewModel.CreateChatActivity(ConversationTitle, ConversationChat, ConversationID, list2, IsOutgoing);
+					ParentViewModel.CreateChatActivity(ConversationTitle, ConversationChat, ConversationID, records, IsOutgoing);
 					return;
 				}
 				if (c != null)
@@ -704,36 +704,36 @@ namespace CTIWPFControls.ViewModel
 					// The command parameter is expected to be an IList of CrmMetaDataObject, such
 					// as a multi-select list's selected items; any other type makes the casts
 					// throw.
-					IList list3 = (IList)c;
-					IEnumerable<CrmMetaDataObject> enumerable = list3.Cast<CrmMetaDataObject>();
-					if (list3.Count > 0 && enumerable != null)
+					IList selection = (IList)c;
+					IEnumerable<CrmMetaDataObject> enumerable = selection.Cast<CrmMetaDataObject>();
+					if (selection.Count > 0 && enumerable != null)
 					{
-						List<CrmMetaDataObject> list4 = new List<CrmMetaDataObject>();
-						foreach (CrmMetaDataObject item2 in enumerable)
+						List<CrmMetaDataObject> selectedRecords = new List<CrmMetaDataObject>();
+						foreach (CrmMetaDataObject record in enumerable)
 						{
-							if (item2 != null)
+							if (record != null)
 							{
-								list4.Add(item2);
+								selectedRecords.Add(record);
 							}
 						}
-						ParentViewModel.CreateChatActivity(ConversationTitle, ConversationChat, ConversationID, list4, IsOutgoing);
+						ParentViewModel.CreateChatActivity(ConversationTitle, ConversationChat, ConversationID, selectedRecords, IsOutgoing);
 						return;
 					}
 					// An empty selection falls back to all collected records, or to no regarding
 					// records at all when none were found.
-					if (list3.Count == 0)
+					if (selection.Count == 0)
 					{
 						if (CrmDataCollection != null && CrmDataCollection.Count > 0)
 						{
-							List<CrmMetaDataObject> list5 = new List<CrmMetaDataObject>();
-							foreach (CrmMetaDataObject item3 in CrmDataCollection)
+							List<CrmMetaDataObject> records = new List<CrmMetaDataObject>();
+							foreach (CrmMetaDataObject record in CrmDataCollection)
 							{
-								if (item3 != null)
+								if (record != null)
 								{
-									list5.Add(item3);
+									records.Add(record);
 								}
 							}
-							ParentViewModel.CreateChatActivity(ConversationTitle, ConversationChat, ConversationID, list5, IsOutgoing);
+							ParentViewModel.CreateChatActivity(ConversationTitle, ConversationChat, ConversationID, records, IsOutgoing);
 						}
 						else
 						{
@@ -764,30 +764,30 @@ namespace CTIWPFControls.ViewModel
 			{
 				if (CrmDataCollection.Count == 1 && ContactCrmData != null)
 				{
-					List<CrmMetaDataObject> list = new List<CrmMetaDataObject>();
-					list.Add(ContactCrmData);
-					ParentViewModel.CreateLetterActivity(ConversationTitle, ConversationChat, list, ContactCrmData.EntityGuid.ToString(), ContactCrmData.EntityObjectTypeCode.ToString(), IsOutgoing);
+					List<CrmMetaDataObject> records = new List<CrmMetaDataObject>();
+					records.Add(ContactCrmData);
+					ParentViewModel.CreateLetterActivity(ConversationTitle, ConversationChat, records, ContactCrmData.EntityGuid.ToString(), ContactCrmData.EntityObjectTypeCode.ToString(), IsOutgoing);
 					return;
 				}
 				if (c != null)
 				{
-					IList list2 = (IList)c;
-					IEnumerable<CrmMetaDataObject> enumerable = list2.Cast<CrmMetaDataObject>();
-					if (list2.Count > 0 && enumerable != null)
+					IList selection = (IList)c;
+					IEnumerable<CrmMetaDataObject> enumerable = selection.Cast<CrmMetaDataObject>();
+					if (selection.Count > 0 && enumerable != null)
 					{
-						List<CrmMetaDataObject> list3 = new List<CrmMetaDataObject>();
-						foreach (CrmMetaDataObject item in enumerable)
+						List<CrmMetaDataObject> selectedRecords = new List<CrmMetaDataObject>();
+						foreach (CrmMetaDataObject record in enumerable)
 						{
-							if (item != null)
+							if (record != null)
 							{
-								list3.Add(item);
+								selectedRecords.Add(record);
 							}
 						}
 						// The regarding id and type code passed here come from ContactCrmData, not
 						// from the selected items, and are null when ContactCrmData is not set.
-						ParentViewModel.CreateLetterActivity(ConversationTitle, ConversationChat, list3, ContactCrmData?.EntityGuid.ToString(), ContactCrmData?.EntityObjectTypeCode.ToString(), IsOutgoing);
+						ParentViewModel.CreateLetterActivity(ConversationTitle, ConversationChat, selectedRecords, ContactCrmData?.EntityGuid.ToString(), ContactCrmData?.EntityObjectTypeCode.ToString(), IsOutgoing);
 					}
-					else if (list2.Count == 0)
+					else if (selection.Count == 0)
 					{
 						ParentViewModel.CreateLetterActivity(ConversationTitle, ConversationChat, null, null, null, IsOutgoing);
 					}
@@ -838,49 +838,49 @@ namespace CTIWPFControls.ViewModel
 			{
 				if (CrmDataCollection.Count == 1 && ContactCrmData != null)
 				{
-					KeyValuePair<string, string> item = new KeyValuePair<string, string>("otc", ContactCrmData.EntityObjectTypeCode.ToString());
-					KeyValuePair<string, string> item2 = new KeyValuePair<string, string>("guid", ContactCrmData.EntityGuid.ToString());
-					KeyValuePair<string, string> item3 = new KeyValuePair<string, string>("descr", ConversationTitle);
-					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("phonecall"), item3, item, item2);
+					KeyValuePair<string, string> typeCode = new KeyValuePair<string, string>("otc", ContactCrmData.EntityObjectTypeCode.ToString());
+					KeyValuePair<string, string> guid = new KeyValuePair<string, string>("guid", ContactCrmData.EntityGuid.ToString());
+					KeyValuePair<string, string> description = new KeyValuePair<string, string>("descr", ConversationTitle);
+					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("phonecall"), description, typeCode, guid);
 					return;
 				}
 				if (c != null)
 				{
-					IList list = (IList)c;
-					IEnumerable<CrmMetaDataObject> enumerable = list.Cast<CrmMetaDataObject>();
+					IList selection = (IList)c;
+					IEnumerable<CrmMetaDataObject> enumerable = selection.Cast<CrmMetaDataObject>();
 					// Linking a phone call to more than one record is not supported; the user is
 					// told so and nothing is opened.
-					if (list.Count > 1)
+					if (selection.Count > 1)
 					{
 						System.Windows.Forms.MessageBox.Show("Not implemented.", "Conversation Plugin.");
 						return;
 					}
-					if (list.Count == 1 && enumerable != null)
+					if (selection.Count == 1 && enumerable != null)
 					{
 						// Only the first non-null item is used, and the method returns after
 						// opening it.
-						foreach (CrmMetaDataObject item4 in enumerable)
+						foreach (CrmMetaDataObject record in enumerable)
 						{
-							if (item4 != null)
+							if (record != null)
 							{
-								KeyValuePair<string, string> item5 = new KeyValuePair<string, string>("otc", item4.EntityObjectTypeCode.ToString());
-								KeyValuePair<string, string> item6 = new KeyValuePair<string, string>("guid", item4.EntityGuid.ToString());
-								KeyValuePair<string, string> item7 = new KeyValuePair<string, string>("descr", ConversationTitle);
-								ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("phonecall"), item7, item5, item6);
+								KeyValuePair<string, string> typeCode = new KeyValuePair<string, string>("otc", record.EntityObjectTypeCode.ToString());
+								KeyValuePair<string, string> guid = new KeyValuePair<string, string>("guid", record.EntityGuid.ToString());
+								KeyValuePair<string, string> description = new KeyValuePair<string, string>("descr", ConversationTitle);
+								ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("phonecall"), description, typeCode, guid);
 								return;
 							}
 						}
 						return;
 					}
-					if (list.Count == 0)
+					if (selection.Count == 0)
 					{
-						KeyValuePair<string, string> item8 = new KeyValuePair<string, string>("descr", ConversationTitle);
-						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("phonecall"), item8);
+						KeyValuePair<string, string> description = new KeyValuePair<string, string>("descr", ConversationTitle);
+						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("phonecall"), description);
 					}
 					return;
 				}
-				KeyValuePair<string, string> item9 = new KeyValuePair<string, string>("descr", ConversationTitle);
-				ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("phonecall"), item9);
+				KeyValuePair<string, string> descriptionOnly = new KeyValuePair<string, string>("descr", ConversationTitle);
+				ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("phonecall"), descriptionOnly);
 			}
 			catch (Exception ex)
 			{
