@@ -21,17 +21,17 @@ namespace Converters
     [ValueConversion(typeof(int), typeof(bool))]
 	internal sealed class IntThresholdConverter : IValueConverter
     {
-        public object Convert(object c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             try
             {
                 // A null value returns a resolved string instead of a bool, so the target must
                 // accept either.
-                if (c == null)
+                if (value == null)
                     return StringResolver.Resolve(-1265894312);
                 // Values below 30 give true; 30 and above give false, and a value that is not a
                 // boxed int throws and gives false.
-                if ((int)c < 30)
+                if ((int)value < 30)
                     return true;
                 else
                     return false;
@@ -41,7 +41,7 @@ namespace Converters
                 return false;
             }
         }
-        public object ConvertBack(object c, Type e, object m, System.Globalization.CultureInfo s) => throw new NotSupportedException();
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
 
     }
 
@@ -49,44 +49,44 @@ namespace Converters
 
     internal sealed class BusyStatusToVisibilityConverter : IValueConverter
     {
-        public object Convert(object c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if ((CTIWPFControls.Controls.BusyIndicator.StatusEnum)c == CTIWPFControls.Controls.BusyIndicator.StatusEnum.IsIdle)
+            if ((CTIWPFControls.Controls.BusyIndicator.StatusEnum)value == CTIWPFControls.Controls.BusyIndicator.StatusEnum.IsIdle)
                 return Visibility.Visible;
             else
                 return Visibility.Collapsed;
         }
-        public object ConvertBack(object c, Type e, object m, System.Globalization.CultureInfo s) => throw new NotSupportedException();
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
     }
 
     internal sealed class CultureLabelConverter : IValueConverter
     {
-        public object Convert(object c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if ((bool)c)
-                return StringResolver.Resolve(-1265894056) + s.DisplayName;
+            if ((bool)value)
+                return StringResolver.Resolve(-1265894056) + culture.DisplayName;
             else
-                return StringResolver.Resolve(-1265894102) + s.DisplayName;
+                return StringResolver.Resolve(-1265894102) + culture.DisplayName;
         }
-        public object ConvertBack(object c, Type e, object m, System.Globalization.CultureInfo s) => throw new NotSupportedException();
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
     }
 
     internal sealed class DateToTodayTextConverter : IValueConverter
     {
-        public object Convert(object c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             string visible1 = StringResolver.Resolve(-1265894085);
             string visible2 = StringResolver.Resolve(-1265894145);
 
-            if (c == null)
+            if (value == null)
                 return null;
-            if (c is System.DateTime)
+            if (value is System.DateTime)
             {
                 DateTime today = DateTime.Today;
                 DateTime callDate = System.DateTime.MinValue;
                 try
                 {
-                    callDate = (DateTime)c;
+                    callDate = (DateTime)value;
                 }
                 catch
                 {
@@ -108,7 +108,7 @@ namespace Converters
             else
                 return null;
         }
-        public object ConvertBack(object c, Type e, object m, System.Globalization.CultureInfo s) => null;
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => null;
     }
 
     #endregion
@@ -118,13 +118,13 @@ namespace Converters
 
     internal sealed class MissedCallBrushConverter : IValueConverter
     {
-        public object Convert(object c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // The red brush applies only when the parameter matches the expected key and the call
             // is an active missed call; everything else is black.
-            if (m != null && m.ToString() == StringResolver.Resolve(-1265893389))
+            if (parameter != null && parameter.ToString() == StringResolver.Resolve(-1265893389))
             {
-                var data = c as CallModelPluginData;
+                var data = value as CallModelPluginData;
                 if (data != null && data.IsActiveMissedCall)
                 {
                     return new SolidColorBrush(Color.FromRgb(204, 51, 51));
@@ -132,19 +132,19 @@ namespace Converters
             }
             return Brushes.Black;
         }
-        public object ConvertBack(object c, Type e, object m, System.Globalization.CultureInfo s) => throw new NotSupportedException();
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
     }
 
     #endregion
 
     internal sealed class PhoneNumberMatchConverter : IMultiValueConverter
     {
-        public object Convert(object[] c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (c != null && c.Length >= 2)
+            if (values != null && values.Length >= 2)
             {
-                string number = c[0] as string;
-                List<CrmPhoneNumber> l = c[1] as List<CrmPhoneNumber>;
+                string number = values[0] as string;
+                List<CrmPhoneNumber> l = values[1] as List<CrmPhoneNumber>;
                 // Returns the first entry whose number equals the bound number, or null when none
                 // matches; an entry with a null number throws.
                 if (l != null)
@@ -152,13 +152,13 @@ namespace Converters
             }
             return null;
         }
-        public object[] ConvertBack(object c, Type[] e, object m, System.Globalization.CultureInfo s)
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
         {
-            CrmPhoneNumber c1 = c as CrmPhoneNumber;
+            CrmPhoneNumber c1 = value as CrmPhoneNumber;
             if (c1 != null)
             {
                 // The second value gets the selected entry back so both bindings stay in step.
-                return new object[] { c1.PhoneNumber, c };
+                return new object[] { c1.PhoneNumber, value };
             }
             return null;
         }
@@ -166,16 +166,16 @@ namespace Converters
 
     internal sealed class CallDirectionIconConverter : IMultiValueConverter
     {
-        public object Convert(object[] c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             string imageSource = null;
             // Exactly two values are expected; any other count, or a null or unset value, gives no
             // image.
-            if (c.Length == 2 && c[0] != null && c[0] != DependencyProperty.UnsetValue && c[1] != null && c[1] != DependencyProperty.UnsetValue)
+            if (values.Length == 2 && values[0] != null && values[0] != DependencyProperty.UnsetValue && values[1] != null && values[1] != DependencyProperty.UnsetValue)
             {
                 // Call   direction
-                CallModelPluginData.CallDirectionEnum cd = (CallModelPluginData.CallDirectionEnum)c[0];
-                CallModelPluginData.ArchivedCallStatesEnum acs = (CallModelPluginData.ArchivedCallStatesEnum)c[1];
+                CallModelPluginData.CallDirectionEnum cd = (CallModelPluginData.CallDirectionEnum)values[0];
+                CallModelPluginData.ArchivedCallStatesEnum acs = (CallModelPluginData.ArchivedCallStatesEnum)values[1];
                 switch (cd)
                 {
                     // An unknown direction shows no icon; so does any direction value not listed
@@ -198,23 +198,23 @@ namespace Converters
             else
                 return null;
         }
-        public object[] ConvertBack(object c, Type[] e, object m, System.Globalization.CultureInfo s) => throw new NotSupportedException();
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
     }
 
     internal sealed class CallStatusTextConverter : IMultiValueConverter
     {
         private static string Localize(string dictionary, string key) => LocalizeDictionary.Instance.GetLocalizedObject<string>(dictionary, key);
 
-        public object Convert(object[] c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             string text = String.Empty;
             // At least three bound values are required; with fewer, or any unset, the status text
             // stays empty.
-            if (c.Length > 2 && c[0] != null && c[0] != DependencyProperty.UnsetValue && c[1] != null && c[1] != DependencyProperty.UnsetValue && c[2] != null && c[2] != DependencyProperty.UnsetValue)
+            if (values.Length > 2 && values[0] != null && values[0] != DependencyProperty.UnsetValue && values[1] != null && values[1] != DependencyProperty.UnsetValue && values[2] != null && values[2] != DependencyProperty.UnsetValue)
             {
-                CallModelPluginData.CallDirectionEnum cd = (CallModelPluginData.CallDirectionEnum)c[0];
-                CallModelPluginData.ArchivedCallStatesEnum acs = (CallModelPluginData.ArchivedCallStatesEnum)c[1];
-                CallModelPluginData.ActualCallStateEnum state = (CallModelPluginData.ActualCallStateEnum)c[2];
+                CallModelPluginData.CallDirectionEnum cd = (CallModelPluginData.CallDirectionEnum)values[0];
+                CallModelPluginData.ArchivedCallStatesEnum acs = (CallModelPluginData.ArchivedCallStatesEnum)values[1];
+                CallModelPluginData.ActualCallStateEnum state = (CallModelPluginData.ActualCallStateEnum)values[2];
                 // A live connected or ringing state outranks direction and archived state.
                 if (state == CallModelPluginData.ActualCallStateEnum.IsActive)
                     text = Localize(StringResolver.Resolve(-1265909162), StringResolver.Resolve(-1265909211));
@@ -253,8 +253,8 @@ namespace Converters
                 // the exception is ignored, so the text is returned without the suffix.
                 try
                 {
-                    bool? masked = c[3] as bool?;
-                    if (masked.HasValue && masked.Value && c[4] != null)
+                    bool? masked = values[3] as bool?;
+                    if (masked.HasValue && masked.Value && values[4] != null)
                         text += StringResolver.Resolve(-1265909471);
                 }
                 catch
@@ -263,22 +263,22 @@ namespace Converters
             }
             return text;
         }
-        public object[] ConvertBack(object c, Type[] e, object m, System.Globalization.CultureInfo s) => throw new NotSupportedException();
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
     }
 
     internal sealed class CallImageConverter : IMultiValueConverter
     {
-        public object Convert(object[] c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Default image used when no call, CRM icon or list applies.
             Uri uri = new Uri(StringResolver.Resolve(-1265909451), UriKind.Relative);
 
-            CallModelBase call = c[0] as CallModelBase;
+            CallModelBase call = values[0] as CallModelBase;
             // A conference call takes priority over any CRM icon and returns before any file or
             // network access.
-            if (c.Length > 2)
+            if (values.Length > 2)
             {
-                CallModelPluginData callPluginData = c[2] as CallModelPluginData;
+                CallModelPluginData callPluginData = values[2] as CallModelPluginData;
                 if (callPluginData != null && callPluginData.IsConferenceCall)
                 {
                     uri = new Uri(StringResolver.Resolve(-1265909710), UriKind.Relative);
@@ -287,7 +287,7 @@ namespace Converters
             }
 
             string imageUrl = String.Empty;
-            CallModelCrmData callCrmData = c[0] as CallModelCrmData;
+            CallModelCrmData callCrmData = values[0] as CallModelCrmData;
             // A call without CRM data gives type code 0, which still yields a file name and URL if
             // the marker matches.
             int typeCode = callCrmData?.EntityObjectTypeCode ?? 0;
@@ -358,9 +358,9 @@ namespace Converters
             {
                 uri = call.CrmEntityTypeImgUri;
             }
-            else if (c.Length > 1)
+            else if (values.Length > 1)
             {
-                CallModelDataList callModelDataList = c[1] as CallModelDataList;
+                CallModelDataList callModelDataList = values[1] as CallModelDataList;
                 if (callModelDataList != null && callModelDataList.Count > 1)
                 {
                     uri = new Uri(StringResolver.Resolve(-1265909710), UriKind.Relative);
@@ -368,18 +368,18 @@ namespace Converters
             }
             return new BitmapImage(uri);
         }
-        public object[] ConvertBack(object c, Type[] e, object m, System.Globalization.CultureInfo s) => throw new NotSupportedException();
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
 
     }
 
     internal sealed class EntityImageConverter : IMultiValueConverter
     {
-        public object Convert(object[] c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             Uri uri = new Uri(StringResolver.Resolve(-1265909451), UriKind.Relative);
-            if (c != null && c.Length == 1)
+            if (values != null && values.Length == 1)
             {
-                ObservableCollection<MyPersonModel> persons = c[0] as ObservableCollection<MyPersonModel>;
+                ObservableCollection<MyPersonModel> persons = values[0] as ObservableCollection<MyPersonModel>;
                 // An icon is resolved only when exactly one person is bound; zero or several
                 // persons show the default image.
                 if (persons != null && persons.Count == 1)
@@ -431,17 +431,17 @@ namespace Converters
             }
             return new BitmapImage(uri);
         }
-        public object[] ConvertBack(object c, Type[] e, object m, System.Globalization.CultureInfo s) => throw new NotSupportedException();
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
     }
 
     internal sealed class MetaDataImageConverter : IMultiValueConverter
     {
-        public object Convert(object[] c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             Uri uri = new Uri(StringResolver.Resolve(-1265909451), UriKind.Relative);
             // A null first value skips the download and the entity URI, leaving only the list
             // check below.
-            BaseMetaDataObject dataObject = c[0] as BaseMetaDataObject;
+            BaseMetaDataObject dataObject = values[0] as BaseMetaDataObject;
             string imageUrl = String.Empty;
             int typeCode = dataObject?.EntityObjectTypeCode ?? 0;
 
@@ -483,9 +483,9 @@ namespace Converters
             {
                 uri = dataObject.CrmEntityTypeImgUri;
             }
-            else if (c.Length > 1)
+            else if (values.Length > 1)
             {
-                List<BaseMetaDataObject> dataObjects = c[1] as List<BaseMetaDataObject>;
+                List<BaseMetaDataObject> dataObjects = values[1] as List<BaseMetaDataObject>;
                 // More than one data object shows the multi-party image; one or none keeps the
                 // default.
                 if (dataObjects != null && dataObjects.Count > 1)
@@ -495,45 +495,45 @@ namespace Converters
             }
             return new BitmapImage(uri);
         }
-        public object[] ConvertBack(object c, Type[] e, object m, System.Globalization.CultureInfo s) => throw new NotSupportedException();
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
     }
 
     internal sealed class CrmImageUriConverter : IValueConverter
     {
-        public object Convert(object c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             Uri uri = null;
-            if (m != null)
+            if (parameter != null)
             {
-                string parameter = m.ToString();
+                string parameterText = parameter.ToString();
                 // Only this parameter yields a URI; any other parameter or a non-CRM value gives
                 // null.
-                if (parameter != null && parameter == StringResolver.Resolve(-1265894071))
+                if (parameterText != null && parameterText == StringResolver.Resolve(-1265894071))
                 {
-                    CallModelCrmData data = c as CallModelCrmData;
+                    CallModelCrmData data = value as CallModelCrmData;
                     if (data != null)
                         uri = data.CrmEntityTypeImgUri;
                 }
             }
             return uri;
         }
-        public object ConvertBack(object c, Type e, object m, System.Globalization.CultureInfo s) => throw new NotSupportedException();
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
     }
 
     internal sealed class CrmDataSummaryConverter : IValueConverter
     {
-        public object Convert(object c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (c == null)
+            if (value == null)
                 return StringResolver.Resolve(-1265894381);
 
             try
             {
-                CallModelCrmData data = c as CallModelCrmData;
+                CallModelCrmData data = value as CallModelCrmData;
                 // A value of an unexpected type shows its type name so a wrong binding is visible
                 // in the UI.
                 if (data == null)
-                    return StringResolver.Resolve(-1265894417) + c.GetType();
+                    return StringResolver.Resolve(-1265894417) + value.GetType();
                 else if (data.RelationshipDataRecords != null)
                     return StringResolver.Resolve(-1265894401) + data.RelationshipDataRecords.Count + StringResolver.Resolve(-1265894451);
                 else
@@ -544,54 +544,54 @@ namespace Converters
             }
             return StringResolver.Resolve(-1265894436);
         }
-        public object ConvertBack(object c, Type e, object m, System.Globalization.CultureInfo s) => c;
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => value;
     }
 
     internal sealed class BoolToOpacityConverter : IValueConverter
     {
-        public object Convert(object c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if ((bool)c)
+            if ((bool)value)
                 return 0.45;
             else
                 return 1.0;
         }
-        public object ConvertBack(object c, Type e, object m, System.Globalization.CultureInfo s) => throw new NotSupportedException();
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
     }
 
     internal sealed class BoolToStringConverter : IValueConverter
     {
-        public object Convert(object c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if ((bool)c)
+            if ((bool)value)
                 return StringResolver.Resolve(-1265908935); 
             else
                 return StringResolver.Resolve(-1265908978); 
         }
-        public object ConvertBack(object c, Type e, object m, System.Globalization.CultureInfo s) => throw new NotSupportedException();
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
     }
 
     internal sealed class CountToVisibilityConverter : IValueConverter
     {
-        public object Convert(object c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (c == null)
+            if (value == null)
                 return Visibility.Collapsed;
 
             try
             {
                 // Both branches apply the same rule, so the parameter does not change the result;
                 // only counts above zero are visible.
-                if (m != null && m.ToString().ToLower() == StringResolver.Resolve(-1265908974))
+                if (parameter != null && parameter.ToString().ToLower() == StringResolver.Resolve(-1265908974))
                 {
-                    if ((int)c > 0)
+                    if ((int)value > 0)
                         return Visibility.Visible;
                     else
                         return Visibility.Collapsed;
                 }
                 else
                 {
-                    if ((int)c > 0)
+                    if ((int)value > 0)
                         return Visibility.Visible;
                     else
                         return Visibility.Collapsed;
@@ -602,47 +602,47 @@ namespace Converters
                 return Visibility.Collapsed;
             }
         }
-        public object ConvertBack(object c, Type e, object m, System.Globalization.CultureInfo s) => null;
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => null;
 
     }
 
     internal sealed class BoolToVisibilityConverter : IValueConverter
     {
-        public object Convert(object c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (c == null)
+            if (value == null)
                 return Visibility.Collapsed;
 
-            if (!(bool)c)
+            if (!(bool)value)
                 return Visibility.Collapsed;
             else
                 return Visibility.Visible;
         }
-        public object ConvertBack(object c, Type e, object m, System.Globalization.CultureInfo s) => throw new NotSupportedException();
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
     }
 
     internal sealed class InverseOpacityConverter : IValueConverter
     {
-        public object Convert(object c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if ((bool)c)
+            if ((bool)value)
                 return 1.0;
             else
                 return 0.45;
         }
-        public object ConvertBack(object c, Type e, object m, System.Globalization.CultureInfo s) => throw new NotSupportedException();
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
     }
 
     internal sealed class BoolToHiddenVisibilityConverter : IValueConverter
     {
-        public object Convert(object c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Hidden keeps the element's layout space, unlike Collapsed; a null value throws on
             // this cast.
-            bool visible = (bool)c;
+            bool visible = (bool)value;
             // With the matching parameter, false shows and true hides; without it the result is
             // the same, so the parameter has no effect.
-            if (m != null && m.ToString().ToLower() == StringResolver.Resolve(-1265909015))
+            if (parameter != null && parameter.ToString().ToLower() == StringResolver.Resolve(-1265909015))
             {
                 if (!visible)
                     return Visibility.Visible;
@@ -657,18 +657,18 @@ namespace Converters
                     return Visibility.Visible;
             }
         }
-        public object ConvertBack(object c, Type e, object m, System.Globalization.CultureInfo s) => throw new NotSupportedException();
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
     }
 
     internal sealed class ListBoxSelectedItemConverter : IMultiValueConverter
     {
-        public object Convert(object[] c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             object ret = null;
-            object it = c[0];
+            object it = values[0];
             if (it != null)
             {
-                ListBox box = c[1] as ListBox;
+                ListBox box = values[1] as ListBox;
                 // Only an item actually contained in the list box is passed on, so a stale
                 // selection becomes null.
                 if (box != null && box.Items.Contains(it))
@@ -678,20 +678,20 @@ namespace Converters
             }
             return ret;
         }
-        public object[] ConvertBack(object c, Type[] e, object m, System.Globalization.CultureInfo s)
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
         {
             // Writing back sets only the first source; the list box binding receives null.
-            return new object[] { c, null };
+            return new object[] { value, null };
         }
     }
 
     internal sealed class PhoneNumberDisplayConverter : IMultiValueConverter
     {
-        public object Convert(object[] c, Type e, object m, System.Globalization.CultureInfo s)
+        public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // The second value is read before the null check on the array, so a null array throws
             // here instead of reaching the check below.
-            CallModelBase cmb = c[1] as CallModelBase;
+            CallModelBase cmb = values[1] as CallModelBase;
 
             // A bound call model replaces the number with its primary name, so masking never
             // applies to it.
@@ -701,9 +701,9 @@ namespace Converters
             }
             else
             {
-                if (c != null && c[0] != null)
+                if (values != null && values[0] != null)
                 {
-                    var str = c[0].ToString();
+                    var str = values[0].ToString();
                     var nrLen = str.Length;
                     // Masking keeps the last three digits unchanged; for example an eight
                     // character number has its first five characters passed through the
@@ -718,9 +718,9 @@ namespace Converters
                     return str;
                 }
             }
-            return c[0];
+            return values[0];
         }
-        public object[] ConvertBack(object c, Type[] e, object m, System.Globalization.CultureInfo s) => throw new NotSupportedException();
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture) => throw new NotSupportedException();
 
     }
 }
