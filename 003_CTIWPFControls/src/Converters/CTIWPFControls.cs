@@ -75,8 +75,8 @@ namespace Converters
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            string visible1 = StringResolver.Resolve(-1265894085);
-            string visible2 = StringResolver.Resolve(-1265894145);
+            string todayText = StringResolver.Resolve(-1265894085);
+            string laterText = StringResolver.Resolve(-1265894145);
 
             if (value == null)
                 return null;
@@ -99,9 +99,9 @@ namespace Converters
                 // Today gives the first text, a later date or time the second, and a past date
                 // nothing.
                 if (today.DayOfYear == callDate.DayOfYear && today.Year == callDate.Year)
-                    return visible1;
+                    return todayText;
                 else if (DateTime.Compare(today, callDate) < 0)
-                    return visible2;
+                    return laterText;
                 else
                     return null;
             }
@@ -144,21 +144,21 @@ namespace Converters
             if (values != null && values.Length >= 2)
             {
                 string number = values[0] as string;
-                List<CrmPhoneNumber> l = values[1] as List<CrmPhoneNumber>;
+                List<CrmPhoneNumber> phoneNumbers = values[1] as List<CrmPhoneNumber>;
                 // Returns the first entry whose number equals the bound number, or null when none
                 // matches; an entry with a null number throws.
-                if (l != null)
-                    return l.FirstOrDefault(r => r.PhoneNumber.Equals(number)); ;
+                if (phoneNumbers != null)
+                    return phoneNumbers.FirstOrDefault(r => r.PhoneNumber.Equals(number)); ;
             }
             return null;
         }
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
         {
-            CrmPhoneNumber c1 = value as CrmPhoneNumber;
-            if (c1 != null)
+            CrmPhoneNumber phoneNumber = value as CrmPhoneNumber;
+            if (phoneNumber != null)
             {
                 // The second value gets the selected entry back so both bindings stay in step.
-                return new object[] { c1.PhoneNumber, value };
+                return new object[] { phoneNumber.PhoneNumber, value };
             }
             return null;
         }
@@ -174,16 +174,16 @@ namespace Converters
             if (values.Length == 2 && values[0] != null && values[0] != DependencyProperty.UnsetValue && values[1] != null && values[1] != DependencyProperty.UnsetValue)
             {
                 // Call   direction
-                CallModelPluginData.CallDirectionEnum cd = (CallModelPluginData.CallDirectionEnum)values[0];
-                CallModelPluginData.ArchivedCallStatesEnum acs = (CallModelPluginData.ArchivedCallStatesEnum)values[1];
-                switch (cd)
+                CallModelPluginData.CallDirectionEnum direction = (CallModelPluginData.CallDirectionEnum)values[0];
+                CallModelPluginData.ArchivedCallStatesEnum archivedState = (CallModelPluginData.ArchivedCallStatesEnum)values[1];
+                switch (direction)
                 {
                     // An unknown direction shows no icon; so does any direction value not listed
                     // below.
                     case CallModelPluginData.CallDirectionEnum.Unknown:
                         return null;
                     case CallModelPluginData.CallDirectionEnum.Incoming:
-                        if (acs == CallModelPluginData.ArchivedCallStatesEnum.MissedCall)
+                        if (archivedState == CallModelPluginData.ArchivedCallStatesEnum.MissedCall)
                             imageSource = StringResolver.Resolve(-1265909052);
                         else
                             imageSource = StringResolver.Resolve(-1265909032);
@@ -212,8 +212,8 @@ namespace Converters
             // stays empty.
             if (values.Length > 2 && values[0] != null && values[0] != DependencyProperty.UnsetValue && values[1] != null && values[1] != DependencyProperty.UnsetValue && values[2] != null && values[2] != DependencyProperty.UnsetValue)
             {
-                CallModelPluginData.CallDirectionEnum cd = (CallModelPluginData.CallDirectionEnum)values[0];
-                CallModelPluginData.ArchivedCallStatesEnum acs = (CallModelPluginData.ArchivedCallStatesEnum)values[1];
+                CallModelPluginData.CallDirectionEnum direction = (CallModelPluginData.CallDirectionEnum)values[0];
+                CallModelPluginData.ArchivedCallStatesEnum archivedState = (CallModelPluginData.ArchivedCallStatesEnum)values[1];
                 CallModelPluginData.ActualCallStateEnum state = (CallModelPluginData.ActualCallStateEnum)values[2];
                 // A live connected or ringing state outranks direction and archived state.
                 if (state == CallModelPluginData.ActualCallStateEnum.IsActive)
@@ -222,21 +222,21 @@ namespace Converters
                     text = Localize(StringResolver.Resolve(-1265909197), StringResolver.Resolve(-1265909243));
                 else
                 {
-                    switch (cd)
+                    switch (direction)
                     {
                         case CallModelPluginData.CallDirectionEnum.Unknown:
                             text = Localize(StringResolver.Resolve(-1265909228), StringResolver.Resolve(-1265909278));
                             break;
                         case CallModelPluginData.CallDirectionEnum.Incoming:
-                            if (acs == CallModelPluginData.ArchivedCallStatesEnum.MissedCall)
+                            if (archivedState == CallModelPluginData.ArchivedCallStatesEnum.MissedCall)
                                 text = Localize(StringResolver.Resolve(-1265909249), StringResolver.Resolve(-1265909298));
-                            else if (acs == CallModelPluginData.ArchivedCallStatesEnum.Unknown)
+                            else if (archivedState == CallModelPluginData.ArchivedCallStatesEnum.Unknown)
                                 text = StringResolver.Resolve(-1265909284);
                             else
                                 text = Localize(StringResolver.Resolve(-1265909335), StringResolver.Resolve(-1265909370));
                             break;
                         case CallModelPluginData.CallDirectionEnum.Outgoing:
-                            if (acs == CallModelPluginData.ArchivedCallStatesEnum.MissedCall)
+                            if (archivedState == CallModelPluginData.ArchivedCallStatesEnum.MissedCall)
                                 text = Localize(StringResolver.Resolve(-1265909358), StringResolver.Resolve(-1265909396));
                             else
                                 text = Localize(StringResolver.Resolve(-1265909436), StringResolver.Resolve(-1265909421));
@@ -664,19 +664,19 @@ namespace Converters
     {
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            object ret = null;
-            object it = values[0];
-            if (it != null)
+            object result = null;
+            object item = values[0];
+            if (item != null)
             {
                 ListBox box = values[1] as ListBox;
                 // Only an item actually contained in the list box is passed on, so a stale
                 // selection becomes null.
-                if (box != null && box.Items.Contains(it))
+                if (box != null && box.Items.Contains(item))
                 {
-                    ret = it;
+                    result = item;
                 }
             }
-            return ret;
+            return result;
         }
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
         {
@@ -691,13 +691,13 @@ namespace Converters
         {
             // The second value is read before the null check on the array, so a null array throws
             // here instead of reaching the check below.
-            CallModelBase cmb = values[1] as CallModelBase;
+            CallModelBase callModel = values[1] as CallModelBase;
 
             // A bound call model replaces the number with its primary name, so masking never
             // applies to it.
-            if (cmb != null)
+            if (callModel != null)
             {
-                return cmb.PrimaryName;
+                return callModel.PrimaryName;
             }
             else
             {
