@@ -18,10 +18,10 @@ using ALVORIA.PluginInterfaces;
 internal sealed class BalloonPresenter : IBalloonInterface
 {
     public bool GetIsOpen() { return isOpen; }
-    public void SetIsOpen(bool c) { isOpen = c; }
+    public void SetIsOpen(bool value) { isOpen = value; }
 
     BalloonStandard GetBalloon() { return balloon; }
-    void SetBalloon(BalloonStandard c) { balloon = c; }
+    void SetBalloon(BalloonStandard value) { balloon = value; }
 
     MainViewModel mainViewModel = ViewModelLocator.MainStatic;
 
@@ -53,11 +53,11 @@ internal sealed class BalloonPresenter : IBalloonInterface
     }
 
     // verwerkt inkomende CTI chat informatie
-    void ProcessChatItem(CTIChatItem c)
+    void ProcessChatItem(CTIChatItem chatItem)
     {
 
         // nieuw object aanmaken voor de viewmodel
-        ChatModelBase cm = HelperMethods.CreateChatModelItem(c, UIController.Instance.PluginManager);
+        ChatModelBase cm = HelperMethods.CreateChatModelItem(chatItem, UIController.Instance.PluginManager);
 
         // nieuw object toevoegen aan _cms
         mainViewModel.CachedChatList.Insert(0, cm);
@@ -135,9 +135,9 @@ internal sealed class BalloonPresenter : IBalloonInterface
     }
 
 
-    void ProcessDeleteCall(CTICallItem c)
+    void ProcessDeleteCall(CTICallItem call)
     {
-        CallModelPluginData o = null;
+        CallModelPluginData matchedCall = null;
 
         foreach (CallModelPluginData item in mainViewModel.CachedCallList)
         {
@@ -145,40 +145,40 @@ internal sealed class BalloonPresenter : IBalloonInterface
             // (an announced, claimed incoming call) matches the same positive UniqueCallIdentifier
             // as a normal one. Only the first match, the most recent because new calls go to index
             // 0, is disconnected.
-            if (Math.Abs(item.PluginCallID) == c.UniqueCallIdentifier) // Direct match
+            if (Math.Abs(item.PluginCallID) == call.UniqueCallIdentifier) // Direct match
             {
-                o = item;
+                matchedCall = item;
                 break;
             }
         }
 
-        if (o != null)
+        if (matchedCall != null)
         {
             // This runs already on the UI thread via DeleteCall, so this second dispatch only
             // queues the reset behind the current dispatcher work; the entry stays in the list and
             // is only marked Disconnected with its CTI handlers detached.
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
-                HelperMethods.DeregisterCTICallItemHandlers(o.OriginalCTICallItem);
-                o.OriginalCTICallItem = null;
+                HelperMethods.DeregisterCTICallItemHandlers(matchedCall.OriginalCTICallItem);
+                matchedCall.OriginalCTICallItem = null;
                 // Setting PluginCallID to 0 here differs from the delete handler in
                 // ProcessNewCall, which only fires while PluginCallID is above NULL_CALL_ID; the
                 // reset state decides whether that handler still runs later.
-                o.PluginCallID = 0;
-                o.IsAlerting = 0;
-                o.IsConnected = 0;
-                o.State = (int)ALVORIACallState.Disconnected;
-                o.IsActive = false;
-                o.IsSelected = false;
+                matchedCall.PluginCallID = 0;
+                matchedCall.IsAlerting = 0;
+                matchedCall.IsConnected = 0;
+                matchedCall.State = (int)ALVORIACallState.Disconnected;
+                matchedCall.IsActive = false;
+                matchedCall.IsSelected = false;
             });
         }
     }
 
-    void ProcessNewCall(CTICallItem c)
+    void ProcessNewCall(CTICallItem call)
     {
         try
         {
-            CallModelPluginData cm = HelperMethods.CreateCallModelItem(c, UIController.Instance.PluginManager);
+            CallModelPluginData cm = HelperMethods.CreateCallModelItem(call, UIController.Instance.PluginManager);
             mainViewModel.CachedCallList.Insert(0, cm);
 
             System.EventHandler _OnDeleteOrderHandler = null;
@@ -215,7 +215,7 @@ internal sealed class BalloonPresenter : IBalloonInterface
                 int _listsize = mainViewModel.CachedCallList.Count;
 
                 // check treshold
-                if (c.UniqueCallIdentifier > 0)
+                if (call.UniqueCallIdentifier > 0)
                 {
                     // Trimming only happens for calls with a positive identifier, so announced
                     // calls (negative identifier) never push an older call out. At most one entry
@@ -254,7 +254,7 @@ internal sealed class BalloonPresenter : IBalloonInterface
                 // A negative identifier marks an announced incoming call, so it goes through
                 // AnnounceCallItem rather than AddNewCallItem. When no balloon exists, the call is
                 // only cached and is picked up by AddCachedCalls on the next open.
-                if (c.UniqueCallIdentifier < 0) // Het is een incoming call onthouden claim
+                if (call.UniqueCallIdentifier < 0) // Het is een incoming call onthouden claim
                 {
                     GetBalloon().ViewModel.AnnounceCallItem(cm);
                 }
