@@ -3819,39 +3819,39 @@ namespace CTIWPFControls.ViewModel
                     db.Information("Started for PhoneCallID " + clickedCampaignLineID.ToString());
                 }
 
-                var time1 = 0;
+                var wrapUpSeconds = 0;
                 if (this.IsAutoSchedule)
                 {
                     // Auto mode: elapsed wrap-up time is the configured limit minus what is left.
                     // For example, 30 - 12 gives 18 seconds.
-                    time1 = this.PostProcessingTime - this.TimeLeftToProcess;
+                    wrapUpSeconds = this.PostProcessingTime - this.TimeLeftToProcess;
                 }
                 else
                 {
-                    time1 = this.TimeAfterCall;
+                    wrapUpSeconds = this.TimeAfterCall;
                 }
 
                 // Call duration is rounded up to whole minutes with a minimum of one. 59 s gives
                 // 1, 60 s gives 2, and 90 s gives 2. Zero stays 0.
-                var time2 = (int)this.TimeDuration;
+                var durationMinutes = (int)this.TimeDuration;
 
-                if (time2 != 0)
+                if (durationMinutes != 0)
                 {
-                    time2 = time2 / 60 + 1;
+                    durationMinutes = durationMinutes / 60 + 1;
                 }
 
-                var bw1 = new BackgroundWorker();
-                bw1.RunWorkerCompleted += delegate (object sender, RunWorkerCompletedEventArgs e)
+                var worker = new BackgroundWorker();
+                worker.RunWorkerCompleted += delegate (object sender, RunWorkerCompletedEventArgs e)
                 {
                 };
 
                 // The values are captured before the worker starts, so later timer ticks do not
                 // change what is saved.
-                bw1.DoWork += delegate (object sender, DoWorkEventArgs e)
+                worker.DoWork += delegate (object sender, DoWorkEventArgs e)
                 {
                     try
                     {
-                        PredictiveDialer.SetPostprocessintTime(clickedCampaignLineID, time1, time2);
+                        PredictiveDialer.SetPostprocessintTime(clickedCampaignLineID, wrapUpSeconds, durationMinutes);
                     }
                     catch (Exception exception)
                     {
@@ -3862,7 +3862,7 @@ namespace CTIWPFControls.ViewModel
                     }
                 };
 
-                bw1.RunWorkerAsync();
+                worker.RunWorkerAsync();
 
                 if (Debugger.DebuggingIsActive && db != null)
                 {
@@ -3921,7 +3921,7 @@ namespace CTIWPFControls.ViewModel
                     db.Information("Started for PhoneCallID " + clickedCampaignLineID.ToString());
                 }
 
-                var bw1 = new BackgroundWorker();
+                var worker = new BackgroundWorker();
                 var time = 0;
 
                 if (this.IsAutoSchedule)
@@ -3935,11 +3935,11 @@ namespace CTIWPFControls.ViewModel
                     time = this.TimeBeforeCall;
                 }
 
-                bw1.RunWorkerCompleted += delegate (object sender, RunWorkerCompletedEventArgs e)
+                worker.RunWorkerCompleted += delegate (object sender, RunWorkerCompletedEventArgs e)
                 {
                 };
 
-                bw1.DoWork += delegate (object sender, DoWorkEventArgs e)
+                worker.DoWork += delegate (object sender, DoWorkEventArgs e)
                 {
                     try
                     {
@@ -3954,7 +3954,7 @@ namespace CTIWPFControls.ViewModel
                     }
                 };
 
-                bw1.RunWorkerAsync();
+                worker.RunWorkerAsync();
 
                 if (Debugger.DebuggingIsActive && db != null)
                 {
