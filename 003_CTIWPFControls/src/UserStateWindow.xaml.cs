@@ -138,8 +138,8 @@ namespace CTIWPFControls
             }
             else
             {
-                string userStatus2 = string.Empty;
-                string userStatusChangedAt2 = string.Empty;
+                string currentStatus = string.Empty;
+                string statusChangedAt = string.Empty;
 
                 userStateOptionList = userState.GetUserStateOptionList();
 
@@ -178,18 +178,18 @@ namespace CTIWPFControls
 
                 stateComboBox.SelectedIndex = 0;
 
-                userState.GetCurrentUserState(ref userStatus2, ref userStatusChangedAt2);
+                userState.GetCurrentUserState(ref currentStatus, ref statusChangedAt);
 
                 // Elapsed time is shown only when both the current state and its change time are
-                // known. userStatusChangedAt2 must be parseable by DateTime.Parse, or loading
+                // known. statusChangedAt must be parseable by DateTime.Parse, or loading
                 // throws.
-                if (userStatus2 != string.Empty && userStatusChangedAt2 != string.Empty)
+                if (currentStatus != string.Empty && statusChangedAt != string.Empty)
                 {
                     setTimeLabel.Visibility = System.Windows.Visibility.Visible;
                     elapsedTimeLabel.Visibility = System.Windows.Visibility.Visible;
 
-                    stateComboBox.SelectedValue = userStatus2;
-                    stateDateTime = DateTime.Parse(userStatusChangedAt2);
+                    stateComboBox.SelectedValue = currentStatus;
+                    stateDateTime = DateTime.Parse(statusChangedAt);
                     setTimeLabel.Content = string.Format("Valittu {0} klo {1}", stateDateTime.ToShortDateString(), stateDateTime.ToShortTimeString());
 
                     SetUserStateWorkingTime();
@@ -209,10 +209,10 @@ namespace CTIWPFControls
                 this.WindowState = System.Windows.WindowState.Normal;
                 this.Visibility = System.Windows.Visibility.Visible;
 
-                RegistryKey key3 = Registry.CurrentUser.OpenSubKey(RegistryController.Instance.CallInfoRoot);
+                RegistryKey callInfoKey = Registry.CurrentUser.OpenSubKey(RegistryController.Instance.CallInfoRoot);
 
-                string xLocation = key3 == null ? string.Empty : key3.GetValue("xLocation", string.Empty).ToString();
-                string yLocation = key3 == null ? string.Empty : key3.GetValue("yLocation", string.Empty).ToString();
+                string xLocation = callInfoKey == null ? string.Empty : callInfoKey.GetValue("xLocation", string.Empty).ToString();
+                string yLocation = callInfoKey == null ? string.Empty : callInfoKey.GetValue("yLocation", string.Empty).ToString();
 
                 if (xLocation == string.Empty)
                 {
