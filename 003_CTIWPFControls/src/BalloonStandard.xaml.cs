@@ -1699,33 +1699,33 @@ namespace CTIWPFControls
                 ActionContext context = new ActionContext { Owner = this, CallModel = callmodel, PhoneNumber = PhoneNumber };
                 CallActionState state = new CallActionState { Context = context };
 
-                string p = menuItem.CommandParameter.ToString();
+                string action = menuItem.CommandParameter.ToString();
 
                 //Balloon Call Actions
-                if (p == ContextMenuAction.OpenInBrowserCallpartner)
+                if (action == ContextMenuAction.OpenInBrowserCallpartner)
                 {
                     ViewModel.OpenInBrowser(callmodel, RegistryController.PositionDirection.Center);
                 }
-                else if (p == ContextMenuAction.TryToIdentify)
+                else if (action == ContextMenuAction.TryToIdentify)
                 {
                     ViewModel.TryToIdentify(callmodel);
                 }
-                else if (p == ContextMenuAction.ResolveCrmFounds)
+                else if (action == ContextMenuAction.ResolveCrmFounds)
                 {
                     ViewModel.VisualStateBalloonContent = BalloonStandardViewStates.VisualStateGroupBalloonContentEnum.CallResolveCrmFoundsState;
                 }
-                else if (p == StringResolver.Resolve(-1265904453))
+                else if (action == StringResolver.Resolve(-1265904453))
                 {
                 }
-                else if (p == ContextMenuAction.ResolveOpenInBrowser)
+                else if (action == ContextMenuAction.ResolveOpenInBrowser)
                 {
                     OpenWithTarget("OpenInBrowserObjectDialog", callmodel, false);
                 }
-                else if (p == StringResolver.Resolve(-1265904488))
+                else if (action == StringResolver.Resolve(-1265904488))
                 {
                     OpenWithTarget(StringResolver.Resolve(-1265904924), callmodel, false);
                 }
-                else if (p == ContextMenuAction.ResolveNewEmail)
+                else if (action == ContextMenuAction.ResolveNewEmail)
                 {
                     // Without a configured external URL, the CRM phone activity form is used.
                     // Otherwise the external page is opened with organisation and user ids.
@@ -1757,26 +1757,26 @@ namespace CTIWPFControls
                                 if (UIController.Instance.MaskPhoneNumbers)
                                 {
                                     maskingPar = new KeyValuePair<string, string>("rennevia_phonenumbermaskinfo", WindowsIdentity.GetCurrent().Name);
-                                    string eather = PhoneNumber;
+                                    string maskedNumber = PhoneNumber;
                                     // When masking is on, only the last three digits go into the
                                     // masked field. For example, "0301234567" gives "567". A
                                     // number of three characters or fewer is passed through
                                     // unchanged.
                                     if (PhoneNumber != null && PhoneNumber.Length > 3)
-                                        eather = PhoneNumber.Substring(PhoneNumber.Length - 3);
+                                        maskedNumber = PhoneNumber.Substring(PhoneNumber.Length - 3);
 
-                                    KeyValuePair<string, string> wildcardparam = new KeyValuePair<string, string>("maskedphone", eather);
+                                    KeyValuePair<string, string> wildcardparam = new KeyValuePair<string, string>("maskedphone", maskedNumber);
                                     parameters.Add(wildcardparam);
                                     parameters.Add(maskingPar);
                                     parameters.Add(new KeyValuePair<string, string>("rennevia_callingphonenumber", PhoneNumber));
 
                                     if (dtx.AssignedData != null && dtx.AssignedData.CF_PhoneNumberLookup != null)
                                     {
-                                        AddPhoneNumberLookupParameters(parameters, dtx.AssignedData.CF_PhoneNumberLookup.LogicalName, dtx.AssignedData.CF_PhoneNumberLookup.Id, eather);
+                                        AddPhoneNumberLookupParameters(parameters, dtx.AssignedData.CF_PhoneNumberLookup.LogicalName, dtx.AssignedData.CF_PhoneNumberLookup.Id, maskedNumber);
                                     }
                                     else if (dtx.CF_PhoneNumberLookup != null)
                                     {
-                                        AddPhoneNumberLookupParameters(parameters, dtx.CF_PhoneNumberLookup.LogicalName, dtx.CF_PhoneNumberLookup.Id, eather);
+                                        AddPhoneNumberLookupParameters(parameters, dtx.CF_PhoneNumberLookup.LogicalName, dtx.CF_PhoneNumberLookup.Id, maskedNumber);
                                     }
                                 }
 
@@ -1795,7 +1795,7 @@ namespace CTIWPFControls
                                 // rounding applies, so 2.5 minutes gives "2".
                                 parameters.Add(new KeyValuePair<string, string>("actualdurationminutes", "" + (Convert.ToInt16(dtx.Duration.TotalMinutes))));
 
-                                CallModelPluginData m1 = callmodel as CallModelPluginData;
+                                CallModelPluginData pluginCall = callmodel as CallModelPluginData;
                                 CallModelCrmData assigned = GetAssignedCrmData(callmodel);
 
                                 if (HasEntityTypeCode(assigned, 1, 2, 4))
@@ -1821,7 +1821,7 @@ namespace CTIWPFControls
                                         // call already has regarded data. Regarded data is cast
                                         // straight to CallModelCrmData, so it must be of that
                                         // type.
-                                        if (m1.RegardedData == null)
+                                        if (pluginCall.RegardedData == null)
                                         {
                                             if (!ServerSettingsController.Instance.UseFromToRegarding)
                                             {
@@ -1837,7 +1837,7 @@ namespace CTIWPFControls
                                         }
                                         else
                                         {
-                                            CallModelCrmData regarded = (CallModelCrmData)(m1.RegardedData);
+                                            CallModelCrmData regarded = (CallModelCrmData)(pluginCall.RegardedData);
                                             if (!ServerSettingsController.Instance.UseFromToRegarding)
                                             {
                                                 parameters.Add(new KeyValuePair<string, string>("odTargetId", regarded.ID.ToString()));
@@ -1857,13 +1857,13 @@ namespace CTIWPFControls
                                     // target pairs in a stable order next to the phone fields.
                                     // Without a record, the list keeps the order in which the
                                     // values were added.
-                                    List<KeyValuePair<string, string>> parameters2 = new List<KeyValuePair<string, string>>();
+                                    List<KeyValuePair<string, string>> sortedParameters = new List<KeyValuePair<string, string>>();
                                     foreach (var kvPair in parameters.OrderBy(x => x.Key))
                                     {
-                                        parameters2.Add(new KeyValuePair<string, string>(kvPair.Key, kvPair.Value));
+                                        sortedParameters.Add(new KeyValuePair<string, string>(kvPair.Key, kvPair.Value));
                                     }
 
-                                    ViewModel.OpenInBrowser(CrmHelper.GetCrmEntityUrl("NewActivityPhone"), parameters2, RegistryController.PositionDirection.Center);
+                                    ViewModel.OpenInBrowser(CrmHelper.GetCrmEntityUrl("NewActivityPhone"), sortedParameters, RegistryController.PositionDirection.Center);
                                 }
                                 else
                                 {
@@ -1914,15 +1914,15 @@ namespace CTIWPFControls
                         ViewModel.OpenInBrowser(url, RegistryController.PositionDirection.Center);
                     }
                 }
-                else if (p == StringResolver.Resolve(-1265904520))
+                else if (action == StringResolver.Resolve(-1265904520))
                 {
                     OpenWithTarget(StringResolver.Resolve(-1265905393), callmodel, true);
                 }
-                else if (p == StringResolver.Resolve(-1265904567))
+                else if (action == StringResolver.Resolve(-1265904567))
                 {
                     OpenWithTarget(StringResolver.Resolve(-1265905389), callmodel, false);
                 }
-                else if (p == StringResolver.Resolve(-1265904551))
+                else if (action == StringResolver.Resolve(-1265904551))
                 {
                     CallModelCrmData crmData = GetAssignedCrmData(callmodel);
                     // Case and the following form accept only type codes 1 and 2 as a customer.
@@ -1946,7 +1946,7 @@ namespace CTIWPFControls
                         ViewModel.OpenInBrowser(CrmHelper.GetCrmEntityUrl(StringResolver.Resolve(-1265905460)), RegistryController.PositionDirection.Center);
                     }
                 }
-                else if (p == StringResolver.Resolve(-1265904597))
+                else if (action == StringResolver.Resolve(-1265904597))
                 {
                     CallModelCrmData crmData = GetAssignedCrmData(callmodel);
                     if (HasEntityTypeCode(crmData, 1, 2))
@@ -1960,7 +1960,7 @@ namespace CTIWPFControls
                         ViewModel.OpenInBrowser(CrmHelper.GetCrmEntityUrl(StringResolver.Resolve(-1265905476)), RegistryController.PositionDirection.Center);
                     }
                 }
-                else if (p == StringResolver.Resolve(-1265904634))
+                else if (action == StringResolver.Resolve(-1265904634))
                 {
                     state.CaseCall = callmodel as CallModelPluginData;
                     if (state.CaseCall != null)
@@ -2005,7 +2005,7 @@ namespace CTIWPFControls
                         }
                     }
                 }
-                else if (p == StringResolver.Resolve(-1265904622))
+                else if (action == StringResolver.Resolve(-1265904622))
                 {
                     state.ContactSearchField = UIController.Instance.ContactTop1;
                     if (UIController.Instance.MaskPhoneNumbers)
@@ -2026,19 +2026,19 @@ namespace CTIWPFControls
                             new KeyValuePair<string, string>(state.ContactSearchField, PhoneNumber));
                     }
                 }
-                else if (p == StringResolver.Resolve(-1265904671))
+                else if (action == StringResolver.Resolve(-1265904671))
                 {
                     string accountField = UIController.Instance.AccountTop1;
                     ViewModel.OpenInBrowser(CrmHelper.GetCrmEntityUrl(StringResolver.Resolve(-1265902843)), RegistryController.PositionDirection.Center,
                         new KeyValuePair<string, string>(accountField, PhoneNumber));
                 }
-                else if (p == StringResolver.Resolve(-1265904656))
+                else if (action == StringResolver.Resolve(-1265904656))
                 {
                     string leadField = UIController.Instance.LeadTop1;
                     ViewModel.OpenInBrowser(CrmHelper.GetCrmEntityUrl(StringResolver.Resolve(-1265902825)), RegistryController.PositionDirection.Center,
                         new KeyValuePair<string, string>(leadField, PhoneNumber));
                 }
-                else if (p == "AddeNumberToPhoneBookToNewExtisingRecord")
+                else if (action == "AddeNumberToPhoneBookToNewExtisingRecord")
                 {
                     //open in crm and fill Telephone to choosen entity
                     CallModelPluginData callMD = callmodel as CallModelPluginData;
@@ -2047,7 +2047,7 @@ namespace CTIWPFControls
                         ViewModel.AddNumberToPhoneBookCommand.Execute(callMD.PhoneNumber);
                     }
                 }
-                else if (p == StringResolver.Resolve(-1265904675))
+                else if (action == StringResolver.Resolve(-1265904675))
                 {
                     state.SearchDialogCall = callmodel as CallModelPluginData;
                     if (state.SearchDialogCall != null)
@@ -2085,7 +2085,7 @@ namespace CTIWPFControls
                         }
                     }
                 }
-                else if (p == StringResolver.Resolve(-1265904712))
+                else if (action == StringResolver.Resolve(-1265904712))
                 {
                     if (callmodel != null)
                     {
@@ -2115,7 +2115,7 @@ namespace CTIWPFControls
                         }
                     }
                 }
-                else if (p == ContextMenuAction.ResolveUnAssignedEntity)
+                else if (action == ContextMenuAction.ResolveUnAssignedEntity)
                 {
                     if (!UIController.Instance.MaskPhoneNumbers)
                     {
@@ -2269,7 +2269,7 @@ namespace CTIWPFControls
                         }
                     }
                 }
-                else if (p == ContextMenuAction.ResolveSetClipboard)
+                else if (action == ContextMenuAction.ResolveSetClipboard)
                 {
                     try
                     {
@@ -2289,7 +2289,7 @@ namespace CTIWPFControls
                         }
                     }
                 }
-                else if (p == ContextMenuAction.ResolveSyncWindows)
+                else if (action == ContextMenuAction.ResolveSyncWindows)
                 {
                     try
                     {
@@ -2297,23 +2297,23 @@ namespace CTIWPFControls
                     }
                     catch { }
                 }
-                else if (p == ContextMenuAction.ResolveCallDelete)
+                else if (action == ContextMenuAction.ResolveCallDelete)
                 {
                     (callmodel as CallModelPluginData).DeleteCommand.Execute(null);
                 }
-                else if (p == ContextMenuAction.ResolveCallHold)
+                else if (action == ContextMenuAction.ResolveCallHold)
                 {
                     ViewModel.HoldCommand.Execute(null);
                 }
-                else if (p == ContextMenuAction.ResolveCallUnHold)
+                else if (action == ContextMenuAction.ResolveCallUnHold)
                 {
                     ViewModel.UnHoldCommand.Execute(TransferNumberTextBox.Text);
                 }
-                else if (p == ContextMenuAction.ResolveCallTransfer)
+                else if (action == ContextMenuAction.ResolveCallTransfer)
                 {
                     ViewModel.BlindTransferCommand.Execute(TransferNumberTextBox.Text);
                 }
-                else if (p == ContextMenuAction.ResolveCallRecord)
+                else if (action == ContextMenuAction.ResolveCallRecord)
                 {
                     ViewModel.RecordCommand.Execute(null);
                 }
