@@ -470,8 +470,8 @@ namespace CTIWPFControls
             // The offset is stored relative to the tray position, minus one pixel on each axis.
             // For example, a tray at X 1900 with offset −300 gives 2199. LoadSize or the popup
             // placement reads these values back.
-            x = t.X - (double)1 - ViewModelLocator.MainStatic.TaskbarIconControl.CustomBalloon.HorizontalOffset;
-            y = t.Y - (double)1 - ViewModelLocator.MainStatic.TaskbarIconControl.CustomBalloon.VerticalOffset;
+            x = t.X - 1 - ViewModelLocator.MainStatic.TaskbarIconControl.CustomBalloon.HorizontalOffset;
+            y = t.Y - 1 - ViewModelLocator.MainStatic.TaskbarIconControl.CustomBalloon.VerticalOffset;
             // Convert.ToInt32 rounds to the nearest integer, so fractional drag offsets are stored
             // as whole pixels.
             RegistryController.Instance.X_Offset = Convert.ToInt32(x);
