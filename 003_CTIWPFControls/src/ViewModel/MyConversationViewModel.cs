@@ -52,7 +52,7 @@ namespace CTIWPFControls.ViewModel
 				if (_isNeedingAttention != value)
 				{
 					_isNeedingAttention = value;
-					OnPropertyChanged((Expression<Func<bool>>)(() => IsNeedingAttention));
+					OnPropertyChanged(() => IsNeedingAttention);
 				}
 			}
 			get
@@ -68,7 +68,7 @@ namespace CTIWPFControls.ViewModel
 				if (_parentViewModel != value)
 				{
 					_parentViewModel = value;
-					OnPropertyChanged((Expression<Func<LyncViewModel>>)(() => ParentViewModel));
+					OnPropertyChanged(() => ParentViewModel);
 				}
 			}
 			get
@@ -86,10 +86,10 @@ namespace CTIWPFControls.ViewModel
 				// previous one, so an old conversation keeps raising events here. A null value
 				// throws at this line.
 				MyConversationObject.PropertyChanged += OnConversationPropertyChanged;
-				OnPropertyChanged((Expression<Func<MyConversation>>)(() => MyConversationObject));
-				OnPropertyChanged((Expression<Func<string>>)(() => ContactName));
-				OnPropertyChanged((Expression<Func<string>>)(() => ContactURI));
-				OnPropertyChanged((Expression<Func<bool>>)(() => MustBlinkTab));
+				OnPropertyChanged(() => MyConversationObject);
+				OnPropertyChanged(() => ContactName);
+				OnPropertyChanged(() => ContactURI);
+				OnPropertyChanged(() => MustBlinkTab);
 			}
 			get
 			{
@@ -104,7 +104,7 @@ namespace CTIWPFControls.ViewModel
 				if (MyConversationObject.ContactsName != value)
 				{
 					MyConversationObject.ContactsName = value;
-					OnPropertyChanged((Expression<Func<string>>)(() => ContactName));
+					OnPropertyChanged(() => ContactName);
 				}
 			}
 			get
@@ -122,7 +122,7 @@ namespace CTIWPFControls.ViewModel
 				if (MyConversationObject.ContactsUri != value)
 				{
 					MyConversationObject.ContactsUri = value;
-					OnPropertyChanged((Expression<Func<string>>)(() => ContactURI));
+					OnPropertyChanged(() => ContactURI);
 				}
 			}
 			get
@@ -136,7 +136,7 @@ namespace CTIWPFControls.ViewModel
 			set
 			{
 				_isTabSelected = value;
-				OnPropertyChanged((Expression<Func<bool>>)(() => IsTabSelected));
+				OnPropertyChanged(() => IsTabSelected);
 			}
 			get
 			{
@@ -151,7 +151,7 @@ namespace CTIWPFControls.ViewModel
 				if (_mustBlinkWindow != value)
 				{
 					_mustBlinkWindow = value;
-					OnPropertyChanged((Expression<Func<bool>>)(() => MustBlinkWindow));
+					OnPropertyChanged(() => MustBlinkWindow);
 				}
 			}
 			get
@@ -167,9 +167,9 @@ namespace CTIWPFControls.ViewModel
 				if (MyConversationObject != null)
 				{
 					MyConversationObject.MustBlink = value;
-					OnPropertyChanged((Expression<Func<bool>>)(() => MustBlinkTab));
-					OnPropertyChanged((Expression<Func<bool>>)(() => IsTabSelected));
-					OnPropertyChanged((Expression<Func<MyConversation>>)(() => MyConversationObject));
+					OnPropertyChanged(() => MustBlinkTab);
+					OnPropertyChanged(() => IsTabSelected);
+					OnPropertyChanged(() => MyConversationObject);
 				}
 			}
 			get
@@ -185,7 +185,7 @@ namespace CTIWPFControls.ViewModel
 				if (MyConversationObject.ConversationTitle != value)
 				{
 					MyConversationObject.ConversationTitle = value;
-					OnPropertyChanged((Expression<Func<string>>)(() => ConversationTitle));
+					OnPropertyChanged(() => ConversationTitle);
 				}
 			}
 			get
@@ -201,7 +201,7 @@ namespace CTIWPFControls.ViewModel
 				if (MyConversationObject.ConversationID != value)
 				{
 					MyConversationObject.ConversationID = value;
-					OnPropertyChanged((Expression<Func<string>>)(() => ConversationID));
+					OnPropertyChanged(() => ConversationID);
 				}
 			}
 			get
@@ -219,7 +219,7 @@ namespace CTIWPFControls.ViewModel
 				if (MyConversationObject.ConversationChat != value)
 				{
 					MyConversationObject.ConversationChat = value;
-					OnPropertyChanged((Expression<Func<string>>)(() => ConversationChat));
+					OnPropertyChanged(() => ConversationChat);
 					// Setting the chat re-evaluates whether a letter can be created, because
 					// CanCreateNewLetter depends on the chat text being non-empty.
 					CreateNewLetterCommand.CanExecute(null);
@@ -267,7 +267,7 @@ namespace CTIWPFControls.ViewModel
 			set
 			{
 				_windowsFormsHost = value;
-				OnPropertyChanged((Expression<Func<System.Windows.Forms.Integration.WindowsFormsHost>>)(() => MyWindowsFormsHost));
+				OnPropertyChanged(() => MyWindowsFormsHost);
 			}
 		}
 
@@ -284,8 +284,8 @@ namespace CTIWPFControls.ViewModel
 			set
 			{
 				_windowsFormsPanel = value;
-				OnPropertyChanged((Expression<Func<Panel>>)(() => MyWindowsFormsPanel));
-				OnPropertyChanged((Expression<Func<System.Windows.Forms.Integration.WindowsFormsHost>>)(() => MyWindowsFormsHost));
+				OnPropertyChanged(() => MyWindowsFormsPanel);
+				OnPropertyChanged(() => MyWindowsFormsHost);
 			}
 		}
 
@@ -296,7 +296,7 @@ namespace CTIWPFControls.ViewModel
 				if (_contactCrmData != value)
 				{
 					_contactCrmData = value;
-					OnPropertyChanged((Expression<Func<CrmMetaDataObject>>)(() => ContactCrmData));
+					OnPropertyChanged(() => ContactCrmData);
 				}
 			}
 			get
@@ -312,7 +312,7 @@ namespace CTIWPFControls.ViewModel
 				if (_hasIMContent != value)
 				{
 					_hasIMContent = value;
-					OnPropertyChanged((Expression<Func<bool>>)(() => HasIMContent));
+					OnPropertyChanged(() => HasIMContent);
 				}
 			}
 			get
@@ -326,7 +326,7 @@ namespace CTIWPFControls.ViewModel
 			set
 			{
 				_crmDataCollection = value;
-				OnPropertyChanged((Expression<Func<ObservableCollection<CrmMetaDataObject>>>)(() => CrmDataCollection));
+				OnPropertyChanged(() => CrmDataCollection);
 			}
 			get
 			{
@@ -341,7 +341,7 @@ namespace CTIWPFControls.ViewModel
 				if (_hasCrmData != value)
 				{
 					_hasCrmData = value;
-					OnPropertyChanged((Expression<Func<bool>>)(() => HasCrmData));
+					OnPropertyChanged(() => HasCrmData);
 				}
 			}
 			get
@@ -357,7 +357,7 @@ namespace CTIWPFControls.ViewModel
 				if (_isOutgoing != value)
 				{
 					_isOutgoing = value;
-					OnPropertyChanged((Expression<Func<bool>>)(() => IsOutgoing));
+					OnPropertyChanged(() => IsOutgoing);
 				}
 			}
 			get
@@ -378,7 +378,7 @@ namespace CTIWPFControls.ViewModel
 				if (_isClosing != value)
 				{
 					_isClosing = value;
-					OnPropertyChanged((Expression<Func<bool>>)(() => IsClosing));
+					OnPropertyChanged(() => IsClosing);
 				}
 			}
 			get
@@ -423,7 +423,7 @@ namespace CTIWPFControls.ViewModel
 							// deliberate undock.
 							if (!IsTabSelected || !ParentViewModel.IsWindowFocused)
 							{
-								OnPropertyChanged((Expression<Func<bool>>)(() => MustBlinkTab));
+								OnPropertyChanged(() => MustBlinkTab);
 							}
 							if (_myConversation.MustBlink)
 							{
@@ -437,24 +437,24 @@ namespace CTIWPFControls.ViewModel
 					}
 					if (e.PropertyName == "ConversationTitle")
 					{
-						OnPropertyChanged((Expression<Func<string>>)(() => ConversationTitle));
+						OnPropertyChanged(() => ConversationTitle);
 					}
 					if (e.PropertyName == "ContactsName")
 					{
-						OnPropertyChanged((Expression<Func<string>>)(() => ContactName));
+						OnPropertyChanged(() => ContactName);
 					}
 					if (e.PropertyName == "ContactsNames")
 					{
-						OnPropertyChanged((Expression<Func<List<string>>>)(() => ContactNames));
+						OnPropertyChanged(() => ContactNames);
 					}
 					if (e.PropertyName == "ContactsUri")
 					{
-						OnPropertyChanged((Expression<Func<string>>)(() => ContactURI));
+						OnPropertyChanged(() => ContactURI);
 					}
 					// A chat text change is surfaced as ConversationChat.
 					if (e.PropertyName == "ConversationChat")
 					{
-						OnPropertyChanged((Expression<Func<string>>)(() => ConversationChat));
+						OnPropertyChanged(() => ConversationChat);
 						System.Windows.Input.CommandManager.InvalidateRequerySuggested();
 						_createnewlettercommand?.RaiseCanExecuteChanged();
 					}
