@@ -388,7 +388,7 @@ internal sealed class BalloonPresenter : IBalloonInterface
         // overwritten with an empty one.
         if (width > 0 && height > 0)
         {
-            CTIWPFControls.Properties.Settings.Default.BalloonStandardSize = new System.Windows.Point((double)width, (double)height);
+            CTIWPFControls.Properties.Settings.Default.BalloonStandardSize = new System.Windows.Point(width, height);
             CTIWPFControls.Properties.Settings.Default.Save();
         }
     }

@@ -1761,7 +1761,7 @@ namespace CTIWPFControls.ViewModel
                         string caseGuid = crmData.RelatedCasesGuids[0];
                         bool forceIfd = ServerSettingsController.Instance.ForceIFD;
                         string url = ALVORIA.CrmDataProvider.Helper.InitParameterExtensions.AccessibleCrmServerNameWithOrganisationOverrideWithCrossCheck(UIController.Instance.ManagedConnection.InitParameters, forceIfd) + UIController.Instance.MetaData.GetRelativeEntityOpenUrlFromUrlList2011(StringResolver.Resolve(-1265905460), new Guid(caseGuid));
-                        OpenInBrowser(url, (List<KeyValuePair<String, String>>)null, RegistryController.PositionDirection.DownLeft);
+                        OpenInBrowser(url, null, RegistryController.PositionDirection.DownLeft);
                         return;
                     }
 
@@ -2159,7 +2159,7 @@ namespace CTIWPFControls.ViewModel
             {
                 BusyIndicatorTabAreaStatus = StatusEnum.IsBusy;
                 PreferredHorizontalTabMessage = false;
-                ThreadPool.QueueUserWorkItem(SearchDelegateMethod, (object)callItemUid);
+                ThreadPool.QueueUserWorkItem(SearchDelegateMethod, callItemUid);
             }
             else
             {

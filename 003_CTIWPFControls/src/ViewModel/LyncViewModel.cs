@@ -565,7 +565,7 @@ namespace CTIWPFControls.ViewModel
                 string txt = string.Empty;
                 if (chatToDelete != null && chatToDelete.ConversationModel != null)
                 {
-                    history = (((UCWBase)chatToDelete.ConversationModel).InnerObject as Microsoft.Office.Uc.Conversation).History;
+                    history = (chatToDelete.ConversationModel.InnerObject as Microsoft.Office.Uc.Conversation).History;
                     if (history != null && history.CurrentHistory != null)
                     {
                         foreach (var h in history.CurrentHistory)

@@ -937,7 +937,7 @@ namespace CTIWPFControls.ViewModel
 								// The MVVM Light dispatcher helper is initialised again when it
 								// has no dispatcher or its thread has died; otherwise
 								// CheckBeginInvokeOnUI would have no UI thread to post to.
-								if ((object)GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher == null || !GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher.Thread.IsAlive)
+								if (GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher == null || !GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher.Thread.IsAlive)
 								{
 									GalaSoft.MvvmLight.Threading.DispatcherHelper.Initialize();
 								}
@@ -954,7 +954,7 @@ namespace CTIWPFControls.ViewModel
 							else
 							{
 								MyConversationObject.UndockedOnPurpose = false;
-								if ((object)GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher == null || !GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher.Thread.IsAlive)
+								if (GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher == null || !GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher.Thread.IsAlive)
 								{
 									GalaSoft.MvvmLight.Threading.DispatcherHelper.Initialize();
 								}

@@ -1669,7 +1669,7 @@ namespace CTIWPFControls.ViewModel
                                     var dataObj = UIController.Instance.FindMetaDataObjectByUniqueProperties("phonecall", "activityid", ClaimedPhoneCall.PhoneCallID);
                                     if (dataObj != null)
                                     {
-                                        UIController.Instance.OpenBrowserWindow(((NorreVio.Classes.CrmMetaDataObject)dataObj).GetOpenUrlFromMetaDataObject(),
+                                        UIController.Instance.OpenBrowserWindow(dataObj.GetOpenUrlFromMetaDataObject(),
                                             false, RegistryController.PositionDirection.TopCenter, false);
                                     }
 
