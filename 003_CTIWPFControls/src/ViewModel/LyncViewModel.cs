@@ -326,7 +326,7 @@ namespace CTIWPFControls.ViewModel
         }
 
         [MethodName("AddConversationExecute")]
-        void AddConversationExecute(MyConversation c)
+        void AddConversationExecute(MyConversation conversation)
         {
             IDebugger userDebugger = null;
             if (Debugger.DebuggingIsActive)
@@ -335,7 +335,7 @@ namespace CTIWPFControls.ViewModel
             {
                 try
                 {
-                    if (lyncConversations == null || c == null)
+                    if (lyncConversations == null || conversation == null)
                     {
                         return;
                     }
@@ -355,7 +355,7 @@ namespace CTIWPFControls.ViewModel
                     // is added.
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
-                        MyConversationViewModel newChatViewModel = new MyConversationViewModel { MyConversationObject = c, ParentViewModel = this };
+                        MyConversationViewModel newChatViewModel = new MyConversationViewModel { MyConversationObject = conversation, ParentViewModel = this };
 
                         // Duplicates are detected by reference equality between the existing
                         // chat's ConversationModel and the incoming conversation. Two
@@ -363,7 +363,7 @@ namespace CTIWPFControls.ViewModel
                         bool alreadyExists = false;
                         foreach (MyConversationViewModel conVm in LyncConversations)
                         {
-                            if (conVm.ConversationModel == c.GetConversation())
+                            if (conVm.ConversationModel == conversation.GetConversation())
                             {
                                 alreadyExists = true;
                                 break;
@@ -441,7 +441,7 @@ namespace CTIWPFControls.ViewModel
             }
         }
 
-        bool CanAddConversation(MyConversation c)
+        bool CanAddConversation(MyConversation conversation)
         {
             return true;
         }
@@ -453,7 +453,7 @@ namespace CTIWPFControls.ViewModel
         }
 
         [MethodName("DeleteChatExecute")]
-        void DeleteChatExecute(object c)
+        void DeleteChatExecute(object parameter)
         {
             IDebugger userDebugger = null;
             if (Debugger.DebuggingIsActive)
@@ -462,9 +462,9 @@ namespace CTIWPFControls.ViewModel
             {
                 try
                 {
-                    if (c != null)
+                    if (parameter != null)
                     {
-                        MyConversationViewModel chatToDelete = c as MyConversationViewModel;
+                        MyConversationViewModel chatToDelete = parameter as MyConversationViewModel;
                         // Only a MyConversationViewModel that is currently in the collection is
                         // closed. Any other argument, including null, does nothing.
                         if (chatToDelete != null && LyncConversations != null && LyncConversations.Contains(chatToDelete))
@@ -530,7 +530,7 @@ namespace CTIWPFControls.ViewModel
             }
         }
 
-        bool CanDeleteChat(object c)
+        bool CanDeleteChat(object parameter)
         {
             if (LyncConversations == null)
             {
@@ -556,11 +556,11 @@ namespace CTIWPFControls.ViewModel
             get { return new RelayCommand<MyConversationViewModel>(RemoveChatExecute, c => true); }
         }
 
-        void SaveChatHistoryExecute(object c)
+        void SaveChatHistoryExecute(object parameter)
         {
-            if (c != null)
+            if (parameter != null)
             {
-                MyConversationViewModel chatToDelete = c as MyConversationViewModel;
+                MyConversationViewModel chatToDelete = parameter as MyConversationViewModel;
                 ConversationHistory history;
                 string txt = string.Empty;
                 if (chatToDelete != null && chatToDelete.ConversationModel != null)
@@ -580,7 +580,7 @@ namespace CTIWPFControls.ViewModel
             }
         }
 
-        bool CanSaveChatHistory(object c)
+        bool CanSaveChatHistory(object parameter)
         {
             if (LyncConversations == null)
             {
@@ -992,7 +992,7 @@ namespace CTIWPFControls.ViewModel
             }
         }
 
-        internal void RemoveConversation(Conversation c)
+        internal void RemoveConversation(Conversation conversation)
         {
             try
             {
@@ -1006,9 +1006,9 @@ namespace CTIWPFControls.ViewModel
                     // Chats are matched by the underlying Conversation reference. The matching
                     // chat's handlers are detached before it is dropped, so it receives no further
                     // events.
-                    if (chatEvm.MyConversationObject.GetConversation() == c)
+                    if (chatEvm.MyConversationObject.GetConversation() == conversation)
                     {
-                        chatEvm.MyConversationObject.DetachHandlers(c);
+                        chatEvm.MyConversationObject.DetachHandlers(conversation);
                         chatEvm.PropertyChanged -= OnConversationPropertyChanged;
                         // Removing an item while enumerating an ObservableCollection invalidates
                         // the enumerator. The break right after this line is what keeps the next
@@ -1032,7 +1032,7 @@ namespace CTIWPFControls.ViewModel
         #endregion
 
         #region hilfs_methoden
-        internal MyConversation FindConversationModel(Conversation c)
+        internal MyConversation FindConversationModel(Conversation conversation)
         {
             try
             {
@@ -1040,9 +1040,9 @@ namespace CTIWPFControls.ViewModel
                 {
                     foreach (MyConversationViewModel chatEvm in LyncConversations)
                     {
-                        // This returns the first chat whose underlying Conversation is c. It
+                        // This returns the first chat whose underlying Conversation is the given one. It
                         // returns null when none matches or when the lookup throws.
-                        if (chatEvm.MyConversationObject.GetConversation() == c)
+                        if (chatEvm.MyConversationObject.GetConversation() == conversation)
                         {
                             return chatEvm.MyConversationObject;
                         }
@@ -1061,7 +1061,7 @@ namespace CTIWPFControls.ViewModel
             return null;
         }
 
-        internal MyConversationViewModel FindConversationViewModel(Conversation c)
+        internal MyConversationViewModel FindConversationViewModel(Conversation conversation)
         {
             try
             {
@@ -1071,7 +1071,7 @@ namespace CTIWPFControls.ViewModel
                     {
                         // This matches the same way as FindConversationModel but returns the view
                         // model. It also gives null on no match or on an error.
-                        if (chatEvm.MyConversationObject.GetConversation() == c)
+                        if (chatEvm.MyConversationObject.GetConversation() == conversation)
                         {
                             return chatEvm;
                         }
@@ -1091,15 +1091,15 @@ namespace CTIWPFControls.ViewModel
         }
         #endregion
         #region events
-        internal void OnConversationPropertyChanged(object c, PropertyChangedEventArgs e)
+        internal void OnConversationPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             try
             {
                 // Only changes to MustBlinkWindow on a MyConversationViewModel matter here. All
                 // other property notifications are ignored.
-                if (e != null && !string.IsNullOrEmpty(e.PropertyName) && e.PropertyName == "MustBlinkWindow" && c is MyConversationViewModel)
+                if (e != null && !string.IsNullOrEmpty(e.PropertyName) && e.PropertyName == "MustBlinkWindow" && sender is MyConversationViewModel)
                 {
-                    if ((c as MyConversationViewModel).MustBlinkWindow)
+                    if ((sender as MyConversationViewModel).MustBlinkWindow)
                     {
                         // The taskbar overlay is shown only while the window is minimized or
                         // unfocused. When the user can already see the window, the flag is reset
@@ -1112,7 +1112,7 @@ namespace CTIWPFControls.ViewModel
                         }
                         else
                         {
-                            (c as MyConversationViewModel).MustBlinkWindow = false;
+                            (sender as MyConversationViewModel).MustBlinkWindow = false;
                         }
                     }
                     else
@@ -1184,15 +1184,15 @@ namespace CTIWPFControls.ViewModel
 
         #endregion
 
-        void RemoveChatExecute(MyConversationViewModel c)
+        void RemoveChatExecute(MyConversationViewModel chat)
         {
             foreach (MyConversationViewModel chatEvm in LyncConversations)
             {
                 // Chats are compared by ChatIDGuid, not by reference. Handlers on the matching
                 // chat are detached, but the chat stays in the collection.
-                if (chatEvm.MyConversationObject.ChatIDGuid == c.MyConversationObject.ChatIDGuid)
+                if (chatEvm.MyConversationObject.ChatIDGuid == chat.MyConversationObject.ChatIDGuid)
                 {
-                    c.MyConversationObject.DetachHandlers(c.MyConversationObject.GetConversation());
+                    chat.MyConversationObject.DetachHandlers(chat.MyConversationObject.GetConversation());
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
                         // Raising WindowMustPopup brings the window forward after the chat stops
