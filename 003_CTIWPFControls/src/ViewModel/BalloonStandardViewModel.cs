@@ -1434,9 +1434,9 @@ namespace CTIWPFControls.ViewModel
         /// <summary>
         /// Filters Calls with direction inbound and state missed
         /// </summary>
-        /// <param name="c"></param>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void ItemsMissedFilterHandler(Object c, FilterEventArgs e)
+        private void ItemsMissedFilterHandler(Object sender, FilterEventArgs e)
         {
             if (e.Item is CallModelPluginData)
             {
@@ -1458,7 +1458,7 @@ namespace CTIWPFControls.ViewModel
             }
         }
 
-        private void ItemsAnsweredFilterHandler(Object c, FilterEventArgs e)
+        private void ItemsAnsweredFilterHandler(Object sender, FilterEventArgs e)
         {
             if (e.Item is CallModelPluginData)
             {
@@ -1480,7 +1480,7 @@ namespace CTIWPFControls.ViewModel
             }
         }
 
-        private void ItemsDialedFilterHandler(Object c, FilterEventArgs e)
+        private void ItemsDialedFilterHandler(Object sender, FilterEventArgs e)
         {
             if (e.Item is CallModelPluginData)
             {
@@ -1995,9 +1995,9 @@ namespace CTIWPFControls.ViewModel
             }
         }
 
-        private void GeneralDialCallEventHandler(object c, EventArgs e)
+        private void GeneralDialCallEventHandler(object sender, EventArgs e)
         {
-            CallModelPluginData callModel = c as CallModelPluginData;
+            CallModelPluginData callModel = sender as CallModelPluginData;
             if (callModel != null)
             {
                 string phoneNumber = callModel.PhoneNumber;
@@ -2254,9 +2254,9 @@ namespace CTIWPFControls.ViewModel
             CallCommand.Execute(normalizedPhoneNumber);
         }
 
-        private void CallCrmButtonExecutedHanlder(object c, EventArgs e)
+        private void CallCrmButtonExecutedHanlder(object sender, EventArgs e)
         {
-            CallCrmEntityCommand.Execute(c as CallModelCrmData);
+            CallCrmEntityCommand.Execute(sender as CallModelCrmData);
         }
 
         #endregion "AddressResolutionMethods"
@@ -2359,16 +2359,16 @@ namespace CTIWPFControls.ViewModel
         /// <summary>
         /// Refreshes the views of the answered and missed calls
         /// </summary>
-        /// <param name="c"></param>
-        private void UpdateFilterOnAddedCallitem(CallModelPluginData c)
+        /// <param name="call"></param>
+        private void UpdateFilterOnAddedCallitem(CallModelPluginData call)
         {
             // Only the view whose filter the item now matches is refreshed. Outgoing calls refresh
             // neither view.
-            if(c.ArchivedCallState == CallModelPluginData.ArchivedCallStatesEnum.AcceptedCall && c.CallDirection == CallModelPluginData.CallDirectionEnum.Incoming)
+            if(call.ArchivedCallState == CallModelPluginData.ArchivedCallStatesEnum.AcceptedCall && call.CallDirection == CallModelPluginData.CallDirectionEnum.Incoming)
             {
                 CallItemsAnswered.View.Refresh();
             }
-            else if(c.ArchivedCallState == CallModelPluginData.ArchivedCallStatesEnum.MissedCall && c.CallDirection == CallModelPluginData.CallDirectionEnum.Incoming)
+            else if(call.ArchivedCallState == CallModelPluginData.ArchivedCallStatesEnum.MissedCall && call.CallDirection == CallModelPluginData.CallDirectionEnum.Incoming)
             {
                 CallItemsMissed.View.Refresh();
             }
@@ -2382,28 +2382,28 @@ namespace CTIWPFControls.ViewModel
         /// Updates the call state properties of the outgoing call
         /// and checks/updates the visual state
         /// </summary>
-        /// <param name="c"></param>
-        private void UpdateLastOutgoingCallProperties(CallModelPluginData c)
+        /// <param name="call"></param>
+        private void UpdateLastOutgoingCallProperties(CallModelPluginData call)
         {
-            if (c.CallState == CallModelPluginData.CallStateEnum.Connected)
+            if (call.CallState == CallModelPluginData.CallStateEnum.Connected)
             {
                 IsCallConnected = true;
             }
 
             // A disconnected call loses its DTMF, transfer and drop handlers, so those item events
             // do nothing afterwards.
-            if (c.CallState == CallModelPluginData.CallStateEnum.Disconnected)
+            if (call.CallState == CallModelPluginData.CallStateEnum.Disconnected)
             {
                     IsCallConnected = false;
 
-                c.OnDTMFEvent -= c._OnDTMFEventHandler;
-                c.OnTransferCallEvent -= c._OnTransferCallEventHandler;
-                c.OnDropCallEvent -= c._OnDropCallEventHandler;
+                call.OnDTMFEvent -= call._OnDTMFEventHandler;
+                call.OnTransferCallEvent -= call._OnTransferCallEventHandler;
+                call.OnDropCallEvent -= call._OnDropCallEventHandler;
             }
 
-            if (c.CallState == CallModelPluginData.CallStateEnum.Offering)
+            if (call.CallState == CallModelPluginData.CallStateEnum.Offering)
             {
-                OfferingCallItem = c;
+                OfferingCallItem = call;
                 IsCallConnected = false;
                 IsCallOffering = true;
             }
@@ -2421,9 +2421,9 @@ namespace CTIWPFControls.ViewModel
                 IsCallOffering = false;
             }
 
-            if (c.CallState == CallModelPluginData.CallStateEnum.InProgress)
+            if (call.CallState == CallModelPluginData.CallStateEnum.InProgress)
             {
-                DiallingCallItem = c;
+                DiallingCallItem = call;
                 IsCallConnected = false;
             }
             else
@@ -2438,15 +2438,15 @@ namespace CTIWPFControls.ViewModel
         /// Updates the call state properties of the outgoing announced call
         /// and checks/updates the visual state
         /// </summary>
-        /// <param name="c"></param>
-        private void UpdateLastOutgoingAnnounceCallProperties(CallModelPluginData c)
+        /// <param name="call"></param>
+        private void UpdateLastOutgoingAnnounceCallProperties(CallModelPluginData call)
         {
-            if (c.CallState == CallModelPluginData.CallStateEnum.Connected)
+            if (call.CallState == CallModelPluginData.CallStateEnum.Connected)
             {
                 IsCallConnected = true;
             }
 
-            if (c.CallState == CallModelPluginData.CallStateEnum.Disconnected)
+            if (call.CallState == CallModelPluginData.CallStateEnum.Disconnected)
             {
                     IsCallConnected = false;
             }
@@ -2454,9 +2454,9 @@ namespace CTIWPFControls.ViewModel
             // An announced call never counts as offering.
             IsCallOffering = false;
 
-            if (c.CallState == CallModelPluginData.CallStateEnum.InProgress)
+            if (call.CallState == CallModelPluginData.CallStateEnum.InProgress)
             {
-                DiallingCallItem = c;
+                DiallingCallItem = call;
                 IsCallConnected = false;
             }
             else
@@ -2468,25 +2468,25 @@ namespace CTIWPFControls.ViewModel
         /// <summary>
         /// Shows the resolving state if several CRM records were found for the call
         /// </summary>
-        /// <param name="c"></param>
-        private void UpdateCrmResolveVisualState(CallModelPluginData c)
+        /// <param name="call"></param>
+        private void UpdateCrmResolveVisualState(CallModelPluginData call)
         {
-            if (c.CallModelDataList != null && c.CallModelDataList.Count > 0)
+            if (call.CallModelDataList != null && call.CallModelDataList.Count > 0)
             {
                 // Incoming calls show the resolve view while offering. After that, the view is
                 // shown only for two or more matches on a live call.
-                if (c.CallDirection == CallModelPluginData.CallDirectionEnum.Incoming)
+                if (call.CallDirection == CallModelPluginData.CallDirectionEnum.Incoming)
                 {
                     if (IsCallOffering == true)
                     {
                         VisualStateBalloonContent = VisualStateGroupBalloonContentEnum.IncomingCallResolveCrmFoundsState;
                     }
-                    else if (c.CallState != CallModelPluginData.CallStateEnum.Disconnected && c.CallModelDataList != null && c.CallModelDataList.Count > 1)
+                    else if (call.CallState != CallModelPluginData.CallStateEnum.Disconnected && call.CallModelDataList != null && call.CallModelDataList.Count > 1)
                     {
                         VisualStateBalloonContent = VisualStateGroupBalloonContentEnum.CallResolveCrmFoundsState;
                     }
                 }
-                else if (c.CallDirection == CallModelPluginData.CallDirectionEnum.Outgoing)
+                else if (call.CallDirection == CallModelPluginData.CallDirectionEnum.Outgoing)
                 {
                     if (DialledCallItem != null)
                     {
@@ -2496,18 +2496,18 @@ namespace CTIWPFControls.ViewModel
                         CallModelPluginData dialledPluginData = DialledCallItem as CallModelPluginData;
                         if (dialledPluginData != null)
                         {
-                            c.AssignedData = dialledPluginData.AssignedData;
+                            call.AssignedData = dialledPluginData.AssignedData;
                         }
                         else
                         {
                             CallModelBase dialledItem = DialledCallItem;
                             if (dialledItem != null)
                             {
-                                foreach (CallModelBase crmItem in c.CallModelDataList)
+                                foreach (CallModelBase crmItem in call.CallModelDataList)
                                 {
                                     if (crmItem.ID == dialledItem.ID)
                                     {
-                                        c.AssignedData = crmItem;
+                                        call.AssignedData = crmItem;
                                         break;
                                     }
                                 }
@@ -2518,9 +2518,9 @@ namespace CTIWPFControls.ViewModel
 
                     // Asks the user only when nothing was assigned and more than one record
                     // matched.
-                    if (c.AssignedData == null && c.CallModelDataList.Count > 1)
+                    if (call.AssignedData == null && call.CallModelDataList.Count > 1)
                     {
-                        CallItemToResolve = c;
+                        CallItemToResolve = call;
                         VisualStateBalloonContent = VisualStateGroupBalloonContentEnum.OutgoingCallResolveCrmFoundsState;
                     }
                 }
@@ -2622,11 +2622,11 @@ namespace CTIWPFControls.ViewModel
         /// <summary>
         /// Executes Methods based on happened PropertyChange
         /// </summary>
-        /// <param name="c"></param>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void PropertyChangedHandler(object c, PropertyChangedEventArgs e)
+        private void PropertyChangedHandler(object sender, PropertyChangedEventArgs e)
         {
-            CallModelPluginData callModel = c as CallModelPluginData;
+            CallModelPluginData callModel = sender as CallModelPluginData;
 
             string txt = e.PropertyName;
 
