@@ -407,7 +407,7 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
-		internal void OnConversationPropertyChanged(object c, PropertyChangedEventArgs e)
+		internal void OnConversationPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			try
 			{
@@ -496,14 +496,14 @@ namespace CTIWPFControls.ViewModel
 		/// </summary>
 		public System.Windows.Input.ICommand SaveChat => new RelayCommand(ShowChat, CanSaveChat);
 
-		private void OpenEntity(CrmMetaDataObject c)
+		private void OpenEntity(CrmMetaDataObject record)
 		{
 			try
 			{
 				string text = string.Empty;
-				if (c != null)
+				if (record != null)
 				{
-					text = c.CrmUrl;
+					text = record.CrmUrl;
 				}
 				else if (ContactCrmData != null && CrmDataCollection != null && CrmDataCollection.Count == 1)
 				{
@@ -524,7 +524,7 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
-		private bool CanOpenEntity(CrmMetaDataObject c)
+		private bool CanOpenEntity(CrmMetaDataObject record)
 		{
 			if (MyConversationObject == null || CrmDataCollection == null || CrmDataCollection.Count == 0)
 			{
@@ -657,7 +657,7 @@ namespace CTIWPFControls.ViewModel
 
 		public System.Windows.Input.ICommand CreateNewAccountCommand => new RelayCommand(CreateNewAccount, CanCreateNewEntity);
 
-		private void RefreshCrmInfoDelayed(object c)
+		private void RefreshCrmInfoDelayed(object state)
 		{
 			int num = 0;
 			Thread.Sleep(10000);
@@ -671,11 +671,11 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
-		private void CreateNewChat(object c)
+		private void CreateNewChat(object parameter)
 		{
 			try
 			{
-				// A single known contact always wins: the selection passed in c is ignored
+				// A single known contact always wins: the selection passed as parameter is ignored
 				// whenever exactly one CRM record matched and ContactCrmData is set.
 				if (CrmDataCollection.Count == 1 && ContactCrmData != null)
 				{
@@ -686,7 +686,7 @@ namespace CTIWPFControls.ViewModel
 				}
 				// With no selection, the activity is linked to every non-null record in
 				// CrmDataCollection.
-				if (c == null && CrmDataCollection != null && CrmDataCollection.Count > 0)
+				if (parameter == null && CrmDataCollection != null && CrmDataCollection.Count > 0)
 				{
 					List<CrmMetaDataObject> records = new List<CrmMetaDataObject>();
 					foreach (CrmMetaDataObject record in CrmDataCollection)
@@ -699,12 +699,12 @@ namespace CTIWPFControls.ViewModel
 					ParentViewModel.CreateChatActivity(ConversationTitle, ConversationChat, ConversationID, records, IsOutgoing);
 					return;
 				}
-				if (c != null)
+				if (parameter != null)
 				{
 					// The command parameter is expected to be an IList of CrmMetaDataObject, such
 					// as a multi-select list's selected items; any other type makes the casts
 					// throw.
-					IList selection = (IList)c;
+					IList selection = (IList)parameter;
 					IEnumerable<CrmMetaDataObject> enumerable = selection.Cast<CrmMetaDataObject>();
 					if (selection.Count > 0 && enumerable != null)
 					{
@@ -751,14 +751,14 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
-		private bool CanCreateNewChat(object c)
+		private bool CanCreateNewChat(object parameter)
 		{
 			return true;
 		}
 
 		public System.Windows.Input.ICommand CreateNewChatCommand => new RelayCommand<object>(CreateNewChat, CanCreateNewChat);
 
-		private void CreateNewLetter(object c)
+		private void CreateNewLetter(object parameter)
 		{
 			try
 			{
@@ -769,9 +769,9 @@ namespace CTIWPFControls.ViewModel
 					ParentViewModel.CreateLetterActivity(ConversationTitle, ConversationChat, records, ContactCrmData.EntityGuid.ToString(), ContactCrmData.EntityObjectTypeCode.ToString(), IsOutgoing);
 					return;
 				}
-				if (c != null)
+				if (parameter != null)
 				{
-					IList selection = (IList)c;
+					IList selection = (IList)parameter;
 					IEnumerable<CrmMetaDataObject> enumerable = selection.Cast<CrmMetaDataObject>();
 					if (selection.Count > 0 && enumerable != null)
 					{
@@ -805,7 +805,7 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
-		private bool CanCreateNewLetter(object c)
+		private bool CanCreateNewLetter(object parameter)
 		{
 			if (!string.IsNullOrEmpty(ConversationChat))
 			{
@@ -832,7 +832,7 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
-		private void CreateNewCase(object c)
+		private void CreateNewCase(object parameter)
 		{
 			try
 			{
@@ -844,9 +844,9 @@ namespace CTIWPFControls.ViewModel
 					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("phonecall"), description, typeCode, guid);
 					return;
 				}
-				if (c != null)
+				if (parameter != null)
 				{
-					IList selection = (IList)c;
+					IList selection = (IList)parameter;
 					IEnumerable<CrmMetaDataObject> enumerable = selection.Cast<CrmMetaDataObject>();
 					// Linking a phone call to more than one record is not supported; the user is
 					// told so and nothing is opened.
@@ -890,7 +890,7 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
-		private bool CanCreateNewCase(object c)
+		private bool CanCreateNewCase(object parameter)
 		{
 			return true;
 		}
@@ -1011,9 +1011,9 @@ namespace CTIWPFControls.ViewModel
 				}
 				// The queued work item only casts its state back to a string; no CRM lookup is
 				// started from this method.
-				ThreadPool.QueueUserWorkItem(delegate (object c)
+				ThreadPool.QueueUserWorkItem(delegate (object state)
 				{
-					string text = (string)c;
+					string text = (string)state;
 				}, addr);
 			}
 			catch (Exception ex)
@@ -1022,7 +1022,7 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
-		internal void RedockWindow(object c, EventArgs e)
+		internal void RedockWindow(object sender, EventArgs e)
 		{
 			try
 			{
@@ -1045,18 +1045,18 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
-		private void AddSipToCrmItem(ALVORIA.CrmDataProvider.Helper.CRMSearchDialogWrapper.SearchResult c)
+		private void AddSipToCrmItem(ALVORIA.CrmDataProvider.Helper.CRMSearchDialogWrapper.SearchResult searchResult)
 		{
-			if (c != null)
+			if (searchResult != null)
 			{
 				try
 				{
 					Microsoft.Xrm.Sdk.Entity entity = null;
-					string entityNameByTypeCode = NorreVio.Controller.UIController.Instance.MetaData.GetEntityNameByTypeCode(c.ObjectTypeCode);
+					string entityNameByTypeCode = NorreVio.Controller.UIController.Instance.MetaData.GetEntityNameByTypeCode(searchResult.ObjectTypeCode);
 					// ObjectTypeName takes precedence over the name looked up from the type code.
 					// The looked-up name is still used below to choose the field, so the two can
 					// differ when both are set.
-					entity = ((!string.IsNullOrEmpty(c.ObjectTypeName)) ? NorreVio.Controller.UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(c.ObjectTypeName, c.Id, new Microsoft.Xrm.Sdk.Query.ColumnSet()) : NorreVio.Controller.UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(entityNameByTypeCode, c.Id, new Microsoft.Xrm.Sdk.Query.ColumnSet()));
+					entity = ((!string.IsNullOrEmpty(searchResult.ObjectTypeName)) ? NorreVio.Controller.UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(searchResult.ObjectTypeName, searchResult.Id, new Microsoft.Xrm.Sdk.Query.ColumnSet()) : NorreVio.Controller.UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(entityNameByTypeCode, searchResult.Id, new Microsoft.Xrm.Sdk.Query.ColumnSet()));
 					if (entity != null)
 					{
 						string fieldValue = "telephone1";
