@@ -52,9 +52,9 @@ namespace CTIWPFControls.Controls
 			set { SetValue(StateProperty, value); }
 		}
 
-		private static void StateChanged(DependencyObject c, DependencyPropertyChangedEventArgs e)
+		private static void StateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			((BusyIndicator)c).OnStateChanged(e);
+			((BusyIndicator)d).OnStateChanged(e);
 		}
 
 		/// <summary>

@@ -43,7 +43,7 @@ namespace CTIWPFControls.ViewModel
         /// PDLList hat sich geändert
         /// </summary>
         [MethodName("PDLListChanged")]
-        internal void OnPDLListChanged(NorreVio.Controller.UIController.eOperation c, List<PDList> e)
+        internal void OnPDLListChanged(NorreVio.Controller.UIController.eOperation operation, List<PDList> lists)
         {
             var debugger = ALVORIA.CrmDataProvider.PerfectCoding.Debugger.DebuggingIsActive
                 ? ALVORIA.CrmDataProvider.PerfectCoding.Debugger.UserDebugger.StartMemberDebugging(MethodBase.GetCurrentMethod().Name)
@@ -52,7 +52,7 @@ namespace CTIWPFControls.ViewModel
             try
             {
                 // PDlist add
-                if (c == UIController.eOperation.added)
+                if (operation == UIController.eOperation.added)
                 {
                     // Collection changes are posted to the UI thread because ObservableCollection
                     // bound to WPF may only be changed there; the event itself may arrive on any
@@ -63,14 +63,14 @@ namespace CTIWPFControls.ViewModel
                         // from e, so e must contain every list assigned to the agent, not only the
                         // new ones.
                         PDlListCollection.Clear();
-                        if (e != null && e.Count > 0)
+                        if (lists != null && lists.Count > 0)
                         {
-                            GetPDPreviewItemFromModel(e);
+                            GetPDPreviewItemFromModel(lists);
                         }
                     });
                 }
                 // PDLlist delete
-                else if (c == UIController.eOperation.removed)
+                else if (operation == UIController.eOperation.removed)
                 {
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
@@ -79,7 +79,7 @@ namespace CTIWPFControls.ViewModel
                         List<PDPreviewItem> itemsToRemove = new List<PDPreviewItem>();
 
                         //Look for removed items
-                        foreach (var item in e)
+                        foreach (var item in lists)
                         {
                             if (item == null)
                             {
@@ -104,12 +104,12 @@ namespace CTIWPFControls.ViewModel
                     });
                 }
                 // PDList zugewiesen
-                else if (c == UIController.eOperation.modified)
+                else if (operation == UIController.eOperation.modified)
                 {
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
                         //Look for assigned items
-                        foreach (var item in e)
+                        foreach (var item in lists)
                         {
                             if (item == null)
                             {

@@ -2641,15 +2641,15 @@ namespace CTIWPFControls.ViewModel
             return null;
         }
 
-        private void Toggle_RichPhoneNumberList(PlannedPhoneCall c)
+        private void Toggle_RichPhoneNumberList(PlannedPhoneCall call)
         {
-            if (c != null)
+            if (call != null)
             {
                 // This only clears the calling party's list. The call's own RichPhoneNumbersList
                 // is left as it is.
-                if (c.CallingParty != null && c.CallingParty.RichPhoneNumbersList != null && c.CallingParty.RichPhoneNumbersList.Count > 0)
+                if (call.CallingParty != null && call.CallingParty.RichPhoneNumbersList != null && call.CallingParty.RichPhoneNumbersList.Count > 0)
                 {
-                    c.CallingParty.RichPhoneNumbersList.Clear();
+                    call.CallingParty.RichPhoneNumbersList.Clear();
                 }
             }
         }
