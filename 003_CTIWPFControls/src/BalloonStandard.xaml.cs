@@ -2122,7 +2122,7 @@ namespace CTIWPFControls
                         try
                         {
                             CrmSaveState saveState = new CrmSaveState();
-                            string q = Clipboard.GetText();
+                            string clipboardNumber = Clipboard.GetText();
                             saveState.EntityId = callmodel.ID;
                             saveState.EntityName = (callmodel as CallModelCrmData).EntityObjectTypeName;
                             saveState.EntityTypeCode = (callmodel as CallModelCrmData).EntityObjectTypeCode;
@@ -2140,8 +2140,8 @@ namespace CTIWPFControls
                                 {
                                     // Only the configured search fields are retrieved, so a field
                                     // missing from Attributes means it is empty on the record.
-                                    var t = UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(saveState.EntityName, saveState.EntityId, new ColumnSet(fields.ToArray()));
-                                    if (t != null)
+                                    var record = UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(saveState.EntityName, saveState.EntityId, new ColumnSet(fields.ToArray()));
+                                    if (record != null)
                                     {
                                         bool didset = false;
                                         // Only the first search field that is not yet present on
@@ -2154,13 +2154,13 @@ namespace CTIWPFControls
                                             try
                                             {
                                                 object value;
-                                                if (!t.Attributes.TryGetValue(f, out value))
+                                                if (!record.Attributes.TryGetValue(f, out value))
                                                 {
-                                                    t.Attributes.Add(f, q);
-                                                    UIController.Instance.ManagedConnection.CrmCommunicator.Update(t);
+                                                    record.Attributes.Add(f, clipboardNumber);
+                                                    UIController.Instance.ManagedConnection.CrmCommunicator.Update(record);
                                                     didset = true;
 
-                                                    var data = new CrmMetaDataObject(t);
+                                                    var data = new CrmMetaDataObject(record);
 
                                                     // ... refresh balloon
                                                     foreach (var tempCallModel in ViewModelLocator.MainStatic.CachedCallList)
@@ -2169,7 +2169,7 @@ namespace CTIWPFControls
                                                         // number ending in the clipboard text is assigned
                                                         // the record. Only calls with no assignment yet are
                                                         // changed.
-                                                        if (tempCallModel.AssignedData == null && !String.IsNullOrEmpty(tempCallModel.PhoneNumber) && tempCallModel.PhoneNumber.EndsWith(q))
+                                                        if (tempCallModel.AssignedData == null && !String.IsNullOrEmpty(tempCallModel.PhoneNumber) && tempCallModel.PhoneNumber.EndsWith(clipboardNumber))
                                                             tempCallModel.AssignedData = CrmMetaDataHelper.WrappCrmDataObject(data);
                                                     }
 
@@ -2177,7 +2177,7 @@ namespace CTIWPFControls
                                                     {
                                                         CrmRetrieveState retrieveState = new CrmRetrieveState();
                                                         retrieveState.SaveState = saveState;
-                                                        retrieveState.UnassignedCalls = NorreVio.DAL.History.GetUnassignedCalls(q);
+                                                        retrieveState.UnassignedCalls = NorreVio.DAL.History.GetUnassignedCalls(clipboardNumber);
                                                         // If the history query returns nothing, the method
                                                         // returns at this point. The remaining search fields
                                                         // are skipped, and no message appears because didset
@@ -2199,7 +2199,7 @@ namespace CTIWPFControls
                                         // entity name and the clipboard text.
                                         if (!didset)
                                         {
-                                            MessageBox.Show(StringResolver.Resolve(-1265905620) + saveState.EntityName.ToUpper() + StringResolver.Resolve(-1265905667) + q + StringResolver.Resolve(-1265905697) + Environment.NewLine + StringResolver.Resolve(-1265905742) + q + StringResolver.Resolve(-1265905882),
+                                            MessageBox.Show(StringResolver.Resolve(-1265905620) + saveState.EntityName.ToUpper() + StringResolver.Resolve(-1265905667) + clipboardNumber + StringResolver.Resolve(-1265905697) + Environment.NewLine + StringResolver.Resolve(-1265905742) + clipboardNumber + StringResolver.Resolve(-1265905882),
                                                 StringResolver.Resolve(-1265905867) + saveState.EntityName.ToUpper() + StringResolver.Resolve(-1265905950));
                                         }
                                     }
@@ -2405,20 +2405,20 @@ namespace CTIWPFControls
                     if (person == null)
                         return;
 
-                    string p = menuItem.CommandParameter.ToString();
+                    string action = menuItem.CommandParameter.ToString();
 
-                    if (p == ContextMenuAction.OpenInBrowserCallpartner)
+                    if (action == ContextMenuAction.OpenInBrowserCallpartner)
                     {
                         ViewModel.OpenInBrowser(person.AssignedDataObject.CrmUrl, RegistryController.PositionDirection.Center);
                     }
-                    else if (p == StringResolver.Resolve(-1265906304))
+                    else if (action == StringResolver.Resolve(-1265906304))
                     {
                         ChatModelBase chat = ViewModel.ChatItems.Where(c => c.MyChatPersons.Count > 0 && c.MyChatPersons.Contains(person)).FirstOrDefault();
                         ViewModel.SelectedChatItem = chat;
                         ViewModel.SelectedChatItem.SelectedPersonItem = person;
                         ViewModel.VisualStateBalloonContent = BalloonStandardViewStates.VisualStateGroupBalloonContentEnum.ChatResolveCrmFoundsState;
                     }
-                    else if (p == StringResolver.Resolve(-1265906274))
+                    else if (action == StringResolver.Resolve(-1265906274))
                     {
                         try
                         {
@@ -2429,7 +2429,7 @@ namespace CTIWPFControls
                             UIController.Instance.DebugMsgForce(StringResolver.Resolve(-1265906324) + ex.Message, ex.StackTrace);
                         }
                     }
-                    else if (p == StringResolver.Resolve(-1265904622))
+                    else if (action == StringResolver.Resolve(-1265904622))
                     {
                         try
                         {
@@ -2441,7 +2441,7 @@ namespace CTIWPFControls
                         }
                         catch { }
                     }
-                    else if (p == StringResolver.Resolve(-1265904671))
+                    else if (action == StringResolver.Resolve(-1265904671))
                     {
                         try
                         {
@@ -2451,7 +2451,7 @@ namespace CTIWPFControls
                         }
                         catch { }
                     }
-                    else if (p == StringResolver.Resolve(-1265904656))
+                    else if (action == StringResolver.Resolve(-1265904656))
                     {
                         try
                         {
@@ -2507,13 +2507,13 @@ namespace CTIWPFControls
                 if (menuItem != null && menuItem.CommandParameter != null)
                 {
                     ChatModelBase chat = ((FrameworkElement)e.OriginalSource).DataContext as ChatModelBase;
-                    string p = menuItem.CommandParameter.ToString();
+                    string action = menuItem.CommandParameter.ToString();
 
-                    if (p == StringResolver.Resolve(-1265906427))
+                    if (action == StringResolver.Resolve(-1265906427))
                     {
                         chat.DeleteCommand.Execute(null);
                     }
-                    else if (p == StringResolver.Resolve(-1265906412))
+                    else if (action == StringResolver.Resolve(-1265906412))
                     {
                         if (chat != null)
                         {
