@@ -46,29 +46,29 @@ internal sealed class RelayCommand2 : ICommand
 	{
 		add
 		{
-			EventHandler eventHandler = canExecuteChanged;
-			EventHandler eventHandler2;
+			EventHandler current = canExecuteChanged;
+			EventHandler expected;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
+				expected = current;
+				EventHandler updated = (EventHandler)Delegate.Combine(expected, value);
 				// If another thread changed the list since it was read, the loop retries with the
 				// newer list.
-				eventHandler = global::System.Threading.Interlocked.CompareExchange(ref canExecuteChanged, value2, eventHandler2);
+				current = global::System.Threading.Interlocked.CompareExchange(ref canExecuteChanged, updated, expected);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != expected);
 		}
 		remove
 		{
-			EventHandler eventHandler = canExecuteChanged;
-			EventHandler eventHandler2;
+			EventHandler current = canExecuteChanged;
+			EventHandler expected;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-				eventHandler = global::System.Threading.Interlocked.CompareExchange(ref canExecuteChanged, value2, eventHandler2);
+				expected = current;
+				EventHandler updated = (EventHandler)Delegate.Remove(expected, value);
+				current = global::System.Threading.Interlocked.CompareExchange(ref canExecuteChanged, updated, expected);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != expected);
 		}
 	}
 }
