@@ -52,7 +52,7 @@ namespace CTIWPFControls.ViewModel
 				if (_isNeedingAttention != value)
 				{
 					_isNeedingAttention = value;
-					OnPropertyChanged((Expression<Func<bool>>)(() => IsNeedingAttention));
+					OnPropertyChanged(() => IsNeedingAttention);
 				}
 			}
 			get
@@ -68,7 +68,7 @@ namespace CTIWPFControls.ViewModel
 				if (_parentViewModel != value)
 				{
 					_parentViewModel = value;
-					OnPropertyChanged((Expression<Func<LyncViewModel>>)(() => ParentViewModel));
+					OnPropertyChanged(() => ParentViewModel);
 				}
 			}
 			get
@@ -86,10 +86,10 @@ namespace CTIWPFControls.ViewModel
 				// previous one, so an old conversation keeps raising events here. A null value
 				// throws at this line.
 				MyConversationObject.PropertyChanged += OnConversationPropertyChanged;
-				OnPropertyChanged((Expression<Func<MyConversation>>)(() => MyConversationObject));
-				OnPropertyChanged((Expression<Func<string>>)(() => ContactName));
-				OnPropertyChanged((Expression<Func<string>>)(() => ContactURI));
-				OnPropertyChanged((Expression<Func<bool>>)(() => MustBlinkTab));
+				OnPropertyChanged(() => MyConversationObject);
+				OnPropertyChanged(() => ContactName);
+				OnPropertyChanged(() => ContactURI);
+				OnPropertyChanged(() => MustBlinkTab);
 			}
 			get
 			{
@@ -104,7 +104,7 @@ namespace CTIWPFControls.ViewModel
 				if (MyConversationObject.ContactsName != value)
 				{
 					MyConversationObject.ContactsName = value;
-					OnPropertyChanged((Expression<Func<string>>)(() => ContactName));
+					OnPropertyChanged(() => ContactName);
 				}
 			}
 			get
@@ -122,7 +122,7 @@ namespace CTIWPFControls.ViewModel
 				if (MyConversationObject.ContactsUri != value)
 				{
 					MyConversationObject.ContactsUri = value;
-					OnPropertyChanged((Expression<Func<string>>)(() => ContactURI));
+					OnPropertyChanged(() => ContactURI);
 				}
 			}
 			get
@@ -136,7 +136,7 @@ namespace CTIWPFControls.ViewModel
 			set
 			{
 				_isTabSelected = value;
-				OnPropertyChanged((Expression<Func<bool>>)(() => IsTabSelected));
+				OnPropertyChanged(() => IsTabSelected);
 			}
 			get
 			{
@@ -151,7 +151,7 @@ namespace CTIWPFControls.ViewModel
 				if (_mustBlinkWindow != value)
 				{
 					_mustBlinkWindow = value;
-					OnPropertyChanged((Expression<Func<bool>>)(() => MustBlinkWindow));
+					OnPropertyChanged(() => MustBlinkWindow);
 				}
 			}
 			get
@@ -167,9 +167,9 @@ namespace CTIWPFControls.ViewModel
 				if (MyConversationObject != null)
 				{
 					MyConversationObject.MustBlink = value;
-					OnPropertyChanged((Expression<Func<bool>>)(() => MustBlinkTab));
-					OnPropertyChanged((Expression<Func<bool>>)(() => IsTabSelected));
-					OnPropertyChanged((Expression<Func<MyConversation>>)(() => MyConversationObject));
+					OnPropertyChanged(() => MustBlinkTab);
+					OnPropertyChanged(() => IsTabSelected);
+					OnPropertyChanged(() => MyConversationObject);
 				}
 			}
 			get
@@ -185,7 +185,7 @@ namespace CTIWPFControls.ViewModel
 				if (MyConversationObject.ConversationTitle != value)
 				{
 					MyConversationObject.ConversationTitle = value;
-					OnPropertyChanged((Expression<Func<string>>)(() => ConversationTitle));
+					OnPropertyChanged(() => ConversationTitle);
 				}
 			}
 			get
@@ -201,7 +201,7 @@ namespace CTIWPFControls.ViewModel
 				if (MyConversationObject.ConversationID != value)
 				{
 					MyConversationObject.ConversationID = value;
-					OnPropertyChanged((Expression<Func<string>>)(() => ConversationID));
+					OnPropertyChanged(() => ConversationID);
 				}
 			}
 			get
@@ -219,7 +219,7 @@ namespace CTIWPFControls.ViewModel
 				if (MyConversationObject.ConversationChat != value)
 				{
 					MyConversationObject.ConversationChat = value;
-					OnPropertyChanged((Expression<Func<string>>)(() => ConversationChat));
+					OnPropertyChanged(() => ConversationChat);
 					// Setting the chat re-evaluates whether a letter can be created, because
 					// CanCreateNewLetter depends on the chat text being non-empty.
 					CreateNewLetterCommand.CanExecute(null);
@@ -267,7 +267,7 @@ namespace CTIWPFControls.ViewModel
 			set
 			{
 				_windowsFormsHost = value;
-				OnPropertyChanged((Expression<Func<System.Windows.Forms.Integration.WindowsFormsHost>>)(() => MyWindowsFormsHost));
+				OnPropertyChanged(() => MyWindowsFormsHost);
 			}
 		}
 
@@ -284,8 +284,8 @@ namespace CTIWPFControls.ViewModel
 			set
 			{
 				_windowsFormsPanel = value;
-				OnPropertyChanged((Expression<Func<Panel>>)(() => MyWindowsFormsPanel));
-				OnPropertyChanged((Expression<Func<System.Windows.Forms.Integration.WindowsFormsHost>>)(() => MyWindowsFormsHost));
+				OnPropertyChanged(() => MyWindowsFormsPanel);
+				OnPropertyChanged(() => MyWindowsFormsHost);
 			}
 		}
 
@@ -296,7 +296,7 @@ namespace CTIWPFControls.ViewModel
 				if (_contactCrmData != value)
 				{
 					_contactCrmData = value;
-					OnPropertyChanged((Expression<Func<CrmMetaDataObject>>)(() => ContactCrmData));
+					OnPropertyChanged(() => ContactCrmData);
 				}
 			}
 			get
@@ -312,7 +312,7 @@ namespace CTIWPFControls.ViewModel
 				if (_hasIMContent != value)
 				{
 					_hasIMContent = value;
-					OnPropertyChanged((Expression<Func<bool>>)(() => HasIMContent));
+					OnPropertyChanged(() => HasIMContent);
 				}
 			}
 			get
@@ -326,7 +326,7 @@ namespace CTIWPFControls.ViewModel
 			set
 			{
 				_crmDataCollection = value;
-				OnPropertyChanged((Expression<Func<ObservableCollection<CrmMetaDataObject>>>)(() => CrmDataCollection));
+				OnPropertyChanged(() => CrmDataCollection);
 			}
 			get
 			{
@@ -341,7 +341,7 @@ namespace CTIWPFControls.ViewModel
 				if (_hasCrmData != value)
 				{
 					_hasCrmData = value;
-					OnPropertyChanged((Expression<Func<bool>>)(() => HasCrmData));
+					OnPropertyChanged(() => HasCrmData);
 				}
 			}
 			get
@@ -357,7 +357,7 @@ namespace CTIWPFControls.ViewModel
 				if (_isOutgoing != value)
 				{
 					_isOutgoing = value;
-					OnPropertyChanged((Expression<Func<bool>>)(() => IsOutgoing));
+					OnPropertyChanged(() => IsOutgoing);
 				}
 			}
 			get
@@ -378,7 +378,7 @@ namespace CTIWPFControls.ViewModel
 				if (_isClosing != value)
 				{
 					_isClosing = value;
-					OnPropertyChanged((Expression<Func<bool>>)(() => IsClosing));
+					OnPropertyChanged(() => IsClosing);
 				}
 			}
 			get
@@ -407,7 +407,7 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
-		internal void OnConversationPropertyChanged(object c, PropertyChangedEventArgs e)
+		internal void OnConversationPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			try
 			{
@@ -423,7 +423,7 @@ namespace CTIWPFControls.ViewModel
 							// deliberate undock.
 							if (!IsTabSelected || !ParentViewModel.IsWindowFocused)
 							{
-								OnPropertyChanged((Expression<Func<bool>>)(() => MustBlinkTab));
+								OnPropertyChanged(() => MustBlinkTab);
 							}
 							if (_myConversation.MustBlink)
 							{
@@ -437,24 +437,24 @@ namespace CTIWPFControls.ViewModel
 					}
 					if (e.PropertyName == "ConversationTitle")
 					{
-						OnPropertyChanged((Expression<Func<string>>)(() => ConversationTitle));
+						OnPropertyChanged(() => ConversationTitle);
 					}
 					if (e.PropertyName == "ContactsName")
 					{
-						OnPropertyChanged((Expression<Func<string>>)(() => ContactName));
+						OnPropertyChanged(() => ContactName);
 					}
 					if (e.PropertyName == "ContactsNames")
 					{
-						OnPropertyChanged((Expression<Func<List<string>>>)(() => ContactNames));
+						OnPropertyChanged(() => ContactNames);
 					}
 					if (e.PropertyName == "ContactsUri")
 					{
-						OnPropertyChanged((Expression<Func<string>>)(() => ContactURI));
+						OnPropertyChanged(() => ContactURI);
 					}
 					// A chat text change is surfaced as ConversationChat.
 					if (e.PropertyName == "ConversationChat")
 					{
-						OnPropertyChanged((Expression<Func<string>>)(() => ConversationChat));
+						OnPropertyChanged(() => ConversationChat);
 						System.Windows.Input.CommandManager.InvalidateRequerySuggested();
 						_createnewlettercommand?.RaiseCanExecuteChanged();
 					}
@@ -496,14 +496,14 @@ namespace CTIWPFControls.ViewModel
 		/// </summary>
 		public System.Windows.Input.ICommand SaveChat => new RelayCommand(ShowChat, CanSaveChat);
 
-		private void OpenEntity(CrmMetaDataObject c)
+		private void OpenEntity(CrmMetaDataObject record)
 		{
 			try
 			{
 				string text = string.Empty;
-				if (c != null)
+				if (record != null)
 				{
-					text = c.CrmUrl;
+					text = record.CrmUrl;
 				}
 				else if (ContactCrmData != null && CrmDataCollection != null && CrmDataCollection.Count == 1)
 				{
@@ -524,7 +524,7 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
-		private bool CanOpenEntity(CrmMetaDataObject c)
+		private bool CanOpenEntity(CrmMetaDataObject record)
 		{
 			if (MyConversationObject == null || CrmDataCollection == null || CrmDataCollection.Count == 0)
 			{
@@ -543,27 +543,27 @@ namespace CTIWPFControls.ViewModel
 				// that setting decides where the messenger address goes.
 				string fieldNameFromSipURI = "telephone1";
 				fieldNameFromSipURI = NorreVio.Controller.RegistryController.Instance.sipContactField;
-				KeyValuePair<string, string> item = new KeyValuePair<string, string>(fieldNameFromSipURI, ContactURI);
+				KeyValuePair<string, string> sipAddress = new KeyValuePair<string, string>(fieldNameFromSipURI, ContactURI);
 				if (!string.IsNullOrEmpty(ContactName))
 				{
 					// The name is split on single spaces and only the first two parts are used,
 					// e.g. "Ana Maria Lopez" gives firstname "Ana" and lastname "Maria". A
 					// single-word name prefills only the messenger address field.
-					string[] array = ContactName.Split(' ');
-					if (array != null && array.Length > 1)
+					string[] nameParts = ContactName.Split(' ');
+					if (nameParts != null && nameParts.Length > 1)
 					{
-						KeyValuePair<string, string> item2 = new KeyValuePair<string, string>("firstname", array[0]);
-						KeyValuePair<string, string> item3 = new KeyValuePair<string, string>("lastname", array[1]);
-						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("contact"), item2, item3, item);
+						KeyValuePair<string, string> firstName = new KeyValuePair<string, string>("firstname", nameParts[0]);
+						KeyValuePair<string, string> lastName = new KeyValuePair<string, string>("lastname", nameParts[1]);
+						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("contact"), firstName, lastName, sipAddress);
 					}
 					else
 					{
-						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("contact"), item);
+						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("contact"), sipAddress);
 					}
 				}
 				else
 				{
-					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("contact"), item);
+					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("contact"), sipAddress);
 				}
 			}
 			catch (Exception ex)
@@ -595,26 +595,26 @@ namespace CTIWPFControls.ViewModel
 		{
 			try
 			{
-				string text = "telephone1";
-				text = NorreVio.Controller.RegistryController.Instance.sipLeadField;
-				KeyValuePair<string, string> item = new KeyValuePair<string, string>(text, ContactURI);
+				string fieldName = "telephone1";
+				fieldName = NorreVio.Controller.RegistryController.Instance.sipLeadField;
+				KeyValuePair<string, string> sipAddress = new KeyValuePair<string, string>(fieldName, ContactURI);
 				if (!string.IsNullOrEmpty(ContactName))
 				{
-					string[] array = ContactName.Split(' ');
-					if (array != null && array.Length > 1)
+					string[] nameParts = ContactName.Split(' ');
+					if (nameParts != null && nameParts.Length > 1)
 					{
-						KeyValuePair<string, string> item2 = new KeyValuePair<string, string>("firstname", array[0]);
-						KeyValuePair<string, string> item3 = new KeyValuePair<string, string>("lastname", array[1]);
-						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("lead"), item2, item3, item);
+						KeyValuePair<string, string> firstName = new KeyValuePair<string, string>("firstname", nameParts[0]);
+						KeyValuePair<string, string> lastName = new KeyValuePair<string, string>("lastname", nameParts[1]);
+						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("lead"), firstName, lastName, sipAddress);
 					}
 					else
 					{
-						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("lead"), item);
+						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("lead"), sipAddress);
 					}
 				}
 				else
 				{
-					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("lead"), item);
+					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("lead"), sipAddress);
 				}
 			}
 			catch (Exception ex)
@@ -631,18 +631,18 @@ namespace CTIWPFControls.ViewModel
 		{
 			try
 			{
-				string text = "telephone1";
-				text = NorreVio.Controller.RegistryController.Instance.sipAccountField;
-				KeyValuePair<string, string> item = new KeyValuePair<string, string>(text, ContactURI);
+				string fieldName = "telephone1";
+				fieldName = NorreVio.Controller.RegistryController.Instance.sipAccountField;
+				KeyValuePair<string, string> sipAddress = new KeyValuePair<string, string>(fieldName, ContactURI);
 				if (!string.IsNullOrEmpty(ContactName))
 				{
 					// Accounts take the whole display name as "name" without splitting it.
-					KeyValuePair<string, string> item2 = new KeyValuePair<string, string>("name", ContactName);
-					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("account"), item2, item);
+					KeyValuePair<string, string> accountName = new KeyValuePair<string, string>("name", ContactName);
+					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("account"), accountName, sipAddress);
 				}
 				else
 				{
-					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("account"), item);
+					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("account"), sipAddress);
 				}
 			}
 			catch (Exception ex)
@@ -657,7 +657,7 @@ namespace CTIWPFControls.ViewModel
 
 		public System.Windows.Input.ICommand CreateNewAccountCommand => new RelayCommand(CreateNewAccount, CanCreateNewEntity);
 
-		private void RefreshCrmInfoDelayed(object c)
+		private void RefreshCrmInfoDelayed(object state)
 		{
 			int num = 0;
 			Thread.Sleep(10000);
@@ -671,69 +671,69 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
-		private void CreateNewChat(object c)
+		private void CreateNewChat(object parameter)
 		{
 			try
 			{
-				// A single known contact always wins: the selection passed in c is ignored
+				// A single known contact always wins: the selection passed as parameter is ignored
 				// whenever exactly one CRM record matched and ContactCrmData is set.
 				if (CrmDataCollection.Count == 1 && ContactCrmData != null)
 				{
-					List<CrmMetaDataObject> list = new List<CrmMetaDataObject>();
-					list.Add(ContactCrmData);
-					ParentViewModel.CreateChatActivity(ConversationTitle, ConversationChat, ConversationID, list, IsOutgoing);
+					List<CrmMetaDataObject> records = new List<CrmMetaDataObject>();
+					records.Add(ContactCrmData);
+					ParentViewModel.CreateChatActivity(ConversationTitle, ConversationChat, ConversationID, records, IsOutgoing);
 					return;
 				}
 				// With no selection, the activity is linked to every non-null record in
 				// CrmDataCollection.
-				if (c == null && CrmDataCollection != null && CrmDataCollection.Count > 0)
+				if (parameter == null && CrmDataCollection != null && CrmDataCollection.Count > 0)
 				{
-					List<CrmMetaDataObject> list2 = new List<CrmMetaDataObject>();
-					foreach (CrmMetaDataObject item in CrmDataCollection)
+					List<CrmMetaDataObject> records = new List<CrmMetaDataObject>();
+					foreach (CrmMetaDataObject record in CrmDataCollection)
 					{
-						if (item != null)
+						if (record != null)
 						{
-							list2.Add(item);
+							records.Add(record);
 						}
 					}
-					ParentViewModel.CreateChatActivity(ConversationTitle, ConversationChat, ConversationID, list2, IsOutgoing);
+					ParentViewModel.CreateChatActivity(ConversationTitle, ConversationChat, ConversationID, records, IsOutgoing);
 					return;
 				}
-				if (c != null)
+				if (parameter != null)
 				{
 					// The command parameter is expected to be an IList of CrmMetaDataObject, such
 					// as a multi-select list's selected items; any other type makes the casts
 					// throw.
-					IList list3 = (IList)c;
-					IEnumerable<CrmMetaDataObject> enumerable = list3.Cast<CrmMetaDataObject>();
-					if (list3.Count > 0 && enumerable != null)
+					IList selection = (IList)parameter;
+					IEnumerable<CrmMetaDataObject> enumerable = selection.Cast<CrmMetaDataObject>();
+					if (selection.Count > 0 && enumerable != null)
 					{
-						List<CrmMetaDataObject> list4 = new List<CrmMetaDataObject>();
-						foreach (CrmMetaDataObject item2 in enumerable)
+						List<CrmMetaDataObject> selectedRecords = new List<CrmMetaDataObject>();
+						foreach (CrmMetaDataObject record in enumerable)
 						{
-							if (item2 != null)
+							if (record != null)
 							{
-								list4.Add(item2);
+								selectedRecords.Add(record);
 							}
 						}
-						ParentViewModel.CreateChatActivity(ConversationTitle, ConversationChat, ConversationID, list4, IsOutgoing);
+						ParentViewModel.CreateChatActivity(ConversationTitle, ConversationChat, ConversationID, selectedRecords, IsOutgoing);
 						return;
 					}
 					// An empty selection falls back to all collected records, or to no regarding
 					// records at all when none were found.
-					if (list3.Count == 0)
+					if (selection.Count == 0)
 					{
 						if (CrmDataCollection != null && CrmDataCollection.Count > 0)
 						{
-							List<CrmMetaDataObject> list5 = new List<CrmMetaDataObject>();
-							foreach (CrmMetaDataObject item3 in CrmDataCollection)
+							List<CrmMetaDataObject> records = new List<CrmMetaDataObject>();
+							foreach (CrmMetaDataObject record in CrmDataCollection)
 							{
-								if (item3 != null)
+								if (record != null)
 								{
-									list5.Add(item3);
+									records.Add(record);
 								}
 							}
-							ParentViewModel.CreateChatActivity(ConversationTitle, ConversationChat, ConversationID, list5, IsOutgoing);
+							ParentViewModel.CreateChatActivity(ConversationTitle, ConversationChat, ConversationID, records, IsOutgoing);
 						}
 						else
 						{
@@ -751,43 +751,43 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
-		private bool CanCreateNewChat(object c)
+		private bool CanCreateNewChat(object parameter)
 		{
 			return true;
 		}
 
 		public System.Windows.Input.ICommand CreateNewChatCommand => new RelayCommand<object>(CreateNewChat, CanCreateNewChat);
 
-		private void CreateNewLetter(object c)
+		private void CreateNewLetter(object parameter)
 		{
 			try
 			{
 				if (CrmDataCollection.Count == 1 && ContactCrmData != null)
 				{
-					List<CrmMetaDataObject> list = new List<CrmMetaDataObject>();
-					list.Add(ContactCrmData);
-					ParentViewModel.CreateLetterActivity(ConversationTitle, ConversationChat, list, ContactCrmData.EntityGuid.ToString(), ContactCrmData.EntityObjectTypeCode.ToString(), IsOutgoing);
+					List<CrmMetaDataObject> records = new List<CrmMetaDataObject>();
+					records.Add(ContactCrmData);
+					ParentViewModel.CreateLetterActivity(ConversationTitle, ConversationChat, records, ContactCrmData.EntityGuid.ToString(), ContactCrmData.EntityObjectTypeCode.ToString(), IsOutgoing);
 					return;
 				}
-				if (c != null)
+				if (parameter != null)
 				{
-					IList list2 = (IList)c;
-					IEnumerable<CrmMetaDataObject> enumerable = list2.Cast<CrmMetaDataObject>();
-					if (list2.Count > 0 && enumerable != null)
+					IList selection = (IList)parameter;
+					IEnumerable<CrmMetaDataObject> enumerable = selection.Cast<CrmMetaDataObject>();
+					if (selection.Count > 0 && enumerable != null)
 					{
-						List<CrmMetaDataObject> list3 = new List<CrmMetaDataObject>();
-						foreach (CrmMetaDataObject item in enumerable)
+						List<CrmMetaDataObject> selectedRecords = new List<CrmMetaDataObject>();
+						foreach (CrmMetaDataObject record in enumerable)
 						{
-							if (item != null)
+							if (record != null)
 							{
-								list3.Add(item);
+								selectedRecords.Add(record);
 							}
 						}
 						// The regarding id and type code passed here come from ContactCrmData, not
 						// from the selected items, and are null when ContactCrmData is not set.
-						ParentViewModel.CreateLetterActivity(ConversationTitle, ConversationChat, list3, ContactCrmData?.EntityGuid.ToString(), ContactCrmData?.EntityObjectTypeCode.ToString(), IsOutgoing);
+						ParentViewModel.CreateLetterActivity(ConversationTitle, ConversationChat, selectedRecords, ContactCrmData?.EntityGuid.ToString(), ContactCrmData?.EntityObjectTypeCode.ToString(), IsOutgoing);
 					}
-					else if (list2.Count == 0)
+					else if (selection.Count == 0)
 					{
 						ParentViewModel.CreateLetterActivity(ConversationTitle, ConversationChat, null, null, null, IsOutgoing);
 					}
@@ -805,7 +805,7 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
-		private bool CanCreateNewLetter(object c)
+		private bool CanCreateNewLetter(object parameter)
 		{
 			if (!string.IsNullOrEmpty(ConversationChat))
 			{
@@ -832,55 +832,55 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
-		private void CreateNewCase(object c)
+		private void CreateNewCase(object parameter)
 		{
 			try
 			{
 				if (CrmDataCollection.Count == 1 && ContactCrmData != null)
 				{
-					KeyValuePair<string, string> item = new KeyValuePair<string, string>("otc", ContactCrmData.EntityObjectTypeCode.ToString());
-					KeyValuePair<string, string> item2 = new KeyValuePair<string, string>("guid", ContactCrmData.EntityGuid.ToString());
-					KeyValuePair<string, string> item3 = new KeyValuePair<string, string>("descr", ConversationTitle);
-					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("phonecall"), item3, item, item2);
+					KeyValuePair<string, string> typeCode = new KeyValuePair<string, string>("otc", ContactCrmData.EntityObjectTypeCode.ToString());
+					KeyValuePair<string, string> guid = new KeyValuePair<string, string>("guid", ContactCrmData.EntityGuid.ToString());
+					KeyValuePair<string, string> description = new KeyValuePair<string, string>("descr", ConversationTitle);
+					ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("phonecall"), description, typeCode, guid);
 					return;
 				}
-				if (c != null)
+				if (parameter != null)
 				{
-					IList list = (IList)c;
-					IEnumerable<CrmMetaDataObject> enumerable = list.Cast<CrmMetaDataObject>();
+					IList selection = (IList)parameter;
+					IEnumerable<CrmMetaDataObject> enumerable = selection.Cast<CrmMetaDataObject>();
 					// Linking a phone call to more than one record is not supported; the user is
 					// told so and nothing is opened.
-					if (list.Count > 1)
+					if (selection.Count > 1)
 					{
 						System.Windows.Forms.MessageBox.Show("Not implemented.", "Conversation Plugin.");
 						return;
 					}
-					if (list.Count == 1 && enumerable != null)
+					if (selection.Count == 1 && enumerable != null)
 					{
 						// Only the first non-null item is used, and the method returns after
 						// opening it.
-						foreach (CrmMetaDataObject item4 in enumerable)
+						foreach (CrmMetaDataObject record in enumerable)
 						{
-							if (item4 != null)
+							if (record != null)
 							{
-								KeyValuePair<string, string> item5 = new KeyValuePair<string, string>("otc", item4.EntityObjectTypeCode.ToString());
-								KeyValuePair<string, string> item6 = new KeyValuePair<string, string>("guid", item4.EntityGuid.ToString());
-								KeyValuePair<string, string> item7 = new KeyValuePair<string, string>("descr", ConversationTitle);
-								ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("phonecall"), item7, item5, item6);
+								KeyValuePair<string, string> typeCode = new KeyValuePair<string, string>("otc", record.EntityObjectTypeCode.ToString());
+								KeyValuePair<string, string> guid = new KeyValuePair<string, string>("guid", record.EntityGuid.ToString());
+								KeyValuePair<string, string> description = new KeyValuePair<string, string>("descr", ConversationTitle);
+								ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("phonecall"), description, typeCode, guid);
 								return;
 							}
 						}
 						return;
 					}
-					if (list.Count == 0)
+					if (selection.Count == 0)
 					{
-						KeyValuePair<string, string> item8 = new KeyValuePair<string, string>("descr", ConversationTitle);
-						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("phonecall"), item8);
+						KeyValuePair<string, string> description = new KeyValuePair<string, string>("descr", ConversationTitle);
+						ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("phonecall"), description);
 					}
 					return;
 				}
-				KeyValuePair<string, string> item9 = new KeyValuePair<string, string>("descr", ConversationTitle);
-				ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("phonecall"), item9);
+				KeyValuePair<string, string> descriptionOnly = new KeyValuePair<string, string>("descr", ConversationTitle);
+				ParentViewModel.OpenInBrowser(NorreVio.Helper.CrmHelper.GetCrmEntityUrl("phonecall"), descriptionOnly);
 			}
 			catch (Exception ex)
 			{
@@ -890,7 +890,7 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
-		private bool CanCreateNewCase(object c)
+		private bool CanCreateNewCase(object parameter)
 		{
 			return true;
 		}
@@ -937,7 +937,7 @@ namespace CTIWPFControls.ViewModel
 								// The MVVM Light dispatcher helper is initialised again when it
 								// has no dispatcher or its thread has died; otherwise
 								// CheckBeginInvokeOnUI would have no UI thread to post to.
-								if ((object)GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher == null || !GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher.Thread.IsAlive)
+								if (GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher == null || !GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher.Thread.IsAlive)
 								{
 									GalaSoft.MvvmLight.Threading.DispatcherHelper.Initialize();
 								}
@@ -954,7 +954,7 @@ namespace CTIWPFControls.ViewModel
 							else
 							{
 								MyConversationObject.UndockedOnPurpose = false;
-								if ((object)GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher == null || !GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher.Thread.IsAlive)
+								if (GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher == null || !GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher.Thread.IsAlive)
 								{
 									GalaSoft.MvvmLight.Threading.DispatcherHelper.Initialize();
 								}
@@ -1011,9 +1011,9 @@ namespace CTIWPFControls.ViewModel
 				}
 				// The queued work item only casts its state back to a string; no CRM lookup is
 				// started from this method.
-				ThreadPool.QueueUserWorkItem(delegate (object c)
+				ThreadPool.QueueUserWorkItem(delegate (object state)
 				{
-					string text = (string)c;
+					string text = (string)state;
 				}, addr);
 			}
 			catch (Exception ex)
@@ -1022,7 +1022,7 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
-		internal void RedockWindow(object c, EventArgs e)
+		internal void RedockWindow(object sender, EventArgs e)
 		{
 			try
 			{
@@ -1045,18 +1045,18 @@ namespace CTIWPFControls.ViewModel
 			}
 		}
 
-		private void AddSipToCrmItem(ALVORIA.CrmDataProvider.Helper.CRMSearchDialogWrapper.SearchResult c)
+		private void AddSipToCrmItem(ALVORIA.CrmDataProvider.Helper.CRMSearchDialogWrapper.SearchResult searchResult)
 		{
-			if (c != null)
+			if (searchResult != null)
 			{
 				try
 				{
 					Microsoft.Xrm.Sdk.Entity entity = null;
-					string entityNameByTypeCode = NorreVio.Controller.UIController.Instance.MetaData.GetEntityNameByTypeCode(c.ObjectTypeCode);
+					string entityNameByTypeCode = NorreVio.Controller.UIController.Instance.MetaData.GetEntityNameByTypeCode(searchResult.ObjectTypeCode);
 					// ObjectTypeName takes precedence over the name looked up from the type code.
 					// The looked-up name is still used below to choose the field, so the two can
 					// differ when both are set.
-					entity = ((!string.IsNullOrEmpty(c.ObjectTypeName)) ? NorreVio.Controller.UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(c.ObjectTypeName, c.Id, new Microsoft.Xrm.Sdk.Query.ColumnSet()) : NorreVio.Controller.UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(entityNameByTypeCode, c.Id, new Microsoft.Xrm.Sdk.Query.ColumnSet()));
+					entity = ((!string.IsNullOrEmpty(searchResult.ObjectTypeName)) ? NorreVio.Controller.UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(searchResult.ObjectTypeName, searchResult.Id, new Microsoft.Xrm.Sdk.Query.ColumnSet()) : NorreVio.Controller.UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(entityNameByTypeCode, searchResult.Id, new Microsoft.Xrm.Sdk.Query.ColumnSet()));
 					if (entity != null)
 					{
 						string fieldValue = "telephone1";
