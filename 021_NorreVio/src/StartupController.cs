@@ -82,8 +82,8 @@ internal sealed partial class StartupController
         try
         {
             var disablePersonalPhoneBook = UIController.Instance.DisablePersonalPhoneBook;
-            var b = UIController.Instance.CrmConnection.CanConnect();
-            if (b)
+            var canConnect = UIController.Instance.CrmConnection.CanConnect();
+            if (canConnect)
             {
                 UIController.Instance.CanConnectCRM = true;
                 try
@@ -121,19 +121,19 @@ internal sealed partial class StartupController
             // null is returned, nothing is retried and the initialization does not run.
             var initParameters = UIController.Instance.ManagedConnection.InitParameters;
 
-            var initParameters2 = ManagedConnection.Instance.ShowConnectionDialog(true, initParameters, false);
-            if (initParameters2 != null)
+            var chosenInitParameters = ManagedConnection.Instance.ShowConnectionDialog(true, initParameters, false);
+            if (chosenInitParameters != null)
             {
                 // The chosen profile is stored before the restart, so the restarted process reads
                 // the new parameters.
-                initParameters2.WriteToRegistry(initParameters2.ActiveProfile);
+                chosenInitParameters.WriteToRegistry(chosenInitParameters.ActiveProfile);
                 var registryKey = Registry.CurrentUser.CreateSubKey(DPRegistryController.ApplicationRegistryRoot);
-                if (registryKey != null && initParameters2.ActiveProfile != null)
+                if (registryKey != null && chosenInitParameters.ActiveProfile != null)
                 {
-                    registryKey.SetValue("ActiveProfile", initParameters2.ActiveProfile);
+                    registryKey.SetValue("ActiveProfile", chosenInitParameters.ActiveProfile);
                 }
 
-                ManagedConnection.Instance.InitParameters = initParameters2;
+                ManagedConnection.Instance.InitParameters = chosenInitParameters;
                 ManagedConnection.Instance.ResetConnection();
                 ServerSettingsController.Instance.Reset();
                 var text = UIController.Instance.Translator.TranslateString("InfoRestartApplication", "Application Re-Start");

@@ -858,26 +858,26 @@ namespace NorreVio.SettingsWindow
 		{
 			InitParameters initParameters = ManagedConnection.Instance.InitParameters;
 			// Null means the user cancelled the connection dialog, and nothing is changed.
-			InitParameters initParameters2 = ManagedConnection.Instance.ShowConnectionDialog(true, initParameters, false);
-			if (initParameters2 == null)
+			InitParameters chosenInitParameters = ManagedConnection.Instance.ShowConnectionDialog(true, initParameters, false);
+			if (chosenInitParameters == null)
 			{
 				return;
 			}
-			initParameters2.WriteToRegistry(initParameters2.ActiveProfile);
+			chosenInitParameters.WriteToRegistry(chosenInitParameters.ActiveProfile);
 			RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(DPRegistryController.ApplicationRegistryRoot);
 			// ActiveProfile is written only when a profile is active, because the registry cannot
 			// store a null value.
-			if (registryKey != null && initParameters2.ActiveProfile != null)
+			if (registryKey != null && chosenInitParameters.ActiveProfile != null)
 			{
-				registryKey.SetValue("ActiveProfile", initParameters2.ActiveProfile);
+				registryKey.SetValue("ActiveProfile", chosenInitParameters.ActiveProfile);
 			}
-			ManagedConnection.Instance.InitParameters = initParameters2;
+			ManagedConnection.Instance.InitParameters = chosenInitParameters;
 			// The connection and server settings caches are reset so the next request uses the new
 			// parameters.
 			ManagedConnection.Instance.ResetConnection();
 			ServerSettingsController.Instance.Reset();
 			// A change of connection type only takes effect after a restart, so the user is told.
-			if (initParameters2.CrmConnectionType != initParameters.CrmConnectionType)
+			if (chosenInitParameters.CrmConnectionType != initParameters.CrmConnectionType)
 			{
 				string message = UIController.Instance.Translator.TranslateString("warningMultipleDefaultPluginsMissing", "Connection-Mode changes not property takeover, until the Client restarted!");
 				string title = UIController.Instance.Translator.TranslateString("warningMultipleDefaultPluginicon", "Please restart the Client!");
