@@ -166,7 +166,7 @@ internal sealed partial class StartupController
     /// and resets the connection. Null and all other errors return false.
     /// </summary>
     [MethodName("ManagedConnection_OnConnectionErrorNoRetry")]
-    private bool ManagedConnection_OnConnectionErrorNoRetry(Exception a)
+    private bool ManagedConnection_OnConnectionErrorNoRetry(Exception error)
     {
         IDebugger debug = null;
         if (Debugger.DebuggingIsActive)
@@ -182,10 +182,10 @@ internal sealed partial class StartupController
                 if (Debugger.DebuggingIsActive
                     && debug != null)
                 {
-                    debug.Parameters(a);
+                    debug.Parameters(error);
                 }
 
-                if (a == null)
+                if (error == null)
                 {
                     return false;
                 }
@@ -193,26 +193,26 @@ internal sealed partial class StartupController
                 if (Debugger.DebuggingIsActive
                     && debug != null)
                 {
-                    debug.Error(a);
+                    debug.Error(error);
                 }
 
                 // Only the first inner exception is checked for the type. The deeper chain is
                 // searched only for the message texts below.
-                if (a is MessageSecurityException
-                    || (a.InnerException != null
-                        && a.InnerException is MessageSecurityException))
+                if (error is MessageSecurityException
+                    || (error.InnerException != null
+                        && error.InnerException is MessageSecurityException))
                 {
                     if (Debugger.DebuggingIsActive
                         && debug != null)
                     {
                         debug.Information(
-                            $"MessageSecurityException detected: {a.GetType().FullName}, {a.Message}");
+                            $"MessageSecurityException detected: {error.GetType().FullName}, {error.Message}");
                     }
 
                     // These texts are compared in English and are case-sensitive. A localized
                     // message would not match and would not be retried.
-                    if (a.Message.Contains("An existing connection was forcibly closed by the remote host") ||
-                        a.Message.Contains("undefined namespace prefix") || a.Message.Contains("Not Acceptable"))
+                    if (error.Message.Contains("An existing connection was forcibly closed by the remote host") ||
+                        error.Message.Contains("undefined namespace prefix") || error.Message.Contains("Not Acceptable"))
                     {
                         UIController.Instance.ManagedConnection.RetryOnConnectionError = true;
                         if (Debugger.DebuggingIsActive
@@ -230,11 +230,11 @@ internal sealed partial class StartupController
                         }
 
                         // This only clears the local parameter. It has no effect on the caller.
-                        a = null;
+                        error = null;
                         return true;
                     }
 
-                    for (Exception ex = a.InnerException; ex != null; ex = ex.InnerException)
+                    for (Exception ex = error.InnerException; ex != null; ex = ex.InnerException)
                     {
                         if (Debugger.DebuggingIsActive
                             && debug != null)
@@ -254,7 +254,7 @@ internal sealed partial class StartupController
                                 debug.Information($"MessageSecurityException is INNER cause! {ex.Message}");
                             }
 
-                            a = null;
+                            error = null;
                             return true;
                         }
                     }
@@ -262,18 +262,18 @@ internal sealed partial class StartupController
 
                 return false;
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 if (Debugger.DebuggingIsActive
                     && debug != null)
                 {
-                    debug.Error(ex2);
-                    for (var ex3 = ex2.InnerException; ex3 != null; ex3 = ex3.InnerException)
+                    debug.Error(ex);
+                    for (var innerEx = ex.InnerException; innerEx != null; innerEx = innerEx.InnerException)
                     {
-                        debug.InnerError(ex3);
+                        debug.InnerError(innerEx);
                     }
 
-                    debug.LastException = ex2;
+                    debug.LastException = ex;
                 }
 
                 if (Debugger.DebuggingIsActive
@@ -372,10 +372,10 @@ internal sealed partial class StartupController
                     UIController.Instance.HookToPredictiveDialer();
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 UIController.Instance.OnPluginNotify(null,
-                    "Error initializing PowerDialer Feature: " + Environment.NewLine + ex2.Message, true);
+                    "Error initializing PowerDialer Feature: " + Environment.NewLine + ex.Message, true);
             }
 
             // The appmodule entity is only queried on CRM major version 9 or higher.
@@ -403,11 +403,11 @@ internal sealed partial class StartupController
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                UIController.Instance.DebugMsgForce("Error initializing cached calls: " + ex3.Message);
+                UIController.Instance.DebugMsgForce("Error initializing cached calls: " + ex.Message);
                 UIController.Instance.OnPluginNotify(null,
-                    "Error initializing cached calls: " + Environment.NewLine + ex3.Message, true);
+                    "Error initializing cached calls: " + Environment.NewLine + ex.Message, true);
             }
 
             ViewModelLocator.MainStatic.IsApplicationLoaded = true;
@@ -454,9 +454,9 @@ internal sealed partial class StartupController
                 }
             }
         }
-        catch (Exception ex3)
+        catch (Exception ex)
         {
-            UIController.Instance.DebugMsgForce("Error initializing cached calls: " + ex3.Message + "\r\nStacktrace: " + ex3.StackTrace);
+            UIController.Instance.DebugMsgForce("Error initializing cached calls: " + ex.Message + "\r\nStacktrace: " + ex.StackTrace);
         }
     }
 
@@ -629,19 +629,19 @@ internal sealed partial class StartupController
                             return;
                         }
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
                         // A message is shown only for wrapped errors, for example from reflection
                         // invocation. A direct exception shuts down without one.
-                        if (ex2 != null && ex2.InnerException != null)
+                        if (ex != null && ex.InnerException != null)
                         {
-                            MessageBox.Show("Initialization of external user interface failed: " + ex2.InnerException.Message, "Failure initializing User Interface");
+                            MessageBox.Show("Initialization of external user interface failed: " + ex.InnerException.Message, "Failure initializing User Interface");
                         }
 
                         if (Debugger.DebuggingIsActive
                             && member != null)
                         {
-                            member.Error("Can not initialize user interface! Exit Application!", ex2);
+                            member.Error("Can not initialize user interface! Exit Application!", ex);
                         }
 
                         // There is no return here, so the communication check below still runs and
@@ -693,24 +693,24 @@ internal sealed partial class StartupController
                 member.Information("Loaded assembly is empty! Exit Application!");
             }
         }
-        catch (Exception ex3)
+        catch (Exception ex)
         {
             if (Debugger.DebuggingIsActive
                 && member != null)
             {
-                member.Error(ex3);
-                for (var ex4 = ex3.InnerException; ex4 != null; ex4 = ex4.InnerException)
+                member.Error(ex);
+                for (var innerEx = ex.InnerException; innerEx != null; innerEx = innerEx.InnerException)
                 {
-                    member.InnerError(ex4);
+                    member.InnerError(innerEx);
                 }
 
-                member.LastException = ex3;
+                member.LastException = ex;
             }
 
-            // Rethrowing with "throw ex3" resets the stack trace.
+            // Rethrowing with "throw ex" resets the stack trace.
             if (Debugger.ThrowOnException)
             {
-                throw ex3;
+                throw ex;
             }
 
             if (Debugger.DebuggingIsActive
