@@ -467,9 +467,9 @@ internal sealed partial class StartupController
     {
         // Search attributes are taken from every setting. Phone call attributes are taken only
         // where conversation logging is enabled. Both lists are loaded in one call.
-        var attrList1 = EntitySearch.Instance.EntitySearchSettingsList.Select(s => s.Attributes);
-        var attrList2 = EntitySearch.Instance.EntitySearchSettingsList.Where(s => s.IsOopConversationLogEnabled == true).Select(s => s.PhoneCallAttributes);
-        Cache.LoadAttributeCache(attrList1.Concat(attrList2).ToArray());
+        var searchAttributes = EntitySearch.Instance.EntitySearchSettingsList.Select(s => s.Attributes);
+        var phoneCallAttributes = EntitySearch.Instance.EntitySearchSettingsList.Where(s => s.IsOopConversationLogEnabled == true).Select(s => s.PhoneCallAttributes);
+        Cache.LoadAttributeCache(searchAttributes.Concat(phoneCallAttributes).ToArray());
     }
 
     /// <summary>
@@ -590,7 +590,7 @@ internal sealed partial class StartupController
                         }
 
                         // The type needs a public parameterless constructor.
-                        var obj = Activator.CreateInstance(type);
+                        var userInterface = Activator.CreateInstance(type);
                         if (Debugger.DebuggingIsActive
                             && member != null)
                         {
@@ -610,7 +610,7 @@ internal sealed partial class StartupController
                             // Initialize is expected to set
                             // ViewModelLocator.MainStatic.UserInterfaceCommunication. The check
                             // below uses that to decide whether the load worked.
-                            method.Invoke(obj, null);
+                            method.Invoke(userInterface, null);
                         }
                         else
                         {
@@ -667,9 +667,9 @@ internal sealed partial class StartupController
                         member.Information("Found the following types in the assembly: ");
                         try
                         {
-                            foreach (var type2 in assembly.GetTypes())
+                            foreach (var assemblyType in assembly.GetTypes())
                             {
-                                member.Information("Type=" + type2.FullName);
+                                member.Information("Type=" + assemblyType.FullName);
                             }
                         }
                         catch
@@ -734,9 +734,9 @@ internal sealed partial class StartupController
     /// </summary>
     private void CheckUserProfile()
     {
-        var text = default(string);
-        var text2 = RegistryController.Instance.ReadRegistryKey("UserProfileDirectory");
-        if (string.IsNullOrEmpty(text2) || text2.ToLower() == "false")
+        var appDataPath = default(string);
+        var userProfileDirectory = RegistryController.Instance.ReadRegistryKey("UserProfileDirectory");
+        if (string.IsNullOrEmpty(userProfileDirectory) || userProfileDirectory.ToLower() == "false")
         {
             RegistryController.Instance.WriteCurrentUserKey("UserProfileDirectory", "True");
             // OpenSubKey returns null if the key is missing, and then this line throws.
@@ -746,15 +746,15 @@ internal sealed partial class StartupController
                 var registryKey =
                     Registry.CurrentUser.OpenSubKey(
                         "Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\User Shell Folders", true);
-                var text3 = "%USERPROFILE%\\" +
+                var userDataPath = "%USERPROFILE%\\" +
                             DPRegistryController.ApplicationInstallationPath + "\\UserData";
 
                 // Every "Users" in the path is replaced, including any inside the installation
                 // path.
-                text = text3.Replace("Users", "Documents and Settings");
+                appDataPath = userDataPath.Replace("Users", "Documents and Settings");
                 ManagedConnection.Instance.DebugMsg(
-                    "User profile directory is empty: set user profile directory to '" + text + "'");
-                registryKey.SetValue("AppData", text);
+                    "User profile directory is empty: set user profile directory to '" + appDataPath + "'");
+                registryKey.SetValue("AppData", appDataPath);
             }
         }
     }
