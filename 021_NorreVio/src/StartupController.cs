@@ -545,8 +545,7 @@ internal sealed partial class StartupController
             assembly = null;
             try
             {
-                var assembly2 = Assembly.LoadFile(path);
-                assembly = assembly2;
+                assembly = Assembly.LoadFile(path);
             }
             catch (Exception ex)
             {
@@ -556,8 +555,7 @@ internal sealed partial class StartupController
                     member.Error("Can not access 'ALVORIA.UIAutomation.Notification.dll'. Exit Application!", ex);
                 }
 
-                var text2 = "External user interface 'ALVORIA.UIAutomation.Notification.dll' can not be loaded: " + path + " ";
-                text = text2 + Environment.NewLine + "Application must be restarted.";
+                text = "External user interface 'ALVORIA.UIAutomation.Notification.dll' can not be loaded: " + path + " " + Environment.NewLine + "Application must be restarted.";
                 text = text + Environment.NewLine + "Error details:";
                 text = text + Environment.NewLine + Environment.NewLine + ex.Message;
                 if (ex.InnerException != null)
