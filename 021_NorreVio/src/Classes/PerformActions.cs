@@ -70,11 +70,11 @@ namespace NorreVio.Classes
                 UIController.Instance.DebugMsg("*START DIALOUT PROGRESS*");
             }
 
-            string str1 = RegistryController.Instance.ReadRegistryKey(eRegKey.ToString(),
+            string dialRequest = RegistryController.Instance.ReadRegistryKey(eRegKey.ToString(),
                 DPRegistryController.ApplicationRegistryRootAppDataLow + DPRegistryController.AdToolsSubKeyPath);
             // An empty or missing value means there is no pending request, including the one left
             // by this method's own clearing write. In that case nothing is done.
-            if (!string.IsNullOrEmpty(str1))
+            if (!string.IsNullOrEmpty(dialRequest))
             {
                 // The value is cleared before dialing so the same request is not handled twice.
                 // This write raises a change event of its own. The next call then reads an empty
@@ -82,7 +82,7 @@ namespace NorreVio.Classes
                 RegistryController.Instance.WriteCurrentUserSubKey(eRegKey.ToString(), string.Empty,
                     DPRegistryController.ApplicationRegistryRootAppDataLow + DPRegistryController.AdToolsSubKeyPath);
 
-                PerformDialOut(str1);
+                PerformDialOut(dialRequest);
             }
         }
 
@@ -260,7 +260,7 @@ namespace NorreVio.Classes
                     // to the catch below, which logs it and rethrows.
                     if (typeCode == null)
                     {
-                        string message1 = "Please check the button code TAPI integration rule in the CRM application." + Environment.NewLine +
+                        string message = "Please check the button code TAPI integration rule in the CRM application." + Environment.NewLine +
                 "The code must comply to the following syntax:" + Environment.NewLine +
                 "javascript:;Mscrm.TAPIHelper.dialOut(\'{\"id\":\"{phone field value}\",\"oth\":\"{type code}\"}\')\r\n" +
                 "For more information, contact your Administrator.\r\n" + originalUrl;
@@ -270,15 +270,15 @@ namespace NorreVio.Classes
                             if (debugger != null)
                             {
                                 debugger.Error("ERROR: Malformed URL -> invalid parameter value in 'oth'.");
-                                debugger.Error(message1);
+                                debugger.Error(message);
                             }
                         }
 
-                        throw new ArgumentNullException("oth", message1);
+                        throw new ArgumentNullException("oth", message);
                     }
 
 
-                    string str3;
+                    string invalidTypeCodeMessage;
 
                     int objOTH = 0;
 
@@ -294,12 +294,12 @@ namespace NorreVio.Classes
                             }
                         }
 
-                        str3 = "Please check the button code TAPI integration rule in the CRM application." + Environment.NewLine +
+                        invalidTypeCodeMessage = "Please check the button code TAPI integration rule in the CRM application." + Environment.NewLine +
                 "The code must comply to the following syntax:\r\n" +
                 "javascript:;Mscrm.TAPIHelper.dialOut(\'{\"id\":\"{phone field value}\",\"oth\":\"{type code}\"}\')\r\n" +
                 "For more information, contact your Administrator.\r\n";
 
-                        UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.DefaultPlugin, str3, true);
+                        UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.DefaultPlugin, invalidTypeCodeMessage, true);
                         return;
                     }
 
@@ -412,11 +412,11 @@ namespace NorreVio.Classes
                     {
 
                             debugger.Error(exc);
-                            Exception e1 = exc.InnerException;
-                            while (e1 != null)
+                            Exception innerEx = exc.InnerException;
+                            while (innerEx != null)
                             {
-                                debugger.InnerError(e1);
-                                e1 = e1.InnerException;
+                                debugger.InnerError(innerEx);
+                                innerEx = innerEx.InnerException;
                             }
 
                             debugger.LastException = exc;
@@ -521,12 +521,12 @@ namespace NorreVio.Classes
 
             string appDataLowPath = DPRegistryController.ApplicationRegistryRootAppDataLow + DPRegistryController.AdToolsLegacySubKeyPath;
 
-            string str1 = RegistryController.Instance.ReadRegistryKey(eRegKey.ToString(),
+            string incomingCommand = RegistryController.Instance.ReadRegistryKey(eRegKey.ToString(),
                 appDataLowPath);
 
-            UIController.Instance.DebugMsgForce("[@I@] str1 == " + str1);
+            UIController.Instance.DebugMsgForce("[@I@] str1 == " + incomingCommand);
 
-            if (!string.IsNullOrEmpty(str1))
+            if (!string.IsNullOrEmpty(incomingCommand))
             {
 
                 // The command is cleared before it is processed so it is handled only once. The
@@ -549,28 +549,28 @@ namespace NorreVio.Classes
                 #region Parse command, raise callbacks, callback targets are GenesysMovements
                 // The format is command;number;name parts. For example, "ri;tel:5551234;A;B" gives
                 // command "ri", number "5551234" and contact "A B".
-                string[] strs = str1.Split(';');
+                string[] commandParts = incomingCommand.Split(';');
 
                 // This value is kept when the command has no number field.
                 string phoneNumber = "Unknown";
                 string contactName = string.Empty;
 
-                if (strs.Length > 1)
+                if (commandParts.Length > 1)
                 {
-                    phoneNumber = strs[1];
+                    phoneNumber = commandParts[1];
 
                     if (phoneNumber.StartsWith("tel:"))
                     {
                         phoneNumber = phoneNumber.Remove(0, 4);
                     }
                 }
-                if (strs.Length > 2)
+                if (commandParts.Length > 2)
                 {
                     // Every field after the number belongs to the name, so semicolons inside a
                     // name become spaces.
-                    for (int i = 2; i < strs.Length; i++)
+                    for (int i = 2; i < commandParts.Length; i++)
                     {
-                        contactName += strs[i] + " ";
+                        contactName += commandParts[i] + " ";
                     }
                 }
 
@@ -583,7 +583,7 @@ namespace NorreVio.Classes
 
 
                 // Split always returns at least one element, so this index is always valid.
-                string command = strs[0];
+                string command = commandParts[0];
 
 
                 #region Debug strings
@@ -694,7 +694,7 @@ namespace NorreVio.Classes
 
                 #endregion
 
-                UIController.Instance.DebugMsgForce("[@I@] OnIncoming has ended, processed: " + str1);
+                UIController.Instance.DebugMsgForce("[@I@] OnIncoming has ended, processed: " + incomingCommand);
                 return;
             }
 
