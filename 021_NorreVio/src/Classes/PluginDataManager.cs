@@ -1169,11 +1169,11 @@ namespace NorreVio.Classes
 						}
 					}
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Error("Error on Optional Dial Out Format:" + ex2.Message, ex2);
+						iDebugger.Error("Error on Optional Dial Out Format:" + ex.Message, ex);
 					}
 				}
 				// A pure country code of "0000" switches on the local assumption (localAssumption). That
@@ -1250,11 +1250,11 @@ namespace NorreVio.Classes
 						slotIndex++;
 					}
 				}
-				catch (Exception ex3)
+				catch (Exception ex)
 				{
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Error("Exception in formatting : " + ex3.Message, ex3);
+						iDebugger.Error("Exception in formatting : " + ex.Message, ex);
 					}
 				}
 				string countryPart = null;
@@ -1455,16 +1455,16 @@ namespace NorreVio.Classes
 				}
 				return dialString;
 			}
-			catch (Exception ex4)
+			catch (Exception ex)
 			{
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Error(ex4);
-					for (Exception innerException = ex4.InnerException; innerException != null; innerException = innerException.InnerException)
+					iDebugger.Error(ex);
+					for (Exception innerException = ex.InnerException; innerException != null; innerException = innerException.InnerException)
 					{
 						iDebugger.InnerError(innerException);
 					}
-					iDebugger.LastException = ex4;
+					iDebugger.LastException = ex;
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
@@ -1904,11 +1904,11 @@ namespace NorreVio.Classes
 								}
 							}
 						}
-						catch (Exception ex2)
+						catch (Exception ex)
 						{
 							if (Debugger.DebuggingIsActive && iDebugger != null)
 							{
-								iDebugger.Error(ex2);
+								iDebugger.Error(ex);
 							}
 						}
 					}
@@ -1925,20 +1925,20 @@ namespace NorreVio.Classes
 					iDebugger.Information("STATUSCODE_ACTIVE");
 				}
 			}
-			catch (Exception e2)
+			catch (Exception e)
 			{
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
-					iDebugger.Error(e2);
-					for (Exception innerException = e2.InnerException; innerException != null; innerException = innerException.InnerException)
+					iDebugger.Error(e);
+					for (Exception innerException = e.InnerException; innerException != null; innerException = innerException.InnerException)
 					{
 						iDebugger.InnerError(innerException);
 					}
-					iDebugger.LastException = e2;
+					iDebugger.LastException = e;
 				}
 				if (Debugger.ThrowOnException)
 				{
-					throw e2;
+					throw e;
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
 				{
@@ -3149,13 +3149,13 @@ namespace NorreVio.Classes
 									iDebugger.Information("calledNumber::" + callerNumber + "::Direction::" + ActiveCall.CallDirection);
 								}
 							}
-							catch (Exception ex3)
+							catch (Exception ex)
 							{
 								if (Debugger.DebuggingIsActive && iDebugger != null)
 								{
-									iDebugger.Error(ex3);
+									iDebugger.Error(ex);
 								}
-								Exception exc = new Exception("Could not update call information for area code, este error no nos deja actualizar otra informacion sobre la llamada. Error:" + ex3.Message, ex3);
+								Exception exc = new Exception("Could not update call information for area code, este error no nos deja actualizar otra informacion sobre la llamada. Error:" + ex.Message, ex);
 								ViewModelLocator.MainStatic.ShowException(exc);
 							}
 						}
@@ -3165,11 +3165,11 @@ namespace NorreVio.Classes
 						iDebugger.Information("Exit_2 DorroNoCallStateInfoEvent (call item empty)");
 					}
 				}
-				catch (Exception ex4)
+				catch (Exception ex)
 				{
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Error(ex4);
+						iDebugger.Error(ex);
 					}
 				}
 				if (Debugger.DebuggingIsActive && iDebugger != null)
