@@ -2848,16 +2848,16 @@ namespace NorreVio.Classes
 				}
 				CTICallItem cTICallItem = new CTICallItem(callId, this, CallDirection.Outgoing, false);
 				ActiveCTICall = cTICallItem;
-				ILinePlugin pluginForCallID2 = UIController.Instance.PluginManager.GetPluginForCallID(ActiveCall.UniqueCallIdentifier);
-				if (pluginForCallID2 != null)
+				ILinePlugin pluginForCallID = UIController.Instance.PluginManager.GetPluginForCallID(ActiveCall.UniqueCallIdentifier);
+				if (pluginForCallID != null)
 				{
 					if (Debugger.DebuggingIsActive && iDebugger != null)
 					{
-						iDebugger.Information("CallHandle is:" + pluginForCallID2.CallHandle);
+						iDebugger.Information("CallHandle is:" + pluginForCallID.CallHandle);
 					}
 					// A call handle of 0 means the plugin's call has already ended. The new item
 					// is discarded before any listener or balloon sees it.
-					if (pluginForCallID2.CallHandle == 0)
+					if (pluginForCallID.CallHandle == 0)
 					{
 						if (Debugger.DebuggingIsActive && iDebugger != null)
 						{
@@ -3837,13 +3837,13 @@ namespace NorreVio.Classes
 							ActiveCTICall = null;
 							try
 							{
-								ILinePlugin pluginByTypeName2 = UIController.Instance.PluginManager.GetPluginByTypeName("kdtl_telephony");
-								if (pluginByTypeName2 != null)
+								ILinePlugin pluginByTypeName = UIController.Instance.PluginManager.GetPluginByTypeName("kdtl_telephony");
+								if (pluginByTypeName != null)
 								{
-									MethodInfo methodInfo2 = pluginByTypeName2.GetType().GetMethod("reloadNewCall", BindingFlags.Instance | BindingFlags.Public);
-									if (methodInfo2 != null)
+									MethodInfo methodInfo = pluginByTypeName.GetType().GetMethod("reloadNewCall", BindingFlags.Instance | BindingFlags.Public);
+									if (methodInfo != null)
 									{
-										methodInfo2.Invoke(pluginByTypeName2, null);
+										methodInfo.Invoke(pluginByTypeName, null);
 									}
 								}
 							}
