@@ -25,7 +25,7 @@ namespace NorreVio.Classes
  /// The option colour is not exposed by the SDK metadata types, so it is read from the non-public
  /// Members list of the serialization extension data.
  /// </summary>
- private System.Reflection.PropertyInfo pInfo = typeof(ExtensionDataObject).GetProperty("Members", BindingFlags.Instance | BindingFlags.NonPublic);
+ private System.Reflection.PropertyInfo membersProperty = typeof(ExtensionDataObject).GetProperty("Members", BindingFlags.Instance | BindingFlags.NonPublic);
  public UserState()
  {
  }
@@ -69,35 +69,35 @@ namespace NorreVio.Classes
  foreach (var optionmetadata in (alvoria_callactivity.AttributeOnDemand(metadatacollection, "alvoria_userstate", EntityFilters.All) as EnumAttributeMetadata).OptionSet.Options)
  {
 
- System.Runtime.Serialization.ExtensionDataObject ed = optionmetadata.ExtensionData;
- System.Collections.IList l = pInfo.GetValue(ed) as System.Collections.IList;
+ System.Runtime.Serialization.ExtensionDataObject extensionData = optionmetadata.ExtensionData;
+ System.Collections.IList extensionMembers = membersProperty.GetValue(extensionData) as System.Collections.IList;
  string color = string.Empty;
- foreach (object o in l)
+ foreach (object member in extensionMembers)
  {
- PropertyInfo ptypeName = o.GetType().GetProperty("Key");
+ PropertyInfo keyProperty = member.GetType().GetProperty("Key");
 
- if (ptypeName != null)
+ if (keyProperty != null)
  {
  // Only an entry whose key matches "Color" sets the colour; an option without one keeps an empty
  // string.
- if (((string)ptypeName.GetValue(o) ?? string.Empty).Like("Color"))
+ if (((string)keyProperty.GetValue(member) ?? string.Empty).Like("Color"))
  {
 
- PropertyInfo pValue = o.GetType().GetProperty("Value");
+ PropertyInfo valueProperty = member.GetType().GetProperty("Value");
  // The entry's Value is itself a wrapper, so its own Value property is read to get the colour
  // string.
- color = (string)pValue.GetValue(o).GetType().GetProperty("Value").GetValue(pValue.GetValue(o));
+ color = (string)valueProperty.GetValue(member).GetType().GetProperty("Value").GetValue(valueProperty.GetValue(member));
 
  }
  }
  }
 
- UserStateClass us = new UserStateClass();
- us.ID = optionmetadata.Value.Value;
+ UserStateClass userStateOption = new UserStateClass();
+ userStateOption.ID = optionmetadata.Value.Value;
  // This uses the label in the user's language, so names follow the CRM user's locale.
- us.Name = optionmetadata.Label.UserLocalizedLabel.Label;
- us.Color = color;
- userstates.Add(us);
+ userStateOption.Name = optionmetadata.Label.UserLocalizedLabel.Label;
+ userStateOption.Color = color;
+ userstates.Add(userStateOption);
  }
  }
  }
