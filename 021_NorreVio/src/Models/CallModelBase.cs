@@ -119,9 +119,7 @@ namespace NorreVio.Models
 						string text = string.Empty;
 						foreach (CrmAttributeValue crmValue in _crmValues)
 						{
-							string text2 = text;
-							string text3 = crmValue.KeyDisplayName + ": " + crmValue.Value + Environment.NewLine;
-							text = text2 + text3;
+							text += crmValue.KeyDisplayName + ": " + crmValue.Value + Environment.NewLine;
 						}
 						// Only the last newline is trimmed, and only when it does not start the
 						// text. "A: 1\nB: 2\n" becomes "A: 1\nB: 2".
@@ -170,9 +168,7 @@ namespace NorreVio.Models
 					string text = string.Empty;
 					foreach (CrmAttributeValue baseCrmValue in BaseCrmValues)
 					{
-						string text2 = text;
-						string text3 = baseCrmValue.KeyDisplayName + ": " + baseCrmValue.Value + Environment.NewLine;
-						text = text2 + text3;
+						text += baseCrmValue.KeyDisplayName + ": " + baseCrmValue.Value + Environment.NewLine;
 					}
 					CrmValue = text;
 				}
@@ -187,8 +183,7 @@ namespace NorreVio.Models
 				{
 					// Any failure reading the controller setting falls back to "11".
 					int displayCRMValuesFontSize = UIController.Instance.DisplayCRMValuesFontSize;
-					string text = displayCRMValuesFontSize.ToString();
-					return text;
+					return displayCRMValuesFontSize.ToString();
 				}
 				catch
 				{
@@ -204,8 +199,7 @@ namespace NorreVio.Models
 				try
 				{
 					int displayValueFontSize = UIController.Instance.DisplayValueFontSize;
-					string text = displayValueFontSize.ToString();
-					return text;
+					return displayValueFontSize.ToString();
 				}
 				catch
 				{
