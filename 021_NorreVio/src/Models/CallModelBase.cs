@@ -123,10 +123,10 @@ namespace NorreVio.Models
 						}
 						// Only the last newline is trimmed, and only when it does not start the
 						// text. "A: 1\nB: 2\n" becomes "A: 1\nB: 2".
-						int num = text.LastIndexOf(Environment.NewLine);
-						if (num > 0)
+						int lastNewLineIndex = text.LastIndexOf(Environment.NewLine);
+						if (lastNewLineIndex > 0)
 						{
-							text = text.Substring(0, num);
+							text = text.Substring(0, lastNewLineIndex);
 						}
 						return text;
 					}
@@ -135,10 +135,10 @@ namespace NorreVio.Models
 				// The returned text is cut at the last newline; _crmValue itself is left as stored,
 				// so repeated reads return the same text.
 				string result = _crmValue;
-				int num2 = result.LastIndexOf(Environment.NewLine);
-				if (num2 > 0)
+				int storedLastNewLineIndex = result.LastIndexOf(Environment.NewLine);
+				if (storedLastNewLineIndex > 0)
 				{
-					result = result.Substring(0, num2);
+					result = result.Substring(0, storedLastNewLineIndex);
 				}
 				return result;
 			}
