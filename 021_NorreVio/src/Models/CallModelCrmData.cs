@@ -111,27 +111,27 @@ namespace NorreVio.Models
         {
             add
             {
-                ChangedEventHandler changedEventHandler = this.endSearchDirectLookupsEvent;
-                ChangedEventHandler changedEventHandler2;
+                ChangedEventHandler currentHandlers = this.endSearchDirectLookupsEvent;
+                ChangedEventHandler expectedHandlers;
                 do
                 {
-                    changedEventHandler2 = changedEventHandler;
-                    ChangedEventHandler value2 = (ChangedEventHandler)Delegate.Combine(changedEventHandler2, value);
-                    changedEventHandler = Interlocked.CompareExchange(ref this.endSearchDirectLookupsEvent, value2, changedEventHandler2);
+                    expectedHandlers = currentHandlers;
+                    ChangedEventHandler updatedHandlers = (ChangedEventHandler)Delegate.Combine(expectedHandlers, value);
+                    currentHandlers = Interlocked.CompareExchange(ref this.endSearchDirectLookupsEvent, updatedHandlers, expectedHandlers);
                 }
-                while (changedEventHandler != changedEventHandler2);
+                while (currentHandlers != expectedHandlers);
             }
             remove
             {
-                ChangedEventHandler changedEventHandler = this.endSearchDirectLookupsEvent;
-                ChangedEventHandler changedEventHandler2;
+                ChangedEventHandler currentHandlers = this.endSearchDirectLookupsEvent;
+                ChangedEventHandler expectedHandlers;
                 do
                 {
-                    changedEventHandler2 = changedEventHandler;
-                    ChangedEventHandler value2 = (ChangedEventHandler)Delegate.Remove(changedEventHandler2, value);
-                    changedEventHandler = Interlocked.CompareExchange(ref this.endSearchDirectLookupsEvent, value2, changedEventHandler2);
+                    expectedHandlers = currentHandlers;
+                    ChangedEventHandler updatedHandlers = (ChangedEventHandler)Delegate.Remove(expectedHandlers, value);
+                    currentHandlers = Interlocked.CompareExchange(ref this.endSearchDirectLookupsEvent, updatedHandlers, expectedHandlers);
                 }
-                while (changedEventHandler != changedEventHandler2);
+                while (currentHandlers != expectedHandlers);
             }
         }
 
@@ -139,27 +139,27 @@ namespace NorreVio.Models
         {
             add
             {
-                StartCall startCall = this._TriggerStartCall;
-                StartCall startCall2;
+                StartCall currentHandlers = this._TriggerStartCall;
+                StartCall expectedHandlers;
                 do
                 {
-                    startCall2 = startCall;
-                    StartCall value2 = (StartCall)Delegate.Combine(startCall2, value);
-                    startCall = Interlocked.CompareExchange(ref this._TriggerStartCall, value2, startCall2);
+                    expectedHandlers = currentHandlers;
+                    StartCall updatedHandlers = (StartCall)Delegate.Combine(expectedHandlers, value);
+                    currentHandlers = Interlocked.CompareExchange(ref this._TriggerStartCall, updatedHandlers, expectedHandlers);
                 }
-                while (startCall != startCall2);
+                while (currentHandlers != expectedHandlers);
             }
             remove
             {
-                StartCall startCall = this._TriggerStartCall;
-                StartCall startCall2;
+                StartCall currentHandlers = this._TriggerStartCall;
+                StartCall expectedHandlers;
                 do
                 {
-                    startCall2 = startCall;
-                    StartCall value2 = (StartCall)Delegate.Remove(startCall2, value);
-                    startCall = Interlocked.CompareExchange(ref this._TriggerStartCall, value2, startCall2);
+                    expectedHandlers = currentHandlers;
+                    StartCall updatedHandlers = (StartCall)Delegate.Remove(expectedHandlers, value);
+                    currentHandlers = Interlocked.CompareExchange(ref this._TriggerStartCall, updatedHandlers, expectedHandlers);
                 }
-                while (startCall != startCall2);
+                while (currentHandlers != expectedHandlers);
             }
         }
 
@@ -167,27 +167,27 @@ namespace NorreVio.Models
         {
             add
             {
-                StartCrmDataCall startCrmDataCall = this._TriggerStartCrmDataCall;
-                StartCrmDataCall startCrmDataCall2;
+                StartCrmDataCall currentHandlers = this._TriggerStartCrmDataCall;
+                StartCrmDataCall expectedHandlers;
                 do
                 {
-                    startCrmDataCall2 = startCrmDataCall;
-                    StartCrmDataCall value2 = (StartCrmDataCall)Delegate.Combine(startCrmDataCall2, value);
-                    startCrmDataCall = Interlocked.CompareExchange(ref this._TriggerStartCrmDataCall, value2, startCrmDataCall2);
+                    expectedHandlers = currentHandlers;
+                    StartCrmDataCall updatedHandlers = (StartCrmDataCall)Delegate.Combine(expectedHandlers, value);
+                    currentHandlers = Interlocked.CompareExchange(ref this._TriggerStartCrmDataCall, updatedHandlers, expectedHandlers);
                 }
-                while (startCrmDataCall != startCrmDataCall2);
+                while (currentHandlers != expectedHandlers);
             }
             remove
             {
-                StartCrmDataCall startCrmDataCall = this._TriggerStartCrmDataCall;
-                StartCrmDataCall startCrmDataCall2;
+                StartCrmDataCall currentHandlers = this._TriggerStartCrmDataCall;
+                StartCrmDataCall expectedHandlers;
                 do
                 {
-                    startCrmDataCall2 = startCrmDataCall;
-                    StartCrmDataCall value2 = (StartCrmDataCall)Delegate.Remove(startCrmDataCall2, value);
-                    startCrmDataCall = Interlocked.CompareExchange(ref this._TriggerStartCrmDataCall, value2, startCrmDataCall2);
+                    expectedHandlers = currentHandlers;
+                    StartCrmDataCall updatedHandlers = (StartCrmDataCall)Delegate.Remove(expectedHandlers, value);
+                    currentHandlers = Interlocked.CompareExchange(ref this._TriggerStartCrmDataCall, updatedHandlers, expectedHandlers);
                 }
-                while (startCrmDataCall != startCrmDataCall2);
+                while (currentHandlers != expectedHandlers);
             }
         }
 
@@ -195,27 +195,27 @@ namespace NorreVio.Models
         {
             add
             {
-                EventHandler eventHandler = this._OnDialCallEvent;
-                EventHandler eventHandler2;
+                EventHandler currentHandlers = this._OnDialCallEvent;
+                EventHandler expectedHandlers;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref this._OnDialCallEvent, value2, eventHandler2);
+                    expectedHandlers = currentHandlers;
+                    EventHandler updatedHandlers = (EventHandler)Delegate.Combine(expectedHandlers, value);
+                    currentHandlers = Interlocked.CompareExchange(ref this._OnDialCallEvent, updatedHandlers, expectedHandlers);
                 }
-                while (eventHandler != eventHandler2);
+                while (currentHandlers != expectedHandlers);
             }
             remove
             {
-                EventHandler eventHandler = this._OnDialCallEvent;
-                EventHandler eventHandler2;
+                EventHandler currentHandlers = this._OnDialCallEvent;
+                EventHandler expectedHandlers;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-                    eventHandler = Interlocked.CompareExchange(ref this._OnDialCallEvent, value2, eventHandler2);
+                    expectedHandlers = currentHandlers;
+                    EventHandler updatedHandlers = (EventHandler)Delegate.Remove(expectedHandlers, value);
+                    currentHandlers = Interlocked.CompareExchange(ref this._OnDialCallEvent, updatedHandlers, expectedHandlers);
                 }
-                while (eventHandler != eventHandler2);
+                while (currentHandlers != expectedHandlers);
             }
         }
 
