@@ -27,28 +27,28 @@ namespace NorreVio.Classes
         {
             add
             {
-                PluginCallInitialized ex;
-                PluginCallInitialized ey = _OnCallButtonClicked;
+                PluginCallInitialized expectedHandlers;
+                PluginCallInitialized currentHandlers = _OnCallButtonClicked;
                 do
                 {
-                    ex = ey;
-                    PluginCallInitialized EX = (PluginCallInitialized)Delegate.Combine(ex, value);
+                    expectedHandlers = currentHandlers;
+                    PluginCallInitialized updatedHandlers = (PluginCallInitialized)Delegate.Combine(expectedHandlers, value);
                     // CompareExchange stores the combined delegate only if the field still holds
-                    // the value read into ex; otherwise it returns the newer value and the loop
+                    // the value read into expectedHandlers; otherwise it returns the newer value and the loop
                     // retries against it.
-                    ey = System.Threading.Interlocked.CompareExchange<PluginCallInitialized>(ref _OnCallButtonClicked, EX, ex);
-                } while (ey != ex);
+                    currentHandlers = System.Threading.Interlocked.CompareExchange<PluginCallInitialized>(ref _OnCallButtonClicked, updatedHandlers, expectedHandlers);
+                } while (currentHandlers != expectedHandlers);
             }
             remove
             {
-                PluginCallInitialized ex;
-                PluginCallInitialized ey = _OnCallButtonClicked;
+                PluginCallInitialized expectedHandlers;
+                PluginCallInitialized currentHandlers = _OnCallButtonClicked;
                 do
                 {
-                    ex = ey;
-                    PluginCallInitialized EX = (PluginCallInitialized)Delegate.Remove(ex, value);
-                    ey = System.Threading.Interlocked.CompareExchange<PluginCallInitialized>(ref _OnCallButtonClicked, EX, ex);
-                } while (ey != ex);
+                    expectedHandlers = currentHandlers;
+                    PluginCallInitialized updatedHandlers = (PluginCallInitialized)Delegate.Remove(expectedHandlers, value);
+                    currentHandlers = System.Threading.Interlocked.CompareExchange<PluginCallInitialized>(ref _OnCallButtonClicked, updatedHandlers, expectedHandlers);
+                } while (currentHandlers != expectedHandlers);
             }
         }
         // notify user
@@ -61,27 +61,27 @@ namespace NorreVio.Classes
         {
             add
             {
-                NotifyEventHandler ox;
-                NotifyEventHandler oy = _OnUserNotify;
+                NotifyEventHandler expectedHandlers;
+                NotifyEventHandler currentHandlers = _OnUserNotify;
                 do
                 {
-                    ox = oy;
-                    NotifyEventHandler OX = (NotifyEventHandler)Delegate.Combine(ox, value);
+                    expectedHandlers = currentHandlers;
+                    NotifyEventHandler updatedHandlers = (NotifyEventHandler)Delegate.Combine(expectedHandlers, value);
                     // Retry until no other thread replaced _OnUserNotify between the read and the
                     // swap.
-                    oy = System.Threading.Interlocked.CompareExchange<NotifyEventHandler>(ref _OnUserNotify, OX, ox);
-                } while (oy != ox);
+                    currentHandlers = System.Threading.Interlocked.CompareExchange<NotifyEventHandler>(ref _OnUserNotify, updatedHandlers, expectedHandlers);
+                } while (currentHandlers != expectedHandlers);
             }
             remove
             {
-                NotifyEventHandler ox;
-                NotifyEventHandler oy = _OnUserNotify;
+                NotifyEventHandler expectedHandlers;
+                NotifyEventHandler currentHandlers = _OnUserNotify;
                 do
                 {
-                    ox = oy;
-                    NotifyEventHandler OX = (NotifyEventHandler)Delegate.Remove(ox, value);
-                    oy = System.Threading.Interlocked.CompareExchange<NotifyEventHandler>(ref _OnUserNotify, OX, ox);
-                } while (oy != ox);
+                    expectedHandlers = currentHandlers;
+                    NotifyEventHandler updatedHandlers = (NotifyEventHandler)Delegate.Remove(expectedHandlers, value);
+                    currentHandlers = System.Threading.Interlocked.CompareExchange<NotifyEventHandler>(ref _OnUserNotify, updatedHandlers, expectedHandlers);
+                } while (currentHandlers != expectedHandlers);
             }
         }
         #endregion
