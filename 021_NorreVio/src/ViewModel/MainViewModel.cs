@@ -906,8 +906,7 @@ namespace NorreVio.ViewModel
             {
                 // A failed toggle is reported to the user together with the original exception as
                 // its inner exception.
-                var ex2 = new Exception("Wechsel des DND-Status ist fehlgeschlagen. Bitte andere Dienstplugins prüfen.", ex);
-                ShowException(ex2);
+                ShowException(new Exception("Wechsel des DND-Status ist fehlgeschlagen. Bitte andere Dienstplugins prüfen.", ex));
             }
         }
 
@@ -1157,8 +1156,7 @@ namespace NorreVio.ViewModel
             }
             catch (Exception ex)
             {
-                Exception ex2 = new Exception("Anzeigen des Hilfefensters ist fehlgeschlagen.", ex);
-                ShowException(ex2);
+                ShowException(new Exception("Anzeigen des Hilfefensters ist fehlgeschlagen.", ex));
                 return;
             }
         }
@@ -1180,8 +1178,7 @@ namespace NorreVio.ViewModel
             }
             catch (Exception ex)
             {
-                Exception ex2 = new Exception("Drop Call ist fehlgeschlagen", ex);
-                ShowException(ex2);
+                ShowException(new Exception("Drop Call ist fehlgeschlagen", ex));
                 return;
             }
 
@@ -1230,8 +1227,7 @@ namespace NorreVio.ViewModel
             }
             catch (Exception ex)
             {
-                Exception ex2 = new Exception("Drop Call ist fehlgeschlagen", ex);
-                ShowException(ex2);
+                ShowException(new Exception("Drop Call ist fehlgeschlagen", ex));
                 return;
             }
 
@@ -1248,8 +1244,7 @@ namespace NorreVio.ViewModel
             }
             catch (Exception ex)
             {
-                Exception ex2 = new Exception("Anzeigen des Persönliches Telefonues ist fehlgeschlagen.", ex);
-                ShowException(ex2);
+                ShowException(new Exception("Anzeigen des Persönliches Telefonues ist fehlgeschlagen.", ex));
                 return;
             }
         }
@@ -1283,8 +1278,7 @@ namespace NorreVio.ViewModel
             }
             catch (Exception ex)
             {
-                Exception ex2 = new Exception("Anzeigen des Set Userstates ist fehlgeschlagen.", ex);
-                ShowException(ex2);
+                ShowException(new Exception("Anzeigen des Set Userstates ist fehlgeschlagen.", ex));
                 return;
             }
         }
@@ -1465,8 +1459,7 @@ namespace NorreVio.ViewModel
             }
             catch (Exception ex)
             {
-                var ex2 = new Exception("Anzeigen des Aktuellen Gesprächsfensters ist fehlgeschlagen.", ex);
-                ShowException(ex2);
+                ShowException(new Exception("Anzeigen des Aktuellen Gesprächsfensters ist fehlgeschlagen.", ex));
             }
         }
 
@@ -1528,8 +1521,7 @@ namespace NorreVio.ViewModel
             catch (Exception ex)
             {
                 UIController.Instance.DebugMsgForce("Fehler beim Öffnen des Startfensters: " + ex.Message + "\n\n" + ex.StackTrace.ToString());
-                Exception ex2 = new Exception("Startfenster konnte nicht geöffnet werden: " + ex.Message, ex);
-                ShowException(ex2);
+                ShowException(new Exception("Startfenster konnte nicht geöffnet werden: " + ex.Message, ex));
                 return;
             }
         }
