@@ -127,16 +127,16 @@ namespace NorreVio
                 {
                     // GetCultureInfo throws for an unknown culture name; the thread and dictionary
                     // cultures are then left as they were.
-                    System.Globalization.CultureInfo c = System.Globalization.CultureInfo.GetCultureInfo(culture);
-                    if (c != null)
+                    System.Globalization.CultureInfo cultureInfo = System.Globalization.CultureInfo.GetCultureInfo(culture);
+                    if (cultureInfo != null)
                     {
                         WPFDynamicLocalization.Engine.LocalizeDictionary.Instance.Culture =
-                            c;
-                        System.Threading.Thread.CurrentThread.CurrentCulture = c;
-                        System.Threading.Thread.CurrentThread.CurrentUICulture = c;
+                            cultureInfo;
+                        System.Threading.Thread.CurrentThread.CurrentCulture = cultureInfo;
+                        System.Threading.Thread.CurrentThread.CurrentUICulture = cultureInfo;
                     }
                 }
-                catch (Exception e2)
+                catch (Exception ex)
                 {
                     UIController.Instance.DebugMsgForce("CultureControllerException: Kultur duch (de-DE) ersetzt: " + culture);
                 }

@@ -1207,20 +1207,20 @@ namespace NorreVio.ViewModel
 
                         UIController.Instance.DebugMsg("GUI>> Drop all calls for plugin: " + plObj.PluginName + " done???");
                     }
-                    catch (Exception e2)
+                    catch (Exception ex)
                     {
-                        UIController.Instance.DebugMsg("ACHTUNG>> Drop all calls for plugin: Fehler gefangen! Info: " + e2.Message);
+                        UIController.Instance.DebugMsg("ACHTUNG>> Drop all calls for plugin: Fehler gefangen! Info: " + ex.Message);
                     }
                 }
 
                 //und jetzt noch bei uns aufräumen?!?
-                CallModelPluginData m = this.CachedCallList.Count > 0 ? this.CachedCallList[0] : null;
-                if (m != null)
+                CallModelPluginData newestCachedCall = this.CachedCallList.Count > 0 ? this.CachedCallList[0] : null;
+                if (newestCachedCall != null)
                 {
-                    if (m.ActualCallState == CallModelPluginData.ActualCallStateEnum.IsActive ||
-                        m.ActualCallState == CallModelPluginData.ActualCallStateEnum.IsConnecting)
+                    if (newestCachedCall.ActualCallState == CallModelPluginData.ActualCallStateEnum.IsActive ||
+                        newestCachedCall.ActualCallState == CallModelPluginData.ActualCallStateEnum.IsConnecting)
                     {
-                        m.CallState = CallModelPluginData.CallStateEnum.Disconnected;
+                        newestCachedCall.CallState = CallModelPluginData.CallStateEnum.Disconnected;
 
                     }
                 }
@@ -1484,11 +1484,11 @@ namespace NorreVio.ViewModel
 
                     ExceptoinHandlingClass.ShowException(ex);
                 }
-                catch (Exception ex2)
+                catch (Exception displayEx)
                 {
                     // If the error display itself fails, a plain message box is the fallback so
                     // the error is not lost.
-                    MessageBox.Show("Fehler bei der Fehlerbehandlung: " + ex2.Message + "\n\n" + ex2.StackTrace);
+                    MessageBox.Show("Fehler bei der Fehlerbehandlung: " + displayEx.Message + "\n\n" + displayEx.StackTrace);
                     return;
                 }
             }
