@@ -200,14 +200,14 @@ namespace NorreVio.Classes
                     {
                         parameters.Add("statecode", "0");
                         parameters.Add("_createdby", UIController.Instance.CrmUserObject.ID.ToString());
-                        var value4 = UIController.Instance.CrmUserObject.FullName;
+                        var createdByName = UIController.Instance.CrmUserObject.FullName;
                         // Spaces become '+', EscapeUriString leaves '+' as it is, and UrlEncode
                         // then turns '+' into "%2b". For example, "Ann Lee" becomes "Ann+Lee",
                         // then "Ann%2bLee".
-                        value4 = value4.Replace(" ", "+");
-                        value4 = Uri.EscapeUriString(value4);
-                        value4 = System.Web.HttpUtility.UrlEncode(value4);
-                        parameters.Add("_createdbyname", value4);
+                        createdByName = createdByName.Replace(" ", "+");
+                        createdByName = Uri.EscapeUriString(createdByName);
+                        createdByName = System.Web.HttpUtility.UrlEncode(createdByName);
+                        parameters.Add("_createdbyname", createdByName);
                     }
                     if (UIController.Instance.SetPhoneCallDateTime)
                     {
@@ -244,27 +244,27 @@ namespace NorreVio.Classes
                                         {
                                             parameters.Add("regardingobjectid", ((CrmMetaDataObject)RegardingRecord).EntityGuid.ToString());
                                             parameters.Add("parentaccountid", ((CrmMetaDataObject)RegardingRecord).EntityObjectTypeCode.ToString());
-                                            var value6 = ((CrmMetaDataObject)RegardingRecord).PrimaryValue;
-                                            if (value6 != null)
+                                            var recordName = ((CrmMetaDataObject)RegardingRecord).PrimaryValue;
+                                            if (recordName != null)
                                             {
-                                                value6 = value6.Replace(" ", "+");
-                                                value6 = Uri.EscapeUriString(value6);
-                                                value6 = System.Web.HttpUtility.UrlEncode(value6);
+                                                recordName = recordName.Replace(" ", "+");
+                                                recordName = Uri.EscapeUriString(recordName);
+                                                recordName = System.Web.HttpUtility.UrlEncode(recordName);
                                             }
-                                            parameters.Add("regardingobjectidname", value6);
+                                            parameters.Add("regardingobjectidname", recordName);
                                         }
                                         else
                                         {
                                             parameters.Add("regardingobjectid", ((CrmMetaDataObject)assignedObject).EntityGuid.ToString());
                                             parameters.Add("parentaccountid", ((CrmMetaDataObject)assignedObject).EntityObjectTypeCode.ToString());
-                                            var value4 = ((CrmMetaDataObject)assignedObject).PrimaryValue;
-                                            if (value4 != null)
+                                            var recordName = ((CrmMetaDataObject)assignedObject).PrimaryValue;
+                                            if (recordName != null)
                                             {
-                                                value4 = value4.Replace(" ", "+");
-                                                value4 = Uri.EscapeUriString(value4);
-                                                value4 = System.Web.HttpUtility.UrlEncode(value4);
+                                                recordName = recordName.Replace(" ", "+");
+                                                recordName = Uri.EscapeUriString(recordName);
+                                                recordName = System.Web.HttpUtility.UrlEncode(recordName);
                                             }
-                                            parameters.Add("regardingobjectidname", value4);
+                                            parameters.Add("regardingobjectidname", recordName);
                                         }
                                     else if (RegardingRecord != null)
                                     {
@@ -274,22 +274,22 @@ namespace NorreVio.Classes
                                         if (tmpMetaData != null && tmpMetaData.EntityObjectTypeName != string.Empty)
                                         {
                                             var paramString = tmpMetaData.EntityGuid + ", " + tmpMetaData.EntityObjectTypeName.ToString();
-                                            var value4 = tmpMetaData.PrimaryValue;
-                                            if (value4 != null)
+                                            var recordName = tmpMetaData.PrimaryValue;
+                                            if (recordName != null)
                                             {
                                                 // Commas, slashes and percent signs are removed from
                                                 // the name because the packed value uses ", " as its
                                                 // separator. For example, "Smith, Jones/Co" becomes
                                                 // "Smith+JonesCo" before encoding.
-                                                value4 = value4.Replace(" ", "+");
-                                                value4 = value4.Replace(",", string.Empty);
-                                                value4 = value4.Replace("/", string.Empty);
-                                                value4 = value4.Replace("%", string.Empty);
-                                                value4 = value4.Replace(", ", string.Empty);
-                                                value4 = Uri.EscapeUriString(value4);
-                                                value4 = System.Web.HttpUtility.UrlEncode(value4);
+                                                recordName = recordName.Replace(" ", "+");
+                                                recordName = recordName.Replace(",", string.Empty);
+                                                recordName = recordName.Replace("/", string.Empty);
+                                                recordName = recordName.Replace("%", string.Empty);
+                                                recordName = recordName.Replace(", ", string.Empty);
+                                                recordName = Uri.EscapeUriString(recordName);
+                                                recordName = System.Web.HttpUtility.UrlEncode(recordName);
                                             }
-                                            paramString = paramString + ", " + value4;
+                                            paramString = paramString + ", " + recordName;
                                             parameters.Add("parentaccount", paramString);
                                         }
                                     }
@@ -305,37 +305,37 @@ namespace NorreVio.Classes
                                             if (!ServerSettingsController.Instance.PreferParentAccount)
                                             {
                                                 var paramString = tmpMetaData.EntityGuid + ", " + tmpMetaData.EntityObjectTypeName.ToString();
-                                                var value4 = tmpMetaData.PrimaryValue;
-                                                if (value4 != null)
+                                                var recordName = tmpMetaData.PrimaryValue;
+                                                if (recordName != null)
                                                 {
-                                                    value4 = value4.Replace(" ", "+");
-                                                    value4 = value4.Replace(",", string.Empty);
-                                                    value4 = value4.Replace("/", string.Empty);
-                                                    value4 = value4.Replace("%", string.Empty);
-                                                    value4 = value4.Replace(", ", string.Empty);
-                                                    value4 = Uri.EscapeUriString(value4);
-                                                    value4 = System.Web.HttpUtility.UrlEncode(value4);
+                                                    recordName = recordName.Replace(" ", "+");
+                                                    recordName = recordName.Replace(",", string.Empty);
+                                                    recordName = recordName.Replace("/", string.Empty);
+                                                    recordName = recordName.Replace("%", string.Empty);
+                                                    recordName = recordName.Replace(", ", string.Empty);
+                                                    recordName = Uri.EscapeUriString(recordName);
+                                                    recordName = System.Web.HttpUtility.UrlEncode(recordName);
                                                 }
 
-                                                paramString = paramString + ", " + value4;
+                                                paramString = paramString + ", " + recordName;
                                                 parameters.Add("parentaccount", paramString);
                                             }
                                             else
                                             {
                                                 var paramString = ParentRecord.EntityGuid + ", " + ParentRecord.EntityObjectTypeName;
-                                                var value4 = ParentRecord.PrimaryValue;
-                                                if (value4 != null)
+                                                var recordName = ParentRecord.PrimaryValue;
+                                                if (recordName != null)
                                                 {
-                                                    value4 = value4.Replace(" ", "+");
-                                                    value4 = value4.Replace(",", string.Empty);
-                                                    value4 = value4.Replace("/", string.Empty);
-                                                    value4 = value4.Replace("%", string.Empty);
-                                                    value4 = value4.Replace(", ", string.Empty);
-                                                    value4 = Uri.EscapeUriString(value4);
-                                                    value4 = System.Web.HttpUtility.UrlEncode(value4);
+                                                    recordName = recordName.Replace(" ", "+");
+                                                    recordName = recordName.Replace(",", string.Empty);
+                                                    recordName = recordName.Replace("/", string.Empty);
+                                                    recordName = recordName.Replace("%", string.Empty);
+                                                    recordName = recordName.Replace(", ", string.Empty);
+                                                    recordName = Uri.EscapeUriString(recordName);
+                                                    recordName = System.Web.HttpUtility.UrlEncode(recordName);
 
                                                 }
-                                                paramString = paramString + ", " + value4;
+                                                paramString = paramString + ", " + recordName;
                                                 parameters.Add("parentaccount", paramString);
                                             }
 
@@ -362,17 +362,17 @@ namespace NorreVio.Classes
                                 {
                                     parameters.Add("regardingobjectid", ((CrmMetaDataObject)assignedObject).EntityGuid.ToString());
                                     parameters.Add("regardingobjectidtype", ((CrmMetaDataObject)assignedObject).EntityObjectTypeCode.ToString());
-                                    var value6 = ((CrmMetaDataObject)assignedObject).PrimaryValue;
-                                    if (value6 != null)
+                                    var recordName = ((CrmMetaDataObject)assignedObject).PrimaryValue;
+                                    if (recordName != null)
                                     {
-                                        value6 = value6.Replace(" ", "+");
+                                        recordName = recordName.Replace(" ", "+");
                                         // This path uses EscapeDataString, which encodes '+'.
                                         // UrlEncode then encodes the resulting '%'. For example,
                                         // "A B" becomes "A+B", then "A%2BB", then "A%252bB".
-                                        value6 = Uri.EscapeDataString(value6);
-                                        value6 = System.Web.HttpUtility.UrlEncode(value6);
+                                        recordName = Uri.EscapeDataString(recordName);
+                                        recordName = System.Web.HttpUtility.UrlEncode(recordName);
                                     }
-                                    parameters.Add("regardingobjectidname", value6);
+                                    parameters.Add("regardingobjectidname", recordName);
                                 }
                             }
                             else
@@ -385,19 +385,19 @@ namespace NorreVio.Classes
                                     if (!ServerSettingsController.Instance.PreferParentAccount)
                                     {
                                         var paramString = ((CrmMetaDataObject)assignedObject).EntityGuid + ", " + ((CrmMetaDataObject)assignedObject).EntityObjectTypeName.ToString();
-                                        var value4 = ((CrmMetaDataObject)assignedObject).PrimaryValue;
-                                        if (value4 != null)
+                                        var recordName = ((CrmMetaDataObject)assignedObject).PrimaryValue;
+                                        if (recordName != null)
                                         {
-                                            value4 = value4.Replace(" ", "+");
-                                            value4 = value4.Replace(",", string.Empty);
-                                            value4 = value4.Replace("/", string.Empty);
-                                            value4 = value4.Replace("%", string.Empty);
-                                            value4 = value4.Replace(", ", string.Empty);
-                                            value4 = Uri.EscapeUriString(value4);
-                                            value4 = System.Web.HttpUtility.UrlEncode(value4);
+                                            recordName = recordName.Replace(" ", "+");
+                                            recordName = recordName.Replace(",", string.Empty);
+                                            recordName = recordName.Replace("/", string.Empty);
+                                            recordName = recordName.Replace("%", string.Empty);
+                                            recordName = recordName.Replace(", ", string.Empty);
+                                            recordName = Uri.EscapeUriString(recordName);
+                                            recordName = System.Web.HttpUtility.UrlEncode(recordName);
                                         }
 
-                                        paramString = paramString + ", " + value4;
+                                        paramString = paramString + ", " + recordName;
                                         parameters.Add("regardingobjectid", paramString);
                                     }
                                     else
@@ -407,18 +407,18 @@ namespace NorreVio.Classes
                                         // object itself.
                                         var t = new CrmMetaDataObject((assignedObject as CrmMetaDataObject).RelatedEntity);
                                         var paramString = t.EntityGuid + ", " + t.EntityObjectTypeName;
-                                        var value4 = t.PrimaryValue;
-                                        if (value4 != null)
+                                        var recordName = t.PrimaryValue;
+                                        if (recordName != null)
                                         {
-                                            value4 = value4.Replace(" ", "+");
-                                            value4 = value4.Replace(",", string.Empty);
-                                            value4 = value4.Replace("/", string.Empty);
-                                            value4 = value4.Replace("%", string.Empty);
-                                            value4 = value4.Replace(", ", string.Empty);
-                                            value4 = Uri.EscapeUriString(value4);
-                                            value4 = System.Web.HttpUtility.UrlEncode(value4);
+                                            recordName = recordName.Replace(" ", "+");
+                                            recordName = recordName.Replace(",", string.Empty);
+                                            recordName = recordName.Replace("/", string.Empty);
+                                            recordName = recordName.Replace("%", string.Empty);
+                                            recordName = recordName.Replace(", ", string.Empty);
+                                            recordName = Uri.EscapeUriString(recordName);
+                                            recordName = System.Web.HttpUtility.UrlEncode(recordName);
                                         }
-                                        paramString = paramString + ", " + value4;
+                                        paramString = paramString + ", " + recordName;
                                         parameters.Add("regardingobjectid", paramString);
                                     }
                             }
@@ -435,18 +435,18 @@ namespace NorreVio.Classes
                         try
                         {
                             var paramString = ParentRecord.EntityGuid + ", " + ParentRecord.EntityObjectTypeName;
-                            var value4 = ParentRecord.PrimaryValue;
-                            if (value4 != null)
+                            var recordName = ParentRecord.PrimaryValue;
+                            if (recordName != null)
                             {
-                                value4 = value4.Replace(" ", "+");
-                                value4 = value4.Replace(",", string.Empty);
-                                value4 = value4.Replace("/", string.Empty);
-                                value4 = value4.Replace("%", string.Empty);
-                                value4 = value4.Replace(", ", string.Empty);
-                                value4 = Uri.EscapeUriString(value4);
-                                value4 = System.Web.HttpUtility.UrlEncode(value4);
+                                recordName = recordName.Replace(" ", "+");
+                                recordName = recordName.Replace(",", string.Empty);
+                                recordName = recordName.Replace("/", string.Empty);
+                                recordName = recordName.Replace("%", string.Empty);
+                                recordName = recordName.Replace(", ", string.Empty);
+                                recordName = Uri.EscapeUriString(recordName);
+                                recordName = System.Web.HttpUtility.UrlEncode(recordName);
                             }
-                            paramString = paramString + ", " + value4;
+                            paramString = paramString + ", " + recordName;
                             parameters.Add("regardingobjectid", paramString);
                             parameters.Add("parentaccount", paramString);
                         }
