@@ -423,9 +423,9 @@ namespace NorreVio.Classes
                                     }
                             }
                         }
-                        catch (Exception ex1)
+                        catch (Exception ex)
                         {
-                            MessageBox.Show(ex1.Message + Environment.NewLine + ex1.StackTrace);
+                            MessageBox.Show(ex.Message + Environment.NewLine + ex.StackTrace);
                         }
                     }
                     // The parent record fills both regardingobjectid and parentaccount with the
@@ -450,9 +450,9 @@ namespace NorreVio.Classes
                             parameters.Add("regardingobjectid", paramString);
                             parameters.Add("parentaccount", paramString);
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            MessageBox.Show(ex2.Message + Environment.NewLine + ex2.StackTrace);
+                            MessageBox.Show(ex.Message + Environment.NewLine + ex.StackTrace);
                         }
                     // Parameters are added to the URL sorted by key, so their order is independent
                     // of which branches ran.
