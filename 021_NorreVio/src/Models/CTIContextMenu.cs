@@ -176,16 +176,16 @@ namespace NorreVio.Models
 				{
 					if (!isActivity)
 					{
-						KeyValuePair<string, string> item = new KeyValuePair<string, string>("ObjectTypeCode", ((CallModelCrmData)(object)ParentOwner.AssignedData).EntityObjectTypeCode.ToString());
-						KeyValuePair<string, string> item2 = new KeyValuePair<string, string>("EntityID", ((CallModelCrmData)(object)ParentOwner.AssignedData).ID.ToString());
+						KeyValuePair<string, string> item = new KeyValuePair<string, string>("ObjectTypeCode", ((CallModelCrmData)ParentOwner.AssignedData).EntityObjectTypeCode.ToString());
+						KeyValuePair<string, string> item2 = new KeyValuePair<string, string>("EntityID", ((CallModelCrmData)ParentOwner.AssignedData).ID.ToString());
 						list.Add(item);
 						list.Add(item2);
 					}
 					else
 					{
-						KeyValuePair<string, string> item3 = new KeyValuePair<string, string>("ObjectTypeCode", ((CallModelCrmData)(object)ParentOwner.AssignedData).EntityObjectTypeCode.ToString());
-						KeyValuePair<string, string> item4 = new KeyValuePair<string, string>("EntityID", ((CallModelCrmData)(object)ParentOwner.AssignedData).ID.ToString());
-						KeyValuePair<string, string> item5 = new KeyValuePair<string, string>("LinkedEntityName", ((CallModelCrmData)(object)ParentOwner.AssignedData).PrimaryName);
+						KeyValuePair<string, string> item3 = new KeyValuePair<string, string>("ObjectTypeCode", ((CallModelCrmData)ParentOwner.AssignedData).EntityObjectTypeCode.ToString());
+						KeyValuePair<string, string> item4 = new KeyValuePair<string, string>("EntityID", ((CallModelCrmData)ParentOwner.AssignedData).ID.ToString());
+						KeyValuePair<string, string> item5 = new KeyValuePair<string, string>("LinkedEntityName", ((CallModelCrmData)ParentOwner.AssignedData).PrimaryName);
 						list.Add(item3);
 						list.Add(item4);
 						list.Add(item5);
