@@ -176,19 +176,14 @@ namespace NorreVio.Models
 				{
 					if (!isActivity)
 					{
-						KeyValuePair<string, string> item = new KeyValuePair<string, string>("ObjectTypeCode", ((CallModelCrmData)ParentOwner.AssignedData).EntityObjectTypeCode.ToString());
-						KeyValuePair<string, string> item2 = new KeyValuePair<string, string>("EntityID", ((CallModelCrmData)ParentOwner.AssignedData).ID.ToString());
-						list.Add(item);
-						list.Add(item2);
+						list.Add(new KeyValuePair<string, string>("ObjectTypeCode", ((CallModelCrmData)ParentOwner.AssignedData).EntityObjectTypeCode.ToString()));
+						list.Add(new KeyValuePair<string, string>("EntityID", ((CallModelCrmData)ParentOwner.AssignedData).ID.ToString()));
 					}
 					else
 					{
-						KeyValuePair<string, string> item3 = new KeyValuePair<string, string>("ObjectTypeCode", ((CallModelCrmData)ParentOwner.AssignedData).EntityObjectTypeCode.ToString());
-						KeyValuePair<string, string> item4 = new KeyValuePair<string, string>("EntityID", ((CallModelCrmData)ParentOwner.AssignedData).ID.ToString());
-						KeyValuePair<string, string> item5 = new KeyValuePair<string, string>("LinkedEntityName", ((CallModelCrmData)ParentOwner.AssignedData).PrimaryName);
-						list.Add(item3);
-						list.Add(item4);
-						list.Add(item5);
+						list.Add(new KeyValuePair<string, string>("ObjectTypeCode", ((CallModelCrmData)ParentOwner.AssignedData).EntityObjectTypeCode.ToString()));
+						list.Add(new KeyValuePair<string, string>("EntityID", ((CallModelCrmData)ParentOwner.AssignedData).ID.ToString()));
+						list.Add(new KeyValuePair<string, string>("LinkedEntityName", ((CallModelCrmData)ParentOwner.AssignedData).PrimaryName));
 					}
 				}
 				return list;
