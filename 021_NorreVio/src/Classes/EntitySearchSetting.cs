@@ -161,18 +161,18 @@ namespace NorreVio.Classes
         private string[] GetAllResultAttributes()
         {
             List<string> list = new List<string>();
-            foreach (string item in this.ResultFields)
+            foreach (string resultField in this.ResultFields)
             {
-                if (!list.Contains(item))
+                if (!list.Contains(resultField))
                 {
-                    list.Add(item);
+                    list.Add(resultField);
                 }
             }
-            foreach (string item2 in this.SearchFields)
+            foreach (string searchField in this.SearchFields)
             {
-                if (!list.Contains(item2))
+                if (!list.Contains(searchField))
                 {
-                    list.Add(item2);
+                    list.Add(searchField);
                 }
             }
             // A null Mainfield is added as a null entry when it is not already in the list.
