@@ -134,7 +134,6 @@ namespace NorreVio.Models
 			if (ParentOwner != null)
 			{
 				string phoneNumber = ParentOwner.PhoneNumber;
-				object assignedData = ParentOwner.AssignedData;
 				List<KeyValuePair<string, string>> list = new List<KeyValuePair<string, string>>();
 				if (!string.IsNullOrEmpty(PhoneField))
 				{
