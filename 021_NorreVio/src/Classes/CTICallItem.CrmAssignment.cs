@@ -64,8 +64,8 @@ namespace NorreVio.Classes
 
                                 CallOutAppID = NorreVio.Controller.UIController.Instance.CallOutAppID;
 
-                                var etity = NorreVio.Controller.UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(aType, new Guid(id), new Microsoft.Xrm.Sdk.Query.ColumnSet(true));
-                                if (etity != null)
+                                var originalEntity = NorreVio.Controller.UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(aType, new Guid(id), new Microsoft.Xrm.Sdk.Query.ColumnSet(true));
+                                if (originalEntity != null)
                                 {
                                     if (NorreVio.Controller.UIController.Instance.IsBelsarioAndAssociateCustomization)
                                     {
@@ -73,23 +73,23 @@ namespace NorreVio.Classes
                                         // with a new_dossierid lookup sets the regarding record,
                                         // and it is set to the dossier, not the original entity.
                                         // Other types leave RegardingRecord unchanged.
-                                        if (aType == "new_serviceappel" && etity.Attributes.ContainsKey("new_dossierid"))
+                                        if (aType == "new_serviceappel" && originalEntity.Attributes.ContainsKey("new_dossierid"))
                                         {
-                                            object x = null;
-                                            etity.Attributes.TryGetValue("new_dossierid", out x);
-                                            if (x != null)
+                                            object dossierValue = null;
+                                            originalEntity.Attributes.TryGetValue("new_dossierid", out dossierValue);
+                                            if (dossierValue != null)
                                             {
                                                 // The cast throws InvalidCastException if the
                                                 // attribute is not an EntityReference, and the
                                                 // surrounding empty catch absorbs it.
-                                                var y = (EntityReference)x;
-                                                if (y != null)
+                                                var dossierReference = (EntityReference)dossierValue;
+                                                if (dossierReference != null)
                                                 {
-                                                    var z = NorreVio.Controller.UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(y.LogicalName, y.Id, new Microsoft.Xrm.Sdk.Query.ColumnSet(false));
-                                                    if (z != null)
+                                                    var dossierEntity = NorreVio.Controller.UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(dossierReference.LogicalName, dossierReference.Id, new Microsoft.Xrm.Sdk.Query.ColumnSet(false));
+                                                    if (dossierEntity != null)
                                                     {
-                                                        var z1 = new CrmMetaDataObject(z);
-                                                        RegardingRecord = z1;
+                                                        var dossierRecord = new CrmMetaDataObject(dossierEntity);
+                                                        RegardingRecord = dossierRecord;
                                                     }
                                                 }
                                             }
@@ -97,8 +97,8 @@ namespace NorreVio.Classes
                                     }
                                     else
                                     {
-                                        var e = new CrmMetaDataObject(etity);
-                                        RegardingRecord = e;
+                                        var originalRecord = new CrmMetaDataObject(originalEntity);
+                                        RegardingRecord = originalRecord;
                                     }
                                 }
                             }
@@ -299,8 +299,8 @@ namespace NorreVio.Classes
                 // The range bounds start just inside the int range, but both are always
                 // overwritten by the parse below before any comparison, so they never decide the
                 // result.
-                int t = -2147483640;
-                int r = 2147483640;
+                int rangeStart = -2147483640;
+                int rangeEnd = 2147483640;
                 try
                 {
                     string[] rangeNumber = item.Split(new[] { XSettings.N }, StringSplitOptions.RemoveEmptyEntries);
@@ -309,13 +309,13 @@ namespace NorreVio.Classes
                     // skips the comparison and returns false.
                     if (rangeNumber != null && rangeNumber.Length == 2)
                     {
-                        t = Int32.Parse(rangeNumber[0]);
-                        r = Int32.Parse(rangeNumber[1]);
+                        rangeStart = Int32.Parse(rangeNumber[0]);
+                        rangeEnd = Int32.Parse(rangeNumber[1]);
                         // A compare number that is not a plain integer makes Parse throw, and the
                         // catch turns that into false rather than an error. For example, with
                         // range 200 to 299, "250" matches and "25A" does not.
-                        int t1 = Int32.Parse(comparenumber);
-                        if (t1 >= t && t1 <= r)
+                        int compareValue = Int32.Parse(comparenumber);
+                        if (compareValue >= rangeStart && compareValue <= rangeEnd)
                         {
                             result = true;
                             goto FExiting;
