@@ -88,8 +88,7 @@ namespace NorreVio.Classes
                                                     var dossierEntity = NorreVio.Controller.UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve(dossierReference.LogicalName, dossierReference.Id, new Microsoft.Xrm.Sdk.Query.ColumnSet(false));
                                                     if (dossierEntity != null)
                                                     {
-                                                        var dossierRecord = new CrmMetaDataObject(dossierEntity);
-                                                        RegardingRecord = dossierRecord;
+                                                        RegardingRecord = new CrmMetaDataObject(dossierEntity);
                                                     }
                                                 }
                                             }
@@ -97,8 +96,7 @@ namespace NorreVio.Classes
                                     }
                                     else
                                     {
-                                        var originalRecord = new CrmMetaDataObject(originalEntity);
-                                        RegardingRecord = originalRecord;
+                                        RegardingRecord = new CrmMetaDataObject(originalEntity);
                                     }
                                 }
                             }
