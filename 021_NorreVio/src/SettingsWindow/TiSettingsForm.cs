@@ -78,13 +78,13 @@ namespace NorreVio.SettingsWindow
                 var i = 0;
                 // The array has room for 30 plugin checkboxes, indexed by i.
                 var checkBoxArray = new CheckBox[30];
-                var x = false;
-                var n = string.Empty;
+                var pluginEnabled = false;
+                var displayName = string.Empty;
 
                 int itcount = inRegisteredPlugins.Count;
 
                 var y = 20;
-                var z = this.ucPhoneSetup1.lblHdPlugins.Height + 5; // Start Y Position
+                var checkBoxTop = this.ucPhoneSetup1.lblHdPlugins.Height + 5; // Start Y Position
                 foreach (var cur in inRegisteredPlugins)
                 {
                     IPluginConfiguration curConfig = null;
@@ -104,16 +104,16 @@ namespace NorreVio.SettingsWindow
                     curConfig.DefaultPluginCheckbox.Enabled = false;
                     curConfig.PluginEnabledCheckbox.Enabled = false;
 
-                    x = curConfig.PluginEnabled;
+                    pluginEnabled = curConfig.PluginEnabled;
 
                     var isDefaultPlugin = curConfig.DefaultPlugin;
-                    n = cur.DisplayName;
+                    displayName = cur.DisplayName;
 
                     // The combo box shows the display name of the plugin that reports itself as
                     // default. If more than one does, the last one wins.
                     if (isDefaultPlugin)
                     {
-                        ucPhoneSetup1.comboBoxDefault.Text = n;
+                        ucPhoneSetup1.comboBoxDefault.Text = displayName;
                     }
 
                     var cfUserControl = (UserControl) curConfig;
@@ -122,11 +122,11 @@ namespace NorreVio.SettingsWindow
 
                     checkBoxArray[i] = new CheckBox
                     {
-                        Location = new Point(30, z),
+                        Location = new Point(30, checkBoxTop),
                         Name = "checkBox" + cur.PluginName,
-                        Text = n,
+                        Text = displayName,
                         Tag = cur.PluginName,
-                        Checked = x,
+                        Checked = pluginEnabled,
                         AutoSize = true
                     };
                     // The checkbox is wired to ucPhoneSetup1's handler. That handler raises
@@ -139,11 +139,11 @@ namespace NorreVio.SettingsWindow
                     // Each checkbox is placed 5 pixels below the previous one. For example, with a
                     // label height of 13 the first box sits at y = 18, and with a box height of 17
                     // the second sits at y = 40.
-                    z += checkBoxArray[i - 1].Height + 5;
+                    checkBoxTop += checkBoxArray[i - 1].Height + 5;
 
                     var menuItem = new ListMenuItem
                     {
-                        HeaderText = n,
+                        HeaderText = displayName,
                         Dock = DockStyle.Top,
                         Name = $"listMenu{cur.PluginName}"
                     };
@@ -164,7 +164,7 @@ namespace NorreVio.SettingsWindow
 
                     // Disabled plugins get a hidden menu entry, which ucPhoneSetup_CheckboxChecked
                     // shows again when the plugin is enabled.
-                    menuItem.Visible = x;
+                    menuItem.Visible = pluginEnabled;
                     menuItem.OnControlClicked += ListMenu_Item_OnControlClicked;
                     // The Tag holds the plugin's configuration control. The click handler shows
                     // it, and the save and close passes cast it back to IPluginConfiguration.
