@@ -134,7 +134,6 @@ namespace NorreVio.Models
 			if (ParentOwner != null)
 			{
 				string phoneNumber = ParentOwner.PhoneNumber;
-				object assignedData = ParentOwner.AssignedData;
 				List<KeyValuePair<string, string>> list = new List<KeyValuePair<string, string>>();
 				if (!string.IsNullOrEmpty(PhoneField))
 				{
@@ -176,19 +175,14 @@ namespace NorreVio.Models
 				{
 					if (!isActivity)
 					{
-						KeyValuePair<string, string> item = new KeyValuePair<string, string>("ObjectTypeCode", ((CallModelCrmData)(object)ParentOwner.AssignedData).EntityObjectTypeCode.ToString());
-						KeyValuePair<string, string> item2 = new KeyValuePair<string, string>("EntityID", ((CallModelCrmData)(object)ParentOwner.AssignedData).ID.ToString());
-						list.Add(item);
-						list.Add(item2);
+						list.Add(new KeyValuePair<string, string>("ObjectTypeCode", ((CallModelCrmData)ParentOwner.AssignedData).EntityObjectTypeCode.ToString()));
+						list.Add(new KeyValuePair<string, string>("EntityID", ((CallModelCrmData)ParentOwner.AssignedData).ID.ToString()));
 					}
 					else
 					{
-						KeyValuePair<string, string> item3 = new KeyValuePair<string, string>("ObjectTypeCode", ((CallModelCrmData)(object)ParentOwner.AssignedData).EntityObjectTypeCode.ToString());
-						KeyValuePair<string, string> item4 = new KeyValuePair<string, string>("EntityID", ((CallModelCrmData)(object)ParentOwner.AssignedData).ID.ToString());
-						KeyValuePair<string, string> item5 = new KeyValuePair<string, string>("LinkedEntityName", ((CallModelCrmData)(object)ParentOwner.AssignedData).PrimaryName);
-						list.Add(item3);
-						list.Add(item4);
-						list.Add(item5);
+						list.Add(new KeyValuePair<string, string>("ObjectTypeCode", ((CallModelCrmData)ParentOwner.AssignedData).EntityObjectTypeCode.ToString()));
+						list.Add(new KeyValuePair<string, string>("EntityID", ((CallModelCrmData)ParentOwner.AssignedData).ID.ToString()));
+						list.Add(new KeyValuePair<string, string>("LinkedEntityName", ((CallModelCrmData)ParentOwner.AssignedData).PrimaryName));
 					}
 				}
 				return list;

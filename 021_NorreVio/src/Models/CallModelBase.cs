@@ -119,16 +119,14 @@ namespace NorreVio.Models
 						string text = string.Empty;
 						foreach (CrmAttributeValue crmValue in _crmValues)
 						{
-							string text2 = text;
-							string text3 = crmValue.KeyDisplayName + ": " + crmValue.Value + Environment.NewLine;
-							text = text2 + text3;
+							text += crmValue.KeyDisplayName + ": " + crmValue.Value + Environment.NewLine;
 						}
 						// Only the last newline is trimmed, and only when it does not start the
 						// text. "A: 1\nB: 2\n" becomes "A: 1\nB: 2".
-						int num = text.LastIndexOf(Environment.NewLine);
-						if (num > 0)
+						int lastNewLineIndex = text.LastIndexOf(Environment.NewLine);
+						if (lastNewLineIndex > 0)
 						{
-							text = text.Substring(0, num);
+							text = text.Substring(0, lastNewLineIndex);
 						}
 						return text;
 					}
@@ -137,10 +135,10 @@ namespace NorreVio.Models
 				// The returned text is cut at the last newline; _crmValue itself is left as stored,
 				// so repeated reads return the same text.
 				string result = _crmValue;
-				int num2 = result.LastIndexOf(Environment.NewLine);
-				if (num2 > 0)
+				int storedLastNewLineIndex = result.LastIndexOf(Environment.NewLine);
+				if (storedLastNewLineIndex > 0)
 				{
-					result = result.Substring(0, num2);
+					result = result.Substring(0, storedLastNewLineIndex);
 				}
 				return result;
 			}
@@ -170,9 +168,7 @@ namespace NorreVio.Models
 					string text = string.Empty;
 					foreach (CrmAttributeValue baseCrmValue in BaseCrmValues)
 					{
-						string text2 = text;
-						string text3 = baseCrmValue.KeyDisplayName + ": " + baseCrmValue.Value + Environment.NewLine;
-						text = text2 + text3;
+						text += baseCrmValue.KeyDisplayName + ": " + baseCrmValue.Value + Environment.NewLine;
 					}
 					CrmValue = text;
 				}
@@ -187,8 +183,7 @@ namespace NorreVio.Models
 				{
 					// Any failure reading the controller setting falls back to "11".
 					int displayCRMValuesFontSize = UIController.Instance.DisplayCRMValuesFontSize;
-					string text = displayCRMValuesFontSize.ToString();
-					return text;
+					return displayCRMValuesFontSize.ToString();
 				}
 				catch
 				{
@@ -204,8 +199,7 @@ namespace NorreVio.Models
 				try
 				{
 					int displayValueFontSize = UIController.Instance.DisplayValueFontSize;
-					string text = displayValueFontSize.ToString();
-					return text;
+					return displayValueFontSize.ToString();
 				}
 				catch
 				{

@@ -906,8 +906,7 @@ namespace NorreVio.ViewModel
             {
                 // A failed toggle is reported to the user together with the original exception as
                 // its inner exception.
-                var ex2 = new Exception("Wechsel des DND-Status ist fehlgeschlagen. Bitte andere Dienstplugins prüfen.", ex);
-                ShowException(ex2);
+                ShowException(new Exception("Wechsel des DND-Status ist fehlgeschlagen. Bitte andere Dienstplugins prüfen.", ex));
             }
         }
 
@@ -1157,8 +1156,7 @@ namespace NorreVio.ViewModel
             }
             catch (Exception ex)
             {
-                Exception ex2 = new Exception("Anzeigen des Hilfefensters ist fehlgeschlagen.", ex);
-                ShowException(ex2);
+                ShowException(new Exception("Anzeigen des Hilfefensters ist fehlgeschlagen.", ex));
                 return;
             }
         }
@@ -1180,8 +1178,7 @@ namespace NorreVio.ViewModel
             }
             catch (Exception ex)
             {
-                Exception ex2 = new Exception("Drop Call ist fehlgeschlagen", ex);
-                ShowException(ex2);
+                ShowException(new Exception("Drop Call ist fehlgeschlagen", ex));
                 return;
             }
 
@@ -1210,28 +1207,27 @@ namespace NorreVio.ViewModel
 
                         UIController.Instance.DebugMsg("GUI>> Drop all calls for plugin: " + plObj.PluginName + " done???");
                     }
-                    catch (Exception e2)
+                    catch (Exception ex)
                     {
-                        UIController.Instance.DebugMsg("ACHTUNG>> Drop all calls for plugin: Fehler gefangen! Info: " + e2.Message);
+                        UIController.Instance.DebugMsg("ACHTUNG>> Drop all calls for plugin: Fehler gefangen! Info: " + ex.Message);
                     }
                 }
 
                 //und jetzt noch bei uns aufräumen?!?
-                CallModelPluginData m = this.CachedCallList.Count > 0 ? this.CachedCallList[0] : null;
-                if (m != null)
+                CallModelPluginData newestCachedCall = this.CachedCallList.Count > 0 ? this.CachedCallList[0] : null;
+                if (newestCachedCall != null)
                 {
-                    if (m.ActualCallState == CallModelPluginData.ActualCallStateEnum.IsActive ||
-                        m.ActualCallState == CallModelPluginData.ActualCallStateEnum.IsConnecting)
+                    if (newestCachedCall.ActualCallState == CallModelPluginData.ActualCallStateEnum.IsActive ||
+                        newestCachedCall.ActualCallState == CallModelPluginData.ActualCallStateEnum.IsConnecting)
                     {
-                        m.CallState = CallModelPluginData.CallStateEnum.Disconnected;
+                        newestCachedCall.CallState = CallModelPluginData.CallStateEnum.Disconnected;
 
                     }
                 }
             }
             catch (Exception ex)
             {
-                Exception ex2 = new Exception("Drop Call ist fehlgeschlagen", ex);
-                ShowException(ex2);
+                ShowException(new Exception("Drop Call ist fehlgeschlagen", ex));
                 return;
             }
 
@@ -1248,8 +1244,7 @@ namespace NorreVio.ViewModel
             }
             catch (Exception ex)
             {
-                Exception ex2 = new Exception("Anzeigen des Persönliches Telefonues ist fehlgeschlagen.", ex);
-                ShowException(ex2);
+                ShowException(new Exception("Anzeigen des Persönliches Telefonues ist fehlgeschlagen.", ex));
                 return;
             }
         }
@@ -1283,8 +1278,7 @@ namespace NorreVio.ViewModel
             }
             catch (Exception ex)
             {
-                Exception ex2 = new Exception("Anzeigen des Set Userstates ist fehlgeschlagen.", ex);
-                ShowException(ex2);
+                ShowException(new Exception("Anzeigen des Set Userstates ist fehlgeschlagen.", ex));
                 return;
             }
         }
@@ -1465,8 +1459,7 @@ namespace NorreVio.ViewModel
             }
             catch (Exception ex)
             {
-                var ex2 = new Exception("Anzeigen des Aktuellen Gesprächsfensters ist fehlgeschlagen.", ex);
-                ShowException(ex2);
+                ShowException(new Exception("Anzeigen des Aktuellen Gesprächsfensters ist fehlgeschlagen.", ex));
             }
         }
 
@@ -1491,11 +1484,11 @@ namespace NorreVio.ViewModel
 
                     ExceptoinHandlingClass.ShowException(ex);
                 }
-                catch (Exception ex2)
+                catch (Exception displayEx)
                 {
                     // If the error display itself fails, a plain message box is the fallback so
                     // the error is not lost.
-                    MessageBox.Show("Fehler bei der Fehlerbehandlung: " + ex2.Message + "\n\n" + ex2.StackTrace);
+                    MessageBox.Show("Fehler bei der Fehlerbehandlung: " + displayEx.Message + "\n\n" + displayEx.StackTrace);
                     return;
                 }
             }
@@ -1528,8 +1521,7 @@ namespace NorreVio.ViewModel
             catch (Exception ex)
             {
                 UIController.Instance.DebugMsgForce("Fehler beim Öffnen des Startfensters: " + ex.Message + "\n\n" + ex.StackTrace.ToString());
-                Exception ex2 = new Exception("Startfenster konnte nicht geöffnet werden: " + ex.Message, ex);
-                ShowException(ex2);
+                ShowException(new Exception("Startfenster konnte nicht geöffnet werden: " + ex.Message, ex));
                 return;
             }
         }
