@@ -1,5 +1,5 @@
 // Stand-in for the DorroNo telephony control (an ActiveX control over Windows TAPI: a device, not
-// rebuilt, and there is no COM here). 005_DorroNo/DorroNo.csproj compiles this file into the DorroNo
+// rebuilt, and there is no COM here). DorroNo/DorroNo.csproj compiles this file into the DorroNo
 // interop assembly, so the plug-ins' "new DorroNo.KDPhoneClass()" gets it. The phone system is kept
 // in memory: its lines are listed and activated, calls are dialled, answered, held, transferred and
 // hung up, and each change is raised through OnKDPhoneEvent as the control raises it. RingLine,
