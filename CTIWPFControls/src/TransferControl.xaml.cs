@@ -261,7 +261,7 @@ namespace CTIWPFControls
                     return true;
                 }
                 // if no call was selected from list then dial what is written to Transfer-field
-                else if ((ActivePlugin != null) && (SelectedCallItem == null) && !string.IsNullOrWhiteSpace(FindNumberTextBoxNumber))
+                else if ((ActivePlugin != null) && (ActiveCallItem != null) && (SelectedCallItem == null) && !string.IsNullOrWhiteSpace(FindNumberTextBoxNumber))
                 {
                     return true;
                 }
