@@ -652,7 +652,7 @@ namespace SharepointRESTAPI
                     try
                     {
                         tMethodDebug?.Notify("Check Locking User");
-                        var tRes = GET(_fileEndPoint.FilteredQuery(GetFileByServerRelativeUrlEndPoint.eActions.LockedByUser, tCorrectedFileUrl, GetFileByServerRelativeUrlEndPoint.eCheckInType.NoIncrement, string.Empty), outContent, SPWebClientBase.eDataFlavour.JSON);
+                        var tRes = GET(_fileEndPoint.FilteredQuery(GetFileByServerRelativeUrlEndPoint.eActions.LockedByUser, tCorrectedFileUrl, GetFileByServerRelativeUrlEndPoint.eCheckInType.NoIncrement, string.Empty), SPWebClientBase.eDataFlavour.JSON);
                         if (tRes.Item1)
                         {
                             var tLockDetails = (JSONLockingUser)tRes.Item2;

@@ -51,6 +51,10 @@ namespace NorreVio.Tests.Sharepoint
             var content = new MemoryStream();
             Assert.True(sp.DownloadFile(url, content));
             Assert.Equal("quarter one", Encoding.UTF8.GetString(content.ToArray()));
+            // the lock check before the download leaves nothing in the stream
+            content = new MemoryStream();
+            Assert.True(sp.DownloadFile(url, content, throwIfLocked: true));
+            Assert.Equal("quarter one", Encoding.UTF8.GetString(content.ToArray()));
             Assert.Equal(11, sp.EvaluateQuotaLimit().Item3);
 
             var file = server.Files["/sites/dev/Docs/Reports/q1.txt"];
