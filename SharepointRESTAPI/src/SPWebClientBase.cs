@@ -110,21 +110,10 @@ namespace SharepointRESTAPI
                 // Each request uses a new connection.
                 lHWR.KeepAlive = false;
 
-                if (RequestContent != null)
-                {
-                    // Rewinds only when the position sits one byte before the end; a stream at
-                    // Length or at any other offset is sent from where it stands.
-                    if (RequestContent.CanSeek && RequestContent.Position == (RequestContent.Length - 1)) RequestContent.Seek(0, SeekOrigin.Begin);
-                    // ContentLength is the full stream length even when copying starts past the
-                    // beginning.
-                    lHWR.ContentLength = RequestContent.Length;
-                    using (var LRequestStream = lHWR.GetRequestStream()) RequestContent.CopyTo(LRequestStream);
-                }
-
                 // Here we override a Request-Method
                 OnExecuteWebRequest(returnValue);
                 // GET and DELETE travel as POST with X-HTTP-Method naming the real verb and an
-                // empty body.
+                // empty body, unless RequestContent is set.
                 if (returnValue.Method.Equals("GET", StringComparison.OrdinalIgnoreCase))
                 {
                     returnValue.Method = "POST";
@@ -169,6 +158,17 @@ namespace SharepointRESTAPI
                 if (RequestCredentials != null)
                 {
                     lHWR.Credentials = RequestCredentials;
+                }
+
+                if (RequestContent != null)
+                {
+                    // Rewinds only when the position sits one byte before the end; a stream at
+                    // Length or at any other offset is sent from where it stands.
+                    if (RequestContent.CanSeek && RequestContent.Position == (RequestContent.Length - 1)) RequestContent.Seek(0, SeekOrigin.Begin);
+                    // ContentLength is the full stream length even when copying starts past the
+                    // beginning.
+                    lHWR.ContentLength = RequestContent.Length;
+                    using (var LRequestStream = lHWR.GetRequestStream()) RequestContent.CopyTo(LRequestStream);
                 }
 
                 // Header values are cut to 20 characters for the log, and Authorization headers

@@ -107,6 +107,17 @@ namespace NorreVio.Tests.Sharepoint
         }
 
         [Fact]
+        public void RequestContentGoesWithARequestThatTravelsAsPost()
+        {
+            var client = new SharepointRESTAPI.WebClient.SPAnonymousWebClient(SPWebClientBase.eDataFlavour.JSON)
+            {
+                RequestCredentials = new NetworkCredential("dev\\alice", "secret"),
+                RequestContent = new MemoryStream(Encoding.UTF8.GetBytes("{}")),
+            };
+            Assert.Contains("FormDigestValue", client.DownloadString(server.SiteUrl + "/_api/contextinfo"));
+        }
+
+        [Fact]
         public void WrongPasswordIsRefused()
         {
             Assert.Throws<WebException>(() => SharepointBase.Connect(new Uri(server.SiteUrl), "dev\\alice", "wrong"));
