@@ -162,12 +162,11 @@ namespace SharepointRESTAPI
 
                 if (RequestContent != null)
                 {
-                    // Rewinds only when the position sits one byte before the end; a stream at
-                    // Length or at any other offset is sent from where it stands.
-                    if (RequestContent.CanSeek && RequestContent.Position == (RequestContent.Length - 1)) RequestContent.Seek(0, SeekOrigin.Begin);
-                    // ContentLength is the full stream length even when copying starts past the
-                    // beginning.
-                    lHWR.ContentLength = RequestContent.Length;
+                    // Rewinds only when the position sits at the end; a stream at any other
+                    // offset is sent from where it stands.
+                    if (RequestContent.CanSeek && RequestContent.Position == RequestContent.Length) RequestContent.Seek(0, SeekOrigin.Begin);
+                    // ContentLength counts the bytes from the position on.
+                    lHWR.ContentLength = RequestContent.Length - RequestContent.Position;
                     using (var LRequestStream = lHWR.GetRequestStream()) RequestContent.CopyTo(LRequestStream);
                 }
 

@@ -115,6 +115,10 @@ namespace NorreVio.Tests.Sharepoint
                 RequestContent = new MemoryStream(Encoding.UTF8.GetBytes("{}")),
             };
             Assert.Contains("FormDigestValue", client.DownloadString(server.SiteUrl + "/_api/contextinfo"));
+            // a stream just written, still at its end, is sent whole
+            client.RequestContent = new MemoryStream();
+            client.RequestContent.Write(new byte[] { (byte)'{', (byte)'}' }, 0, 2);
+            Assert.Contains("FormDigestValue", client.DownloadString(server.SiteUrl + "/_api/contextinfo"));
         }
 
         [Fact]
