@@ -854,9 +854,9 @@ public sealed class MainForm : Form
 
             szLogContent += "Linha: " + Environment.NewLine + wzState2_tbLog.Text + Environment.NewLine;
 
-            szLogContent += "Chamada Saída: " + Environment.NewLine + wzState3_tbLog.Text + Environment.NewLine;
+            szLogContent += "Chamada Entrada: " + Environment.NewLine + wzState3_tbLog.Text + Environment.NewLine;
 
-            szLogContent += "Chamada Entrada: " + Environment.NewLine + wzState4_tbLog.Text + Environment.NewLine;
+            szLogContent += "Chamada Saída: " + Environment.NewLine + wzState4_tbLog.Text + Environment.NewLine;
 
             logr.UploadText(szLogContent, fName, false);
 
@@ -896,9 +896,9 @@ public sealed class MainForm : Form
 
         szLogContent += "Linha: " + Environment.NewLine + wzState2_tbLog.Text + Environment.NewLine;
 
-        szLogContent += "Chamada Saída: " + Environment.NewLine + wzState3_tbLog.Text + Environment.NewLine;
+        szLogContent += "Chamada Entrada: " + Environment.NewLine + wzState3_tbLog.Text + Environment.NewLine;
 
-        szLogContent += "Chamada Entrada: " + Environment.NewLine + wzState4_tbLog.Text + Environment.NewLine;
+        szLogContent += "Chamada Saída: " + Environment.NewLine + wzState4_tbLog.Text + Environment.NewLine;
 
         Process.Start("mailto:suporte@helpdesk.example" + "?subject=Teste%20de%20linha");
 
