@@ -671,7 +671,7 @@ namespace ALVORIA.SIPPhoneWrapper
                         var callNumber = data[0];
                         callNumber = ParseThrough(callNumber);
 
-                        var callIdText = data[1].Substring(7);
+                        var callIdText = data.Length > 1 && data[1].Length > 7 ? data[1].Substring(7) : "";
                         if (string.IsNullOrEmpty(callIdText))
                         {
                             callIdText = callNumber;
@@ -778,7 +778,7 @@ namespace ALVORIA.SIPPhoneWrapper
                     var callerNumber = HttpUtility.UrlDecode(ParseThrough(dataArray[2]));
                     var calleeNumber = ParseThrough(dataArray[3]);
 
-                    var callIdText = dataArray[1].Substring(7);
+                    var callIdText = dataArray[1].Length > 7 ? dataArray[1].Substring(7) : "";
                     if (string.IsNullOrEmpty(callIdText))
                     {
                         callIdText = callNumber;
@@ -881,7 +881,7 @@ namespace ALVORIA.SIPPhoneWrapper
                     var calleeNumber = dataArray[3];
                     calleeNumber = ParseThrough(calleeNumber);
 
-                    var callIdText = dataArray[1].Substring(7);
+                    var callIdText = dataArray[1].Length > 7 ? dataArray[1].Substring(7) : "";
                     if (string.IsNullOrEmpty(callIdText))
                     {
                         callIdText = callNumber;
@@ -980,7 +980,7 @@ namespace ALVORIA.SIPPhoneWrapper
                     var calleeNumber = dataArray[3];
                     calleeNumber = ParseThrough(calleeNumber);
 
-                    var callIdText = dataArray[1].Substring(7);
+                    var callIdText = dataArray[1].Length > 7 ? dataArray[1].Substring(7) : "";
 
                     if (string.IsNullOrEmpty(callIdText))
                     {

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Net;
 using ALVORIA.PluginInterfaces.Interfaces;
 using SipPhone;
 using Xunit;
@@ -72,6 +73,29 @@ namespace NorreVio.Tests.Sip
                     phone.RemoteHangUp();
                     Assert.True(SipTest.WaitFor(() => events.Last() == LineCallState.lcsIdle.ToString()));
                     Assert.False(plugin.CallActive);
+                }
+                finally { plugin.ShutDown(); phone.Stop(); }
+            }
+        }
+
+        [Fact]
+        public void CallWithoutACallIdRingsAndEndsOnAMissedCallWithOnlyTheNumberOrAShortSecondField()
+        {
+            using (var registry = new SipRegistry("SIPPhone"))
+            {
+                var plugin = Start(registry, out var phone);
+                try
+                {
+                    var events = PluginLoading.Record(plugin);
+                    // a phone that sends no callid= field: the number stands for the call id
+                    foreach (var end in new[] { "missedCall=remote=sip:5550100@127.0.0.1", "disconnected=remote=sip:5550100@127.0.0.1&cid=" })
+                    {
+                        using (WebRequest.Create(phone.ActionUrl + "incoming=remote=sip:5550100@127.0.0.1&cid=&displayremote=Caller&local=sip:100@127.0.0.1").GetResponse()) { }
+                        Assert.True(SipTest.WaitFor(() => plugin.CallActive));
+                        using (WebRequest.Create(phone.ActionUrl + end).GetResponse()) { }
+                        Assert.True(SipTest.WaitFor(() => !plugin.CallActive), end);
+                        Assert.Equal(LineCallState.lcsIdle.ToString(), events.Last());
+                    }
                 }
                 finally { plugin.ShutDown(); phone.Stop(); }
             }
