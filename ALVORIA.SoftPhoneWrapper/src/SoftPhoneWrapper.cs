@@ -317,12 +317,12 @@ namespace ALVORIA.SoftPhoneWrapper
             OutgoingAttempt = false;
             IsCallActive    = false;
 
-            if (SessionHandle > 0)
+            if (!string.IsNullOrEmpty(SessionHandle))
             {
                 Status_GET(SessionHandle.ToString());
                 EndCall(SessionHandle.ToString());
                 Status_GET(SessionHandle.ToString());
-                SessionHandle = 0;
+                SessionHandle = string.Empty;
             }
             RaiseCallEvent(LineCallState.Idle);
             return true;
@@ -548,7 +548,7 @@ namespace ALVORIA.SoftPhoneWrapper
         public bool MakeCall(string targetIdentifier)
         {
 
-            if (SessionHandle == 0)
+            if (string.IsNullOrEmpty(SessionHandle))
             {
                 OutgoingAttempt = true;
                 IsCallingOut    = true;
@@ -564,11 +564,11 @@ namespace ALVORIA.SoftPhoneWrapper
                         if (strArray != null && strArray.Length > 1)
                         {
                             int sessionHandle = -1;
-                            if (int.TryParse(strArray[1], out sessionHandle))
+                            SessionHandle = strArray[1].Trim();
+                            if (SessionHandle.Length > 0)
                             {
-                                SessionHandle = sessionHandle;
                                 OnUserNotify(this, "sessionHandle: " + SessionHandle.ToString(), true);
-                                CallHandle = SessionHandle + MinimumCallHandleValue;
+                                CallHandle = (int.TryParse(SessionHandle, out sessionHandle) ? sessionHandle : 1) + MinimumCallHandleValue;
 
                                 # region timer
                                 System.Timers.Timer pollTimer = new System.Timers.Timer();
@@ -600,14 +600,14 @@ namespace ALVORIA.SoftPhoneWrapper
                                             if (!hasSession)
                                             {
                                                 EndCall(SessionHandle.ToString());
-                                                SessionHandle = 0;                                            
+                                                SessionHandle = string.Empty;                                            
                                                 OnUserNotify(this, "Retry to make Call!!", true);
                                             }
 
                                             if (isQueued)
                                             {
                                                 EndCall(SessionHandle.ToString());
-                                                SessionHandle = 0;
+                                                SessionHandle = string.Empty;
                                                 IsCallingOut = false;
                                                 OnUserNotify(this, "FINDCALLING!!", true);
                                             }
@@ -1141,7 +1141,7 @@ namespace ALVORIA.SoftPhoneWrapper
             return string.IsNullOrEmpty(value) ? string.Empty : Uri.EscapeDataString(value);
         }
 
-        public int SessionHandle
+        public string SessionHandle
         {
             get;
             set;

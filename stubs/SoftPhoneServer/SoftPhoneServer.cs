@@ -1,6 +1,7 @@
 // Stand-in for the SoftPhone dialer's REST server: answers the calls the SoftPhone plug-in makes
 // (dial: /restful/api3, status: /restful/GetStatus, hang-up: /restful/hangup) from its own state,
 // on 127.0.0.1 only. A call starts RINGING and is CALLCONNECT once the far end answers (Answer).
+// A session id is SessionIdPrefix and the session number (a real server's ids are like 139618510214a1c0001).
 using System;
 using System.Collections.Concurrent;
 using System.Net;
@@ -23,6 +24,7 @@ namespace SoftPhoneServer
         private int nextSession = 100;
         public ConcurrentDictionary<int, Call> Calls { get; } = new ConcurrentDictionary<int, Call>();
         public int Port { get; }
+        public string SessionIdPrefix { get; set; } = "";
 
         public DialerServer(int port)
         {
@@ -57,7 +59,7 @@ namespace SoftPhoneServer
                         }
                         call = new Call { SessionId = Interlocked.Increment(ref nextSession), User = query.GetValues("userName")[0], Extension = query["extension"], Target = query["callTargetID"] };
                         Calls[call.SessionId] = call;
-                        answer = "POSITIVEANSW INR OK,CALL_SESSION_ID=" + call.SessionId;
+                        answer = "POSITIVEANSW INR OK,CALL_SESSION_ID=" + SessionIdPrefix + call.SessionId;
                         break;
                     case "/restful/getstatus":
                         if (!TryFind(query["chgsessionid"], out call)) { answer = "NEGATIVECHGSESSION INR FAILED,NO_SESSION"; break; }
@@ -83,7 +85,7 @@ namespace SoftPhoneServer
         private bool TryFind(string session, out Call call)
         {
             call = null;
-            return int.TryParse(session, out var id) && Calls.TryGetValue(id, out call);
+            return session != null && session.StartsWith(SessionIdPrefix) && int.TryParse(session.Substring(SessionIdPrefix.Length), out var id) && Calls.TryGetValue(id, out call);
         }
 
         public void Dispose() => listener.Close();

@@ -61,9 +61,12 @@ namespace NorreVio.Tests.Plugins
                 Thread.Sleep(100);
         }
 
-        [Fact]
-        public void PlacedCallThatConnectsIsKeptUntilDropped()
+        [Theory]
+        [InlineData("")]
+        [InlineData("139618510214a1c")] // an alphanumeric session id, as a real server gives
+        public void PlacedCallThatConnectsIsKeptUntilDropped(string sessionIdPrefix)
         {
+            server.SessionIdPrefix = sessionIdPrefix;
             Assert.True(plugin.MakeCall("0301234"));
             var call = server.Calls.Values.Single();
             Assert.Equal("0301234", call.Target);
