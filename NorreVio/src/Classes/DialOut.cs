@@ -83,9 +83,19 @@ namespace NorreVio.Classes
             {
                 ThreadPool.QueueUserWorkItem(delegate (object x)
                 {
-                    // If GetEntity throws here, the exception occurs on the pool thread outside
-                    // any try block and never reaches ShowException.
-                    Entity entity = NorreVio.DAL.EntityHelper.GetEntity(id, typeName);
+                    // A failure here is on the pool thread: it is shown like the UI step's below
+                    // instead of ending the process.
+                    Entity entity;
+                    try
+                    {
+                        entity = NorreVio.DAL.EntityHelper.GetEntity(id, typeName);
+                    }
+                    catch (Exception exception)
+                    {
+                        Exception exception2 = new Exception("Fehler beim Outdial", exception);
+                        ViewModelLocator.MainStatic.ShowException(exception2);
+                        return;
+                    }
 
                     // The record's data becomes the CallModelCrmData property, which the UI step
                     // completes.
