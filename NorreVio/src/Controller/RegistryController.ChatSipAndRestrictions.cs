@@ -231,9 +231,8 @@ namespace NorreVio.Controller
         {
             get
             {
-                // TransferCommand is read first; usePredictiveDialing is consulted only when it is
-                // empty, and the value found must parse as a bool.
-                var regKey = eRegKeys.TransferCommand;
+                // The value found must parse as a bool; an empty one gives false.
+                var regKey = eRegKeys.UsePredictiveDialing;
                 var value = string.Empty;
                 try
                 {
@@ -241,13 +240,7 @@ namespace NorreVio.Controller
 
                     if (string.IsNullOrEmpty(value))
                     {
-                        regKey = eRegKeys.UsePredictiveDialing;
-                        value = ServerSettingsController.Instance.ReadSetting(regKey.ToString());
-
-                        if (string.IsNullOrEmpty(value))
-                        {
-                            return false;
-                        }
+                        return false;
                     }
 
                     return bool.Parse(value);

@@ -96,5 +96,14 @@ namespace NorreVio.Tests.Main
                 typeof(RegistryController).GetField("cachedUnknownCallerEntity", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(RegistryController.Instance, null);
             }
         }
+
+        // The predictive dialer is switched on by its own server setting, whatever transfer
+        // command the server holds.
+        [Fact]
+        public void PredictiveDialingFollowsItsOwnServerSetting()
+        {
+            using (new MainTestHost("TransferCommand", "##4", "UsePredictiveDialing", "true"))
+                Assert.True(RegistryController.Instance.UsePredictiveDialing);
+        }
     }
 }
