@@ -743,9 +743,7 @@ namespace NorreVio.Controller
                     }
                 try
                     {
-                    // This reads the same server setting as RemoveLocalAreaCodeByDialOut; only the
-                    // registry fallback below uses the country-code key.
-                    ServerSettingsController.eServerConfigStrings setting = ServerSettingsController.eServerConfigStrings.RemoveLocalAreaCodeByDialOut;
+                    ServerSettingsController.eServerConfigStrings setting = ServerSettingsController.eServerConfigStrings.RemoveLocalCountryCodeByDialOut;
                     string value = ServerSettingsController.Instance.ReadSetting(setting.ToString());
                     if (string.IsNullOrEmpty (value) == false)
                         {

@@ -91,6 +91,28 @@ namespace NorreVio.Tests.Main
             }
         }
 
+        // Removing the own area code and the own country code when dialing out are two server
+        // settings, each read under its own name.
+        [Fact]
+        public void AreaAndCountryCodeRemovalAreSeparateSettings()
+        {
+            using (new MainTestHost("RemoveLocalAreaCodeByDialOut", "false", "RemoveLocalCountryCodeByDialOut", "true"))
+            {
+                foreach (string field in new[] { "removeLocalAreaCodeByDialOut", "removeLocalCountryCodeByDialOut" })
+                    typeof(UIController).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(UIController.Instance, null);
+                try
+                {
+                    Assert.False(UIController.Instance.RemoveLocalAreaCodeByDialOut);
+                    Assert.True(UIController.Instance.RemoveLocalCountryCodeByDialOut);
+                }
+                finally
+                {
+                    foreach (string field in new[] { "removeLocalAreaCodeByDialOut", "removeLocalCountryCodeByDialOut" })
+                        typeof(UIController).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(UIController.Instance, null);
+                }
+            }
+        }
+
         // A record lookup that fails on DialOut's pool thread (here the debug log it must write
         // cannot be written) reaches the error window instead of ending the process.
         [Fact]
