@@ -762,11 +762,11 @@ namespace NorreVio.Controller
 
                         rk = Registry.LocalMachine.OpenSubKey(
                             "SYSTEM\\CurrentControlSet\\Control\\Nls\\Locale\\" + countryId);
-                        // Every '0' in iCountry is removed and a single "0" is prepended, so
+                        // Leading '0's of iCountry are removed and a single "0" is prepended, so
                         // iCountry "49" becomes "049".
                         if (rk != null)
                             countryCodeCache = "0" +
-                                          rk.GetValue("iCountry", string.Empty).ToString().Replace("0", string.Empty);
+                                          rk.GetValue("iCountry", string.Empty).ToString().TrimStart('0');
                     }
                     catch
                     {

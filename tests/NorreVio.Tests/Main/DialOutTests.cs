@@ -113,6 +113,31 @@ namespace NorreVio.Tests.Main
             }
         }
 
+        // The country code comes from the machine's locale; zeros inside it stay (Czech: 420).
+        [Fact]
+        public void CountryCodeOfTheMachineLocaleKeepsItsZeros()
+        {
+            const string Nls = @"SYSTEM\CurrentControlSet\Control\Nls";
+            FieldInfo cache = typeof(RegistryController).GetField("countryCodeCache", BindingFlags.Instance | BindingFlags.NonPublic);
+            // Mono's machine registry has no system keys of its own.
+            Assert.Null(Registry.LocalMachine.OpenSubKey("SYSTEM"));
+            try
+            {
+                using (var language = Registry.LocalMachine.CreateSubKey(Nls + @"\Language"))
+                    language.SetValue("InstallLanguage", "0405");
+                using (var locale = Registry.LocalMachine.CreateSubKey(Nls + @"\Locale\0405"))
+                    locale.SetValue("iCountry", "420");
+                cache.SetValue(RegistryController.Instance, null);
+
+                Assert.Equal("0420", RegistryController.Instance.CountryCode);
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree("SYSTEM", false);
+                cache.SetValue(RegistryController.Instance, null);
+            }
+        }
+
         // A record lookup that fails on DialOut's pool thread (here the debug log it must write
         // cannot be written) reaches the error window instead of ending the process.
         [Fact]
