@@ -231,9 +231,8 @@ namespace NorreVio.Controller
         {
             get
             {
-                // TransferCommand is read first; usePredictiveDialing is consulted only when it is
-                // empty, and the value found must parse as a bool.
-                var regKey = eRegKeys.TransferCommand;
+                // The value found must parse as a bool; an empty one gives false.
+                var regKey = eRegKeys.UsePredictiveDialing;
                 var value = string.Empty;
                 try
                 {
@@ -241,13 +240,7 @@ namespace NorreVio.Controller
 
                     if (string.IsNullOrEmpty(value))
                     {
-                        regKey = eRegKeys.UsePredictiveDialing;
-                        value = ServerSettingsController.Instance.ReadSetting(regKey.ToString());
-
-                        if (string.IsNullOrEmpty(value))
-                        {
-                            return false;
-                        }
+                        return false;
                     }
 
                     return bool.Parse(value);
@@ -769,11 +762,11 @@ namespace NorreVio.Controller
 
                         rk = Registry.LocalMachine.OpenSubKey(
                             "SYSTEM\\CurrentControlSet\\Control\\Nls\\Locale\\" + countryId);
-                        // Every '0' in iCountry is removed and a single "0" is prepended, so
+                        // Leading '0's of iCountry are removed and a single "0" is prepended, so
                         // iCountry "49" becomes "049".
                         if (rk != null)
                             countryCodeCache = "0" +
-                                          rk.GetValue("iCountry", string.Empty).ToString().Replace("0", string.Empty);
+                                          rk.GetValue("iCountry", string.Empty).ToString().TrimStart('0');
                     }
                     catch
                     {

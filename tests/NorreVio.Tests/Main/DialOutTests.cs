@@ -1,9 +1,18 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using ALVORIA.CrmDataProvider.DPController;
+using ALVORIA.CrmDataProvider.PerfectCoding;
+using GalaSoft.MvvmLight.Threading;
+using NorreVio.Classes;
 using NorreVio.Controller;
+using NorreVio.Interfaces;
 using NorreVio.SettingsWindow;
+using NorreVio.ViewModel;
 using Xunit;
 
 namespace NorreVio.Tests.Main
@@ -80,6 +89,103 @@ namespace NorreVio.Tests.Main
                 Assert.True(UIController.Instance.IsInternalNumber("8123456"));
                 Assert.True(UIController.Instance.IsInternalNumber("9 555 1234"));
             }
+        }
+
+        // Removing the own area code and the own country code when dialing out are two server
+        // settings, each read under its own name.
+        [Fact]
+        public void AreaAndCountryCodeRemovalAreSeparateSettings()
+        {
+            using (new MainTestHost("RemoveLocalAreaCodeByDialOut", "false", "RemoveLocalCountryCodeByDialOut", "true"))
+            {
+                foreach (string field in new[] { "removeLocalAreaCodeByDialOut", "removeLocalCountryCodeByDialOut" })
+                    typeof(UIController).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(UIController.Instance, null);
+                try
+                {
+                    Assert.False(UIController.Instance.RemoveLocalAreaCodeByDialOut);
+                    Assert.True(UIController.Instance.RemoveLocalCountryCodeByDialOut);
+                }
+                finally
+                {
+                    foreach (string field in new[] { "removeLocalAreaCodeByDialOut", "removeLocalCountryCodeByDialOut" })
+                        typeof(UIController).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(UIController.Instance, null);
+                }
+            }
+        }
+
+        // The country code comes from the machine's locale; zeros inside it stay (Czech: 420).
+        [Fact]
+        public void CountryCodeOfTheMachineLocaleKeepsItsZeros()
+        {
+            const string Nls = @"SYSTEM\CurrentControlSet\Control\Nls";
+            FieldInfo cache = typeof(RegistryController).GetField("countryCodeCache", BindingFlags.Instance | BindingFlags.NonPublic);
+            // Mono's machine registry has no system keys of its own.
+            Assert.Null(Registry.LocalMachine.OpenSubKey("SYSTEM"));
+            try
+            {
+                using (var language = Registry.LocalMachine.CreateSubKey(Nls + @"\Language"))
+                    language.SetValue("InstallLanguage", "0405");
+                using (var locale = Registry.LocalMachine.CreateSubKey(Nls + @"\Locale\0405"))
+                    locale.SetValue("iCountry", "420");
+                cache.SetValue(RegistryController.Instance, null);
+
+                Assert.Equal("0420", RegistryController.Instance.CountryCode);
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree("SYSTEM", false);
+                cache.SetValue(RegistryController.Instance, null);
+            }
+        }
+
+        // A record lookup that fails on DialOut's pool thread (here the debug log it must write
+        // cannot be written) reaches the error window instead of ending the process.
+        [Fact]
+        public void FailedRecordLookupIsShownAsAnError()
+        {
+            using (new MainTestHost())
+            {
+                var ui = new ErrorRecorder();
+                IUserInterfaceCommunication uiBefore = ViewModelLocator.MainStatic.UserInterfaceCommunication;
+                PropertyInfo uiDispatcher = typeof(DispatcherHelper).GetProperty("UIDispatcher");
+                object dispatcherBefore = uiDispatcher.GetValue(null);
+                string folderBefore = Debugger.DebugFolderLocation;
+                string blocker = Path.GetTempFileName();
+                try
+                {
+                    ViewModelLocator.MainStatic.UserInterfaceCommunication = ui;
+                    uiDispatcher.SetValue(null, null);
+                    Debugger.DebugFolderLocation = Path.Combine(blocker, "log") + Path.DirectorySeparatorChar;
+                    Debugger.ThrowOnException = Debugger.DebuggingIsActive = true;
+
+                    new DialOut().Load(Guid.NewGuid(), "contact", null);
+
+                    Assert.True(SpinWait.SpinUntil(() => ui.Shown != null, 10000), "no error was shown");
+                    Assert.IsType<IOException>(ui.Shown.InnerException);
+                }
+                finally
+                {
+                    Debugger.ThrowOnException = Debugger.DebuggingIsActive = false;
+                    Debugger.DebugFolderLocation = folderBefore;
+                    uiDispatcher.SetValue(null, dispatcherBefore);
+                    ViewModelLocator.MainStatic.UserInterfaceCommunication = uiBefore;
+                    File.Delete(blocker);
+                }
+            }
+        }
+
+        class ErrorRecorder : IUserInterfaceCommunication
+        {
+            public volatile Exception Shown;
+            public IBalloonInterface BalloonInterface => null;
+            public void ShowHistory() { }
+            public void ShowChat() { }
+            public void ShowPredictiveDialer() { }
+            public void ShowPredictiveDialer(List<NorreVio.Classes.ModelPDL.PDList> param) { }
+            public void ShowPersonalNumberList(string number) { }
+            public void SetUserState(bool IsVisible) { }
+            public void ShowExceptionWindow(Exception exception) { Shown = exception; }
+            public void ShowExpectedExceptionWindow(int errorCode, string message, string details, string linkText, string linkUri, string button1, string button2, string button3) { }
         }
     }
 }
