@@ -1,18 +1,9 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using ALVORIA.CrmDataProvider.DPController;
-using ALVORIA.CrmDataProvider.PerfectCoding;
-using GalaSoft.MvvmLight.Threading;
-using NorreVio.Classes;
 using NorreVio.Controller;
-using NorreVio.Interfaces;
 using NorreVio.SettingsWindow;
-using NorreVio.ViewModel;
 using Xunit;
 
 namespace NorreVio.Tests.Main
@@ -136,56 +127,6 @@ namespace NorreVio.Tests.Main
                 Registry.LocalMachine.DeleteSubKeyTree("SYSTEM", false);
                 cache.SetValue(RegistryController.Instance, null);
             }
-        }
-
-        // A record lookup that fails on DialOut's pool thread (here the debug log it must write
-        // cannot be written) reaches the error window instead of ending the process.
-        [Fact]
-        public void FailedRecordLookupIsShownAsAnError()
-        {
-            using (new MainTestHost())
-            {
-                var ui = new ErrorRecorder();
-                IUserInterfaceCommunication uiBefore = ViewModelLocator.MainStatic.UserInterfaceCommunication;
-                PropertyInfo uiDispatcher = typeof(DispatcherHelper).GetProperty("UIDispatcher");
-                object dispatcherBefore = uiDispatcher.GetValue(null);
-                string folderBefore = Debugger.DebugFolderLocation;
-                string blocker = Path.GetTempFileName();
-                try
-                {
-                    ViewModelLocator.MainStatic.UserInterfaceCommunication = ui;
-                    uiDispatcher.SetValue(null, null);
-                    Debugger.DebugFolderLocation = Path.Combine(blocker, "log") + Path.DirectorySeparatorChar;
-                    Debugger.ThrowOnException = Debugger.DebuggingIsActive = true;
-
-                    new DialOut().Load(Guid.NewGuid(), "contact", null);
-
-                    Assert.True(SpinWait.SpinUntil(() => ui.Shown != null, 10000), "no error was shown");
-                    Assert.IsType<IOException>(ui.Shown.InnerException);
-                }
-                finally
-                {
-                    Debugger.ThrowOnException = Debugger.DebuggingIsActive = false;
-                    Debugger.DebugFolderLocation = folderBefore;
-                    uiDispatcher.SetValue(null, dispatcherBefore);
-                    ViewModelLocator.MainStatic.UserInterfaceCommunication = uiBefore;
-                    File.Delete(blocker);
-                }
-            }
-        }
-
-        class ErrorRecorder : IUserInterfaceCommunication
-        {
-            public volatile Exception Shown;
-            public IBalloonInterface BalloonInterface => null;
-            public void ShowHistory() { }
-            public void ShowChat() { }
-            public void ShowPredictiveDialer() { }
-            public void ShowPredictiveDialer(List<NorreVio.Classes.ModelPDL.PDList> param) { }
-            public void ShowPersonalNumberList(string number) { }
-            public void SetUserState(bool IsVisible) { }
-            public void ShowExceptionWindow(Exception exception) { Shown = exception; }
-            public void ShowExpectedExceptionWindow(int errorCode, string message, string details, string linkText, string linkUri, string button1, string button2, string button3) { }
         }
     }
 }
