@@ -165,7 +165,7 @@ namespace NorreVio.Classes
                                     if (UIController.Instance.PopupPositionStyle == RegistryController.PositionStyle.fromLeftToRight)
                                         openNewWindowPostion = RegistryController.PositionDirection.left;
                                     else if (UIController.Instance.PopupPositionStyle == RegistryController.PositionStyle.fromUpToDown)
-                                        openNewWindowPostion = RegistryController.PositionDirection.bottom;
+                                        openNewWindowPostion = RegistryController.PositionDirection.top;
                                 }
                                 MarkNumberResolved(fromTelNo);
                                 OpenNewEntity(openNewWindowPostion);
