@@ -412,7 +412,7 @@ namespace NorreVio.SettingsWindow
 				}
 				else
 				{
-					registryKey.SetValue("PopupPositionStyle", RegistryController.PositionStyle.overlapping.ToString());
+					registryKey.SetValue("PopupPositionStyle", RegistryController.PositionStyle.fromLeftToRight.ToString());
 				}
 				if (cbDebugMode.Checked)
 				{

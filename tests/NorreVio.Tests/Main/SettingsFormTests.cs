@@ -96,5 +96,20 @@ namespace NorreVio.Tests.Main
                 typeof(RegistryController).GetField("cachedUnknownCallerEntity", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(RegistryController.Instance, null);
             }
         }
+
+        // The older settings dialog stores the balloon position style the user picks with OK.
+        [Fact]
+        public void ConfigDialogSavesTheLeftToRightPositionStyle()
+        {
+            using (new MainTestHost())
+            using (var form = new FormConfig())
+            {
+                form.Show();
+                Application.DoEvents();
+                Field<RadioButton>(form, "rbFromLeftToRight").Checked = true;
+                Field<Button>(form, "btnSubmitConfig").PerformClick();
+                Assert.Equal("fromLeftToRight", RegistryController.Instance.ReadRegistryKey("PopupPositionStyle"));
+            }
+        }
     }
 }
