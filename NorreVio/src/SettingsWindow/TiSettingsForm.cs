@@ -349,9 +349,9 @@ namespace NorreVio.SettingsWindow
         private void TiSettingsForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             this.FormClosed = true;
-            // Saving ends with Close(), which raises this event again. The flag stops the user
-            // from being asked about changes that were just saved.
-            if (this.isSave)
+            // Saving and Cancel end with Close(), which raises this event again. The flags stop
+            // the user from being asked about changes that were just saved or discarded.
+            if (this.isSave || this.isCancel)
             {
                 return;
             }
@@ -562,103 +562,12 @@ namespace NorreVio.SettingsWindow
         }
 
         /// <summary>
-        /// This handler goes through the same save pass as Save, including the plugin rules. It
-        /// does not call Close and does not offer a restart.
+        /// Cancel discards the changes: nothing is saved, and the form closes without asking.
         /// </summary>
         private void ucSaveCancelControl1_Cancel(object sender, EventArgs e)
         {
             this.isCancel = true;
-            this.ucGeneralGroup1.Save();
-            this.ucAdvanced1.Save();
-            this.balloonWindowsUserControl1.Save();
-            this.ucPopup1.Save();
-
-            bool hasPluginStatusChanged = false;
-            bool hasSomethingChanged = false;
-
-            IPluginConfiguration plugin = null;
-            for (int i = 0; i < listMenu.WorkingArea.Controls.Count; i++)
-            {
-                if (listMenu.WorkingArea.Controls[i].GetType() == typeof(ListMenuItem))
-                {
-                    var ctrl = (Control) (ListMenuItem) listMenu.WorkingArea.Controls[i];
-                    string name = ctrl.Name;
-
-                    plugin = ctrl.Tag as IPluginConfiguration;
-
-                    if (plugin != null && plugin.PluginEnabled && plugin.GetType().ToString() == "NorreVio.CallManagers.PluginWrapper")
-                    {
-                        hasSomethingChanged = true;
-                    }
-
-                    if (plugin != null && plugin.PluginEnabled && plugin.GetType().ToString() == "NorreVio.CallManagers.TapiPlugin" && hasSomethingChanged)
-                    {
-                        plugin.DefaultPlugin = false;
-                        plugin.PluginEnabled = false;
-
-                        UIController.Instance.OnPluginNotify(UIController.Instance.PluginManager.DefaultPlugin, "[PluginName] hat den default status verloren und wurde deaktiviert.", true);
-                    }
-
-                    if (plugin != null && plugin.Changed)
-                    {
-                        if (plugin.PluginEnabledChanged)
-                        {
-                            hasPluginStatusChanged = true;
-                        }
-
-                        plugin.Save();
-                    }
-
-                    if (plugin != null && plugin.DefaultPlugin)
-                    {
-                        // GetPlugin may return null here. In that case the current default plugin
-                        // is kept.
-                        ILinePlugin cplugin = UIController.Instance.PluginManager.GetPlugin(plugin.PluginName);
-                        if (cplugin != null)
-                        {
-                            UIController.Instance.PluginManager.DefaultPlugin = cplugin;
-                        }
-                    }
-                }
-            }
-
-            if (!this.isClosed)
-            {
-                if (RegistryController.Instance.IsLync2010Activated && RegistryController.Instance.IsLync2013Activated)
-                {
-                    string mess = UIController.Instance.Translator.TranslateString("SettingsForm",
-                        "[ucSaveCancelControl.ListMenu_Item_OnControlClicked.DialogBoxTextReloadTAPIPlugins] Bitte laden Sie anschließend die Telefonsystemplugins T.I.C. neu, damit Ihre Einstellungen wirksam werden.");
-
-                    string captionWarning = "T.I.C.";
-
-                    try
-                    {
-                        MessageBox.Show(this, mess, captionWarning, MessageBoxButtons.OK, MessageBoxIcon.Information);
-                    }
-                    catch
-                    {
-                        // ignored
-                    }
-                }
-
-                if (hasPluginStatusChanged)
-                {
-                    hasPluginStatusChanged = false;
-
-                    string mess = UIController.Instance.Translator.TranslateString("SettingsForm",
-                        "[ucSaveCancelControl.ListMenu_Item_OnControlClicked.DialogBoxTextReloadTAPIPlugins] Ihre Einstellungen wurden erfolgreich gespeichert.");
-
-                    string caption = "T.I.C.";
-                    try
-                    {
-                        MessageBox.Show(this, mess, caption, MessageBoxButtons.OK, MessageBoxIcon.Information);
-                    }
-                    catch
-                    {
-                        // ignored
-                    }
-                }
-            }
+            Close();
         }
 
         private void ListMenu_BallonSettings(IClickable inIClickable)

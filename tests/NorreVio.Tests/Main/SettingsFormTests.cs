@@ -53,6 +53,25 @@ namespace NorreVio.Tests.Main
             }
         }
 
+        // Cancel closes the form and keeps what was stored before the change.
+        [Fact]
+        public void CancelDiscardsAChange()
+        {
+            using (new MainTestHost())
+            using (var form = new TiSettingsForm(new System.Collections.Generic.List<ALVORIA.PluginInterfaces.Interfaces.ILinePlugin>()))
+            {
+                form.Show();
+                Application.DoEvents();
+                var stored = RegistryController.Instance.ReadRegistryKey("ShowEntityFirst");
+                var popup = Field<ucPopup>(form, "ucPopup1");
+                Field<RadioButton>(popup, Field<RadioButton>(popup, "rbEntity").Checked ? "rbPhone" : "rbEntity").Checked = true;
+                Field<Button>(form, "buttonCancel").PerformClick();
+
+                Assert.Equal(stored, RegistryController.Instance.ReadRegistryKey("ShowEntityFirst"));
+                Assert.True(form.FormClosed);
+            }
+        }
+
         // The balloon's offset and the General page (its entity list and the boxes loaded after it)
         // show what the form saved when it opens again.
         [Fact]
