@@ -298,11 +298,10 @@ namespace NorreVio.Classes
                                         var tmpMetaData = (CrmMetaDataObject)assignedObject;
                                         if (tmpMetaData != null && tmpMetaData.EntityObjectTypeName != string.Empty)
                                         {
-                                            // With PreferParentAccount set, ParentRecord is used
-                                            // here. This block is reached only when ParentRecord
-                                            // is null, so its member access throws, and the
-                                            // surrounding catch swallows the exception.
-                                            if (!ServerSettingsController.Instance.PreferParentAccount)
+                                            // With PreferParentAccount set, the assigned object's
+                                            // parent account (its related entity) is used here;
+                                            // without one, the assigned object itself.
+                                            if (!ServerSettingsController.Instance.PreferParentAccount || tmpMetaData.RelatedEntity == null)
                                             {
                                                 var paramString = tmpMetaData.EntityGuid + ", " + tmpMetaData.EntityObjectTypeName.ToString();
                                                 var recordName = tmpMetaData.PrimaryValue;
@@ -322,8 +321,9 @@ namespace NorreVio.Classes
                                             }
                                             else
                                             {
-                                                var paramString = ParentRecord.EntityGuid + ", " + ParentRecord.EntityObjectTypeName;
-                                                var recordName = ParentRecord.PrimaryValue;
+                                                var parentAccount = new CrmMetaDataObject(tmpMetaData.RelatedEntity);
+                                                var paramString = parentAccount.EntityGuid + ", " + parentAccount.EntityObjectTypeName;
+                                                var recordName = parentAccount.PrimaryValue;
                                                 if (recordName != null)
                                                 {
                                                     recordName = recordName.Replace(" ", "+");
@@ -382,7 +382,7 @@ namespace NorreVio.Classes
                                     ((CrmMetaDataObject)assignedObject).EntityObjectTypeCode == 2 ||
                                     ((CrmMetaDataObject)assignedObject).EntityObjectTypeCode == 4 ||
                                     ((CrmMetaDataObject)assignedObject).EntityObjectTypeCode == 8)
-                                    if (!ServerSettingsController.Instance.PreferParentAccount)
+                                    if (!ServerSettingsController.Instance.PreferParentAccount || ((CrmMetaDataObject)assignedObject).RelatedEntity == null)
                                     {
                                         var paramString = ((CrmMetaDataObject)assignedObject).EntityGuid + ", " + ((CrmMetaDataObject)assignedObject).EntityObjectTypeName.ToString();
                                         var recordName = ((CrmMetaDataObject)assignedObject).PrimaryValue;

@@ -70,8 +70,8 @@ namespace NorreVio.Tests.Host
             return UIController.Instance.PluginManager.GetPlugin(name);
         }
 
-        // The stand-in CRM: the search settings and the call log's entity (server settings) and
-        // one contact.
+        // The stand-in CRM: the search settings and the call log's entity (server settings), one
+        // contact and the account entity.
         static Organization Seed(Organization organization)
         {
             organization.Add(new Entity("alvoria_setting") { ["alvoria_name"] = FieldsSetting, ["alvoria_value"] =
@@ -79,6 +79,7 @@ namespace NorreVio.Tests.Host
             organization.Add(new Entity("alvoria_setting") { ["alvoria_name"] = "ClientConfig-GetHistoryQuery", ["alvoria_value"] = "phonecall" });
             organization.Add(new Entity("contact") { ["fullname"] = "Ada Lovelace", ["telephone1"] = "+49301234567" });
             organization.AddEntity("phonecall");
+            organization.AddEntity("account");
             return organization;
         }
 
@@ -197,6 +198,43 @@ namespace NorreVio.Tests.Host
             {
                 UIController.Instance.OpenActivityUnrecognized = false;
                 UIController.Instance.IC_gen_act = false;
+            }
+        }
+
+        // With the parent account preferred, the new activity of a call from a contact of an
+        // account names that account as its parent account; a contact of no account names itself.
+        [Fact]
+        public void NewActivityOfAContactNamesItsParentAccount()
+        {
+            const BindingFlags field = BindingFlags.Instance | BindingFlags.NonPublic;
+            Guid account = crm.Add(new Entity("account") { ["name"] = "Engines" });
+            Guid contact = crm.Add(new Entity("contact") { ["fullname"] = "Ada Byron", ["parentaccountid"] = new EntityReference("account", account) });
+            Guid single = crm.Add(new Entity("contact") { ["fullname"] = "Mary Somerville" });
+            typeof(ServerSettingsController).GetField("preferParentAccount", field).SetValue(ServerSettingsController.Instance, true);
+            typeof(ServerSettingsController).GetField("useFromToReciepientOrTo", field).SetValue(ServerSettingsController.Instance, true);
+            typeof(RegistryController).GetField("cachedAutoFillRegarding", field).SetValue(RegistryController.Instance, true);
+            UIController.Instance.CrmUserObject = new CrmUser { ID = Guid.NewGuid(), FullName = "Agent" };
+            try
+            {
+                var searchSettings = NorreVio.DAL.EntitySearch.Instance.EntitySearchSettingsList;
+                searchSettings.First(s => s.CrmEntityType == "contact").ResultFields = new[] { "fullname", "parentaccountid" };
+                searchSettings.Add(new EntitySearchSetting { CrmEntityType = "account", CrmPrimaryId = "accountid", Mainfield = "name", ResultFields = new[] { "name" } });
+                foreach (var record in new[] { Tuple.Create(contact, account), Tuple.Create(single, single) })
+                {
+                    var call = new CTICallItem(1, host, PluginDataManager.CallDirection.Incoming);
+                    call.AssignedDataObject = new CrmMetaDataObject(new Entity("contact", record.Item1));
+                    string url = Uri.UnescapeDataString(call.GetNewActivityUrl());
+                    Assert.Contains("parentaccount=" + record.Item2, url);
+                    Assert.Contains("regardingobjectid=" + record.Item2, url);
+                }
+            }
+            finally
+            {
+                typeof(ServerSettingsController).GetField("preferParentAccount", field).SetValue(ServerSettingsController.Instance, null);
+                typeof(ServerSettingsController).GetField("useFromToReciepientOrTo", field).SetValue(ServerSettingsController.Instance, null);
+                typeof(RegistryController).GetField("cachedAutoFillRegarding", field).SetValue(RegistryController.Instance, null);
+                UIController.Instance.CrmUserObject = null;
+                typeof(NorreVio.DAL.EntitySearch).GetField("_entitySearchSettingsList", field).SetValue(NorreVio.DAL.EntitySearch.Instance, null);
             }
         }
 
