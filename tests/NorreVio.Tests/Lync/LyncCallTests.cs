@@ -25,6 +25,18 @@ namespace NorreVio.Tests.Lync
             Assert.Contains(t.Events, e => e.StartsWith("info +4930123"));
         }
 
+        [Theory, InlineData("tel:+4930123", "+4930123", false), InlineData("sip:hotel@example.com", "sip:hotel@example.com", true)]
+        public void ConnectedCallerInfoReplacesOnlyPhoneNumberCallers(string caller, string reported, bool kept)
+        {
+            var t = new LyncTestHost(LyncTestHost.Lync);
+            t.Client.IncomingAudioCall(caller);
+            t.Plugin.AnswerCall();
+            t.Client.WaitForEvents();
+
+            // The info raised on Connected carries no called number.
+            Assert.Equal(kept, t.Events.Contains("info " + reported + " "));
+        }
+
         [Theory, InlineData(LyncTestHost.Lync), InlineData(LyncTestHost.Lync2013)]
         public void PlacedCallSendsTheExtensionAsToneDigitsOnceConnected(string plugin)
         {

@@ -708,16 +708,15 @@ namespace ALVORIA.LyncWrapper
                         // This runs after the Connected state is raised, so listeners see the call
                         // connected before they receive the caller info for the same CallID.
                         string callerId = this.GetParticipantURI();
-                        // The result is discarded. This call only reads the participant URIs
-                        // unchanged and alters no state.
-                        this.GetParticipantURINative();
+                        // The raw URIs still carry their scheme, which GetParticipantURI strips.
+                        string nativeUris = this.GetParticipantURINative();
                         if (callerId != null)
                         {
-                            // Any caller URI containing "tel" is replaced with a fixed resource
+                            // Any caller with a "tel:" URI is replaced with a fixed resource
                             // text, so the CRM gets that text instead of the number. Both the
                             // Contains test and the replacement apply to the whole joined string,
-                            // so one "tel" participant among several replaces all of them.
-                            if (callerId.Contains("tel"))
+                            // so one "tel:" participant among several replaces all of them.
+                            if (nativeUris.Contains("tel:"))
                             {
                                 callerId = ResourceTextLookup.LookupText(-444486120);
                             }
