@@ -161,17 +161,17 @@ namespace ALVORIA.OCSWrapper
                         }
                         // When both ends start with the local country code, the call is treated as
                         // internal. Note that the remote address is rebuilt from the dialled
-                        // number, not from the URI. Replace removes every occurrence of the code,
-                        // not only the prefix. With an empty country code StartsWith is always
-                        // true, and the indexer below then requires the session to exist.
+                        // number, not from the URI. Only a leading code is removed. With an empty
+                        // country code StartsWith is always true, and the indexer below then
+                        // requires the session to exist.
                         if( remoteAddress.StartsWith( GetPresence().ServerPort() ) && localAddress.StartsWith( GetPresence().ServerPort() ) )
                         {
                             if( Debugger.DebuggingIsActive && debugger != null )
                             {
                                 debugger.Information( "Removing prefix..." );
                             }
-                            remoteAddress = number.Replace( GetPresence().ServerPort(), string.Empty );
-                            localAddress = localAddress.Replace( GetPresence().ServerPort(), string.Empty );
+                            remoteAddress = Regex.Replace( number, "^" + Regex.Escape( GetPresence().ServerPort() ), string.Empty );
+                            localAddress = Regex.Replace( localAddress, "^" + Regex.Escape( GetPresence().ServerPort() ), string.Empty );
                             GetSessions().GetCallSessions()[ sessionId ].Domain( CallDomain.Internal );
                         }
                         if( Debugger.DebuggingIsActive && debugger != null )

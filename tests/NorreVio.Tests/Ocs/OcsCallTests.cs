@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using ALVORIA.PluginInterfaces.Interfaces;
 using Microsoft.Office.Interop.UccApi;
@@ -13,6 +14,14 @@ namespace NorreVio.Tests.Ocs
             Assert.True(UccServer.Answer("sip:" + number.TrimStart('+')));
             Assert.Equal(LineCallState.Connected, States.Last());
             return plugin;
+        }
+
+        /// <summary>Records each call info as "caller|called".</summary>
+        private static List<string> Infos(ILinePlugin plugin)
+        {
+            var infos = new List<string>();
+            plugin.OnCallStateInfoEvent += (id, caller, callerName, called, calledName, connected, redirected) => infos.Add(caller + "|" + called);
+            return infos;
         }
 
         [Fact]
@@ -93,6 +102,31 @@ namespace NorreVio.Tests.Ocs
             Assert.False(plugin.IsCallActive);
             Assert.True(plugin.PluginReady);
             Assert.Equal(new[] { "alice" }, UccServer.SignedInUsers);
+        }
+
+        [Fact]
+        public void PlacedCallLosesOnlyTheLeadingCountryCode()
+        {
+            SipUrl = "sip:0049300490";
+            ILinePlugin plugin = SignIn();
+            List<string> infos = Infos(plugin);
+
+            Assert.True(plugin.MakeCall("0049301200491"));
+
+            Assert.StartsWith("300490", infos.Single());
+            Assert.EndsWith("|301200491", infos.Single());
+        }
+
+        [Fact]
+        public void CallIsPlacedWithoutACountryCode()
+        {
+            CountryCode = "";
+            ILinePlugin plugin = SignIn();
+            List<string> infos = Infos(plugin);
+
+            Assert.True(plugin.MakeCall("+4930777"));
+
+            Assert.EndsWith("|4930777", infos.Single());
         }
     }
 }

@@ -26,6 +26,8 @@ namespace NorreVio.Tests.Ocs
         protected readonly TestTeleHandler Host = new TestTeleHandler();
         protected readonly List<LineCallState> States = new List<LineCallState>();
         protected readonly List<string> Notes = new List<string>();
+        /// <summary>The page's SIP URL and country code; a test may change them before installing.</summary>
+        protected string SipUrl = "sip:alice", CountryCode = "0049";
         private readonly string[] valuesBefore;
 
         protected OcsTestBase()
@@ -52,8 +54,8 @@ namespace NorreVio.Tests.Ocs
             Set(page, "txtFileLocation", "example.org");
             Set(page, "txtLogin", "pool.example.org");
             Set(page, "txtCompany", "+4930123");
-            Set(page, "txtSipUrl", "sip:alice");
-            Set(page, "txtAddress", "0049");
+            Set(page, "txtSipUrl", SipUrl);
+            Set(page, "txtAddress", CountryCode);
             Set(page, "txtDescription", "1");
             // Ticking "enabled" asks whether to register on this workstation; the test answers as
             // "No" would, by ticking it without that question.
