@@ -489,8 +489,8 @@ namespace ALVORIA.OCSWrapper
                                 {
                                     debugger.Information( "Removing prefix..." );
                                 }
-                                _localAddress = _localAddress.Replace( GetPresence().ServerPort(), string.Empty );
-                                remoteUrl = remoteUrl.Replace( GetPresence().ServerPort(), string.Empty );
+                                _localAddress = Regex.Replace( _localAddress, "^" + Regex.Escape( GetPresence().ServerPort() ), string.Empty );
+                                remoteUrl = Regex.Replace( remoteUrl, "^" + Regex.Escape( GetPresence().ServerPort() ), string.Empty );
                                 currentCall.Domain( CallDomain.Internal );
                             }
 

@@ -118,15 +118,32 @@ namespace NorreVio.Tests.Ocs
         }
 
         [Fact]
-        public void CallIsPlacedWithoutACountryCode()
+        public void CallsArePlacedAndAnsweredWithoutACountryCode()
         {
             CountryCode = "";
             ILinePlugin plugin = SignIn();
             List<string> infos = Infos(plugin);
 
             Assert.True(plugin.MakeCall("+4930777"));
-
             Assert.EndsWith("|4930777", infos.Single());
+            plugin.DropCall();
+
+            Assert.True(UccServer.RaiseIncomingSession("alice", "sip:+4930555@example.org"));
+            Assert.True(plugin.AnswerCall());
+            Assert.StartsWith("sip:+4930555|", infos.Last());
+        }
+
+        [Fact]
+        public void AnsweredCallLosesOnlyTheLeadingCountryCode()
+        {
+            SipUrl = "sip:0049300490";
+            ILinePlugin plugin = SignIn();
+            List<string> infos = Infos(plugin);
+            Assert.True(UccServer.RaiseIncomingSession("alice", "0049301200491@example.org"));
+
+            Assert.True(plugin.AnswerCall());
+
+            Assert.StartsWith("301200491|300490", infos.Last());
         }
     }
 }
