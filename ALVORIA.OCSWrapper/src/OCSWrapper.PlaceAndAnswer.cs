@@ -520,9 +520,9 @@ namespace ALVORIA.OCSWrapper
                                     debugger.Information( "_localAddress after: " + _localAddress );
                                 }
                             }
-                            // The remote host part is removed only for outbound calls. Inbound
-                            // calls keep any "@host" in the remote address.
-                            if( currentCall.Direction() == CallDirection.Outbound && dnMin != string.Empty && dnMin.Contains( "@" ) )
+                            // The remote host part is removed, so "alice@host" is reported as
+                            // "alice". Only inbound calls reach this point.
+                            if( currentCall.Direction() == CallDirection.Inbound && dnMin != string.Empty && dnMin.Contains( "@" ) )
                             {
                                 remoteUrl = remoteUrl.Split( '@' )[ 0 ];
                                 if( Debugger.DebuggingIsActive && debugger != null )

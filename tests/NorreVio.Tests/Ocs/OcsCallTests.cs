@@ -145,5 +145,18 @@ namespace NorreVio.Tests.Ocs
 
             Assert.StartsWith("301200491|300490", infos.Last());
         }
+
+        [Fact]
+        public void AnsweredCallReportsTheCalledPartyWithoutItsHost()
+        {
+            SipUrl = "sip:alice@example.org";
+            ILinePlugin plugin = SignIn();
+            List<string> infos = Infos(plugin);
+            Assert.True(UccServer.RaiseIncomingSession("alice", "sip:+4930555@example.org"));
+
+            Assert.True(plugin.AnswerCall());
+
+            Assert.Equal("sip:+4930555|alice", infos.Last());
+        }
     }
 }
