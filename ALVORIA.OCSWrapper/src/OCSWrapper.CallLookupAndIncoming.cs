@@ -741,8 +741,7 @@ namespace ALVORIA.OCSWrapper
                         }
                     
                         // Only when both sides begin with the ServerPort() prefix is the call marked
-                        // Internal and the prefix stripped. Replace removes every occurrence of
-                        // the prefix, not just the leading one.
+                        // Internal and the leading prefix stripped.
                         if (sInboundDisplayName.StartsWith(GetPresence().ServerPort()) && sOutboundDisplayName.StartsWith(GetPresence().ServerPort()))
                         {
                             if (Debugger.DebuggingIsActive == true && ciDebug != null)
@@ -750,8 +749,8 @@ namespace ALVORIA.OCSWrapper
                                 ciDebug.Information("Internal Call Type Marking");
                             }
 
-                            sInboundDisplayName = sInboundDisplayName.Replace(GetPresence().ServerPort(), string.Empty);
-                            sOutboundDisplayName = sOutboundDisplayName.Replace(GetPresence().ServerPort(), string.Empty);
+                            sInboundDisplayName = System.Text.RegularExpressions.Regex.Replace(sInboundDisplayName, "^" + System.Text.RegularExpressions.Regex.Escape(GetPresence().ServerPort()), string.Empty);
+                            sOutboundDisplayName = System.Text.RegularExpressions.Regex.Replace(sOutboundDisplayName, "^" + System.Text.RegularExpressions.Regex.Escape(GetPresence().ServerPort()), string.Empty);
                             callSession.Domain(CallDomain.Internal);
                         }
                 

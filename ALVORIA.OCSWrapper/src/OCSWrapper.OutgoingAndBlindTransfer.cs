@@ -133,8 +133,7 @@ namespace ALVORIA.OCSWrapper
 					}
 
 					// The SIP prefix is stripped only when both addresses carry it, so the two are
-					// reported in the same form. Replace removes every occurrence, not just the
-					// leading one.
+					// reported in the same form. Only the leading prefix is removed.
 					if (sCallerId.StartsWith(GetPresence().ServerPort()) && sTargetAddress.StartsWith(GetPresence().ServerPort()))
 					{
 						#region debug
@@ -146,8 +145,8 @@ namespace ALVORIA.OCSWrapper
 
 						#endregion debug
 
-						sCallerId = sCallerId.Replace(GetPresence().ServerPort(), string.Empty);
-						sTargetAddress = sTargetAddress.Replace(GetPresence().ServerPort(), string.Empty);
+						sCallerId = Regex.Replace(sCallerId, "^" + Regex.Escape(GetPresence().ServerPort()), string.Empty);
+						sTargetAddress = Regex.Replace(sTargetAddress, "^" + Regex.Escape(GetPresence().ServerPort()), string.Empty);
 					}
 
 					#endregion parseCallerID
@@ -385,7 +384,7 @@ namespace ALVORIA.OCSWrapper
 
 						#endregion debug
 
-						string _result = sCallerId.Replace(GetPresence().ServerPort(), string.Empty);
+						string _result = Regex.Replace(sCallerId, "^" + Regex.Escape(GetPresence().ServerPort()), string.Empty);
 
 						sCallerId = _result;
 

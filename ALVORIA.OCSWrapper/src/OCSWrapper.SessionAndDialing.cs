@@ -450,8 +450,8 @@ namespace ALVORIA.OCSWrapper
                                 if (debugger != null) debugger.Information("Entferne App-Server-Nr (aa-Nr / dac-Nr)");
                             }
 
-                            zt = c.Replace(GetPresence().ServerPort(), string.Empty);
-                            st = st.Replace(GetPresence().ServerPort(), string.Empty);
+                            zt = Regex.Replace(c, "^" + Regex.Escape(GetPresence().ServerPort()), string.Empty);
+                            st = Regex.Replace(st, "^" + Regex.Escape(GetPresence().ServerPort()), string.Empty);
                             GetSessions().GetCallSessions()[result].Domain(CallDomain.Internal);
                         }
 

@@ -124,11 +124,14 @@ namespace NorreVio.Tests.Ocs
             ILinePlugin plugin = SignIn();
             List<string> infos = Infos(plugin);
 
-            Assert.True(plugin.MakeCall("+4930777"));
+            CallConnected(plugin, "+4930777");
             Assert.EndsWith("|4930777", infos.Single());
-            plugin.DropCall();
+            Assert.True(plugin.RequestTransferCallConsultative("+4930999"));
+            Assert.EndsWith("|4930999", infos.Last());
+            plugin.DropAllCalls();
 
             Assert.True(UccServer.RaiseIncomingSession("alice", "sip:+4930555@example.org"));
+            Assert.StartsWith("sip:+4930555|", infos.Last());
             Assert.True(plugin.AnswerCall());
             Assert.StartsWith("sip:+4930555|", infos.Last());
         }
