@@ -161,17 +161,17 @@ namespace ALVORIA.OCSWrapper
                         }
                         // When both ends start with the local country code, the call is treated as
                         // internal. Note that the remote address is rebuilt from the dialled
-                        // number, not from the URI. Replace removes every occurrence of the code,
-                        // not only the prefix. With an empty country code StartsWith is always
-                        // true, and the indexer below then requires the session to exist.
+                        // number, not from the URI. Only a leading code is removed. With an empty
+                        // country code StartsWith is always true, and the indexer below then
+                        // requires the session to exist.
                         if( remoteAddress.StartsWith( GetPresence().ServerPort() ) && localAddress.StartsWith( GetPresence().ServerPort() ) )
                         {
                             if( Debugger.DebuggingIsActive && debugger != null )
                             {
                                 debugger.Information( "Removing prefix..." );
                             }
-                            remoteAddress = number.Replace( GetPresence().ServerPort(), string.Empty );
-                            localAddress = localAddress.Replace( GetPresence().ServerPort(), string.Empty );
+                            remoteAddress = Regex.Replace( number, "^" + Regex.Escape( GetPresence().ServerPort() ), string.Empty );
+                            localAddress = Regex.Replace( localAddress, "^" + Regex.Escape( GetPresence().ServerPort() ), string.Empty );
                             GetSessions().GetCallSessions()[ sessionId ].Domain( CallDomain.Internal );
                         }
                         if( Debugger.DebuggingIsActive && debugger != null )
@@ -489,8 +489,8 @@ namespace ALVORIA.OCSWrapper
                                 {
                                     debugger.Information( "Removing prefix..." );
                                 }
-                                _localAddress = _localAddress.Replace( GetPresence().ServerPort(), string.Empty );
-                                remoteUrl = remoteUrl.Replace( GetPresence().ServerPort(), string.Empty );
+                                _localAddress = Regex.Replace( _localAddress, "^" + Regex.Escape( GetPresence().ServerPort() ), string.Empty );
+                                remoteUrl = Regex.Replace( remoteUrl, "^" + Regex.Escape( GetPresence().ServerPort() ), string.Empty );
                                 currentCall.Domain( CallDomain.Internal );
                             }
 
@@ -520,9 +520,9 @@ namespace ALVORIA.OCSWrapper
                                     debugger.Information( "_localAddress after: " + _localAddress );
                                 }
                             }
-                            // The remote host part is removed only for outbound calls. Inbound
-                            // calls keep any "@host" in the remote address.
-                            if( currentCall.Direction() == CallDirection.Outbound && dnMin != string.Empty && dnMin.Contains( "@" ) )
+                            // The remote host part is removed, so "alice@host" is reported as
+                            // "alice". Only inbound calls reach this point.
+                            if( currentCall.Direction() == CallDirection.Inbound && dnMin != string.Empty && dnMin.Contains( "@" ) )
                             {
                                 remoteUrl = remoteUrl.Split( '@' )[ 0 ];
                                 if( Debugger.DebuggingIsActive && debugger != null )

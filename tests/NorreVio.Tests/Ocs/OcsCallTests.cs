@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using ALVORIA.PluginInterfaces.Interfaces;
 using Microsoft.Office.Interop.UccApi;
@@ -13,6 +14,14 @@ namespace NorreVio.Tests.Ocs
             Assert.True(UccServer.Answer("sip:" + number.TrimStart('+')));
             Assert.Equal(LineCallState.Connected, States.Last());
             return plugin;
+        }
+
+        /// <summary>Records each call info as "caller|called".</summary>
+        private static List<string> Infos(ILinePlugin plugin)
+        {
+            var infos = new List<string>();
+            plugin.OnCallStateInfoEvent += (id, caller, callerName, called, calledName, connected, redirected) => infos.Add(caller + "|" + called);
+            return infos;
         }
 
         [Fact]
@@ -93,6 +102,64 @@ namespace NorreVio.Tests.Ocs
             Assert.False(plugin.IsCallActive);
             Assert.True(plugin.PluginReady);
             Assert.Equal(new[] { "alice" }, UccServer.SignedInUsers);
+        }
+
+        [Fact]
+        public void PlacedCallLosesOnlyTheLeadingCountryCode()
+        {
+            SipUrl = "sip:0049300490";
+            ILinePlugin plugin = SignIn();
+            List<string> infos = Infos(plugin);
+
+            Assert.True(plugin.MakeCall("0049301200491"));
+
+            Assert.StartsWith("300490", infos.Single());
+            Assert.EndsWith("|301200491", infos.Single());
+        }
+
+        [Fact]
+        public void CallsArePlacedAndAnsweredWithoutACountryCode()
+        {
+            CountryCode = "";
+            ILinePlugin plugin = SignIn();
+            List<string> infos = Infos(plugin);
+
+            CallConnected(plugin, "+4930777");
+            Assert.EndsWith("|4930777", infos.Single());
+            Assert.True(plugin.RequestTransferCallConsultative("+4930999"));
+            Assert.EndsWith("|4930999", infos.Last());
+            plugin.DropAllCalls();
+
+            Assert.True(UccServer.RaiseIncomingSession("alice", "sip:+4930555@example.org"));
+            Assert.StartsWith("sip:+4930555|", infos.Last());
+            Assert.True(plugin.AnswerCall());
+            Assert.StartsWith("sip:+4930555|", infos.Last());
+        }
+
+        [Fact]
+        public void AnsweredCallLosesOnlyTheLeadingCountryCode()
+        {
+            SipUrl = "sip:0049300490";
+            ILinePlugin plugin = SignIn();
+            List<string> infos = Infos(plugin);
+            Assert.True(UccServer.RaiseIncomingSession("alice", "0049301200491@example.org"));
+
+            Assert.True(plugin.AnswerCall());
+
+            Assert.StartsWith("301200491|300490", infos.Last());
+        }
+
+        [Fact]
+        public void AnsweredCallReportsTheCalledPartyWithoutItsHost()
+        {
+            SipUrl = "sip:alice@example.org";
+            ILinePlugin plugin = SignIn();
+            List<string> infos = Infos(plugin);
+            Assert.True(UccServer.RaiseIncomingSession("alice", "sip:+4930555@example.org"));
+
+            Assert.True(plugin.AnswerCall());
+
+            Assert.Equal("sip:+4930555|alice", infos.Last());
         }
     }
 }
