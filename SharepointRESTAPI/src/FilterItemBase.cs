@@ -27,9 +27,9 @@ namespace SharepointRESTAPI
             }
             public string ToFilterExpression(Type inValueType)
             {
-                // XmlConvert.EncodeName escapes characters that are invalid in XML names, such as
-                // spaces, which become _x0020_.
-                return string.Format(filterItemTemplate, this.FieldName, this.Operator.ToString(), XmlConvert.EncodeName(this.Value?.ToString() ?? string.Empty), inValueType == typeof(string) ? @"'" : string.Empty);
+                // The value is escaped for the URL query, so a space travels as %20 and the
+                // server compares the value itself.
+                return string.Format(filterItemTemplate, this.FieldName, this.Operator.ToString(), Uri.EscapeDataString(this.Value?.ToString() ?? string.Empty), inValueType == typeof(string) ? @"'" : string.Empty);
             }
         }
     }

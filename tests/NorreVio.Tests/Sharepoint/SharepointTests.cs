@@ -74,6 +74,9 @@ namespace NorreVio.Tests.Sharepoint
 
             var e = Assert.Throws<SharepointException>(() => sp.CreateList("Tasks", "", ListEndpoint.ListTemplateType.GenericList));
             Assert.IsType<ListAlreadyExistsException>(e.InnerException);
+
+            sp.CreateList("2nd Tasks", "", ListEndpoint.ListTemplateType.GenericList);
+            Assert.Equal("2nd Tasks", sp.Lists(ListEndpoint.eColumns.Title, "2nd Tasks").Single().DisplayName);
         }
 
         [Fact]
