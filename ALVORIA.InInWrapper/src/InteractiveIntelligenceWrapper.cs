@@ -688,9 +688,10 @@ namespace ALVORIA.InInWrapper
                 }
 
                 // A Changed event can arrive for an interaction that never produced an Added event
-                // here. In that case it is adopted as the current call, with a handle derived from
-                // its id.
-                if (this.currentCall == null)
+                // here. When it is a call that has not ended, it is adopted as the current call,
+                // with a handle derived from its id; an ended or non-call interaction is not, so a
+                // later incoming call is still taken by the Added handler.
+                if (this.currentCall == null && e.Interaction.InteractionType == InteractionType.Call && e.Interaction.State != InteractionState.Disconnected && e.Interaction.State != InteractionState.Finished && e.Interaction.State != InteractionState.Wrapup)
                 {
                     if (BrimeZa.Debugger.DebuggingIsActive && debugger != null) { debugger.Information("'if (this.currentCall == null)' - create new current call."); }
                     // Create new instance of the call data
@@ -704,9 +705,9 @@ namespace ALVORIA.InInWrapper
                 }
 
                 // Only the interaction held in currentCall is processed. Changes to any other
-                // interaction in the user queue fall through to the else branch and are only
-                // logged.
-                if (e.Interaction.InteractionId.Id == this.currentCall.Interaction.InteractionId.Id)
+                // interaction in the user queue, or while no call is tracked, fall through to the
+                // else branch and are only logged.
+                if (this.currentCall != null && e.Interaction.InteractionId.Id == this.currentCall.Interaction.InteractionId.Id)
                 {
                     if (BrimeZa.Debugger.DebuggingIsActive && debugger != null) { debugger.Information("'if (e.Interaction.InteractionId.Id == this.currentCall.Interaction.InteractionId.Id)'"); }
                     foreach (string changedAttribute in e.InteractionAttributeNames)

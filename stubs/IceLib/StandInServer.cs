@@ -68,7 +68,8 @@ namespace ININ.IceLib
             return interaction;
         }
 
-        internal static void Changed(Interaction interaction, string attribute)
+        /// <summary>The server reports a change of an attribute of the interaction to the queues watching it.</summary>
+        public static void Changed(Interaction interaction, string attribute)
         {
             foreach (var queue in WatchersOf(interaction)) queue.RaiseChanged(interaction, attribute);
         }

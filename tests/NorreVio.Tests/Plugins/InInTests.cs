@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using ALVORIA.CrmDataProvider.DPController;
 using ALVORIA.PluginInterfaces.Interfaces;
 using ININ.IceLib;
+using ININ.IceLib.Interactions;
 using Microsoft.Win32;
 using Xunit;
 
@@ -61,13 +62,20 @@ namespace NorreVio.Tests.Plugins
             // next start: the plug-in logs on and watches the user's queue
             ILinePlugin plugin = LinePluginSetup.Register(value, new TestTeleHandler());
             var events = PluginLoading.Record(plugin);
-            StandInServer.Ring(Environment.UserName, "0301234", "Caller");
+            var firstCall = StandInServer.Ring(Environment.UserName, "0301234", "Caller");
             Assert.True(plugin.CallActive);
             Assert.True(plugin.AnswerCall());
             Assert.True(plugin.DropCall());
             Assert.Empty(StandInServer.QueueOf(Environment.UserName));
             Assert.True(plugin.MakeCall("0401234"));
             Assert.Single(StandInServer.QueueOf(Environment.UserName));
+            Assert.True(plugin.DropCall());
+            Assert.Empty(StandInServer.QueueOf(Environment.UserName));
+            // a late change of the ended first call while idle does not make it the tracked call:
+            // the next incoming call is offered
+            StandInServer.Changed(firstCall, InteractionAttributeName.Capabilities);
+            StandInServer.Ring(Environment.UserName, "0307654", "Second");
+            Assert.True(plugin.CallActive);
             Assert.True(plugin.DropCall());
             Assert.Empty(StandInServer.QueueOf(Environment.UserName));
             plugin.ShutDown();
@@ -79,6 +87,8 @@ namespace NorreVio.Tests.Plugins
                 LineCallState.Connected.ToString(), "info  ",
                 LineCallState.Disconnected.ToString(), LineCallState.Disconnected.ToString(),
                 "new", "info " + user + " 0401234",
+                LineCallState.Disconnected.ToString(), LineCallState.Disconnected.ToString(),
+                LineCallState.Offering.ToString(), "info 0307654 " + user, "new",
                 LineCallState.Disconnected.ToString(), LineCallState.Disconnected.ToString()
             }, LinePluginSetup.WithoutHandles(events));
         }
