@@ -195,14 +195,14 @@ namespace NorreVio.Classes
         public int GetImageListOffsetForCallID(int callID)
         {
             // Unlike GetPluginForCallID this searches AllPlugins, so disabled plugins can still
-            // supply an offset. Falling back to DefaultPlugin.ImageListOffset requires a default
-            // plugin to be set.
+            // supply an offset. Without a claiming plugin the DefaultPlugin's offset is used, and
+            // without a default plugin 0, the host's own images before the first plugin's (16).
             foreach (ILinePlugin callController in AllPlugins)
             {
                 if (callController.CallHandleIsValid(callID))
                     return callController.ImageListOffset;
             }
-            return DefaultPlugin.ImageListOffset;
+            return DefaultPlugin == null ? 0 : DefaultPlugin.ImageListOffset;
         }
         #endregion
         #region chatplugins

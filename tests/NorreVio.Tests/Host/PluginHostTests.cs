@@ -259,6 +259,15 @@ namespace NorreVio.Tests.Host
             }
         }
 
+        // A call id no plug-in claims, with no plug-in marked default, gets the host's own images.
+        [Fact]
+        public void UnclaimedCallWithoutDefaultPluginGetsTheHostsImages()
+        {
+            var manager = new PluginManager();
+            manager.AllPlugins.Add(plugin);
+            Assert.Equal(0, manager.GetImageListOffsetForCallID(1));
+        }
+
         // What the controller keeps for the process is read anew from the connected organisation.
         static void ForgetOrganizationCaches()
         {
