@@ -514,12 +514,8 @@ namespace NorreVio.Helper
         public static Guid CreateNoteActivity(Guid prospectID, string prospectType)
         {
             var appointment = new Entity("annotation");
-            appointment.Attributes.Add("regardingobjectid", new EntityReference(prospectType, prospectID));
-
-            var Scheduleend = DateTime.Now;
-            // The timestamp is stored in UTC under the attribute name exactly as written,
-            // including its capital letter.
-            appointment.Attributes.Add("Scheduleend", Scheduleend.ToUniversalTime());
+            // A note names its record in objectid; it has no regardingobjectid and no scheduled end.
+            appointment.Attributes.Add("objectid", new EntityReference(prospectType, prospectID));
             appointment.Attributes.Add("ownerid",
                 new EntityReference("systemuser",
                     UIController.Instance.ManagedConnection.CrmCommunicator.GetCurrentCrmUser().UserId));

@@ -268,6 +268,24 @@ namespace NorreVio.Tests.Host
             Assert.Equal(0, manager.GetImageListOffsetForCallID(1));
         }
 
+        // The note of a call goes to its record and holds only attributes a note has (those of
+        // a note as CRM stores one).
+        [Fact]
+        public void NoteOfACallIsCreatedOnItsRecord()
+        {
+            var service = UIController.Instance.ManagedConnection.CrmCommunicator;
+            Guid contact = crm.Add(new Entity("contact") { ["fullname"] = "Emmy Noether" });
+            service.Create(new Entity("annotation") { ["subject"] = "Earlier call", ["notetext"] = "Called back", ["objectid"] = new EntityReference("contact", contact) });
+            var noteAttributes = ((Microsoft.Xrm.Sdk.Messages.RetrieveEntityResponse)service.Execute(new Microsoft.Xrm.Sdk.Messages.RetrieveEntityRequest
+                { LogicalName = "annotation", EntityFilters = Microsoft.Xrm.Sdk.Metadata.EntityFilters.Attributes })).EntityMetadata.Attributes.Select(a => a.LogicalName).ToList();
+
+            Guid note = NorreVio.Helper.ControllerHelper.CreateNoteActivity(contact, "contact");
+
+            Entity created = service.Retrieve("annotation", note, new ColumnSet(true));
+            Assert.Equal(contact, created.GetAttributeValue<EntityReference>("objectid")?.Id);
+            Assert.Empty(created.Attributes.Keys.Where(name => !noteAttributes.Contains(name)));
+        }
+
         // What the controller keeps for the process is read anew from the connected organisation.
         static void ForgetOrganizationCaches()
         {
