@@ -800,7 +800,7 @@ namespace NorreVio.Helper
                     appointment.Attributes.Add("phonenumber", phonenumber);
                     // Convert.ToInt32 rounds the minutes to the nearest even integer on a tie, so
                     // 2.5 becomes 2 and 3.5 becomes 4. The precise decimal goes into new_duration
-                    // below.
+                    // or cf_duration below.
                     var durationint = Convert.ToInt32(duration);
                     appointment.Attributes.Add("actualdurationminutes", durationint);
 
@@ -810,18 +810,18 @@ namespace NorreVio.Helper
                         var lookedEntity =
                             entities.Where(val => val.LogicalName.Equals("phonecall", StringComparison.OrdinalIgnoreCase))
                                 .FirstOrDefault();
-                        // The presence of either new_duration or cf_duration enables the write,
-                        // but only new_duration is ever set. Metadata failures here are logged and
-                        // do not stop the call from being created.
-                        var lookedEntityAttributeCount =
+                        // The duration goes into new_duration, or into cf_duration when only that
+                        // one exists. Metadata failures here are logged and do not stop the call
+                        // from being created.
+                        var lookedEntityAttributes =
                             lookedEntity
                                 .AttributesOnDemand(UIController.Instance.MyMetaDataCollection, EntityFilters.All).ToList()
                                 .Where(val => val.LogicalName.Equals("new_duration", StringComparison.OrdinalIgnoreCase) ||
                                               val.LogicalName.Equals("cf_duration", StringComparison.OrdinalIgnoreCase))
-                                .Count();
-                        if (lookedEntityAttributeCount > 0)
+                                .Select(val => val.LogicalName.ToLowerInvariant()).ToList();
+                        if (lookedEntityAttributes.Count > 0)
                         {
-                            appointment.Attributes.Add("new_duration", duration);
+                            appointment.Attributes.Add(lookedEntityAttributes.Contains("new_duration") ? "new_duration" : "cf_duration", duration);
                         }
                     }
                     catch (Exception e)

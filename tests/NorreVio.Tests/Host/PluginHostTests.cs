@@ -286,6 +286,25 @@ namespace NorreVio.Tests.Host
             Assert.Empty(created.Attributes.Keys.Where(name => !noteAttributes.Contains(name)));
         }
 
+        // A phone call entity with cf_duration and no new_duration: the duration of a new phone
+        // call activity goes into cf_duration.
+        [Fact]
+        public void PhoneCallActivityKeepsItsDurationInCfDuration()
+        {
+            var service = UIController.Instance.ManagedConnection.CrmCommunicator;
+            crm.Add(new Entity("phonecall") { ["subject"] = "Earlier call", ["cf_duration"] = 1.5m });
+            ALVORIA.CrmDataProvider.MetaData.MetaDataManager.Instance.GetMetaData(UIController.Instance.ManagedConnection, true);
+            ForgetOrganizationCaches();
+            Guid contact = crm.Add(new Entity("contact") { ["fullname"] = "Lise Meitner" });
+
+            Guid id = NorreVio.Helper.ControllerHelper.CreatePhoneCallActivity("Call", "", contact, "contact", null, null, "301112222", false, null, null, 2.5m);
+
+            Assert.NotEqual(Guid.Empty, id);
+            Entity created = service.Retrieve("phonecall", id, new ColumnSet(true));
+            Assert.Equal(2.5m, created.GetAttributeValue<decimal?>("cf_duration"));
+            Assert.False(created.Contains("new_duration"));
+        }
+
         // What the controller keeps for the process is read anew from the connected organisation.
         static void ForgetOrganizationCaches()
         {
