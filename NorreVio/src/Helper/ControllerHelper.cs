@@ -372,9 +372,8 @@ namespace NorreVio.Helper
                 else
                     activity.Attributes.Add("directioncode", false);
 
-                // Outgoing letters go from the current user to the contacts. Incoming letters use
-                // the same parties, because "to" and "from" are assigned identically in both
-                // branches.
+                // Outgoing letters go from the current user to the contacts, incoming letters from
+                // the contacts to the current user.
                 if (inIsOutgoingCall)
                 {
                     activity.Attributes.Add("from", ap);
@@ -382,8 +381,8 @@ namespace NorreVio.Helper
                 }
                 else
                 {
-                    activity.Attributes.Add("to", or);
-                    activity.Attributes.Add("from", ap);
+                    activity.Attributes.Add("to", ap);
+                    activity.Attributes.Add("from", or);
                 }
 
                 if (UIController.Instance.DebugMode)

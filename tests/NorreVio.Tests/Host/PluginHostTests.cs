@@ -305,6 +305,20 @@ namespace NorreVio.Tests.Host
             Assert.False(created.Contains("new_duration"));
         }
 
+        // The letter of an incoming conversation comes from its contact to the user.
+        [Fact]
+        public void IncomingLetterComesFromItsContact()
+        {
+            var service = UIController.Instance.ManagedConnection.CrmCommunicator;
+            Guid contact = crm.Add(new Entity("contact") { ["fullname"] = "Marie Curie" });
+
+            Guid letter = NorreVio.Helper.ControllerHelper.CreateLetterActivity("Chat", "Hello", new List<CrmMetaDataObject> { new CrmMetaDataObject(new Entity("contact", contact)) }, null, null, false);
+
+            Entity created = service.Retrieve("letter", letter, new ColumnSet(true));
+            Assert.Equal(contact, created.GetAttributeValue<EntityCollection>("from").Entities.Single().GetAttributeValue<EntityReference>("partyid").Id);
+            Assert.Equal("systemuser", created.GetAttributeValue<EntityCollection>("to").Entities.Single().GetAttributeValue<EntityReference>("partyid").LogicalName);
+        }
+
         // What the controller keeps for the process is read anew from the connected organisation.
         static void ForgetOrganizationCaches()
         {
