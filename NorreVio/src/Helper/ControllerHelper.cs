@@ -226,9 +226,8 @@ namespace NorreVio.Helper
                 activity.Attributes.Add("subject", inSubject);
                 activity.Attributes.Add("description", inDescription);
 
-                // The call ID is capped at 45 characters. A 46-character ID is kept whole, because
-                // the check is "> 46" while the cut is to 45.
-                if (inID != null && inID.Length > 46)
+                // The call ID is capped at 45 characters.
+                if (inID != null && inID.Length > 45)
                 {
                     var shortInID = inID.Substring(0, 45);
                     inID = shortInID;

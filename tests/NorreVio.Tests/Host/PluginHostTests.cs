@@ -319,6 +319,18 @@ namespace NorreVio.Tests.Host
             Assert.Equal("systemuser", created.GetAttributeValue<EntityCollection>("to").Entities.Single().GetAttributeValue<EntityReference>("partyid").LogicalName);
         }
 
+        // A chat session's conversation id of 46 characters is cut to 45 like longer ones.
+        [Fact]
+        public void ChatSessionKeepsAtMost45CharactersOfItsId()
+        {
+            string id = new string('a', 46);
+
+            Guid chat = NorreVio.Helper.ControllerHelper.CreateChatActivity("Chat", "Hello", id, null, false);
+
+            Entity created = UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve("new_chatsession", chat, new ColumnSet(true));
+            Assert.Equal(id.Substring(0, 45), created.GetAttributeValue<string>("new_callguid"));
+        }
+
         // What the controller keeps for the process is read anew from the connected organisation.
         static void ForgetOrganizationCaches()
         {
