@@ -226,9 +226,8 @@ namespace NorreVio.Helper
                 activity.Attributes.Add("subject", inSubject);
                 activity.Attributes.Add("description", inDescription);
 
-                // The call ID is capped at 45 characters. A 46-character ID is kept whole, because
-                // the check is "> 46" while the cut is to 45.
-                if (inID != null && inID.Length > 46)
+                // The call ID is capped at 45 characters.
+                if (inID != null && inID.Length > 45)
                 {
                     var shortInID = inID.Substring(0, 45);
                     inID = shortInID;
@@ -372,9 +371,8 @@ namespace NorreVio.Helper
                 else
                     activity.Attributes.Add("directioncode", false);
 
-                // Outgoing letters go from the current user to the contacts. Incoming letters use
-                // the same parties, because "to" and "from" are assigned identically in both
-                // branches.
+                // Outgoing letters go from the current user to the contacts, incoming letters from
+                // the contacts to the current user.
                 if (inIsOutgoingCall)
                 {
                     activity.Attributes.Add("from", ap);
@@ -382,8 +380,8 @@ namespace NorreVio.Helper
                 }
                 else
                 {
-                    activity.Attributes.Add("to", or);
-                    activity.Attributes.Add("from", ap);
+                    activity.Attributes.Add("to", ap);
+                    activity.Attributes.Add("from", or);
                 }
 
                 if (UIController.Instance.DebugMode)
@@ -514,12 +512,8 @@ namespace NorreVio.Helper
         public static Guid CreateNoteActivity(Guid prospectID, string prospectType)
         {
             var appointment = new Entity("annotation");
-            appointment.Attributes.Add("regardingobjectid", new EntityReference(prospectType, prospectID));
-
-            var Scheduleend = DateTime.Now;
-            // The timestamp is stored in UTC under the attribute name exactly as written,
-            // including its capital letter.
-            appointment.Attributes.Add("Scheduleend", Scheduleend.ToUniversalTime());
+            // A note names its record in objectid; it has no regardingobjectid and no scheduled end.
+            appointment.Attributes.Add("objectid", new EntityReference(prospectType, prospectID));
             appointment.Attributes.Add("ownerid",
                 new EntityReference("systemuser",
                     UIController.Instance.ManagedConnection.CrmCommunicator.GetCurrentCrmUser().UserId));
@@ -804,7 +798,7 @@ namespace NorreVio.Helper
                     appointment.Attributes.Add("phonenumber", phonenumber);
                     // Convert.ToInt32 rounds the minutes to the nearest even integer on a tie, so
                     // 2.5 becomes 2 and 3.5 becomes 4. The precise decimal goes into new_duration
-                    // below.
+                    // or cf_duration below.
                     var durationint = Convert.ToInt32(duration);
                     appointment.Attributes.Add("actualdurationminutes", durationint);
 
@@ -814,18 +808,18 @@ namespace NorreVio.Helper
                         var lookedEntity =
                             entities.Where(val => val.LogicalName.Equals("phonecall", StringComparison.OrdinalIgnoreCase))
                                 .FirstOrDefault();
-                        // The presence of either new_duration or cf_duration enables the write,
-                        // but only new_duration is ever set. Metadata failures here are logged and
-                        // do not stop the call from being created.
-                        var lookedEntityAttributeCount =
+                        // The duration goes into new_duration, or into cf_duration when only that
+                        // one exists. Metadata failures here are logged and do not stop the call
+                        // from being created.
+                        var lookedEntityAttributes =
                             lookedEntity
                                 .AttributesOnDemand(UIController.Instance.MyMetaDataCollection, EntityFilters.All).ToList()
                                 .Where(val => val.LogicalName.Equals("new_duration", StringComparison.OrdinalIgnoreCase) ||
                                               val.LogicalName.Equals("cf_duration", StringComparison.OrdinalIgnoreCase))
-                                .Count();
-                        if (lookedEntityAttributeCount > 0)
+                                .Select(val => val.LogicalName.ToLowerInvariant()).ToList();
+                        if (lookedEntityAttributes.Count > 0)
                         {
-                            appointment.Attributes.Add("new_duration", duration);
+                            appointment.Attributes.Add(lookedEntityAttributes.Contains("new_duration") ? "new_duration" : "cf_duration", duration);
                         }
                     }
                     catch (Exception e)

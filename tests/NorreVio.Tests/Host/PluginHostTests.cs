@@ -259,6 +259,78 @@ namespace NorreVio.Tests.Host
             }
         }
 
+        // A call id no plug-in claims, with no plug-in marked default, gets the host's own images.
+        [Fact]
+        public void UnclaimedCallWithoutDefaultPluginGetsTheHostsImages()
+        {
+            var manager = new PluginManager();
+            manager.AllPlugins.Add(plugin);
+            Assert.Equal(0, manager.GetImageListOffsetForCallID(1));
+        }
+
+        // The note of a call goes to its record and holds only attributes a note has (those of
+        // a note as CRM stores one).
+        [Fact]
+        public void NoteOfACallIsCreatedOnItsRecord()
+        {
+            var service = UIController.Instance.ManagedConnection.CrmCommunicator;
+            Guid contact = crm.Add(new Entity("contact") { ["fullname"] = "Emmy Noether" });
+            service.Create(new Entity("annotation") { ["subject"] = "Earlier call", ["notetext"] = "Called back", ["objectid"] = new EntityReference("contact", contact) });
+            var noteAttributes = ((Microsoft.Xrm.Sdk.Messages.RetrieveEntityResponse)service.Execute(new Microsoft.Xrm.Sdk.Messages.RetrieveEntityRequest
+                { LogicalName = "annotation", EntityFilters = Microsoft.Xrm.Sdk.Metadata.EntityFilters.Attributes })).EntityMetadata.Attributes.Select(a => a.LogicalName).ToList();
+
+            Guid note = NorreVio.Helper.ControllerHelper.CreateNoteActivity(contact, "contact");
+
+            Entity created = service.Retrieve("annotation", note, new ColumnSet(true));
+            Assert.Equal(contact, created.GetAttributeValue<EntityReference>("objectid")?.Id);
+            Assert.Empty(created.Attributes.Keys.Where(name => !noteAttributes.Contains(name)));
+        }
+
+        // A phone call entity with cf_duration and no new_duration: the duration of a new phone
+        // call activity goes into cf_duration.
+        [Fact]
+        public void PhoneCallActivityKeepsItsDurationInCfDuration()
+        {
+            var service = UIController.Instance.ManagedConnection.CrmCommunicator;
+            crm.Add(new Entity("phonecall") { ["subject"] = "Earlier call", ["cf_duration"] = 1.5m });
+            ALVORIA.CrmDataProvider.MetaData.MetaDataManager.Instance.GetMetaData(UIController.Instance.ManagedConnection, true);
+            ForgetOrganizationCaches();
+            Guid contact = crm.Add(new Entity("contact") { ["fullname"] = "Lise Meitner" });
+
+            Guid id = NorreVio.Helper.ControllerHelper.CreatePhoneCallActivity("Call", "", contact, "contact", null, null, "301112222", false, null, null, 2.5m);
+
+            Assert.NotEqual(Guid.Empty, id);
+            Entity created = service.Retrieve("phonecall", id, new ColumnSet(true));
+            Assert.Equal(2.5m, created.GetAttributeValue<decimal?>("cf_duration"));
+            Assert.False(created.Contains("new_duration"));
+        }
+
+        // The letter of an incoming conversation comes from its contact to the user.
+        [Fact]
+        public void IncomingLetterComesFromItsContact()
+        {
+            var service = UIController.Instance.ManagedConnection.CrmCommunicator;
+            Guid contact = crm.Add(new Entity("contact") { ["fullname"] = "Marie Curie" });
+
+            Guid letter = NorreVio.Helper.ControllerHelper.CreateLetterActivity("Chat", "Hello", new List<CrmMetaDataObject> { new CrmMetaDataObject(new Entity("contact", contact)) }, null, null, false);
+
+            Entity created = service.Retrieve("letter", letter, new ColumnSet(true));
+            Assert.Equal(contact, created.GetAttributeValue<EntityCollection>("from").Entities.Single().GetAttributeValue<EntityReference>("partyid").Id);
+            Assert.Equal("systemuser", created.GetAttributeValue<EntityCollection>("to").Entities.Single().GetAttributeValue<EntityReference>("partyid").LogicalName);
+        }
+
+        // A chat session's conversation id of 46 characters is cut to 45 like longer ones.
+        [Fact]
+        public void ChatSessionKeepsAtMost45CharactersOfItsId()
+        {
+            string id = new string('a', 46);
+
+            Guid chat = NorreVio.Helper.ControllerHelper.CreateChatActivity("Chat", "Hello", id, null, false);
+
+            Entity created = UIController.Instance.ManagedConnection.CrmCommunicator.Retrieve("new_chatsession", chat, new ColumnSet(true));
+            Assert.Equal(id.Substring(0, 45), created.GetAttributeValue<string>("new_callguid"));
+        }
+
         // What the controller keeps for the process is read anew from the connected organisation.
         static void ForgetOrganizationCaches()
         {
