@@ -116,5 +116,29 @@ namespace NorreVio.Tests.Sip
                 finally { plugin.ShutDown(); phone.Stop(); }
             }
         }
+
+        [Fact]
+        public void AnswersHangupsAndDialsInARowDoNotRunOutOfConnectionsToThePhone()
+        {
+            using (var registry = new SipRegistry("SIPPhone"))
+            {
+                var plugin = Start(registry, out var phone);
+                try
+                {
+                    // Mono allows two connections to a host, 127.0.0.1 too (DefaultConnectionLimit): an unclosed response keeps one
+                    var rounds = System.Threading.Tasks.Task.Run(() =>
+                    {
+                        for (int i = 0; i < 3; i++)
+                        {
+                            phone.Ring("5550100");
+                            Assert.True(plugin.AnswerCall() && plugin.DropCall() && plugin.MakeCall("5550199") && plugin.DropCall());
+                        }
+                    });
+                    Assert.True(rounds.Wait(10000));
+                    Assert.Equal(Enumerable.Repeat(new[] { "ANSWER", "OK", "X", "5550199", "OK", "X" }, 3).SelectMany(k => k), phone.Keys);
+                }
+                finally { plugin.ShutDown(); phone.Stop(); }
+            }
+        }
     }
 }
