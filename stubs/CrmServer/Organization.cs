@@ -32,6 +32,7 @@ namespace CrmServer
         };
 
         internal readonly object Sync = new object();
+        private long version;
         private readonly Dictionary<string, Dictionary<Guid, Entity>> records = new Dictionary<string, Dictionary<Guid, Entity>>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, string> optionLabels = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, int> typeCodes = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
@@ -97,6 +98,7 @@ namespace CrmServer
                 foreach (var attribute in entity.Attributes) copy[attribute.Key] = attribute.Value;
                 if (!copy.Contains(copy.LogicalName + "id")) copy[copy.LogicalName + "id"] = copy.Id;
                 if (!copy.Contains("statecode")) copy["statecode"] = new OptionSetValue(0);
+                copy["versionnumber"] = NextVersion();
                 foreach (var label in entity.FormattedValues)
                     if (copy[label.Key] is OptionSetValue option) SetOptionLabel(copy.LogicalName, label.Key, option.Value, label.Value);
                 Table(copy.LogicalName)[copy.Id] = copy;
@@ -129,6 +131,12 @@ namespace CrmServer
             }
             return table;
         }
+
+        /// <summary>
+        /// The row version a record takes when it is stored or changed (versionnumber), rising
+        /// across the organisation.
+        /// </summary>
+        internal long NextVersion() => ++version;
 
         internal bool Knows(string logicalName) => records.ContainsKey(logicalName);
 

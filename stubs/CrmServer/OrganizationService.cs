@@ -81,6 +81,7 @@ namespace CrmServer
                 var record = organization.Find(entity.LogicalName, entity.Id) ?? throw QueryEngine.Fault(entity.LogicalName + " With Id = " + entity.Id + " Does Not Exist");
                 foreach (var attribute in entity.Attributes) record[attribute.Key] = attribute.Value;
                 record["modifiedon"] = DateTime.UtcNow;
+                record["versionnumber"] = organization.NextVersion();
             }
         }
 
@@ -128,7 +129,16 @@ namespace CrmServer
                 case RetrieveRequest retrieve:
                     return Response(new RetrieveResponse(), ("Entity", Retrieve(retrieve.Target.LogicalName, retrieve.Target.Id, retrieve.ColumnSet)));
                 case UpdateRequest update:
-                    Update(update.Target);
+                    // With IfRowVersionMatches the record is changed only while it still has the
+                    // version the caller read (RowVersion).
+                    lock (organization.Sync)
+                    {
+                        var current = organization.Find(update.Target.LogicalName, update.Target.Id);
+                        if (update.ConcurrencyBehavior == ConcurrencyBehavior.IfRowVersionMatches && current != null
+                            && Convert.ToString(current["versionnumber"], System.Globalization.CultureInfo.InvariantCulture) != update.Target.RowVersion)
+                            throw QueryEngine.Fault("The version of the existing record doesn't match the RowVersion property provided.");
+                        Update(update.Target);
+                    }
                     return new UpdateResponse();
                 case DeleteRequest delete:
                     Delete(delete.Target.LogicalName, delete.Target.Id);

@@ -26,9 +26,10 @@ namespace NorreVio.DAL
             // missing element or unrecognised state name collapses to Unknown.
             PDCallState result = PDCallState.Unknown;
             // Only the dialer state, the last claim marker and the next call time are needed to
-            // decide whether the call may be taken.
+            // decide whether the call may be taken; the row version lets the claim land only on
+            // the call as it was seen here.
             QueryExpression query = new QueryExpression("phonecall");
-            query.ColumnSet = new ColumnSet(new string[] { "pinpredictivedialerstate", "pinlastclaimedby", "pinnextcalltime" });
+            query.ColumnSet = new ColumnSet(new string[] { "pinpredictivedialerstate", "pinlastclaimedby", "pinnextcalltime", "versionnumber" });
             ConditionExpression condition1 = new ConditionExpression("statuscode", ConditionOperator.Equal, new OptionSetValue(RegistryController.Instance.MyPhoneCallStatus_Open).Value);
             query.Criteria.AddCondition(condition1);
             // A single page of one row is requested, so if several phone calls point at the same
@@ -100,15 +101,18 @@ namespace NorreVio.DAL
                         {
                         }
 
+                        XElement versionElement = resultDoc.Root.Element("result").Element("versionnumber");
+                        string rowVersion = versionElement != null ? versionElement.Value : null;
+
                         // A call with no dialer state yet is treated as free: it is claimed first
                         // and then read back, so only the agent whose claim actually landed gets
                         // Unprocessed.
                         if (stateElement == null || !stateElement.HasAttributes)
                         {
-                            // The claim is written before the ownership check, so two agents
-                            // racing for the same call both write, and the later read decides who
-                            // sees it as theirs.
-                            SetPDState(id, PDCallState.Claimed);
+                            // The claim is written only while the call still has the row version
+                            // read above, so of two agents racing for the same call the second
+                            // claim fails and its read shows the first agent's claim.
+                            SetPDState(id, PDCallState.Claimed, null, rowVersion);
 
 
                             if (IsLastClaimFromMe(id))
@@ -140,7 +144,7 @@ namespace NorreVio.DAL
                                         {
                                             result = PDCallState.Claimed;
 
-                                            SetPDState(id, PDCallState.Claimed);
+                                            SetPDState(id, PDCallState.Claimed, null, rowVersion);
 
                                             if (IsLastClaimFromMe(id))
                                             {
@@ -274,7 +278,7 @@ namespace NorreVio.DAL
                                                         if (rescheduleTime.CompareTo(crmTime.ToLocalTime()) <= 0)
                                                         {
                                                             // Update the pdCallState
-                                                            SetPDState(id, PDCallState.Claimed);
+                                                            SetPDState(id, PDCallState.Claimed, null, rowVersion);
 
                                                             if (IsLastClaimFromMe(id))
                                                             {
@@ -573,9 +577,11 @@ namespace NorreVio.DAL
         /// <param name="id">The id.</param>
         /// <param name="pdCallState">State of the pd call.</param>
         /// <param name="optionalRescheduleTime">The optional reschedule time.</param>
+        /// <param name="rowVersion">The row version the call was read with; when given, the state is
+        /// stored only if the call still has it.</param>
         /// <returns></returns>
         [ALVORIA.CrmDataProvider.BrimeZa.MethodName("SetPDState")]
-        public static bool SetPDState(Guid id, PDCallState pdCallState, DateTime? optionalRescheduleTime = null)
+        public static bool SetPDState(Guid id, PDCallState pdCallState, DateTime? optionalRescheduleTime = null, string rowVersion = null)
         {
             ALVORIA.CrmDataProvider.BrimeZa.IDebugger debugger = null;
 
@@ -601,10 +607,11 @@ namespace NorreVio.DAL
 
                 Entity entity = new Entity("phonecall");
                 entity.Id = id;
+                entity.RowVersion = rowVersion;
                 entity.Attributes.Add("pinpredictivedialerstate", pdState);
-                // The claim marker is stamped with the current UTC time on every state change, not
-                // only on claims.
-                entity.Attributes.Add("pinlastclaimedby", DateTime.Now.ToUniversalTime());
+                // The claim marker names the current user on every state change, not only on
+                // claims; IsLastClaimFromMe compares it with the user.
+                entity.Attributes.Add("pinlastclaimedby", new EntityReference("systemuser", UIController.Instance.ManagedConnection.CrmCommunicator.GetCurrentCrmUser().UserId));
                 if (optionalRescheduleTime != null)
                     entity.Attributes.Add("pinnextcalltime", optionalRescheduleTime.Value.ToUniversalTime());
 
@@ -615,9 +622,14 @@ namespace NorreVio.DAL
 
                 try
                 {
-                    UIController.Instance.ManagedConnection.CrmCommunicator.Update(entity);
+                    if (rowVersion == null)
+                        UIController.Instance.ManagedConnection.CrmCommunicator.Update(entity);
+                    else
+                        UIController.Instance.ManagedConnection.CrmCommunicator.Execute(new Microsoft.Xrm.Sdk.Messages.UpdateRequest { Target = entity, ConcurrencyBehavior = ConcurrencyBehavior.IfRowVersionMatches });
                 }
-                catch (FaultException ex)
+                // A call changed since it was read with rowVersion is someone else's now; it is not
+                // pulled back.
+                catch (FaultException ex) when (rowVersion == null)
                 {
                     if (ALVORIA.CrmDataProvider.BrimeZa.Debugger.DebuggingIsActive && debugger != null)
                     {

@@ -12,6 +12,7 @@ using ALVORIA.PluginInterfaces.Interfaces;
 using CrmServer;
 using Microsoft.Win32;
 using Microsoft.Xrm.Sdk;
+using Microsoft.Xrm.Sdk.Messages;
 using Microsoft.Xrm.Sdk.Query;
 using NorreVio.Classes;
 using NorreVio.Controller;
@@ -149,6 +150,66 @@ namespace NorreVio.Tests.Host
             Assert.Equal(1, list.AllPlannedCalls);
             Assert.Equal("Spring", list.RegardingCampaignName);
             Assert.Equal(30, list.PreprocessingSeconds);
+        }
+
+        // Two agents check the same free call at nearly the same time: the second one's claim lands
+        // between the first one's check and its claim. Only the agent whose claim landed first gets
+        // the call.
+        [Fact]
+        public void OfTwoAgentsClaimingTheSameFreeCallOnlyOneGetsIt()
+        {
+            const BindingFlags field = BindingFlags.Instance | BindingFlags.NonPublic;
+            var connection = UIController.Instance.ManagedConnection;
+            FieldInfo communicator = connection.GetType().GetField("communicator", field);
+            CrmService2011 first = connection.CrmCommunicator;
+            crm.Add(new Entity("systemuser") { ["domainname"] = "agent2", ["fullname"] = "Agent Two" });
+            connection.InitParameters = new InitParameters { CrmServerName = OrganizationServiceFactory.LocalScheme + OrgName, UserName = "agent2" };
+            connection.ResetConnection();
+            CrmService2011 second = connection.CrmCommunicator;
+            connection.InitParameters = new InitParameters { CrmServerName = OrganizationServiceFactory.LocalScheme + OrgName };
+            communicator.SetValue(connection, first);
+
+            Guid call = Guid.NewGuid();
+            crm.Add(new Entity("phonecall", call) { ["pinpdlentity"] = call, ["statuscode"] = new OptionSetValue(RegistryController.Instance.MyPhoneCallStatus_Open) });
+            var dialer = NorreVio.DAL.PredictiveDialer.pDStateDictionary;
+            bool stateAdded = !dialer.ContainsKey("6");
+            if (stateAdded) dialer.Add("6", "Claimed");
+            var secondGot = NorreVio.Classes.ModelPDL.PDCallState.Unknown;
+            FieldInfo service = typeof(CrmService2011).GetField("service", field);
+            service.SetValue(first, new BeforeFirstUpdate((IOrganizationService)service.GetValue(first), () =>
+            {
+                communicator.SetValue(connection, second);
+                try { secondGot = NorreVio.DAL.PredictiveDialer.CheckIfClaimedPDState(call); }
+                finally { communicator.SetValue(connection, first); }
+            }));
+            try
+            {
+                var firstGot = NorreVio.DAL.PredictiveDialer.CheckIfClaimedPDState(call);
+                Assert.Equal(NorreVio.Classes.ModelPDL.PDCallState.Unprocessed, secondGot);
+                Assert.Equal(NorreVio.Classes.ModelPDL.PDCallState.Unknown, firstGot);
+            }
+            finally
+            {
+                if (stateAdded) dialer.Remove("6");
+                connection.ResetConnection();
+            }
+        }
+
+        /// <summary>An agent's organisation service that lets another agent act just before its first update.</summary>
+        class BeforeFirstUpdate : IOrganizationService
+        {
+            readonly IOrganizationService service;
+            Action other;
+            public BeforeFirstUpdate(IOrganizationService service, Action other) { this.service = service; this.other = other; }
+            void Other() { Action action = other; other = null; action?.Invoke(); }
+            public Guid Create(Entity entity) => service.Create(entity);
+            public Entity Retrieve(string entityName, Guid id, ColumnSet columnSet) => service.Retrieve(entityName, id, columnSet);
+            public void Update(Entity entity) { Other(); service.Update(entity); }
+            public void Delete(string entityName, Guid id) => service.Delete(entityName, id);
+            public OrganizationResponse Execute(OrganizationRequest request) { if (request is UpdateRequest) Other(); return service.Execute(request); }
+            public void Associate(string entityName, Guid entityId, Relationship relationship, EntityReferenceCollection relatedEntities) => service.Associate(entityName, entityId, relationship, relatedEntities);
+            public void Disassociate(string entityName, Guid entityId, Relationship relationship, EntityReferenceCollection relatedEntities) => service.Disassociate(entityName, entityId, relationship, relatedEntities);
+            public EntityCollection RetrieveMultiple(QueryBase query) => service.RetrieveMultiple(query);
         }
 
         [Fact]
