@@ -53,7 +53,8 @@ namespace CrmServer
 
         private static LinkEntity Link(string parent, XElement element)
         {
-            var link = new LinkEntity(parent, (string)element.Attribute("name"), (string)element.Attribute("to"), (string)element.Attribute("from"),
+            // Without "from" the link matches on the primary key of the linked entity.
+            var link = new LinkEntity(parent, (string)element.Attribute("name"), (string)element.Attribute("to"), (string)element.Attribute("from") ?? (string)element.Attribute("name") + "id",
                 (string)element.Attribute("link-type") == "outer" ? JoinOperator.LeftOuter : JoinOperator.Inner)
             { EntityAlias = (string)element.Attribute("alias"), Columns = new ColumnSet() };
             foreach (var child in element.Elements())

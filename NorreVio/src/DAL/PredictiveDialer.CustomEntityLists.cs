@@ -196,15 +196,15 @@ namespace NorreVio.DAL
                             {
                                 list.IsAutoSchedule = autoschedule.Value;
                             }
-                            // Unlike the first list, this branch also copies 0 when the value is
-                            // missing, so later lists get 0 seconds instead of the PDList default.
+                            // As for the first list, a missing or zero value keeps the PDList
+                            // default.
                             var preprocessing = new int?(GetListValue<int>(plan, "new_preprocessingtime"));
-                            if (preprocessing.HasValue)
+                            if (preprocessing.HasValue && preprocessing.Value != 0)
                             {
                                 list.PreprocessingSeconds = preprocessing.Value;
                             }
                             var postprocessing = new int?(GetListValue<int>(plan, "new_postprocessingtime"));
-                            if (postprocessing.HasValue)
+                            if (postprocessing.HasValue && postprocessing.Value != 0)
                             {
                                 list.PostprocessingSeconds = postprocessing.Value;
                             }
@@ -474,7 +474,8 @@ namespace NorreVio.DAL
 
         private static AliasedValue GetCallValue(Entity plan, string attribute)
         {
-            var value = plan.GetAttributeValue<object>(attribute);
+            // A priority attribute the server settings do not name has no value.
+            var value = string.IsNullOrEmpty(attribute) ? null : plan.GetAttributeValue<object>(attribute);
             if (value == null)
                 return null;
             return value as AliasedValue ?? new AliasedValue(plan.LogicalName, attribute, value);

@@ -152,6 +152,40 @@ namespace NorreVio.Tests.Host
             Assert.Equal(30, list.PreprocessingSeconds);
         }
 
+        // Two lists of the power dialer's own entities, neither with processing times: the second
+        // list takes the default times as the first does.
+        [Fact]
+        public void CustomListsWithoutProcessingTimesAllTakeTheDefault()
+        {
+            var dialer = NorreVio.DAL.PredictiveDialer.pDStateDictionary;
+            bool stateAdded = !dialer.ContainsKey("6"); // a state known: the metadata is not read again
+            if (stateAdded) dialer.Add("6", "Claimed");
+            UIController.Instance.CanUseExtendedPowerDialing = true;
+            UIController.Instance.CrmUserObject = new CrmUser { ID = Guid.NewGuid(), FullName = "Agent" };
+            var records = new List<Entity>();
+            foreach (string name in new[] { "Morning", "Evening" })
+            {
+                var list = new Entity("tiptm_pdlist", Guid.NewGuid()) { ["tiptm_name"] = name };
+                records.Add(list);
+                records.Add(new Entity("tiptm_plannedphonecall", Guid.NewGuid()) { ["tiptm_name"] = name, ["phonenumber"] = "301234567",
+                    ["tiptm_pdlistid"] = list.ToEntityReference(), ["scheduledstart"] = DateTime.UtcNow.Date.AddHours(records.Count) });
+            }
+            records.ForEach(r => crm.Add(r));
+            try
+            {
+                var lists = NorreVio.DAL.PredictiveDialer.ReadPredictiveDialerList().Where(l => l.Origin == NorreVio.Classes.ModelPDL.SourceDomain.NonCompaignActivity).ToList();
+                Assert.Equal(new[] { "Morning", "Evening" }, lists.Select(l => l.PdListName));
+                Assert.All(lists, l => Assert.Equal(new[] { 60, 60 }, new[] { l.PreprocessingSeconds, l.PostprocessingSeconds }));
+            }
+            finally
+            {
+                if (stateAdded) dialer.Remove("6");
+                UIController.Instance.CanUseExtendedPowerDialing = null;
+                UIController.Instance.CrmUserObject = null;
+                records.ForEach(r => UIController.Instance.ManagedConnection.CrmCommunicator.CrmServiceClient.Delete(r.LogicalName, r.Id));
+            }
+        }
+
         // Two agents check the same free call at nearly the same time: the second one's claim lands
         // between the first one's check and its claim. Only the agent whose claim landed first gets
         // the call.
