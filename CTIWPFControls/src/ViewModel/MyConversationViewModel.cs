@@ -1076,13 +1076,15 @@ namespace CTIWPFControls.ViewModel
 						{
 							// Attributes.Add throws if the retrieved entity already holds this
 							// field; the empty ColumnSet used above returns no columns, so the
-							// field should be absent. Any failure of the add or the update is
-							// swallowed here, and the delayed refresh below still starts.
+							// field should be absent. A failure of the add or the update is shown
+							// to the user, and the delayed refresh below does not start.
 							entity.Attributes.Add(fieldValue, ContactURI);
 							NorreVio.Controller.UIController.Instance.ManagedConnection.CrmCommunicator.Update(entity);
 						}
-						catch
+						catch (Exception ex)
 						{
+							NorreVio.ViewModel.ViewModelLocator.MainStatic.ShowException(ex);
+							return;
 						}
 						// The refresh runs on a new thread because RefreshCrmInfoDelayed blocks
 						// for about twenty seconds in total: a ten second wait, one read of the
@@ -1090,8 +1092,9 @@ namespace CTIWPFControls.ViewModel
 						new Thread(new ParameterizedThreadStart(RefreshCrmInfoDelayed)).Start();
 					}
 				}
-				catch
+				catch (Exception ex)
 				{
+					NorreVio.ViewModel.ViewModelLocator.MainStatic.ShowException(ex);
 				}
 			}
 		}
