@@ -1518,10 +1518,9 @@ namespace CTIWPFControls.ViewModel
                                     this.TimeBeforeCall++;
 
                                     // The dialer dials once TimeBeforeCall reaches
-                                    // PostProcessingTime. PreProcessingTime is not used for this
-                                    // comparison. With a value of 30, dialing happens on the 30th
-                                    // unpaused tick.
-                                    if (this.TimeBeforeCall != this.PostProcessingTime)
+                                    // PreProcessingTime. With a value of 30, dialing happens on
+                                    // the 30th unpaused tick; with 0, on the first.
+                                    if (this.TimeBeforeCall < this.PreProcessingTime)
                                     {
                                         // Leaving for PDLChanged or Ignored ends this timer. Only
                                         // the non-Ignored case re-applies PDLChanged, and that
